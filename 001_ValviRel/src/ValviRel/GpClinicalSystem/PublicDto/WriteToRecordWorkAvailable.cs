@@ -1,0 +1,8 @@
+using valviRel.Shared.DTO;
+
+namespace valviRel.GpClinicalSystem.PublicDto
+{
+    public class WriteToRecordWorkAvailable : SyncWorkDto
+    {
+    }
+}

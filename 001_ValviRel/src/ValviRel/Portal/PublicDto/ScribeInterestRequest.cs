@@ -1,0 +1,6 @@
+namespace valviRel.Portal.PublicDto;
+
+/// <summary>
+/// Represent the Scribe interest
+/// </summary>
+public record ScribeInterestRequest(string PageOrigin);

@@ -1,0 +1,12 @@
+namespace valviRel.Ticket.PublicDto
+{
+	/// <summary>
+	/// User is zero, so an unset assignee type reads as User.
+	/// </summary>
+	public enum AssigneeType
+	{
+		User,
+		Team,
+		SharedTeam
+	}
+}

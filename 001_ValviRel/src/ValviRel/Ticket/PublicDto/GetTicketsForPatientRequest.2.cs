@@ -1,0 +1,10 @@
+using valviRel.Shared.DTO;
+
+namespace valviRel.Ticket.PublicDto
+{
+    public class GetTicketsForPatientRequest
+    {
+        public int? OrganisationId { get; set; }
+        public PatientExternalIdentityDto Patient { get; set; }
+    }
+}

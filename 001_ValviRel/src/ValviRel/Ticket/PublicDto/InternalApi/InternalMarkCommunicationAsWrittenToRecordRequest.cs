@@ -1,0 +1,18 @@
+using System.Text.Json.Serialization;
+
+namespace Valvirel.Ticket.PublicDto.InternalApi;
+
+/// <summary>
+/// Deserialization throws a JsonException when any of these properties is missing from the payload.
+/// </summary>
+public class InternalMarkCommunicationAsWrittenToRecordRequest
+{
+    [JsonRequired]
+    public required int WorkspaceId { get; set; }
+
+    [JsonRequired]
+    public required string ApplicationUserId { get; set; }
+
+    [JsonRequired]
+    public required WriteCommunicationToRecordUpdate WriteToRecordUpdate { get; set; }
+}

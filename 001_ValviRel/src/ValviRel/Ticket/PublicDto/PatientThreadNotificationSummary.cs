@@ -1,0 +1,15 @@
+using System.Collections.Immutable;
+
+namespace valviRel.Ticket.PublicDto
+{
+    public class PatientThreadNotificationSummary
+    {
+        public PatientThreadNotificationSummary(
+            ImmutableArray<NotificationSummary> notifications)
+        {
+            Notifications = notifications;
+        }
+
+        public ImmutableArray<NotificationSummary> Notifications { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace valviRel.Ticket.PublicDto {
+    /// <summary>
+    /// Carries no fields of its own; the base type holds the ticket and token.
+    /// </summary>
+    public class PatientThreadUnmatchTicket : PatientTicketChangeStateBase {}
+}

@@ -1,0 +1,6 @@
+namespace valviRel.Ticket.PublicDto {
+    /// <summary>
+    /// Marks the ticket done; all fields come from the base.
+    /// </summary>
+    public class PatientTicketMarkDone : PatientTicketChangeStateBase {}
+}

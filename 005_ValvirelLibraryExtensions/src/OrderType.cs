@@ -1,0 +1,7 @@
+namespace Valvirel.Library.Extensions
+{
+	/// <summary>
+	/// Sort direction.
+	/// </summary>
+	public enum OrderType { Ascending, Descending }
+}

@@ -1,0 +1,12 @@
+namespace valviRel.ServiceLayer.Entities.ClinicianMessaging
+{
+    /// <summary>
+    /// Template ownership scope: user, workspace, or built-in.
+    /// </summary>
+    public enum TemplateType
+    {
+        UserTemplate,
+        WorkspaceTemplate,
+        ValvirelTemplate
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
+{
+    /// <summary>
+    /// Holds compose message and note content shared with the web view; disposing ends the streams.
+    /// </summary>
+    public interface IComposeContentService : IDisposable
+    {
+        IObservable<string> ObservableMessageContent();
+
+        void SetMessageContent(string messageContent);
+
+        void ClearMessageContent();
+
+        /// <summary>
+        /// Null means no note content is present.
+        /// </summary>
+        IObservable<(string NoteContent, string NoteTitle)?> ObservableNoteContent();
+
+        void SetNoteContent(string noteContent, string noteTitle);
+
+        void ClearNoteContent();
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Reactive.Subjects;
+using Valvirel.Library.Extensions;
+
+namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
+{
+    public class LogoutAndRestartProvider : ILogoutAndRestartProvider
+    {
+        public IObservable<Unit> ObserveLogoutRequests() => _logoutSubject.SafeObservable();
+
+        public void LogOutAndRestart()
+        {
+            _logoutSubject.TickUnit();
+        }
+
+        public void Dispose()
+        {
+            _logoutSubject?.Dispose();
+        }
+        private readonly DisposeSafeSubject<Unit> _logoutSubject = DisposeSafe.CreateSubject<Unit>();
+    }
+}

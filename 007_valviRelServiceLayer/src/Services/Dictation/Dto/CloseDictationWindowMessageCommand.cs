@@ -1,0 +1,4 @@
+namespace valviRel.ServiceLayer.Services.Dictation.Dto;
+
+public sealed class CloseDictationWindowMessageCommand() :
+    DictationWebToNativeMessageBase(DictationMessageType.Close_Dictaphone);

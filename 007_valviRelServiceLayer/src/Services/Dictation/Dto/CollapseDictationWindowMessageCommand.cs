@@ -1,0 +1,4 @@
+namespace valviRel.ServiceLayer.Services.Dictation.Dto;
+
+public class CollapseDictationWindowMessageCommand() :
+    DictationWebToNativeMessageBase(DictationMessageType.Collapse_Window);

@@ -1,0 +1,4 @@
+namespace valviRel.ServiceLayer.Services.Dictation.Dto;
+
+public class ExpandDictationWindowMessageCommand() :
+    DictationWebToNativeMessageBase(DictationMessageType.Expand_Window);

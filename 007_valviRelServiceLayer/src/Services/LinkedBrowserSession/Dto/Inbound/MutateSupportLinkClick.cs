@@ -1,0 +1,7 @@
+namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Inbound
+{
+    public class MutateSupportLinkClick
+    {
+        public string Uri { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Entity
+{
+    public enum UrlUpdateType
+    {
+        ConversationId,
+        ConversationGroup
+    }
+}

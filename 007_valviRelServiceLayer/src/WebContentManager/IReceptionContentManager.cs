@@ -1,0 +1,32 @@
+using System.Collections.Immutable;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using valviRel.Domain;
+using valviRel.ServiceLayer.Entities;
+using valviRel.Shared;
+using valviRel.Shared.Classes;
+using valviRel.Shared.DTO;
+using Valvirel.Library.Extensions.Collections;
+using Serilog;
+using ValvirelDataContentType = valviRel.Shared.DTO.ValvirelDataContentType;
+using ContentGetObject = Valvirel.Desktop.PublicDto.ContentGetObject;
+using ContentPartialDataObject = Valvirel.Desktop.PublicDto.ContentPartialDataObject;
+using ContentVersionObject = Valvirel.Desktop.PublicDto.ContentVersionObject;
+using MedicalRecordTemplateContent = Valvirel.Desktop.PublicDto.MedicalRecordTemplateContent;
+using Result = Valvirel.Library.Extensions.Result;
+using WriteToMedicalRecord = valviRel.Shared.DTO.WriteToMedicalRecord;
+using WriteToMedicalRecordContent = Valvirel.Desktop.PublicDto.WriteToMedicalRecordContent;
+
+namespace valviRel.ServiceLayer.WebContentManager
+{
+    /// <summary>
+    /// Reception content manager that can also upload template content with national codes.
+    /// </summary>
+    public interface IReceptionContentManager : IWebContentManager<ContentGetObject, string, ContentPostStateStructured>
+    {
+        /// <summary>
+        /// The national codes are sent together with the pushed content.
+        /// </summary>
+        Task<Result> UploadTemplateContent(ContentPostStateStructured pushData, ImmutableArray<string> nationalCodes);
+    }
+}

@@ -1,0 +1,28 @@
+namespace valviRel.Shared.Xml
+{
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    public enum ClientIntegrationRequestFunctionParametersClinicalEventCarePlanAim
+    {
+
+        [System.Xml.Serialization.XmlEnumAttribute("")]
+        Item,
+
+        Assessment,
+
+        Enabling,
+
+        Supportive,
+
+        Curative,
+
+        Rehabilitation,
+
+        Maintenance,
+
+        Anticipatory,
+    }
+}

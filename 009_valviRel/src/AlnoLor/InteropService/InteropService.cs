@@ -1,0 +1,9 @@
+using System.Web.Services;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
+
+namespace AlnoLor.InteropService {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void ExecuteCompletedEventHandler(object sender, ExecuteCompletedEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace valviRel.SystemProvider.ALTATEC
+{
+    /// <summary>
+    /// Takes part in the access set through its interfaces.
+    /// </summary>
+    public class PatientAccessDecompileFactory : IPatientAccessDecompileFactory, IPatientAccessFactory
+    {
+    }
+}

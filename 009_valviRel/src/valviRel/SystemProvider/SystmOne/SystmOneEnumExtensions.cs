@@ -1,0 +1,19 @@
+using System;
+using valviRel.Shared;
+using valviRel.Shared.MedicalRecord;
+
+namespace valviRel.SystemProvider.SystmOne;
+
+internal static class SystmOneEnumExtensions
+{
+    /// <summary>
+    /// Only Minor and Major map; any other value throws instead of sending an unknown label.
+    /// </summary>
+    public static string ToSystmOne(this Severity severity)
+        => severity switch
+        {
+            Severity.Minor => "Minor",
+            Severity.Major => "Major",
+            _ => throw new ArgumentOutOfRangeException(nameof(severity), severity, null),
+        };
+}

@@ -1,0 +1,10 @@
+using valviRel.UI.Login;
+
+namespace valviRel.UI.DesignerViewModels
+{
+    public class EmailInputMockViewModel : EmailInputViewModel
+    {
+        public EmailInputMockViewModel()
+            : base((string)null, null) { }
+    }
+}

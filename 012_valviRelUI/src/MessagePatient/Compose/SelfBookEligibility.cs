@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using Valvirel.Library.Extensions;
+using valviRel.Desktop.Shared.MessageValidation;
+using valviRel.ServiceLayer.Entities;
+using Serilog;
+
+namespace valviRel.UI.MessagePatient.Compose
+{
+    public static class SelfBookEligibility
+    {
+        public static Result MessageIsEligibleForSelfBook(MessagePatientState state, int selfBookScheduleAllowedWeeksIntoFuture)
+        {
+            // Checks run in order and the first failure wins, so its message is the one the user
+            // sees.
+            if (state.ActiveWorkflow == ActiveWorkflow.SelfBook)
+            {
+                return Result.Fail("Only 1 Self-Book link per message");
+            }
+
+            if (state.MessageDelivery == PatientAdviceMessageDelivery.Email)
+            {
+                return Result.Fail("Self-Book not available for emails");
+            }
+
+            if (state.ActiveWorkflow == ActiveWorkflow.Questionnaire)
+            {
+                return Result.Fail("Self-Book not available for Florey Questionnaires");
+            }
+
+            if (state.ActiveWorkflow == ActiveWorkflow.VideoConsultation)
+            {
+                return Result.Fail("Self-Book not available for Video Consultations");
+            }
+
+            // Any workflow beyond those rejected above, other than Default and RequestForm, is
+            // logged and refused, so a new workflow stays blocked until it is listed here.
+            if (state.ActiveWorkflow != ActiveWorkflow.Default && state.ActiveWorkflow != ActiveWorkflow.RequestForm)
+            {
+                Log.Warning("Unexpected workflow {Workflow}", state.ActiveWorkflow);
+                return Result.Fail("Self-Book not available");
+            }
+	        
+            // Zero or several scheduled messages both fail, which means First() below always has
+            // exactly one item.
+            if (state.MessagesState.ScheduledMessages.Length != 1)
+            {
+                return Result.Fail("Self-Book not available for multiple messages");
+            }
+
+            var firstScheduled = state.MessagesState.ScheduledMessages.First();
+
+            if (firstScheduled.ShouldAllowPatientResponse)
+            {
+                return Result.Fail("Self-Book not available for allow response");
+            }
+
+            // Only Now, ThisWeek, or a Custom send time under weeks*7 days ahead qualifies. With 2
+            // weeks, a Custom send 13.5 days out passes and one 14 days out fails. With 0 weeks,
+            // no Custom schedule passes.
+            if (!(firstScheduled.SelectedSchedule == SelectedSchedule.Now ||
+                  firstScheduled.SelectedSchedule == SelectedSchedule.ThisWeek ||
+                  (firstScheduled.SelectedSchedule == SelectedSchedule.Custom && firstScheduled.SendDateTime != null && firstScheduled.SendDateTime.Value.Subtract(DateTime.Now).TotalDays < (selfBookScheduleAllowedWeeksIntoFuture * 7))))
+            {
+                return Result.Fail(selfBookScheduleAllowedWeeksIntoFuture == 0 ? "Self-Book not available for scheduled messages" : $"Self-Book only available for scheduled messages within {selfBookScheduleAllowedWeeksIntoFuture} weeks");
+            }
+	        
+            // A Code352 validation, any attachment or an existing link all give the same
+            // attachment message.
+            if (state.MessagesState.Validations.Validations.Any(x => x.Validity == MessagesValidityType.Code352) ||
+                firstScheduled.Attachments.Length > 0 ||
+                firstScheduled.Link != null)
+            {
+                return Result.Fail("Self-Book not available for attachments");
+            }
+	        
+	        return Result.Succeed();
+        }
+
+        /// <summary>
+        /// True only when the allowed window is at least one week; zero or a negative value turns
+        /// off scheduling of self-book messages.
+        /// </summary>
+        public static bool SelfBookMessageIsEligibleForScheduling(int selfBookScheduleAllowedWeeksIntoFuture)
+        {
+            return selfBookScheduleAllowedWeeksIntoFuture > 0;
+        }
+    }
+}

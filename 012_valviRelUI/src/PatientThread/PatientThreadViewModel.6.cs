@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Immutable;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Windows;
+using System.Windows.Media;
+using valviRel.Desktop.Shared.Analytics;
+using valviRel.ServiceLayer.Entities;
+using valviRel.UI.Clinic;
+using valviRel.UI.MessagePatient;
+using valviRel.UI.MessagePatient.ViewModels;
+using valviRel.UI.MessagePatient.Views;
+using valviRel.UI.MessageTemplates;
+using valviRel.UI.Patient;
+using valviRel.UI.Pharmacy;
+using valviRel.UI.Pharmacy.Controls.PharmacySearch;
+using valviRel.UI.Pharmacy.Providers;
+using valviRel.UI.Pharmacy.Views;
+using valviRel.UI.Shared;
+using valviRel.UI.Shared.Utilities;
+using valviRel.UI.Utilities;
+using Valvirel.Library.Extensions;
+using MahApps.Metro.Controls.Dialogs;
+using Microsoft.Extensions.Logging;
+using Sentry;
+using static valviRel.UI.Chain.Utilities.LogAndSentryExtensions;
+
+namespace valviRel.UI.PatientThread
+{
+	public partial class PatientThreadViewModel : ViewModelBase, IPatientThreadViewModel, IPatientThreadItemsViewModel, IDisposable, IPatientThreadActionsViewModel
+	{
+		internal static (Brush icon, Brush text) GetUserStatusColours(UserStatusType type)
+		{
+			// Any status other than Viewing, Writing or Sending throws, so a new UserStatusType
+			// value needs a colour pair here before its tag can be built.
+			return type switch
+			{
+				UserStatusType.Viewing => (BrushesHelper.AccentColourBrush, BrushesHelper.AccentColourBrush),
+				UserStatusType.Writing => (BrushesHelper.Yellow130, BrushesHelper.Yellow130),
+				UserStatusType.Sending => (BrushesHelper.GreyScale.Metal, BrushesHelper.GreyScale.Stone),
+				_ => throw new ArgumentOutOfRangeException(nameof(type), type, message: null)
+			};
+		}
+
+		internal static string? GetUserStatusApplicationText(PatientThreadUserStatus status)
+		{
+			// Sending tags never carry an application label; every other status gets one.
+			if (status.Status == UserStatusType.Sending)
+			{
+				return null;
+			}
+
+			string? appType = status.MachineContext?.ToDisplay();
+
+			// A null MachineContext or a blank display name falls back to the fixed placeholder
+			// rather than producing empty parentheses.
+			if (!appType.IsNullEmptyOrWhiteSpace())
+			{
+				return $"({appType})";
+			}
+
+			return "(unknown location)";
+		}
+
+		internal static TagItem GetUserStatusTagItem(
+			PatientThreadUserStatus status,
+			bool hasDuplicateName)
+		{
+			PatientThreadUser patientThreadUser = status.User;
+
+			string? userStatusApplicationText = GetUserStatusApplicationText(status);
+
+			// Only Sending uses different brushes for icon and text.
+			var colours = GetUserStatusColours(status.Status);
+
+			TagItem tagItem = TagItem.FromUserFull(patientThreadUser, hasDuplicateName, colours.icon, colours.text, userStatusApplicationText, status.Status);
+			return tagItem;
+		}
+	}
+}

@@ -1,0 +1,306 @@
+using System;
+using System.Collections.Immutable;
+using System.IO;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using Valvirel.Library.Extensions;
+using valviRel.ServiceLayer.Controllers;
+using valviRel.ServiceLayer.Entities;
+using valviRel.UI.MessagePatient;
+using valviRel.UI.MessagePatient.AutoComplete;
+using valviRel.UI.MessagePatient.Compose;
+using valviRel.UI.MessagePatient.Specifics;
+using valviRel.UI.Shared;
+using MahApps.Metro.Controls.Dialogs;
+using Serilog;
+
+namespace valviRel.UI.PatientThread
+{
+    public partial class PatientThreadViewModel : ViewModelBase, IPatientThreadViewModel, IPatientThreadItemsViewModel, IDisposable, IPatientThreadActionsViewModel
+    {
+        public async Task<DeferredAnalyticEvent> MarkDoneOrReopen()
+        {
+            // The urgent and non-urgent actions are switched off before the request, so the urgent
+            // button cannot be used while the done state is changing. The actions are read again
+            // afterwards to restore it.
+            PatientThreadTicketActions actions = _GetActionsForThreadView();
+            actions.CanMarkUrgent = false;
+            actions.CanMarkNonUrgent = false;
+            _SetMarkUrgentButtonStateOnChange(actions);
+
+            // These values are captured before the await so the click and the response events
+            // describe the same conversation even if _latestTicket changes while the request runs.
+            // Each is null when there is no ticket.
+            var conversationIdentity = _latestTicket?.Identity.GetConversationIdentity();
+            var description = _latestTicket?.GetDescription();
+            var createdAt = _latestTicket?.GetCreatedDateTime();
+            var countItemsInConversation = _latestTicket?.Items.Length;
+            var hasEverBeenShared = _latestTicket?.Items.Any(x => x.GetType() == typeof(PatientThreadInternalMessageShared));
+            var conversationRequestType =
+                (_latestTicket?.Items
+                    .OfType<PatientThreadPatientInitiated>()
+                    .FirstOrDefault() as PatientThreadItem<PatientThreadContentPatientInitiated>)
+                    ?.Message.RequestType;
+            var countPatientMessageOutbound = _GetCountOutboundMessages();
+            var countPatientMessageInbound = _GetCountPatientInboundMessages();
+            var isReceptionFlow = _IsReceptionFlow();
+
+            // The click is tracked with CanMarkDone read before the change, so the event records
+            // the intended action (done or reopen) rather than the state that results.
+            _TrackDoneReopenButtonClick(actions.CanMarkDone, conversationIdentity, description,
+                conversationRequestType, createdAt, countItemsInConversation, countPatientMessageOutbound,
+                countPatientMessageInbound, isReceptionFlow, hasEverBeenShared);
+
+            var result = await fnChangeDoneState(actions.CanMarkDone);
+
+            PatientThreadTicketActions newActions = _GetActionsForThreadView();
+            _SetMarkUrgentButtonStateOnChange(newActions);
+
+            // Only a result whose first flag is set yields an analytic event; otherwise Empty is
+            // returned and no response is tracked. Failure is passed on as !result.Success and the
+            // second flag as its own field.
+            return result.Result.Item1
+                ? DeferredAnalyticEvent.Create(x => _TrackDoneReopenButtonResponse(actions.CanMarkDone,
+                    conversationIdentity, description, conversationRequestType,
+                    !result.Success, result.Result.Item2, createdAt, x, countItemsInConversation,
+                    countPatientMessageOutbound, countPatientMessageInbound, isReceptionFlow, hasEverBeenShared))
+                : DeferredAnalyticEvent.Empty;
+        }
+
+        public async Task<DeferredAnalyticEvent> AssignToMe()
+        {
+            var startedActionAt = DateTimeOffset.UtcNow;
+
+            var assignee = _latestAssignees.LatestValue.Item2;
+            var ticketAssignee = _BuildAssigneeFromTagItem(assignee);
+            // Reading the stopwatch also resets it, so each assignment measures only the time
+            // since the previous ticket action.
+            var actionDurationMs = _ticketActionsStopwatch.GetAndResetActionDurationMs();
+
+            AssignWithNoteState result;
+            var conversationIdentity = _latestTicket?.Identity.GetConversationIdentity();
+            var description = _latestTicket?.GetDescription();
+            var createdAt = _latestTicket?.GetCreatedDateTime();
+            var countItemsInConversation = _latestTicket?.Items.Length;
+            // A blank or whitespace-only pane text is sent as a null note, so no empty note is
+            // added.
+            var note = StringExtensions.IsNullEmptyOrWhiteSpace(ConversationPaneAssignText) ? null : ConversationPaneAssignText;
+            var numberOfAssignments = _latestTicket?.Items.Count(y => y.GetType() == typeof(PatientThreadAssignment));
+            var conversationRequestType = _GetConversationRequestType();
+            var countPatientMessageOutbound = _GetCountOutboundMessages();
+            var countPatientMessageInbound = _GetCountPatientInboundMessages();
+            // A user whose name ends in "(Visitor)" is tracked as a patient assignee. With no
+            // user, it counts as false.
+            var isAssigneePatient = ticketAssignee?.User?.Name.EndsWith("(Visitor)") ?? false;
+            var isReceptionFlow = _IsReceptionFlow();
+
+            _TrackAssignment(countItemsInConversation, countPatientMessageOutbound,
+                countPatientMessageInbound, ticketAssignee, isAssigneePatient, actionDurationMs,
+                conversationIdentity, description, conversationRequestType, note, numberOfAssignments, createdAt);
+
+            result = await _fnOnChangeAssigneeWithNote(assignee, note);
+
+            var analyticEvent = DeferredAnalyticEvent.Create(x => _TrackAssigneeButtonResponse(
+                countItemsInConversation,
+                countPatientMessageOutbound, countPatientMessageInbound,
+                conversationIdentity, description, conversationRequestType, numberOfAssignments, createdAt,
+                result, note, x, ticketAssignee, startedActionAt, isReceptionFlow));
+
+            // Failure and a failed note are published at once through subjectAnalyticsEvent and
+            // Empty is returned, so the caller never tracks the same response twice. Success, or a
+            // failed note when no note was given, is handed back for the caller to track.
+            switch (result)
+            {
+                case AssignWithNoteState.Failure:
+                    subjectAnalyticsEvent.SafeOnNext(analyticEvent);
+
+                    await _CreateMessageDialog(
+                        "Oops! We were unable to assign this conversation.");
+                    return DeferredAnalyticEvent.Empty;
+                case AssignWithNoteState.AssignedButAddNoteFailed:
+                    // With no note, AssignedButAddNoteFailed is treated as a success and no error
+                    // dialog is shown.
+                    if (note != null)
+                    {
+                        subjectAnalyticsEvent.SafeOnNext(analyticEvent);
+
+                        await _CreateMessageDialog(
+                            "Oops! The conversation has been assigned but we were unable to add a note.");
+                        return DeferredAnalyticEvent.Empty;
+                    }
+
+                    return analyticEvent;
+                case AssignWithNoteState.Success:
+                    return analyticEvent;
+            }
+
+            // Only reached when the result has a value outside the three handled states.
+            throw new ArgumentOutOfRangeException();
+        }
+
+        public async Task MatchPatient()
+        {
+            TicketIdentity ticketIdentity = _latestTicket?.Identity;
+
+            // A match that is still unconfirmed is tracked as a change; otherwise the click is
+            // tracked as a new search.
+            bool hasExistingUnconfirmedMatch = HasUnconfirmedMatch;
+            if (hasExistingUnconfirmedMatch)
+            {
+                _tracker.TrackPatientMatchChange(ticketIdentity.GetConversationIdentity());
+            }
+            else
+            {
+                _tracker.TrackClickedPatientMatchSearch(ticketIdentity.GetConversationIdentity());
+            }
+
+            var result = await fnMatchPatient();
+
+            // The await may finish after the thread has been disposed; the details are not set
+            // then, and not set when no patient was picked.
+            if (!isDisposing.Item && result != null)
+            {
+                UnconfirmedMatchPatientDetails =
+                    new PatientDetailsViewModel(result.PatientInfo, isEditable: true, showHeader: true);
+            }
+        }
+
+        public async Task<bool> ConfirmMatchPatient()
+        {
+            _tracker.TrackPatientMatchConfirm(identity.TicketIdentity.GetConversationIdentity());
+
+            // The confirm click is tracked before this check, so it is counted even when there is
+            // no match to confirm.
+            if (UnconfirmedMatchPatientDetails == null)
+            {
+                Log.Warning("ConfirmMatchPatient: UnconfirmedMatchPatientDetails is null");
+                return false;
+            }
+
+            return await fnConfirmMatchPatient(UnconfirmedMatchPatientDetails.PatientInfo);
+        }
+
+        public async Task<MessagePatientViewModel> OpenSmsSession()
+        {
+            PatientSessionKey patientSessionKey;
+
+            patientSessionKey = await fnCreateSmsSession();
+
+            // Returns null when the thread was disposed during the await or no session was
+            // created; callers must handle null.
+            MessagePatientViewModel messagePatientViewModel = !isDisposing.Item
+                                                              && patientSessionKey != null
+                ? fnCreateMessagePatientViewModel(
+                    patientSessionKey,
+                    _latestTicket,
+                    fnCreateSelectAssigneeViewModel,
+                    _TrackSmsSent,
+                    _OpenTemplateBrowser,
+                    _CloseTemplateBrowser)
+                : null;
+
+            return messagePatientViewModel;
+        }
+
+        private void _DisposeThread()
+        {
+            // Set first so awaits still pending in MatchPatient and OpenSmsSession see the thread
+            // as disposed and create no new view models.
+            isDisposing.Item = true;
+            subInitialMessagePatient.Dispose();
+            _SetMessagePatientState(null, false);
+
+            var sections = CurrentTextForInternalNotes.GetSegments();
+            // The draft is saved when the notes are empty, when no initial state was recorded, or
+            // when the text differs from that initial state.
+            if (sections.IsEmpty || !_initialSetState.HasValue || !SectionExtensions.SectionsAreSame(sections, _initialSetState.Value))
+            {
+                fnSaveDraft(_MapSectionsToSegments(sections));
+            }
+
+            onDisposeHandleSmsAndClearPatientMatchedSubscription();
+            // The lazy subscription is disposed only if it was created, so closing the thread does
+            // not create it just to dispose it.
+            LazyHelper.IfCreatedDo(_lazySubThreadSelectDisplay, x => x.Dispose());
+
+            subMessages.Dispose();
+            subAllUsers.Dispose();
+            subTyping.Dispose();
+            subThreadActiveUsers.Dispose();
+            subPatientIsCurrent.Dispose();
+            subBehaviourChange.Dispose();
+            _latestAssignees.Dispose();
+            AssignedTo.Dispose();
+            AssignedToConversationPane.Dispose();
+            _subjectMarkRead.Dispose();
+            subMarkRead.Dispose();
+            _preMessageUpdate.Clear();
+            _postMessageUpdate.Clear();
+            Toast.Dispose();
+        }
+
+        #region Assignee
+
+        public Func<ITagPickerViewModel> CreateTagViewModel(AssigneeType assigneeType, string defaultAssigneeId,
+            Action<Assignee> fnApplyAssignee)
+        {
+            return () =>
+            {
+                var tagIds = _tagRepo
+                    .GetAllUsersAssigneesAndFlorey(isAssigneingPatient: assigneeType == AssigneeType.PatientResponse);
+
+                var tagPickerViewModel = new TagPickerViewModel(tagIds: tagIds,
+                    defaultTagId: _tagRepo.GetDefaultTagId(defaultAssigneeId,
+                        isAssigneingPatient: assigneeType == AssigneeType.PatientResponse),
+                        x => assigneeType == default(AssigneeType)
+                            ? _GetFloreyAssignees(x.Item3, defaultAssigneeId)
+                            : x.Item1,
+                    useMonochromeIcon: false);
+
+                void ApplyAssignee(TagItem assignee)
+                {
+                    var result = _BuildAssigneeFromTagItem(assignee)?.Map(x => Assignee.FromUser(x.Id),
+                        x => Assignee.FromUserGroup(x.Id));
+                    fnApplyAssignee(result);
+                    // Patient-response assignees apply to every scheduled message with a response
+                    // checkbox, so the user is told when more than one message has changed.
+                    if (assigneeType == AssigneeType.PatientResponse)
+                    {
+                        if (_messagePatientViewModel?.PatientSenderViewModel is PatientMessagesViewModel patientMessageViewModel && result != null)
+                        {
+                            if(patientMessageViewModel
+                                .ScheduledMessages
+                                .Count(x => x.AdviceMessage.PatientResponseCheckboxAvailable) > 1)
+                            {
+                                Toast.Display("The assignee has been updated for all messages", "Responses to multiple messages can only be assigned to one person.", ToastTheme.Info);
+                            }
+                        }
+                    }
+                }
+
+                System.Action<TagItem> fnOnAssigneeApplied = ApplyAssignee;
+                tagPickerViewModel.SubscribeItemApplied(fnOnAssigneeApplied);
+
+                return tagPickerViewModel;
+            };
+        }
+
+        private TagItem _FindAssigneeTag(Assignee assignee, string defaultAssigneeId)
+        {
+            var tagIdentity = assignee != null ? TagIdentity.Assignee(assignee) : null;
+            var tagItem = tagIdentity != null ? _tagRepo.TryFind(tagIdentity) : null;
+
+            // Returns null when there is no assignee or no matching tag. A tag whose id equals
+            // defaultAssigneeId is returned as a default copy.
+            return tagItem != null ? tagItem.Id.Id != defaultAssigneeId ? tagItem : tagItem.CopyAsDefault() : null;
+        }
+
+        #endregion Assignee
+    }
+}

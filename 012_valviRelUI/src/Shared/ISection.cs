@@ -1,0 +1,18 @@
+namespace valviRel.UI.Shared
+{
+    /// <summary>
+    /// None is the default zero value, so an unset section type reads as None.
+    /// </summary>
+    public enum SectionType
+    {
+        None,
+        Text,
+        Tag,
+        Markdown
+    }
+
+    public interface ISection
+    {
+        SectionType Type { get; }
+    }
+}

@@ -1,0 +1,98 @@
+using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.Services;
+using valviRel.UI.Shared;
+using valviRel.UI.Toolbar;
+using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
+using Valvirel.Library.Extensions.Analytics.Trackers;
+using System;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace valviRel.UI.SyneNor
+{
+    /// <summary>
+    /// Lists matching reasons; Enter turns the selected one into a card.
+    /// </summary>
+    public class SyneNorViewModel : AutoCompleteTextBoxViewModel<ReasonListItem>, ISyneNorViewModel<ReasonListItem>
+    {
+        private bool _displayItems;
+        private ICardViewModel _cardViewModel;
+        private string _dropdownResults;
+        private readonly Func<ReasonForCalling, Task> _onSuggestEdit;
+        private readonly IDisposable _disposable;
+
+        /// <summary>
+        /// Releases _disposable before the base class.
+        /// </summary>
+        public override void Dispose()
+        {
+            _disposable.Dispose();
+            base.Dispose();
+        }
+
+        public bool DisplayNoResultsPage => !DisplayItems;
+
+        public string DropdownResults
+        {
+            get => _dropdownResults;
+            private set { SetProperty(ref _dropdownResults, value); }
+        }
+
+        public bool DisplayItems
+        {
+            get => _displayItems;
+            private set 
+            { 
+                // DisplayNoResultsPage is computed, so its change has to be raised here alongside
+                // DisplayItems.
+                SetPropertyWithAction(ref _displayItems, value, _=> OnPropertyChanged(nameof(DisplayNoResultsPage)));
+            }
+        }
+
+        public ICommand AddItemCommand { get; }
+
+        public ICardViewModel CardViewModel
+        {
+            get => _cardViewModel;
+            private set => SetProperty(ref _cardViewModel, value);
+        }
+
+        protected override void _OnEnter()
+        {
+            // With nothing selected, Enter runs AddItemCommand instead of opening a card.
+            if (SelectedItem == null)
+            {
+                AddItemCommand.Execute(null);
+                return;
+            }
+            
+            // Assumes the item is a ReasonForCalling; every Enter builds a new card.
+            CardViewModel = new CardViewModel((ReasonForCalling)SelectedItem.Item, _onSuggestEdit);
+        }
+
+        /// <summary>
+        /// Preselects the first match so Enter commits the top result; an empty list leaves
+        /// SelectedItem as it was.
+        /// </summary>
+        protected override void _AfterUpdateItems()
+        {
+            if (!PossibleItems.IsEmpty)
+            {
+                SelectedItem = PossibleItems.First();
+            }
+        }
+
+        /// <summary>
+        /// 1 gives "result"; 0, 2 or more give "results".
+        /// </summary>
+        private static string _GetResultsText(int numberOfItems) =>
+            numberOfItems == 1
+                ? "result"
+                : "results";
+
+        private static readonly AnalyticsContentTracker _analyticsTracker = DesktopAnalytics.Tracker.Content();
+    }
+}
