@@ -50,7 +50,7 @@ namespace valviRel.Shared.Constants
         [Category.Rollout("2025-05-25")]
         [DefaultOn]
         [EnumDescription("Patient Single Response")]
-        [AlternativeNames(nameof(PatientSingleResponseWithImage))]
+        [AlternativeNames("PatientSingleResponseWithImage")]
         [FeatureCapability.Compose]
         [EnumExtendedDescription("Patient single response description")]
         PatientSingleResponse = 1,
@@ -131,7 +131,7 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Compose]
         CustomisedPatientGreetings = 13,
 
-        [AlternativeNames(nameof(SMSAdviceOnly))]
+        [AlternativeNames("SMSAdviceOnly")]
         [Category.Rollout("2025-05-25")]
         [DefaultOn]
         [FeatureCapability.Inbox]
@@ -183,7 +183,7 @@ namespace valviRel.Shared.Constants
         [Category.Experiment("2025-05-25")]
         [AllowForEnvironments(ValvirelEnvironmentType.Local, ValvirelEnvironmentType.Development, ValvirelEnvironmentType.Demo)]
         [AllowedForUnApprovedUser]
-        [AlternativeNames(nameof(PdsSearchDemographicsStagingOnlyForNow))]
+        [AlternativeNames("PdsSearchDemographicsStagingOnlyForNow")]
         [EnumDescription("Pds search for Desktop Client [prototype only]")]
         [FeatureCapability.Inbox]
         PdsSearchDemographicsForDesktopClient = 22,
@@ -241,7 +241,7 @@ namespace valviRel.Shared.Constants
         ActiveDirectoryIntegrationLogin = 32,
 
         [Category.Rollout("2025-05-25")]
-        [AlternativeNames(nameof(VisionSnomedCodeIntegrationImprovement))]
+        [AlternativeNames("VisionSnomedCodeIntegrationImprovement")]
         [AllowedForUnApprovedUser]
         [FeatureCapability.Integrations]
         [EnumDescription("Vision Medical Coding")]
@@ -487,7 +487,7 @@ namespace valviRel.Shared.Constants
         [Category.Rollout("2025-07-25")]
         [FeatureScope.OrgOnly]
         [FeatureCapability.Patient]
-        [AlternativeNames(nameof(PatientInitiatedDfd))]
+        [AlternativeNames("PatientInitiatedDfd")]
         [EnumDescription("Patient Initiated - Navigator for patient triage")]
         PatientInitiatedNavigator = 76,
 
@@ -569,7 +569,7 @@ namespace valviRel.Shared.Constants
         [EnumDescription("When enabled, hides the Solvelin option in the toolbar")]
         CombineInboxes = 89,
 
-        [AlternativeNames(nameof(ExternalEmailUploadContactButtonTest))]
+        [AlternativeNames("ExternalEmailUploadContactButtonTest")]
         [Category.Configuration]
         [FeatureCapability.Inbox]
         [EnumDescription("solveLin")]
@@ -805,14 +805,14 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Appointments]
         [EnumDescription("Vaccine Delivery Site")]
         [EnumExtendedDescription("Enables the manage clinics page")]
-        [AlternativeNames(nameof(VaccinePatientBackendSearch), nameof(VaccineBooster))]
+        [AlternativeNames("VaccinePatientBackendSearch", "VaccineBooster")]
         VaccineDeliverySite = 126,
 
         [Category.Operational]
         [FeatureCapability.Appointments]
         [EnumDescription("Vaccine Practice")]
         [EnumExtendedDescription("Automatically enabled when they are linked to a delivery site")]
-        [AlternativeNames(nameof(VaccinePatientBackendSearch), nameof(VaccineBooster))]
+        [AlternativeNames("VaccinePatientBackendSearch", "VaccineBooster")]
         VaccinePractice = 127,
 
         [Category.Configuration]
@@ -1016,7 +1016,7 @@ namespace valviRel.Shared.Constants
 
         [Category.Configuration]
         [InModule]
-        [AlternativeNames(nameof(FloreyBuilderAlpha))]
+        [AlternativeNames("FloreyBuilderAlpha")]
         [FeatureCapability.Content]
         [EnumDescription("Florey Builder")]
         FloreyBuilder = 161,
@@ -1400,7 +1400,7 @@ namespace valviRel.Shared.Constants
 
         [Category.Rollout("2025-07-25")]
         [FeatureCapability.Reporting]
-        [AlternativeNames(nameof(EmbeddedReportingNewNavigation))]
+        [AlternativeNames("EmbeddedReportingNewNavigation")]
         [EnumDescription("Embedded PowerBI reporting")]
         EmbeddedPowerBiPOC = 225,
 

@@ -7,6 +7,7 @@ using System.Reflection;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Logging;
 using Serilog.Events;
+using valviRel.ServiceLayer.Services.AmbientScribe;
 
 namespace valviRel.Shared.Constants
 {

@@ -10,6 +10,6 @@ namespace valviRel.Shared.Email
         /// </summary>
         bool IsValidSecureEmailAddress(string emailAddress, ImmutableArray<AllowedDomain> accreditedEmailDomains);
         bool IsValidSecureUrl(string url, ImmutableArray<AllowedDomain> accreditedEmailDomains);
-        (string, string)? FormatUrlOrDefault(string url);
+        (string Url, string HostName)? FormatUrlOrDefault(string url);
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using Valvirel.Library.Extensions;
-using Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses;
+using static Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses;
 using valviRel.Shared.Classes;
 using Serilog;
 

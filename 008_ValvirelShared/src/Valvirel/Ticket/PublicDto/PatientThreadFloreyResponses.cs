@@ -168,6 +168,14 @@ namespace Valvirel.Ticket.PublicDto
             /// <summary>
             /// Value and Unit are stored as given, with no conversion and no check on Unit.
             /// </summary>
+            public NumericDoubleItem() { }
+
+            public NumericDoubleItem(double value, string unit)
+            {
+                Value = value;
+                Unit = unit;
+            }
+
             public static NumericDoubleItem Create(double value, string unit)
             {
                 return new NumericDoubleItem { Value = value, Unit = unit };
