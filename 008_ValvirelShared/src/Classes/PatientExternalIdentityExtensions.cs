@@ -19,7 +19,7 @@ namespace valviRel.Shared.Classes
         /// Returns (false, null) for null or blank input. On success the second item is the number
         /// with all whitespace removed, so "123 456 7890" comes back as "1234567890".
         /// </summary>
-        public static (bool, string) TryValidateNhsNumber(string value)
+        public static (bool, string) TryValidateNhsNumber(this string value)
         {
             if (value.IsNullEmptyOrWhiteSpace())
             {
@@ -41,7 +41,7 @@ namespace valviRel.Shared.Classes
         /// parse as a ddMMyy day, month and two-digit year. A value whose first two digits are 32
         /// fails.
         /// </summary>
-        public static (bool, string) TryValidateChiNumber(string value)
+        public static (bool, string) TryValidateChiNumber(this string value)
         {
             var (validatedChi, chiString) = TryValidateNhsNumber(value);
             // The && short-circuits, so Substring only runs when chiString is the non-null
@@ -65,7 +65,7 @@ namespace valviRel.Shared.Classes
         /// Expects "practiceId,patientId" with both parts parsing as ints, e.g. "1234,567" gives
         /// (1234, 567). Blank input, any other comma count, or an unparsable part gives null.
         /// </summary>
-        public static (int practiceId, int patientId)? SplitToAltatecComponents(string value)
+        public static (int practiceId, int patientId)? SplitToAltatecComponents(this string value)
         {
             if (value.IsNullEmptyOrWhiteSpace())
             {
@@ -106,7 +106,7 @@ namespace valviRel.Shared.Classes
         /// Same "practice,patient" layout as ALTATEC, but the practice code stays a string. Only the
         /// patient part must parse as an int.
         /// </summary>
-        public static (string practiceId, int patientId)? SplitToVisionComponents(string value)
+        public static (string practiceId, int patientId)? SplitToVisionComponents(this string value)
         {
             if (value.IsNullEmptyOrWhiteSpace())
             {
@@ -144,14 +144,14 @@ namespace valviRel.Shared.Classes
             return SplitToSystmOneComponents(id.Value);
         }
 
-        public static (string practiceName, string organisationId)? SplitToSystmOneComponents(string value) =>
+        public static (string practiceName, string organisationId)? SplitToSystmOneComponents(this string value) =>
             _SplitToTwoStringTuple(value);
 
         /// <summary>
         /// A hospital ID with packed organisation request code first, then ID.
         /// E.g. "01G,1234567890".
         /// </summary>
-        public static (string organisationCode, string patientHospitalId)? SplitToHospitalComponents(string value) =>
+        public static (string organisationCode, string patientHospitalId)? SplitToHospitalComponents(this string value) =>
             _SplitToTwoStringTuple(value);
 
         public static string GetNhsNumber(this IPatientExternalIdentity identity)

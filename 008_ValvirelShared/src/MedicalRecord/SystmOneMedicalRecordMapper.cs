@@ -41,7 +41,7 @@ namespace valviRel.Shared.MedicalRecord
             // Issues and family history are always empty, and the timestamp is local time.
             return new MedicalRecord(DateTime.Now, demographics, null, mappedEvents.Consultations, mappedEvents.Medications, mappedEvents.Problems,
                 mappedEvents.Allergies, ImmutableArray<Issue>.Empty, ImmutableArray<FamilyHistory>.Empty, mappedEvents.Immunisations, mappedEvents.Investigations,
-                consent.SmsConsent, consent.EmailConsent, source: null, dataFilteredSensitiveCodes: false);
+                consent.SmsConsent, consent.EmailConsent, usualGp: null, isDead: null);
         }
 
         private class MappedEvents
@@ -382,7 +382,7 @@ namespace valviRel.Shared.MedicalRecord
             var drugInformation = _GetCodedDrugInformation(medication.Drug);
 
             // Acute and issue entries are active unless IsEnded is true; null counts as not ended.
-            var status = medication.IsEnded == true ? MedicationStatus.CeasedOrInactive : MedicationStatus.Active;
+            var status = medication.IsEnded == true ? MedicationStatus.Past : MedicationStatus.Current;
 
             var durationDays = medication.IssueDurationDays.TryParseInt();
 
@@ -395,30 +395,30 @@ namespace valviRel.Shared.MedicalRecord
                 durationDays = (medication.EndDate - medication.StartDate).Days;
             }
 
-            // Any entry with a RepeatIssue node is typed as an issue, whether or not a parent
+            // Any entry with a RepeatIssue node is typed as a repeat, whether or not a parent
             // repeat is found.
-            var prescriptionType = medication.RepeatIssue == null ? PrescriptionType.Acute : PrescriptionType.RepeatIssue;
+            var prescriptionType = medication.RepeatIssue == null ? PrescriptionType.Acute : PrescriptionType.Repeat;
 
             return new Medication(
                 id: Guid.NewGuid(),
                 date: medication.StartDate,
-                issueDate: medication.StartDate,
-                cancellationDate: null,
-                duration: durationDays,
+                lastIssue: medication.StartDate,
+                expiry: null,
+                durationDays: durationDays,
                 type: prescriptionType,
-                dose: dose,
-                doseDaily: null,
-                form: null,
-                quantity: quantity,
-                codedData: drugInformation,
+                dosage: dose,
+                quantity: null,
+                quantityUoM: null,
+                quantityFreeText: quantity,
+                codedItem: drugInformation,
                 problems: ImmutableArray<Problem>.Empty,
-                frequency: null,
-                route: null,
-                source: null,
+                drug: null,
+                drugPacket: null,
+                brandedDrugPacket: null,
                 issues: ImmutableArray<Issue>.Empty,
-                maxIssues: null,
+                maxIssueCount: null,
                 status: status,
-                numberIssued: null);
+                issueCount: null);
         }
 
         private static Issue _MapIssue(ClientIntegrationRequestFunctionParametersClinicalEventMedication medication, Medication parentMedication)
@@ -438,28 +438,28 @@ namespace valviRel.Shared.MedicalRecord
 
             // A parsed end date or an issue count of exactly 0 ends the repeat; a count that
             // doesn't parse gives null and leaves it active.
-            var status = endDate != null || numberOfIssues == 0 ? MedicationStatus.CeasedOrInactive : MedicationStatus.Active;
+            var status = endDate != null || numberOfIssues == 0 ? MedicationStatus.Past : MedicationStatus.Current;
 
             return new Medication(
                 Guid.NewGuid(),
                 date: _TryParseDate(medication.StartDate).Value,
-                issueDate: _TryParseDate(medication.LastIssueDate),
-                cancellationDate: null,
-                duration: medication.IssueDurationDays.TryParseInt(),
+                lastIssue: _TryParseDate(medication.LastIssueDate),
+                expiry: null,
+                durationDays: medication.IssueDurationDays.TryParseInt(),
                 type: PrescriptionType.Repeat,
-                dose: dose,
-                doseDaily: null,
-                form: null,
-                quantity: quantity,
-                codedData: drugInformation,
+                dosage: dose,
+                quantity: null,
+                quantityUoM: null,
+                quantityFreeText: quantity,
+                codedItem: drugInformation,
                 problems: ImmutableArray<Problem>.Empty,
-                frequency: null,
-                route: null,
-                source: null,
+                drug: null,
+                drugPacket: null,
+                brandedDrugPacket: null,
                 issues: ImmutableArray<Issue>.Empty,
-                maxIssues: medication.MaxIssues.TryParseInt(),
+                maxIssueCount: medication.MaxIssues.TryParseInt(),
                 status: status,
-                numberIssued: medication.NumberOfIssues.TryParseInt());
+                issueCount: medication.NumberOfIssues.TryParseInt());
         }
 
         private static CodedTerm _GetCodedDrugInformation(ClientIntegrationRequestFunctionParametersClinicalEventMedicationDrug drugInfo)
@@ -531,7 +531,7 @@ namespace valviRel.Shared.MedicalRecord
             var severity = _MapToSeverity(problem.ProblemSeverity);
             var onSetAge = (System.TimeSpan?)(problem.ProblemEndDate - eventDate);
             // A problem is inactive exactly when it has an end date.
-            var status = problem.ProblemEndDate != null ? ProblemStatus.Inactive : ProblemStatus.Active;
+            var status = problem.ProblemEndDate != null ? ProblemStatus.Past : ProblemStatus.Active;
 
             Guid? linkedProblemid = default(Guid?);
             if (!problem.LinkedProblemUID.IsNullOrEmpty())
@@ -549,16 +549,16 @@ namespace valviRel.Shared.MedicalRecord
 
             return new Problem(
                 id: SystmOneUidGuidConverter.ConvertToGuid(problemUid),
-                ordinal: null,
-                codedLabel: _MapCodedTerm(problem.Code),
-                classification: null,
+                userId: null,
+                codedTerm: _MapCodedTerm(problem.Code),
+                parent: null,
                 severity: severity,
-                onset: eventDate,
-                end: problem.ProblemEndDate,
-                onsetAge: onSetAge,
+                startDate: eventDate,
+                endDate: problem.ProblemEndDate,
+                duration: onSetAge,
                 status: status,
-                comment: description,
-                linkedProblemId: linkedProblemid);
+                freeText: description,
+                linkedProblemGuid: linkedProblemid);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using Valvirel.Library.Extensions;
 using valviRel.Shared.Xml;
 using JetBrains.Annotations;
 using Serilog;
+using AttachmentType = valviRel.Shared.Xml.AttachmentType;
 
 namespace valviRel.Shared.MedicalRecord.ALTATEC
 {
