@@ -289,22 +289,22 @@ namespace Valvirel.Library.Extensions
 
 
 		/// <summary>
-		/// Any order value other than OrderType.ASC sorts descending.
+		/// Any order value other than OrderType.Ascending sorts descending.
 		/// </summary>
 		public static IOrderedEnumerable<T> OrderByTypeSafe<T, U>( this IEnumerable<T> items, Func<T, U> fnGetComparable, OrderType order )
 			where U : IComparable
 			=>
-			order == OrderType.ASC ? items.OrderBy( fnGetComparable ) : items.OrderByDescending( fnGetComparable );
+			order == OrderType.Ascending ? items.OrderBy( fnGetComparable ) : items.OrderByDescending( fnGetComparable );
 
 
 		/// <summary>
-		/// Any order value other than OrderType.ASC sorts descending. Only secondary keys are
+		/// Any order value other than OrderType.Ascending sorts descending. Only secondary keys are
 		/// added, so the earlier ordering is kept.
 		/// </summary>
 		public static IOrderedEnumerable<T> ThenByTypeSafe<T, U>( this IOrderedEnumerable<T> items, Func<T, U> fnGetComparable, OrderType order )
 			where U : IComparable
 			=>
-			order == OrderType.ASC ? items.ThenBy( fnGetComparable ) : items.ThenByDescending( fnGetComparable );
+			order == OrderType.Ascending ? items.ThenBy( fnGetComparable ) : items.ThenByDescending( fnGetComparable );
 
 
 		#endregion OrderXxx() - enumerate sorted sequence

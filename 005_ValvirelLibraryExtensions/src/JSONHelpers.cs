@@ -248,7 +248,7 @@ namespace Valvirel.Library.Extensions
             return _Serialize(data, WithWriteIndentedAndPreserveReferences, true);
         }
 
-        public static string SerializeSimple<T>(T item)
+        public static string SerializeSimple<T>(this T item)
             => _Serialize(item);
 
         public static string SerializeSimpleIncludeFields<T>(T item)

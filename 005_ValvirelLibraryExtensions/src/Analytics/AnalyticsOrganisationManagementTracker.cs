@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Valvirel.Library.Extensions.Serilog;
 
 namespace Valvirel.Library.Extensions.Analytics
 {

@@ -1,4 +1,3 @@
-using Valvirel.Library.Extensions.Debug;
 
 namespace Valvirel.Library.Extensions.Analytics;
 

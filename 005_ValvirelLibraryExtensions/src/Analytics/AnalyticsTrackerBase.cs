@@ -65,7 +65,7 @@ namespace Valvirel.Library.Extensions.Analytics
                     EventAction.Click),
                 AnalyticsProperties.CreateWithGlobalProperties(3,
                     EventUserType.HealthcareProfessional,
-                    isLoggedIn ? EventUserLoggedInStatus.LoggedIn : EventUserLoggedInStatus.LoggedOut)
+                    isLoggedIn ? EventUserLoggedInStatus.LoggedIn : EventUserLoggedInStatus.NotLoggedIn)
                     .AddProperty(Properties.PatientSelected, patientSelected)
                     .AddProperty(Properties.IsRedesignedToolbar, isRedesignedToolbar)
                     .AddProperty(Properties.ToolbarOption, toolbarOption)

@@ -1,5 +1,5 @@
-using Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue;
-using Valvirel.Library.Extensions.Analytics.Events;
+using static Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue;
+using static Valvirel.Library.Extensions.Analytics.Events;
 using System;
 
 namespace Valvirel.Library.Extensions.Analytics;

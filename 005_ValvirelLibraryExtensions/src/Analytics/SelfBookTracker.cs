@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Immutable;
-using Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue;
-using Valvirel.Library.Extensions.Analytics.Events;
+using static Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue;
+using static Valvirel.Library.Extensions.Analytics.Events;
 
 namespace Valvirel.Library.Extensions.Analytics;
 

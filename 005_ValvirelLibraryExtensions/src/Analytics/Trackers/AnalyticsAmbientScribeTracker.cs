@@ -1,7 +1,3 @@
-using Valvirel.Library.Contracts.Analytics;
-using Valvirel.Library.Extensions.Analytics.Entities;
-using Valvirel.Library.Extensions.Analytics.Enums;
-using Valvirel.Library.Extensions.Analytics.Extensions;
 using System;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers

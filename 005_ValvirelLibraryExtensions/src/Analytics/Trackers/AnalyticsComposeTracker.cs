@@ -1,6 +1,3 @@
-using Valvirel.Library.Contracts.Analytics;
-using Valvirel.Library.Extensions.Analytics.Entities;
-using Valvirel.Library.Extensions.Analytics.Enums;
 using System;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers

@@ -28,7 +28,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             => _Track(
                 UserAnalyticsEvent.CreateForDesktop(EventObjectName.ToolbarOption, EventObjectType.Button,
                     EventAction.Click),
-                AnalyticsProperties.CreateWithGlobalProperties(1, EventUserType.HealthcareProfessional, isLoggedIn ? EventUserLoggedInStatus.LoggedIn: EventUserLoggedInStatus.LoggedOut)
+                AnalyticsProperties.CreateWithGlobalProperties(1, EventUserType.HealthcareProfessional, isLoggedIn ? EventUserLoggedInStatus.LoggedIn: EventUserLoggedInStatus.NotLoggedIn)
                     .AddProperty(Properties.PatientSelected, isMedicalRecordPatientSelected)
                     .AddProperty(Properties.IsRedesignedToolbar, isRedesignedToolbar)
                     .AddProperty(Properties.ToolbarOption, "SyneNor"),

@@ -2,7 +2,6 @@ using Valvirel.Library.Extensions.Analytics;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers
 {
-    using Application;
 
     /// <summary>
     /// Sign-in tracker for clinicians; each public method fixes the login method and defers to one

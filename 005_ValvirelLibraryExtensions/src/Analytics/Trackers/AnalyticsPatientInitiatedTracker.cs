@@ -6,7 +6,6 @@ using Humanizer;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers
 {
-    using Application;
 
     /// <summary>
     /// Tracker for requests submitted by patients or by reception staff on their behalf.

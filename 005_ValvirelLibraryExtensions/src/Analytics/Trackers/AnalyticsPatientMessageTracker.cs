@@ -2,7 +2,6 @@ using System;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers
 {
-    using Application;
 
     /// <summary>
     /// Tracker for messages and video invites that clinicians send to patients; all share the same

@@ -1,5 +1,4 @@
-using Valvirel.Library.Extensions.Components.Templates;
-using static Valvirel.Library.Extensions.Analytics.Trackers.AnalyticPropertyValue;
+using static Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers
 {

@@ -1,4 +1,3 @@
-using Valvirel.Library.Extensions.Stopwatches;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers;
 

@@ -94,7 +94,7 @@ namespace Valvirel.Library.Extensions
 			}
 
 			// Runs before the validity check, so an invalid state still clears earlier content.
-			_contentManager.ClearDownloadDirectoryContentExceptFile();
+			_contentManager.ClearDownloadDirectoryContentExceptFile(null);
 
 			if (!_IsStateValid(state))
 			{

@@ -41,7 +41,7 @@ namespace Valvirel.Library.Extensions
 			// Caller name filled automatically.
 			[CallerMemberName] string caller = null)
 		{
-			return _CreateWithDispose(
+			return _CreateWithDispose<T>(
 				scheduler,
 				obs => HotObservableWithInitial<T>.RaiseChanges(obs, fnGetInitialValue, hotSequence),
 				autoRaiseComplete : false,

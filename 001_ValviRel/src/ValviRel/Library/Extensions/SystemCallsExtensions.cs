@@ -127,7 +127,7 @@ namespace Valvirel.Library.Extensions
         public static StartProcessInfoResult StartValvirelLauncherProcessSafe(this ISystemCalls systemCalls, string launcherExeName, string commandArg)
         {
             var launcherPath = PerformSafe.Perform(
-                function: () =>
+                () =>
                 {
                     var currentHostDirectoryPath = systemCalls.ExecutingAssemblyDirectory;
                     var currentHostDirectoryFiles = systemCalls.DirectoryGetFilesShallow(currentHostDirectoryPath);
@@ -154,7 +154,7 @@ namespace Valvirel.Library.Extensions
                     Log.Error("Could not find Launcher exe.\nExe: {launcherExeName}\nSearch: {searchDirectory}\nFiles: {files}",
                         launcherExeName, currentHostDirectoryPath, currentHostDirectoryFiles.ToJoinedWithNewline());
                     return null;
-                }, message: $"Run Launcher Process:\n{launcherExeName}\n{commandArg}", logEventLevel: LogEventLevel.Error);
+                }, $"Run Launcher Process:\n{launcherExeName}\n{commandArg}", LogEventLevel.Error);
             // FailedFindPath separates "exe not found" from a failed start. The launcher is always
             // started non-admin and visible.
             return launcherPath == null ? new StartProcessInfoResult(null, StartProcessType.FailedFindPath) : _StartProcessSafe(systemCalls, launcherPath, commandArg, false, false, "valviRelLauncher");
@@ -422,7 +422,7 @@ Hidden: {useHiddenWindow}", callContext, filePath, arguments, runAsAdmin, useHid
             // it is skipped. One unreadable log fails the whole call. With no matches the text is
             // "0 wix log files generated" plus blank lines.
             return PerformSafe.Perform(
-                function: () =>
+                () =>
                 {
                     var currentUserAppData = systemCalls.GetUserAppDataLocalFolder();
                     var wixLogDirectory = systemCalls.PathCombine(currentUserAppData, "Temp");
@@ -468,17 +468,17 @@ Hidden: {useHiddenWindow}", callContext, filePath, arguments, runAsAdmin, useHid
             void SetDirectorySafe(string dir)
             {
                 safeAgg.PerformSafeTracked(
-                    action: () => systemCalls.DirectorySetFullAccessControlForUser(dir),
-                    message: "Could not set full directory access control for user: " + dir,
-                    logLevel: logLevel);
+                    () => systemCalls.DirectorySetFullAccessControlForUser(dir),
+                    "Could not set full directory access control for user: " + dir,
+                    logLevel);
             }
 
             void SetFileSafe(string filePath)
             {
                 safeAgg.PerformSafeTracked(
-                    action: () => systemCalls.FileSetFullAccessControlForUser(filePath),
-                    message: "Could not set full file access control for user: " + filePath,
-                    logLevel: logLevel);
+                    () => systemCalls.FileSetFullAccessControlForUser(filePath),
+                    "Could not set full file access control for user: " + filePath,
+                    logLevel);
             }
 
             SetDirectorySafe(parentDirectory);
