@@ -75,6 +75,9 @@ public static class AnalyticPropertyValue
         Questionnaire,
         VaccineRecall,
         ClinicianMessage,
+        ConditionSelfBook,
+        ConditionQuestionnaire,
+        Unknown,
     }
 
     public enum ConversationAction

@@ -55,6 +55,16 @@ namespace Valvirel.Library.Extensions.Analytics
                 .AddContextlessProperty("eventUserType", userType)
                 .AddContextlessProperty("userIsLoggedIn", loggedInStatus == EventUserLoggedInStatus.LoggedIn);
 
+        /// <summary>
+        /// The default for desktop events: version 1, healthcare professional, logged in.
+        /// </summary>
+        public static AnalyticsProperties CreateWithGlobalProperties() =>
+            CreateWithGlobalProperties(1, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn);
+
+        public static AnalyticsProperties CreateWithGlobalProperties(
+            EventVersionSchemaVersionId schemaVersion, EventUserType userType, EventUserLoggedInStatus loggedInStatus) =>
+            CreateWithGlobalProperties((int)schemaVersion, userType, loggedInStatus);
+
         public static AnalyticsProperties CreateWithGlobalProperties(int eventVersion, EventUserType userType) =>
             Empty.AddContextlessProperty("eventVersion", eventVersion)
                 .AddContextlessProperty("eventUserType", userType);

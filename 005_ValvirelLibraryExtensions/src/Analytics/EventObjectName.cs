@@ -361,5 +361,9 @@ public enum EventObjectName
     /// </summary>
     TriageSignpost,
 
-    PatientTriageSettingRoutineCareForm
+    PatientTriageSettingRoutineCareForm,
+    PatientRecordToggleOn,
+    PatientRecordToggleOff,
+    AttachPatientResponseCheck,
+    DetachPatientResponseCheck,
 }

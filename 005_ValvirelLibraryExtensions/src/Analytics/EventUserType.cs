@@ -9,4 +9,5 @@ public enum EventUserType
     HealthcareProfessional,
     System,
     Valvirel,
+    ValvirelCollaborator,
 }

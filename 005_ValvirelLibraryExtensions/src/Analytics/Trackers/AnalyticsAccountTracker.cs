@@ -24,7 +24,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                         action: EventAction.Create),
                     AnalyticsProperties
                         .CreateWithGlobalProperties(
-                            numberOfProperties: 1,
+                            1,
                             EventUserType.HealthcareProfessional,
                             EventUserLoggedInStatus.LoggedIn)
                         .AddRudderStackUserId(applicationUserId)
@@ -78,7 +78,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        action: EventAction.Call),
                    AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 1,
+                           1,
                            EventUserType.HealthcareProfessional,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(applicationUserId)
@@ -112,7 +112,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        action: EventAction.Update),
                    AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 5,
+                           5,
                            eventUserType,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(userId)
@@ -148,7 +148,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        action: EventAction.Create),
                 AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 1,
+                           1,
                            EventUserType.HealthcareProfessional,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(applicationUserId)

@@ -21,7 +21,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        objectType: EventObjectType.Button,
                        action: EventAction.Click),
                    AnalyticsProperties.CreateWithGlobalProperties(
-                       numberOfProperties: 2,
+                       2,
                        EventUserType.HealthcareProfessional,
                        isLoggedIn ? EventUserLoggedInStatus.LoggedIn : EventUserLoggedInStatus.NotLoggedIn)
                        .AddProperty(Properties.PatientSelected, isMedicalRecordPatientSelected)
@@ -37,7 +37,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        objectType: EventObjectType.Button,
                        action: EventAction.Click),
                    AnalyticsProperties.CreateWithGlobalProperties(
-                       numberOfProperties: 1,
+                       1,
                        EventUserType.HealthcareProfessional,
                        EventUserLoggedInStatus.LoggedIn),
                    AnalyticsTrackerScope.All);
@@ -54,7 +54,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                         objectType: EventObjectType.Api,
                         action: EventAction.Call),
                    AnalyticsProperties.CreateWithGlobalProperties(
-                       numberOfProperties: 1,
+                       1,
                        EventUserType.HealthcareProfessional,
                        EventUserLoggedInStatus.LoggedIn)
                        .AddProperty(Properties.ProductOrigin, "AmbientScribe")
@@ -80,7 +80,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                         action: EventAction.Create),
                    AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 1,
+                           1,
                            EventUserType.HealthcareProfessional,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(applicationUserId)

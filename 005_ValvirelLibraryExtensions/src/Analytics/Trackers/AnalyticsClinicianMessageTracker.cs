@@ -87,7 +87,7 @@ public class AnalyticsClinicianMessageTracker : AnalyticsTrackerBase
                                                 .AddRudderStackAnonymousPatientId(anonymousPatientId);
 
         // Patient record flag and recipient email hash are sent only for desktop-sourced messages.
-        if (source == EventSource.Desktop)
+        if (source == EventSource.App)
         {
             properties = properties
                 .AddProperty(Properties.WithPatientRecord, withPatientRecord)

@@ -31,7 +31,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                 .AddProperty("Option", "Now"));
 
             var properties = AnalyticsProperties.CreateWithGlobalProperties(
-                                   numberOfProperties: 2,
+                                   2,
                                    EventUserType.HealthcareProfessional,
                                    EventUserLoggedInStatus.LoggedIn)
                                .AddProperty(
@@ -67,7 +67,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                 AnalyticsProperties.Empty.AddProperty("Option", "Tomorrow at 8am"));
 
             var properties = AnalyticsProperties.CreateWithGlobalProperties(
-                                   numberOfProperties: 2,
+                                   2,
                                    EventUserType.HealthcareProfessional,
                                    EventUserLoggedInStatus.LoggedIn)
                                .AddProperty(
@@ -105,7 +105,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             int indexMessage)
         {
             var properties = AnalyticsProperties.CreateWithGlobalProperties(
-                                   numberOfProperties: 2,
+                                   2,
                                    EventUserType.HealthcareProfessional,
                                    EventUserLoggedInStatus.LoggedIn)
                                .AddProperty(Properties.ScheduledTimestampUTC, scheduledDate.ToString("O"))
@@ -136,7 +136,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                 .AddProperty("MessageNumber", messageNumber));
 
             var properties = AnalyticsProperties.CreateWithGlobalProperties(
-                                   numberOfProperties: 1,
+                                   1,
                                    EventUserType.HealthcareProfessional,
                                    EventUserLoggedInStatus.LoggedIn)
                                .AddProperty(Properties.CountMessage, messageNumber)
@@ -170,7 +170,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                 .AddProperty("MessageNumber", messageNumber));
 
             var properties = AnalyticsProperties.CreateWithGlobalProperties(
-                                   numberOfProperties: 2,
+                                   2,
                                    EventUserType.HealthcareProfessional,
                                    EventUserLoggedInStatus.LoggedIn)
                                 .AddProperty(Properties.IsPresetTemplate, isPresetTemplate)
@@ -201,7 +201,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                     EventAction.Click),
                 AnalyticsProperties
                    .CreateWithGlobalProperties(
-                       numberOfProperties: 2,
+                       2,
                        EventUserType.HealthcareProfessional,
                        EventUserLoggedInStatus.LoggedIn),
                 AnalyticsTrackerScope.All);
@@ -220,7 +220,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                     EventAction.Click),
                 AnalyticsProperties
                     .CreateWithGlobalProperties(
-                        numberOfProperties: 2,
+                        2,
                         EventUserType.HealthcareProfessional,
                         EventUserLoggedInStatus.LoggedIn)
                     .AddProperty(Properties.ContactType, optionName)
@@ -239,7 +239,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                     EventAction.Click),
                 AnalyticsProperties
                     .CreateWithGlobalProperties(
-                        numberOfProperties: 1,
+                        1,
                         EventUserType.HealthcareProfessional,
                         EventUserLoggedInStatus.LoggedIn),
                 AnalyticsTrackerScope.All);
@@ -257,7 +257,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                     EventAction.Click),
                 AnalyticsProperties
                     .CreateWithGlobalProperties(
-                        numberOfProperties: 1,
+                        1,
                         EventUserType.HealthcareProfessional,
                         EventUserLoggedInStatus.LoggedIn),
                 AnalyticsTrackerScope.All);
@@ -280,7 +280,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                     EventAction.Select),
                 AnalyticsProperties
                     .CreateWithGlobalProperties(
-                        numberOfProperties: 1,
+                        1,
                         EventUserType.HealthcareProfessional,
                         EventUserLoggedInStatus.LoggedIn),
                 AnalyticsTrackerScope.All);
