@@ -104,6 +104,30 @@ namespace valviRel.Tests
         }
 
         [Fact]
+        public void RunningProcessIsFoundForTheUserUntilKilled()
+        {
+            var process = _systemCalls.StartProcess("/bin/sleep", "30");
+            try
+            {
+                Assert.Contains(_systemCalls.GetProcessesByNameForUser("sleep"), x => x.Id == process.Id && x.IsCurrentUserProcess);
+                Assert.True(_systemCalls.IsProcessRunningForUser("sleep"));
+                Assert.False(_systemCalls.ProcessHasExited(process.Id));
+            }
+            finally
+            {
+                _systemCalls.KillProcessesWithId(process.Id);
+            }
+
+            var waited = Stopwatch.StartNew();
+            while (!_systemCalls.ProcessHasExited(process.Id) && waited.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                _systemCalls.ThreadSleep(20);
+            }
+
+            Assert.True(_systemCalls.ProcessHasExited(process.Id));
+        }
+
+        [Fact]
         public void ProcessIdTakenByAnotherNameCountsAsExited()
         {
             var current = _systemCalls.GetCurrentProcessInfo();

@@ -21,7 +21,12 @@ namespace Valvirel.Library.Extensions
         // One key per running program, so process data sets from the same instance can be grouped.
         private static readonly Guid _applicationInstanceKey = Guid.NewGuid();
 
-        public string ExecutingAssemblyDirectory => Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        public string ExecutingAssemblyDirectory => ExecutingAssemblyDirectoryStatic;
+
+        /// <summary>
+        /// For code that runs before any SystemCalls is made, such as the WebView2 loader set-up.
+        /// </summary>
+        public static string ExecutingAssemblyDirectoryStatic => Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         public bool IsProcessRunningForUser(string processName) => GetProcessesByNameForUser(processName).Any();
 

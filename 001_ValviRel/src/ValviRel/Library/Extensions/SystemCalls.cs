@@ -145,7 +145,9 @@ namespace Valvirel.Library.Extensions
 
         #region Install
 
-        public string GetUserAppDataLocalFolder() => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        public string GetUserAppDataLocalFolder() => GetUserAppDataLocalFolderStatic();
+
+        public static string GetUserAppDataLocalFolderStatic() => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
         public string CommonApplicationDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
