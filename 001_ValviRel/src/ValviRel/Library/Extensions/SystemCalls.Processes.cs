@@ -375,13 +375,18 @@ namespace Valvirel.Library.Extensions
 
         private static int _ToMb(long bytes) => (int)(bytes / 1024 / 1024);
 
-        private static int? _PrivateWorkingSetMb(Process process)
-        {
-            using (var counter = new PerformanceCounter("Process", "Working Set - Private", process.ProcessName, true))
+        /// <summary>
+        /// Null when the machine's performance counters cannot be read, so the rest of a report is
+        /// still sent.
+        /// </summary>
+        private static int? _PrivateWorkingSetMb(Process process) =>
+            _TryGetStruct(() =>
             {
-                return _ToMb(counter.RawValue);
-            }
-        }
+                using (var counter = new PerformanceCounter("Process", "Working Set - Private", process.ProcessName, true))
+                {
+                    return _ToMb(counter.RawValue);
+                }
+            });
 
         private static ProcessData _ToProcessData(Process x) =>
             new ProcessData
