@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace ValviRel.Account.PublicDTO;
+namespace Valvirel.Account.PublicDto;
 
 public record UpdateUserSelectedHealthcareRoleRequest(
     [property: Required] UserSelectedHealthcareRole? UserSelectedHealthcareRole,
@@ -16,13 +16,13 @@ public record UpdateUserSelectedHealthcareRoleRequest(
 
         // A null role never equals Other, so a missing role gets only the required error.
         // Whitespace-only details count as missing.
-        if (UserSelectedHealthcareRole == ValviRel.Account.PublicDTO.UserSelectedHealthcareRole.Other &&
+        if (UserSelectedHealthcareRole == Valvirel.Account.PublicDto.UserSelectedHealthcareRole.Other &&
             string.IsNullOrWhiteSpace(UserSelectedHealthcareRoleOtherDetails))
         {
             // The member name attaches this error to the details field instead of the whole
             // request.
             yield return new ValidationResult(
-                $"Details are required when '{nameof(ValviRel.Account.PublicDTO.UserSelectedHealthcareRole.Other)}' is selected",
+                $"Details are required when '{nameof(Valvirel.Account.PublicDto.UserSelectedHealthcareRole.Other)}' is selected",
                 new[] {nameof(UserSelectedHealthcareRoleOtherDetails)});
         }
     }

@@ -1,4 +1,4 @@
-namespace ValviRel.Account.PublicDTO
+namespace Valvirel.Account.PublicDto
 {
     using System.ComponentModel.DataAnnotations;
     using System.Text.Json.Serialization;

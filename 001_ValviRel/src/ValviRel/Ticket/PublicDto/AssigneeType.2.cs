@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
 	/// <summary>
 	/// User is zero, so an unset assignee type reads as User.

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 using System.Collections.Immutable;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Read-only statistics for each assignee, set once through the constructor.

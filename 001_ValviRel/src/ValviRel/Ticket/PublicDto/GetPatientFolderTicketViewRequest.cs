@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Folder view scoped to one patient, identified by external identity.

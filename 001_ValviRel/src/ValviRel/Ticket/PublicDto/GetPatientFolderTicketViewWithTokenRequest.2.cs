@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Same as the patient folder view, but the patient is identified by a token.

@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// ContinuationToken carries paging on from an earlier page; the Empty view returns null for

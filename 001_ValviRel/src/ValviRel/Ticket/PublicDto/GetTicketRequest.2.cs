@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using valviRel.Shared.DTO;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Only TicketIdentity is required; OrganisationId and Patient may be null.

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Token form of GetTicketRequest; OrganisationId is optional here, unlike the token request

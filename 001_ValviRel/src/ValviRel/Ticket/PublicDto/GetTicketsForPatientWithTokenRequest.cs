@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class GetTicketsForPatientWithTokenRequest
     {

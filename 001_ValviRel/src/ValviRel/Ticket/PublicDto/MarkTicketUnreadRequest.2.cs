@@ -1,7 +1,7 @@
 using valviRel.Shared.DTO;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Immutable request; all three values are set once in the constructor and are not checked

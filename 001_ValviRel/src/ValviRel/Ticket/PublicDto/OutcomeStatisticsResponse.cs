@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class OutcomeStatisticsResponse
     {

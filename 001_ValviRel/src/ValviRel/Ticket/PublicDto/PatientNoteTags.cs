@@ -1,7 +1,7 @@
 using System.Collections.Immutable;
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientNoteTags
     {

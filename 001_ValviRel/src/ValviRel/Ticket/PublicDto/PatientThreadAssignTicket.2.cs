@@ -1,6 +1,6 @@
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadAssignTicket : PatientTicketChangeStateBase
     {

@@ -1,9 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
 using Valvirel.Ticket.PublicDto.Conversations;
-using AppContext = valviRel.Shared.UtilityClasses.AppContext;
-using AppProtocol = valviRel.Shared.UtilityClasses.AppProtocol;
-using AppProtocolVersion = valviRel.Shared.UtilityClasses.AppProtocolVersion;
 using System;
 using System.Collections.Immutable;
 using Valvirel.Library.Extensions;

@@ -1,7 +1,7 @@
 using valviRel.Shared.DTO;
 using System.Collections.Immutable;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadDetails
     {

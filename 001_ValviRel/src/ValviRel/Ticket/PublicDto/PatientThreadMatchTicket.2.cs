@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using valviRel.Shared.DTO;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     /// <summary>
     /// Shared fields for matching a ticket. Subclasses identify the patient either by external

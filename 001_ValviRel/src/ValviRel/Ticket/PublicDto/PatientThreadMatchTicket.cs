@@ -1,7 +1,4 @@
 using valviRel.Shared.DTO;
-using AppContext = valviRel.Shared.UtilityClasses.AppContext;
-using AppProtocol = valviRel.Shared.UtilityClasses.AppProtocol;
-using AppProtocolVersion = valviRel.Shared.UtilityClasses.AppProtocolVersion;
 using System;
 using System.ComponentModel.DataAnnotations;
 

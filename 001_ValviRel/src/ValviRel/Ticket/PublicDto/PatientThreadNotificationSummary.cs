@@ -1,6 +1,6 @@
 using System.Collections.Immutable;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadNotificationSummary
     {

@@ -1,7 +1,4 @@
 using Valvirel.Library.Extensions;
-using AppContext = valviRel.Shared.UtilityClasses.AppContext;
-using AppProtocol = valviRel.Shared.UtilityClasses.AppProtocol;
-using AppProtocolVersion = valviRel.Shared.UtilityClasses.AppProtocolVersion;
 using System.Collections.Immutable;
 
 namespace Valvirel.Ticket.PublicDto

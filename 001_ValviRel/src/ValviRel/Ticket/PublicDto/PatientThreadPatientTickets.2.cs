@@ -2,7 +2,7 @@ using Valvirel.Ticket.PublicDto;
 using valviRel.Shared.DTO;
 using System.Collections.Immutable;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadPatientTickets
     {

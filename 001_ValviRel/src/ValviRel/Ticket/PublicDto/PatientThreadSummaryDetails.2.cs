@@ -2,7 +2,7 @@ using valviRel.Shared.DTO;
 using System.Collections.Immutable;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadSummaryDetails
     {

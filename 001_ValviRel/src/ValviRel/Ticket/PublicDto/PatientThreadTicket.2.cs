@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     using valviRel.Shared.DTO;
     using System.Collections.Immutable;

@@ -1,7 +1,7 @@
 using System.Collections.Immutable;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadTicketCommandResult
     {

@@ -2,7 +2,7 @@ using System.Collections.Immutable;
 using valviRel.Shared.DTO;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadTicketDetails
     {

@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto
+namespace Valvirel.Ticket.PublicDto
 {
     public class PatientThreadTicketFolder
     {

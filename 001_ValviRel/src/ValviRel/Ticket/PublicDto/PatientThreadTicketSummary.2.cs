@@ -2,7 +2,7 @@ using System.Collections.Immutable;
 using Valvirel.Ticket.PublicDto;
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Summary sent to a user on opening the ticket view; every collection is nullable so a missing
     /// list can be told apart from an empty one.

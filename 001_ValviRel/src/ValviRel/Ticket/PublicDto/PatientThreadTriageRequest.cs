@@ -1,7 +1,4 @@
 using System.Collections.Immutable;
-using AppContext = valviRel.Shared.UtilityClasses.AppContext;
-using AppProtocol = valviRel.Shared.UtilityClasses.AppProtocol;
-using AppProtocolVersion = valviRel.Shared.UtilityClasses.AppProtocolVersion;
 
 namespace Valvirel.Ticket.PublicDto
 {

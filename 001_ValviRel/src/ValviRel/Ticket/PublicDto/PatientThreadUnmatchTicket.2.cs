@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Carries no fields of its own; the base type holds the ticket and token.
     /// </summary>

@@ -1,6 +1,6 @@
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Shared body for ticket state changes; LatestToken is sent back with each change.
     /// </summary>

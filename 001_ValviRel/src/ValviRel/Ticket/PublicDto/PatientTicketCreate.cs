@@ -1,6 +1,6 @@
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Opens a new ticket for a patient, with the first note's segments and an optional assignee.
     /// </summary>

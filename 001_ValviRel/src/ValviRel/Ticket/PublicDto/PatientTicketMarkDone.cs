@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Marks the ticket done; all fields come from the base.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Clears the urgent flag; all fields come from the base.
     /// </summary>

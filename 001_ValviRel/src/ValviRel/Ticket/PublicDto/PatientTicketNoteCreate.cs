@@ -1,6 +1,6 @@
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Adds a note to an existing ticket, found by TicketIdentity, for the given patient.
     /// </summary>

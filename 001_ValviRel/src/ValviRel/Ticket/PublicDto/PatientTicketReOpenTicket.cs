@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Reopens a done ticket; all fields come from the base.
     /// </summary>

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Only three fields are Required; PatientId and ReasonForDeletion may be left null.
     /// </summary>

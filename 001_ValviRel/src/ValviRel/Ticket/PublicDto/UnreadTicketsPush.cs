@@ -1,7 +1,7 @@
 using System.Collections.Immutable;
 using Valvirel.Ticket.PublicDto;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Unread counts sent to clients; the total can be larger than the current user and groups
     /// count.

@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Wraps a single patient for the update; UpdatePatientsRequest carries a batch.
     /// </summary>

@@ -1,6 +1,6 @@
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Asks for a patient to be looked up by external identity; the response returns the internal
     /// id.

@@ -1,6 +1,6 @@
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     public class UpdatePatientIdentityResponse {
         public PatientThreadPatientId PatientId { get; set; }
     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Immutable;
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Nullable members let a caller leave a field out; Names is a nullable array so a missing list
     /// differs from an empty one.

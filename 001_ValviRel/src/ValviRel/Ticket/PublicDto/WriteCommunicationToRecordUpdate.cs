@@ -2,7 +2,7 @@ using System.Collections.Immutable;
 using System.ComponentModel.DataAnnotations;
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Outcome of writing one or more sent messages to the clinical record, all for one patient.
     /// </summary>

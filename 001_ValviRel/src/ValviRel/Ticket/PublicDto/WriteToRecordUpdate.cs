@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using valviRel.Shared.DTO;
 
-namespace valviRel.Ticket.PublicDto {
+namespace Valvirel.Ticket.PublicDto {
     /// <summary>
     /// Outcome of writing one thread item to the record; here WriteToRecordSuccess may be null.
     /// </summary>

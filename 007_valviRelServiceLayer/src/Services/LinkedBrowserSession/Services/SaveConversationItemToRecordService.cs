@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using valviRel.Desktop.Shared.PatientThread;
 using valviRel.ServiceLayer.Services.PatientThreadService;
 using Valvirel.Ticket.PublicDto;
-using valviRel.Ticket.PublicDto;
 using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace valviRel.Ticket.PublicDto.Patient {
+namespace Valvirel.Ticket.PublicDto.Patient {
     /// <summary>
     /// Finds the ticket that holds a given source item for one patient; all three arguments are
     /// Required.

@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto.Patient {
+namespace Valvirel.Ticket.PublicDto.Patient {
     /// <summary>
     /// Type says what kind of item Id refers to; the pair names the source item.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto.Patient
+namespace Valvirel.Ticket.PublicDto.Patient
 {
     public enum PatientConversationSourceType
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace valviRel.Ticket.PublicDto.Patient {
+namespace Valvirel.Ticket.PublicDto.Patient {
     /// <summary>
     /// Nullable ints with [Required], so validation reports missing ids instead of reading them as
     /// zero.

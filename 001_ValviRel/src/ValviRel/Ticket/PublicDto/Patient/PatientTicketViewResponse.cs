@@ -1,4 +1,4 @@
-namespace valviRel.Ticket.PublicDto.Patient {
+namespace Valvirel.Ticket.PublicDto.Patient {
     /// <summary>
     /// Read-only view sent to the patient: the workspace name and the ticket.
     /// </summary>
