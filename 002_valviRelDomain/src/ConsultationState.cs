@@ -338,7 +338,7 @@ namespace valviRel.Domain
             ISessionKey sessionKey,
             ISystemContext systemContext,
             ISendAdviceItemGenerator generator,
-            Valvirel.Library.Extensions.ISystemCallsTasks systemCallsTasks,
+            Valvirel.Library.Extensions.ISystemCalls systemCalls,
             ISmartDelayService smartDelayService,
             IMedicalCodeProvider codeProvider
             )
@@ -347,7 +347,7 @@ namespace valviRel.Domain
             SessionKey = sessionKey;
 
             _codeProvider = codeProvider;
-            _systemCallsTasks = systemCallsTasks;
+            _systemCallsTasks = systemCalls;
 
             // The subjects take _PerformLocked, so their pushes and disposal share this instance's
             // lock.
@@ -360,10 +360,10 @@ namespace valviRel.Domain
                 _sendAdviceStatusSubject.SafeOnNext);
 
             // Build the snapshot initial consultation state, assuming all text defaults
-            _snapshotInitialAdviceStatus = PatientAdviceStatusFactory.SnapshotInitialAdviceStatus(systemContext, smartDelayService);
+            _snapshotInitialAdviceStatus = PatientAdviceStatus.CreatePatientOnly(systemCalls, systemContext, smartDelayService);
 
             // Combine with consult wide decisions - like messages, codes selections
-            _stateData = new ConsultationStateCommandStackData(ConsultationItemRepositories.Empty,
+            _stateData = new ConsultationStateCommandStackData(ConsultationItemRepositories.Default,
                 _snapshotInitialAdviceStatus);
         }
 

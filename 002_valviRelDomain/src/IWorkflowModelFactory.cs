@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 
 using Valvirel.Library.Extensions;
-using Valvirel.Library.Extensions.CommandStacking;
 
 using valviRel.Shared.Classes;
 using valviRel.Shared.MedicalRecord;

@@ -3,16 +3,6 @@ using System;
 namespace valviRel.Domain
 {
     /// <summary>
-    /// Discriminator for SearchParams subclasses; the numeric values are set explicitly.
-    /// </summary>
-    public enum SearchType
-    {
-        QueryString = 0,
-        Structured = 1,
-        Pds = 2,
-    }
-
-    /// <summary>
     /// Base of the patient search options; Type tells callers which subclass they hold.
     /// </summary>
     public abstract class SearchParams
