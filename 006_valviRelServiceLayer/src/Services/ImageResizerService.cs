@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text;
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
-using Valvirel.Library.Extensions.Types;
 using valviRel.ServiceLayer.Interfaces;
 using Serilog;
 

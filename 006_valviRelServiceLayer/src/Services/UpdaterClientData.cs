@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using Valvirel.Library.Extensions;
-using Valvirel.Library.Extensions.Properties;
 using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.Constants;
 using Serilog;

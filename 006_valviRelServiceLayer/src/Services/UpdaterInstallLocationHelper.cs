@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using Valvirel.Library.Extensions;
-using Valvirel.Library.Extensions.Properties;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Deployment.Compression;
 
 namespace valviRel.ServiceLayer.WiX.Compression
 {

@@ -1,4 +1,5 @@
 using System.IO;
+using Microsoft.Deployment.Compression;
 
 namespace valviRel.ServiceLayer.WiX.Compression
 {

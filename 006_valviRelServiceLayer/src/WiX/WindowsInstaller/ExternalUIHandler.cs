@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Deployment.WindowsInstaller;
 
 namespace valviRel.ServiceLayer.WiX.WindowsInstaller
 {
