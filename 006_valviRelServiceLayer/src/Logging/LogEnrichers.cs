@@ -31,6 +31,12 @@ namespace valviRel.ServiceLayer.Logging
         private readonly Lazy<string> _lazyCurrentWindowsUserName;
         private readonly IApplicationContext _context;
 
+        public MachineDataEnricher(ISystemCalls systemCalls, IApplicationContextProvider applicationContextProvider)
+        {
+            _lazyCurrentWindowsUserName = new Lazy<string>(systemCalls.CurrentWindowsUserNameSafe);
+            _context = applicationContextProvider.GetContext();
+        }
+
         public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
         {
             // AddOrUpdateProperty replaces any existing value, so these names override properties

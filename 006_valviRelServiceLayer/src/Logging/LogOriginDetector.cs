@@ -56,12 +56,12 @@ namespace valviRel.ServiceLayer.Logging
                 // Broken-install exceptions are decided before the stack is read, since the stack
                 // would point at Prism instead.
                 if(UnhandledExceptionHelper.ExceptionIsFromBrokenInstallSafe(exception))
-                    return (CallerRank.CreateCategory(CallerRank.Category.ServiceLayerBrokenInstall), DesktopSentryAlertRoute.Installer);
+                    return (CallerRank.CreateCategory(CallerRank.Category.ValvirelInstall), DesktopSentryAlertRoute.Installer);
 
                 var exceptionTypes = exception.GetAllExceptionsDeep().ToList();
                 /*An OOM means the application is dying, so there won't be any more user options.*/
                 if (exceptionTypes.OfType<OutOfMemoryException>().FirstOrDefault() != null)
-                    return (CallerRank.CreateCategory(CallerRank.Category.Os), null);
+                    return (CallerRank.CreateCategory(CallerRank.Category.ValvirelOutOfMemory), null);
             }
             
             var f = new StackTrace().GetFrames()?.ToImmutableArray((frame, index) =>
@@ -102,7 +102,7 @@ namespace valviRel.ServiceLayer.Logging
             // treated as an unknown library.
             var finalRankList = new[] { rankFromTypeName, rankFromLogMessage }.WhereNotNull().OrderBySafe(x => x.GetOrder()).ToList();
 
-            var finalRank = (finalRankList.FirstOrDefault() ?? CallerRank.CreateCategory(CallerRank.Category.UnknownCallerLibrary));
+            var finalRank = (finalRankList.FirstOrDefault() ?? CallerRank.CreateCategory(CallerRank.Category.NoTypeInformation));
 
             DesktopSentryAlertRoute? route = routeFromFrame ?? finalRank.GetSentryRoute();
             

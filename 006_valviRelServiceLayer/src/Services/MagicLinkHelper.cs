@@ -4,7 +4,6 @@ using System.Web;
 using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared;
-using valviRel.Shared.ChainUpdaterCommon;
 using Microsoft.Win32;
 using Serilog.Events;
 

@@ -76,7 +76,7 @@ namespace valviRel.ServiceLayer.Services
                 : "Unhandled: Normal";
 
             LauncherServices.SendLogToServerSafe(_GetApplicationName(applicationType),
-                DesktopLogLevel.Fatal,
+                DesktopLogLevel.Critical,
                 $"{exceptionTypeString}\n{exception}",
                 applicationType == ApplicationType.Chain ? _GetVersionSafe() : null,
                 applicationType == ApplicationType.Updater ? _GetVersionSafe() : null,

@@ -118,18 +118,18 @@ namespace valviRel.ServiceLayer.Services
         }
 
         /// <summary>
-        /// None maps to Unknown rather than throwing; only values outside the enum throw.
+        /// None maps to None rather than throwing; only values outside the enum throw.
         /// </summary>
         private ValvirelProduct _ToUpdaterProduct(InstallLocation installLocation)
         {
             switch (installLocation)
             {
                 case InstallLocation.None:
-                    return ValvirelProduct.Unknown;
+                    return ValvirelProduct.None;
                 case InstallLocation.UserLocal:
-                    return ValvirelProduct.Updater_User;
+                    return ValvirelProduct.CurrentUserUpdater;
                 case InstallLocation.Machine:
-                    return ValvirelProduct.Updater_Machine;
+                    return ValvirelProduct.MachineUpdater;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(installLocation), installLocation, null);
             }

@@ -53,7 +53,7 @@ namespace valviRel.ServiceLayer.Services
         /// Matching ignores case but only covers drive C; a system profile on another drive is not
         /// recognised.
         /// </summary>
-        public static bool IsProbableSystemPath(string executingPath)
+        public static bool IsProbableSystemPath(this string executingPath)
         {
             if (string.IsNullOrEmpty(executingPath))
                 return false;
