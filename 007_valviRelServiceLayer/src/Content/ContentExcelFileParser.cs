@@ -26,12 +26,12 @@ namespace valviRel.ServiceLayer.Content {
     /// </summary>
     public partial class ContentExcelFileParser : IContentFileParser {
         /// <summary>
-        /// Returns an empty array on any failure, including a missing "EntityMapping" or "Data"
+        /// Returns an empty model on any failure, including a missing "EntityMapping" or "Data"
         /// sheet, so callers cannot tell a broken file from an empty one.
         /// </summary>
-        public async Task<ImmutableArray<ContentEntry>> LoadConsultationReasonsContent(string excelFilePath) {
+        public WrappedResult<ContentModel> LoadContentModel(string excelFilePath) {
             try {
-                var worksheets = await Task.Run(() => ContentExcelReaderHelpers
+                var worksheets = ContentExcelReaderHelpers
                     .GetDataFromFile(excelFilePath, numberOfHeaderRows: 1, numberOfEmptyRows: 10,
                         cells => {
                             // Rows whose cells are all null come back as failed "Empty Row"
@@ -41,13 +41,14 @@ namespace valviRel.ServiceLayer.Content {
                                 : WrappedResult.Create(cells.ToImmutableArray(_CellToString));
                         },
                         row => row.Length
-                               - row.Reverse().TakeWhile(x => x == null).Count()));
+                               - row.Reverse().TakeWhile(x => x == null).Count());
 
                 // First() throws when a sheet is missing, which lands in the catch below.
                 var gpEntityMapping = worksheets.First(x => x.WorksheetName == "EntityMapping");
                 var gpData = worksheets.First(x => x.WorksheetName == "Data");
 
-                var mapper = new EntityMapper(_LoadEntityMappingSheet(gpEntityMapping.Rows));
+                var mappings = _LoadEntityMappingSheet(gpEntityMapping.Rows);
+                var mapper = new EntityMapper(mappings);
                 var excelRows = _LoadExcelReasonData(
                     "Data",
                     mapper,
@@ -64,16 +65,16 @@ namespace valviRel.ServiceLayer.Content {
                     Log.Error("Error reading excel: duplicated row: " + duplicate.title + " Count: " + duplicate.count);
                 }
 
-                return groupedRows
+                return WrappedResult.Create(new ContentModel(groupedRows
                     .Select(x => x.item)
-                    .ToImmutableArray();
+                    .ToImmutableArray(), mappings));
             }
             catch (Exception e) {
                 // Serilog treats the extra argument as a property value rather than the exception,
                 // so the stack trace is logged separately.
                 Log.Error("Error parsing excel: " + e.Message, e);
                 Log.Error("Stack trace: " + e.StackTrace);
-                return ImmutableArray<ContentEntry>.Empty;
+                return WrappedResult.Create(ContentModel.Empty);
             }
         }
     }

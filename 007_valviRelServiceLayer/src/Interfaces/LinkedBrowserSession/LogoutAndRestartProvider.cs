@@ -6,9 +6,9 @@ namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
 {
     public class LogoutAndRestartProvider : ILogoutAndRestartProvider
     {
-        public IObservable<Unit> ObserveLogoutRequests() => _logoutSubject.SafeObservable();
+        public IObservable<Unit> Changes() => _logoutSubject.SafeObservable();
 
-        public void LogOutAndRestart()
+        public void Trigger()
         {
             _logoutSubject.TickUnit();
         }

@@ -1,0 +1,6 @@
+namespace valviRel.ServiceLayer.Interfaces
+{
+    public interface IAppInsightsAnalyticsService : IAnalyticsService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using valviRel.ServiceLayer.Services.AmbientScribe.Dto.Inbound;
+using valviRel.ServiceLayer.Services.AmbientScribe.Dto.Outbound;
+
+namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
+{
+    public interface IComposePatientMessageHandler : IScribeMessageHandlerBase<ComposePatientMessageRequest, ComposePatientMessageResponse>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+
+
+namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
+{
+    public interface ISaveToRecordHandler : IScribeMessageHandlerBase<SaveToRecordRequest, SaveToRecordResponse>
+    {
+    }
+}

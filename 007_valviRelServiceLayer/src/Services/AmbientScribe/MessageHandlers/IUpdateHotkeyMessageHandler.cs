@@ -1,0 +1,8 @@
+using valviRel.ServiceLayer.Services.AmbientScribe.Dto.Inbound;
+
+namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
+{
+    public interface IUpdateHotkeyMessageHandler : IScribeMessageHandlerBase<UpdateHotkeyMessageCommand>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace valviRel.ServiceLayer.Services.Analytics
+{
+    public interface IApplicationInsightsLibraryWrapper : ITelemetaryLibraryWrapper
+    {
+    }
+}

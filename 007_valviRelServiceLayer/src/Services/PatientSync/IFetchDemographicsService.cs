@@ -1,0 +1,6 @@
+namespace valviRel.ServiceLayer.Services.PatientSync
+{
+    public interface IFetchDemographicsService : ISyncServiceBase
+    {
+    }
+}
