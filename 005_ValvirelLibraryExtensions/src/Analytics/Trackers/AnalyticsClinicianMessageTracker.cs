@@ -1,7 +1,3 @@
-using Valvirel.Library.Contracts.Analytics;
-using Valvirel.Library.Extensions.Analytics.Entities;
-using Valvirel.Library.Extensions.Analytics.Enums;
-using Valvirel.Library.Extensions.Analytics.Extensions;
 using System;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers;
@@ -91,7 +87,7 @@ public class AnalyticsClinicianMessageTracker : AnalyticsTrackerBase
                                                 .AddRudderStackAnonymousPatientId(anonymousPatientId);
 
         // Patient record flag and recipient email hash are sent only for desktop-sourced messages.
-        if (source == EventSource.Desktop)
+        if (source == EventSource.App)
         {
             properties = properties
                 .AddProperty(Properties.WithPatientRecord, withPatientRecord)
