@@ -31,7 +31,7 @@ namespace valviRel.Shared.Classes
             string nhsNumber = value.RemoveAllWhitespace();
 
             //Lots of patients have text/spaces in their nhs numbers due to poor imports
-            return nhsNumber.IsValidNhsNumberStructure()
+            return NhsNumberHelper.IsValidNhsNumberStructure(nhsNumber)
                 ? (true, nhsNumber)
                 : (false, null);
         }

@@ -44,11 +44,11 @@ namespace valviRel.Shared.MedicalRecord
         private static ConsultationItem _Sanitize(ConsultationItem consultationItem) =>
             new ConsultationItem(consultationItem.Id,
                 consultationItem.Type,
-                consultationItem.TextValue.ReplaceInvalidXmlCharacters(),
+                XMLHelpers.ReplaceInvalidXmlCharacters(consultationItem.TextValue),
                 consultationItem.CodedTerm,
                 consultationItem.NumericItem,
                 consultationItem.Date,
-                consultationItem.TextLabel.ReplaceInvalidXmlCharacters(),
-                consultationItem.FreeText.ReplaceInvalidXmlCharacters());
+                XMLHelpers.ReplaceInvalidXmlCharacters(consultationItem.TextLabel),
+                XMLHelpers.ReplaceInvalidXmlCharacters(consultationItem.FreeText));
     }
 }
