@@ -6,6 +6,10 @@ using Serilog.Events;
 using valviRel.Shared.Classes;
 using valviRel.Shared.Email;
 using valviRel.Shared.Logging;
+using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.Patient;
+using valviRel.Shared.Xml;
+using Valvirel.Library.Extensions;
 using Xunit;
 
 namespace valviRel.Tests
@@ -72,6 +76,111 @@ namespace valviRel.Tests
             Assert.False(EmailHelper.IsNhsUkEmail("a@nhs.net"));
             Assert.True(EmailHelper.IsGsiFamilyDomainEmailAddress("a@dept.gsi.gov.uk"));
             Assert.False(EmailHelper.IsGsiFamilyDomainEmailAddress("a@gov.uk"));
+        }
+
+        private const string SystmOneRecord = @"<ClientIntegrationResponse>
+  <Function>GetPatientRecord</Function>
+  <Response>
+    <Identity><NHSNumber>9434765919</NHSNumber><PseudoNumber>P77</PseudoNumber></Identity>
+    <Demographics>
+      <Title>Mrs</Title><FirstName>Ann</FirstName><Surname>Smith</Surname><Sex>F</Sex><DateOfBirth>1960-02-03</DateOfBirth>
+      <MobileTelephone>07700900123</MobileTelephone><SMSConsent>Yes</SMSConsent>
+      <Address><HouseNumber>12</HouseNumber><Road>High St</Road><Town>Leeds</Town><County>LEEDS</County><Postcode>LS1 1AA</Postcode></Address>
+    </Demographics>
+    <Clinical>
+      <Event>
+        <DateTime>2024-01-05T10:00:00</DateTime><DoneBy>Dr Jones</DoneBy>
+        <ClinicalCode><Code><Code>195967001</Code><Scheme>Snomed</Scheme><Term>Asthma</Term></Code><ProblemUID>0d355345ae834e52</ProblemUID><ProblemSeverity>Minor</ProblemSeverity></ClinicalCode>
+        <ClinicalCode><Code><Code>XaJ2E</Code><Scheme>CTV3</Scheme><Term>Systolic BP</Term></Code><Value>128</Value><Units>mmHg</Units><Comparator>7</Comparator></ClinicalCode>
+        <Narrative><Line>Seen in   clinic</Line></Narrative>
+      </Event>
+      <Event>
+        <DateTime>2023-06-01T09:00:00</DateTime>
+        <RepeatMedication><Drug><ProductID>d1</ProductID><Scheme>Dmd</Scheme><Name>Salbutamol inhaler</Name></Drug><StartDate>2023-06-01</StartDate><NumberOfIssues>2</NumberOfIssues></RepeatMedication>
+      </Event>
+      <Event>
+        <DateTime>2023-07-01T09:00:00</DateTime>
+        <Medication><Drug><ProductID>d1</ProductID><Scheme>Dmd</Scheme><Name>Salbutamol inhaler</Name></Drug><StartDate>2023-07-01T09:00:00</StartDate><EndDate>9999-12-31T00:00:00</EndDate><RepeatIssue /></Medication>
+        <Medication><Drug><ProductID>d2</ProductID><Scheme>Multilex</Scheme><Name>Amoxicillin</Name></Drug><StartDate>2023-07-01T09:00:00</StartDate><EndDate>2023-07-08T09:00:00</EndDate><IsEnded>true</IsEnded></Medication>
+      </Event>
+    </Clinical>
+  </Response>
+</ClientIntegrationResponse>";
+
+        [Fact]
+        public void SystmOneRecordXmlBecomesTheMedicalRecordModel()
+        {
+            var response = XMLHelpers.GetClassFromString<GetPatientRecordResponse>(SystmOneRecord, "SystmOne");
+            var record = SystmOneMedicalRecordMapper.GetMedicalRecord(response);
+
+            var demographics = record.PatientDemographics;
+            Assert.Equal("Ann", demographics.PatientName.FirstNames);
+            Assert.Equal("Smith", demographics.PatientName.Surname);
+            Assert.Equal(Gender.Female, demographics.Gender);
+            Assert.Equal(new System.DateTime(1960, 2, 3), demographics.DateOfBirth);
+            Assert.Equal("12 high st, leeds, ls1 1aa", demographics.Contact.Address);
+            Assert.Equal("9434765919", demographics.PatientIdentity.GetNhsNumber());
+            Assert.True(record.SmsConsent.HasConsented);
+
+            var problem = Assert.Single(record.Problems);
+            Assert.Equal(Severity.Minor, problem.Severity);
+            Assert.Equal(ProblemStatus.Active, problem.Status);
+            Assert.Equal(Scheme.SNOMED, problem.CodedTerm.Codes.Single().CodeScheme);
+
+            // Only the valued code is an investigation; codes and narrative make the consultation.
+            var investigation = Assert.Single(record.Investigations);
+            Assert.Equal(128, investigation.NumericItem.Value);
+            Assert.Equal("<", investigation.NumericItem.NumericOperator);
+            var consultation = Assert.Single(record.Consultations);
+            Assert.Equal("Dr Jones", consultation.UserFullName);
+            Assert.Equal(new[] { null, null, "Seen in clinic" }, consultation.Items.Select(x => x.FreeText));
+        }
+
+        [Fact]
+        public void SystmOneRepeatIssueIsLinkedToItsRepeatAndAcuteEndedIsPast()
+        {
+            var record = SystmOneMedicalRecordMapper.GetMedicalRecord(XMLHelpers.GetClassFromString<GetPatientRecordResponse>(SystmOneRecord, "SystmOne"));
+
+            Assert.Equal(2, record.Medications.Length);
+            var repeat = record.Medications.Single(x => x.Type == PrescriptionType.Repeat);
+            Assert.Equal("Salbutamol inhaler", repeat.CodedItem.Codes.Single().Term);
+            Assert.Single(repeat.Issues);
+            Assert.Equal(MedicationStatus.Current, repeat.Status);
+            var acute = record.Medications.Single(x => x.Type == PrescriptionType.Acute);
+            Assert.Equal(MedicationStatus.Past, acute.Status);
+            Assert.Equal(7, acute.DurationDays);
+        }
+
+        [Fact]
+        public void PatientIdentitiesMatchOnOneSharedIdentifierOfTheSameType()
+        {
+            var byNhs = new PatientIdentity(new NhsNumber("9434765919"), new AltatecId(1, 4));
+            Assert.True(byNhs.IdentifiesSamePatient(new PatientIdentity(new NhsNumber("9434765919"))));
+            Assert.True(byNhs.IdentifiesSamePatient(new PatientIdentity(new AltatecId(1, 4))));
+            // The same patient number at another practice is another patient.
+            Assert.False(byNhs.IdentifiesSamePatient(new PatientIdentity(new AltatecId(2, 4))));
+            Assert.False(new PatientIdentity(new SystmOnePseudoNumber("A1", "P1")).IdentifiesSamePatient(new PatientIdentity(new SystmOnePseudoNumber("B2", "P1"))));
+            Assert.False(byNhs.IdentifiesSamePatient(null));
+        }
+
+        [Fact]
+        public void SystmOneIdentityCombinesNhsAndPseudoNumbersAndNeedsOne()
+        {
+            var identity = SystmOneMedicalRecordMapper.MapPatientIdentity("9434765919", "A1", "P1");
+            Assert.Equal("9434765919", identity.GetNhsNumber());
+            Assert.NotNull(identity.GetSystmOneIdFor("A1"));
+            Assert.Null(SystmOneMedicalRecordMapper.MapPatientIdentity("", "A1", null));
+        }
+
+        [Fact]
+        public void ConsentCodesAreFoundByCodeAndSchemeWithWhatTheyCover()
+        {
+            var given = SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("911361000000104", Scheme.SNOMED));
+            Assert.Equal(ConsentCommunicationContentType.TestResults, given.Value.Item2);
+            Assert.NotNull(EmailConsentCodes.TryGetConsentDeclined(new MedicalCodeIdentity("9Ndy.", Scheme.READV2)));
+            // A declined code is not a given one, and the scheme must match too.
+            Assert.Null(SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("513631000000106", Scheme.SNOMED)));
+            Assert.Null(SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("911361000000104", Scheme.READV2)));
         }
     }
 }
