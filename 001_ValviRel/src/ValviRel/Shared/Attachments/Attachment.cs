@@ -124,9 +124,8 @@ namespace valviRel.Shared.Attachments
         {
             switch (type)
             {
-                case AttachmentSourceType.LocalUpload:
-                case AttachmentSourceType.AltatecUpload:
-                case AttachmentSourceType.SystmOneUpload:
+                case AttachmentSourceType.LocalFile:
+                case AttachmentSourceType.MedicalRecord:
                     return true;
                 case AttachmentSourceType.TemplateAttachment:
                     return false;

@@ -67,6 +67,27 @@ namespace valviRel.Shared.Classes
             return _WithServerStateOnly(ServerCommitResults, ServerModel);
         }
 
+        public IContentCommandStackState WithClearedEntryCommands(string entryId)
+        {
+            // Drops the local commands on this entry, as ContentStateManager selects them by reason.
+            var kept = _localHeadCollapsedCommands.RemoveAll(x => x is ItemContentCommand c && c.Id == entryId);
+            return kept.Length == _localHeadCollapsedCommands.Length ? this : _WithLocalResultClearRedo(ImmutableArray<ContentCommandData>.Empty, kept);
+        }
+
+        public IContentCommandStackState WithUndo()
+        {
+            if (!CanUndo()) return this;
+            var last = _localHeadCollapsedCommands.Last();
+            return _WithLocalResultComplete(_localHeadCollapsedCommands.RemoveAt(_localHeadCollapsedCommands.Length - 1), _redoCommands.Add(last));
+        }
+
+        public IContentCommandStackState WithRedo()
+        {
+            if (!CanRedo()) return this;
+            var next = _redoCommands.Last();
+            return _WithLocalResultComplete(_localHeadCollapsedCommands.Add(next), _redoCommands.RemoveAt(_redoCommands.Length - 1));
+        }
+
         public IContentCommandStackState WithServerUpdate(ImmutableArray<ContentCommitStructured> serverCommits)
         {
             // Hack to stop us rebuilding commits when the last server response matches our local version already

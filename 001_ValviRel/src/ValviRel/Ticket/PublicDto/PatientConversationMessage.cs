@@ -60,7 +60,7 @@ namespace Valvirel.Ticket.PublicDto
         public static PatientConversationMessage FromEmail(
             string sentByUserId, string messageBody, DateTimeOffset createdAt) =>
             new PatientConversationMessage(
-                PatientThreadContentType.Email,
+                PatientThreadContentType.PatientEmail,
                 email: new PatientConversationEmail(sentByUserId, messageBody, createdAt));
 
         public static PatientConversationMessage FromNhsAppMessage(

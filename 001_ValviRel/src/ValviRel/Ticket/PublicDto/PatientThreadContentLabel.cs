@@ -7,7 +7,7 @@ namespace Valvirel.Ticket.PublicDto
     /// </summary>
     public class PatientThreadContentLabel : PatientThreadContent
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.Label;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.ConversationLabel;
         public string LabelText { get; set; }
         public string CreatedByUserId { get; set; }
         public PatientThreadWriteToRecordState WriteToRecordState { get; set; }

@@ -6,7 +6,7 @@ namespace Valvirel.Ticket.PublicDto
     /// </summary>
     public class PatientThreadContentSMS : PatientThreadContentMessage
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.SMS;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.Sms;
 
         public string MobileNumber { get; set; }
     }

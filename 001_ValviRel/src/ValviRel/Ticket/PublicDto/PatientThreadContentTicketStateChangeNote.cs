@@ -9,7 +9,7 @@ namespace Valvirel.Ticket.PublicDto
 
     public class PatientThreadContentTicketStateChangeNote : PatientThreadContent
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.TicketStateChange;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.TicketStateChangeNote;
         public TicketState State { get; set; }
         public string CreatedByUserId { get; set; }
         public PatientThreadAssignee Assignee { get; set; }

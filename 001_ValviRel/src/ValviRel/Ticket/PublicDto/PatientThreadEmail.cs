@@ -9,7 +9,7 @@ namespace Valvirel.Ticket.PublicDto
         /// <summary>
         /// Fixed for the class and not writable, unlike EmailAddress.
         /// </summary>
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.Email;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientEmail;
         public string EmailAddress { get; set; }
     }
 }

@@ -25,7 +25,7 @@ namespace Valvirel.Ticket.PublicDto
         public string Markdown { get; set; }
         public GenericNoteTheme? Theme { get; set; }
         public string DisplaySender { get; set; }
-        public override PatientThreadContentType Type => PatientThreadContentType.UnstructuredNote;
+        public override PatientThreadContentType Type => PatientThreadContentType.GenericNote;
 
         public BadgeConfig Badge { get; set; }
 

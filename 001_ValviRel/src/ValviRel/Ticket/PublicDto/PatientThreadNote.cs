@@ -60,7 +60,7 @@ namespace Valvirel.Ticket.PublicDto
 
     public class PatientThreadContentEmailLinkNote : PatientThreadContentLinkNote
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.EmailLinkNote;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientEmailLinkNote;
         public string LinkedEmailId { get; set; }
     }
 

@@ -13,7 +13,7 @@ namespace Valvirel.Ticket.PublicDto
     /// </summary>
     public class PatientThreadPatientAppointmentRequest : PatientThreadContent
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientAppointmentRequest;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientThreadPatientAppointmentRequestNote;
         public ImmutableArray<NoteUserState>? UserStates { get; set; }
         public ImmutableArray<NoteUserGroupState>? UserGroupStates { get; set; }
         public PatientAppointmentRequestType PatientRequestType  { get; set; }

@@ -8,7 +8,7 @@ namespace Valvirel.Ticket.PublicDto
 
     public class PatientThreadTriageRequest : PatientThreadContent
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientTriageRequest;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientThreadTriageRequestNote;
         public ImmutableArray<NoteUserState>? UserStates { get; set; }
         public ImmutableArray<NoteUserGroupState>? UserGroupStates { get; set; }
         /// <summary>

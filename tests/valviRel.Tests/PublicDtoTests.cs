@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Text.Json;
+using valviRel.Portal.PublicDto;
+using Valvirel.Ticket.PublicDto;
+using Valvirel.Ticket.PublicDto.Conversations;
+using Valvirel.Ticket.PublicDto.Conversations.Contents;
+using Xunit;
+
+namespace valviRel.Tests
+{
+    public class PublicDtoTests
+    {
+        [Fact]
+        public void ServerConversationReadsIntoItsDerivedTypesAndNamedEnums()
+        {
+            const string json = @"{""Id"":""c1"",""Status"":""Done"",""Assignee"":{""$type"":""TeamAssignee"",""Id"":""t1""},
+                ""IsUrgent"":true,""PatientId"":null,""Members"":[],""ConversationItems"":[{""$type"":""MessageConversationItem"",
+                ""Id"":""i1"",""CreatedAt"":""2024-01-02T03:04:05+00:00"",
+                ""CreatedBy"":{""$type"":""UserCreator"",""Id"":""u1"",""WorkspaceId"":""w1""},""Notifications"":[],
+                ""Content"":{""$type"":""SimpleMessageContent"",""Message"":""Hello""},""ReadBy"":[],""IntegrationActions"":[]}]}";
+
+            var conversation = JsonSerializer.Deserialize<Conversation>(json);
+
+            Assert.Equal(ConversationStatus.Done, conversation.Status);
+            Assert.Equal("t1", Assert.IsType<TeamAssignee>(conversation.Assignee).Id);
+            var item = Assert.IsType<MessageConversationItem>(conversation.ConversationItems.Single());
+            Assert.Equal("w1", Assert.IsType<UserCreator>(item.CreatedBy).WorkspaceId);
+            Assert.Equal("Hello", Assert.IsType<SimpleMessageContent>(item.Content).Message);
+            Assert.Contains(@"""Status"":""Done""", JsonSerializer.Serialize(conversation));
+        }
+
+        [Fact]
+        public void PatientNotificationChannelsUseTheirFixedDiscriminators()
+        {
+            Recipient recipient = new PatientRecipient { Id = "p1", PatientNotificationChannel = new NhsAppPatientNotificationChannel() };
+            var json = JsonSerializer.Serialize(recipient);
+            Assert.Contains(@"""$type"":""PatientRecipient""", json);
+            Assert.Contains(@"""$type"":""NhsApp""", json);
+
+            var channel = JsonSerializer.Deserialize<PatientNotificationChannel>(@"{""$type"":""SMS"",""MobileNumber"":""07700900000""}");
+            Assert.Equal("07700900000", Assert.IsType<SmsPatientNotificationChannel>(channel).MobileNumber);
+        }
+
+        [Fact]
+        public void PatientConversationMessageWritesItsTypeByNameAndOnlyTheSetPayload()
+        {
+            var json = JsonSerializer.Serialize(PatientConversationMessage.FromSms("u1", "See you at 10", new System.DateTimeOffset(2024, 1, 2, 9, 0, 0, System.TimeSpan.Zero)));
+
+            using var doc = JsonDocument.Parse(json);
+            Assert.Equal("Sms", doc.RootElement.GetProperty("Type").GetString());
+            Assert.Equal("See you at 10", doc.RootElement.GetProperty("Sms").GetProperty("MessageBody").GetString());
+            Assert.False(doc.RootElement.TryGetProperty("Email", out _));
+            Assert.False(doc.RootElement.TryGetProperty("NhsAppMessage", out _));
+        }
+
+        [Fact]
+        public void WorkingHoursScheduleTypeTravelsByName()
+        {
+            var hours = JsonSerializer.Deserialize<AvailableHours>(@"{""ScheduleType"":""WorkingHours"",""Schedule"":{""OpenAt"":""08:00"",""CloseAt"":""18:30""}}");
+
+            Assert.Equal(new AvailableHours(DayScheduleType.WorkingHours, new Schedule("08:00", "18:30")), hours);
+            Assert.Contains(@"""ScheduleType"":""Closed""", JsonSerializer.Serialize(new AvailableHours(DayScheduleType.Closed, null)));
+        }
+    }
+}
