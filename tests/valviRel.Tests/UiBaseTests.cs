@@ -1,6 +1,9 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Interfaces;
 using valviRel.UI;
+using valviRel.UI.ChainWarnings;
 using valviRel.UI.Login;
 using Xunit;
 
@@ -64,6 +67,57 @@ namespace valviRel.Tests
 
             Assert.True(new RelayCommand(() => { }).CanExecute(null));
             Assert.False(new RelayCommand(null).CanExecute(null));
+        }
+
+        private class RecordingUriOpener : IUriOpenerService
+        {
+            public string Opened;
+
+            public bool Open(string uri)
+            {
+                Opened = uri;
+                return true;
+            }
+
+            public void OpenInstallHelp() => throw new NotSupportedException();
+            public void OpenForgotPassword(string email) => throw new NotSupportedException();
+            public void OpenRegister() => throw new NotSupportedException();
+            public void OpenWebLogin(string loginCorrelationId) => throw new NotSupportedException();
+            public void OpenSsoAuthenticationDesktop(string loginCorrelationId) => throw new NotSupportedException();
+            public void OpenEmasManagerDetailedInstructions() => throw new NotSupportedException();
+            public void OpenGetHelpPage() => throw new NotSupportedException();
+            public void OpenMultipleALTATECWindowsPage() => throw new NotSupportedException();
+            public void OpenDataProcessingAgreement() => throw new NotSupportedException();
+            public void OpenTermsAndConditions() => throw new NotSupportedException();
+            public void OpenUnapprovedOrganisationUserPage() => throw new NotSupportedException();
+            public void OpenPatientIdentityVerificationHelpPage() => throw new NotSupportedException();
+            public void OpenSupportHomePage() => throw new NotSupportedException();
+            public void OpenSNOMEDRequestPage() => throw new NotSupportedException();
+            public void OpenArchivingOldUserAccountsPage() => throw new NotSupportedException();
+            public void OpenVideoConsultViaDesktopSupportPage() => throw new NotSupportedException();
+            public void OpenSolvelinReadOnlyInformationPage() => throw new NotSupportedException();
+            public void OpenSmsLimitWarningsSupportPage() => throw new NotSupportedException();
+            public void OpenWhatIsSelfBookPage(Action<string> fnTrack) => throw new NotSupportedException();
+            public void OpenSelfBookTelephoneIntroductionPage(Action<string> fnTrack) => throw new NotSupportedException();
+            public void OpenSelfBookFaceToFaceIntroductionPage(Action<string> fnTrack) => throw new NotSupportedException();
+            public void OpenSelfBookHavingProblemsPage(Action<string> fnTrack) => throw new NotSupportedException();
+            public bool OpenDraftEmail(string[] tos = null, string[] ccs = null, string[] bccs = null, string subject = null, string body = null) => throw new NotSupportedException();
+            public void OpenWhatsAFragmentSupportPage() => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void UnsupportedChainVersionOffersTheRepairDownloadFromTheWebServer()
+        {
+            var opener = new RecordingUriOpener();
+            var constants = new ApiConstants();
+            var warning = UnsupportedChainVersionViewModel.CreateChainInvalid(opener, constants);
+
+            Assert.Equal(UnsupportedChainVersionViewModel.ChainVersionHeader, warning.Header);
+            Assert.True(warning.IsChainVersionUpgrade);
+            Assert.False(warning.IsFrameworkUpgrade);
+
+            warning.RepairChain.Execute(null);
+            Assert.Equal(constants.WebServerUrl + "/api/desktop/download/utilityexe", opener.Opened);
         }
     }
 }
