@@ -27,7 +27,7 @@ namespace valviRel.Shared.MedicalRecord
             return MedicalRecord.CreateWithConsentOnly(patientDemographics, consent.SmsConsent, consent.EmailConsent);
         }
 
-        public static IMedicalRecord GetMedicalRecord(GetPatientRecordResponse resp)
+        public static IMedicalRecord GetMedicalRecord(this GetPatientRecordResponse resp)
         {
             var response = resp?.Response;
             // A missing response gives null rather than throwing, which MapDemographicsAndConsent
@@ -102,7 +102,7 @@ namespace valviRel.Shared.MedicalRecord
                 : new PatientIdentity(pseudoIdentifier);
         }
 
-        public static IPatientDemographics MapDemographics(PatientSearchResponsResult x, string nationalCode)
+        public static IPatientDemographics MapDemographics(this PatientSearchResponsResult x, string nationalCode)
         {
             PatientSearchResponsResult demographics = x;
             // x must not be null here; the other overload tolerates a null demographics node.
