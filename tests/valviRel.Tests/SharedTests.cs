@@ -182,5 +182,14 @@ namespace valviRel.Tests
             Assert.Null(SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("513631000000106", Scheme.SNOMED)));
             Assert.Null(SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("911361000000104", Scheme.READV2)));
         }
+
+        [Fact]
+        public void PracticeBankHolidaysFollowTheRegionOfItsNationalCode()
+        {
+            var scottishNewYear = new System.DateTime(2026, 1, 2);
+            Assert.Contains(scottishNewYear, BankHolidays.GetHolidaysByNationalCode("S12345").Holidays);
+            Assert.DoesNotContain(scottishNewYear, BankHolidays.GetHolidaysByNationalCode("A81001").Holidays);
+            Assert.Null(BankHolidays.GetHolidaysByNationalCode("nonsense").Holidays);
+        }
     }
 }
