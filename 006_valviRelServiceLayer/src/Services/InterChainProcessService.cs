@@ -87,9 +87,9 @@ namespace valviRel.ServiceLayer.Services
         {
             // Disposes only the listeners whose Lazy was created, so a Dispose call never opens a
             // pipe just to close it.
-            _lzyMagicLinkListener.IfCreatedDo(x => x.Dispose());
-            _valviRelUpdaterPipe.IfCreatedDo(x => x.Dispose());
-            _valviRelChainPipe.IfCreatedDo(x => x.Dispose());
+            LazyHelper.IfCreatedDo(_lzyMagicLinkListener, x => x.Dispose());
+            LazyHelper.IfCreatedDo(_valviRelUpdaterPipe, x => x.Dispose());
+            LazyHelper.IfCreatedDo(_valviRelChainPipe, x => x.Dispose());
         }
 
         /// <summary>
