@@ -1,7 +1,4 @@
 using System.Collections.Immutable;
-using AppContext = valviRel.Shared.UtilityClasses.AppContext;
-using AppProtocol = valviRel.Shared.UtilityClasses.AppProtocol;
-using AppProtocolVersion = valviRel.Shared.UtilityClasses.AppProtocolVersion;
 
 namespace Valvirel.Ticket.PublicDto
 {
@@ -11,7 +8,7 @@ namespace Valvirel.Ticket.PublicDto
 
     public class PatientThreadTriageRequest : PatientThreadContent
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientTriageRequest;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientThreadTriageRequestNote;
         public ImmutableArray<NoteUserState>? UserStates { get; set; }
         public ImmutableArray<NoteUserGroupState>? UserGroupStates { get; set; }
         /// <summary>
