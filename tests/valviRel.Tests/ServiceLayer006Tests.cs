@@ -1,0 +1,227 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
+using valviRel.ServiceLayer.FileDownloader;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
+using Valvirel.Library.Extensions;
+using Xunit;
+
+namespace valviRel.Tests
+{
+    public class ServiceLayer006Tests
+    {
+        // Job 16: a close request sent to the chain's pipe reaches the chain's close observable.
+        [Fact]
+        public async Task InterChain_CloseSentToChainPipe_IsObservedByThatChain()
+        {
+            var service = new InterChainProcessService(new SystemCalls());
+            try
+            {
+                var closed = service.ObservableChainClose().FirstAsync().ToTask();
+                var pid = System.Diagnostics.Process.GetCurrentProcess().Id;
+
+                var sent = false;
+                for (var attempt = 0; attempt < 20 && !sent; attempt++)
+                {
+                    sent = service.SendCloseChain(pid, 500);
+                }
+
+                Assert.True(sent);
+                Assert.Same(closed, await Task.WhenAny(closed, Task.Delay(5000)));
+            }
+            finally
+            {
+                service.Dispose();
+            }
+        }
+
+        // Job 1: only load failures of a broken install start the launcher, and only once.
+        [Fact]
+        public void UnhandledException_OnlyBrokenInstallFailuresRaiseTheLauncherOnce()
+        {
+            var raised = false;
+            Assert.False(UnhandledExceptionHelper.StartLauncherIfBrokenInstall(new InvalidOperationException("boom"), ref raised));
+            Assert.False(raised);
+
+            // A FileLoadException counts only together with its manifest mismatch text.
+            Assert.False(UnhandledExceptionHelper.ExceptionIsFromBrokenInstallSafe(
+                new FileLoadException("Could not load file or assembly 'A'")));
+            Assert.True(UnhandledExceptionHelper.ExceptionIsFromBrokenInstallSafe(
+                new InvalidOperationException("wrapper", new MissingMethodException("Method not found: 'Void A.B()'."))));
+
+            var broken = new FileLoadException("Could not load file or assembly 'A, Version=2.0.0.0'. " +
+                                               "The located assembly's manifest definition does not match the assembly reference.");
+            // No launcher stands beside the test assembly, so the start fails, but the flag is set.
+            Assert.False(UnhandledExceptionHelper.StartLauncherIfBrokenInstall(broken, ref raised));
+            Assert.True(raised);
+        }
+
+        // Jobs 16/18: the ramp spreads machines over the release period in three sections.
+        [Fact]
+        public void UpgradeRamp_PlacesMachineFractionsInTheirSection()
+        {
+            var releasedAt = new DateTimeOffset(2024, 1, 1, 0, 0, 0, TimeSpan.Zero);
+            var period = TimeSpan.FromHours(48);
+
+            Assert.Equal(releasedAt.AddHours(12), InstallUpgradeRampCalculator.GetUpgradeFromTime(releasedAt, period, 0.05));
+            Assert.Equal(releasedAt.AddHours(30), InstallUpgradeRampCalculator.GetUpgradeFromTime(releasedAt, period, 0.3));
+            Assert.Equal(releasedAt.AddHours(48), InstallUpgradeRampCalculator.GetUpgradeFromTime(releasedAt, period, 1.0));
+            Assert.Equal("a".GetFraction0To1FromHashCode(), "a".GetFraction0To1FromHashCode());
+        }
+
+        // Jobs 16/18: a chunk that fails is fetched again on retry, and only that chunk.
+        [Fact]
+        public async Task ChunkedDownload_FailedChunkIsResumedOnRetry()
+        {
+            var content = _Content(3000);
+            using (var server = new RangeServer(content, _Md5(content), failFirstRequestFrom: 1024))
+            {
+                var target = Path.GetTempFileName();
+                var download = await _StartDownload(server.Url, target);
+
+                Assert.Equal(ChunkedDownloadResult.PartialDownload, download.Result);
+                var rangeRequestsBeforeRetry = server.RangeRequests;
+
+                var retried = await download.RetryableDownloader.Retry();
+
+                Assert.Equal(ChunkedDownloadResult.Success, retried.Result);
+                Assert.Equal(rangeRequestsBeforeRetry + 1, server.RangeRequests);
+                Assert.Equal(content, File.ReadAllBytes(target));
+                File.Delete(target);
+            }
+        }
+
+        // Jobs 16/18: content that does not match the server's checksum fails and is not retried.
+        [Fact]
+        public async Task ChunkedDownload_ChecksumMismatchFailsWithoutRetry()
+        {
+            var content = _Content(3000);
+            using (var server = new RangeServer(content, _Md5(_Content(10)), failFirstRequestFrom: -1))
+            {
+                var target = Path.GetTempFileName();
+                var download = await _StartDownload(server.Url, target);
+
+                Assert.Equal(ChunkedDownloadResult.FailedChecksum, download.Result);
+                Assert.Null(download.RetryableDownloader);
+                File.Delete(target);
+            }
+        }
+
+        private static Task<RetryableChunkedDownload> _StartDownload(string url, string target)
+        {
+            var downloader = new ChunkedDownloader(
+                new WebSystemCalls(new NoContextProvider(), FixedWebSystemCallsSettings.Instance), new SystemCalls());
+            return downloader.DownloadChunked(
+                new ChunkedDownloadOptions(url, target, 1, true, 1024), _ => { }, CancellationToken.None);
+        }
+
+        private static byte[] _Content(int length)
+        {
+            var bytes = new byte[length];
+            new Random(7).NextBytes(bytes);
+            return bytes;
+        }
+
+        private static string _Md5(byte[] bytes)
+        {
+            using (var md5 = MD5.Create())
+            {
+                return Convert.ToBase64String(md5.ComputeHash(bytes));
+            }
+        }
+
+        private class NoContextProvider : IApplicationContextProvider
+        {
+            public IApplicationContext GetContext() => null;
+        }
+
+        /// <summary>
+        /// A loopback file server: HEAD gives length, Content-MD5 and byte ranges; a ranged GET
+        /// answers 206 with Content-Range. The first request for one range start can be failed.
+        /// </summary>
+        private class RangeServer : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+            private readonly byte[] _content;
+            private readonly string _md5;
+            private long _failFrom;
+            private int _rangeRequests;
+
+            public RangeServer(byte[] content, string md5, long failFirstRequestFrom)
+            {
+                _content = content;
+                _md5 = md5;
+                _failFrom = failFirstRequestFrom;
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var port = ((IPEndPoint) probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = $"http://127.0.0.1:{port}/file.msi";
+                _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                _listener.Start();
+                Task.Run(_Serve);
+            }
+
+            public string Url { get; }
+            public int RangeRequests => _rangeRequests;
+
+            private async Task _Serve()
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = await _listener.GetContextAsync();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+
+                    var response = context.Response;
+                    var range = context.Request.Headers["Range"];
+                    if (range == null)
+                    {
+                        response.AddHeader("Accept-Ranges", "bytes");
+                        response.AddHeader("Content-MD5", _md5);
+                        response.ContentLength64 = _content.Length;
+                        if (context.Request.HttpMethod != "HEAD")
+                        {
+                            response.OutputStream.Write(_content, 0, _content.Length);
+                        }
+
+                        response.Close();
+                        continue;
+                    }
+
+                    Interlocked.Increment(ref _rangeRequests);
+                    var bounds = range.Substring("bytes=".Length).Split('-');
+                    var from = long.Parse(bounds[0]);
+                    var to = Math.Min(long.Parse(bounds[1]), _content.Length - 1);
+                    if (from == Interlocked.CompareExchange(ref _failFrom, -1, from))
+                    {
+                        response.StatusCode = 500;
+                        response.Close();
+                        continue;
+                    }
+
+                    response.StatusCode = 206;
+                    response.AddHeader("Content-Range", $"bytes {from}-{to}/{_content.Length}");
+                    response.ContentLength64 = to - from + 1;
+                    response.OutputStream.Write(_content, (int) from, (int) (to - from + 1));
+                    response.Close();
+                }
+            }
+
+            public void Dispose() => _listener.Close();
+        }
+    }
+}
