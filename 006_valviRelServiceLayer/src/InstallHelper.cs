@@ -13,7 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace valviRel.ServiceLayer
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.UpdateInstall)]
+    [DesktopSentryRoute(DesktopSentryAlertRoute.Install)]
     public static class InstallHelper
     {
         public static (string commandLineArg, string logFileName) GetMsiCommandLineInstallArg(
@@ -174,7 +174,7 @@ namespace valviRel.ServiceLayer
         {
             if (systemCalls.FileExists(installerFilePath) == false)
             {
-                LogWith.SentryRouteTagError(DesktopSentryAlertRoute.UpdateInstall, "Trying to install {Product} but file {FilePath} does not exist", product, installerFilePath);
+                LogWith.SentryRouteTagError(DesktopSentryAlertRoute.Install, "Trying to install {Product} but file {FilePath} does not exist", product, installerFilePath);
                 return StartProcessType.Exception;
             }
 
@@ -267,7 +267,7 @@ namespace valviRel.ServiceLayer
                     ?? string.Empty;
 
             LogWith.SentryRouteTagWarning(
-                DesktopSentryAlertRoute.UpdateInstall,
+                DesktopSentryAlertRoute.Install,
                 "{productName} upgrade running for {installTime}s.\nExit Code: {exitCode}.\nInstaller cancelled: {cancelled}.\nInstall path: {installPath}\nDownloaded Version: {downloadedVersion}\nPrevious installed version: {previousVersion}\nPost installed version: {postVersion}\nMachine Boot Time: {machineBootTime}\nWiX Logs:\n{centralWixLogs}\nLocal Logs:\n{localLogText}",
                 product,
                 installTimeSeconds,
@@ -498,7 +498,7 @@ namespace valviRel.ServiceLayer
                     .ToSeperatedString("\n\n");
 
             LogWith.SentryRouteTagWarning(
-                DesktopSentryAlertRoute.UpdateInstall,
+                DesktopSentryAlertRoute.Install,
                 $"Locked files attempting to install in: {{InstallDirectory}}\n{{LockInfo}}",
                 existingInstallDirectory,
                 lockedFilesMessage);
@@ -565,7 +565,7 @@ namespace valviRel.ServiceLayer
             }
 
             LogWith.SentryRouteTagWarning(
-                DesktopSentryAlertRoute.UpdateInstall,
+                DesktopSentryAlertRoute.Install,
                 "{productName} post install failed file versions changed.\nExit Code: {exitCode}.\n{changedFiles}\n{removedFiles}\n{addedFiles}",
                 product,
                 exitCode,
@@ -662,7 +662,7 @@ namespace valviRel.ServiceLayer
                         var incorrectlyVersionedFilesMsg = incorrectlyVersionedFiles.ToJoinedWithNewline();
 
                         LogWith.SentryRouteTagWarning(
-                            DesktopSentryAlertRoute.UpdateInstall,
+                            DesktopSentryAlertRoute.Install,
                             $"{{productName}} post install success file version mismatch.\nExit Code: {{exitCode}}.\nFileCount: {{fileCount}}.\nFile details:\n{{fileDetails}}",
                             product,
                             exitCode,
@@ -672,7 +672,7 @@ namespace valviRel.ServiceLayer
                     else if (exitCode != null && exitCode != 0)
                     {
                         LogWith.SentryRouteTagWarning(
-                            DesktopSentryAlertRoute.UpdateInstall,
+                            DesktopSentryAlertRoute.Install,
                             $"{{productName}} post install success exit code: {{exitCode}}",
                             product,
                             exitCode);
@@ -686,7 +686,7 @@ namespace valviRel.ServiceLayer
                     if (configVersion == null || configVersion != installedVersion)
                     {
                         LogWith.SentryRouteTagWarning(
-                            DesktopSentryAlertRoute.UpdateInstall,
+                            DesktopSentryAlertRoute.Install,
                             $"{{productName}} post install success config version mismatch.\nExit Code: {{exitCode}}.\nInstalled version: {{installedVersion}}.\nConfig version: {{configVersion}}",
                             product,
                             exitCode,

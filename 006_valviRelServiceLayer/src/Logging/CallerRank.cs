@@ -97,7 +97,7 @@ namespace valviRel.ServiceLayer.Logging
                     return DesktopSentryAlertRoute.Install;
 
                 case Category.ValvirelWebView: // Pushes raw message for webview
-                    return DesktopSentryAlertRoute.WebView;
+                    return DesktopSentryAlertRoute.WebView2;
 
                 // No specific route we'll throw that away - often system going slightly wrong.
                 case Category.None:

@@ -56,7 +56,7 @@ namespace valviRel.ServiceLayer.Logging
                 // Broken-install exceptions are decided before the stack is read, since the stack
                 // would point at Prism instead.
                 if(UnhandledExceptionHelper.ExceptionIsFromBrokenInstallSafe(exception))
-                    return (CallerRank.CreateCategory(CallerRank.Category.ValvirelInstall), DesktopSentryAlertRoute.Installer);
+                    return (CallerRank.CreateCategory(CallerRank.Category.ValvirelInstall), DesktopSentryAlertRoute.Install);
 
                 var exceptionTypes = exception.GetAllExceptionsDeep().ToList();
                 /*An OOM means the application is dying, so there won't be any more user options.*/
@@ -116,7 +116,7 @@ namespace valviRel.ServiceLayer.Logging
             {
                 // Matches by description text, the same form WithLogOrigin writes; an unknown text
                 // yields null.
-                return DesktopSentryAlertRouteExtensions.GetValues()
+                return EnumExtensions.GetValues<DesktopSentryAlertRoute>()
                                                         .FirstOrDefaultStruct(x => x.GetDescription() == strVal);
             }
 
@@ -180,19 +180,19 @@ namespace valviRel.ServiceLayer.Logging
             {
                 var route = TestRoute(new[]
                 {
-                    (DesktopSentryAlertRoute.Messaging, new[] { "Ticket", "PatientThread", "ImageResize", "Attachment", "HubClient", "SignalR" }),
+                    (DesktopSentryAlertRoute.Conversations, new[] { "Ticket", "PatientThread", "ImageResize", "Attachment", "HubClient", "SignalR" }),
 
-                    (DesktopSentryAlertRoute.Linked, new[] { "LinkedBrowserSession" }),
+                    (DesktopSentryAlertRoute.WebView2, new[] { "LinkedBrowserSession" }),
 
-                    (DesktopSentryAlertRoute.Contact, new[] { "ClinicianMessaging", "ExternalEmail" }),
+                    (DesktopSentryAlertRoute.ClinicianMessaging, new[] { "ClinicianMessaging", "ExternalEmail" }),
 
-                    (DesktopSentryAlertRoute.AccountSetup, new[] { "Account", "Organisation" }),
+                    (DesktopSentryAlertRoute.Account, new[] { "Account", "Organisation" }),
 
-                    (DesktopSentryAlertRoute.Appointments, new[] { "Appointment" }),
+                    (DesktopSentryAlertRoute.Appointment, new[] { "Appointment" }),
 
-                    (DesktopSentryAlertRoute.Record, new[] { "RecordView" }),
+                    (DesktopSentryAlertRoute.RecordView, new[] { "RecordView" }),
 
-                    (DesktopSentryAlertRoute.SystemProvider, new[]
+                    (DesktopSentryAlertRoute.Integrations, new[]
                     {
                         "Integrations",
                         "Altatec",
@@ -249,18 +249,18 @@ namespace valviRel.ServiceLayer.Logging
                  return CallerRank.CreateCategory(category, route);
             }
 
-            // Checks run in order and the first matching group wins, so Messaging text takes
-            // priority over SystemProvider, WebView2 and WiX.
-            var productRank = Test(CallerRank.Category.ValvirelProduct, DesktopSentryAlertRoute.Messaging,
+            // Checks run in order and the first matching group wins, so Conversations text takes
+            // priority over Integrations, WebView2 and WiX.
+            var productRank = Test(CallerRank.Category.ValvirelProduct, DesktopSentryAlertRoute.Conversations,
                                    new[] { "PatientThread", "Patient Thread", "Solvelin", "SignalR" });
 
-            productRank ??= Test(CallerRank.Category.ValvirelProduct, DesktopSentryAlertRoute.SystemProvider,
+            productRank ??= Test(CallerRank.Category.ValvirelProduct, DesktopSentryAlertRoute.Integrations,
                                  new[] { "Altatec", "SystmOne", "Vision" });
 
-            productRank ??= Test(CallerRank.Category.ValvirelWebView, DesktopSentryAlertRoute.Linked,
+            productRank ??= Test(CallerRank.Category.ValvirelWebView, DesktopSentryAlertRoute.WebView2,
                                  new[] { "WebView2" });
 
-            productRank ??= Test(CallerRank.Category.ValvirelInstall, DesktopSentryAlertRoute.Installer,
+            productRank ??= Test(CallerRank.Category.ValvirelInstall, DesktopSentryAlertRoute.Install,
                                  new[] { "WiX" });
 
             return productRank;
