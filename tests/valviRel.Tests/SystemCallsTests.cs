@@ -138,6 +138,24 @@ namespace valviRel.Tests
         }
 
         [Fact]
+        public void RestartStartsTheCurrentExecutableWithTheArgumentsJoined()
+        {
+            ISystemCalls systemCalls = new RestartRecordingSystemCalls { CurrentPath = @"C:\apps\valviRel.Host.exe" };
+            var recorder = (RestartRecordingSystemCalls)systemCalls;
+
+            systemCalls.RestartCurrentProcessSafe("RestartNormal", "PreviousChainCrashed");
+            Assert.Equal(@"C:\apps\valviRel.Host.exe|RestartNormal PreviousChainCrashed|False", recorder.Started);
+
+            systemCalls.RestartCurrentProcessAsAdminSafe("MachineAltatecOrgDetails");
+            Assert.Equal(@"C:\apps\valviRel.Host.exe|MachineAltatecOrgDetails|True", recorder.Started);
+
+            recorder.Started = null;
+            recorder.CurrentPath = null;
+            systemCalls.RestartCurrentProcessSafe("RestartNormal");
+            Assert.Null(recorder.Started);
+        }
+
+        [Fact]
         public void MachineIdentifierIsTheSameOnEveryCall()
         {
             var first = _systemCalls.GetMachineIdentifier();
@@ -160,6 +178,24 @@ namespace valviRel.Tests
 
             Assert.Null(_systemCalls.ReadCurrentUserRegistryStringValue(@"SOFTWARE\valviRelChainData", name));
             Assert.Null(_systemCalls.ReadCurrentUserRegistryStringValue(@"SOFTWARE\NoSuchKey" + name, name));
+        }
+
+        /// <summary>
+        /// Re-implements ISystemCalls over SystemCalls to record the start the restart asks for
+        /// instead of starting the process again.
+        /// </summary>
+        private class RestartRecordingSystemCalls : SystemCalls, ISystemCalls
+        {
+            public string CurrentPath { get; set; }
+            public string Started { get; set; }
+
+            public new string GetCurrentProcessFilePath() => CurrentPath;
+
+            public new ProcessInfo StartProcess(string filePath, string arguments = null, bool runAsAdmin = false, bool useHiddenWindow = false)
+            {
+                Started = $"{filePath}|{arguments}|{runAsAdmin}";
+                return ProcessInfo.CreateWithDefaults(1, "valviRel.Host");
+            }
         }
     }
 }

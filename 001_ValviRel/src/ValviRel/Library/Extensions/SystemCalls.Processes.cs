@@ -9,6 +9,7 @@ using System.Runtime;
 using System.Text;
 using System.Threading;
 using Valvirel.Desktop.PublicDto;
+using valviRel.ServiceLayer.Services;
 
 namespace Valvirel.Library.Extensions
 {
@@ -192,8 +193,7 @@ namespace Valvirel.Library.Extensions
             var currentPath = GetCurrentProcessFilePath();
             return GetProcessesByNameForUser(current.ProcessName)
                 .Where(x => x.Id != current.Id)
-                .Any(x => string.Equals(_TryGet(() => GetExecutablePathPInvoke(x)) ?? _TryGet(() => GetExecutablePathManagementObject(x)),
-                    currentPath, StringComparison.OrdinalIgnoreCase));
+                .Any(x => string.Equals(this.GetProcessRunningLocationSafe(x), currentPath, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -225,9 +225,8 @@ namespace Valvirel.Library.Extensions
             return process == null ? null : _ToProcessInfo(process, true);
         }
 
-        // Becomes FileLockHelper.WhoIsLockingSafe(filePath) mapped to ProcessInfo once FileLockHelper
-        // (part 006) is in the build; its only caller, SystemCallsExtensions, is not in it yet.
-        public ImmutableArray<ProcessInfo> GetProcessesLockingFile(string filePath) => throw new NotImplementedException();
+        public ImmutableArray<ProcessInfo> GetProcessesLockingFile(string filePath) =>
+            FileLockHelper.WhoIsLockingSafe(filePath).Select(x => _ToProcessInfo(x, _IsCurrentUserProcess(x))).ToImmutableArray();
 
         public ImmutableArray<ProcessInfoWindowTitles>? GetWindowTitlesForProcessesSafe(ImmutableArray<ProcessInfo> processes)
         {

@@ -301,9 +301,7 @@ namespace Valvirel.Library.Extensions
             }
         }
 
-        // Becomes ReflectionTypeSignatureGenerator.GetTypeSignature<T>() once that file is in the
-        // build; its only caller, CachePersistence, is not in it yet.
-        public ITypeSignature GenerateTypeSignature<T>() => throw new NotImplementedException();
+        public ITypeSignature GenerateTypeSignature<T>() => ReflectionTypeSignatureGenerator.GetTypeSignature<T>();
 
         public int RandomInteger(int minValue, int maxValue)
         {
