@@ -310,7 +310,8 @@ namespace Valvirel.Library.Extensions
         {
             using (var current = Process.GetCurrentProcess())
             {
-                return process.SessionId == current.SessionId;
+                // A process that exits while the list is read has no session any more.
+                return _TryGetStruct(() => process.SessionId) == current.SessionId;
             }
         }
 
