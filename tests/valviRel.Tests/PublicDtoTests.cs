@@ -61,5 +61,13 @@ namespace valviRel.Tests
             Assert.Equal(new AvailableHours(DayScheduleType.WorkingHours, new Schedule("08:00", "18:30")), hours);
             Assert.Contains(@"""ScheduleType"":""Closed""", JsonSerializer.Serialize(new AvailableHours(DayScheduleType.Closed, null)));
         }
+
+        [Fact]
+        public void ConversationIdNamesTheTicketTypeThenItsId()
+        {
+            var identity = new TicketIdentity { Type = TicketIdentityType.Sms, Id = "42" };
+
+            Assert.Equal("Sms : 42", identity.GetConversationId());
+        }
     }
 }
