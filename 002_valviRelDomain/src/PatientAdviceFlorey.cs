@@ -79,12 +79,12 @@ namespace valviRel.Domain
             var result = PatientAdviceValidityHelper.GetCharacterCountValidation(message, delivery, messageCharacterLimit);
 
             if (MessageBody.IsNullEmptyOrWhiteSpace())
-                result.Add(new MessageValidity(MessageValidityType.EmptySection, null));
+                result.Add(new MessageValidity(MessageValidityType.NoContent, null));
 
             // A Florey always needs a date of birth, unlike advice messages, where it matters only
             // when replies are allowed.
             if (patientDemographics.DateOfBirth == null)
-                result.Add(new MessageValidity(MessageValidityType.NoPatientDateOfBirth, "This patient does not have a recorded date of birth, which is required to send a Florey. Please set the date of birth in the patient's record to send this Florey."));
+                result.Add(new MessageValidity(MessageValidityType.PatientMissingDateOfBirth, "This patient does not have a recorded date of birth, which is required to send a Florey. Please set the date of birth in the patient's record to send this Florey."));
 
             return result;
         }

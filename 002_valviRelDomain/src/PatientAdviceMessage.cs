@@ -65,14 +65,14 @@ namespace valviRel.Domain {
             // A message counts as empty only when there is no text, no link and no attachments
             // together; any one of them is enough.
             if (MessageBody.IsNullEmptyOrWhiteSpace() && Link == null && DocumentTracker.Documents.IsEmpty) {
-                characterCountValidity.Add(new MessageValidity(MessageValidityType.MissingBodyAndWeb));
+                characterCountValidity.Add(new MessageValidity(MessageValidityType.NoContent, null));
             }
 
             // Requesting a response requires a recorded date of birth for the patient.
             if (ShouldAllowPatientResponse && !patientDemographics.DateOfBirth.HasValue) {
                 characterCountValidity.Add(
                     new MessageValidity(
-                        MessageValidityType.NoPatientDOB,
+                        MessageValidityType.PatientMissingDateOfBirth,
                         "This patient does not have a recorded date of birth, which is required to request a response. Please set the date of birth in the patient's record to send this message."));
             }
 
@@ -82,7 +82,7 @@ namespace valviRel.Domain {
             }
 
             if (DocumentTracker.IsLoading()) {
-                characterCountValidity.Add(new MessageValidity(MessageValidityType.DocLoading));
+                characterCountValidity.Add(new MessageValidity(MessageValidityType.DocumentUploadInProgress, null));
             }
 
             return characterCountValidity;

@@ -94,7 +94,7 @@ namespace valviRel.Domain
 
             // An empty list is only an error once a template has been chosen.
             if (ScheduledMessages.Length == 0 && SelectedMessageTemplate != null)
-                messageValidations.Add(CreateValidity(MessagesValidityType.CannotSend, "No messages to send"));
+                messageValidations.Add(CreateValidity(MessagesValidityType.NoMessages, "No messages to send"));
 
             // Example: 5 messages with a limit of 3 gives "2 messages over"; with 4 it gives "1
             // message over".
@@ -112,39 +112,39 @@ namespace valviRel.Domain
                 message.Message.MessageEditState == MessageEditState.UnmodifiedByUser &&
                 (message.Message.LastMessageTemplate == null || message.Message.LastMessageTemplate.Body.IsNullOrEmpty())
             ))
-                messageValidations.Add(CreateValidity(MessagesValidityType.UnfinishedMessage, null));
+                messageValidations.Add(CreateValidity(MessagesValidityType.HasUnmodifiedMessage, null));
 
             // Keeps each message's position so errors can name it; messages whose only results are
-            // PreparingMessage are skipped.
+            // Valid are skipped.
             var messagesValidity = ScheduledMessages.SelectWithIndexes(x =>
                     x.Message.GetValidation(organisation, patientDemographics, delivery, messageCharacterLimit)
                         .Validations)
-                .Where(x => x.Item.Any(z => z.Validity != MessageValidityType.PreparingMessage))
+                .Where(x => x.Item.Any(z => z.Validity != MessageValidityType.Valid))
                 .ToImmutableArray();
             foreach (var messageValidity in messagesValidity)
             {
                 foreach (var validity in messageValidity.Item.Where(x =>
-                    x.Validity != MessageValidityType.PreparingMessage))
+                    x.Validity != MessageValidityType.Valid))
                 {
                     switch (validity.Validity)
                     {
-                        case MessageValidityType.OverCharacterLimit:
+                        case MessageValidityType.TooManyLetters:
                             // Example: index 1 of several messages reads "Your 2nd message is too
                             // long"; a single message is not numbered.
                             var ordinal = ScheduledMessages.Length == 1
                                 ? "Your message is too long to send via SMS"
                                 : $"Your {_StringifyMessageIndex(messageValidity.Index + 1)} message is too long to send via SMS";
-                            messageValidations.Add(CreateValidity(MessagesValidityType.OverCharacterLimit, ordinal));
+                            messageValidations.Add(CreateValidity(MessagesValidityType.HasInvalidMessage, ordinal));
                             break;
-                        case MessageValidityType.UploadingDocuments:
-                            messageValidations.Add(CreateValidity(MessagesValidityType.UploadingDocumentsCannotSend,
+                        case MessageValidityType.DocumentUploadInProgress:
+                            messageValidations.Add(CreateValidity(MessagesValidityType.DocumentUploadInProgress,
                                 UploadingDocumentError));
                             break;
                         // Any other per-message result is reported as unfinished, but under the
-                        // OverCharacterLimit type.
+                        // HasInvalidMessage type.
                         default:
                             messageValidations.Add(
-                                CreateValidity(MessagesValidityType.OverCharacterLimit, UnfinishedMessageError));
+                                CreateValidity(MessagesValidityType.HasInvalidMessage, UnfinishedMessageError));
                             break;
                     }
                 }
@@ -154,7 +154,7 @@ namespace valviRel.Domain
             if (patientDemographics.DateOfBirth == null)
                 if (ScheduledMessages.Any(x => x.Message.ShouldAllowPatientResponse))
                     messageValidations.Add(CreateValidity(
-                        MessagesValidityType.NoPatientDateOfBirthCannotSendIfShouldAllowPatientResponse,
+                        MessagesValidityType.PatientMissingDateOfBirth,
                         "This patient does not have a recorded date of birth. Please set the date of birth in the patient's record to send this message."));
 
             // Sorting by template order and then checking send times flags a later template that
@@ -163,9 +163,9 @@ namespace valviRel.Domain
                 ScheduledMessages.OrderBy(x => x.MessageTemplate.Order).ToImmutableArray();
             if (!sortedMessages.Zip(sortedMessages.Skip(1), _CheckSortedMessages)
                 .All(x => x))
-                messageValidations.Add(CreateValidity(MessagesValidityType.MessagesNotInOrder, "Messages not in order"));
+                messageValidations.Add(CreateValidity(MessagesValidityType.ScheduledMessagesOutOfOrder, "Messages not in order"));
 
-            messageValidations.Add(CreateValidity(MessagesValidityType.ValidContent, null));
+            messageValidations.Add(CreateValidity(MessagesValidityType.Valid, null));
             return messageValidations;
         }
 

@@ -132,14 +132,14 @@ namespace valviRel.Domain
 
             if (MessageBody.IsNullEmptyOrWhiteSpace() == true)
             {
-                result.Add(new MessageValidity(MessageValidityType.Invalid));
+                result.Add(new MessageValidity(MessageValidityType.NoContent, null));
             }
 
             // A booking link can only be sent when the record holds a date of birth, so this error
             // is added whatever the message text is.
             if(patientDemographics.DateOfBirth == null)
             {
-                result.Add(new MessageValidity(MessageValidityType.RecordedDateOfBirthRequired, "This patient does not have a recorded date of birth, which is required to send a booking link. Please set the date of birth in the patient's record to send this link."));
+                result.Add(new MessageValidity(MessageValidityType.PatientMissingDateOfBirth, "This patient does not have a recorded date of birth, which is required to send a booking link. Please set the date of birth in the patient's record to send this link."));
             }
 
             return result;

@@ -28,7 +28,7 @@ namespace valviRel.Domain
             int messageCharacterLimit,
             string generatedMsg) {
             if (delivery != PatientAdviceMessageDelivery.Sms) {
-                return new MessageValidity(MessageValidityType.Valid);
+                return new MessageValidity(MessageValidityType.Valid, null);
             }
 
             var remainingCharCount = _GetCharacterDetails(_GetCharacterResult(generatedMsg),
@@ -37,10 +37,10 @@ namespace valviRel.Domain
             // within the limit. Example: 150 characters against a limit of 160 gives -10, which is
             // valid.
             if (remainingCharCount <= 0) {
-                return new MessageValidity(MessageValidityType.Valid);
+                return new MessageValidity(MessageValidityType.Valid, null);
             }
 
-            return new MessageValidity(MessageValidityType.SmsTooLong);
+            return new MessageValidity(MessageValidityType.TooManyLetters, null);
         }
 
         private static (string, string) _GetCharacterCountDisplayString(int messageCharacterLimit, string generatedMsg,

@@ -55,7 +55,7 @@ namespace valviRel.Domain
 
             if (IsDesktopConsultation == false)
             {
-                var errorType = MessageValidityType.DirectConsultationError;
+                var errorType = MessageValidityType.InvalidClinicianMobile;
 
                 // A number that IsNA accepts skips the UK mobile check, so that value is allowed
                 // through without an error.
@@ -85,7 +85,7 @@ namespace valviRel.Domain
             // string for it.
             if (MessageBody.IsNullEmptyOrWhiteSpace() == true)
             {
-                result.Add(new MessageValidity(MessageValidityType.Invalid));
+                result.Add(new MessageValidity(MessageValidityType.NoContent, null));
             }
 
             return result;
