@@ -1,7 +1,3 @@
-using Valvirel.Library.Contracts.Analytics;
-using Valvirel.Library.Extensions.Analytics.Entities;
-using Valvirel.Library.Extensions.Analytics.Enums;
-using Valvirel.Library.Extensions.Analytics.Extensions;
 using System;
 
 namespace Valvirel.Library.Extensions.Analytics.Trackers
@@ -28,7 +24,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                         action: EventAction.Create),
                     AnalyticsProperties
                         .CreateWithGlobalProperties(
-                            numberOfProperties: 1,
+                            1,
                             EventUserType.HealthcareProfessional,
                             EventUserLoggedInStatus.LoggedIn)
                         .AddRudderStackUserId(applicationUserId)
@@ -82,7 +78,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        action: EventAction.Call),
                    AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 1,
+                           1,
                            EventUserType.HealthcareProfessional,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(applicationUserId)
@@ -116,7 +112,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        action: EventAction.Update),
                    AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 5,
+                           5,
                            eventUserType,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(userId)
@@ -152,7 +148,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
                        action: EventAction.Create),
                 AnalyticsProperties
                        .CreateWithGlobalProperties(
-                           numberOfProperties: 1,
+                           1,
                            EventUserType.HealthcareProfessional,
                            EventUserLoggedInStatus.LoggedIn)
                        .AddRudderStackUserId(applicationUserId)
