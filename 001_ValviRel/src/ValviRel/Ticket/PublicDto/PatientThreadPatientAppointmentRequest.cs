@@ -1,7 +1,4 @@
 using Valvirel.Library.Extensions;
-using AppContext = valviRel.Shared.UtilityClasses.AppContext;
-using AppProtocol = valviRel.Shared.UtilityClasses.AppProtocol;
-using AppProtocolVersion = valviRel.Shared.UtilityClasses.AppProtocolVersion;
 using System.Collections.Immutable;
 
 namespace Valvirel.Ticket.PublicDto
@@ -16,7 +13,7 @@ namespace Valvirel.Ticket.PublicDto
     /// </summary>
     public class PatientThreadPatientAppointmentRequest : PatientThreadContent
     {
-        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientAppointmentRequest;
+        public override PatientThreadContentType Type { get; } = PatientThreadContentType.PatientThreadPatientAppointmentRequestNote;
         public ImmutableArray<NoteUserState>? UserStates { get; set; }
         public ImmutableArray<NoteUserGroupState>? UserGroupStates { get; set; }
         public PatientAppointmentRequestType PatientRequestType  { get; set; }
