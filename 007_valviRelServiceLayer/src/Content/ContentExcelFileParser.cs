@@ -32,7 +32,7 @@ namespace valviRel.ServiceLayer.Content {
         public WrappedResult<ContentModel> LoadContentModel(string excelFilePath) {
             try {
                 var worksheets = ContentExcelReaderHelpers
-                    .GetDataFromFile(excelFilePath, numberOfHeaderRows: 1, numberOfEmptyRows: 10,
+                    .GetDataFromFile(excelFilePath, startingRow: 1, allowedSuccessiveEmptyRows: 10,
                         cells => {
                             // Rows whose cells are all null come back as failed "Empty Row"
                             // results; non-string, non-number cells become empty strings.
