@@ -62,7 +62,7 @@ namespace valviRel.UI
             // Space left below content, e.g. viewer 600, content 450, gap 20 gives 130; a negative
             // result falls back to the minimum bottom.
             var resultMargin = ScrollViewerHeight.Value - ContentHeight.Value - _fixedGap;
-            Margin = new Thickness(_minimumMargin.Left, _minimumMargin.Top, _minimumMargin.Right, Max(resultMargin, _minimumMargin.Bottom));
+            Margin = new Thickness(_minimumMargin.Left, _minimumMargin.Top, _minimumMargin.Right, resultMargin.Max(_minimumMargin.Bottom));
         }
 
 
