@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using valviRel.Shared.Constants;
 using Valvirel.Desktop.PublicDto;
-using LetterGenerator.Models;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Services;
 using System.IO;
