@@ -7,6 +7,7 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.Email;
 using valviRel.Shared.Logging;
 using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.MedicalRecord.ALTATEC;
 using valviRel.Shared.Patient;
 using valviRel.Shared.Xml;
 using Valvirel.Library.Extensions;
@@ -190,6 +191,57 @@ namespace valviRel.Tests
             Assert.Contains(scottishNewYear, BankHolidays.GetHolidaysByNationalCode("S12345").Holidays);
             Assert.DoesNotContain(scottishNewYear, BankHolidays.GetHolidaysByNationalCode("A81001").Holidays);
             Assert.Null(BankHolidays.GetHolidaysByNationalCode("nonsense").Holidays);
+        }
+
+        private class TestCodeProvider : MedicalCodeProviderBase
+        {
+            public int FallbackCalls;
+            protected override System.Threading.Tasks.Task<WrappedResult<MedicalCode>> _GetSnomedCodeFallback(MedicalCodeIdentity code)
+            {
+                FallbackCalls++;
+                return System.Threading.Tasks.Task.FromResult(code.Code == "111"
+                    ? WrappedResult.Create(new MedicalCode("111", Scheme.SNOMED, "From server"))
+                    : WrappedResult.Fail<MedicalCode>("unknown"));
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task MedicalCodesComeFromTheBuiltInListThenTheServerElseAPlaceholder()
+        {
+            var provider = new TestCodeProvider();
+
+            Assert.Equal("Mobile telephone number", (await provider.GetMedicalCode(PatientAdviceCodes.MobilePhoneSnomed.ToIdentity())).Term);
+            Assert.Equal(0, provider.FallbackCalls);
+            Assert.Equal("From server", (await provider.GetMedicalCode(new MedicalCodeIdentity("111", Scheme.SNOMED))).Term);
+            // READ codes never go to the server; an unknown one shows its code as its term.
+            var unknownRead = await provider.GetMedicalCode(new MedicalCodeIdentity("XYZ..", Scheme.READV2));
+            Assert.Equal("XYZ..", unknownRead.Term);
+            Assert.Equal(1, provider.FallbackCalls);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AltatecConsultationNeedsPushDataAndWritesCodedEventsAndAttachments()
+        {
+            var provider = new TestCodeProvider();
+            var consultation = new CreateConsultation(System.Guid.NewGuid(), new System.DateTime(2026, 3, 2, 9, 30, 0), ImmutableArray.Create<ConsultationItem>(
+                ConsultationItemHelper.CreateAttachment("a1", "Photo", "Rash photo", "rash.png", new byte[] { 1, 2, 3 }),
+                ConsultationItemHelper.CreateComment("Feeling better", "Patient says", CodedTerm.Single(new MedicalCode("111", Scheme.SNOMED, "x")))));
+
+            Assert.Null(await MedicalRecordCreator.GetNewConsultation(provider, "42", new MedicalRecordPushData("G1", null, "L1", "LG", "Clinic"), consultation));
+
+            var record = await MedicalRecordCreator.GetNewConsultation(provider, "42", new MedicalRecordPushData("G1", "GG", "L1", "LG", "Clinic"), consultation);
+            var elements = record.ConsultationList.Single().ElementList;
+            // Ordered by item type: the comment before the attachment (Additional).
+            var comment = Assert.IsType<EventType>(elements[0].Item);
+            Assert.Equal(StringCodeTypeScheme.SNOMED, comment.Code.Scheme);
+            Assert.Equal("From server", comment.DisplayTerm);
+            Assert.Equal("Patient says: Feeling better", comment.DescriptiveText);
+            Assert.Equal("23", elements[1].Header.Value);
+            Assert.Equal("AQID", Assert.IsType<valviRel.Shared.Xml.AttachmentType>(elements[1].Item).AttachmentData);
+
+            var xml = XMLHelpers.GetStringFromClass(record);
+            Assert.Contains("<Attachment>", xml);
+            Assert.Equal("42", XMLHelpers.GetClassFromString<MedicalRecordType>(xml, "test").PatientID);
         }
     }
 }
