@@ -12,6 +12,7 @@ using valviRel.Shared.Patient;
 using valviRel.Shared.Xml;
 using Valvirel.Library.Extensions;
 using Xunit;
+using static Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses;
 
 namespace valviRel.Tests
 {
@@ -242,6 +243,45 @@ namespace valviRel.Tests
             var xml = XMLHelpers.GetStringFromClass(record);
             Assert.Contains("<Attachment>", xml);
             Assert.Equal("42", XMLHelpers.GetClassFromString<MedicalRecordType>(xml, "test").PatientID);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task FloreyAnswersBecomeConsultationItemsWithTheirCodesAndAttachmentCounts()
+        {
+            var attachments = ImmutableArray.Create(
+                new FloreyPatientAttachment { AttachmentId = "1" },
+                new FloreyPatientAttachment { AttachmentId = "2", Event = new FloreyPatientAttachment.AttachmentEvent { IsSoftDelete = true } });
+            var responses = ImmutableArray.Create(
+                new FloreyResponse
+                {
+                    Question = "Smoker?",
+                    Answer = FloreyAnswer.CreateComplete("Yes",
+                        ImmutableArray.Create(FloreyWriteToRecordData.Create("Yes", valviRel.Shared.DTO.SnomedCode.Create("111"), null,
+                            FloreyResponseCodeWriteToRecordType.History)),
+                        attachments)
+                },
+                new FloreyResponse
+                {
+                    Question = "Anything else?",
+                    Answer = FloreyAnswer.CreateComplete(null,
+                        ImmutableArray.Create(FloreyWriteToRecordData.Create(null, null, null,
+                            FloreyResponseCodeWriteToRecordType.Comment)),
+                        null)
+                });
+
+            var writeItems = FloreyMappingHelpers.BuildFloreyWriteToRecordItems(responses);
+            Assert.Equal(FloreyCodeWriteToRecordType.History, writeItems[0].WriteToRecordType);
+            Assert.Equal(1, writeItems[0].AttachmentCount);
+
+            var items = await new ConsultationItemGenerator(new TestCodeProvider()).GenerateInitialConsultationItems(
+                new System.DateTimeOffset(2026, 3, 2, 9, 30, 0, System.TimeSpan.Zero), true, writeItems, ImmutableArray<FloreyCode>.Empty);
+
+            Assert.Equal("Online questionnaire completed by patient", items.First().FreeText);
+            var history = items.First(x => x.Type == ConsultationItemType.History);
+            Assert.Equal("Smoker?: Yes\nPatient uploaded 1 attachment", history.FreeText);
+            Assert.Equal("From server", history.CodedTerm.Codes.Single().Term);
+            Assert.Contains(items, x => x.FreeText == "Anything else?: No answer");
+            Assert.StartsWith("Received on: ", items.Last().FreeText);
         }
     }
 }
