@@ -62,5 +62,9 @@ public enum SentryAlertRoute
     [EnumDescription("integrationVision")] 
     IntegrationVision,
     [EnumDescription("navigation")]
-    Navigation 
+    Navigation,
+    [EnumDescription("inbox")]
+    Inbox,
+    [EnumDescription("ethembaDesktop")]
+    EthembaDesktop
 }
