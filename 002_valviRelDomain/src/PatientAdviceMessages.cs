@@ -284,7 +284,7 @@ namespace valviRel.Domain
                 var sendTime = mt.GetInitialSendTime(now, outOfHoursDelayResult ?? now, index);
                 // A message with a computed send time is scheduled for later; with none it goes
                 // now.
-                var selectedSchedule = sendTime != null ? SelectedSchedule.Later : SelectedSchedule.Now;
+                var selectedSchedule = sendTime != null ? SelectedSchedule.Custom : SelectedSchedule.Now;
 
                 return new ScheduledMessage(
                     id: Guid.NewGuid().ToString(),

@@ -133,7 +133,7 @@ namespace valviRel.Domain
                 ? ImmutableArray.Create(delayResult.Value.DelayTime) 
                 : ImmutableArray<DateTime>.Empty;
 
-            var delaySetting = delayResult.HasValue ? SelectedSchedule.DelayedDelivery : SelectedSchedule.Now;
+            var delaySetting = delayResult.HasValue ? SelectedSchedule.NextWorkingMorning : SelectedSchedule.Now;
 
             // When no assignee is given, the template's default user group is used, with no
             // specific user.
