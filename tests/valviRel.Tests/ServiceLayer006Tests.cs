@@ -7,16 +7,37 @@ using System.Reactive.Threading.Tasks;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.FileDownloader;
+using valviRel.ServiceLayer.Logging;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using Valvirel.Library.Extensions;
+using Serilog.Events;
 using Xunit;
 
 namespace valviRel.Tests
 {
     public class ServiceLayer006Tests
     {
+        // Job 1: the logger starts at Information unless verbose is asked for, and its switch
+        // changes the level of the created logger at run time.
+        [Fact]
+        public void LoggingProvider_LevelSwitchControlsTheCreatedLogger()
+        {
+            var context = new FixedContextProvider(ApplicationContext.CreateChain(new Version(1, 2), null, "machine"));
+            var provider = new LoggingProvider(null, context, new SystemCalls(), new ApiConstants());
+
+            var (logger, levelSwitch) = provider.CreateLogger(initialLogVerbose: false);
+            Assert.Equal(LogEventLevel.Information, levelSwitch.MinimumLevel);
+            Assert.False(logger.IsEnabled(LogEventLevel.Debug));
+
+            levelSwitch.MinimumLevel = LogEventLevel.Verbose;
+            Assert.True(logger.IsEnabled(LogEventLevel.Debug));
+            Assert.Equal(LogEventLevel.Verbose, provider.CreateLogger(initialLogVerbose: true).Item2.MinimumLevel);
+        }
+
         // Job 16: a close request sent to the chain's pipe reaches the chain's close observable.
         [Fact]
         public async Task InterChain_CloseSentToChainPipe_IsObservedByThatChain()
@@ -117,7 +138,7 @@ namespace valviRel.Tests
         private static Task<RetryableChunkedDownload> _StartDownload(string url, string target)
         {
             var downloader = new ChunkedDownloader(
-                new WebSystemCalls(new NoContextProvider(), FixedWebSystemCallsSettings.Instance), new SystemCalls());
+                new WebSystemCalls(new FixedContextProvider(null), FixedWebSystemCallsSettings.Instance), new SystemCalls());
             return downloader.DownloadChunked(
                 new ChunkedDownloadOptions(url, target, 1, true, 1024), _ => { }, CancellationToken.None);
         }
@@ -137,9 +158,11 @@ namespace valviRel.Tests
             }
         }
 
-        private class NoContextProvider : IApplicationContextProvider
+        private class FixedContextProvider : IApplicationContextProvider
         {
-            public IApplicationContext GetContext() => null;
+            private readonly IApplicationContext _context;
+            public FixedContextProvider(IApplicationContext context) => _context = context;
+            public IApplicationContext GetContext() => _context;
         }
 
         /// <summary>
