@@ -38,6 +38,20 @@ namespace valviRel.Tests
             Assert.Equal(LogEventLevel.Verbose, provider.CreateLogger(initialLogVerbose: true).Item2.MinimumLevel);
         }
 
+        // Each route goes to the server its prefix names; a route no server claims goes to the web server.
+        [Fact]
+        public void ApiConstants_RoutesResolveToTheirServersUrl()
+        {
+            IApiConstants constants = new DistinctServerConstants();
+
+            Assert.Equal("https://account", constants.GetServerUrlFromRoute(constants.AccountApiLogin));
+            Assert.Equal("https://account", constants.GetServerUrlFromRoute(constants.WorkspacesApi + "/5"));
+            Assert.Equal("https://patientmessaging", constants.GetServerUrlFromRoute(constants.PatientTriagePatientDetailsController));
+            Assert.Equal("https://ticket", constants.GetServerUrlFromRoute(constants.PatientThreadTicket));
+            Assert.Equal("https://recordview", constants.GetServerUrlFromRoute(constants.RecordViewWork));
+            Assert.Equal("https://web", constants.GetServerUrlFromRoute(constants.DesktopVersionData));
+        }
+
         // Job 16: a close request sent to the chain's pipe reaches the chain's close observable.
         [Fact]
         public async Task InterChain_CloseSentToChainPipe_IsObservedByThatChain()
@@ -156,6 +170,21 @@ namespace valviRel.Tests
             {
                 return Convert.ToBase64String(md5.ComputeHash(bytes));
             }
+        }
+
+        /// <summary>The program's routes, with a distinct URL for each server.</summary>
+        private class DistinctServerConstants : ApiConstants, IApiConstants
+        {
+            string IApiConstants.WebServerUrl => "https://web";
+            string IApiConstants.AccountServerUrl => "https://account";
+            string IApiConstants.AppointmentServerUrl => "https://appointment";
+            string IApiConstants.ClinicianMessagingServerUrl => "https://clinicianmessaging";
+            string IApiConstants.DesktopServerUrl => "https://desktop";
+            string IApiConstants.GpClinicalSystemServerUrl => "https://gpclinicalsystem";
+            string IApiConstants.PatientMessagingServerUrl => "https://patientmessaging";
+            string IApiConstants.PortalServerUrl => "https://portal";
+            string IApiConstants.RecordViewServerUrl => "https://recordview";
+            string IApiConstants.TicketServerUrl => "https://ticket";
         }
 
         private class FixedContextProvider : IApplicationContextProvider
