@@ -74,7 +74,7 @@ namespace valviRel.ServiceLayer
 		{
 			// Uses the create path, so reading this flag also creates the machine key when absent.
 			// A missing or unparsable value reads as false.
-			return _GetRegistryKeyValue(_GetCreateValvirelMachineKey(), _anyUserinstalledchainKey).TryParseBool() ?? false;
+			return ParseObject.TryParseBool(_GetRegistryKeyValue(_GetCreateValvirelMachineKey(), _anyUserinstalledchainKey)) ?? false;
 		}
 
 		public static bool SetAnyUserInstalledChain()

@@ -82,7 +82,7 @@ namespace valviRel.ServiceLayer.Services
                 .FromAsync(() => fnGetVersionValidResponse(version), scheduler)
                 .Where(x => x.Success)
                 .Select(x => x.Result?.Validity)
-                .Where(x => x != VersionValidityResponse.VersionValidity.Ok)
+                .Where(x => x != VersionValidityResponse.VersionValidity.Valid)
                 .Select(_ => Unit.Instance);
         }
 

@@ -87,7 +87,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 //wait for all of them to close:
                 if (
-                    _systemCalls.PerformWorkOnLoop(loopTimeMilliseconds, closeWaitMaxMs, () =>
+                    WhileLoopHelpers.PerformWorkOnLoop(_systemCalls, loopTimeMilliseconds, closeWaitMaxMs, () =>
                         {
                             return arrProcesses.All(_ProcessHasExitedSafe);
                         },
@@ -123,10 +123,10 @@ namespace valviRel.ServiceLayer.Services
                 // does not spin on ones that can never respond to it.
                 var windowSentCloseData = processes.Select(x => new {
                     Id = x.Id,
-                    SentClose = PerformSafe.PerformNoLog(() => _systemCalls.ProcessCloseMainWindow(x.Id)),
+                    SentClose = PerformSafe.PerformNoLog(() => _systemCalls.ProcessCloseMainWindow(x.Id), false),
                     }).FilterToImmutableList(x => x.SentClose);
                 
-                _systemCalls.PerformWorkOnLoop(loopTimeMilliseconds, closeWaitMaxMs, () =>
+                WhileLoopHelpers.PerformWorkOnLoop(_systemCalls, loopTimeMilliseconds, closeWaitMaxMs, () =>
                     {
                         return windowSentCloseData.All(x => _systemCalls.ProcessHasExitedSafe(x.Id));
                     },

@@ -26,7 +26,7 @@ namespace valviRel.ServiceLayer.Services
 
             return systemCalls.StartProcessInfoResultSafe(
                 $"{startContext}: Windows Url launch",
-                fileName: url).StartSuccess;
+                filePath: url).StartSuccess;
         }
         
         public static void ViewFileInBrowserPrioritiseChrome(this ISystemCalls systemCalls, string filePath,
@@ -44,14 +44,14 @@ namespace valviRel.ServiceLayer.Services
             {
                 systemCalls.StartProcessSafe(
                     logContext,
-                    fileName: chromeWebBrowser.ExecutableName,
+                    filePath: chromeWebBrowser.ExecutableName,
                     arguments: quotedPath);
             }
             else
             {
                 systemCalls.StartProcessSafe(
                     logContext,
-                    fileName: filePath);                
+                    filePath: filePath);                
             }
         }
 
@@ -79,7 +79,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 return systemCalls.StartProcessInfoResultSafe(
                     $"{startContext}: with default browser",
-                    fileName: defaultBrowser.ExecutableName,
+                    filePath: defaultBrowser.ExecutableName,
                     arguments: HandleMicrosoftEdgeLegacy(defaultBrowser));
             }
 
@@ -91,7 +91,7 @@ namespace valviRel.ServiceLayer.Services
 
             return priorityAlternative != null ? systemCalls.StartProcessInfoResultSafe(
                     $"{startContext}: with Highest Priority alternative",
-                    fileName: priorityAlternative.ExecutableName,
+                    filePath: priorityAlternative.ExecutableName,
                     arguments: HandleMicrosoftEdgeLegacy(priorityAlternative)) : null;
         }
     }

@@ -27,7 +27,7 @@ namespace valviRel.ServiceLayer.Services
             return Valvirel.Library.Extensions.PerformSafe.PerformWithDefault(() => {
                 string appPath = systemCalls.GetCurrentProcessFilePath();
                 return _WriteRegistryUriProtocol(uriProtocol, appPath, uriLaunchArg);
-            }, false, context: "Error writing magic link protocol", logLevel: LogEventLevel.Error);
+            }, false, message: "Error writing magic link protocol", level: LogEventLevel.Error);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Immutable;
 using System.Linq;
 using Valvirel.Library.Extensions;
 using Serilog.Events;
