@@ -14,6 +14,7 @@ using valviRel.ServiceLayer.Logging;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
 using Serilog.Events;
 using Xunit;
 
@@ -50,6 +51,29 @@ namespace valviRel.Tests
             Assert.Equal("https://ticket", constants.GetServerUrlFromRoute(constants.PatientThreadTicket));
             Assert.Equal("https://recordview", constants.GetServerUrlFromRoute(constants.RecordViewWork));
             Assert.Equal("https://web", constants.GetServerUrlFromRoute(constants.DesktopVersionData));
+        }
+
+        // An event tracked with the default scope reaches every listener; a name-based event
+        // (AppInsightsOnly) leaves out the RudderStack listener.
+        [Fact]
+        public void DesktopAnalytics_ScopeChoosesTheListeners()
+        {
+            var appInsights = new RecordingListener();
+            var rudderStack = new RecordingRudderStackListener();
+            DesktopAnalytics.Register(appInsights);
+            DesktopAnalytics.Register(rudderStack);
+            try
+            {
+                DesktopAnalytics.Tracker.TrackEvent(new NamedEvent());
+                DesktopAnalytics.Tracker.TrackEvent("Major", "Minor");
+            }
+            finally
+            {
+                DesktopAnalytics.DeRegisterAllListeners();
+            }
+
+            Assert.Equal(2, appInsights.Count);
+            Assert.Equal(1, rudderStack.Count);
         }
 
         // Job 16: a close request sent to the chain's pipe reaches the chain's close observable.
@@ -185,6 +209,24 @@ namespace valviRel.Tests
             string IApiConstants.PortalServerUrl => "https://portal";
             string IApiConstants.RecordViewServerUrl => "https://recordview";
             string IApiConstants.TicketServerUrl => "https://ticket";
+        }
+
+        private class NamedEvent : IAnalyticsEvent
+        {
+            public string GetName() => "Opened";
+        }
+
+        private class RecordingListener : IAnalyticsListener
+        {
+            public int Count { get; private set; }
+            public void TrackEvent(string eventName, AnalyticsProperties properties = null) => Count++;
+        }
+
+        private class RecordingRudderStackListener : RecordingListener, IRudderStackAnalyticsService
+        {
+            public void Initialise() { }
+            public void FlushLocalEvents() { }
+            public void Reset() { }
         }
 
         private class FixedContextProvider : IApplicationContextProvider

@@ -19,14 +19,14 @@ namespace valviRel.ServiceLayer.Services
             public IAnalyticsTracker TrackEvent(string eventNameMajor, string eventNameMinor = null,
                 AnalyticsProperties properties = null)
             {
-                // Name-based events always use RudderStackOnly scope, which leaves out
+                // Name-based events always use AppInsightsOnly scope, which leaves out
                 // IRudderStackAnalyticsService listeners.
-                _TrackEvent(AnalyticsHelpers.BuildEventName(eventNameMajor, eventNameMinor), properties, AnalyticsTrackerScope.RudderStackOnly);
+                _TrackEvent(AnalyticsHelpers.BuildEventName(eventNameMajor, eventNameMinor), properties, AnalyticsTrackerScope.AppInsightsOnly);
                 return this;
             }
 
             public IAnalyticsTracker TrackEvent(IAnalyticsEvent analyticsEvent,
-                AnalyticsProperties properties = null, AnalyticsTrackerScope scope = AnalyticsTrackerScope.Unspecified)
+                AnalyticsProperties properties = null, AnalyticsTrackerScope scope = AnalyticsTrackerScope.All)
             {
                 _TrackEvent(analyticsEvent.GetName(), properties, scope);
                 return this;
@@ -68,9 +68,9 @@ namespace valviRel.ServiceLayer.Services
         {
             switch (scope)
             {
-                case AnalyticsTrackerScope.Unspecified:
+                case AnalyticsTrackerScope.All:
                     return true;
-                case AnalyticsTrackerScope.RudderStackOnly:
+                case AnalyticsTrackerScope.AppInsightsOnly:
                     return !(tracker is IRudderStackAnalyticsService);
                 // Any scope not listed here reaches no listener at all.
                 default:
