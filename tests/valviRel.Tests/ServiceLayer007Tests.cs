@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Security;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Valvirel.Desktop.PublicDto;
+using Valvirel.Library.Extensions;
+using valviRel.ServiceLayer.Content;
+using valviRel.ServiceLayer.Services;
+using Xunit;
+
+namespace valviRel.Tests
+{
+    public class ServiceLayer007Tests
+    {
+        // Job 8: the reception content file is an Excel workbook with an EntityMapping sheet and a
+        // Data sheet; the parser reads both into the content model.
+        [Fact]
+        public void ContentExcelFileParserReadsReasonsAndMapsEntityColumns()
+        {
+            var path = _WriteWorkbook(
+                ("EntityMapping", new[]
+                {
+                    new object[] { "Type", "Name", "External Id", "External System" },
+                    new object[] { "User", "Dr Smith", "S1-42", "SystmOne" },
+                }),
+                ("Data", new[]
+                {
+                    new object[] { "Reason", "Hide", "Alternative Terms", "Comment", "Dr Smith", "valviRel Internal" },
+                    new object[] { "(guidance row)", "", "", "", "", "" },
+                    new object[] { "Repeat prescription", "", "meds, tablets", "Check the repeat template", 2d, "x" },
+                    new object[] { "Hidden reason", "Y", "", "Only internal", "", "" },
+                }));
+
+            var result = new ContentExcelFileParser().LoadContentModel(path);
+
+            Assert.True(result.Success);
+            var mapping = Assert.Single(result.Result.EntityMappings);
+            Assert.Equal(ContentEntityType.User, mapping.EntityType);
+            Assert.Equal("Dr Smith", mapping.EntityName);
+            Assert.Equal(new[] { "Repeat prescription", "Hidden reason" }, result.Result.Entries.Select(x => x.Title));
+            var repeat = result.Result.Entries[0];
+            Assert.True(repeat.IsVisible);
+            Assert.Contains("tablets", repeat.SearchTerms);
+            var entity = Assert.Single(repeat.EntityDetails.Entities);
+            Assert.Equal(mapping.EntityId, entity.EntityId);
+            Assert.Equal(2, entity.Rank);
+            Assert.False(result.Result.Entries[1].IsVisible);
+        }
+
+        [Fact]
+        public void ContentExcelFileParserGivesAnEmptyModelWhenASheetIsMissing()
+        {
+            var path = _WriteWorkbook(("Data", new[] { new object[] { "Reason" }, new object[] { "x" } }));
+
+            var result = new ContentExcelFileParser().LoadContentModel(path);
+
+            Assert.True(result.Result.Entries.IsEmpty);
+        }
+
+        // Job 7: the subject of an email about a patient must carry the NHS number form.
+        [Fact]
+        public void SubjectParserAcceptsOnlyTheNhsNumberSubjectForms()
+        {
+            var parser = new SubjectParser();
+
+            Assert.True(parser.IsValvirelSubject("[URGENT] Referral, NHS No 123 456 7890"));
+            Assert.True(parser.IsValvirelSubject("Request concerning patient with NHS No. Unknown"));
+            Assert.False(parser.IsValvirelSubject("NHS No 12345"));
+        }
+
+        // Job 19: offline mode answers each request with the handler registered for its URL,
+        // computed from the request, and publishes what was posted.
+        [Fact]
+        public async Task MockWebSystemCallsAnswersFromTheRegisteredHandlerAndPublishesPosts()
+        {
+            var web = new MockWebSystemCalls(null, FixedWebSystemCallsSettings.Instance);
+            web.RegisterRequestHandler<Echo, Echo>(new Regex("^https://local/api/echo/(\\w+)$"),
+                (url, match, req) => Task.FromResult(new Echo { Text = match.Groups[1].Value + ":" + req.Text }),
+                (match, req) => req.Text == "taken");
+            var posted = web.GetObservablePost("https://local/api/echo/a").Replay();
+            posted.Connect();
+
+            var ok = await web.PostAsync("https://local/api/echo/a", JSONHelpers.SerializeSimpleToRequestContent(new Echo { Text = "hi" }));
+            var conflict = await web.PostAsync("https://local/api/echo/a", JSONHelpers.SerializeSimpleToRequestContent(new Echo { Text = "taken" }));
+            var missing = await web.GetAsync("https://local/api/other", (Action<System.Net.Http.Headers.HttpHeaders>)null);
+
+            Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
+            Assert.Equal("a:hi", (await JSONHelpers.GetBody<Echo>(ok)).Text);
+            Assert.Equal(HttpStatusCode.Conflict, conflict.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+            Assert.Equal(2, await posted.Take(2).Count());
+        }
+
+        [Fact]
+        public async Task MockWebSystemCallsAnswersAServerErrorWhenTheHandlerFails()
+        {
+            var web = new MockWebSystemCalls(null, FixedWebSystemCallsSettings.Instance);
+            web.RegisterRequestHandler<Echo, Echo>(new Regex("^https://local/api/fail$"),
+                (url, match, req) => Task.FromException<Echo>(new Exception("Error, something went wrong")), null);
+
+            var response = await web.PostAsync("https://local/api/fail", JSONHelpers.SerializeSimpleToRequestContent(new Echo()));
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        }
+
+        public class Echo
+        {
+            public string Text { get; set; }
+        }
+
+        /// <summary>Writes a minimal .xlsx (inline strings and numbers) with the given sheets.</summary>
+        private static string _WriteWorkbook(params (string Name, object[][] Rows)[] sheets)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"content-{Guid.NewGuid():N}.xlsx");
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                void Add(string name, string xml)
+                {
+                    using var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false));
+                    writer.Write(xml);
+                }
+
+                const string ns = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+                const string rns = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+                var overrides = string.Concat(sheets.Select((s, i) =>
+                    $"<Override PartName=\"/xl/worksheets/sheet{i + 1}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>"));
+                Add("[Content_Types].xml",
+                    "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">" +
+                    "<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>" +
+                    "<Default Extension=\"xml\" ContentType=\"application/xml\"/>" +
+                    "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/>" +
+                    overrides + "</Types>");
+                Add("_rels/.rels",
+                    "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +
+                    $"<Relationship Id=\"rId1\" Type=\"{rns}/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
+                Add("xl/workbook.xml",
+                    $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><workbook xmlns=\"{ns}\" xmlns:r=\"{rns}\"><sheets>" +
+                    string.Concat(sheets.Select((s, i) => $"<sheet name=\"{s.Name}\" sheetId=\"{i + 1}\" r:id=\"rId{i + 1}\"/>")) +
+                    "</sheets></workbook>");
+                Add("xl/_rels/workbook.xml.rels",
+                    "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +
+                    string.Concat(sheets.Select((s, i) => $"<Relationship Id=\"rId{i + 1}\" Type=\"{rns}/worksheet\" Target=\"worksheets/sheet{i + 1}.xml\"/>")) +
+                    "</Relationships>");
+                for (var i = 0; i < sheets.Length; i++)
+                {
+                    var rows = string.Concat(sheets[i].Rows.Select((row, r) =>
+                        $"<row r=\"{r + 1}\">" + string.Concat(row.Select((cell, c) =>
+                        {
+                            var cellRef = $"{(char)('A' + c)}{r + 1}";
+                            return cell is double d
+                                ? $"<c r=\"{cellRef}\"><v>{d}</v></c>"
+                                : $"<c r=\"{cellRef}\" t=\"inlineStr\"><is><t>{SecurityElement.Escape((string)cell)}</t></is></c>";
+                        })) + "</row>"));
+                    Add($"xl/worksheets/sheet{i + 1}.xml", $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><worksheet xmlns=\"{ns}\"><sheetData>{rows}</sheetData></worksheet>");
+                }
+            }
+
+            return path;
+        }
+    }
+}
