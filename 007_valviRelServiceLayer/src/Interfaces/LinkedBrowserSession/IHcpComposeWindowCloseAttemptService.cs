@@ -1,8 +1,6 @@
-using Valvirel.Library.Extensions;
-
 namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
 {
-    public interface IHcpComposeWindowCloseAttemptService : ISubjectProvider<Unit>
+    public interface IHcpComposeWindowCloseAttemptService : IComposeWindowCloseAttemptService
     {
     }
 }

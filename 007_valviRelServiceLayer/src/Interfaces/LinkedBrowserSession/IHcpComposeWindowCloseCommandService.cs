@@ -1,8 +1,6 @@
-using Valvirel.Library.Extensions;
-
 namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
 {
-    public interface IHcpComposeWindowCloseCommandService : ISubjectProvider<Unit>
+    public interface IHcpComposeWindowCloseCommandService : IComposeWindowCloseCommandService
     {
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Valvirel.Library.Extensions;
 
 namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
 {
@@ -10,5 +11,11 @@ namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
         IObservable<T> Changes();
 
         void Update(T value);
+    }
+
+    public static class SubjectProviderExtensions
+    {
+        /// <summary>Pushes a signal with no data to a provider of Unit.</summary>
+        public static void Trigger(this ISubjectProvider<Unit> provider) => provider.Update(Unit.Instance);
     }
 }

@@ -9,6 +9,7 @@ namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
         /// <summary>
         /// ActiveHidden means the window is hidden while its view keeps running.
         /// </summary>
-        ActiveHidden
+        ActiveHidden,
+        NotVisible
     }
 }

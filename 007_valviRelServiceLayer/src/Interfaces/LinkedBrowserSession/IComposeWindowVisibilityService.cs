@@ -1,0 +1,6 @@
+namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
+{
+    public interface IComposeWindowVisibilityService : ILatestValueProvider<WebViewWindowVisibility>
+    {
+    }
+}
