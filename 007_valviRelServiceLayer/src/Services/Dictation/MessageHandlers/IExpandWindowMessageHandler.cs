@@ -1,0 +1,8 @@
+using valviRel.ServiceLayer.Services.Dictation.Dto;
+
+namespace valviRel.ServiceLayer.Services.Dictation.MessageHandlers
+{
+    public interface IExpandWindowMessageHandler : IDictationMessageHandlerBase<ExpandDictationWindowMessageCommand>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace valviRel.ServiceLayer.Services
+{
+    public interface IAppointmentBookSyncService : ISyncServiceBase
+    {
+    }
+}
