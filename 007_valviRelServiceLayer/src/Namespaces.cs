@@ -42,3 +42,4 @@ namespace valviRel.Shared.Service { }
 namespace valviRel.Shared.SystemOne { }
 namespace valviRel.Shared.Ticket { }
 namespace valviRel.Shared.Tooltips { }
+namespace valviRel.ServiceLayer.Extensions { }

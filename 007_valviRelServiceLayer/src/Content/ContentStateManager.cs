@@ -13,6 +13,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using Unit = Valvirel.Library.Extensions.Unit;
 
 #nullable enable
 namespace valviRel.ServiceLayer.Content

@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Linq;
+using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.HubClients;
@@ -78,6 +79,47 @@ public class OrganisationWebChangeService : IDisposable, IOrganisationWebChangeS
         if (initialTickWhenOrgKnown) return obsToEmitOnChanges;
 
         return obsToEmitOnChanges.Skip(1);
+    }
+
+    /// <summary>
+    /// The web state of the current organisation: fetched from the server once the organisation is
+    /// known and again on each push of the given type, and taken from the hub's reconnect data
+    /// when it reconnects for that organisation. Nulls (failed fetches) are dropped, and a value
+    /// the same as the last one (by fnOverrideAreReconnectAndServerSame, else by serialised
+    /// content) is not repeated. With requiresApprovedUser, nothing is fetched for an unapproved
+    /// user.
+    /// </summary>
+    public IObservable<TProp> CombinePushesAndReconnect<T, TProp>(
+        OrganisationChangeType type,
+        bool requiresApprovedUser,
+        Func<int, Task<TProp>> fnGetWebStateFromOrgId,
+        Func<IOrganisationClient, IObservable<T>> fnGetReconnectPush,
+        Func<T, TProp> fnGetProperty,
+        Func<TProp, TProp, bool> fnOverrideAreReconnectAndServerSame = null)
+        where T : HubReconnectDataBase
+        where TProp : class
+    {
+        var obsFromServer = GetObservableTicksOnTypePush(type, true)
+            .Select(_ => _GetCurrentOrganisationId())
+            .WhereHasValue()
+            .Where(_ => !requiresApprovedUser || _identityProvider.IsUserApproved())
+            .SelectAsync(orgId => fnGetWebStateFromOrgId(orgId), _schedulerProvider.ThreadPool);
+
+        var obsFromReconnect = fnGetReconnectPush(_fnGetRunningClient())
+            .Where(x => x != null && x.OrganisationId == _GetCurrentOrganisationId())
+            .Where(_ => !requiresApprovedUser || _identityProvider.IsUserApproved())
+            .Select(fnGetProperty);
+
+        var fnAreSame = fnOverrideAreReconnectAndServerSame ?? JSONHelpers.SerializeAreSame;
+        return Observable.Merge(obsFromServer, obsFromReconnect)
+            .Where(x => x != null)
+            .DistinctUntilChanged(new FuncEqualityComparer<TProp>(fnAreSame));
+    }
+
+    private sealed class FuncEqualityComparer<TItem>(Func<TItem, TItem, bool> fnEquals) : System.Collections.Generic.IEqualityComparer<TItem>
+    {
+        public bool Equals(TItem x, TItem y) => fnEquals(x, y);
+        public int GetHashCode(TItem obj) => 0;
     }
 
     public void Dispose() => _fnDispose();

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Immutable;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services.Analytics;
 
@@ -139,6 +140,9 @@ public abstract class AnalyticsService : IAnalyticsService, IAnalyticsListener, 
     /// The new state is installed before the old one is torn down, so events tracked meanwhile
     /// reach the new client, not a disposed one.
     /// </summary>
+    /// <summary>Makes the client and its subscriptions now, rather than on the first event.</summary>
+    public void Initialise() => _state.Evaluate();
+
     public void Reset()
     {
         var oldState = _state;
