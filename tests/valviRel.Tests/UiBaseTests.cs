@@ -1,5 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using valviRel.Shared.Classes;
+using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.UI;
@@ -118,6 +120,55 @@ namespace valviRel.Tests
 
             warning.RepairChain.Execute(null);
             Assert.Equal(constants.WebServerUrl + "/api/desktop/download/utilityexe", opener.Opened);
+        }
+
+        private class AnsweringLoginService : ILoginService
+        {
+            public bool Answer;
+            public string Requested;
+
+            public Task<bool> RequestRegisterOrPasswordlessLogin(string email)
+            {
+                Requested = email;
+                return Task.FromResult(Answer);
+            }
+
+            public Task<bool> IsLoggedIn() => throw new NotSupportedException();
+            public Task<Result> LoginWithPassword(string username, string password) => throw new NotSupportedException();
+            public Task<Result> LoginWithPasswordWith2FaForPlayWrightTests(string username, string password) => throw new NotSupportedException();
+            public Task<bool> LoginWithPasswordless(string email, string token, PasswordlessType passwordlessType) => throw new NotSupportedException();
+            public Task<bool> LoginWithPasswordlessById(string applicationUserId, string token, PasswordlessType passwordlessType, string loginCorrelationId) => throw new NotSupportedException();
+            public bool CanShowMagicLink() => throw new NotSupportedException();
+            public Task<bool> Logout() => throw new NotSupportedException();
+            public IObservable<AuthorisedUserState> PerformLoginWithObservableUserState() => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void LoginMovesToMagicLinkRequestedWhenTheServiceAnswersAndBackOnAFailedLink()
+        {
+            var service = new AnsweringLoginService();
+            var login = new LoginViewModel(service, null, null, "workstation");
+            var requestStep = Assert.IsType<MagicLinkRequestStepViewModel>(login.CurrentChild);
+            login.EmailInput.Email = "gp@clinic.example";
+
+            requestStep.RequestMagicLinkCommand.Execute(null);
+            Assert.Equal("gp@clinic.example", service.Requested);
+            Assert.Same(requestStep, login.CurrentChild);
+            Assert.Equal(LoginViewModel.RequestFailedMessage, login.EmailInput.ErrorMessage);
+
+            service.Answer = true;
+            requestStep.RequestMagicLinkCommand.Execute(null);
+            var requested = Assert.IsType<MagicLinkRequestedStepViewModel>(login.CurrentChild);
+            Assert.Equal("gp@clinic.example", requested.Email);
+            Assert.False(login.EmailInput.IsVisible);
+
+            login.UpdateFromMagicLinkStatus(MagicLinkStatus.Attempting);
+            Assert.True(login.ShowMagicLinkProgress);
+            login.UpdateFromMagicLinkStatus(MagicLinkStatus.Error);
+            Assert.False(login.ShowMagicLinkProgress);
+            Assert.Same(requestStep, login.CurrentChild);
+            Assert.True(login.EmailInput.IsVisible);
+            Assert.Equal(LoginViewModel.MagicLinkFailedMessage, login.EmailInput.ErrorMessage);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace valviRel.UI.Login
             _uriOpenerService = uriOpenerService;
             _setTopMost = setTopMost;
             _loginCorrelationId = workstationIdentifier;
-            _emailInput = new EmailInputViewModel(null, email => _ = RequestMagicLink(email));
+            _emailInput = new EmailInputViewModel(null, email => _ = _RequestMagicLink(email));
             _requestStep = new MagicLinkRequestStepViewModel(() => _emailInput.ContinueCommand.Execute(null), _ContinueWithSso);
             _currentChild = _requestStep;
         }
@@ -56,7 +56,7 @@ namespace valviRel.UI.Login
         /// Asks the identity service to email a sign-in link; when it has, the requested step
         /// replaces the email entry.
         /// </summary>
-        public async Task RequestMagicLink(string email)
+        private async Task _RequestMagicLink(string email)
         {
             if (!await _loginService.RequestRegisterOrPasswordlessLogin(email))
             {
@@ -65,7 +65,7 @@ namespace valviRel.UI.Login
             }
 
             _emailInput.IsVisible = false;
-            CurrentChild = new MagicLinkRequestedStepViewModel(email, _BackToEmailEntry, () => _ = RequestMagicLink(email));
+            CurrentChild = new MagicLinkRequestedStepViewModel(email, _BackToEmailEntry, () => _ = _RequestMagicLink(email));
         }
 
         public void UpdateFromMagicLinkStatus(MagicLinkStatus magicLinkStatus)
