@@ -85,7 +85,7 @@ namespace valviRel.Tests
             public void OpenForgotPassword(string email) => throw new NotSupportedException();
             public void OpenRegister() => throw new NotSupportedException();
             public void OpenWebLogin(string loginCorrelationId) => throw new NotSupportedException();
-            public void OpenSsoAuthenticationDesktop(string loginCorrelationId) => throw new NotSupportedException();
+            public void OpenSsoAuthenticationDesktop(string loginCorrelationId) => Opened = "sso:" + loginCorrelationId;
             public void OpenEmasManagerDetailedInstructions() => throw new NotSupportedException();
             public void OpenGetHelpPage() => throw new NotSupportedException();
             public void OpenMultipleALTATECWindowsPage() => throw new NotSupportedException();
@@ -169,6 +169,26 @@ namespace valviRel.Tests
             Assert.Same(requestStep, login.CurrentChild);
             Assert.True(login.EmailInput.IsVisible);
             Assert.Equal(LoginViewModel.MagicLinkFailedMessage, login.EmailInput.ErrorMessage);
+        }
+
+        [Fact]
+        public void SingleSignOnOpensTheBrowserForThisWorkstationAndGoesBack()
+        {
+            var opener = new RecordingUriOpener();
+            bool? topMost = null;
+            var login = new LoginViewModel(new AnsweringLoginService(), opener, x => topMost = x, "workstation-7");
+            var requestStep = Assert.IsType<MagicLinkRequestStepViewModel>(login.CurrentChild);
+
+            requestStep.ContinueWithSsoCommand.Execute(null);
+            var sso = Assert.IsType<ContinueWithSsoViewModel>(login.CurrentChild);
+            sso.ContinueCommand.Execute(null);
+            Assert.Equal("sso:workstation-7", opener.Opened);
+            Assert.False(topMost);
+            Assert.NotNull(sso.Popup);
+
+            sso.BackCommand.Execute(null);
+            Assert.Same(requestStep, login.CurrentChild);
+            Assert.True(login.EmailInput.IsVisible);
         }
     }
 }
