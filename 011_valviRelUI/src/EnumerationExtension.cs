@@ -39,7 +39,7 @@ namespace valviRel.UI
             }
         }
 
-        public override object ProvideValue(IServiceProvider serviceProvider)
+        public override object ProvideValue(System.IServiceProvider serviceProvider)
         {
             // Builds a fresh array on each call, in Enum.GetValues order, which is ascending by
             // underlying value.
