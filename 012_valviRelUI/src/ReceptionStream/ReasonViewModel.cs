@@ -10,12 +10,6 @@ using valviRel.UI.Shared;
 
 namespace valviRel.UI.ReceptionStream
 {
-  public interface IReasonViewModel : IViewModelBase
-  {
-    string Reason { get; }
-    ImmutableArray<ReasonSectionViewModel> ReasonInfo { get; }
-    ButtonViewModel SuggestEditButton { get; }
-  }
   public class ReasonViewModel : ViewModelBase, IReasonViewModel
   {
     private string _reason;

@@ -12,17 +12,6 @@ namespace valviRel.UI.Webviews
     using ServiceLayer.Services;
     using Serilog;
 
-    /// <summary>
-    /// Supplies the one browser runtime environment shared by every webview.
-    /// </summary>
-    public interface IWebview2EnvironmentHandler
-    {
-        Task<CoreWebView2Environment> GetOrCreateEnvironment();
-        Task<List<(int, CoreWebView2ProcessKind)>> GetWebviewProcessInfo();
-
-        LatestValueObservable<bool> GetNewBrowserVersionAvailableObservable();
-    }
-
     public class Webview2EnvironmentHandler : IWebview2EnvironmentHandler, IDisposable
     {
         /// <summary>

@@ -10,11 +10,6 @@ using valviRel.WindowsForms;
 
 namespace valviRel.UI.Guide.Altatec
 {
-    public interface IActivationRegisterViewModel
-    {
-        
-    }
-    
     public class ActivationRegisterViewModel : ViewModelBase, IActivationRegisterViewModel
     {
         private readonly Action<LocationType, int?, RegistrationResult> _onGoToTroubleshooting;
