@@ -21,6 +21,12 @@ namespace valviRel.Domain
         }
 
         /// <summary>
+        /// A copy with the pair added last.
+        /// </summary>
+        public ActionAdviceSnapshots WithNext(ActionTypeSuccess info, WrappedResult<PatientAdviceStatus> advice) =>
+            new ActionAdviceSnapshots(_snapshots.Add((info, advice)));
+
+        /// <summary>
         /// Returns the Info of the last successful entry; with no success, or when empty, this is
         /// the default tuple's Info, so callers get null.
         /// </summary>

@@ -157,8 +157,8 @@ namespace valviRel.Domain
                 AdviceSnapshots = AdviceSnapshots.WithNext(typeSuccess, snapShot);
 
                 var status = typeSuccess.Success
-                    ? SentAdviceStatus.Success
-                    : SentAdviceStatus.Failure;
+                    ? SentAdviceStatus.Sent
+                    : SentAdviceStatus.ErrorSending;
 
                 var oldSet = ActionSet;
                 var updated = oldSet.WithUpdate(action, status, result);
@@ -349,10 +349,9 @@ namespace valviRel.Domain
             _codeProvider = codeProvider;
             _systemCallsTasks = systemCalls;
 
-            // The subjects take _PerformLocked, so their pushes and disposal share this instance's
-            // lock.
-            _patientAdviceStatusSubject = _patientAdviceStatusSubject.Create(_PerformLocked);
-            _sendAdviceStatusSubject = _sendAdviceStatusSubject.Create(_PerformLocked);
+            // Each subject serialises its own pushes and disposal.
+            _patientAdviceStatusSubject = DisposeSafe.CreateSubject<PatientAdviceStatus>();
+            _sendAdviceStatusSubject = DisposeSafe.CreateSubject<SentAdviceStateActionSet>();
 
             // The send-status subject is wired in here so AttemptedSendActionsState can publish
             // without a reference back to this class.
@@ -390,11 +389,11 @@ namespace valviRel.Domain
                     .ToImmutableArray(x => _CreateConsultationItem(x, _codeProvider)));
 
             var videoConsultCode = ImmutableArray.Create(_CreateConsultationItem(
-                new MedicalCodeIdentity("325921000000107", Scheme.Snomed), _codeProvider));
+                new MedicalCodeIdentity("325921000000107", Scheme.SNOMED), _codeProvider));
             _UpdateGeneratedConsultationItemsFromChange(_repoVideoConsultCodes, videoConsultCode);
 
             var bookingLinkCode = adviceStatus.AdviceSelfBookLink?.SnomedConceptId is string snomed
-                ? ImmutableArray.Create(_CreateConsultationItem(new MedicalCodeIdentity(snomed, Scheme.Snomed),_codeProvider))
+                ? ImmutableArray.Create(_CreateConsultationItem(new MedicalCodeIdentity(snomed, Scheme.SNOMED),_codeProvider))
                 : ImmutableArray<ConsultationItem>.Empty;
 
             _UpdateGeneratedConsultationItemsFromChange(_repoBookingLinkCodes, bookingLinkCode);

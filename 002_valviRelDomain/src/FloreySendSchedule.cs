@@ -29,5 +29,13 @@ namespace valviRel.Domain
         }
 
         public ImmutableArray<DateTimeOffset>? ScheduleTimes { get; }
+
+        /// <summary>
+        /// The line the record gets about when the questionnaire goes out; null with no schedule.
+        /// </summary>
+        public string GetWriteToRecordExtraText(ISystemCalls systemCalls) =>
+            ScheduleTimes is { } times
+                ? DelayedMessageWriteToRecordHelper.GetDelayedSendWriteToRecordText(times.ToImmutableArray(x => x.DateTime), systemCalls)
+                : null;
     }
 }

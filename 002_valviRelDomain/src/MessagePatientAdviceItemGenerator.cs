@@ -33,31 +33,31 @@ namespace valviRel.Domain
             var ids = new CachedGuidGenerator();
             _fnCreateMobileItem = mobNum => _CreateItem(
                 ids[0],
-                ConsultationItemType.Context,
+                ConsultationItemType.Comment,
                 mobNum,
                 CodedTerm.Single(PatientAdviceCodes.MobilePhoneSnomed));
             _fnCreateSmsSentItem = msg => _CreateItem(
                 ids[1],
-                ConsultationItemType.Context,
+                ConsultationItemType.Comment,
                 msg,
                 CodedTerm.Single(PatientAdviceCodes.SmsSentToPatientSnomed));
             _fnCreateEmailSentItem = msg => _CreateItem(
                 ids[0],
-                ConsultationItemType.Context,
+                ConsultationItemType.Comment,
                 msg,
                 CodedTerm.Single(PatientAdviceCodes.EmailSenttoPatientSnomed));
             // The email contact line carries no coded term; only the sent entry is coded.
             _fnCreateEmailItem = msg => _CreateItem(
                 ids[1],
-                ConsultationItemType.Context,
+                ConsultationItemType.Comment,
                 msg);
             _fnCreateNhsAppSentItem = msg => _CreateItem(
                 ids[0],
-                ConsultationItemType.Context,
+                ConsultationItemType.Comment,
                 msg);
             _fnCreateNhsAppItem = msg => _CreateItem(
                 ids[1],
-                ConsultationItemType.Context,
+                ConsultationItemType.Comment,
                 msg);
         }
 
@@ -271,11 +271,11 @@ namespace valviRel.Domain
                 freeText,
                 codedTerm,
                 null,
-                recordedDate: _consultationDate);
+                date: _consultationDate);
         }
 
         private static string _CollapseMultipleNewLines(string smsMessage) {
-            return smsMessage.CollapseMultipleNewLines();
+            return RegexHelpers.CollapseMultipleNewLines(smsMessage);
         }
     }
 }

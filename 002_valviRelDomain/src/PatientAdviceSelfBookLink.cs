@@ -176,7 +176,7 @@ namespace valviRel.Domain
 
         public static string GenerateMessageLink(bool useExampleUrl, int linkExpiryInDays)
         {
-            var link = PatientMessageBuilder.BuildSelfBookLinkLine(LinkLineGenerator.GenerateSelfBookLinkText(useExampleUrl), autoSelfBook: false, linkExpiryInDays: linkExpiryInDays);
+            var link = PatientMessageBuilder.BuildSelfBookLinkLine(LinkLineGenerator.GenerateSelfBookLinkText(useExampleUrl), allowRespond: false, expiryInDays: linkExpiryInDays);
             return PatientMessageBuilder.GenerateLinkSectionWithNewlineSpacing(link);
         }
 
@@ -193,5 +193,18 @@ namespace valviRel.Domain
         /// always comes from the organisation name.
         /// </summary>
         private static string _GenerateMessageTail(OrganisationIdentity organisation) => organisation == null ? null : organisation.Name.TrimSafe();
+
+        /// <summary>
+        /// Compares the user-editable link content; edit state and send times are left out.
+        /// </summary>
+        public bool AreSameContent(PatientAdviceSelfBookLink other)
+            => other != null
+                && MessageBody == other.MessageBody
+                && MessageSignOff == other.MessageSignOff
+                && IsTelephone == other.IsTelephone
+                && SlotType == other.SlotType
+                && SnomedConceptId == other.SnomedConceptId
+                && TargetOdsCode == other.TargetOdsCode
+                && LinkExpiryInDays == other.LinkExpiryInDays;
     }
 }

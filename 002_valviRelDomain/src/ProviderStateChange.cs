@@ -25,6 +25,6 @@ namespace valviRel.Domain
         /// <summary>
         /// Two changes with equal serialized content count as the same.
         /// </summary>
-        public bool HasChanged(ProviderStateChange other) => !this.SerializeAreSame(other);
+        public bool HasChanged(ProviderStateChange other) => !JSONHelpers.SerializeAreSame(this, other);
     }
 }

@@ -85,7 +85,7 @@ namespace valviRel.Domain
         }
 
         /// <summary>
-        /// Only Sent and Failed count as attempts; None and AdviceStatusReset do not.
+        /// Only Sent and ErrorSending count as attempts; None and NeverSent do not.
         /// </summary>
         public bool HasEverAttemptedSend(AdviceType advice)
         {
@@ -123,9 +123,9 @@ namespace valviRel.Domain
             return type switch
             {
                 SentAdviceStatus.None => false,
-                SentAdviceStatus.AdviceStatusReset => false,
+                SentAdviceStatus.NeverSent => false,
                 SentAdviceStatus.Sent => true,
-                SentAdviceStatus.Failed => true,
+                SentAdviceStatus.ErrorSending => true,
                 _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
             };
         }
