@@ -7,16 +7,75 @@ using System.Reactive.Threading.Tasks;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.FileDownloader;
+using valviRel.ServiceLayer.Logging;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
+using Serilog.Events;
 using Xunit;
 
 namespace valviRel.Tests
 {
     public class ServiceLayer006Tests
     {
+        // Job 1: the logger starts at Information unless verbose is asked for, and its switch
+        // changes the level of the created logger at run time.
+        [Fact]
+        public void LoggingProvider_LevelSwitchControlsTheCreatedLogger()
+        {
+            var context = new FixedContextProvider(ApplicationContext.CreateChain(new Version(1, 2), null, "machine"));
+            var provider = new LoggingProvider(null, context, new SystemCalls(), new ApiConstants());
+
+            var (logger, levelSwitch) = provider.CreateLogger(initialLogVerbose: false);
+            Assert.Equal(LogEventLevel.Information, levelSwitch.MinimumLevel);
+            Assert.False(logger.IsEnabled(LogEventLevel.Debug));
+
+            levelSwitch.MinimumLevel = LogEventLevel.Verbose;
+            Assert.True(logger.IsEnabled(LogEventLevel.Debug));
+            Assert.Equal(LogEventLevel.Verbose, provider.CreateLogger(initialLogVerbose: true).Item2.MinimumLevel);
+        }
+
+        // Each route goes to the server its prefix names; a route no server claims goes to the web server.
+        [Fact]
+        public void ApiConstants_RoutesResolveToTheirServersUrl()
+        {
+            IApiConstants constants = new DistinctServerConstants();
+
+            Assert.Equal("https://account", constants.GetServerUrlFromRoute(constants.AccountApiLogin));
+            Assert.Equal("https://account", constants.GetServerUrlFromRoute(constants.WorkspacesApi + "/5"));
+            Assert.Equal("https://patientmessaging", constants.GetServerUrlFromRoute(constants.PatientTriagePatientDetailsController));
+            Assert.Equal("https://ticket", constants.GetServerUrlFromRoute(constants.PatientThreadTicket));
+            Assert.Equal("https://recordview", constants.GetServerUrlFromRoute(constants.RecordViewWork));
+            Assert.Equal("https://web", constants.GetServerUrlFromRoute(constants.DesktopVersionData));
+        }
+
+        // An event tracked with the default scope reaches every listener; a name-based event
+        // (AppInsightsOnly) leaves out the RudderStack listener.
+        [Fact]
+        public void DesktopAnalytics_ScopeChoosesTheListeners()
+        {
+            var appInsights = new RecordingListener();
+            var rudderStack = new RecordingRudderStackListener();
+            DesktopAnalytics.Register(appInsights);
+            DesktopAnalytics.Register(rudderStack);
+            try
+            {
+                DesktopAnalytics.Tracker.TrackEvent(new NamedEvent());
+                DesktopAnalytics.Tracker.TrackEvent("Major", "Minor");
+            }
+            finally
+            {
+                DesktopAnalytics.DeRegisterAllListeners();
+            }
+
+            Assert.Equal(2, appInsights.Count);
+            Assert.Equal(1, rudderStack.Count);
+        }
+
         // Job 16: a close request sent to the chain's pipe reaches the chain's close observable.
         [Fact]
         public async Task InterChain_CloseSentToChainPipe_IsObservedByThatChain()
@@ -117,7 +176,7 @@ namespace valviRel.Tests
         private static Task<RetryableChunkedDownload> _StartDownload(string url, string target)
         {
             var downloader = new ChunkedDownloader(
-                new WebSystemCalls(new NoContextProvider(), FixedWebSystemCallsSettings.Instance), new SystemCalls());
+                new WebSystemCalls(new FixedContextProvider(null), FixedWebSystemCallsSettings.Instance), new SystemCalls());
             return downloader.DownloadChunked(
                 new ChunkedDownloadOptions(url, target, 1, true, 1024), _ => { }, CancellationToken.None);
         }
@@ -137,9 +196,44 @@ namespace valviRel.Tests
             }
         }
 
-        private class NoContextProvider : IApplicationContextProvider
+        /// <summary>The program's routes, with a distinct URL for each server.</summary>
+        private class DistinctServerConstants : ApiConstants, IApiConstants
         {
-            public IApplicationContext GetContext() => null;
+            string IApiConstants.WebServerUrl => "https://web";
+            string IApiConstants.AccountServerUrl => "https://account";
+            string IApiConstants.AppointmentServerUrl => "https://appointment";
+            string IApiConstants.ClinicianMessagingServerUrl => "https://clinicianmessaging";
+            string IApiConstants.DesktopServerUrl => "https://desktop";
+            string IApiConstants.GpClinicalSystemServerUrl => "https://gpclinicalsystem";
+            string IApiConstants.PatientMessagingServerUrl => "https://patientmessaging";
+            string IApiConstants.PortalServerUrl => "https://portal";
+            string IApiConstants.RecordViewServerUrl => "https://recordview";
+            string IApiConstants.TicketServerUrl => "https://ticket";
+        }
+
+        private class NamedEvent : IAnalyticsEvent
+        {
+            public string GetName() => "Opened";
+        }
+
+        private class RecordingListener : IAnalyticsListener
+        {
+            public int Count { get; private set; }
+            public void TrackEvent(string eventName, AnalyticsProperties properties = null) => Count++;
+        }
+
+        private class RecordingRudderStackListener : RecordingListener, IRudderStackAnalyticsService
+        {
+            public void Initialise() { }
+            public void FlushLocalEvents() { }
+            public void Reset() { }
+        }
+
+        private class FixedContextProvider : IApplicationContextProvider
+        {
+            private readonly IApplicationContext _context;
+            public FixedContextProvider(IApplicationContext context) => _context = context;
+            public IApplicationContext GetContext() => _context;
         }
 
         /// <summary>
