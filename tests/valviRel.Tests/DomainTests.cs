@@ -45,5 +45,25 @@ namespace valviRel.Tests
             Assert.StartsWith("Hi *****PATIENT NAME*****,", text);
             Assert.False(MessageRenderer.IsTemplateComplete(text));
         }
+
+        [Fact]
+        public void SmartDelayMovesAnEveningMessagePastEasterAndTheWeekend()
+        {
+            var delay = new SmartDelayService().GetSmartDelay("A81001", new DateTime(2026, 4, 2, 19, 0, 0));
+
+            Assert.Equal(new DateTime(2026, 4, 7, 8, 0, 0), delay.Value.DelayTime);
+            Assert.Equal(DelayReason.BankHoliday, delay.Value.Reason);
+        }
+
+        [Fact]
+        public void SmartDelayLeavesWorkingHoursAloneAndMovesAnEarlyMessageToOpening()
+        {
+            var service = new SmartDelayService();
+
+            Assert.Null(service.GetSmartDelay("A81001", new DateTime(2026, 3, 4, 11, 0, 0)));
+            var early = service.GetSmartDelay("A81001", new DateTime(2026, 3, 4, 6, 30, 0)).Value;
+            Assert.Equal(new DateTime(2026, 3, 4, 8, 0, 0), early.DelayTime);
+            Assert.Equal(DelayReason.OutOfHours, early.Reason);
+        }
     }
 }
