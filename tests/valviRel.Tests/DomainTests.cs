@@ -1,5 +1,7 @@
 using System;
+using valviRel.Desktop.Shared.MessageValidation;
 using valviRel.Domain;
+using valviRel.Shared.Classes;
 using Xunit;
 
 namespace valviRel.Tests
@@ -64,6 +66,22 @@ namespace valviRel.Tests
             var early = service.GetSmartDelay("A81001", new DateTime(2026, 3, 4, 6, 30, 0)).Value;
             Assert.Equal(new DateTime(2026, 3, 4, 8, 0, 0), early.DelayTime);
             Assert.Equal(DelayReason.OutOfHours, early.Reason);
+        }
+
+        [Fact]
+        public void AnSmsOverTheCharacterLimitFailsWithItsFragmentCountWhileEmailHasNoLimit()
+        {
+            var message = new PatientAdviceMessage(new string('a', 200), "Thanks", null, null, false, null,
+                DocumentTracker.Empty, MessageEditState.UnmodifiedByUser);
+            var organisation = new OrganisationIdentity(1, "A81001", "Riverside Surgery", null, null, null);
+
+            var sms = message.GetValidation(organisation, null, PatientAdviceMessageDelivery.Sms, 160);
+            Assert.Contains(sms.Failures, x => x.Validity == MessageValidityType.TooManyLetters);
+            Assert.EndsWith("/160 (2 fragments)", sms.CharacterCountDisplayShort);
+
+            var email = message.GetValidation(organisation, null, PatientAdviceMessageDelivery.Email, 160);
+            Assert.Empty(email.Failures);
+            Assert.Null(email.CharacterCountDisplayShort);
         }
     }
 }
