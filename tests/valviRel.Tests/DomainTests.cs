@@ -83,5 +83,49 @@ namespace valviRel.Tests
             Assert.Empty(email.Failures);
             Assert.Null(email.CharacterCountDisplayShort);
         }
+
+        [Fact]
+        public void CommandStackUndoesAndRedoesAndMergesRepeatedEditsOfOneField()
+        {
+            var state = new CountState();
+            var stack = new CountStack(state);
+            var edit = CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientMessageBody);
+
+            stack.Execute(edit, "body", s => { s.Value = 1; return true; }, tryMergePrevious: true);
+            stack.Execute(edit, "body", s => { s.Value = 2; return true; }, tryMergePrevious: true);
+            stack.Execute(CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientMessageSignoff), s => { s.Value = 3; return true; });
+
+            Assert.True(stack.Undo());
+            Assert.Equal(2, state.Value);
+            Assert.True(stack.Undo());
+            Assert.Equal(0, state.Value);
+            Assert.False(stack.Undo());
+            Assert.True(stack.Redo());
+            Assert.Equal(2, state.Value);
+
+            stack.Execute(edit, "body", s => { s.Value = 5; return true; }, tryMergePrevious: false);
+            Assert.False(stack.Redo());
+        }
+
+        private class CountState : ICommandStackState
+        {
+            public int Value;
+
+            public void ApplyStateData(ICommandStackData data) => Value = ((Snapshot)data).Value;
+
+            public ICommandStackData CaptureStateData() => new Snapshot { Value = Value };
+
+            private class Snapshot : ICommandStackData
+            {
+                public int Value;
+            }
+        }
+
+        private class CountStack : CommandStack<ICommandAction, CountState>
+        {
+            public CountStack(CountState state) : base(state)
+            {
+            }
+        }
     }
 }
