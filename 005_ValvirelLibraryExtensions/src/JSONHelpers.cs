@@ -169,7 +169,7 @@ namespace Valvirel.Library.Extensions
         /// Never throws for bad content; on failure it logs and returns default(T), so callers
         /// cannot tell an empty body from a bad one.
         /// </summary>
-        public static Task<T> GetBodySafe<T>(HttpResponseMessage response, JsonSerializerOptions options = null)
+        public static Task<T> GetBodySafe<T>(this HttpResponseMessage response, JsonSerializerOptions options = null)
             => _GetBodyFromContentSafe<T>(response.Content, options ?? WithIgnoreCaseAndPreserveReferences);
 
         public static Task<T> GetBodySafe<T>(HttpRequestMessage requestMessage, JsonSerializerOptions options = null)

@@ -55,14 +55,14 @@ namespace valviRel.ServiceLayer
             // the install goes straight ahead.
             if (existingInstallDirectory.IsNullOrEmpty() == false)
             {
-                if (product != ValvirelProduct.DranovikLauncher)
+                if (product != ValvirelProduct.MachineUpdater)
                 {
                     systemCalls.SetAccessControlAllDirectoriesAndFilesForUserSafe(existingInstallDirectory);
                 }
 
-                // Locked files abort the install before msiexec runs, except for MedicalDirectory,
+                // Locked files abort the install before msiexec runs, except for CurrentUserChain,
                 // which only gets the locks logged and carries on.
-                if (_LogIfAnyLockedFiles(systemCalls, existingInstallDirectory) && product != ValvirelProduct.MedicalDirectory)
+                if (_LogIfAnyLockedFiles(systemCalls, existingInstallDirectory) && product != ValvirelProduct.CurrentUserChain)
                 {
                     return StartProcessType.NotStarted;
                 }
@@ -77,18 +77,18 @@ namespace valviRel.ServiceLayer
 
                 switch (installType)
                 {
-                    case StartProcessType.Started:
+                    case StartProcessType.Success:
                         // On success the launcher is started with the legacy registry tidy
                         // argument; its result is ignored and does not change the returned
-                        // Started.
+                        // Success.
                         StartValvirelLauncherProcessSafe(systemCalls, LauncherConstants.LegacyInstallRegistryTidyArg(product));
 
                         return (true, installType, false);
-                    case StartProcessType.Cancelled:
+                    case StartProcessType.FailedUAC:
                         return (false, installType, false);
-                    case StartProcessType.Exception:
+                    case StartProcessType.FailedUnknown:
                     case StartProcessType.NotStarted:
-                        // Exception and NotStarted both trigger the failed-install registry tidy;
+                        // FailedUnknown and NotStarted both trigger the failed-install registry tidy;
                         // the returned flag is true only if the tidy process ran and exited with
                         // code 0.
                         var triedTidying = await _InstallFailedTidyRegistry(systemCalls, product, token);
@@ -117,7 +117,7 @@ namespace valviRel.ServiceLayer
 
             // Cancellation is respected, so no manual extract follows it; a null msiExtractArgs
             // means this product has no extract fallback.
-            if (finalInstallResult == StartProcessType.Cancelled || msiExtractArgs == null)
+            if (finalInstallResult == StartProcessType.FailedUAC || msiExtractArgs == null)
             {
                 return finalInstallResult;
             }
@@ -126,9 +126,9 @@ namespace valviRel.ServiceLayer
 
             Log.Information("Manual extract files from MSI - {result}. Original MSI Install failed for {product} with {path}", triedManualExtract ? "SUCCESS" : "FAILED", product, installerFilePath);
 
-            // A successful manual extract is reported as Started, even though msiexec itself
+            // A successful manual extract is reported as Success, even though msiexec itself
             // failed.
-            return triedManualExtract ? StartProcessType.Started : finalInstallResult;
+            return triedManualExtract ? StartProcessType.Success : finalInstallResult;
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace valviRel.ServiceLayer
             if (systemCalls.FileExists(installerFilePath) == false)
             {
                 LogWith.SentryRouteTagError(DesktopSentryAlertRoute.Install, "Trying to install {Product} but file {FilePath} does not exist", product, installerFilePath);
-                return StartProcessType.Exception;
+                return StartProcessType.FailedUnknown;
             }
 
             // The pre-install version and file list must be captured before the installer runs,
@@ -211,7 +211,7 @@ namespace valviRel.ServiceLayer
                 // the user cancelled the installer, so there's no error
                 case -1002:
                 case -1001:
-                    return StartProcessType.Cancelled;
+                    return StartProcessType.FailedUAC;
                 case -1000:
                     return StartProcessType.NotStarted;
             }
@@ -241,7 +241,7 @@ namespace valviRel.ServiceLayer
             {
                 _LogFileVersionsOnInstallerSuccess(systemCalls, installerFilePath, product, exitCode, installedVersionPath);
                 
-                return StartProcessType.Started;
+                return StartProcessType.Success;
             }
 
             // Runs only on failure; it does nothing when there was no previous install to compare
@@ -287,8 +287,8 @@ namespace valviRel.ServiceLayer
         }
 
         /// <summary>
-        /// Tries the launcher first. Only when starting it throws (Exception) does it fall back to
-        /// running the command line directly; NotStarted or Cancelled from the launcher are
+        /// Tries the launcher first. Only when starting it throws (FailedUnknown) does it fall back to
+        /// running the command line directly; FailedUAC or FailedFindPath from the launcher are
         /// returned unchanged.
         /// </summary>
         private static Valvirel.Library.Extensions.StartProcessInfoResult _StartLauncherInstallerWithArgs(ISystemCalls systemCalls, string commandLineArg, bool requiresAdmin)
@@ -304,7 +304,7 @@ namespace valviRel.ServiceLayer
             var launchAsChildProcess =
                 StartValvirelLauncherProcessSafe(systemCalls, launcherCommandArg);
 
-            if (launchAsChildProcess.StartType != StartProcessType.Exception)
+            if (launchAsChildProcess.StartType != StartProcessType.FailedUnknown)
             {
                 return launchAsChildProcess;
             }
@@ -388,10 +388,10 @@ namespace valviRel.ServiceLayer
         {
             switch (product)
             {
-                case ValvirelProduct.MedicalDirectory:
+                case ValvirelProduct.CurrentUserChain:
                     return "valviRel_Chain";
-                case ValvirelProduct.ValvirelUpdater:
-                case ValvirelProduct.DranovikLauncher:
+                case ValvirelProduct.CurrentUserUpdater:
+                case ValvirelProduct.MachineUpdater:
                     return "valviRel_Updater";
                 default:
                     return null;
@@ -743,10 +743,10 @@ namespace valviRel.ServiceLayer
         {
             switch (product)
             {
-                case ValvirelProduct.MedicalDirectory:
+                case ValvirelProduct.CurrentUserChain:
                     return "valviRel.Host.exe.config";
-                case ValvirelProduct.ValvirelUpdater:
-                case ValvirelProduct.DranovikLauncher:
+                case ValvirelProduct.CurrentUserUpdater:
+                case ValvirelProduct.MachineUpdater:
                     return "valviRel.Updater.exe.config";
                 default:
                     return null;

@@ -93,7 +93,7 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         public static Task<WrappedHttpResult<T>> Map<T>(Task<WrappedResult<HttpResponseMessage>> taskResult, [CallerMemberName] string caller = null)
         {
-            return _Map(taskResult, FuncCreator.PassThrough<T>, caller);
+            return _Map<T, T>(taskResult, FuncCreator.PassThrough<T>, caller);
         }
 
         private static async Task<WrappedHttpResult<TOut>> _Map<TDto, TOut>(Task<WrappedResult<HttpResponseMessage>> taskResult, Func<TDto, TOut> fnResultMap, string callerContext)
@@ -121,7 +121,7 @@ namespace valviRel.ServiceLayer.Services
 
         public static Task<WrappedHttpResult<TOut>> MapWrappedResponseMessage<TOut>(WrappedResult<HttpResponseMessage> result, [CallerMemberName] string caller = null) where TOut : class
         {
-            return _MapWrappedResponseMessage(result, FuncCreator.PassThrough<TOut>, caller);
+            return _MapWrappedResponseMessage<TOut, TOut>(result, FuncCreator.PassThrough<TOut>, caller);
         }
 
         public static Task<WrappedHttpResult<VersionValidityResponse>> GetIsChainVersionValidUnauthedWithResponse(this IApiClientShared apiClient, Version chainVersion) => Map<VersionValidityResponse>(apiClient.GetIsChainVersionValidUnauthed(chainVersion));

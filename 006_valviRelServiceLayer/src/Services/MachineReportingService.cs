@@ -65,7 +65,7 @@ namespace valviRel.ServiceLayer.Services
             // The sink passes events from Verbose level up, so the machine report is sent whatever
             // its level.
             return PerformSafe.Perform(() => new LoggerConfiguration().Enrich.WithIdentity(identityProvider)
-							  .WriteTo.ApplicationInsights(appInsightsConfig, new Serilog.Sinks.ApplicationInsights.Sinks.ApplicationInsights.TelemetryConverters.TraceTelemetryConverter(), LogEventLevel.Verbose)
+							  .WriteTo.ApplicationInsights(appInsightsConfig, new Serilog.Sinks.ApplicationInsights.TelemetryConverters.TraceTelemetryConverter(), LogEventLevel.Verbose)
 							  .CreateLogger(), "Create Machine Logger");
 		}
 

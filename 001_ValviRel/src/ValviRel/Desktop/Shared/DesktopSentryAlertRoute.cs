@@ -39,5 +39,41 @@ namespace valviRel.Desktop.Shared
         
         [EnumDescription("install")]
         Install,
+        
+        [EnumDescription("desktop")]
+        Desktop,
+        
+        [EnumDescription("clinician")]
+        Clinician,
+        
+        [EnumDescription("cognita")]
+        Cognita,
+        
+        [EnumDescription("mads7epic")]
+        Mads7Epic,
+        
+        [EnumDescription("messagesend")]
+        MessageSend,
+        
+        [EnumDescription("messaging")]
+        Messaging,
+        
+        [EnumDescription("patientthread")]
+        PatientThread,
+        
+        [EnumDescription("slackmessengerchannel")]
+        SlackMessengerChannel,
+        
+        [EnumDescription("supportaini")]
+        SupportAini,
+        
+        [EnumDescription("supportmessage")]
+        SupportMessage,
+        
+        [EnumDescription("updaterrun")]
+        UpdaterRun,
+        
+        [EnumDescription("visionintegration")]
+        VisionIntegration,
     }
 }

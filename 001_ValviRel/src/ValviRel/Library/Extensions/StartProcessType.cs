@@ -16,5 +16,11 @@ namespace Valvirel.Library.Extensions
         
         [EnumDescription("Unknown failure")] 
         FailedUnknown,
+
+        [EnumDescription("Not started")]
+        NotStarted,
+
+        [EnumDescription("Disabled by app config")]
+        Failure_DisabledByAppConfig,
     }
 }
