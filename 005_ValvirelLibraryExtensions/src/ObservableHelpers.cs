@@ -60,7 +60,7 @@ namespace Valvirel.Library.Extensions
                     : pulse.ObserveOn(scheduler);
         }
 
-        static public IObservable<T> GenerateAtIntervalFixed<T>(IScheduler scheduler, TimeSpan pollInterval, Func<long, bool> fnContinue, Func<long,T> fnGetResult)
+        static public IObservable<T> GenerateAtIntervalFixed<T>(this IScheduler scheduler, TimeSpan pollInterval, Func<long, bool> fnContinue, Func<long,T> fnGetResult)
             => GenerateAtIntervalFixed<T>(scheduler, scheduler, pollInterval, fnContinue, fnGetResult);
 
         /// <summary>

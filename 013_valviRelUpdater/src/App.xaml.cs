@@ -138,7 +138,7 @@ namespace valviRel.Updater
 							                            rootClasses.ShortcutService,
 							                            e.Args,
 							                            Current.Shutdown,
-							                            shouldLaunchInstallerUi: shouldLaunchInstallerUi =>
+							                            fnBeginUpdateRoutine: shouldLaunchInstallerUi =>
 							                            {
 								                            // The installer flow is forced if either start
 								                            // argument asks for it. Both checks read the same
@@ -260,12 +260,12 @@ namespace valviRel.Updater
                 // missing.
                 if (path == null)
                 {
-                    systemCalls.StartValvirelLauncherProcessSafe("valviRel.Launcher.exe", $"{LauncherConstants.FailedInstallArg(ValvirelProduct.Toolbar)}");
+                    systemCalls.StartValvirelLauncherProcessSafe("valviRel.Launcher.exe", $"{LauncherConstants.FailedInstallArg(ValvirelProduct.CurrentUserChain)}");
                 }
 
                 if (!valviRelUpdaterData.IsInstalledAtLocalLevel)
                 {
-                    systemCalls.StartValvirelLauncherProcessSafe("valviRel.Launcher.exe", $"{LauncherConstants.FailedInstallArg(ValvirelProduct.LocalUpdater)}");
+                    systemCalls.StartValvirelLauncherProcessSafe("valviRel.Launcher.exe", $"{LauncherConstants.FailedInstallArg(ValvirelProduct.CurrentUserUpdater)}");
                 }
 
                 if (!valviRelUpdaterData.IsInstalledAtMachineLevel)

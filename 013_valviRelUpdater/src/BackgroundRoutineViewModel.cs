@@ -32,7 +32,7 @@ namespace valviRel.Updater
           _UpdateProgress(_CreateProgressModel(ProgressType.GatheringInfo, progress: "Beginning update checking process"));
 
           var subRoutine = updaterService
-            .PerformBackgroundRoutine(shouldExit: () => tokenSource.IsCancellationRequested, forceInitial: forceRunInitial)
+            .PerformBackgroundRoutine(fnIsCancelled: () => tokenSource.IsCancellationRequested, runChainInitial: forceRunInitial)
             .ObserveOn(schedulerProvider.Dispatcher)
             .Subscribe(_UpdateProgress);
 

@@ -132,15 +132,15 @@ namespace valviRel.Updater
 
       var welcome =
         ModelAction.CreateWithAssignAction(
-          new WelcomeViewModel(onPrimaryClick: () => _MoveToNextModel(installChain)),
+          new WelcomeViewModel(onNext: () => _MoveToNextModel(installChain)),
           Actions.Empty);
 
       installChain =
         ModelAction.CreateWithAssignAction(
           new InstallViewModel(
             schedulerProvider,
-            install: "Valvirel Desktop",
-            forAllUsers: false,
+            context: "Valvirel Desktop",
+            showSkipOnError: false,
             () => updaterService.PerformChainInstall(forceUpgradeToLatest),
             () =>
             {
@@ -155,16 +155,16 @@ namespace valviRel.Updater
         ModelAction.CreateWithAssignAction(
           new InstallViewModel(
             schedulerProvider,
-            install: "All Users",
-            forAllUsers: true,
+            context: "All Users",
+            showSkipOnError: true,
             updaterService.PerformMachineUpdaterInstall,
             () => _MoveToNextModel(finish)),
           x => x.StartInstall());
 
       finish = ModelAction.CreateWithAssignAction(
         new FinishViewModel(
-          onGetHelp: uriOpenerService.OpenGetHelpPage,
-          onPrimary: async () =>
+          onLaunchValviRelSupport: uriOpenerService.OpenGetHelpPage,
+          onNext: async () =>
           {
             // Stops the closing of chain processes before launching, otherwise the freshly
             // launched chain could be closed.
@@ -216,7 +216,7 @@ namespace valviRel.Updater
 
       // The three second pause happens only after a successful launch; on failure the background
       // screen appears at once.
-      await systemCalls.TaskDelay(delay: TimeSpan.FromSeconds(3));
+      await systemCalls.TaskDelay(sleepSpan: TimeSpan.FromSeconds(3));
     }
 
     /// <summary>

@@ -1,5 +1,3 @@
-using valviRel.UI.Shared.UI;
-
 namespace valviRel.Updater
 {
     /// <summary>

@@ -64,9 +64,8 @@ namespace valviRel.Updater
                     string machineUpdaterFilePath = updaterClientData.GetMachineUpdaterFilePath()!;
                     var (copiedWithoutAdmin, fnCopyToCommonStartupFolderAsAdmin) = _AddMachineUpdaterToCommonStartupFolder(systemCalls, machineUpdaterFilePath);
                     
-                    // performSafe is false, so an exception here is caught by the outer
-                    // PerformSafe and skips the rest of the machine-level step.
-                    bool registryKeyExists = updaterService.StartOnLaunchRegKeyExists(machineUpdaterFilePath, performSafe: false);
+                    // The machine-level key (HKLM), as this is the machine updater.
+                    bool registryKeyExists = updaterService.StartOnLaunchRegKeyExists(machineUpdaterFilePath, isLocal: false);
                     // Elevated work is needed when the startup shortcut is missing or the machine
                     // registry key is absent; the non-admin callback handles both cases.
                     if (copiedWithoutAdmin || !registryKeyExists)

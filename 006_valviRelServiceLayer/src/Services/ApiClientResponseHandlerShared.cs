@@ -68,6 +68,11 @@ namespace valviRel.ServiceLayer.Services
             return _GetIsChainVersionUnsupportedObservable(scheduler, version, ClientVersions.IsNotLocalBuildVersion, v => apiClient.GetIsChainVersionValidForOrganisationWithResponse(organisationId, v));
         }
 
+        public static IObservable<Unit> GetIsChainVersionUnsupportedUnauthedObservable(this IApiClientShared apiClient, IScheduler scheduler, Version version, Func<Version, bool> fnShouldQueryServerForVersion)
+        {
+            return _GetIsChainVersionUnsupportedObservable(scheduler, version, fnShouldQueryServerForVersion, apiClient.GetIsChainVersionValidUnauthedWithResponse);
+        }
+
         private static IObservable<Unit> _GetIsChainVersionUnsupportedObservable(IScheduler scheduler, Version version, Func<Version, bool> fnShouldQueryServerForVersion, Func<Version, Task<WrappedHttpResult<VersionValidityResponse>>> fnGetVersionValidResponse)
         {
             // No request is made for a null version or one the predicate skips; the observable

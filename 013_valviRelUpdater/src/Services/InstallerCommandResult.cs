@@ -1,6 +1,5 @@
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services;
-using valviRel.UI.Shared.UI;
 using Valvirel.Library.Extensions;
 
 namespace valviRel.Updater.Services

@@ -12,6 +12,14 @@ namespace valviRel.Updater.Services
         private readonly Version _updaterVersion;
         private readonly Lazy<string> _lazyMachineId;
 
+        public UpdaterApplicationContextProvider(ISystemCalls systemCalls, Version updaterVersion)
+        {
+            _systemCalls = systemCalls;
+            _updaterVersion = updaterVersion;
+            // The machine id is read once, on the first request that needs it.
+            _lazyMachineId = new Lazy<string>(systemCalls.GetMachineIdentifierSafe);
+        }
+
         public IApplicationContext GetContext()
         {
             // The app version is looked up again on every call, so an install made during this run

@@ -21,13 +21,13 @@ public class UpdaterIdentityProvider : IIdentityProvider
 
     public IObservable<AuthorisedUserState> GetObservableUserState()
     {
-        return new[] { AuthorisedUserState.AuthorisedIdentity(_LoadUserIdentity(), _LoadOrganisationIdentity()) }.ToObservable();
+        return new[] { AuthorisedUserState.AuthorisedIdentity(_LoadUserIdentity(), _LoadOrganisationIdentity(), null) }.ToObservable();
     }
 
     public IObservable<AuthorisedStatus> PollAuthStatus()
     {
-        // Always reports the User status, with no polling.
-        return new[] { AuthorisedStatus.User }.ToObservable();
+        // Always reports the authorised status, with no polling.
+        return new[] { AuthorisedStatus.AuthorisedIdentity }.ToObservable();
     }
 
     public UserIdentity? GetUser()
@@ -47,7 +47,15 @@ public class UpdaterIdentityProvider : IIdentityProvider
 
     public OrganisationUserRole? GetOrganisationUserRole()
     {
-        return OrganisationUserRole.Regular;
+        return OrganisationUserRole.Member;
+    }
+
+    /// <summary>
+    /// The updater has no organisation picker, so nothing is ever selected by hand.
+    /// </summary>
+    public ValviRelOrganisation? GetManuallySelectedOrganisation()
+    {
+        return null;
     }
 
     /// <summary>

@@ -15,6 +15,7 @@ using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using Valvirel.Library.Extensions;
+using VersionPath = valviRel.ServiceLayer.Services.VersionPath;
 
 namespace valviRel.Updater.Services
 {
@@ -133,7 +134,7 @@ namespace valviRel.Updater.Services
             return ObservableHelpers.Create<BackgroundRoutineProgress>(_threadPoolScheduler, obs =>
             {
                 _PerformBackgroundRoutine(fnIsCancelled, runChainInitial, obs.OnNext);
-            });
+            }, autoRaiseComplete: true);
         }
 
         public IObservable<InstallProgress> PerformChainInstall(bool forceUpgradeToLatest)
@@ -263,7 +264,7 @@ namespace valviRel.Updater.Services
 
             onProgressChanged(_InitialFileProgress());
 
-            var downloadTask = Task.Run(()=> _updaterInstallerHelper.PerformUpdaterDownload(updaterVersionResponse.Result.MachineUrl,  InstallLocation.AllUsers, (fp => { onProgressChanged(_FromDownloadProgress(fp)); })));
+            var downloadTask = Task.Run(()=> _updaterInstallerHelper.PerformUpdaterDownload(updaterVersionResponse.Result.MachineUrl,  InstallLocation.Machine, (fp => { onProgressChanged(_FromDownloadProgress(fp)); })));
             var downloadResult = downloadTask.Result;
             if (!downloadResult.Success)
             {
@@ -273,17 +274,17 @@ namespace valviRel.Updater.Services
 
             onProgressChanged(_InstallBegin());
 
-            var installTask = Task.Run(() => _updaterInstallerHelper.PerformUpdaterInstall(InstallLocation.AllUsers, downloadResult.Result));
+            var installTask = Task.Run(() => _updaterInstallerHelper.PerformUpdaterInstall(InstallLocation.Machine, downloadResult.Result));
             var installResult = installTask.Result;
             switch (installResult)
             {
                 case StartProcessType.Success:
                     onProgressChanged(_Complete());
                     break;
-                case StartProcessType.Admin:
+                case StartProcessType.FailedUAC:
                     onProgressChanged(_FailedInstallRetry("This step requires admin permissions, please ensure you click 'yes' when prompted by a pop-up asking your permission to run an Valvirel program.\n\nIf you cannot give this permission, or don't see this dialog, please skip this step."));
                     break;
-                case StartProcessType.Failed:
+                case StartProcessType.FailedUnknown:
                 default:
                     onProgressChanged(_FailedInstallComplete("Unknown Install Error"));
                     break;
@@ -359,7 +360,7 @@ namespace valviRel.Updater.Services
             return ObservableHelpers.Create<InstallProgress>(_threadPoolScheduler, obs =>
             {
                 fnPerform(obs.OnNext);
-            });
+            }, autoRaiseComplete: true);
         }
 
         private PreviousActionTracker _CreateTracker(bool runChainInitial)
@@ -696,7 +697,7 @@ namespace valviRel.Updater.Services
                 ? new MsiExtractArgs(existingInstallDirectory ?? UpdaterHelpers.GetApplicationLoadDirectory(_systemCalls), "valviRel")
                 : null;
 
-            var installResult = await InstallHelper.InstallQuiet(_systemCalls, ValvirelProduct.Desktop, existingInstallDirectory, installerFilePath, _GetInstallChainVersion, arguments, false, source.Token);
+            var installResult = await InstallHelper.InstallQuiet(_systemCalls, ValvirelProduct.CurrentUserChain, existingInstallDirectory, installerFilePath, _GetInstallChainVersion, arguments, false, source.Token);
             var didSucceed = installResult.StartSuccess();
 
             fnPostInstallAttempt(didSucceed);
