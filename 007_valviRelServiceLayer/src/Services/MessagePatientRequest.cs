@@ -6,6 +6,7 @@ using valviRel.Shared.MedicalRecord;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services.PatientThreadService;
 using Valvirel.Ticket.PublicDto;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services
 {

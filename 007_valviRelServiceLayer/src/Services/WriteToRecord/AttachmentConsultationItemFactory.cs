@@ -18,6 +18,7 @@ using Valvirel.Ticket.PublicDto.Conversations;
 using Valvirel.Ticket.PublicDto.Conversations.Contents;
 using Serilog;
 using Serilog.Events;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services.WriteToRecord
 {

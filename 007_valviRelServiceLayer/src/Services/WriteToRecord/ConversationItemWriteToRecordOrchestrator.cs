@@ -12,6 +12,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services.WriteToRecord;
 

@@ -14,6 +14,7 @@ using valviRel.Shared.MedicalRecord;
 using Serilog;
 using Serilog.Events;
 using WriteToRecordError = valviRel.ServiceLayer.Interfaces.WriteToRecord.WriteToRecordError;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
 {

@@ -14,6 +14,7 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Validation;
 using Serilog;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
 {

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval;
 

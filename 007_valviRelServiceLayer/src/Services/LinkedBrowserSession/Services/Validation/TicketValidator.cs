@@ -6,6 +6,7 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using valviRel.ServiceLayer.Services.PatientThreadService;
 using Serilog;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Validation
 {
