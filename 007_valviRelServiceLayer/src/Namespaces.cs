@@ -43,3 +43,6 @@ namespace valviRel.Shared.SystemOne { }
 namespace valviRel.Shared.Ticket { }
 namespace valviRel.Shared.Tooltips { }
 namespace valviRel.ServiceLayer.Extensions { }
+namespace valviRel.Desktop.Shared.PatientThread { }
+namespace valviRel.Shared.DTO.Extensions { }
+namespace valviRel.ServiceLayer.MessageHandlers { }

@@ -15,6 +15,12 @@ using Serilog;
 using Serilog.Events;
 using WriteToRecordError = valviRel.ServiceLayer.Interfaces.WriteToRecord.WriteToRecordError;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
+using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
+using PatientThreadContentType = Valvirel.Ticket.PublicDto.PatientThreadContentType;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
+using PatientThreadSMS = Valvirel.Ticket.PublicDto.PatientThreadSMS;
+using PatientThreadEmail = Valvirel.Ticket.PublicDto.PatientThreadEmail;
+using PatientThreadNhsAppMessage = Valvirel.Ticket.PublicDto.PatientThreadNhsAppMessage;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
 {

@@ -5,6 +5,8 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Inbound;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using Valvirel.Ticket.PublicDto;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
+using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval
 {

@@ -11,6 +11,9 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
+using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
+using PatientThreadContentType = Valvirel.Ticket.PublicDto.PatientThreadContentType;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval;
 
