@@ -16,7 +16,7 @@ namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
         /// <summary>
         /// Null means no note content is present.
         /// </summary>
-        IObservable<(string NoteContent, string NoteTitle)?> ObservableNoteContent();
+        IObservable<(string noteContent, string noteTitle)?> ObservableNoteContent();
 
         void SetNoteContent(string noteContent, string noteTitle);
 

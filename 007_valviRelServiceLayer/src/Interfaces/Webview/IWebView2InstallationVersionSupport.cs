@@ -3,6 +3,6 @@ namespace valviRel.ServiceLayer.Interfaces.Webview
 {
     public interface IWebView2InstallationVersionSupport
     {
-        (bool supported, String version, bool safetyFallbackUsed) GetInstalledWebView2RuntimeVersionSafe();
+        (bool installed, string version, bool isSupported) GetInstalledWebView2RuntimeVersionSafe();
     }
 }

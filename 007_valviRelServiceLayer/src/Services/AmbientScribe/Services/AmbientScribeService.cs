@@ -20,6 +20,7 @@ using Serilog;
 using Valvirel.Library.Extensions.Analytics;
 using valviRel.Shared.Patient;
 using PatientIdentity = valviRel.Shared.Patient.PatientIdentity;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services.AmbientScribe.Services
 {

@@ -18,7 +18,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
         /// written.
         /// </summary>
         Task<Result<ErrorType>> FetchTicketAndWriteCategorisedItemsToRecord(int orgId, TicketIdentity ticketIdentity, string patientId,
-            IReadOnlyCollection<(ConversationItemContentType contentItemType, string conversationItemId, bool referenceOnly)> items, bool createAttachments,
+            IReadOnlyCollection<(ConversationItemContentType ContentType, string ItemId, bool Selected)> items, bool createAttachments,
             IReadOnlyCollection<string> snomedCodes);
     }
 }
