@@ -63,18 +63,18 @@ namespace valviRel.ServiceLayer.HubClients
 
             switch (methodName)
             {
-                case nameof(IPracticeHubServerMethods.OnConnectedInfo):
+                case nameof(IPatientThreadMethodsConnected.OnConnectedInfo):
                     // The arg is cast to the server method's request type; a mismatched arg throws
                     // InvalidCastException, and the model's result must be assignable to T.
                     return _Cast<T>(this._model.OnConnectedInfo((ConnectedInfo)arg));
-                case nameof(IPracticeHubServerMethods.ConnectedStatus):
+                case nameof(IPatientThreadMethodsConnected.ConnectedStatus):
                     return _Cast<T>(this._model.ConnectedStatus((ConnectedStatus) arg));
-                case nameof(IPracticeHubServerMethods.SendTyping):
+                case nameof(IPatientThreadMethodsConnected.SendTyping):
                     // The cast only checks the arg type; typing notifications always report
                     // success.
                     var _ = (NoteTypingSend) arg;
                     return _Cast<T>(true);
-                case nameof(IPracticeHubServerMethods.SendThreadActive):
+                case nameof(IPatientThreadMethodsConnected.SendThreadActive):
                     return _Cast<T>(true);
                 default:
                     throw _UnhandledMethod(methodName);
