@@ -1,5 +1,7 @@
 using System;
+using valviRel.Desktop.Shared.MessageValidation;
 using valviRel.Domain;
+using valviRel.Shared.Classes;
 using Xunit;
 
 namespace valviRel.Tests
@@ -44,6 +46,86 @@ namespace valviRel.Tests
 
             Assert.StartsWith("Hi *****PATIENT NAME*****,", text);
             Assert.False(MessageRenderer.IsTemplateComplete(text));
+        }
+
+        [Fact]
+        public void SmartDelayMovesAnEveningMessagePastEasterAndTheWeekend()
+        {
+            var delay = new SmartDelayService().GetSmartDelay("A81001", new DateTime(2026, 4, 2, 19, 0, 0));
+
+            Assert.Equal(new DateTime(2026, 4, 7, 8, 0, 0), delay.Value.DelayTime);
+            Assert.Equal(DelayReason.BankHoliday, delay.Value.Reason);
+        }
+
+        [Fact]
+        public void SmartDelayLeavesWorkingHoursAloneAndMovesAnEarlyMessageToOpening()
+        {
+            var service = new SmartDelayService();
+
+            Assert.Null(service.GetSmartDelay("A81001", new DateTime(2026, 3, 4, 11, 0, 0)));
+            var early = service.GetSmartDelay("A81001", new DateTime(2026, 3, 4, 6, 30, 0)).Value;
+            Assert.Equal(new DateTime(2026, 3, 4, 8, 0, 0), early.DelayTime);
+            Assert.Equal(DelayReason.OutOfHours, early.Reason);
+        }
+
+        [Fact]
+        public void AnSmsOverTheCharacterLimitFailsWithItsFragmentCountWhileEmailHasNoLimit()
+        {
+            var message = new PatientAdviceMessage(new string('a', 200), "Thanks", null, null, false, null,
+                DocumentTracker.Empty, MessageEditState.UnmodifiedByUser);
+            var organisation = new OrganisationIdentity(1, "A81001", "Riverside Surgery", null, null, null);
+
+            var sms = message.GetValidation(organisation, null, PatientAdviceMessageDelivery.Sms, 160);
+            Assert.Contains(sms.Failures, x => x.Validity == MessageValidityType.TooManyLetters);
+            Assert.EndsWith("/160 (2 fragments)", sms.CharacterCountDisplayShort);
+
+            var email = message.GetValidation(organisation, null, PatientAdviceMessageDelivery.Email, 160);
+            Assert.Empty(email.Failures);
+            Assert.Null(email.CharacterCountDisplayShort);
+        }
+
+        [Fact]
+        public void CommandStackUndoesAndRedoesAndMergesRepeatedEditsOfOneField()
+        {
+            var state = new CountState();
+            var stack = new CountStack(state);
+            var edit = CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientMessageBody);
+
+            stack.Execute(edit, "body", s => { s.Value = 1; return true; }, tryMergePrevious: true);
+            stack.Execute(edit, "body", s => { s.Value = 2; return true; }, tryMergePrevious: true);
+            stack.Execute(CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientMessageSignoff), s => { s.Value = 3; return true; });
+
+            Assert.True(stack.Undo());
+            Assert.Equal(2, state.Value);
+            Assert.True(stack.Undo());
+            Assert.Equal(0, state.Value);
+            Assert.False(stack.Undo());
+            Assert.True(stack.Redo());
+            Assert.Equal(2, state.Value);
+
+            stack.Execute(edit, "body", s => { s.Value = 5; return true; }, tryMergePrevious: false);
+            Assert.False(stack.Redo());
+        }
+
+        private class CountState : ICommandStackState
+        {
+            public int Value;
+
+            public void ApplyStateData(ICommandStackData data) => Value = ((Snapshot)data).Value;
+
+            public ICommandStackData CaptureStateData() => new Snapshot { Value = Value };
+
+            private class Snapshot : ICommandStackData
+            {
+                public int Value;
+            }
+        }
+
+        private class CountStack : CommandStack<ICommandAction, CountState>
+        {
+            public CountStack(CountState state) : base(state)
+            {
+            }
         }
     }
 }
