@@ -11,8 +11,12 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
+using RudderStack;
 using valviRel.ServiceLayer.Content;
 using valviRel.ServiceLayer.Services;
+using valviRel.ServiceLayer.Services.Analytics;
+using valviRel.Shared.DTO;
 using Xunit;
 
 namespace valviRel.Tests
@@ -108,6 +112,46 @@ namespace valviRel.Tests
             var response = await web.PostAsync("https://local/api/fail", JSONHelpers.SerializeSimpleToRequestContent(new Echo()));
 
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        }
+
+        // Job 14: a tracked event reaches the RudderStack data plane with the client's global
+        // properties, which win over an event property of the same name.
+        [Fact]
+        public void RudderStackClientSendsTrackedEventsWithGlobalPropertiesToTheDataPlane()
+        {
+            var port = ((IPEndPoint)_StartAndStop(new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0))).Port;
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://localhost:{port}/");
+            listener.Start();
+            var received = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+                return (context.Request.Url.AbsolutePath, body);
+            });
+
+            var wrapper = new RudderStackClientWrapper(new RudderClient("key", new RudderConfig($"http://localhost:{port}")));
+            wrapper.SetComponentVersion("2.18");
+            wrapper.SetAuthenticatedUser("user-1", OrganisationUserRole.Admin);
+            wrapper.TrackEvent("Clicked", AnalyticsProperties.Empty.AddContextlessProperty("productVersion", "other").AddContextlessProperty("button", "send"));
+            wrapper.Flush();
+
+            Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+            listener.Stop();
+            Assert.Equal("/v1/batch", received.Result.AbsolutePath);
+            Assert.Contains("\"userId\":\"user-1\"", received.Result.body);
+            Assert.Contains("\"event\":\"Clicked\"", received.Result.body);
+            Assert.Contains("\"productVersion\":\"2.18\"", received.Result.body);
+            Assert.Contains("\"button\":\"send\"", received.Result.body);
+        }
+
+        private static EndPoint _StartAndStop(System.Net.Sockets.TcpListener listener)
+        {
+            listener.Start();
+            var endPoint = listener.LocalEndpoint;
+            listener.Stop();
+            return endPoint;
         }
 
         public class Echo
