@@ -30,13 +30,13 @@ namespace valviRel.UI.ReceptionStreamManagement
                     UpdatedValue = comparison.UpdatedValue;
                     break;
                 
-                case Valvirel.Desktop.PublicDto.ContentResultType.NoEffect:
+                case Valvirel.Desktop.PublicDto.ContentResultType.NoChange:
                     ResultBrush = BrushesHelper.Orange.Intensity100;
                     OriginalValue = comparison.OriginalValue;
                     UpdatedValue = ImmutableArray<string>.Empty;
                     break;
                 
-                case Valvirel.Desktop.PublicDto.ContentResultType.Failure:
+                case Valvirel.Desktop.PublicDto.ContentResultType.Failed:
                     ResultBrush = BrushesHelper.Red.Intensity100;
                     OriginalValue = ImmutableArray<string>.Empty;
                     UpdatedValue = ImmutableArray<string>.Empty;
