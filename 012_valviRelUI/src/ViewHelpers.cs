@@ -86,7 +86,7 @@ namespace valviRel.UI
         /// <summary>
         /// Keeps the popup attached to its window as the window moves or resizes.
         /// </summary>
-        public static void DockPopupToWindow(Popup popup, TrackedObservables trackedObservables)
+        public static void DockPopupToWindow(this Popup popup, TrackedObservables trackedObservables)
         {
             var window = Window.GetWindow(popup);
 
@@ -113,7 +113,7 @@ namespace valviRel.UI
                     _ => ResetPopupPosition(popup));
         }
 
-        public static void ResetPopupPosition(Popup popup)
+        public static void ResetPopupPosition(this Popup popup)
         {
             // To make the popup recalculate it's location, we toggle the filler amount and back.
             // Yes, we *really* shouldn't, but there's not very many alternatives that work well with custom placement
