@@ -54,7 +54,7 @@ namespace valviRel.UI.Shared
 
 				// A segment with a command becomes a clickable link coloured blue; others are
 				// plain bold-or-normal runs.
-				Inline inline = x.Hyperlink != null ? new Hyperlink(run)
+				Inline inline = x.Hyperlink != null ? new System.Windows.Documents.Hyperlink(run)
 				{
 					Command = x.Hyperlink
 				} : run;
