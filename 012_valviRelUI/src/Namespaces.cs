@@ -54,3 +54,4 @@ namespace Valvirel.Shared.ViewModels { }
 namespace valviRel.Library.Extensions { }
 namespace valviRel.Library.Json { }
 namespace valviRel.Library.Extensions.ActionArgsSelector { }
+namespace Microsoft.Toolkit.Uwp.Notifications { }

@@ -44,7 +44,7 @@ namespace valviRel.UI
         /// when the window deactivates. Does nothing if the target has no parent window.
         /// </summary>
         public static void ParentWindowPopupHandler(
-            DependencyObject target, TrackedObservables trackedObservables, Popup popup, Func<bool> fnIsMouseOverTargetArea, AnAction fnClosePopup,
+            this DependencyObject target, TrackedObservables trackedObservables, Popup popup, Func<bool> fnIsMouseOverTargetArea, AnAction fnClosePopup,
             Action<Window, Popup> fnCustomWindowHandling)
         {
             var window = target.FindParent<Window>();

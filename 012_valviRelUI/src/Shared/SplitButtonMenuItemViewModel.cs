@@ -10,55 +10,6 @@ using valviRel.UI.Annotations;
 
 namespace valviRel.UI.Shared
 {
-    /// <summary>
-    /// Provides api for usage of <see cref="SplitButtonView"/>. <br/>
-    /// This interface provides a <see cref="SplitButtonMenuItemViewModel"/> for the Split Button <br/>
-    /// E.g, a <see cref="ISplitButtonMenuItemViewModel"/> might represent "New Immediate Message"
-    /// </summary>
-    public interface ISplitButtonMenuItemViewModel : IViewModelBase
-    {
-        /// <summary>
-        /// A unique identifier for the menuItem. Useful for comparing menu items and selecting which is displayed as the current item.
-        /// </summary>
-        Guid Id { get; }
-
-        /// <summary>
-        /// The command to fire when the menu item is selected through a <see cref="ISplitButtonViewModel"/> that contains this <see cref="ISplitButtonMenuItemViewModel"/>
-        /// </summary>
-        ICommand OnSelectAction { get; }
-
-        /// <summary>
-        /// The command to fire if user clicks the menu item <br/>
-        /// Currently this is executed asynchronously
-        /// </summary>
-        ICommand OnExecuteAction { get; }
-
-        /// <summary>
-        /// The context of the menu item - a friendly name. <br/>
-        /// E.g, for the actions "New Immediate Message" and "New Non-Urgent Task" would be "New Immediate Message" and "New Non-Urgent Task"
-        /// </summary>
-        string Text { get; }
-
-        /// <summary>
-        /// Indicates whether <see cref="OnExecuteAction"/> is currently executing.
-        /// </summary>
-        bool IsExecuting { get; }
-
-        /// <summary>
-        /// Text to display in the header - initially set to <see cref="Text"/>
-        /// </summary>
-        string PrimaryButtonDisplayText { get; set; }
-
-        /// <summary>
-        /// If set, used as an explicit tooltip
-        /// </summary>
-        string TooltipText { get; set; }
-
-        /// <summary>
-        /// If set, used as an explicit tooltip for the dropdown toggle button
-        /// </summary>
-        string ToggleDropdownButtonTooltipText { get; set; }
-    }
 
     /// <summary>
     /// Represents a Split Button Menu Item

@@ -7,39 +7,6 @@ using valviRel.UI.Annotations;
 
 namespace valviRel.UI.Shared
 {
-    /// <summary>
-    /// Provides api for usage of <see cref="SplitButtonView"/>.
-    /// </summary>
-    public interface ISplitButtonViewModel : IViewModelBase
-    {
-        /// <summary>
-        /// Retrieves a value representing whether the dropdown menu is visible.
-        /// </summary>
-        bool IsDropdownOpen { get; }
-
-        /// <summary>
-        /// Sets the text to display in the header of the dropdown menu.
-        /// </summary>
-        string DropdownHeading { get; set; }
-
-        /// <summary>
-        /// Add a menu item to the Split Button dropdown menu. Will select the item if no item is selected yet.
-        /// </summary>
-        void AddMenuItem(ISplitButtonMenuItemViewModel menuItem);
-
-        /// <summary>
-        /// Force the selected menu item, if an item with that Id exists. <br/>
-        /// This will trigger <see cref="ISplitButtonMenuItemViewModel.OnSelectAction"/> as well as
-        /// a call to <see cref="ISplitButtonMenuItemViewModel.OnExecuteAction"/> if <see cref="SplitButtonViewModelOptions.ExecuteActionOnSelect"/> was set to true <br/>
-        /// </summary>
-        void UpdateSelectedItem(Guid id);
-
-        /// <summary>
-        /// Allows changing of selected menu Item, without trigger of <see cref="ISplitButtonMenuItemViewModel.OnSelectAction"/>
-        /// or a call to <see cref="ISplitButtonMenuItemViewModel.OnExecuteAction"/>, even if <see cref="SplitButtonViewModelOptions.ExecuteActionOnSelect"/> was set to true <br/>
-        /// </summary>
-        void UpdateSelectedItemNoActions(Guid id);
-    }
 
     /// <summary>
     /// At most one DropDownMenuItem is marked IsSelected, and it is the one matching SelectedItem.
