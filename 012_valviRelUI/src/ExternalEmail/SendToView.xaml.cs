@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Valvirel.Library.Extensions;
 using valviRel.Chain.Shared;
 using valviRel.ServiceLayer.Services;
 using valviRel.UI.Chain.Services;
