@@ -7,10 +7,12 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.Email;
 using valviRel.Shared.Logging;
 using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.MedicalRecord.ALTATEC;
 using valviRel.Shared.Patient;
 using valviRel.Shared.Xml;
 using Valvirel.Library.Extensions;
 using Xunit;
+using static Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses;
 
 namespace valviRel.Tests
 {
@@ -181,6 +183,105 @@ namespace valviRel.Tests
             // A declined code is not a given one, and the scheme must match too.
             Assert.Null(SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("513631000000106", Scheme.SNOMED)));
             Assert.Null(SmsConsentCodes.TryGetConsentGiven(new MedicalCodeIdentity("911361000000104", Scheme.READV2)));
+        }
+
+        [Fact]
+        public void PracticeBankHolidaysFollowTheRegionOfItsNationalCode()
+        {
+            var scottishNewYear = new System.DateTime(2026, 1, 2);
+            Assert.Contains(scottishNewYear, BankHolidays.GetHolidaysByNationalCode("S12345").Holidays);
+            Assert.DoesNotContain(scottishNewYear, BankHolidays.GetHolidaysByNationalCode("A81001").Holidays);
+            Assert.Null(BankHolidays.GetHolidaysByNationalCode("nonsense").Holidays);
+        }
+
+        private class TestCodeProvider : MedicalCodeProviderBase
+        {
+            public int FallbackCalls;
+            protected override System.Threading.Tasks.Task<WrappedResult<MedicalCode>> _GetSnomedCodeFallback(MedicalCodeIdentity code)
+            {
+                FallbackCalls++;
+                return System.Threading.Tasks.Task.FromResult(code.Code == "111"
+                    ? WrappedResult.Create(new MedicalCode("111", Scheme.SNOMED, "From server"))
+                    : WrappedResult.Fail<MedicalCode>("unknown"));
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task MedicalCodesComeFromTheBuiltInListThenTheServerElseAPlaceholder()
+        {
+            var provider = new TestCodeProvider();
+
+            Assert.Equal("Mobile telephone number", (await provider.GetMedicalCode(PatientAdviceCodes.MobilePhoneSnomed.ToIdentity())).Term);
+            Assert.Equal(0, provider.FallbackCalls);
+            Assert.Equal("From server", (await provider.GetMedicalCode(new MedicalCodeIdentity("111", Scheme.SNOMED))).Term);
+            // READ codes never go to the server; an unknown one shows its code as its term.
+            var unknownRead = await provider.GetMedicalCode(new MedicalCodeIdentity("XYZ..", Scheme.READV2));
+            Assert.Equal("XYZ..", unknownRead.Term);
+            Assert.Equal(1, provider.FallbackCalls);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AltatecConsultationNeedsPushDataAndWritesCodedEventsAndAttachments()
+        {
+            var provider = new TestCodeProvider();
+            var consultation = new CreateConsultation(System.Guid.NewGuid(), new System.DateTime(2026, 3, 2, 9, 30, 0), ImmutableArray.Create<ConsultationItem>(
+                ConsultationItemHelper.CreateAttachment("a1", "Photo", "Rash photo", "rash.png", new byte[] { 1, 2, 3 }),
+                ConsultationItemHelper.CreateComment("Feeling better", "Patient says", CodedTerm.Single(new MedicalCode("111", Scheme.SNOMED, "x")))));
+
+            Assert.Null(await MedicalRecordCreator.GetNewConsultation(provider, "42", new MedicalRecordPushData("G1", null, "L1", "LG", "Clinic"), consultation));
+
+            var record = await MedicalRecordCreator.GetNewConsultation(provider, "42", new MedicalRecordPushData("G1", "GG", "L1", "LG", "Clinic"), consultation);
+            var elements = record.ConsultationList.Single().ElementList;
+            // Ordered by item type: the comment before the attachment (Additional).
+            var comment = Assert.IsType<EventType>(elements[0].Item);
+            Assert.Equal(StringCodeTypeScheme.SNOMED, comment.Code.Scheme);
+            Assert.Equal("From server", comment.DisplayTerm);
+            Assert.Equal("Patient says: Feeling better", comment.DescriptiveText);
+            Assert.Equal("23", elements[1].Header.Value);
+            Assert.Equal("AQID", Assert.IsType<valviRel.Shared.Xml.AttachmentType>(elements[1].Item).AttachmentData);
+
+            var xml = XMLHelpers.GetStringFromClass(record);
+            Assert.Contains("<Attachment>", xml);
+            Assert.Equal("42", XMLHelpers.GetClassFromString<MedicalRecordType>(xml, "test").PatientID);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task FloreyAnswersBecomeConsultationItemsWithTheirCodesAndAttachmentCounts()
+        {
+            var attachments = ImmutableArray.Create(
+                new FloreyPatientAttachment { AttachmentId = "1" },
+                new FloreyPatientAttachment { AttachmentId = "2", Event = new FloreyPatientAttachment.AttachmentEvent { IsSoftDelete = true } });
+            var responses = ImmutableArray.Create(
+                new FloreyResponse
+                {
+                    Question = "Smoker?",
+                    Answer = FloreyAnswer.CreateComplete("Yes",
+                        ImmutableArray.Create(FloreyWriteToRecordData.Create("Yes", valviRel.Shared.DTO.SnomedCode.Create("111"), null,
+                            FloreyResponseCodeWriteToRecordType.History)),
+                        attachments)
+                },
+                new FloreyResponse
+                {
+                    Question = "Anything else?",
+                    Answer = FloreyAnswer.CreateComplete(null,
+                        ImmutableArray.Create(FloreyWriteToRecordData.Create(null, null, null,
+                            FloreyResponseCodeWriteToRecordType.Comment)),
+                        null)
+                });
+
+            var writeItems = FloreyMappingHelpers.BuildFloreyWriteToRecordItems(responses);
+            Assert.Equal(FloreyCodeWriteToRecordType.History, writeItems[0].WriteToRecordType);
+            Assert.Equal(1, writeItems[0].AttachmentCount);
+
+            var items = await new ConsultationItemGenerator(new TestCodeProvider()).GenerateInitialConsultationItems(
+                new System.DateTimeOffset(2026, 3, 2, 9, 30, 0, System.TimeSpan.Zero), true, writeItems, ImmutableArray<FloreyCode>.Empty);
+
+            Assert.Equal("Online questionnaire completed by patient", items.First().FreeText);
+            var history = items.First(x => x.Type == ConsultationItemType.History);
+            Assert.Equal("Smoker?: Yes\nPatient uploaded 1 attachment", history.FreeText);
+            Assert.Equal("From server", history.CodedTerm.Codes.Single().Term);
+            Assert.Contains(items, x => x.FreeText == "Anything else?: No answer");
+            Assert.StartsWith("Received on: ", items.Last().FreeText);
         }
     }
 }
