@@ -1,6 +1,6 @@
 using System.Windows.Media;
-using SvgIconsHelper = valviRel.UI.Shared.Utils.SvgIconsHelper;
-using BrushesHelper = valviRel.UI.Shared.Utils.BrushesHelper;
+using SvgIconsHelper = valviRel.UI.SvgIconsHelper;
+using BrushesHelper = valviRel.UI.BrushesHelper;
 using valviRel.UI.PatientThread;
 
 namespace valviRel.UI.DesignerViewModels

@@ -1,8 +1,8 @@
 using valviRel.UI.Shared;
 using System.Collections.Immutable;
 using valviRel.UI.Shared.Attachments;
-using SvgIconsHelper = valviRel.UI.Shared.Utils.SvgIconsHelper;
-using BrushesHelper = valviRel.UI.Shared.Utils.BrushesHelper;
+using SvgIconsHelper = valviRel.UI.SvgIconsHelper;
+using BrushesHelper = valviRel.UI.BrushesHelper;
 
 namespace valviRel.UI.DesignerViewModels
 {

@@ -1,7 +1,7 @@
 using System.Collections.Immutable;
 using System.Windows.Input;
 using System.Windows.Media;
-using BrushesHelper = valviRel.UI.Shared.Utils.BrushesHelper;
+using BrushesHelper = valviRel.UI.BrushesHelper;
 using valviRel.UI.PatientThread;
 
 namespace valviRel.UI.DesignerViewModels

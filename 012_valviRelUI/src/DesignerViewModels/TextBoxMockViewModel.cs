@@ -1,6 +1,6 @@
 using valviRel.UI.Shared.Components.Forms;
-using SvgIconsHelper = valviRel.UI.Shared.Utils.SvgIconsHelper;
-using BrushesHelper = valviRel.UI.Shared.Utils.BrushesHelper;
+using SvgIconsHelper = valviRel.UI.SvgIconsHelper;
+using BrushesHelper = valviRel.UI.BrushesHelper;
 
 namespace valviRel.UI.DesignerViewModels
 {

@@ -12,14 +12,12 @@ namespace valviRel.Desktop.Shared.DesignerMocks { }
 namespace valviRel.Desktop.Shared.EventsTracking { }
 namespace valviRel.Desktop.Shared.OrgSelection { }
 namespace valviRel.ServiceLayer.Base { }
-namespace valviRel.ServiceLayer.Chain { }
 namespace valviRel.ServiceLayer.Chain.Events.MessagePatient { }
 namespace valviRel.ServiceLayer.Entities.ClinicalCodes { }
 namespace valviRel.ServiceLayer.Entities.Enums { }
 namespace valviRel.ServiceLayer.EventBusses { }
 namespace valviRel.ServiceLayer.Helpers { }
 namespace valviRel.Shared.DataTypes { }
-namespace valviRel.Shared.Extensions { }
 namespace valviRel.Shared.Interfaces { }
 namespace valviRel.Shared.SelfBooking { }
 namespace valviRel.Shared.Services.Email { }
@@ -34,7 +32,6 @@ namespace valviRel.UI.Common.Dialog { }
 namespace valviRel.UI.Components.OverflowMenu { }
 namespace valviRel.UI.Desktop { }
 namespace valviRel.UI.EntryPoint { }
-namespace valviRel.UI.FlexButtons { }
 namespace valviRel.UI.Internals.Messages { }
 namespace valviRel.UI.MessagePatient.Compose.ScheduleDate { }
 namespace valviRel.UI.Resources { }
@@ -44,6 +41,4 @@ namespace valviRel.UI.Shared.Hyperlink.Launchers { }
 namespace valviRel.UI.Shared.Mvvm { }
 namespace valviRel.UI.Shared.Recording { }
 namespace valviRel.UI.Shared.Services { }
-namespace valviRel.UI.Shared.Utils { }
-namespace valviRel.UI.ViewModel { }
 namespace valviRel.UI.Analytics { }
