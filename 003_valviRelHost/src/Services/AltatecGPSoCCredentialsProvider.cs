@@ -165,9 +165,9 @@ namespace valviRel.Host.Services
             {
                 case GPSoCAPI.MaintainPatientRegistration:
                     return true;
-                // GetCurrentPatient is logged as an error here but still falls through to document
+                // GetCurrentPatientId is logged as an error here but still falls through to document
                 // parsing.
-                case GPSoCAPI.GetCurrentPatient:
+                case GPSoCAPI.GetCurrentPatientId:
                     Serilog.Log.Error("CurrentPatient call should be made over local connection");
                     return false;
                 default:
