@@ -28,7 +28,7 @@ namespace valviRel.Host
         {
             ILocalPersistence localPersistence = new RegistryPersistence();
 
-            var locationType = localPersistence.LoadLocationType() ?? _GetConfigSetting("DefaultLocationType", LocationType.Unknown);
+            var locationType = localPersistence.LoadLocationType() ?? _GetConfigSetting("DefaultLocationType", LocationType.None);
             var visionRegion = localPersistence.LoadVisionRegion() ?? _GetConfigSetting("DefaultVisionRegion", VisionRegion.None);
             var useMockPrincipalSystem = localPersistence.LoadUseMockPrincipalSystem() ?? _GetConfigSetting("DefaultUseMockPrincipalSystem", false);
 

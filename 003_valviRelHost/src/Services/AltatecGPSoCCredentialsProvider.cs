@@ -55,8 +55,8 @@ namespace valviRel.Host.Services
         /// <returns>The certificateName this installation uses</returns>
         public string GetCertificateName()
         {
-            // The certificate name depends only on whether the configured location is LIVE.
-            return _appSettings.LocationType == LocationType.LIVE ? "ValviRel" : "valvirel.com";
+            // The certificate name depends only on whether the configured location is a live one.
+            return _appSettings.LocationType is LocationType.EnglandAndNI or LocationType.Wales or LocationType.Jersey ? "ValviRel" : "valvirel.com";
         }
 
         public (string Url, string CompanyId)? GetGPSoCDetails()
@@ -154,7 +154,7 @@ namespace valviRel.Host.Services
                 return (success, null);
             }
 
-            var result = response.Value.Item3.Deserialize<AltatecGPSoCCredentials>();
+            var result = JSONHelpers.Deserialize<AltatecGPSoCCredentials>(response.Value.Item3);
 
             return _CacheIfNotNull(result?.Credentials?.ToRef());
         }
@@ -210,7 +210,7 @@ namespace valviRel.Host.Services
                                                                                return (res.Result?.StatusCode == HttpStatusCode.Forbidden, default(ImmutableArray<AltatecGPSoCGetCurrentPatientDetails>?));
                                                                            }
 
-                                                                           var response = res.Result.Content.ReadAsStringAsync().Result.Deserialize<GetCurrentPatientCredentialsResponse>();
+                                                                           var response = JSONHelpers.Deserialize<GetCurrentPatientCredentialsResponse>(res.Result.Content.ReadAsStringAsync().Result);
 
                                                                            return (true, response.Signatures);
                                                                        },

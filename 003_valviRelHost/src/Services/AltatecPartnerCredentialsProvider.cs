@@ -30,6 +30,17 @@ namespace valviRel.Host.Services
         protected override string LogContext => "ALTATEC Secrets";
 
         /// <summary>
+        /// Fetches the credentials blob and caches it only when it deserializes to a non-null value.
+        /// </summary>
+        protected override (bool ShouldCache, AltatecPartnerApiCredentials secret) _LoadSecretFromWeb()
+        {
+            var (success, response) = _HandleResponse((api, clientRef) => api.GetAltatecPartnerCredentialsBlob(clientRef));
+
+            // No response means nothing to cache; the success flag is passed through unchanged.
+            return response == null ? (success, null) : _CacheIfNotNull(JSONHelpers.Deserialize<AltatecPartnerApiCredentials>(response.Value.Item3));
+        }
+
+        /// <summary>
         /// Null when there is no cached secret, the location setting is not a valid location, or no
         /// entry matches that location.
         /// </summary>

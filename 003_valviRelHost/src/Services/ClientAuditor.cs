@@ -17,7 +17,7 @@ using Serilog;
 
 namespace valviRel.Host.Services
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.SlackMessengerChannel)]
+    [DesktopSentryRoute(DesktopSentryAlertRoute.Integrations)]
     public class ClientAuditor : IGPSoCAuditor, IPatientSyncAuditor, IPartnerApiAuditor, IClientAuditorShutdown, IDisposable
     {
         private const int _maxBatchSize = 10;

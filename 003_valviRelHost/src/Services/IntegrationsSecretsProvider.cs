@@ -14,7 +14,7 @@ using Serilog.Events;
 
 namespace valviRel.Host.Services
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Cognita)]
+    [DesktopSentryRoute(DesktopSentryAlertRoute.Integrations)]
     public abstract class IntegrationsSecretsProvider<T> where T : class
     {
         private readonly IApiConstants _clientConstants;

@@ -43,9 +43,9 @@ namespace valviRel.Host.Services
 				var result = await _ocrEngine.RecognizeAsync(softwareBitmap);
 				return result.Text;
 			},
-				defaultOutputOnError: string.Empty,
-				logMessageOnError: "OCR failed",
-				logLevel: LogEventLevel.Warning);
+				failValue: string.Empty,
+				message: "OCR failed",
+				level: LogEventLevel.Warning);
 
 		static Task<SoftwareBitmap> _GetBitmapFromScreenAsync()
 		{
@@ -85,9 +85,9 @@ namespace valviRel.Host.Services
 						return await decoder.GetSoftwareBitmapAsync();
 					}
 				},
-				defaultOutputOnError: null,
-				logMessageOnError: "Failed to convert screen grab to PNG SoftwareBitmap",
-				logLevel: LogEventLevel.Warning);
+				failValue: null,
+				message: "Failed to convert screen grab to PNG SoftwareBitmap",
+				level: LogEventLevel.Warning);
 		}
 	}
 }

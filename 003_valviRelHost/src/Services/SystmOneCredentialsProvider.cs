@@ -58,19 +58,27 @@ namespace valviRel.Host.Services
         protected override string LogContext => "SystmOne";
 
         /// <summary>
-        /// Development and LocalDebug share the Test environment with Test; any location not listed
-        /// throws instead of guessing.
+        /// Fetches the credentials blob and caches it only when it deserializes to a non-null value.
+        /// </summary>
+        protected override (bool ShouldCache, SystmOneCredentials secret) _LoadSecretFromWeb()
+        {
+            var (success, response) = _HandleResponse((api, clientRef) => api.GetSystmOneCredentialsBlob(clientRef));
+
+            // No response means nothing to cache; the success flag is passed through unchanged.
+            return response == null ? (success, null) : _CacheIfNotNull(JSONHelpers.Deserialize<SystmOneCredentials>(response.Value.Item3));
+        }
+
+        /// <summary>
+        /// Development uses the Development environment and the live locations Production; any location
+        /// not listed throws instead of guessing.
         /// </summary>
         protected SystmOneEnvironmentDetails.EnvironmentType _GetEnvironment()
         {
             LocationType locationType = _GetAppSettingsLocation();
             return locationType switch
             {
-                LocationType.Release => SystmOneEnvironmentDetails.EnvironmentType.Live,
-                LocationType.Preproduction => SystmOneEnvironmentDetails.EnvironmentType.Preproduction,
-                LocationType.Test => SystmOneEnvironmentDetails.EnvironmentType.Test,
-                LocationType.Development => SystmOneEnvironmentDetails.EnvironmentType.Test,
-                LocationType.LocalDebug => SystmOneEnvironmentDetails.EnvironmentType.Test,
+                LocationType.Development => SystmOneEnvironmentDetails.EnvironmentType.Development,
+                LocationType.EnglandAndNI or LocationType.Wales or LocationType.Jersey => SystmOneEnvironmentDetails.EnvironmentType.Production,
                 _ => throw new ArgumentOutOfRangeException(nameof(locationType), locationType, "Unexpected location type")
             };
         }

@@ -28,6 +28,17 @@ namespace valviRel.Host.Services
         )
             : base(apiConstants, apiClient, appSettings, identityProvider) { }
 
+        /// <summary>
+        /// Fetches the credentials blob and caches it only when it deserializes to a non-null value.
+        /// </summary>
+        protected override (bool ShouldCache, VisionCredentials secret) _LoadSecretFromWeb()
+        {
+            var (success, response) = _HandleResponse((api, clientRef) => api.GetVisionCredentialsBlob(clientRef));
+
+            // No response means nothing to cache; the success flag is passed through unchanged.
+            return response == null ? (success, null) : _CacheIfNotNull(JSONHelpers.Deserialize<VisionCredentials>(response.Value.Item3));
+        }
+
         public (string SupplierCode, string SystemCode)? GetVisionApiCodes()
         {
             var environment = _GetEnvironment();
@@ -46,19 +57,16 @@ namespace valviRel.Host.Services
         }
 
         /// <summary>
-        /// Same location-to-environment mapping as SystmOne: Development and LocalDebug use Test,
-        /// and unknown locations throw.
+        /// Same location-to-environment mapping as SystmOne: Development uses Development, the live
+        /// locations Production, and unknown locations throw.
         /// </summary>
         private VisionEnvironmentDetails.EnvironmentType _GetEnvironment()
         {
             LocationType locationType = _GetAppSettingsLocation();
             return locationType switch
             {
-                LocationType.Release => VisionEnvironmentDetails.EnvironmentType.Live,
-                LocationType.Preproduction => VisionEnvironmentDetails.EnvironmentType.Preproduction,
-                LocationType.Test => VisionEnvironmentDetails.EnvironmentType.Test,
-                LocationType.Development => VisionEnvironmentDetails.EnvironmentType.Test,
-                LocationType.LocalDebug => VisionEnvironmentDetails.EnvironmentType.Test,
+                LocationType.Development => VisionEnvironmentDetails.EnvironmentType.Development,
+                LocationType.EnglandAndNI or LocationType.Wales or LocationType.Jersey => VisionEnvironmentDetails.EnvironmentType.Production,
                 _ => throw new ArgumentOutOfRangeException(nameof(locationType), locationType, "Unexpected location type")
             };
         }
