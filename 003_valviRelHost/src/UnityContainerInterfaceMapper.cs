@@ -10,26 +10,30 @@ namespace valviRel.Host
 
     /// <summary>
     /// Extension entry points that register one implementation under two to four interfaces,
-    /// deferring the extra interfaces until the mapper is disposed.
+    /// deferring the extra interfaces until the mapper is disposed. Each returns the container, so
+    /// registrations chain.
     /// </summary>
     public static class UnityContainerInterfaceMapperExtensions
     {
-        public static void RegisterTypeWithMany<TI1, TI2, TType>(this IUnityContainer container, ITypeLifetimeManager lifetimeManager, UnityContainerInterfaceMapper builder)
+        public static IUnityContainer RegisterTypeWithMany<TI1, TI2, TType>(this IUnityContainer container, ITypeLifetimeManager lifetimeManager, UnityContainerInterfaceMapper mutableInterfaceMapper)
             where TType: class, TI1, TI2
         {
-            builder.BindRegisterOnDispose<TI1, TI2, TType>(container, lifetimeManager);
+            mutableInterfaceMapper.BindRegisterOnDispose<TI1, TI2, TType>(container, lifetimeManager);
+            return container;
         }
 
-        public static void RegisterTypeWithMany<TI1, TI2, TI3, TType>(this IUnityContainer container, ITypeLifetimeManager lifetimeManager, UnityContainerInterfaceMapper builder)
+        public static IUnityContainer RegisterTypeWithMany<TI1, TI2, TI3, TType>(this IUnityContainer container, ITypeLifetimeManager lifetimeManager, UnityContainerInterfaceMapper mutableInterfaceMapper)
             where TType: class, TI1, TI2, TI3
         {
-            builder.BindRegisterOnDispose<TI1, TI2, TI3, TType>(container, lifetimeManager);
+            mutableInterfaceMapper.BindRegisterOnDispose<TI1, TI2, TI3, TType>(container, lifetimeManager);
+            return container;
         }
 
-        public static void RegisterTypeWithMany<TI1, TI2, TI3, TI4, TType>(this IUnityContainer container, ITypeLifetimeManager lifetimeManager, UnityContainerInterfaceMapper builder)
+        public static IUnityContainer RegisterTypeWithMany<TI1, TI2, TI3, TI4, TType>(this IUnityContainer container, ITypeLifetimeManager lifetimeManager, UnityContainerInterfaceMapper mutableInterfaceMapper)
             where TType: class, TI1, TI2, TI3, TI4
         {
-            builder.BindRegisterOnDispose<TI1, TI2, TI3, TI4, TType>(container, lifetimeManager);
+            mutableInterfaceMapper.BindRegisterOnDispose<TI1, TI2, TI3, TI4, TType>(container, lifetimeManager);
+            return container;
         }
     }
 
