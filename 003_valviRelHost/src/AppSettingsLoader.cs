@@ -35,12 +35,13 @@ namespace valviRel.Host
             var principalSystemTypeString = localPersistence.LoadMockPrincipalSystemType();
             var principalSystemType = Enum.TryParse(principalSystemTypeString, out PrincipalSystemType principalSystemTypeResult)
                                       ? principalSystemTypeResult
-                                      : _GetConfigSetting("DefaultMockPrincipalSystemType", PrincipalSystemType.Mps);
+                                      : _GetConfigSetting("DefaultMockPrincipalSystemType", PrincipalSystemType.Altatec);
 
-            // A stored value of None is not allowed, so it is turned into Mps.
-            if (principalSystemType == PrincipalSystemType.None)
+            // A stored value of Unknown names no mock system, so it is turned into the default,
+            // Altatec.
+            if (principalSystemType == PrincipalSystemType.Unknown)
             {
-                principalSystemType = PrincipalSystemType.Mps;
+                principalSystemType = PrincipalSystemType.Altatec;
             }
             var isValidationMode = localPersistence.LoadIsValidationMode() ?? _GetConfigSetting("DefaultIsValidationMode", false);
             var enableInternalValviRelUserTool = _GetConfigSetting("DefaultEnableInternalValviRelUserTool", false);
