@@ -54,7 +54,25 @@ public static class AnalyticPropertyValue
         TemplateBrowser,
         TemplateSelector,
         ToolbarMenu,
-        ComposeHighlightOverlay
+        ComposeHighlightOverlay,
+        Desktop,
+        DesktopPatientThread,
+        PatientSummary,
+        AppUi,
+        ChainMessageQuickReply,
+        Pearl,
+        ClinicalSystem,
+        AccompanyingMessage,
+        SelfBookTrigger,
+        MessageTabTemplateBrowserEnterTemplateSearch,
+        MessageTemplateSelectorCreateTemplate,
+        MessageTemplateSelector,
+        MessageTemplateSelectorBrowseIcon,
+        TpAscription,
+        MessagingHubDetailsPanel,
+        Toolbar,
+        OrgSwitchModal,
+        chain_bottomLeft,
     }
 
     public enum FloreyEnrolmentCompletionType
@@ -78,6 +96,8 @@ public static class AnalyticPropertyValue
         ConditionSelfBook,
         ConditionQuestionnaire,
         Unknown,
+        None,
+        Chain,
     }
 
     public enum ConversationAction
@@ -87,7 +107,10 @@ public static class AnalyticPropertyValue
         MarkAsDone,
         Assign,
         SaveToRecord,
-        Reopen
+        Reopen,
+        Archive,
+        Reply,
+        Unarchive,
     }
 
     public enum FloreyType
@@ -111,6 +134,10 @@ public static class AnalyticPropertyValue
         App,
         Web,
         Mobile,
+        None,
+        Chain,
+        Fleming,
+        MobileApp,
     }
 
     /// <summary>

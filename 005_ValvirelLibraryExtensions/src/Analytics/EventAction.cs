@@ -25,5 +25,7 @@ public enum EventAction
     Verify,
     VerifyFail,
     View,
-    LoginAttempt
+    LoginAttempt,
+    Save,
+    Visit,
 }

@@ -17,4 +17,7 @@ public enum EventObjectType
     Option,
     Page,
     Tab,
+    Action,
+    FormElement,
+    FormOption,
 }

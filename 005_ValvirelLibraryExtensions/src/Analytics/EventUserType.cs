@@ -10,4 +10,5 @@ public enum EventUserType
     System,
     Valvirel,
     ValvirelCollaborator,
+    Admin,
 }

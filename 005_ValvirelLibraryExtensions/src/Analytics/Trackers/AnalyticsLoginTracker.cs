@@ -65,7 +65,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             _Track(
                 UserAnalyticsEvent.CreateForServer(EventObjectName.Account, EventAction.LogIn),
                 AnalyticsProperties
-                    .CreateWithGlobalProperties(EventObjectType.User, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
+                    .CreateWithGlobalProperties(1, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
                     .AddRudderStackUserId(applicationUserId)
                     .AddRudderStackUserOrganisationId(organisationId)
                     .AddProperty(Properties.LoginMethod, loginMethod)
@@ -87,7 +87,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             _Track(
                 UserAnalyticsEvent.CreateForServer(EventObjectName.Account, EventAction.LoginAttempt),
                 AnalyticsProperties
-                    .CreateWithGlobalProperties(EventObjectType.User, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
+                    .CreateWithGlobalProperties(1, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
                     .AddRudderStackUserId(applicationUserId)
                     .AddRudderStackUserOrganisationId(organisationId)
                     .AddProperty(Properties.LoginMethod, loginMethod)

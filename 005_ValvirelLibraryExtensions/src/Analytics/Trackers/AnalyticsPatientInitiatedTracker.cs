@@ -45,7 +45,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             _Track(
                 PatientAnalyticsEvent.CreateForServer(EventObjectName.TriageRequest, EventAction.Create),
                 AnalyticsProperties
-                    .CreateWithGlobalProperties(EventObjectType.Patient, (isReceptionFlow ? EventUserType.Admin : EventUserType.Patient), EventUserLoggedInStatus.NotLoggedIn)
+                    .CreateWithGlobalProperties(1, (isReceptionFlow ? EventUserType.Admin : EventUserType.Patient), EventUserLoggedInStatus.NotLoggedIn)
                     .AddProperty(Properties.HasError, false)
                     .AddContextlessProperty("patientAge", patientAge)
                     .AddContextlessProperty("requestType", requestType)
@@ -80,7 +80,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             _Track(
                 PatientAnalyticsEvent.CreateForServer(EventObjectName.TriageOrganisationState, EventAction.Select),
                 AnalyticsProperties
-                    .CreateWithGlobalProperties(EventObjectType.Patient, EventUserType.Patient, EventUserLoggedInStatus.NotLoggedIn)
+                    .CreateWithGlobalProperties(1, EventUserType.Patient, EventUserLoggedInStatus.NotLoggedIn)
                     .AddContextlessProperty("state", state)
                     .AddContextlessProperty(PatientInitiatedProperties.AnonymousRequestId, requestTrackingId)
                     .AddContextlessProperty("isReceptionFlow", isReceptionFlow)
@@ -107,7 +107,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
         )
         {
             var analyticsProperties = AnalyticsProperties
-                .CreateWithGlobalProperties(EventObjectType.Patient, EventUserType.Patient, EventUserLoggedInStatus.NotLoggedIn)
+                .CreateWithGlobalProperties(1, EventUserType.Patient, EventUserLoggedInStatus.NotLoggedIn)
                 .AddContextlessProperty(PatientInitiatedProperties.AnonymousRequestId, requestTrackingId)
                 .AddPropertyIfHasElements("healthProblemSignpostList", matchedIssueNames.OrderBy(x => x).ToImmutableArray())
                 .AddContextlessProperty("countHealthProblemClassification", matchedIssueNames.Length)

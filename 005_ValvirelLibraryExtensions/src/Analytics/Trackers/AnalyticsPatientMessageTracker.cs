@@ -250,7 +250,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
         {
             _Track(
                 UserAnalyticsEvent.CreateForServer(EventObjectName.PatientVideoInvite, EventAction.Create),
-                AnalyticsProperties.CreateWithGlobalProperties(EventObjectType.HealthcareProfessional,
+                AnalyticsProperties.CreateWithGlobalProperties(2,
                         EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
                     .AddProperty(Properties.HasError, !sentSuccess)
                     .AddProperty(Properties.IsTestPatient, isTestPatient)
@@ -292,7 +292,7 @@ namespace Valvirel.Library.Extensions.Analytics.Trackers
             bool isViaConversationMessageService)
         {
             return AnalyticsProperties
-                .CreateWithGlobalProperties(EventObjectType.HealthcareProfessional, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
+                .CreateWithGlobalProperties(10, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn)
                 .AddConversationIdentity(conversationIdentity)
                 .AddProperty(Properties.IsNewConversation, conversationIdentity == null)
                 .AddProperty(Properties.HasError, !sentSuccess)
