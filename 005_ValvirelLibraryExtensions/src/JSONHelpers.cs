@@ -29,7 +29,7 @@ namespace Valvirel.Library.Extensions
         /// <typeparam name="TEnum"></typeparam>
         /// <returns></returns>
         /// <exception cref="ArgumentException"></exception>
-        public static TEnum EnumTypeFromObject<TEnum>(object jsonBlob, Func<string, TEnum> fnGetEnum, string typeFieldName)
+        public static TEnum EnumTypeFromObject<TEnum>(this object jsonBlob, Func<string, TEnum> fnGetEnum, string typeFieldName)
             where TEnum : struct, IConvertible
         {
             // The cast only succeeds when the value is a boxed JsonElement, as System.Text.Json
