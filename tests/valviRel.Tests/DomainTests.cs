@@ -2,6 +2,8 @@ using System;
 using valviRel.Desktop.Shared.MessageValidation;
 using valviRel.Domain;
 using valviRel.Shared.Classes;
+using valviRel.Shared.MedicalRecord;
+using Valvirel.Library.Extensions;
 using Xunit;
 
 namespace valviRel.Tests
@@ -85,47 +87,52 @@ namespace valviRel.Tests
         }
 
         [Fact]
-        public void CommandStackUndoesAndRedoesAndMergesRepeatedEditsOfOneField()
+        public void WorkflowCommandStackUndoesAndRedoesConsultationEditsAndMergesRepeatedEditsOfOneField()
         {
-            var state = new CountState();
-            var stack = new CountStack(state);
-            var edit = CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientMessageBody);
+            // Joined as CompositionRoot registers them and WorkflowStateHelper/ServiceBase use them.
+            var key = new SessionKey(Guid.NewGuid());
+            var repository = new WorkflowModelRepository();
+            var model = repository.GetCreateModel(key, new WorkflowModelFactory().Create);
+            var context = new SystemContext(UserIdentity.Empty, new OrganisationIdentity(1, "A81001", "Riverside Surgery", null, null, null),
+                null, true, PatientDemographics.FromPatientIdOnly(null), LazyHelper.CreateEager(ConsentRecord.CreateEmptyCouldNotLoad),
+                "Dr Grey", ClinicianPreferences.Default);
+            Assert.True(model.WorkflowState.RegisterConsultationState(
+                new ConsultationStateFactory(new SystemCalls(), new SmartDelayService(), new MedicalCodeProvider(new OfflineSnomedLoader())).CreateState(key, context)));
 
-            stack.Execute(edit, "body", s => { s.Value = 1; return true; }, tryMergePrevious: true);
-            stack.Execute(edit, "body", s => { s.Value = 2; return true; }, tryMergePrevious: true);
-            stack.Execute(CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientMessageSignoff), s => { s.Value = 3; return true; });
+            var stack = repository.GetCommandStack(key);
+            bool SetSms(string number, bool merge) => stack.Execute(CommandAction.Wrap(ConsultationStateCommandType.UpdatePatientAdviceDetails), "sms",
+                m => m.WorkflowState.ConsultationState.UpdatePatientAdviceStatus(
+                    m.WorkflowState.ConsultationState.PatientAdviceStatus.CloneWithPatientChanges("Ann", number, null)), merge);
+            string Sms() => repository.GetModelState(key).ConsultationState.PatientAdviceStatus.SMSNumber;
+
+            var initialSms = Sms();
+
+            Assert.True(SetSms("07700900001", merge: true));
+            Assert.True(SetSms("07700900002", merge: true));
+            Assert.True(stack.Execute(CommandAction.Wrap(ConsultationStateCommandType.UpdateAdviceType),
+                m => m.WorkflowState.ConsultationState.UpdatePatientAdviceStatus(
+                    m.WorkflowState.ConsultationState.PatientAdviceStatus.CloneWithAdviceType(AdviceType.VideoConsult))));
 
             Assert.True(stack.Undo());
-            Assert.Equal(2, state.Value);
+            Assert.Equal(AdviceType.None, repository.GetModelState(key).ConsultationState.PatientAdviceStatus.ActiveWorkflow);
+            Assert.Equal("07700900002", Sms());
             Assert.True(stack.Undo());
-            Assert.Equal(0, state.Value);
+            Assert.Equal(initialSms, Sms());
             Assert.False(stack.Undo());
             Assert.True(stack.Redo());
-            Assert.Equal(2, state.Value);
+            Assert.Equal("07700900002", Sms());
 
-            stack.Execute(edit, "body", s => { s.Value = 5; return true; }, tryMergePrevious: false);
+            Assert.True(SetSms("07700900003", merge: false));
             Assert.False(stack.Redo());
+            Assert.True(repository.ClearState(key));
+            Assert.Null(repository.GetCommandStack(key));
         }
 
-        private class CountState : ICommandStackState
+        // CachedWebSnomedCodeLoader (007) is out of the build: this loader answers as the server does when offline.
+        private class OfflineSnomedLoader : valviRel.Desktop.Shared.Interfaces.IWebSnomedCodeLoader
         {
-            public int Value;
-
-            public void ApplyStateData(ICommandStackData data) => Value = ((Snapshot)data).Value;
-
-            public ICommandStackData CaptureStateData() => new Snapshot { Value = Value };
-
-            private class Snapshot : ICommandStackData
-            {
-                public int Value;
-            }
-        }
-
-        private class CountStack : CommandStack<ICommandAction, CountState>
-        {
-            public CountStack(CountState state) : base(state)
-            {
-            }
+            public System.Threading.Tasks.Task<WrappedResult<MedicalCode>> GetSnomedCodeByConceptId(string conceptId)
+                => System.Threading.Tasks.Task.FromResult(WrappedResult.Fail<MedicalCode>("offline"));
         }
     }
 }
