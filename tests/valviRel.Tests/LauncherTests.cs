@@ -8,6 +8,12 @@ using Xunit;
 
 namespace valviRel.Tests
 {
+    // The no-argument test points the user data folder elsewhere for a moment: run alone.
+    [CollectionDefinition("Launcher", DisableParallelization = true)]
+    public class LauncherCollection
+    {
+    }
+
     // Job 17: the launcher's start arguments, through Program.ProcessStartArgs as App hands them on.
     [Collection("Launcher")]
     public class LauncherTests
