@@ -4,7 +4,6 @@ using valviRel.Desktop.Shared.MessageValidation;
 using valviRel.Shared;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.DTO.PatientAdvicePage;
-using valviRel.Shared.MessageTemplate;
 using valviRel.Shared.Patient;
 using System.Collections.Immutable;
 

@@ -19,7 +19,6 @@ using valviRel.ServiceLayer.Enums;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Messages;
 using valviRel.ServiceLayer.Messages.AlertMessages;
-using valviRel.ServiceLayer.SignalR;
 using System.Linq;
 using System.Web;
 using valviRel.Desktop.Shared;

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading;
-using static valviRel.Shared.DTO.PatientThreadDtos;
 using static valviRel.Shared.DTO.PatientThreadUserGroup;
 using static Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote;
 using static Valvirel.Ticket.PublicDto.PatientThreadItemTransportPush;
@@ -168,7 +167,7 @@ namespace valviRel.ServiceLayer.HubClients
 
         private PatientThreadUserGroup _CreateUserGroup(
             string name,
-            UserGroupType type = UserGroupType.UserGroup)
+            UserGroupType type = UserGroupType.Team)
         {
             return new PatientThreadUserGroup()
             {

@@ -14,6 +14,7 @@ using valviRel.ServiceLayer.Services.PatientThreadService;
 using valviRel.Shared.DTO.ExternalEmail.ExternalEmailMessages;
 using valviRel.Shared.DTO.Ticketing;
 using Valvirel.Ticket.PublicDto.ExternalEmail;
+using Assignee = valviRel.Shared.DTO.ExternalEmail.Assignee;
 
 namespace valviRel.ServiceLayer.HubClients
 {

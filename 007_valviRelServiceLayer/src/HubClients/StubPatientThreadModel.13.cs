@@ -13,7 +13,7 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.Patient;
-using valviRel.ServiceLayer.Models.Reporting;
+using FloreyResponse = Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses.FloreyResponse;
 using static Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses;
 
 namespace valviRel.ServiceLayer.HubClients

@@ -14,7 +14,7 @@ namespace valviRel.ServiceLayer.HubClients {
         /// every one again as delivered. An empty array writes nothing, though the timer still
         /// fires.
         /// </summary>
-        public void WriteStubSMS(
+        private void WriteStubSMS(
             PatientThreadTicketModel ticketModel,
             TicketIdentity ticketIdentity,
             valviRel.Shared.Patient.PatientIdentity patientIdentity,
@@ -53,7 +53,7 @@ namespace valviRel.ServiceLayer.HubClients {
             }));
         }
 
-        public void WriteStubEmail(
+        private void WriteStubEmail(
             PatientThreadTicketModel ticketModel,
             TicketIdentity ticketIdentity,
             valviRel.Shared.Patient.PatientIdentity patientIdentity,

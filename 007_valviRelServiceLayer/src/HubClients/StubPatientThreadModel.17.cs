@@ -16,10 +16,8 @@ using valviRel.Shared.Patient;
 using System.Collections.Immutable;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using valviRel.Shared.Appointment;
 using valviRel.Shared.BreastReadingTicketThread;
 using valviRel.Shared.MedicalRecord;
-using valviRel.Shared.MessageTemplate;
 using valviRel.Shared.PatientSearch;
 using valviRel.Shared.PatientThread;
 

@@ -15,6 +15,7 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ClinicianMessaging;
 using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.DTO.Patient;
+using ArchiveRequest = Valvirel.ClinicianMessaging.PublicDto.ArchiveRequest;
 
 namespace valviRel.ServiceLayer.HubClients
 {
@@ -252,9 +253,9 @@ namespace valviRel.ServiceLayer.HubClients
 
             _HandleWebSystemRequestsAndRespond<AssignConversationRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/assign", (m, x) => _UpdateAssignment(x));
             _HandleWebSystemRequestsAndRespond<MarkAsReadRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/mark-as-read", (m, x) => _MarkAsRead(x));
-            _HandleWebSystemRequestsAndRespond<ArchiveRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/archive", (m, x) => _Archive(x));
+            _HandleWebSystemRequestsAndRespond<ArchiveRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/archive", (m, x) => _MarkEmailAsArchived(m.Groups[2].Value, x));
             // Unarchive reuses ArchiveRequest as its body type.
-            _HandleWebSystemRequestsAndRespond<ArchiveRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/unarchive", (m, x) => _UnArchive(x));
+            _HandleWebSystemRequestsAndRespond<ArchiveRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/unarchive", (m, x) => _MarkEmailAsUnarchived(m.Groups[2].Value, x));
             _HandleWebSystemRequestsAndRespond<PatientMatchingRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/match-to-patient", (m, x) => _MatchToPatient(x));
             _HandleWebSystemRequestsAndRespond<Valvirel.ClinicianMessaging.PublicDto.GetConversationsRequest, Valvirel.ClinicianMessaging.PublicDto.GetConversationsResponse>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations", (m, x) => _GetConversationsResponse());
             _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.GetTemplatesResponse>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/templates", (m, x) => _GetTemplatesResponse());

@@ -13,7 +13,6 @@ namespace valviRel.ServiceLayer.HubClients
 {
     public partial class StubPatientThreadModel : IDisposable
     {
-        private readonly DisposeSafeSubject<FeatureUsageRemaining> _ticksFeatureUsageRemaining;
 
         private PatientThreadNote _CreatePatientNote(PatientThreadPatientDetails patient,
             PatientThreadUser createdBy,

@@ -16,10 +16,6 @@ using valviRel.Shared.Utils;
 using Serilog;
 using static Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote;
 using static Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses;
-using static Valvirel.Ticket.PublicDto.PatientThreadFloreyResponses.FloreyResponse.FloreyPatientAnswer;
-using GenerateGenericNoteInputData = Valvirel.PatientMessaging.PublicDto.GenerateGenericNoteInputData;
-using PatientId = valviRel.Shared.Patient.PatientId;
-using User = Valvirel.Ticket.PublicDto.User;
 using valviRel.ServiceLayer.Interfaces;
 
 namespace valviRel.ServiceLayer.HubClients

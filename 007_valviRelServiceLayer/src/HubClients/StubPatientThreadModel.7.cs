@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Valvirel.Library.Extensions;
-using valviRel.ServiceLayer.Clients;
 using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ExternalEmail;

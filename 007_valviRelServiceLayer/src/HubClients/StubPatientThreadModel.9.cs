@@ -5,12 +5,12 @@ using System.Linq;
 using Valvirel.ClinicianMessaging.Contract;
 using Valvirel.ClinicianMessaging.PublicDto;
 using Valvirel.Library.Extensions;
-using valviRel.Messaging.Interface.Dtos;
 using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.DTO.ExternalEmail.ExternalEmailMessages;
 using valviRel.Shared.DTO.SearchResults;
 using valviRel.Shared.Patient;
+using ArchiveRequest = Valvirel.ClinicianMessaging.PublicDto.ArchiveRequest;
 
 namespace valviRel.ServiceLayer.HubClients
 {

@@ -40,9 +40,9 @@ namespace valviRel.ServiceLayer.Services
         {
             LocationType = locationType;
             VisionRegion = visionRegion;
-            // The validated region always starts as Local, whatever region is passed in. Only
+            // The validated region always starts as None, whatever region is passed in. Only
             // UpdateVisionRegion with validatedByLogin set moves it on.
-            _lvoValidatedVisionRegion = LatestValueObservable.Create(VisionRegion.Local);
+            _lvoValidatedVisionRegion = LatestValueObservable.Create(VisionRegion.None);
             UseMockPrincipalSystem = useMockPrincipalSystem;
             MockPrincipalSystem = mockPrincipalSystem;
             OrganisationAltatecCDB = organisationAltatecCDB;
@@ -93,7 +93,7 @@ namespace valviRel.ServiceLayer.Services
         public bool PromptUserToJoinWorkspace { get; private set; }
         public bool TandemLocalTestingMode { get; set; }
 
-        public bool LogVerbose => IsFeatureEnabled(FeatureName.VerboseLogging);
+        public bool LogVerbose => IsFeatureEnabled(FeatureName.EnableVerboseLogs);
         public TimeSpan? ArtificialRequestDelay { get; private set; }
         
         public TimeSpan? ArtificialSchedulerDelay { get; private set; }
@@ -420,10 +420,10 @@ namespace valviRel.ServiceLayer.Services
 
         private void _OnChangeHandleCrossOrgFeatures()
         {
-            _OnChangeHandleFeature(FeatureName.OrganisationSelection, isEnabled => IsOrgSelectorEnabled = isEnabled);
-            _OnChangeHandleFeature(FeatureName.PracticeGroupOrganisationSwitch,
+            _OnChangeHandleFeature(FeatureName.DesktopOrganisationSelector, isEnabled => IsOrgSelectorEnabled = isEnabled);
+            _OnChangeHandleFeature(FeatureName.DesktopInboxOrganisationSelector,
                 isEnabled => IsPracticeGroupOrgSelectorEnabled = isEnabled);
-            _OnChangeHandleFeature(FeatureName.AddPracticeGroupsAccess, isEnabled => IsPracticeGroupsEnabled = isEnabled);
+            _OnChangeHandleFeature(FeatureName.PracticeGroups, isEnabled => IsPracticeGroupsEnabled = isEnabled);
         }
 
         /// <summary>

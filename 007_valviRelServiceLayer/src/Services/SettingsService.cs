@@ -369,12 +369,12 @@ namespace valviRel.ServiceLayer.Services
 
             IDisposable isOrgSelectorEnabledSubscription =
                 _GetSettingsChangeObservable(
-                    FeatureName.OrgSelector,
+                    FeatureName.DesktopOrganisationSelector,
                     isEnabled => _localPersistence.SetIsOrgSelectorEnabled(isEnabled));
 
             IDisposable practiceGroupOrgSelectorEnabledSubscription =
                 _GetSettingsChangeObservable(
-                    FeatureName.PracticeGroupOrgSelector,
+                    FeatureName.DesktopInboxOrganisationSelector,
                     isEnabled => _localPersistence.SetIsPracticeGroupOrgSelectorEnabled(isEnabled));
 
             IDisposable practiceGroupsEnabledSubscription =
