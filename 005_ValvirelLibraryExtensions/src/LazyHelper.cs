@@ -37,7 +37,7 @@ namespace Valvirel.Library.Extensions
         /// <summary>
         /// Runs the action on the value only when it was created already; never creates it.
         /// </summary>
-        public static void IfCreatedDo<T>(Lazy<T> lazy, Action<T> action)
+        public static void IfCreatedDo<T>(this Lazy<T> lazy, Action<T> action)
         {
             if (lazy.IsValueCreated)
             {

@@ -185,7 +185,7 @@ public static class MedicalRecordRoles
     /// space is rejected and returns null. Null or empty input also returns null rather than
     /// throwing.
     /// </summary>
-    public static string? SanitisePii(string role)
+    public static string? SanitisePii(this string role)
     {
         if(!role.IsNullOrEmpty())
         {
