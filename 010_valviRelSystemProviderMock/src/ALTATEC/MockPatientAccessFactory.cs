@@ -27,5 +27,8 @@ namespace valviRel.SystemProvider.Mock.ALTATEC
 			// The factory holds only this access object, created once in the constructor.
 			_altatecMockPatientAccess = new ALTATECMockPatientAccess(configurationManagerHelper, systemCalls, drugProvider, addThreadSleep, fnOnWrite);
 		}
+
+		public SystemProviderResult<PatientAccessData> CreateAccessData() =>
+			SystemProviderResult.Create(new PatientAccessData("Mock", new AltatecComWrapper(_altatecMockPatientAccess), () => { }));
 	}
 }

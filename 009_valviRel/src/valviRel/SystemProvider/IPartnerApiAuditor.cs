@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Immutable;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 
 namespace valviRel.SystemProvider
 {

@@ -149,7 +149,7 @@ namespace valviRel.SystemProvider
             _RegisterUserSelectedOrganisation(organisation, user, features, tryConnectToLocalSystems);
         }
 
-        public ImmutableArray<(PrincipalSystemType type, IPrincipalSystemInstances instances)> GetAllSystemInstances()
+        public ImmutableArray<(PrincipalSystemType systemType, IPrincipalSystemInstances systemInstances)> GetAllSystemInstances()
         {
             return _manager.GetAllRunningSystemInstances();
         }

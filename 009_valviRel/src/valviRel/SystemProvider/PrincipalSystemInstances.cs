@@ -41,6 +41,6 @@ namespace valviRel.SystemProvider
         /// </summary>
         public bool AreSameInstanceIds(IPrincipalSystemInstances instances) => Processes.SequenceEqual(instances.Processes);
 
-        public ImmutableArray<(int Id, DateTime? StartTime, string MainWindowTitle)> Processes { get; }
+        public ImmutableArray<(int ProcessId, DateTime? StartTime, string FileName)> Processes { get; }
     }
 }

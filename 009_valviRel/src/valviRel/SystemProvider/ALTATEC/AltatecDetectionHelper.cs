@@ -188,7 +188,7 @@ namespace valviRel.SystemProvider.ALTATEC
 					return InitialRegistrationResult.ErrorType.MoreThanOneInstanceRunning;
 			}
 		}
-		public (bool isOpen, bool isInstalled, IPrincipalSystemInstances instances) DetectSystemOnMachine()
+		public (bool detectedAnyInstances, bool detectedInstancesForCurrentUser, IPrincipalSystemInstances instances) DetectSystemOnMachine()
 		{
 			var processStopWatch = System.Diagnostics.Stopwatch.StartNew();
 			var processes = _altatecLocationHelper.GetAltatecProcesses();

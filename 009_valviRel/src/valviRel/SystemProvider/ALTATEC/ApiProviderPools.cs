@@ -16,6 +16,8 @@ namespace valviRel.SystemProvider.ALTATEC
 
         public override ProviderPoolType PoolType { get; } = ProviderPoolType.Fixed;
 
+        public override int PoolCount => _providers.Length;
+
         public ApiProviderFixedPool(
             IApiWrapperFactory factory,
             ISystemCalls systemCalls

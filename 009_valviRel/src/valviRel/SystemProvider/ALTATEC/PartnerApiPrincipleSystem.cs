@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.Constants;
 using valviRel.Shared.MedicalRecord;

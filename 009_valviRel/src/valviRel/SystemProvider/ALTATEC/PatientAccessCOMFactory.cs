@@ -22,6 +22,8 @@ namespace valviRel.SystemProvider.ALTATEC
         public PatientAccessCOMFactory(ISystemCalls systemCalls) =>
             _singleRaiseLogger = new AltatecSingleRaiseLogger(systemCalls);
 
+        public SystemProviderResult<PatientAccessData> CreateAccessData() => _CreateCOM();
+
         private SystemProviderResult<PatientAccessData> _CreateCOM()
         {
             // Written by the STA thread and read only after the initialise event is set, which

@@ -5,5 +5,7 @@ namespace valviRel.SystemProvider.ALTATEC
     /// </summary>
     public class PatientAccessDecompileFactory : IPatientAccessDecompileFactory, IPatientAccessFactory
     {
+        public SystemProviderResult<PatientAccessData> CreateAccessData() =>
+            SystemProviderResult.Create(new PatientAccessData("Decompiled Wrapper", new AlnoLor.PatientAccessALTATECWeb(), () => { }));
     }
 }

@@ -47,7 +47,7 @@ namespace valviRel.SystemProvider.INPS
                 .FirstOrDefaultStruct();
         }
 
-        public (bool processRunning, bool privateKeyOnMachine, IPrincipalSystemInstances processInstances) DetectSystemOnMachine()
+        public (bool detectedAnyInstances, bool detectedInstancesForCurrentUser, IPrincipalSystemInstances instances) DetectSystemOnMachine()
         {
             var sw = Stopwatch.StartNew();
 

@@ -1,5 +1,5 @@
 using valviRel.Domain;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.Shared;
 using valviRel.Shared.Constants;
 using valviRel.Shared.MedicalRecord;

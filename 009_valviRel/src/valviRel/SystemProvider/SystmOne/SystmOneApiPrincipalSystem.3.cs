@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 using Valvirel.Library.Extensions;
 using Serilog;
 using valviRel.Domain;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.Shared.Links;
 using valviRel.Shared.Patient;
 using valviRel.Shared.Xml;

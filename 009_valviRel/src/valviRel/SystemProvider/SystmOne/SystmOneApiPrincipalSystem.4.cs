@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.Shared;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.MedicalRecord;

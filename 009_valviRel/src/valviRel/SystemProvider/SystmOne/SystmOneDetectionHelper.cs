@@ -29,7 +29,7 @@ public class SystmOneDetectionHelper : IClincalSystemDetector
         return processTimes.FirstOrDefaultStruct<DateTime>();
     }
 
-    public (bool systemRunning, bool systemFilesOnMachine, IPrincipalSystemInstances runningInstances)
+    public (bool detectedAnyInstances, bool detectedInstancesForCurrentUser, IPrincipalSystemInstances instances)
         DetectSystemOnMachine()
     {
         var watch = System.Diagnostics.Stopwatch.StartNew();

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.SystemProvider.ALTATEC.GPSoC;
 using valviRel.SystemProvider.GPSoC.Helpers;
 using valviRel.SystemProvider.GPSoC.Models;

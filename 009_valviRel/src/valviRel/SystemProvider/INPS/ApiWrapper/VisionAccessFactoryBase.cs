@@ -22,6 +22,21 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             this._logger = logger;
         }
 
+        /// <summary>
+        /// A connection whose wrapper could not be created is a failure, and its thread is released.
+        /// </summary>
+        public WrappedResult<VisionAccessData> Create()
+        {
+            var accessData = _Create();
+            if (accessData.SuccessfulCreation)
+            {
+                return WrappedResult.Create(accessData);
+            }
+
+            accessData.KillThread();
+            return WrappedResult.Fail<VisionAccessData>("Could not create the Vision connection");
+        }
+
 
         private VisionAccessData _Create()
         {

@@ -7,7 +7,7 @@ using System.Reactive.Linq;
 using System.Threading;
 using valviRel.Desktop.Shared;
 using valviRel.Domain;
-using valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
+using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.Shared;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.Constants;

@@ -1,0 +1,6 @@
+namespace valviRel.SystemProvider.INPS.ApiWrapper
+{
+    public interface IVisionLogger : IPrincipalSystemSingleRaiseLogger
+    {
+    }
+}
