@@ -1,4 +1,5 @@
 using valviRel.UI.Shared.Components;
+using System;
 using System.Windows.Media;
 
 namespace valviRel.UI.Shared.Components.Buttons
@@ -20,5 +21,37 @@ namespace valviRel.UI.Shared.Components.Buttons
     {
         ImageSource IconSource { get; }
         SolidColorBrush ForegroundColor { get; }
+    }
+
+    /// <summary>
+    /// A text link with an icon; a click runs the action it was given.
+    /// </summary>
+    public class LinkButtonViewModel : ILinkButtonViewModelForDesigner
+    {
+        public enum IconType
+        {
+            LeftArrow
+        }
+
+        private readonly Action _linkCommand;
+
+        public LinkButtonViewModel(string text, Action linkCommand, IconType iconType)
+        {
+            Text = text;
+            _linkCommand = linkCommand;
+            Icon = iconType;
+            IconSource = SvgIconsHelper.GetIcon(iconType switch
+            {
+                IconType.LeftArrow => "Line.Arrow.Left",
+                _ => throw new ArgumentOutOfRangeException(nameof(iconType))
+            }, ForegroundColor);
+        }
+
+        public void OnClick() => _linkCommand?.Invoke();
+
+        public IconType Icon { get; }
+        public string Text { get; }
+        public ImageSource IconSource { get; }
+        public SolidColorBrush ForegroundColor { get; } = BrushesHelper.Blue.Intensity100;
     }
 }
