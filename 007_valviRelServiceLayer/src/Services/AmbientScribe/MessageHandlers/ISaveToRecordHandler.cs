@@ -1,4 +1,4 @@
-
+using valviRel.Shared.DTO.AmbientScribe;
 
 namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
 {

@@ -1,4 +1,3 @@
-using valviRel.ServiceLayer.MessageHandlers.Enums;
 
 namespace valviRel.ServiceLayer.Services.Dictation.Dto;
 

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using Valvirel.Library.Extensions;
-using valviRel.ServiceLayer.MessageHandlers.Exceptions;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Enums;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Inbound;
