@@ -89,7 +89,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
                     new FailureMessageResponse(
                         requestId: request?.RequestId,
                         type: request?.Type ?? default(AmbientScribeMessageType),
-                        status: errors.ToJoinedString("; ")
+                        message: errors.ToJoinedString("; ")
                     )
                 );
                 return;
@@ -103,7 +103,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
             // The feature flag is read once per message, so both recording commands and
             // ScribeReady use the same value.
             var appSettings = _settingsService.GetAppSettings();
-            var featureIsEnabled = appSettings.IsFeatureEnabled(FeatureName.AmbientScribeSystemAudioTabRecording);
+            var featureIsEnabled = appSettings.IsFeatureEnabled(FeatureName.ValvirelScribeSystemAudio);
 
             switch (request)
             {
@@ -179,7 +179,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
                     var response = new FailureMessageResponse(
                         requestId: request.RequestId,
                         type: request.Type,
-                        status: "Failed to process request"
+                        message: "Failed to process request"
                     );
                     _nativeToWebMessageSubject.SafeOnNext(response);
                     break;
@@ -191,7 +191,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
         {
             // Appended after the subject completes, so the web side is told to stop system audio
             // recording when this stream ends.
-            var overrideSystemAudio = new OverrideSystemAudioCommand(shouldRecord: false);
+            var overrideSystemAudio = new OverrideSystemAudioCommand(systemAudioOn: false);
 
             return _nativeToWebMessageSubject
                 .SafeObservable()
@@ -248,24 +248,24 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
             
             // Recording, ready, hotkey and test e-mail messages return before the request id,
             // workspace and user checks, so they are accepted without them.
-            if (request.Type is AmbientScribeMessageType.SystemAudioStartRecordingCommand)
+            if (request.Type is AmbientScribeMessageType.Start_Recording)
             {
                 return (new SystemAudioStartRecordingCommand(), Array.Empty<string>());
             }
-            if (request.Type is AmbientScribeMessageType.SystemAudioStopRecordingCommand)
+            if (request.Type is AmbientScribeMessageType.Stop_Recording)
             {
                 return (new SystemAudioStopRecordingCommand(), Array.Empty<string>());
             }
-            if (request.Type is AmbientScribeMessageType.ScribeReadyCommand)
+            if (request.Type is AmbientScribeMessageType.Ready)
             {
                 return (new ScribeReadyCommand(), Array.Empty<string>());
             }
-            if (request.Type is AmbientScribeMessageType.UpdateHotkeyCommand)
+            if (request.Type is AmbientScribeMessageType.Update_Hotkeys)
             {
                 var tuple = _ParseJson<UpdateHotkeyMessageCommand>(ref json);
                 return (tuple.Item1, tuple.Item2);
             }
-            if (request.Type is AmbientScribeMessageType.SendTestModeEmailToAdminRequest)
+            if (request.Type is AmbientScribeMessageType.SendTestModeEmailToAdmin)
             {
                 var tuple = _ParseJson<SendTestModeEmailToAdminRequest>(ref json);
                 return (tuple.Item1, tuple.Item2);

@@ -98,8 +98,8 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
                 subscribeSignalRLifecycleEvents: subscribeSignalRLifecycleEvents,
                 subscribeWindowOpenStatus: subscribeWindowOpenStatus,
                 subscribeCurrentPatientIdentity: subscribeCurrentPatientIdentity,
-                subscribeComposeMessageContent: subscribeComposeMessageContent,
-                subscribeComposeNoteContent: subscribeComposeNoteContent,
+                subscribeComposeMessageContentResponse: subscribeComposeMessageContent,
+                subscribeComposeNoteContentResponse: subscribeComposeNoteContent,
                 subscribeCurrentPatientFailureReason: subscribeCurrentPatientFailureReason,
                 subscribePageNavigationRequest: subscribePageNavigationRequest);
     }

@@ -63,7 +63,7 @@ public class UnifiedInboxUrlProviderFactory : IUnifiedInboxUrlProviderFactory
             valvirelPrNumber = _playwrightEnvSettings.ValvirelPrNumber;
         }
 
-        unifiedInboxUrlString ??= appSettings.UnifiedInboxUrl;
+        unifiedInboxUrlString ??= appSettings.WebViewBaseUrl;
         valvirelPrNumber ??= appSettings.ValvirelPrNumber;
 
         var defaultWebviewUrl = _apiConstants.WebServerUrl.TryParseUri();

@@ -46,7 +46,7 @@ namespace valviRel.ServiceLayer.Services.Webview
                 // IsNotInstalledOrSupported treats as unusable whatever the runtime state.
                 var type = major.Value < 109
                     ? Webview2LibraryInstallationType.NotSupported 
-                    : Webview2LibraryInstallationType.ValvirelInbox;
+                    : Webview2LibraryInstallationType.Installed;
                 return _CreateWebview2InstallationDetails(type, installedVersion);
             }
             catch (Exception exception)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Valvirel.Library.Extensions;
 using Microsoft.Web.WebView2.Core;
 using Serilog;
 

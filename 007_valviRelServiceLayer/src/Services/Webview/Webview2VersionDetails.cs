@@ -14,15 +14,15 @@ namespace valviRel.ServiceLayer.Services.Webview
         /// </summary>
         public bool IsNotInstalledOrSupported =>
             LibraryInstallationType == Webview2LibraryInstallationType.NotSupported ||
-            (RuntimeInstallationType is Webview2InstallationType.NotInstalled or Webview2InstallationType.RuntimeError &&
+            (RuntimeInstallationType is Webview2InstallationType.NotInstalled or Webview2InstallationType.FetchFailed &&
              LibraryInstallationType is Webview2LibraryInstallationType.NotInstalled
                  or Webview2LibraryInstallationType.VersionError or Webview2LibraryInstallationType.FetchFailed);
 
         /// <summary>
-        /// Relies on enum ordering: every runtime state at or below OutOfDate counts, combined with
+        /// Relies on enum ordering: an installed runtime (Machine or User), combined with
         /// a library lookup that produced no usable version.
         /// </summary>
-        public bool NeedsRepair => RuntimeInstallationType <= Webview2InstallationType.OutOfDate &&
+        public bool NeedsRepair => RuntimeInstallationType <= Webview2InstallationType.User &&
                                    LibraryInstallationType is Webview2LibraryInstallationType.NotInstalled
                                        or Webview2LibraryInstallationType.VersionError
                                        or Webview2LibraryInstallationType.FetchFailed;

@@ -46,7 +46,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
             if (errorMessage != null)
             {
                 Log.Warning("[Scribe][ComposePatientMessage] " + errorMessage);
-                response = new ComposePatientMessageResponse(request.RequestId, AmbientScribeStatus.Failure, errorMessage);
+                response = new ComposePatientMessageResponse(request.RequestId, AmbientScribeStatus.failed, errorMessage);
             }
             else
             {
@@ -57,7 +57,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
 
                 DesktopAnalytics.Tracker.UnifiedCompose().TrackOpenFromScribeRequest(request.ConsultationId);
 
-                response = new ComposePatientMessageResponse(request.RequestId, AmbientScribeStatus.Success);
+                response = new ComposePatientMessageResponse(request.RequestId, AmbientScribeStatus.completed);
             }
 
             // No awaited work happens here, so the response is wrapped in a completed task.

@@ -51,7 +51,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
             if (errorMessage != null)
             {
                 Log.Warning("[Scribe][ComposePatientNote] " + errorMessage);
-                response = new ComposePatientNoteResponse(request.RequestId, AmbientScribeStatus.Failure, errorMessage);
+                response = new ComposePatientNoteResponse(request.RequestId, AmbientScribeStatus.failed, errorMessage);
             }
             else
             {
@@ -62,7 +62,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
 
                 DesktopAnalytics.Tracker.UnifiedCompose().TrackOpenFromScribeRequest(request.ConsultationId);
                 
-                response = new ComposePatientNoteResponse(request.RequestId, AmbientScribeStatus.Success);
+                response = new ComposePatientNoteResponse(request.RequestId, AmbientScribeStatus.completed);
             }
 
             return Task.FromResult(response);

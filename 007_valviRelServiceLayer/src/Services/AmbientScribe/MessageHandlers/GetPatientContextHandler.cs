@@ -83,7 +83,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
                 Gender = patientInfo.Gender,
             };
             
-            return new GetPatientContextResponse(requestId, AmbientScribeStatus.Success, patient, emrType: principalSystemType.ToString());
+            return new GetPatientContextResponse(requestId, AmbientScribeStatus.completed, patient, emrType: principalSystemType.ToString());
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
         /// </summary>
         private static GetPatientContextResponse _MapToFailedGetPatientContextResponse(string requestId, string errorMessage)
         {
-            return new GetPatientContextResponse(requestId, AmbientScribeStatus.Failure, null, null, errorMessage);
+            return new GetPatientContextResponse(requestId, AmbientScribeStatus.failed, null, null, errorMessage);
         }
     }
 }

@@ -43,7 +43,7 @@ public class SaveToRecordHandler : ScribeMessageHandlerBase<SaveToRecordRequest,
             if (!hasActiveConnectionToEmr)
             {
                 _LogScribeSaveToRecord(LogEventLevel.Information, request, "No EMR connection");
-                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.Failure, message: "Failed to connect to the medical record, please open or restart the medical record system");
+                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.failed, message: "Failed to connect to the medical record, please open or restart the medical record system");
             }
             
             var currentPatient = _clinicalSystemService.GetCurrentPatientWithDemographics();
@@ -51,7 +51,7 @@ public class SaveToRecordHandler : ScribeMessageHandlerBase<SaveToRecordRequest,
             if (currentPatient == null)
             {
                 _LogScribeSaveToRecord(LogEventLevel.Information, request, "No patient selected in EMR");
-                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.Failure, message: "Something went wrong. There is no patient selected in your medical record or the medical record is not open, please select a patient and try again");
+                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.failed, message: "Something went wrong. There is no patient selected in your medical record or the medical record is not open, please select a patient and try again");
             }
 
             var currentEmrType = _clinicalSystemService.DetectPrincipalSystemType();
@@ -66,7 +66,7 @@ public class SaveToRecordHandler : ScribeMessageHandlerBase<SaveToRecordRequest,
             if (!patientMatchResult.Success)
             {
                 _LogScribeSaveToRecord(LogEventLevel.Warning, request, "Attempted to write to record for a patient that is not the current patient in EMR");
-                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.Failure, message: patientMatchResult.Error);
+                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.failed, message: patientMatchResult.Error);
             }
             
             // The send-back feature flag is read at save time, so a settings change applies to the
@@ -76,11 +76,11 @@ public class SaveToRecordHandler : ScribeMessageHandlerBase<SaveToRecordRequest,
             if (writeToRecordResult.Success)
             {
                 _LogScribeSaveToRecord(LogEventLevel.Information, request, "Successfully saved to record");
-                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.Success);
+                return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.completed, null);
             }
 
             _LogScribeSaveToRecord(LogEventLevel.Error, request, $"Failed to write to record: {writeToRecordResult.Error}");
-            return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.Failure, message: writeToRecordResult.Error);
+            return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.failed, message: writeToRecordResult.Error);
         }
         catch (Exception exception)
         {
@@ -88,7 +88,7 @@ public class SaveToRecordHandler : ScribeMessageHandlerBase<SaveToRecordRequest,
             
             Log.ForContext("RedactedConsultationItems", redactedConsultationItems, true).Error(exception, "[Scribe][SaveToRecord] {message} - RequestId: {requestId}, ConsultationId: {consultationId}, PatientId: {patientId}", "An error occurred whilst saving to record", request.RequestId, request.ConsultationId, request.PatientId);
                   
-            return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.Failure, message: $"An error occurred whilst saving to record: {exception.Message}. Please contact our support team");
+            return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.failed, message: $"An error occurred whilst saving to record: {exception.Message}. Please contact our support team");
         }
     }
     

@@ -46,7 +46,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
                 Log.Error("[SendTestModeEmailToAdmin] No workspace ID found for user {UserId}", user.Id);
                 return new SendTestModeEmailToAdminResponse(
                     request.RequestId,
-                    AmbientScribeStatus.Failure,
+                    AmbientScribeStatus.failed,
                     "No workspace found");
             }
 
@@ -60,7 +60,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
                 Log.Error("[SendTestModeEmailToAdmin] Failed to retrieve admin users for workspace {WorkspaceId}", workspaceId);
                 return new SendTestModeEmailToAdminResponse(
                     request.RequestId,
-                    AmbientScribeStatus.Failure,
+                    AmbientScribeStatus.failed,
                     "Failed to retrieve admin information");
             }
 
@@ -72,7 +72,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
                 Log.Error("[SendTestModeEmailToAdmin] No admin users found for workspace {WorkspaceId}", workspaceId);
                 return new SendTestModeEmailToAdminResponse(
                     request.RequestId,
-                    AmbientScribeStatus.Failure,
+                    AmbientScribeStatus.failed,
                     "No admin users found for this workspace");
             }
 
@@ -96,13 +96,13 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
                 Log.Error("[SendTestModeEmailToAdmin] Failed to open email draft");
                 return new SendTestModeEmailToAdminResponse(
                     request.RequestId,
-                    AmbientScribeStatus.Failure,
+                    AmbientScribeStatus.failed,
                     "Failed to open email draft");
             }
 
             return new SendTestModeEmailToAdminResponse(
                 request.RequestId,
-                AmbientScribeStatus.Success);
+                AmbientScribeStatus.completed);
         }
     }
 }

@@ -31,9 +31,9 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Services
         public async Task RegisterDictationToggleHotkey(OrganisationIdentity organisationIdentity)
         {
             var appSettings = _settingsService.GetAppSettings();
-            var isDictationEnabled = appSettings.EnabledFeatures.IsFeatureEnabled(FeatureName.AmbientScribeSingleClick);
+            var isDictationEnabled = appSettings.EnabledFeatures.IsFeatureEnabled(FeatureName.EnableDictation);
             
-            var isPracticeDpaSigned = appSettings.EnabledFeatures.IsFeatureEnabled(FeatureName.AmbientScribe);
+            var isPracticeDpaSigned = appSettings.EnabledFeatures.IsFeatureEnabled(FeatureName.ValvirelScribeDesktop);
 
             // Flags are checked before the agreement lookup so a disabled feature never costs an
             // API call.

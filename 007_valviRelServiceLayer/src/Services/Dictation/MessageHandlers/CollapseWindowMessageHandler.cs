@@ -17,7 +17,7 @@ public sealed class CollapseWindowMessageHandler(IWindowResizeService windowResi
     protected override Task HandleMessageCore(CollapseDictationWindowMessageCommand request)
     {
         // The title bar is added on top of the content height: 60 + 22 = 82.
-        windowResizeService.ResizeWindow(WindowType.SpeechRecognition, height: _height + TitleBarHeight);
+        windowResizeService.ResizeWindow(WindowType.Dictation, height: _height + TitleBarHeight);
         return Task.CompletedTask;
     }
 }

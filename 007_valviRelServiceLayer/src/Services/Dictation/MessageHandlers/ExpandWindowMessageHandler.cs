@@ -17,7 +17,7 @@ public sealed class ExpandWindowMessageHandler(IWindowResizeService windowResize
     protected override Task HandleMessageCore(ExpandDictationWindowMessageCommand request)
     {
         // The title bar is added on top of the content height: 420 + 22 = 442.
-        windowResizeService.ResizeWindow(WindowType.SpeechRecognition, height: _height + TitleBarHeight);
+        windowResizeService.ResizeWindow(WindowType.Dictation, height: _height + TitleBarHeight);
         return Task.CompletedTask;
     }
 }

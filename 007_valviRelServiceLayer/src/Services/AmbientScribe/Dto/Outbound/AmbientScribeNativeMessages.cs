@@ -11,7 +11,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Outbound
     /// </summary>
     public class SendTestModeEmailToAdminResponse : AmbientScribeNativeToWebMessageBase
     {
-        public SendTestModeEmailToAdminResponse(string requestId, AmbientScribeStatus status, string message) : base(requestId, status, message)
+        public SendTestModeEmailToAdminResponse(string requestId, AmbientScribeStatus status, string message = null) : base(requestId, status, message)
         {
         }
 
@@ -47,9 +47,9 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Outbound
         /// <summary>
         /// A failure whose request type could not be worked out is reported as Unknown.
         /// </summary>
-        public FailureMessageResponse(string requestId, AmbientScribeMessageType? type, string message) : base(requestId, AmbientScribeStatus.Failure, message)
+        public FailureMessageResponse(string requestId, AmbientScribeMessageType? type, string message) : base(requestId, AmbientScribeStatus.failed, message)
         {
-            Type = type ?? AmbientScribeMessageType.Unknown;
+            Type = type ?? AmbientScribeMessageType.UnknownMessageType;
         }
 
         public override AmbientScribeMessageType Type { get; }
@@ -99,12 +99,12 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Outbound
     /// </summary>
     public class OverrideSystemAudioCommand : AmbientScribeNativeToWebMessageBase
     {
-        public OverrideSystemAudioCommand(bool systemAudioOn) : base()
+        public OverrideSystemAudioCommand(bool systemAudioOn) : base(null, default)
         {
             // True turns the system audio override on.
             Override = systemAudioOn;
         }
-        public override AmbientScribeMessageType Type => AmbientScribeMessageType.UpdateSystemAudioOverride;
+        public override AmbientScribeMessageType Type => AmbientScribeMessageType.ValvirelOverrideSystemAudio;
         public bool Override { get; set; }
     }
 

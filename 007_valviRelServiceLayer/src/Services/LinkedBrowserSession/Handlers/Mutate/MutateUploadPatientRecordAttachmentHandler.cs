@@ -53,7 +53,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Mutate
         /// message is emitted, carrying the result of the handler.
         /// </summary>
         public IObservable<NativeToWebMessage> GetObservableMessages()
-            => ObservableHelpers.CreateSingleAsync(_schedulerProvider.ThreadPool, async obs => obs.OnNext(await _Handle()));
+            => ObservableHelpers.CreateSingleAsync<NativeToWebMessage>(_schedulerProvider.ThreadPool, async obs => obs.OnNext(await _Handle()));
 
         public WebToNativeMessageType MessageType => WebToNativeMessageType.MutateUploadPatientRecordAttachment;
 
@@ -87,7 +87,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Mutate
                 return _nativeToWebMessageFactory.CreateErrorMessage(attachmentUploadResult.Error.Value, attachmentUploadResult.HelperText);
             }
 
-            return _nativeToWebMessageFactory.CreateSuccessMessage(mutateUploadPatientRecordAttachmentResponse:
+            return _nativeToWebMessageFactory.CreateSuccessMessage(mutateUploadPatientRecordAttachment:
                 attachmentUploadResult.Result);
         }
     }

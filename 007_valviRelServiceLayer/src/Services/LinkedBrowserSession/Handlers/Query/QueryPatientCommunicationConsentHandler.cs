@@ -97,8 +97,8 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Query
         private PatientCommunicationConsentResponse _MapToResponse(IConsentRecord consentRecord)
         {
             return new PatientCommunicationConsentResponse(
-                email: _MapConsentMethod(consentRecord.EmailConsent),
-                sms: _MapConsentMethod(consentRecord.SmsConsent));
+                emailConsent: _MapConsentMethod(consentRecord.EmailConsent),
+                smsConsent: _MapConsentMethod(consentRecord.SmsConsent));
 
         }
 

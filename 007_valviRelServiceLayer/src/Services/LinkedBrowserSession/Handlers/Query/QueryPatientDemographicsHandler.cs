@@ -44,7 +44,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Query {
         private const WebToNativeMessageType _webToNativeMessageType = WebToNativeMessageType.QueryPatientDemographics;
 
         public IObservable<NativeToWebMessage> GetObservableMessages() =>
-            ObservableHelpers.CreateSingleAsync(_schedulerProvider.ThreadPool,
+            ObservableHelpers.CreateSingleAsync<NativeToWebMessage>(_schedulerProvider.ThreadPool,
                 _FetchDemographicsAndPushToServer);
 
         public WebToNativeMessageType MessageType { get => WebToNativeMessageType.QueryPatientDemographics; }

@@ -43,9 +43,9 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
         /// </summary>
         private NativeToWebMessage _MapToNative(string messageContent) => 
             _nativeToWebMessageFactory.CreateSuccessMessage(
-                subscribeComposeMessageContentResponse: new SubscribeComposeMessageContentResponse(
+                subscribeComposeMessageContent: new SubscribeComposeMessageContentResponse(
                     messageContent: messageContent, 
-                    isLetterValid: null, 
+                    patientDemographics: null, 
                     contactMethod: ComposeMessageContentContactMethod.Sms));
 
         public WebToNativeMessageType MessageType => WebToNativeMessageType.SubscribeComposeMessageContent;

@@ -38,13 +38,13 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
                 .Do(_ => _composeMessageContentService.ClearNoteContent());
         
         /// <summary>
-        /// Item1 is the note text and Item2 is the file content.
+        /// Item1 is the note text and Item2 is the note title.
         /// </summary>
         private NativeToWebMessage _MapToNative((string, string) note) => 
             _nativeToWebMessageFactory.CreateSuccessMessage(
-                subscribeComposeNoteContentResponse: new SubscribeComposeNoteContentResponse(
+                subscribeComposeNoteContent: new SubscribeComposeNoteContentResponse(
                     noteContent: note.Item1,
-                    fileContent: note.Item2));
+                    noteTitle: note.Item2));
 
         public WebToNativeMessageType MessageType => WebToNativeMessageType.SubscribeComposeNoteContent;
 

@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
         /// </summary>
         private NativeToWebMessage _MapToNative(string conversationId) =>
             _nativeToWebMessageFactory.CreateSuccessMessage(
-                conversationIdResponse: new ConversationIdResponse(conversationId));
+                subscribeConversationId: new ConversationIdResponse(conversationId));
 
         public WebToNativeMessageType MessageType => WebToNativeMessageType.SubscribeConversationId;
 

@@ -45,7 +45,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
         private NativeToWebMessage _MapToNative(PageNavigationRoute route)
         {
             // The route is passed through unchanged inside the response.
-            return _nativeToWebMessageFactory.CreateSuccessMessage(pageNavigationRequestResponse: new PageNavigationRequestResponse(route));
+            return _nativeToWebMessageFactory.CreateSuccessMessage(subscribePageNavigationRequest: new PageNavigationRequestResponse(route));
         }
 
         public WebToNativeMessageType MessageType => WebToNativeMessageType.SubscribePageNavigationRequest;

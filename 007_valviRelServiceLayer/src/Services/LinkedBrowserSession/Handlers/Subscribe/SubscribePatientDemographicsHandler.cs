@@ -53,7 +53,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
                 return _nativeToWebMessageFactory.CreateRequestFailedError(result.Error);
             }
 
-            return _nativeToWebMessageFactory.CreateSuccessMessage(materialisedPatientResponse: _MapToResponse(result.Result));
+            return _nativeToWebMessageFactory.CreateSuccessMessage(subscribePatientDemographics: _MapToResponse(result.Result));
         }
 
         private MaterialisedPatientResponse _MapToResponse(MaterialisedPatientDemographics materialisedPatientDemographics)

@@ -48,6 +48,6 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
         private NativeToWebMessage _MapToNative(
             SignalRInvocationsResponse message)
             => _nativeToWebMessageFactory.CreateSuccessMessage(
-                signalRInvocationsResponse: message);
+                subscribeSignalRInvocations: message);
     }
 }

@@ -48,6 +48,6 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
         private NativeToWebMessage _MapToNative(
             SignalRLifecycleEventsResponse @event)
             => _nativeToWebMessageFactory.CreateSuccessMessage(
-                signalRLifecycleEventsResponse: @event);
+                subscribeSignalRLifecycleEvents: @event);
     }
 }
