@@ -130,7 +130,7 @@ namespace valviRel.SystemProvider.Mock
             {
                 if (this._mockOverride.CurrentPatient.ActiveValue)
                 {
-                    var patient = this._mockOverride.CurrentPatient.Patient?.PatientIdentity?.GetAllAltatecIds()?.FirstOrDefault();
+                    var patient = this._mockOverride.CurrentPatient.Patient?.PatientIdentity?.GetAllAltatecIds().FirstOrDefault();
                     if (patient != null)
                     {
                         outcome = 1;

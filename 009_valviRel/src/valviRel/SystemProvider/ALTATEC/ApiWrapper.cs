@@ -376,7 +376,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 },
                 (cdb, item) =>
                 {
-                    return SystemProviderResult.Create(new RawAltatecRecord(item.medicalRecordText as string, PrincipalSystemType.ALTATEC, cdb));
+                    return SystemProviderResult.Create(new RawAltatecRecord(item.medicalRecordText as string, PrincipalSystemType.Altatec, cdb));
                 },
                 canLogDetailedJson: false,
                 cdbIfSpecified: identifier.Cdb);

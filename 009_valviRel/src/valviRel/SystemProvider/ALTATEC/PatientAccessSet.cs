@@ -18,7 +18,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         ) =>
             _fnGetMethods =
-            () => readAppSettings.UseMockPrincipalSystem && readAppSettings.MockPrincipalSystem == PrincipalSystemType.ALTATEC
+            () => readAppSettings.UseMockPrincipalSystem && readAppSettings.MockPrincipalSystem == PrincipalSystemType.Altatec
                 ? ImmutableList.Create(mockFactory.CreateAccessData())
                 : ImmutableList.Create(decompileFactory.CreateAccessData(), comFactory.CreateAccessData());
 

@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using NAudio.Wave;
+using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.Xml;
+using valviRel.SystemProvider.ALTATEC;
+using valviRel.SystemProvider.Mock;
+using valviRel.SystemProvider.Mock.ALTATEC;
+using Valvirel.Library.Extensions;
+using Xunit;
+
+namespace valviRel.Tests
+{
+    public class SystemProviderTests
+    {
+        private class NoAppSettings : IConfigurationManagerHelper
+        {
+            public string GetAppSetting(string key) => null;
+        }
+
+        /// <summary>
+        /// The test runner shadow-copies the library, so the mock's canned files are found beside
+        /// the test output instead.
+        /// </summary>
+        private class TestOutputSystemCalls : SystemCalls, ISystemCalls
+        {
+            public new string GetFullPathRelativeToExecuting(string relativePath) =>
+                System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath));
+        }
+
+        private static IAltatecInterface _MockAccess(Action<FileRecordParams> fnOnWrite = null)
+        {
+            // The mock principal system as the program's patient access set takes it in mock mode.
+            var accessData = MockPatientAccessFactory.CreateTest(new NoAppSettings(), new TestOutputSystemCalls(), null, false, fnOnWrite).CreateAccessData();
+            Assert.True(accessData.Success);
+            return accessData.Result.PatientAccess;
+        }
+
+        private static string _Connect(IAltatecInterface access)
+        {
+            access.InitializeWithID(1, "", "", "", "54321", "", out _, out _, out _, out _, out _, out _, out var sessionId);
+            return (string)sessionId;
+        }
+
+        // Job 9: the current patient is found through the mock principal system and its record
+        // is read into the medical record model.
+        [Fact]
+        public void MockPrincipalSystemGivesTheCurrentPatientAndTheirRecord()
+        {
+            var access = _MockAccess();
+            var session = _Connect(access);
+
+            access.GetCurrentPatientID(session, out var patientId, out _, out var outcome);
+            access.GetMedicalRecord(session, patientId, out var xml, out _, out _);
+            var record = MedicalRecordMapper.GetMedicalRecord(((string)xml).GetClassFromString<MedicalRecordType>("test"), null, 54321);
+
+            Assert.Equal(1, outcome);
+            Assert.Equal(10179, patientId);
+            Assert.Equal(10179, record.PatientDemographics.PatientIdentity.GetAltatecIdFor(54321).SystemId);
+            Assert.Equal("9434765919", record.PatientDemographics.PatientIdentity.GetNhsNumber());
+            Assert.Equal("Mockford", record.PatientDemographics.PatientName.Surname);
+            Assert.Equal("Annie", record.PatientDemographics.PatientName.CallingName);
+            var consultation = Assert.Single(record.Consultations);
+            Assert.Equal("Dr Gail Practitioner", consultation.UserFullName);
+            Assert.Equal("195967001", Assert.Single(consultation.Items).CodedTerm.Codes.Single().Code);
+        }
+
+        // Job 10: a consultation written to the record reaches the mock's write callback.
+        [Fact]
+        public void WritingToTheRecordThroughTheMockHandsOnTheXml()
+        {
+            FileRecordParams written = null;
+            var access = _MockAccess(x => written = x);
+            var session = _Connect(access);
+
+            access.FileRecord(session, "", "10179", "<MedicalRecord PatientID=\"10179\" />", @"C:\attachment.pdf", out var error, out var outcome);
+
+            Assert.Equal("<MedicalRecord PatientID=\"10179\" />", written.XML);
+            Assert.Equal(@"C:\attachment.pdf", written.AttachmentPath);
+            Assert.Equal("", error);
+            Assert.Contains((int)outcome, new[] { 0, 1 });
+        }
+
+        [Fact]
+        public void MockRefusesACallFromAnotherSession()
+        {
+            var access = _MockAccess();
+            _Connect(access);
+
+            access.GetCurrentPatientID("not-the-session", out var patientId, out var error, out var outcome);
+
+            Assert.Equal(2, outcome);
+            Assert.Equal("Access Denied", error);
+            Assert.Equal(int.MinValue, patientId);
+        }
+
+        // No patient open: once the mock patients are loaded and none is selected, there is no
+        // current patient.
+        [Fact]
+        public void MockWithNoPatientSelectedReportsNoCurrentPatient()
+        {
+            var access = _MockAccess();
+            var session = _Connect(access);
+
+            access.GetMatchedPatient(session, "all", out var matches, out _, out _);
+            access.SwapPatient(session, -1, out _, out _);
+            access.GetCurrentPatientID(session, out var patientId, out var error, out var outcome);
+
+            Assert.Equal("10179", Assert.Single(((string)matches).GetClassFromString<PatientMatches>("test").PatientList).DBID);
+            Assert.Equal(3, outcome);
+            Assert.Equal(-1, patientId);
+            Assert.Equal("no patient selected", error);
+        }
+
+        [Fact]
+        public void RecordMapperRejectsARecordWithoutAPatientId()
+        {
+            var noRegistration = "<MedicalRecord PatientID=\"1\" />".GetClassFromString<MedicalRecordType>("test");
+            var noIds = "<MedicalRecord><Registration><FamilyName>Nobody</FamilyName></Registration></MedicalRecord>".GetClassFromString<MedicalRecordType>("test");
+
+            Assert.Null(MedicalRecordMapper.GetMedicalRecord(noRegistration, null, 54321));
+            Assert.Null(MedicalRecordMapper.GetMedicalRecord(noIds, null, null));
+            Assert.Null("<MedicalRecord><Registration>".GetClassFromString<MedicalRecordType>("test"));
+        }
+
+        [Fact]
+        public void MatchedPatientMapsDateOfBirthSexAndRegistration()
+        {
+            var patient = new PatientMatchesPatient { DBID = "7", FamilyName = "Smith", FirstNames = "Jo", DateOfBirth = "01/02/1980", Sex = "Female" };
+
+            var demographics = MedicalRecordMapper.BuildPatientDemographics(patient, "Registered", 3, null);
+            var unknownStatus = MedicalRecordMapper.BuildPatientDemographics(patient, null, 3, null);
+
+            Assert.Equal(new DateTime(1980, 2, 1), demographics.DateOfBirth);
+            Assert.Equal(Gender.Female, demographics.Gender);
+            Assert.True(demographics.IsRegistered);
+            Assert.Null(unknownStatus.IsRegistered);
+        }
+
+        // Job 11: the recorder's sample providers, which need no sound device.
+        private class BufferProvider : ISampleProvider
+        {
+            private readonly float[] _samples;
+            public BufferProvider(WaveFormat format, params float[] samples) { WaveFormat = format; _samples = samples; }
+            public WaveFormat WaveFormat { get; }
+            public int Read(float[] buffer, int offset, int count)
+            {
+                var n = Math.Min(count, _samples.Length);
+                Array.Copy(_samples, 0, buffer, offset, n);
+                return n;
+            }
+        }
+
+        private static ISampleProvider _Recorder(string name, ISampleProvider source)
+        {
+            var type = typeof(Tandem.Audio.SystemAudioRecorder).Assembly.GetType("Tandem.Audio." + name);
+            try
+            {
+                return (ISampleProvider)Activator.CreateInstance(type, source);
+            }
+            catch (System.Reflection.TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        [Fact]
+        public void StereoIsMixedDownToMonoAtTheSameRate()
+        {
+            var mono = _Recorder("ToMonoSampleProvider", new BufferProvider(WaveFormat.CreateIeeeFloatWaveFormat(48000, 2), 1f, 0f, 0.5f, 0.5f, -1f, 1f));
+            var buffer = new float[3];
+
+            var read = mono.Read(buffer, 0, 3);
+
+            Assert.Equal(1, mono.WaveFormat.Channels);
+            Assert.Equal(48000, mono.WaveFormat.SampleRate);
+            Assert.Equal(3, read);
+            Assert.Equal(new[] { 0.5f, 0.5f, 0f }, buffer);
+        }
+
+        [Fact]
+        public void SampleProvidersRejectFormatsTheyCannotProcess()
+        {
+            Assert.Throws<ArgumentException>(() => _Recorder("ToMonoSampleProvider", new BufferProvider(new WaveFormat(48000, 16, 2))));
+            Assert.Throws<ArgumentException>(() => _Recorder("AGCSampleProvider", new BufferProvider(WaveFormat.CreateIeeeFloatWaveFormat(48000, 2))));
+        }
+    }
+}
