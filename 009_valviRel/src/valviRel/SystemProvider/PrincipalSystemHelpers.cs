@@ -49,7 +49,7 @@ namespace valviRel.SystemProvider
                         .WithInitialValue(fnGetProcessStateForChange, $"{nameof(_GenerateProcessExistsChangeTicks)}")
                         .DistinctUntilChangedByDeepPropertyWiseComparison()
                         .Skip(1)
-                        .ToObsUnit();
+                        .ToObsUnit(withInitialValue: false);
         }
 
         private static IObservable<Unit> _PollAtInterval(ISchedulerProvider schedulerProvider, CancellationToken token, TimeSpan interval)

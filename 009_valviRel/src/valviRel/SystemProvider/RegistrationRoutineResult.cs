@@ -12,7 +12,7 @@ namespace valviRel.SystemProvider
         public static RegistrationRoutineResult Success { get; } =
             new RegistrationRoutineResult(InitialRegistrationResult.Success, _RegistrationResultReady(), ImmutableList<SystemProviderResult<Unit>>.Empty);
 
-        private static SystemProviderResult<RegistrationResult> _RegistrationResultReady() => SystemProviderResult.Create(RegistrationResult.Ready);
+        private static SystemProviderResult<RegistrationResult> _RegistrationResultReady() => SystemProviderResult.Create(Domain.RegistrationResult.Ready);
 
         /// <summary>
         /// Post-register failures are always empty here, since those calls are not reached when

@@ -28,7 +28,7 @@ public static class SystemProviderResult
     /// </summary>
     public static SystemProviderResult<T> Warning<T>(string error, MessageType messageType) => new(false, SystemProviderStateType.Warning, messageType, error, result: default);
 
-    public static SystemProviderResult<T> Fail<T>(SystemProviderStateType errorState, string error, MessageType messageType) => new(false, errorState, messageType, error, result: default);
+    public static SystemProviderResult<T> Fail<T>(SystemProviderStateType errorState, string error, MessageType messageType = MessageType.None) => new(false, errorState, messageType, error, result: default);
 
     /// <summary>
     /// Result is null rather than Unit.Instance, so callers must check Success before using Result.

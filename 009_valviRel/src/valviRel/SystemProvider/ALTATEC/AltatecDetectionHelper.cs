@@ -134,7 +134,7 @@ namespace valviRel.SystemProvider.ALTATEC
 				var endKillWait = TimeSpan.FromSeconds(5);
 				// Waits up to 5 seconds, checking about once a second, until every killed process
 				// reports that it has exited.
-				await _systemCalls.TryPerformOnLoopFor(() => existing.Value.All(x => _systemCalls.ProcessHasExitedSafe(x.Id)), endKillWait, (int)endKillWait.TotalSeconds);
+				await TaskHelpers.TryPerformOnLoopFor(_systemCalls, () => existing.Value.All(x => _systemCalls.ProcessHasExitedSafe(x.Id)), endKillWait, (int)endKillWait.TotalSeconds);
 
 			}
 			// The kill step runs even when no exe path was found, so ALTATEC may be left closed and
@@ -154,7 +154,7 @@ namespace valviRel.SystemProvider.ALTATEC
 			int maxNoneRunningCount = 10;
 			// Polls for up to 2 minutes, about once a second, and stops as soon as the signed-in
 			// heading appears.
-			await _systemCalls.TryPerformOnLoopFor(() =>
+			await TaskHelpers.TryPerformOnLoopFor(_systemCalls, () =>
 			{
 				var windowTitles = _systemCalls.GetWindowTitlesForUserProcessSafe(_altatecProcessName);
 				if (windowTitles.None())
@@ -181,11 +181,11 @@ namespace valviRel.SystemProvider.ALTATEC
 			switch (_systemCalls.GetNumberOfProcessesForUser(_altatecProcessName))
 			{
 				case 0:
-					return InitialRegistrationResult.ErrorType.NotRunning;
+					return InitialRegistrationResult.ErrorType.AltatecNotRunning;
 				case 1:
-					return InitialRegistrationResult.ErrorType.SignIn;
+					return InitialRegistrationResult.ErrorType.AltatecNotLoggedIn;
 				default:
-					return InitialRegistrationResult.ErrorType.MoreThanOneInstanceRunning;
+					return InitialRegistrationResult.ErrorType.AltatecMultipleInstances;
 			}
 		}
 		public (bool detectedAnyInstances, bool detectedInstancesForCurrentUser, IPrincipalSystemInstances instances) DetectSystemOnMachine()

@@ -51,6 +51,6 @@ namespace valviRel.SystemProvider.ALTATEC
         /// Serialises the raw API data for the log body; the format depends on T.
         /// </summary>
         public override string GetDisplayAltatecApiData() =>
-            AltatecApiData.SerializeSimpleIndent();
+            JSONHelpers.SerializeSimpleIndent(AltatecApiData);
     }
 }

@@ -38,12 +38,12 @@ namespace valviRel.SystemProvider.ALTATEC
     }
 
     /// <summary>
-    /// Immutable clinician record. ConnectionType is always AltatecLocal. Id is nullable and every
+    /// Immutable clinician record. ConnectionType is always AltatecPartnerApi. Id is nullable and every
     /// argument is stored unchecked.
     /// </summary>
     public class PartnerApiUser : IAltatecPartnerApiUser
     {
-        public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.AltatecLocal;
+        public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.AltatecPartnerApi;
 
         public PartnerApiUser(int? id, string displayName, string uniqueId, string securityName, UserRole role, 
             UserPushData userPushData)
@@ -65,12 +65,12 @@ namespace valviRel.SystemProvider.ALTATEC
     }
 
     /// <summary>
-    /// Immutable practice record. ConnectionType is always AltatecLocal and HasLocalSystemConnection
+    /// Immutable practice record. ConnectionType is always AltatecPartnerApi and HasLocalSystemConnection
     /// is always true.
     /// </summary>
     public class PartnerApiOrganisation : IAltatecSystemOrganisation
     {
-        public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.AltatecLocal;
+        public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.AltatecPartnerApi;
         public bool HasLocalSystemConnection { get; } = true;
         public PartnerApiOrganisation(string name, string nationalCode, int cdb, Address address, string phoneNumber, 
             ImmutableArray<IPrincipalSystemUser> users, OrganisationPushData organisationPushData)

@@ -17,7 +17,7 @@ namespace valviRel.SystemProvider.ALTATEC
             var query2 = query.ReplaceWhitespace("").Replace("-","");//Do NOT support whitespace
             var validity = NhsNumberHelper.GetNhsNumberValidity(query2);
 
-            return validity == NhsNumberHelper.NhsNumberValidity.IsValidNhsNumber ? query2: query;
+            return validity == NhsNumberHelper.NhsNumberValidity.Valid ? query2: query;
         }
     }
 }

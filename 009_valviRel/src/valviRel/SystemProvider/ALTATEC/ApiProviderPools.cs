@@ -14,7 +14,7 @@ namespace valviRel.SystemProvider.ALTATEC
         private readonly ISystemCalls _systemCalls;
         private readonly ImmutableArray<ProviderPoolState> _providers;
 
-        public override ProviderPoolType PoolType { get; } = ProviderPoolType.Fixed;
+        public override ProviderPoolType PoolType { get; } = ProviderPoolType.FixedPool;
 
         public override int PoolCount => _providers.Length;
 
@@ -76,7 +76,7 @@ namespace valviRel.SystemProvider.ALTATEC
         private readonly IApiWrapperFactory _factory;
         private readonly ConcurrentBag<ProviderPoolState> _providers = new();
 
-        public override ProviderPoolType PoolType { get; } = ProviderPoolType.Dynamic;
+        public override ProviderPoolType PoolType { get; } = ProviderPoolType.DynamicPool;
 
         public override int PoolCount => _providers.Count;
 

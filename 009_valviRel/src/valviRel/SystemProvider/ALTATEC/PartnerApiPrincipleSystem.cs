@@ -223,7 +223,7 @@ namespace valviRel.SystemProvider.ALTATEC
         private SystemProviderResult<RegistrationResult> _RegisterAndGetResult()
         {
             _pushCache.Clear();
-            return _providerPoolSet.GetProviderPool(ProviderPoolType.Dynamic).RegisterAndGetResult();
+            return _providerPoolSet.GetProviderPool(ProviderPoolType.DynamicPool).RegisterAndGetResult();
         }
 
         public SystemProviderResult<IPrincipalSystemUser> GetUser()
@@ -237,14 +237,14 @@ namespace valviRel.SystemProvider.ALTATEC
         /// unaudited, since polling would otherwise flood the audit log.
         /// </summary>
         public SystemProviderResult<PatientSelection> GetPatientIdentifierPoll()
-            => _MapPatientSelection(_ApiProviderSafeCall(ProviderPoolType.Dynamic, x => x.GetAltatecIdSelection(), AuditMethod.NoAudit));
+            => _MapPatientSelection(_ApiProviderSafeCall(ProviderPoolType.DynamicPool, x => x.GetAltatecIdSelection(), AuditMethod.NoAudit));
 
         public SystemProviderResult<PatientSelection> GetPatientIdentifier()
             => _MapPatientSelection(_ApiProviderSafeCall(ProviderPoolType.ExclusiveDynamic, x => x.GetAltatecIdSelection(), AuditMethod.NoAudit));
 
         public SystemProviderResult<IPatientDemographicsWithRegistration> GetPatientDemographicsWithRegistration(OrganisationData orgData, PatientIdentity patientIdentifier)
         {
-            return _providerPoolSet.GetProviderPool(ProviderPoolType.Fixed)
+            return _providerPoolSet.GetProviderPool(ProviderPoolType.FixedPool)
                 .PerformOnPool(apiWrapper =>
                 {
                     // The order of checks matters. The caller must supply a CDB, the pooled
@@ -307,7 +307,7 @@ namespace valviRel.SystemProvider.ALTATEC
         
         public SystemProviderResult<IPatientDemographics> GetPatientDemographics(PatientIdentity patientIdentifier)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Dynamic,
+            return _ApiProviderSafeCall(ProviderPoolType.DynamicPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientIdentifier,
                     apiWrapper,
@@ -317,7 +317,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         public SystemProviderResult<IConsentRecord> GetConsentRecord(PatientIdentity patientIdentifier)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Dynamic,
+            return _ApiProviderSafeCall(ProviderPoolType.DynamicPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientIdentifier,
                     apiWrapper,
@@ -333,7 +333,7 @@ namespace valviRel.SystemProvider.ALTATEC
             {
                 return SystemProviderResult.Fail<IPatientDemographicsWithConsentRecord>(SystemProviderStateType.Error, "No CDB provided", MessageType.MissingParamater);
             }
-            const ProviderPoolType poolType = ProviderPoolType.Fixed;
+            const ProviderPoolType poolType = ProviderPoolType.FixedPool;
             // Demographics and coded record are fetched in two separate pool calls. Each call
             // repeats the AltatecId resolution and any search fallback, so a lookup can cost up to
             // two searches.
@@ -363,7 +363,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         public SystemProviderResult<IMedicalRecord> GetMedicalRecord(PatientIdentity patientIdentifier)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Fixed,
+            return _ApiProviderSafeCall(ProviderPoolType.FixedPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientIdentifier,
                     apiWrapper,
@@ -373,7 +373,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         public SystemProviderResult<ImmutableArray<Problem>> GetActiveProblems(PatientIdentity patientIdentifier)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Fixed,
+            return _ApiProviderSafeCall(ProviderPoolType.FixedPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientIdentifier,
                     apiWrapper,
@@ -390,7 +390,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 return SystemProviderResult.Fail<RawMedicalRecord>(SystemProviderStateType.Error, "No CDB provided", MessageType.MissingParamater);
             }
 
-            return _ApiProviderSafeCall(ProviderPoolType.Fixed,
+            return _ApiProviderSafeCall(ProviderPoolType.FixedPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientIdentifier,
                     apiWrapper,
@@ -431,7 +431,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 _GetAndCacheOrganisation();
             }
 
-            return _ApiProviderSafeCall(isBackgroundProcess ? ProviderPoolType.Dynamic : ProviderPoolType.ExclusiveDynamic,
+            return _ApiProviderSafeCall(isBackgroundProcess ? ProviderPoolType.DynamicPool : ProviderPoolType.ExclusiveDynamic,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientId,
                     apiWrapper,
@@ -463,7 +463,7 @@ namespace valviRel.SystemProvider.ALTATEC
         public SystemProviderResult<SwapPatientState> SwapPatient(PatientIdentity patientIdentifier)
         {
             // SwapPatient needs an AltatecId for the wrapper's CDB and never falls back to a search.
-            return _ApiProviderSafeCallForPatientId(ProviderPoolType.Dynamic, patientIdentifier,
+            return _ApiProviderSafeCallForPatientId(ProviderPoolType.DynamicPool, patientIdentifier,
                 (x, id) => x.SwapPatient(id),
                 (id) => AuditMethod.Create(MethodName.SwapPatient, _CreateIdentityParamValue(id)));
         }
@@ -482,13 +482,13 @@ namespace valviRel.SystemProvider.ALTATEC
             // exactly the term that was sent.
             var sanitQuery = AltatecPatientSearchHelper.SanitiseSearch(searchParamQuery.Query);
 
-            return _ApiProviderSafeCall(ProviderPoolType.Dynamic, x => x.SearchPatients(sanitQuery),
+            return _ApiProviderSafeCall(ProviderPoolType.DynamicPool, x => x.SearchPatients(sanitQuery),
                 auditMethod: AuditMethod.Create(MethodName.SearchPatients, _CreateAuditIfHasValue("SearchTerm", sanitQuery)));
         }
 
         public WrappedResult<ICodedRecord> GetCodedRecord(PatientIdentity patientIdentifier)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Fixed,
+            return _ApiProviderSafeCall(ProviderPoolType.FixedPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(patientIdentifier,
                     apiWrapper,
                     (id) => apiWrapper.GetCodedRecord(id).MapProvider<ICodedRecord>(x => x),
@@ -501,14 +501,14 @@ namespace valviRel.SystemProvider.ALTATEC
         /// </summary>
         public WrappedResult<ImmutableList<IPatientDemographicsRegistration>> GetChangedPatientsDemographics(DateTime startFromDate)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Fixed,
+            return _ApiProviderSafeCall(ProviderPoolType.FixedPool,
                 x => x.GetChangedPatientsDemographics(startFromDate),
                 auditMethod: AuditMethod.Create(MethodName.GetChangedPatientsDemographics, _CreateAuditIfHasValue("StartFromDate", startFromDate.ToString())));
         }
 
         public WrappedResult<ImmutableList<IPatientDemographicsRegistration>> GetChangedPatientsMedicalRecords(DateTime startFromDate)
         {
-            return _ApiProviderSafeCall(ProviderPoolType.Fixed,
+            return _ApiProviderSafeCall(ProviderPoolType.FixedPool,
                 x => x.GetChangedPatientsMedicalRecords(startFromDate),
                 auditMethod: AuditMethod.Create(
                     MethodName.GetChangedPatientsMedicalRecords,
@@ -517,7 +517,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         public WrappedResult<ImmutableList<IPatientDemographicsRegistration>> GetPatientSequence(PatientIdentity lastPatient, int number)
         {
-            return _ApiProviderSafeCallForPatientId(ProviderPoolType.Fixed, lastPatient,
+            return _ApiProviderSafeCallForPatientId(ProviderPoolType.FixedPool, lastPatient,
                 (x, id) => x.GetPatientSequence(id, number),
                 (id) => AuditMethod.Create(MethodName.GetPatientSequence, _CreateAuditIfHasValue("LastPatientId", id.SystemId.ToString())));
         }
@@ -539,7 +539,7 @@ namespace valviRel.SystemProvider.ALTATEC
             var before = (int)(now - startFromDateTimeInclusive).TotalMinutes;
 
             // Always fixed to use a single API wrapper for this app event scrape
-            const ProviderPoolType providerPoolType = ProviderPoolType.Fixed;
+            const ProviderPoolType providerPoolType = ProviderPoolType.FixedPool;
 
             var getBookedAppointments = tracker.Track(
                 "GetBookedPatients",
@@ -732,7 +732,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
             var (inclusiveStartAtDate, inclusiveEndAtDate) = _GetInclusiveStartAndEndDate(startFromDateTimeInclusive, endAtDateTimeExclusive);
 
-            const ProviderPoolType providerPoolType = ProviderPoolType.Fixed;
+            const ProviderPoolType providerPoolType = ProviderPoolType.FixedPool;
             var getAppointmentConfig = tracker.Track(
                 "GetAppointmentConfiguration",
                 () => _ApiProviderSafeCall(providerPoolType,
@@ -1037,7 +1037,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 return Result.Fail("Invalid appointment identifier");
             }
 
-            return _ApiProviderSafeCall(ProviderPoolType.Dynamic,
+            return _ApiProviderSafeCall(ProviderPoolType.DynamicPool,
                 x => _PerformOnAltatecIdWithSearchFallback(
                     patientIdentifier,
                     x,
@@ -1074,7 +1074,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 return WrappedResult.FailStruct(false, "No AltatecSessionId provided");
             }
 
-            const ProviderPoolType providerPoolType = ProviderPoolType.Dynamic;
+            const ProviderPoolType providerPoolType = ProviderPoolType.DynamicPool;
             // The AltatecId is resolved first, with search fallback and no audit, so the same Id is
             // used for the pre-check, the booking and the post-check.
             var getAltatecIdSelection = _ApiProviderSafeCall(providerPoolType, (IApiWrapper apiWrapper) => _PerformOnAltatecIdWithSearchFallback(

@@ -10,8 +10,8 @@ namespace valviRel.SystemProvider.ALTATEC
         public static IApiProviderPool GetProviderPool(this IApiProviderPoolSet poolSet, ProviderPoolType poolType) =>
             poolType switch
             {
-                ProviderPoolType.Fixed => poolSet.FixedPool,
-                ProviderPoolType.Dynamic => poolSet.DynamicPool,
+                ProviderPoolType.FixedPool => poolSet.FixedPool,
+                ProviderPoolType.DynamicPool => poolSet.DynamicPool,
                 _ => throw new ArgumentOutOfRangeException(nameof(poolType), poolType, null)
             };
     }

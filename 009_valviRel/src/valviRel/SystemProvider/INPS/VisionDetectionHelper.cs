@@ -134,7 +134,7 @@ namespace valviRel.SystemProvider.INPS
 
         private ImmutableArray<ProcessInfoWindowTitles> _GetVisionProcessesCurrentUser()
         {
-            return _FindVisionProcesses(_systemCalls.GetProcessesByNameForUserSafe(_visionProcessName, logLevel: Serilog.Events.LogEventLevel.Information));
+            return _FindVisionProcesses(_systemCalls.GetProcessesByNameForUserSafe(_visionProcessName, level: Serilog.Events.LogEventLevel.Information));
         }
 
         private ImmutableArray<ProcessInfoWindowTitles> _GetVisionProcessesAllUsers()

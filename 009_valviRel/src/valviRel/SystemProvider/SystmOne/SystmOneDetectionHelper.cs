@@ -91,9 +91,9 @@ public class SystmOneDetectionHelper : IClincalSystemDetector
         {
             // Kill failures are caught per process so one failure does not stop the rest; the wait
             // below then polls for up to five seconds, once per second.
-            _ = existing.ForEach(x => PerformSafe.Action(() => _systemCalls.KillProcessesWithId(x.Id), $"Kill SystmOne with id: {x.Id}"));
+            existing.ForEach(x => PerformSafe.Action(() => _systemCalls.KillProcessesWithId(x.Id), $"Kill SystmOne with id: {x.Id}"));
             TimeSpan allowTimeToExit = TimeSpan.FromSeconds(5);
-            await _systemCalls.TryPerformOnLoopFor(() => existing.All(x => _systemCalls.ProcessHasExitedSafe(x.Id)), allowTimeToExit, (int)allowTimeToExit.TotalSeconds);
+            await TaskHelpers.TryPerformOnLoopFor(_systemCalls, () => existing.All(x => _systemCalls.ProcessHasExitedSafe(x.Id)), allowTimeToExit, (int)allowTimeToExit.TotalSeconds);
         }
 
         var registryPath = _GetSystmOneRegistryValue("Path");
@@ -116,7 +116,7 @@ public class SystmOneDetectionHelper : IClincalSystemDetector
         TimeSpan maxDuration = TimeSpan.FromMinutes(2);
         // Polls once a second for up to two minutes until a current-user instance with a matching
         // window title appears; the final check decides the result.
-        await _systemCalls.TryPerformOnLoopFor(() => _GetSystmOneProcessesCurrentUser().Any(), maxDuration, (int) maxDuration.TotalSeconds);
+        await TaskHelpers.TryPerformOnLoopFor(_systemCalls, () => _GetSystmOneProcessesCurrentUser().Any(), maxDuration, (int) maxDuration.TotalSeconds);
 
         return _GetSystmOneProcessesCurrentUser().Any() ? Result.Succeed() : _FailResult();
 

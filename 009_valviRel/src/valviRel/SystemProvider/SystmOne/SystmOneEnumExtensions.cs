@@ -7,13 +7,13 @@ namespace valviRel.SystemProvider.SystmOne;
 internal static class SystmOneEnumExtensions
 {
     /// <summary>
-    /// Only Minor and Major map; any other value throws instead of sending an unknown label.
+    /// Only Minor and Significant (sent as Major) map; any other value throws instead of sending an unknown label.
     /// </summary>
     public static string ToSystmOne(this Severity severity)
         => severity switch
         {
             Severity.Minor => "Minor",
-            Severity.Major => "Major",
+            Severity.Significant => "Major",
             _ => throw new ArgumentOutOfRangeException(nameof(severity), severity, null),
         };
 }

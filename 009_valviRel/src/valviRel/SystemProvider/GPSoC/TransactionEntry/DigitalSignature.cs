@@ -14,7 +14,7 @@ namespace valviRel.SystemProvider.GPSoC.TransactionEntry
             var securityElement = document.GetElementsByTagName("EWDS")[0];
             var body = securityElement.OuterXml;
             var canonicalisedDocument = _CanonicaliseXml(body);
-            return Convert.ToBase64String(canonicalisedDocument.ComputeSha1Hash());
+            return Convert.ToBase64String(HashingHelpers.ComputeSha1Hash(canonicalisedDocument));
         }
 
         private static string _CanonicaliseXml(string inputXml)

@@ -42,7 +42,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
                     return fnMapResult(this, actionResult);
                 }
 
-                if(logdata.State == SystemFailureState.Success)
+                if(logdata.State == SystemProviderStateType.Valid)
                     return fnMapResult(this, actionResult);
 
                 // Only non-success states reach here, so each failure is logged once and returned
