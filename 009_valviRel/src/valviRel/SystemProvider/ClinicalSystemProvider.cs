@@ -344,7 +344,7 @@ namespace valviRel.SystemProvider
 
         public IPrincipalSystemInstances GetPrincipalSystemInstances() => _principalSystemApiProvider.GetPrincipalSystemInstances();
 
-        public ImmutableArray<(PrincipalSystemType principalSystemType, IPrincipalSystemInstances instances)>
+        public ImmutableArray<(PrincipalSystemType PrincipalSystemType, IPrincipalSystemInstances PrimarySystemInstances)>
             GetAllSystemInstances() => _principalSystemApiProvider.GetAllSystemInstances();
 
         public PrincipalSystemFeatureSupportType GetAttachmentsFeatureState() =>
