@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using valviRel.Domain;
-using valviRel.SystemProvider.ALTATEC.Helpers;
 using Valvirel.Library.Extensions;
 using Serilog;
 using Serilog.Events;

@@ -21,7 +21,7 @@ namespace valviRel.SystemProvider.GPSoC.TransactionEntry
 			_systemCalls = systemCalls;
 		}
 
-		public (HttpStatusCode statusCode, string content) CallLocalHost(Func<string, (string publicToken, string signedData)?> fnGetSignatures)
+		public (HttpStatusCode statusCode, string responseXml) CallLocalHost(Func<string, (string publicToken, string signedData)?> fnGetSignatures)
 		{
 			var soapXml = Valvirel.Library.Extensions.PerformSafe.Perform(() => _ConstructSoapRequest(fnGetSignatures), "Unable to construct request payload");
 			// A null payload, from a missing template or declined signing, comes back as 500 with
