@@ -81,6 +81,23 @@ namespace valviRel.Tests
             Assert.Contains((int)outcome, new[] { 0, 1 });
         }
 
+        // The mock Vision system: the access factory starts a connection whose calls run on its
+        // own worker thread, as the COM API needs.
+        [Fact]
+        public void MockVisionConnectionRunsItsCallsOnItsOwnThread()
+        {
+            var factory = new valviRel.SystemProvider.Mock.Vision.MockVisionAccessFactory(
+                new valviRel.SystemProvider.INPS.ApiWrapper.VisionLogger(new SystemCalls(), null), new TestOutputSystemCalls());
+
+            var connection = factory.Create();
+            string workerThread = null;
+            connection.Result.DoWork(api => workerThread = System.Threading.Thread.CurrentThread.Name);
+            connection.Result.KillThread();
+
+            Assert.True(connection.Success);
+            Assert.StartsWith("INPS COM Thread", workerThread);
+        }
+
         [Fact]
         public void MockRefusesACallFromAnotherSession()
         {
