@@ -9,6 +9,10 @@ using valviRel.SystemProvider.Mock.ALTATEC;
 using Valvirel.Library.Extensions;
 using Xunit;
 
+// Under Mono the test host crashed now and then while test classes ran in parallel (last seen
+// during the XML record tests); the classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace valviRel.Tests
 {
     public class SystemProviderTests
