@@ -1,5 +1,4 @@
 using valviRel.Domain;
-using valviRel.Domain.Connection;
 using Serilog.Events;
 using ISystem = Valvirel.Library.Extensions.ISystemCalls;
 

@@ -1,0 +1,5 @@
+namespace valviRel.SystemProvider.SystmOne;
+
+public interface ISystmOneLogger : IPrincipalSystemSingleRaiseLogger
+{
+}
