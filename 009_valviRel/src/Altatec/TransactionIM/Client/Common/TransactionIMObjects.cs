@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Xml.Serialization;
-using AlnoLor.Common.APIUIHelpers;
 
 namespace Altatec.TransactionIM.Client.Common
 {

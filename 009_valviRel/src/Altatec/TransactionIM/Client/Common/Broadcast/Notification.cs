@@ -1,4 +1,3 @@
-using AlnoLor.Common.APIUIHelpers;
 
 namespace Altatec.TransactionIM.Client.Common.Broadcast
 {
