@@ -102,7 +102,7 @@ namespace valviRel.ServiceLayer.HubClients
             // connection id is set, so a hub started by another path is not replaced.
             _lazyInitialise = LazyHelper.Create(
                 () => _identityProvider.GetObservableAuthStatus()
-                    .Where(x => x == AuthorisedStatus.Authorised)
+                    .Where(x => x == AuthorisedStatus.AuthorisedIdentity)
                     .Take(1)
                     .SubscribeAsync(
                         schedulerProvider.ThreadPool,
@@ -164,7 +164,7 @@ namespace valviRel.ServiceLayer.HubClients
             return observableState.CombineLatest(
                     observableUserState,
                     (a, b) => (HubState: a.State, Auth: b, a.ConnectionId, a.AllowImmediateReconnect))
-                .Where(x => x.HubState == HubConnectionState.Closed && x.Auth.AuthorisedStatus == AuthorisedStatus.Authorised)
+                .Where(x => x.HubState == HubConnectionState.Closed && x.Auth.AuthorisedStatus == AuthorisedStatus.AuthorisedIdentity)
                 .Delay(
                     x => x.AllowImmediateReconnect && dynamicDelay.allowImmediateReconnect
                         ? Observable.Return(0L)

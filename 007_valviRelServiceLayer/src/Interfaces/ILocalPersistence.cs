@@ -4,6 +4,8 @@ using valviRel.Domain;
 using valviRel.Shared.Classes;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services;
+using LocationType = valviRel.Domain.LocationType;
+using VisionRegion = valviRel.Domain.VisionRegion;
 
 namespace valviRel.ServiceLayer.Interfaces
 {
@@ -49,7 +51,7 @@ namespace valviRel.ServiceLayer.Interfaces
         EventsBrowserPreferences GetEventsBrowserPreferences();
         void SetEventsBrowserPreferences(EventsBrowserPreferences value);
 
-        (string valviRelId, string smartCardId) LoadUserLoginDetails();
+        (string valviRelUserId, string principalSystemId) LoadUserLoginDetails();
         void UpdateUserLoginDetails(string valviRelId, string principalSystemId);
 
         /// <summary>

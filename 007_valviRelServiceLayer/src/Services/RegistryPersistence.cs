@@ -9,6 +9,8 @@ using valviRel.Domain;
 using valviRel.Shared.Classes;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
+using LocationType = valviRel.Domain.LocationType;
+using VisionRegion = valviRel.Domain.VisionRegion;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -135,7 +137,7 @@ namespace valviRel.ServiceLayer.Services
         /// sub-second precision and DateTime.Kind.
         /// </summary>
         public DateTime? GetLastFeedbackSummary() =>
-            _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _lastFeedbackSummaryShown, x => x.TryParseDateTime(_dateFormat));
+            _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _lastFeedbackSummaryShown, x => (x as string).TryParseDateTime(_dateFormat));
 
         public void SetFeedbackSummaryTime(DateTime dateTime) =>
             _SetRegistryKey(_GetLocalValviRelRegistryKey(), _lastFeedbackSummaryShown, dateTime.ToString(_dateFormat));
@@ -198,7 +200,7 @@ namespace valviRel.ServiceLayer.Services
         }
 
         public DateTime? GetAcceptedTermsServiceTimestamp() =>
-            _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _acceptedTermsServiceTime, x => x.TryParseDateTime(_dateFormat));
+            _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _acceptedTermsServiceTime, x => (x as string).TryParseDateTime(_dateFormat));
 
         public void SetAcceptedTermsServiceTimestamp(DateTime timestamp) =>
             _SetRegistryKey(_GetLocalValviRelRegistryKey(), _acceptedTermsServiceTime, timestamp.ToString(_dateFormat));
@@ -217,6 +219,13 @@ namespace valviRel.ServiceLayer.Services
         /// are dropped, and so are names that Features.LoadFromName returns null for, so features
         /// stored under an unknown name are skipped quietly.
         /// </summary>
+        /// <summary>Stores the features by name, in the form LoadFeatures reads.</summary>
+        public void SetFeatures(ImmutableArray<Feature> features) =>
+            _SetRegistryKey(_GetLocalValviRelRegistryKey(), _userSettingsKey, new RegistryUserSettings
+            {
+                Features = features.ToImmutableArray(x => new RegistryFeature { Name = x.FeatureName.ToString(), IsEnabled = x.IsEnabled })
+            }.SerializeSimple());
+
         public ImmutableArray<Feature> LoadFeatures()
         {
             var settings = _DeserializeFromRegistrySafe<RegistryUserSettings>(
@@ -246,9 +255,9 @@ namespace valviRel.ServiceLayer.Services
 
             // legacy users may have machine level locationType
             return _PerformMachineLevelSafe(
-                function: () => _TryParseLocationType(MachineRegistryHelper
+                () => _TryParseLocationType(MachineRegistryHelper
                     .GetMachineRegistryKeyValue(_locationType)),
-                errorContext: "Could not read LocationType from machine level registry");
+                "Could not read LocationType from machine level registry", null);
         }
 
         /// <summary>
@@ -266,7 +275,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 MachineRegistryHelper.SetClearMachineKeyValue(_locationType, locationType);
                 return Unit.Instance;
-            }, "Could not write Location to machine level registry");
+            }, "Could not write Location to machine level registry", Unit.Instance);
         }
 
         /// <summary>
@@ -283,9 +292,9 @@ namespace valviRel.ServiceLayer.Services
 
             // legacy users may have machine level value
             return _PerformMachineLevelSafe(
-                function: () => _TryParseVisionRegion(MachineRegistryHelper
+                () => _TryParseVisionRegion(MachineRegistryHelper
                     .GetMachineRegistryKeyValue(_visionRegion)),
-                errorContext: "Could not read VisionRegion from machine level registry");
+                "Could not read VisionRegion from machine level registry", null);
         }
 
         /// <summary>
@@ -299,7 +308,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 MachineRegistryHelper.SetClearMachineKeyValue(_visionRegion, visionRegion);
                 return Unit.Instance;
-            }, "Could not write Region to machine level registry");
+            }, "Could not write Region to machine level registry", Unit.Instance);
         }
 
         /// <summary>
@@ -307,8 +316,8 @@ namespace valviRel.ServiceLayer.Services
         /// the main key, so they must be read and written through _GetWindowLocationKey.
         /// </summary>
         public WorkflowPreferences GetWorkflowPreferences() =>
-            (_GetRegistryKey(_GetWindowLocationKey(), _workflowPreferences) as string)
-                .DeserializeSafe<WorkflowPreferences>($"Could not deserialize {typeof(WorkflowPreferences)} from registry");
+            JSONHelpers.DeserializeSafe<WorkflowPreferences>(_GetRegistryKey(_GetWindowLocationKey(), _workflowPreferences) as string,
+                $"Could not deserialize {typeof(WorkflowPreferences)} from registry");
 
         /// <summary>
         /// Passing null preferences passes null as the value to _SetRegistryKey.
@@ -317,15 +326,15 @@ namespace valviRel.ServiceLayer.Services
             _SetRegistryKey(_GetWindowLocationKey(), _workflowPreferences, preferences?.SerializeSimple());
 
         public UserPreferences GetUserPreferences() =>
-            (_GetRegistryKey(_GetWindowLocationKey(), _userPreferences) as string)
-                .DeserializeSafe<UserPreferences>($"Could not deserialize {typeof(UserPreferences)} from registry");
+            JSONHelpers.DeserializeSafe<UserPreferences>(_GetRegistryKey(_GetWindowLocationKey(), _userPreferences) as string,
+                $"Could not deserialize {typeof(UserPreferences)} from registry");
 
         public void SetUserPreferences(UserPreferences preferences) =>
             _SetRegistryKey(_GetWindowLocationKey(), _userPreferences, preferences?.SerializeSimple());
 
         public EventsBrowserPreferences GetEventsBrowserPreferences() =>
-            (_GetRegistryKey(_GetLocalValviRelRegistryKey(), _eventsBrowserPreferences) as string)
-                .DeserializeSafe<EventsBrowserPreferences>($"Could not deserialize {typeof(EventsBrowserPreferences)} from registry");
+            JSONHelpers.DeserializeSafe<EventsBrowserPreferences>(_GetRegistryKey(_GetLocalValviRelRegistryKey(), _eventsBrowserPreferences) as string,
+                $"Could not deserialize {typeof(EventsBrowserPreferences)} from registry");
 
         public void SetEventsBrowserPreferences(EventsBrowserPreferences preferences) =>
             _SetRegistryKey(_GetLocalValviRelRegistryKey(), _eventsBrowserPreferences, preferences?.SerializeSimple());
@@ -407,7 +416,7 @@ namespace valviRel.ServiceLayer.Services
             var preferences = _TryLoadClinicianPreferences();
             var pref = preferences?.Numbers.FirstOrDefault(x => x.ValviRelUserId == userId);
             var mobileNumber = pref?.MobileNumber;
-            if (mobileNumber != null && mobileNumber.IsNA()) return new ClinicianPreferences(true, null);
+            if (mobileNumber != null && MobileNumberHelper.IsNA(mobileNumber)) return new ClinicianPreferences(true, null);
             return new ClinicianPreferences(pref?.UseDesktopVideoConsult ?? true, mobileNumber);
         }
 
@@ -443,7 +452,7 @@ namespace valviRel.ServiceLayer.Services
             _SetRegistryKey(_GetLocalValviRelRegistryKey(), _firstOpenedDirectory, dateTime.ToString(_dateFormat));
 
         public DateTime? GetUserFirstOpenedDirectory() =>
-            _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _firstOpenedDirectory, x => x.TryParseDateTime(_dateFormat));
+            _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _firstOpenedDirectory, x => (x as string).TryParseDateTime(_dateFormat));
 
         public void SetUserHasDismissedDirectoryWelcome() =>
             _SetRegistryKey(_GetLocalValviRelRegistryKey(), _dismissedDirectoryWelcome, true);
@@ -488,7 +497,7 @@ namespace valviRel.ServiceLayer.Services
         public void SetInstallUpdater(bool? installUpdater) =>
             _SetRegistryKey(_GetLocalValviRelRegistryKey(), _installUpdater, installUpdater);
 
-        public DateTime? GetLastUsedAttachments() => _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _lastUsedAttachments, x => x.TryParseDateTime(_dateFormat));
+        public DateTime? GetLastUsedAttachments() => _GetAndParseRegistryKey(_GetLocalValviRelRegistryKey(), _lastUsedAttachments, x => (x as string).TryParseDateTime(_dateFormat));
 
         /// <summary>
         /// A null dateTime passes null to _SetRegistryKey, while the setters above always write a
@@ -538,7 +547,7 @@ namespace valviRel.ServiceLayer.Services
         private static LocationType? _TryParseLocationType(object value)
         {
             var isEngland = (value as string)?.ToLower() == "england";
-            return isEngland ? LocationType.England : ParseObject.TryParseEnum<LocationType>(value);
+            return isEngland ? LocationType.EnglandAndNI : ParseObject.TryParseEnum<LocationType>(value);
         }
 
         private static VisionRegion? _TryParseVisionRegion(object value) => ParseObject.TryParseEnum<VisionRegion>(value);
@@ -564,6 +573,6 @@ namespace valviRel.ServiceLayer.Services
         /// can't be read.
         /// </summary>
         private static T _DeserializeFromRegistrySafe<T>(string json, string context) where T: class =>
-            json.DeserializeSafe<T>($"Error deserialising from registry: {context}");
+            JSONHelpers.DeserializeSafe<T>(json, $"Error deserialising from registry: {context}");
     }
 }
