@@ -5,6 +5,7 @@ using valviRel.Shared.Constants;
 using Valvirel.Library.Extensions;
 using Valvirel.PatientMessaging.PublicDto;
 using Valvirel.Ticket.PublicDto;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

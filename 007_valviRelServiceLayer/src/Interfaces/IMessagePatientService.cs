@@ -8,6 +8,8 @@ using valviRel.Shared.Constants;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.MessengerService;
 using Valvirel.PatientMessaging.PublicDto;
+using SessionKey = valviRel.Domain.SessionKey;
+using MessageTemplate = valviRel.ServiceLayer.Entities.MessageTemplate;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using valviRel.Domain;
 using valviRel.Domain.Constants.Workflows;
 using valviRel.ServiceLayer.Entities;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

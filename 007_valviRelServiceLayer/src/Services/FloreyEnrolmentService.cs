@@ -9,6 +9,7 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -12,6 +12,7 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Classes;
 using valviRel.Shared.Constants;
 using Serilog.Events;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

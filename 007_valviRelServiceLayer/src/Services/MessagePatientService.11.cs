@@ -19,6 +19,7 @@ namespace valviRel.ServiceLayer.Services
     using Shared.DTO;
     using Shared.MedicalRecord;
     using Entities;
+    using SessionKey = valviRel.Domain.SessionKey;
     using Extensions;
     using Interfaces;
     using Serilog;

@@ -25,6 +25,7 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.IPC;
 using valviRel.ServiceLayer.Services.PatientThreadService;
 using Valvirel.Library.Extensions.Analytics.Trackers;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -14,6 +14,7 @@ using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.ServiceLayer.Entities;
 using Serilog;
 using SelectedSchedule = valviRel.Domain.SelectedSchedule;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

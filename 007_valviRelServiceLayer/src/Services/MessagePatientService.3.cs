@@ -17,6 +17,7 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.Enums.Logging;
 using valviRel.Shared.Extensions;
 using Serilog;
+using SessionKey = valviRel.Domain.SessionKey;
 using static valviRel.ServiceLayer.Services.ServiceHelpers;
 
 namespace valviRel.ServiceLayer.Services

@@ -11,6 +11,7 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Classes;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

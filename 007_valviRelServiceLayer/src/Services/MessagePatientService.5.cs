@@ -24,6 +24,7 @@ using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Extensions;
 using valviRel.Shared.MedicalRecord;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -31,6 +31,7 @@ using valviRel.Shared.Extensions.Features;
 using Floreys.Pathway;
 using Valvirel.Ticket.PublicDto;
 using Conditions = valviRel.Shared.MedicalRecord.Conditions;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -19,6 +19,7 @@ using Valvirel.Library.Extensions.Analytics;
 using Valvirel.PatientMessaging.PublicDto;
 using valviRel.Shared.MedicalRecord;
 using Serilog.Events;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

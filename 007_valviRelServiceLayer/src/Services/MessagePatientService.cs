@@ -20,6 +20,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text.Json;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -5,6 +5,7 @@ using valviRel.ServiceLayer.Interfaces;
 
 using Serilog;
 using valviRel.Domain;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {
