@@ -18,6 +18,8 @@ using Valvirel.Account.PublicDto;
 using Valvirel.ClinicianMessaging.PublicDto;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services;
+using MachineDetails = valviRel.Shared.DTO.MachineDetails;
+using Attachment = valviRel.Shared.Attachments.Attachment;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

@@ -6,6 +6,8 @@ using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
 using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using Valvirel.Library.Extensions;
+using MachineDetails = valviRel.ServiceLayer.Entities.MachineDetails;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

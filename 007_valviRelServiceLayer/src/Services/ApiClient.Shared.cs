@@ -21,6 +21,7 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.DTO.PatientTriage;
 using Serilog.Events;
+using MachineDetails = valviRel.Shared.DTO.MachineDetails;
 
 namespace valviRel.ServiceLayer.Services;
 
@@ -47,7 +48,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		=> _schedulerProvider = schedulerProvider;
 
 	public Task<WrappedResult<HttpResponseMessage>> SendPatientVideoConsultationMessage(Valvirel.PatientMessaging.PublicDto.PatientVideoConsultRequest videoConsultRequest)
-		=> _POSTWithDTOPayload(_apiConstants.PatientVideoConsultController, videoConsultRequest, urlType: UrlType.GP);
+		=> _POSTWithDTOPayload(_apiConstants.PatientVideoConsultController, videoConsultRequest, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> PatientAdviceUploadDocument(byte[] fileContents, string fileName, string contentType, int organisationId)
 	{
@@ -62,39 +63,39 @@ public class ApiClient : ApiClientShared, IApiClient
 			fileContents,
 			fileName,
 			contentType,
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendPatientMessage(Valvirel.PatientMessaging.PublicDto.PatientMessageRequest patientMessageRequest)
-		=> _POSTWithDTOPayload(_apiConstants.PatientMessageController, patientMessageRequest, urlType: UrlType.GP);
+		=> _POSTWithDTOPayload(_apiConstants.PatientMessageController, patientMessageRequest, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSmsSuccessPrediction(Valvirel.PatientMessaging.PublicDto.SmsSuccessPredictionRequest request)
-		=> _POSTWithDTOPayload(_apiConstants.GetSmsSuccessPrediction, request, urlType: UrlType.GP);
+		=> _POSTWithDTOPayload(_apiConstants.GetSmsSuccessPrediction, request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> SendPatientSelfBookRequest(Valvirel.PatientMessaging.PublicDto.PatientSelfBookRequest patientSelfBookRequest)
-		=> _POSTWithDTOPayload(_apiConstants.SelfBookRequestMessagingController, patientSelfBookRequest, urlType: UrlType.GP);
+		=> _POSTWithDTOPayload(_apiConstants.SelfBookRequestMessagingController, patientSelfBookRequest, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetPathwayTemplates(int organisationId) => _GETPayload($"{_apiConstants.PathwayTemplateController}/{organisationId}/valvirel", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPathwayTemplates(int organisationId) => _GETPayload($"{_apiConstants.PathwayTemplateController}/{organisationId}/valvirel", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetOnboardingNotifications(int organisationId)=> _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.OnboardingNotificationsController, organisationId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetOnboardingNotifications(int organisationId)=> _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.OnboardingNotificationsController, organisationId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetFeatureUsageRemaining(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.LimitedFeatureUsageController, organisationId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetFeatureUsageRemaining(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.LimitedFeatureUsageController, organisationId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetToolTips(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.ToolTipController, organisationId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetToolTips(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.ToolTipController, organisationId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> SendFeedback(valviRel.Portal.PublicDto.FeedbackData feedbackData) => _POSTWithDTOPayload(_apiConstants.FeedbackController, feedbackData, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> SendFeedback(valviRel.Portal.PublicDto.FeedbackData feedbackData) => _POSTWithDTOPayload(_apiConstants.FeedbackController, feedbackData, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> SendUser(UserData userData) => _POSTWithDTOPayload(_apiConstants.UserController, userData, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> SendUser(UserData userData) => _POSTWithDTOPayload(_apiConstants.UserController, userData, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> SendOrganisation(UpdateOrganisationRequest request) => _POSTWithDTOPayload(_apiConstants.OrganisationController, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> SendOrganisation(UpdateOrganisationRequest request) => _POSTWithDTOPayload(_apiConstants.OrganisationController, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> SendOrganisationV2(UpdateOrganisationRequest request) => _POSTWithDTOPayload(_apiConstants.OrganisationControllerV2, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> SendOrganisationV2(UpdateOrganisationRequest request) => _POSTWithDTOPayload(_apiConstants.OrganisationControllerV2, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetOrganisationByNationalCode(string nationalCode) => _GETPayload($"{_apiConstants.OrganisationController}/nationalcode/{nationalCode}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetOrganisationByNationalCode(string nationalCode) => _GETPayload($"{_apiConstants.OrganisationController}/nationalcode/{nationalCode}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetWorkspaceById(int workspaceId)=> _GETPayload($"{_apiConstants.OrganisationController}/{workspaceId}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetWorkspaceById(int workspaceId)=> _GETPayload($"{_apiConstants.OrganisationController}/{workspaceId}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetWorkspaceAdmins(int workspaceId) => _GETPayload($"{_apiConstants.OrganisationController}/{workspaceId}/admins", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetWorkspaceAdmins(int workspaceId) => _GETPayload($"{_apiConstants.OrganisationController}/{workspaceId}/admins", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetOrganisationByNationalCodeV2(string nationalCode, int? workspaceId)
 	{
@@ -104,45 +105,45 @@ public class ApiClient : ApiClientShared, IApiClient
 			? $"{_apiConstants.OrganisationControllerV2}/nationalcode/{nationalCode}?workspaceId={workspaceId.Value}"
 			: $"{_apiConstants.OrganisationControllerV2}/nationalcode/{nationalCode}";
 
-		return _GETPayload(url, urlType: UrlType.GP);
+		return _GETPayload(url, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetUserOrganisationMembership(bool includePracticeGroupLinks)
-		=> _GETPayload($"{_apiConstants.UserOrganisationMembershipController}?includePracticeGroups={includePracticeGroupLinks}", urlType: UrlType.GP);
+		=> _GETPayload($"{_apiConstants.UserOrganisationMembershipController}?includePracticeGroups={includePracticeGroupLinks}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetAltatecOrganisationUserDetails(string machineIdentifier) => _GETPayload($"{_apiConstants.AltatecOrganisationUserDetailsController}/machine/{machineIdentifier}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetAltatecOrganisationUserDetails(string machineIdentifier) => _GETPayload($"{_apiConstants.AltatecOrganisationUserDetailsController}/machine/{machineIdentifier}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetSettings(int organisationId) => _GETPayload($"{_apiConstants.SettingsController}?organisationId={organisationId}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetSettings(int organisationId) => _GETPayload($"{_apiConstants.SettingsController}?organisationId={organisationId}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetOrganisationMessageTemplates(int organisationId) => _GETPayload($"{_apiConstants.MessageTemplateController}/{organisationId}/organisation", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetOrganisationMessageTemplates(int organisationId) => _GETPayload($"{_apiConstants.MessageTemplateController}/{organisationId}/organisation", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetUserMessageTemplates(int organisationId) => _GETPayload($"{_apiConstants.MessageTemplateController}/{organisationId}/user", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetUserMessageTemplates(int organisationId) => _GETPayload($"{_apiConstants.MessageTemplateController}/{organisationId}/user", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetValviRelMessageTemplates(int organisationId) => _GETPayload($"{_apiConstants.MessageTemplateController}/{organisationId}/valvirel", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetValviRelMessageTemplates(int organisationId) => _GETPayload($"{_apiConstants.MessageTemplateController}/{organisationId}/valvirel", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> EnrolPatientInFlorey(FloreyEnrolmentRequest floreyEnrolmentRequest) => _POSTWithDTOPayload(_apiConstants.FloreyEnrolmentController, floreyEnrolmentRequest, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> EnrolPatientInFlorey(FloreyEnrolmentRequest floreyEnrolmentRequest) => _POSTWithDTOPayload(_apiConstants.FloreyEnrolmentController, floreyEnrolmentRequest, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientFloreyEnrolmentValid(Valvirel.PatientMessaging.PublicDto.FloreyEnrolmentCanBeEnrolledRequest floreyEnrolmentRequest) => _POSTWithDTOPayload(_apiConstants.FloreyEnrolmentValidationController, floreyEnrolmentRequest, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientFloreyEnrolmentValid(Valvirel.PatientMessaging.PublicDto.FloreyEnrolmentCanBeEnrolledRequest floreyEnrolmentRequest) => _POSTWithDTOPayload(_apiConstants.FloreyEnrolmentValidationController, floreyEnrolmentRequest, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetPreviewFloreyUrl(int organisationId, Guid conditionId) => _POSTWithDTOPayload(_apiConstants.FloreyEnrolmentPreview, new Valvirel.PatientMessaging.PublicDto.PreviewFloreyEnrolmentRequest { OrganisationId = organisationId, ConditionId = conditionId }, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPreviewFloreyUrl(int organisationId, Guid conditionId) => _POSTWithDTOPayload(_apiConstants.FloreyEnrolmentPreview, new Valvirel.PatientMessaging.PublicDto.PreviewFloreyEnrolmentRequest { OrganisationId = organisationId, ConditionId = conditionId }, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetContentVersion(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.ContentVersion, organisationId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetContentVersion(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.ContentVersion, organisationId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetContentData(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.ContentData, organisationId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetContentData(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.ContentData, organisationId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetFloreyTemplates(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.FloreyTemplatesController, organisationId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetFloreyTemplates(int organisationId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.FloreyTemplatesController, organisationId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PushUpdateOfContentData(Valvirel.Desktop.PublicDto.ContentPostObject contentPushData) => _POSTWithDTOPayload(_apiConstants.ContentPushUpdate, contentPushData, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PushUpdateOfContentData(Valvirel.Desktop.PublicDto.ContentPostObject contentPushData) => _POSTWithDTOPayload(_apiConstants.ContentPushUpdate, contentPushData, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PushTemplateUpload(Valvirel.Desktop.PublicDto.ContentTemplatePostObject contentPushData) => _POSTWithDTOPayload(_apiConstants.ContentTemplateUpload, contentPushData, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PushTemplateUpload(Valvirel.Desktop.PublicDto.ContentTemplatePostObject contentPushData) => _POSTWithDTOPayload(_apiConstants.ContentTemplateUpload, contentPushData, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetPatientAttachment(int organisationId, string valviRelPatientId, string attachmentId)=> _GETPayload(_GetPatientAttachmentApi(organisationId, valviRelPatientId, attachmentId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPatientAttachment(int organisationId, string valviRelPatientId, string attachmentId)=> _GETPayload(_GetPatientAttachmentApi(organisationId, valviRelPatientId, attachmentId), urlType: UrlType.Server);
 
 	/// <summary>
 	/// This builds the full absolute address without sending a request, for example so a browser or
 	/// a downloader can fetch the file. It uses the same route as GetPatientAttachment.
 	/// </summary>
-	public Uri GetPatientAttachmentUri(int organisationId, string valviRelPatientId, string attachmentId) => new(_BuildUrlFromApiRoute(_GetPatientAttachmentApi(organisationId, valviRelPatientId, attachmentId), UrlType.GP));
+	public Uri GetPatientAttachmentUri(int organisationId, string valviRelPatientId, string attachmentId) => new(_BuildUrlFromApiRoute(_GetPatientAttachmentApi(organisationId, valviRelPatientId, attachmentId), UrlType.Server));
 
 	/// <summary>
 	/// Only the attachment id is escaped; organisationId and valviRelPatientId are inserted as
@@ -151,15 +152,15 @@ public class ApiClient : ApiClientShared, IApiClient
 	/// </summary>
 	private string _GetPatientAttachmentApi(int organisationId, string valviRelPatientId, string attachmentId)=> $"{_apiConstants.PatientUploadController}/{organisationId}/{valviRelPatientId}/{_Escape(attachmentId)}";
 
-	public Task<WrappedResult<HttpResponseMessage>> GetTriageAttachment(int organisationId, string attachmentId)=> _GETPayload(_GetTriageAttachmentApi(organisationId, attachmentId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetTriageAttachment(int organisationId, string attachmentId)=> _GETPayload(_GetTriageAttachmentApi(organisationId, attachmentId), urlType: UrlType.Server);
 
-	public Uri GetTriageAttachmentUri(int organisationId, string attachmentId) => new(_BuildUrlFromApiRoute(_GetTriageAttachmentApi(organisationId, attachmentId), UrlType.GP));
+	public Uri GetTriageAttachmentUri(int organisationId, string attachmentId) => new(_BuildUrlFromApiRoute(_GetTriageAttachmentApi(organisationId, attachmentId), UrlType.Server));
 
 	private string _GetTriageAttachmentApi(int organisationId, string attachmentId) => $"{_apiConstants.PatientUploadController}/{organisationId}/{_Escape(attachmentId)}";
 
-	public Task<WrappedResult<HttpResponseMessage>> GetAppointmentRequestAttachment(int organisationId, string patientId, string attachmentId)=> _GETPayload(_GetAppointmentRequestAttachmentApi(organisationId, patientId, attachmentId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetAppointmentRequestAttachment(int organisationId, string patientId, string attachmentId)=> _GETPayload(_GetAppointmentRequestAttachmentApi(organisationId, patientId, attachmentId), urlType: UrlType.Server);
 
-	public Uri GetAppointmentRequestAttachmentUri(int organisationId, string patientId, string attachmentId) => new(_BuildUrlFromApiRoute(_GetAppointmentRequestAttachmentApi(organisationId, patientId, attachmentId), UrlType.GP));
+	public Uri GetAppointmentRequestAttachmentUri(int organisationId, string patientId, string attachmentId) => new(_BuildUrlFromApiRoute(_GetAppointmentRequestAttachmentApi(organisationId, patientId, attachmentId), UrlType.Server));
 
 	/// <summary>
 	/// Same base controller as the other attachment routes, with an "appointmentrequest" segment
@@ -176,7 +177,7 @@ public class ApiClient : ApiClientShared, IApiClient
 				UserName = username,
 				Password = password
 			},
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> LoginRequiring2Fa(string username, string password)
@@ -188,7 +189,7 @@ public class ApiClient : ApiClientShared, IApiClient
 				UserName = username,
 				Password = password
 			},
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> Fetch2Fa()
@@ -206,12 +207,12 @@ public class ApiClient : ApiClientShared, IApiClient
 				AccessCode = code,
 				RememberTwoFactor = true
 			},
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetEndToEndTests2FaCodeWithResponse()
 	{
-		return _GETPayload(_apiConstants.AccountApiEndToEndTests2FaCode, urlType: UrlType.GP);
+		return _GETPayload(_apiConstants.AccountApiEndToEndTests2FaCode, urlType: UrlType.Server);
 	}
 
 	/// <summary>
@@ -261,7 +262,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		return _POSTWithDTOPayload(
 			_apiConstants.AccountApiRequestRegisterOrPasswordlessLogin,
 			new Valvirel.Account.PublicDto.RegisterOrRequestPasswordlessRequest(email, productType),
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> LoginWithPasswordless(string email, string token)
@@ -273,13 +274,13 @@ public class ApiClient : ApiClientShared, IApiClient
 				Email = email,
 				PasswordlessToken = token
 			},
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> LoginWithPasswordlessById(string applicationUserId, string token, string loginCorrelationId)
 		=> _POSTWithDTOPayload(_apiConstants.AccountApiLoginWithPasswordlessById,
 			new Valvirel.Account.PublicDto.LoginWithPasswordlessByIdRequest {ApplicationUserId = applicationUserId, PasswordlessToken = token, LoginCorrelationId = loginCorrelationId},
-			urlType: UrlType.GP);
+			urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> Logout()
 	{
@@ -295,7 +296,7 @@ public class ApiClient : ApiClientShared, IApiClient
 	{
 		// A null constant becomes an empty path here instead of an error. The same applies to the
 		// other "?? \"\"" calls in this class.
-		return _POSTWithDTOPayload(_apiConstants.AltatecGPSoCProxy ?? "", request, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(_apiConstants.AltatecGPSoCProxy ?? "", request, urlType: UrlType.Server);
 	}
 	
 	public Task<WrappedResult<HttpResponseMessage>> SignAltatecGPSoCGetCurrentPatientDigest(string digest)
@@ -303,27 +304,27 @@ public class ApiClient : ApiClientShared, IApiClient
 		return _POSTWithDTOPayload(_apiConstants.SignAltatecGPSoCGetCurrentPatientDigest ?? "",new valviRel.GpClinicalSystem.PublicDto.SignGetCurrentPatientRequest
 			{
 				MessageDigest = digest
-			}, urlType: UrlType.GP);
+			}, urlType: UrlType.Server);
 	}
 
-	public Task<WrappedResult<HttpResponseMessage>> GetAltatecPartnerCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.AltatecPartnerCredentialsBlobRef}/{clientRef}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetAltatecPartnerCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.AltatecPartnerCredentialsBlobRef}/{clientRef}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetAltatecGPSoCCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.AltatecGPSoCCredentialsBlobRef}/{clientRef}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetAltatecGPSoCCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.AltatecGPSoCCredentialsBlobRef}/{clientRef}", urlType: UrlType.Server);
 	
-	public Task<WrappedResult<HttpResponseMessage>> GetSystmOneCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.SystmOneCredentialsBlobRef}/{clientRef}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetSystmOneCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.SystmOneCredentialsBlobRef}/{clientRef}", urlType: UrlType.Server);
 	
-	public Task<WrappedResult<HttpResponseMessage>> GetVisionCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.VisionCredentialsBlobRef}/{clientRef}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetVisionCredentialsBlob(string clientRef) => _GETPayload($"{_apiConstants.VisionCredentialsBlobRef}/{clientRef}", urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetAccreditedEmailDomains() => _GETPayload(_apiConstants.AccreditedEmailDomains ?? "", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetAccreditedEmailDomains() => _GETPayload(_apiConstants.AccreditedEmailDomains ?? "", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSnomedCodeByConceptId(string conceptId)
-		=> _GETPayload($"{_apiConstants.GetSnomedCodeByConceptId}/{conceptId}", urlType: UrlType.GP);
+		=> _GETPayload($"{_apiConstants.GetSnomedCodeByConceptId}/{conceptId}", urlType: UrlType.Server);
 	
-	public Task<WrappedResult<HttpResponseMessage>> GetCtv3Mappings() => _GETPayload(_apiConstants.GetCtv3Mappings, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetCtv3Mappings() => _GETPayload(_apiConstants.GetCtv3Mappings, urlType: UrlType.Server);
 	
-	public Task<WrappedResult<HttpResponseMessage>> OrganisationUserStatus(int organistionId) => _GETPayload($"{_apiConstants.OrganisationUserStatus}/{organistionId}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> OrganisationUserStatus(int organistionId) => _GETPayload($"{_apiConstants.OrganisationUserStatus}/{organistionId}", urlType: UrlType.Server);
 	
-	public Task<WrappedResult<HttpResponseMessage>> OrganisationUserApproval(int organistionId) => _GETPayload($"{_apiConstants.OrganisationUserApproval}/{organistionId}", urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> OrganisationUserApproval(int organistionId) => _GETPayload($"{_apiConstants.OrganisationUserApproval}/{organistionId}", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetMachineDetails(int organisationId, string machineIdentifier)
 	{
@@ -333,55 +334,55 @@ public class ApiClient : ApiClientShared, IApiClient
 			.Add("machineIdentifier", machineIdentifier)
 			.RouteWithApiController(_apiConstants.MachineDetails);
 
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 	
-	public Task<WrappedResult<HttpResponseMessage>> UpdateMachineDetails(MachineDetails details) => _POSTWithDTOPayload(_apiConstants.MachineDetails, details, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> UpdateMachineDetails(MachineDetails details) => _POSTWithDTOPayload(_apiConstants.MachineDetails, details, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadInitialSummaryDetails(int organistionId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.PatientThreadInitialSummaryDetails, organistionId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadInitialSummaryDetails(int organistionId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.PatientThreadInitialSummaryDetails, organistionId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadInitialUnreadItems(int organistionId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.PatientThreadInitialUnreadItems, organistionId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadInitialUnreadItems(int organistionId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.PatientThreadInitialUnreadItems, organistionId), urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetTicketUnreads(int organistionId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.UnreadTickets, organistionId), urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetTicketUnreads(int organistionId) => _GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.UnreadTickets, organistionId), urlType: UrlType.Server);
 
 	
-	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadTicket(Valvirel.Ticket.PublicDto.GetTicketRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadTicket, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadTicket(Valvirel.Ticket.PublicDto.GetTicketRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadTicket, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadTicketsForPatient(Valvirel.Ticket.PublicDto.GetTicketsForPatientRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadTicketsForPatient, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> GetPatientThreadTicketsForPatient(Valvirel.Ticket.PublicDto.GetTicketsForPatientRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadTicketsForPatient, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadUpdatePatient(Valvirel.Ticket.PublicDto.UpdatePatientsRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadUpdatePatient, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadUpdatePatient(Valvirel.Ticket.PublicDto.UpdatePatientsRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadUpdatePatient, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadUpdatePatientDetails(Valvirel.Ticket.PublicDto.UpdatePatientDetailsRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadUpdatePatientDetails, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadUpdatePatientDetails(Valvirel.Ticket.PublicDto.UpdatePatientDetailsRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadUpdatePatientDetails, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadAddTicket(Valvirel.Ticket.PublicDto.PatientTicketCreate ticketCreate) => _POSTWithDTOPayload(_apiConstants.PatientThreadAddTicket, ticketCreate, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadAddTicket(Valvirel.Ticket.PublicDto.PatientTicketCreate ticketCreate) => _POSTWithDTOPayload(_apiConstants.PatientThreadAddTicket, ticketCreate, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadAddTicketNote(Valvirel.Ticket.PublicDto.PatientTicketNoteCreate noteCreate) => _POSTWithDTOPayload(_apiConstants.PatientThreadAddNote, noteCreate, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadAddTicketNote(Valvirel.Ticket.PublicDto.PatientTicketNoteCreate noteCreate) => _POSTWithDTOPayload(_apiConstants.PatientThreadAddNote, noteCreate, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkNoteRead(Valvirel.Ticket.PublicDto.PatientNoteTags tagSeen) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkNoteRead, tagSeen, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkNoteRead(Valvirel.Ticket.PublicDto.PatientNoteTags tagSeen) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkNoteRead, tagSeen, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadChangeAssignee(Valvirel.Ticket.PublicDto.PatientThreadAssignTicket request) => _POSTWithDTOPayload(_apiConstants.PatientThreadChangeAssignee, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadChangeAssignee(Valvirel.Ticket.PublicDto.PatientThreadAssignTicket request) => _POSTWithDTOPayload(_apiConstants.PatientThreadChangeAssignee, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketDone(Valvirel.Ticket.PublicDto.PatientTicketMarkDone request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketDone, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketDone(Valvirel.Ticket.PublicDto.PatientTicketMarkDone request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketDone, request, urlType: UrlType.Server);
 	
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadReOpenTicket(Valvirel.Ticket.PublicDto.PatientTicketReOpenTicket request) => _POSTWithDTOPayload(_apiConstants.PatientThreadReOpenTicket, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadReOpenTicket(Valvirel.Ticket.PublicDto.PatientTicketReOpenTicket request) => _POSTWithDTOPayload(_apiConstants.PatientThreadReOpenTicket, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketUrgent(Valvirel.Ticket.PublicDto.PatientTicketMarkUrgent request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketUrgent, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketUrgent(Valvirel.Ticket.PublicDto.PatientTicketMarkUrgent request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketUrgent, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketNonUrgent(Valvirel.Ticket.PublicDto.PatientTicketMarkNonUrgent request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketNonUrgent, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketNonUrgent(Valvirel.Ticket.PublicDto.PatientTicketMarkNonUrgent request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketNonUrgent, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMatchPatientTicket(Valvirel.Ticket.PublicDto.PatientThreadMatchTicketWithExternalIdentity request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMatchTicketToPatient, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMatchPatientTicket(Valvirel.Ticket.PublicDto.PatientThreadMatchTicketWithExternalIdentity request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMatchTicketToPatient, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadUnmatchPatientTicket(Valvirel.Ticket.PublicDto.PatientThreadUnmatchTicket request) => _POSTWithDTOPayload(_apiConstants.PatientThreadUnmatchTicketFromPatient, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadUnmatchPatientTicket(Valvirel.Ticket.PublicDto.PatientThreadUnmatchTicket request) => _POSTWithDTOPayload(_apiConstants.PatientThreadUnmatchTicketFromPatient, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkNoteWrittenToRecordCommand(Valvirel.Ticket.PublicDto.WriteToRecordUpdate request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkNoteWrittenToRecordCommand, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkNoteWrittenToRecordCommand(Valvirel.Ticket.PublicDto.WriteToRecordUpdate request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkNoteWrittenToRecordCommand, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkCommunicationWrittenToRecordCommand(Valvirel.Ticket.PublicDto.WriteCommunicationToRecordUpdate request)=> _POSTWithDTOPayload(_apiConstants.PatientThreadMarkCommunicationWrittenToRecordCommand, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkCommunicationWrittenToRecordCommand(Valvirel.Ticket.PublicDto.WriteCommunicationToRecordUpdate request)=> _POSTWithDTOPayload(_apiConstants.PatientThreadMarkCommunicationWrittenToRecordCommand, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> SoftDeleteAttachment(Valvirel.Ticket.PublicDto.PatientUploadSoftDelete request)=> _POSTWithDTOPayload(_apiConstants.SoftDeleteAttachment, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> SoftDeleteAttachment(Valvirel.Ticket.PublicDto.PatientUploadSoftDelete request)=> _POSTWithDTOPayload(_apiConstants.SoftDeleteAttachment, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadAddTicketLabel(Valvirel.Ticket.PublicDto.AddLabelRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadAddTicketLabel, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadAddTicketLabel(Valvirel.Ticket.PublicDto.AddLabelRequest request) => _POSTWithDTOPayload(_apiConstants.PatientThreadAddTicketLabel, request, urlType: UrlType.Server);
 
-	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketLabelWrittenToRecord(Valvirel.Ticket.PublicDto.WriteToRecordUpdate request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketLabelWrittenToRecord, request, urlType: UrlType.GP);
+	public Task<WrappedResult<HttpResponseMessage>> PatientThreadMarkTicketLabelWrittenToRecord(Valvirel.Ticket.PublicDto.WriteToRecordUpdate request) => _POSTWithDTOPayload(_apiConstants.PatientThreadMarkTicketLabelWrittenToRecord, request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailGetContacts(int organisationId, string searchTerm, CancellationToken cancellationToken = default)
 	{
@@ -392,7 +393,7 @@ public class ApiClient : ApiClientShared, IApiClient
 			.AddIfHasValue("searchTerm", searchTerm)
 			.RouteWithApiController(_apiConstants.ExternalEmailContacts);
 
-		return _GETPayload(apiPath, urlType: UrlType.GP, cancellationToken: cancellationToken);
+		return _GETPayload(apiPath, urlType: UrlType.Server, cancellationToken: cancellationToken);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailSearchContacts(
@@ -419,7 +420,7 @@ public class ApiClient : ApiClientShared, IApiClient
 
 		var url = apiPath.RouteWithApiController(_apiConstants.ExternalEmailSearchContacts(organisationId.ToString()));
 
-		return _GETPayload(url, urlType: UrlType.GP, cancellationToken: cancellationToken);
+		return _GETPayload(url, urlType: UrlType.Server, cancellationToken: cancellationToken);
 	}
 
 
@@ -429,7 +430,7 @@ public class ApiClient : ApiClientShared, IApiClient
 			.Add("organisationId", organisationId.ToString())
 			.RouteWithApiController(_apiConstants.ExternalEmailServices);
 
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailGetInstitutions(int organisationId)
@@ -438,7 +439,7 @@ public class ApiClient : ApiClientShared, IApiClient
 			.Add("organisationId", organisationId.ToString())
 			.RouteWithApiController(_apiConstants.ExternalEmailInstitutions);
 
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	/// <summary>
@@ -446,10 +447,10 @@ public class ApiClient : ApiClientShared, IApiClient
 	/// organisation-scoped contact updates below carry it in the path. The two must not be swapped.
 	/// </summary>
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailUpdateGlobalContact(int organisationId, string contactId, UpdateGlobalContactRequest request) =>
-		_PUTWithDTOPayload(_CombineValvirelOrgIdQuery($"{_apiConstants.ExternalEmailController}/Contacts/{contactId}", organisationId), request, urlType: UrlType.GP);
+		_PUTWithDTOPayload(_CombineValvirelOrgIdQuery($"{_apiConstants.ExternalEmailController}/Contacts/{contactId}", organisationId), request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailUpdateOrganisationContactData(int organisationId, string contactId, UpdateOrganisationContactDataRequest request) =>
-		_PUTWithDTOPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/{contactId}", request, urlType: UrlType.GP);
+		_PUTWithDTOPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/{contactId}", request, urlType: UrlType.Server);
 
 	/// <summary>
 	/// Hiding a contact is an HTTP DELETE on the organisation contact route. It passes no urlType,
@@ -463,35 +464,35 @@ public class ApiClient : ApiClientShared, IApiClient
 	/// '+' or '&amp;' in it would otherwise corrupt the query.
 	/// </summary>
 	public Task<WrappedResult<HttpResponseMessage>> GetContactByEmailAddress(int organisationId, string emailAddress)
-		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/GlobalAndOrg?emailAddress={HttpUtility.UrlEncode(emailAddress)}", urlType: UrlType.GP);
+		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/GlobalAndOrg?emailAddress={HttpUtility.UrlEncode(emailAddress)}", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetNdrContactByEmailAddress(int organisationId, string emailAddress)
-		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/NdrDetails?emailAddress={HttpUtility.UrlEncode(emailAddress)}", urlType: UrlType.GP);
+		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/NdrDetails?emailAddress={HttpUtility.UrlEncode(emailAddress)}", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> AddContact(int organisationId, AddContactRequest request)
-		=> _POSTWithDTOPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/GlobalAndOrg", request, urlType: UrlType.GP);
+		=> _POSTWithDTOPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/GlobalAndOrg", request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> UpdateContact(int organisationId, string contactId, UpdateContactRequest request)
-		=> _PUTWithDTOPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/GlobalAndOrg/{contactId}", request, urlType: UrlType.GP);
+		=> _PUTWithDTOPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Contacts/GlobalAndOrg/{contactId}", request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailGetDirectories(int organisationId)
 	{
-		return _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Directories", urlType: UrlType.GP);
+		return _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/Directories", urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailGetSubscribedDirectories(int organisationId)
 	{
-		return _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/SubscribedDirectories", urlType: UrlType.GP);
+		return _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/SubscribedDirectories", urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetWorkspaceAgreementByType(int workspaceId, string agreementType)
 	{
 		var apiPath = $"{_apiConstants.WorkspacesApi}/{workspaceId}/{agreementType}";
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> ClinicianMessagingSummary(int organisationId) =>
-		_GETPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/summary", urlType: UrlType.GP);
+		_GETPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/summary", urlType: UrlType.Server);
 
 	public Task<WrappedHttpResult<Valvirel.ClinicianMessaging.PublicDto.GetConversationsResponse>> GetConversations(
 		int workspaceId,
@@ -528,7 +529,7 @@ public class ApiClient : ApiClientShared, IApiClient
 				}
 		};
 		
-		var httpResult = _POSTWithDTOPayload(url, request, urlType: UrlType.GP, cancellationToken: cancellationToken);
+		var httpResult = _POSTWithDTOPayload(url, request, urlType: UrlType.Server, cancellationToken: cancellationToken);
 		
 		// The raw response is mapped into the typed result here. The method name is passed so that
 		// mapping failures can be attributed to this call.
@@ -546,7 +547,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		// The row version is sent as given, base64 encoded, so the server can reject the archive
 		// if the conversation changed since it was read. Unarchive below follows the same rule.
 		var dto = new Valvirel.ClinicianMessaging.PublicDto.ArchiveRequest { RowVersionBase64 = rowVersion };
-		var httpResult = _POSTWithDTOPayload(url, dto, urlType: UrlType.GP);
+		var httpResult = _POSTWithDTOPayload(url, dto, urlType: UrlType.Server);
 		return ApiClientResponseHandlerShared.Map<
 			Valvirel.ClinicianMessaging.PublicDto.ArchiveResponse>(
 			httpResult,
@@ -558,7 +559,7 @@ public class ApiClient : ApiClientShared, IApiClient
 	{
 		var url = $"{_apiConstants.ClinicianMessagingWorkspaces}/{workspaceId}/conversations/{workspaceConversationId}/unarchive";
 		var dto = new Valvirel.ClinicianMessaging.PublicDto.UnarchiveRequest { RowVersionBase64 = rowVersion };
-		var httpResult = _POSTWithDTOPayload(url, dto, urlType: UrlType.GP);
+		var httpResult = _POSTWithDTOPayload(url, dto, urlType: UrlType.Server);
 		return ApiClientResponseHandlerShared.Map<
 			Valvirel.ClinicianMessaging.PublicDto.UnarchiveResponse>(
 			httpResult,
@@ -566,41 +567,41 @@ public class ApiClient : ApiClientShared, IApiClient
 	}
 	
 	public Task<WrappedResult<HttpResponseMessage>> GetContactMetadata(int organisationId, string contactId)
-		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/ContactMetadata/{contactId}", urlType: UrlType.GP);
+		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/ContactMetadata/{contactId}", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetContactDirectoryMetadata(int organisationId, string contactId)
-		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/ContactDirectoryMetadata/{contactId}", urlType: UrlType.GP);
+		=> _GETPayload($"{_apiConstants.ExternalEmailController}/{organisationId}/ContactDirectoryMetadata/{contactId}", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailGetConversation(int organisationId, string caseReference, CancellationToken cancellationToken = default)
 	{
-		return _GETPayload($"{_apiConstants.ExternalEmailController}/workspaces/{organisationId}/conversation/{_Escape(caseReference)}", urlType: UrlType.GP, cancellationToken: cancellationToken);
+		return _GETPayload($"{_apiConstants.ExternalEmailController}/workspaces/{organisationId}/conversation/{_Escape(caseReference)}", urlType: UrlType.Server, cancellationToken: cancellationToken);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> AssignConversationToUser(int organisationId, string conversationId, AssignConversationRequest request)
 	{
 		return _POSTWithDTOPayload(
-			$"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{conversationId}/assign", request, urlType: UrlType.GP);
+			$"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{conversationId}/assign", request, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailSendInitial(ExternalEmailSendInitialRequest externalEmailSendInitialRequest)
 	{
-		return _POSTWithDTOPayload(_apiConstants.ExternalEmailSendInitial, externalEmailSendInitialRequest, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(_apiConstants.ExternalEmailSendInitial, externalEmailSendInitialRequest, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailSendReply(ExternalEmailSendReplyRequest externalEmailSendReplyRequest)
 	{
-		return _POSTWithDTOPayload(_apiConstants.ExternalEmailSendReply, externalEmailSendReplyRequest, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(_apiConstants.ExternalEmailSendReply, externalEmailSendReplyRequest, urlType: UrlType.Server);
 	}
 	
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailMarkAsWrittenToRecord(ExternalEmailMarkAsWrittenToRecordRequest externalEmailMarkAsWrittenToRecordRequest)
 	{
-		return _POSTWithDTOPayload(_apiConstants.ExternalEmailMarkAsWrittenToRecord, externalEmailMarkAsWrittenToRecordRequest, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(_apiConstants.ExternalEmailMarkAsWrittenToRecord, externalEmailMarkAsWrittenToRecordRequest, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedHttpResult<Valvirel.ClinicianMessaging.PublicDto.MarkResponse>> MarkClinicianConversationAsRead(int organisationId, string workspaceConversationId, MarkAsReadRequest request)
 	{
 		var url = $"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{workspaceConversationId}/mark";
-		var httpResult = _PUTWithDTOPayload(url, request, urlType: UrlType.GP);
+		var httpResult = _PUTWithDTOPayload(url, request, urlType: UrlType.Server);
 		return ApiClientResponseHandlerShared.Map<
 			Valvirel.ClinicianMessaging.PublicDto.MarkResponse>(
 			httpResult,
@@ -608,7 +609,7 @@ public class ApiClient : ApiClientShared, IApiClient
 	}
 	
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailGetAttachment(int organistionId, string attachmentId)
-		=> _GETPayload(_CombineValvirelOrgIdQuery($"{_apiConstants.ExternalEmailAttachments}/{_Escape(attachmentId)}/download", organistionId), urlType: UrlType.GP);
+		=> _GETPayload(_CombineValvirelOrgIdQuery($"{_apiConstants.ExternalEmailAttachments}/{_Escape(attachmentId)}/download", organistionId), urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> ExternalEmailUploadAttachment(int organisationId, Attachment attachment, CancellationToken cancellationToken)
 	{
@@ -625,42 +626,42 @@ public class ApiClient : ApiClientShared, IApiClient
 			attachment.Contents,
 			attachment.FileName,
 			MimeMapping.GetMimeMapping(attachment.FileName),
-			urlType: UrlType.GP,
+			urlType: UrlType.Server,
 			cancellationToken: cancellationToken);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> MatchPatientToConversation(int organisationId, string conversationId, PatientMatchingRequest request) =>
-		_PUTWithDTOPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{conversationId}/match-to-patient", request, urlType: UrlType.GP);
+		_PUTWithDTOPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{conversationId}/match-to-patient", request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> UnmatchPatientFromConversation(int organisationId, string conversationId) =>
-		_PUTWithDTOPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{conversationId}/unmatch-patient", new PatientUnmatchingRequest(), urlType: UrlType.GP);
+		_PUTWithDTOPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/conversations/{conversationId}/unmatch-patient", new PatientUnmatchingRequest(), urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSolvelinTemplates(int organisationId) =>
-		_GETPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/templates", urlType: UrlType.GP);
+		_GETPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/templates", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSolvelinTemplateByUseCase(
 		int organisationId, Valvirel.ClinicianMessaging.PublicDto.UseCase useCase) =>
-		_GETPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/templates/{useCase}", urlType: UrlType.GP);
+		_GETPayload($"{_apiConstants.ClinicianMessagingWorkspaces}/{organisationId}/templates/{useCase}", urlType: UrlType.Server);
 	
 	public Task<WrappedResult<HttpResponseMessage>> SendPatientDemographicSyncResult(
 		PatientDemographicSyncWorkResult patientDetailsRequest) =>
-		_POSTWithDTOPayload(_apiConstants.SendPatientDemographicSyncResult, patientDetailsRequest, urlType: UrlType.GP);
+		_POSTWithDTOPayload(_apiConstants.SendPatientDemographicSyncResult, patientDetailsRequest, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> GetRecordViewWork(int organisationId) =>
-		_GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.RecordViewWork, organisationId), urlType: UrlType.GP);
+		_GETPayload(_CombineValvirelOrgIdQuery(_apiConstants.RecordViewWork, organisationId), urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> SendRecordViewWorkResult(PatientRecordViewWorkResult patientDetailsRequest)
 	{
 		// The organisation and request ids are taken from the result object itself, so the route
 		// always matches the payload. The invalid-result call below builds its route the same way.
 		var apiPath = $"{_apiConstants.RecordViewResult}/{patientDetailsRequest.ValviRelOrgId}/{patientDetailsRequest.RequestId}";
-		return _POSTWithDTOPayload(apiPath, patientDetailsRequest, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, patientDetailsRequest, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendRecordViewInvalidWorkResult(PatientRecordViewWorkResult patientDetailsRequest)
 	{
 		var apiPath = $"{_apiConstants.RecordViewInvalidResult}/{patientDetailsRequest.ValviRelOrgId}/{patientDetailsRequest.RequestId}";
-		return _POSTWithDTOPayload(apiPath, patientDetailsRequest, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, patientDetailsRequest, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetWriteToRecordWork(int organisationId, int batchSize)
@@ -670,7 +671,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.Add("batchSize", batchSize.ToString()).RouteWithApiController(_apiConstants.WriteToRecordWork);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendWriteToRecordWorkResult(valviRel.GpClinicalSystem.PublicDto.WriteToRecordWorkResult writeToRecordWorkResult)
@@ -678,7 +679,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		// The result is posted back to the same controller the work was fetched from, with the
 		// organisation and request id added to the path.
 		var apiPath = $"{_apiConstants.WriteToRecordWork}/{writeToRecordWorkResult.ValviRelOrgId}/{writeToRecordWorkResult.RequestId}";
-		return _POSTWithDTOPayload(apiPath, writeToRecordWorkResult, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, writeToRecordWorkResult, urlType: UrlType.Server);
 	}
 	
 	public Task<WrappedResult<HttpResponseMessage>> GetFetchDemographicsWork(int organisationId, int batchSize)
@@ -686,17 +687,17 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.Add("batchSize", batchSize.ToString()).RouteWithApiController(_apiConstants.FetchDemographicsWork);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendFetchDemographicsWorkResult(valviRel.GpClinicalSystem.PublicDto.FetchDemographicsWorkResult fetchDemographicsWorkResult)
 	{
 		var apiPath = $"{_apiConstants.FetchDemographicsWork}/{fetchDemographicsWorkResult.ValviRelOrgId}/{fetchDemographicsWorkResult.RequestId}";
-		return _POSTWithDTOPayload(apiPath, fetchDemographicsWorkResult, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, fetchDemographicsWorkResult, urlType: UrlType.Server);
 	}
 	
 	public Task<WrappedResult<HttpResponseMessage>> UpsertPatient(global::valviRel.Shared.DTO.Patient.PatientUpsertRequest data) =>
-		_POSTWithDTOPayload(_apiConstants.PortalUpsertPatient ?? "", data, urlType: UrlType.GP);
+		_POSTWithDTOPayload(_apiConstants.PortalUpsertPatient ?? "", data, urlType: UrlType.Server);
 	
 	public Task<WrappedResult<HttpResponseMessage>> GetPatientIdentity(int workspaceId, int valvirelPatientId, bool fetchAnonymousPatientId = false)
 	{
@@ -705,7 +706,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		// no query string.
 		var url = fetchAnonymousPatientId ? baseUrl + "?fetchAnonymousPatientId=true" : baseUrl;
 
-		return _GETPayload(url, urlType: UrlType.GP);
+		return _GETPayload(url, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetAppointmentBookWork(int organisationId, int batchSize)
@@ -713,7 +714,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.Add("batchSize", batchSize.ToString()).RouteWithApiController(_apiConstants.AppointmentBookWork);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendAppointmentBookWorkResult(valviRel.Appointment.PublicDto.AppointmentBookWorkResult appointmentBookWorkResult)
@@ -721,7 +722,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		// Book and self-book-scrape results take their route from OrganisationId. The other work
 		// results take it from ValviRelOrgId.
 		var apiPath = $"{_apiConstants.AppointmentBookWork}/{appointmentBookWorkResult.OrganisationId}/{appointmentBookWorkResult.RequestId}";
-		return _POSTWithDTOPayload(apiPath, appointmentBookWorkResult, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, appointmentBookWorkResult, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetAppointmentCancelWork(int organisationId, int batchSize)
@@ -729,13 +730,13 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.Add("batchSize", batchSize.ToString()).RouteWithApiController(_apiConstants.AppointmentCancelWork);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendAppointmentCancelWorkResult(valviRel.Appointment.PublicDto.AppointmentCancelWorkResult appointmentCancelWorkResult)
 	{
 		var apiPath = $"{_apiConstants.AppointmentCancelWork}/{appointmentCancelWorkResult.ValviRelOrgId}/{appointmentCancelWorkResult.RequestId}";
-		return _POSTWithDTOPayload(apiPath, appointmentCancelWorkResult, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, appointmentCancelWorkResult, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSelfBookScrapeWork(int organisationId, int batchSize)
@@ -743,13 +744,13 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.Add("batchSize", batchSize.ToString()).RouteWithApiController(_apiConstants.SelfBookScrapeWork);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendSelfBookScrapeBookWorkResult(valviRel.Appointment.PublicDto.SelfBookScrapeBookWorkResult selfBookScrapeBookWorkResult)
 	{
 		var apiPath = $"{_apiConstants.SelfBookScrapeWork}/{selfBookScrapeBookWorkResult.OrganisationId}/{selfBookScrapeBookWorkResult.RequestId}";
-		return _POSTWithDTOPayload(apiPath, selfBookScrapeBookWorkResult, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, selfBookScrapeBookWorkResult, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSelfBookPatientBookingWork(int organisationId, int batchSize)
@@ -757,13 +758,13 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.Add("batchSize", batchSize.ToString()).RouteWithApiController(_apiConstants.SelfBookPatientBookingWork);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> SendSelfBookPatientBookingWorkResult(valviRel.Appointment.PublicDto.SelfBookPatientBookingWorkResult selfBookPatientBookingWorkResult)
 	{
 		var apiPath = $"{_apiConstants.SelfBookPatientBookingWork}/{selfBookPatientBookingWorkResult.ValviRelOrgId}/{selfBookPatientBookingWorkResult.RequestId}";
-		return _POSTWithDTOPayload(apiPath, selfBookPatientBookingWorkResult, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, selfBookPatientBookingWorkResult, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSelfBookAvailability(int organisationId)
@@ -771,7 +772,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		var apiPath = QueryBuilder.Empty()
 			.Add("organisationId", organisationId.ToString())
 			.RouteWithApiController(_apiConstants.SelfBookAvailability);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetSlotTypesForTargetOrganisation(int organisationId, 
@@ -781,13 +782,13 @@ public class ApiClient : ApiClientShared, IApiClient
 			.Add("organisationId", organisationId.ToString())
 			.Add("targetOdsCode", targetOdsCode)
 			.RouteWithApiController(_apiConstants.SelfBookSlotTypesForTargetOrganisation);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetAppointmentsConfiguration(int organisationId)
 	{
 		var apiPath = _apiConstants.AppointmentsConfiguration(organisationId);
-		return _GETPayload(apiPath, urlType: UrlType.GP);
+		return _GETPayload(apiPath, urlType: UrlType.Server);
 	}
 	
 	/// <summary>
@@ -816,7 +817,7 @@ public class ApiClient : ApiClientShared, IApiClient
 	public Task<WrappedResult<HttpResponseMessage>> GetPatientTriageToken(TokenRequest tokenRequest)
 	{
 		var apiPath = $"{_apiConstants.PatientTriagePatientDetailsController}/generatetoken";
-		return _POSTWithDTOPayload(apiPath, tokenRequest, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(apiPath, tokenRequest, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> EnableRecordView(int organisationId)
@@ -836,11 +837,11 @@ public class ApiClient : ApiClientShared, IApiClient
 	public Task<WrappedResult<HttpResponseMessage>> SendClientAuditLog(valviRel.GpClinicalSystem.PublicDto.BatchClientAuditData data) => _POSTWithDTOPayload(_apiConstants.AuditEndPoint, data, urlType: UrlType.Audit);
 
 	public Task<WrappedResult<HttpResponseMessage>> SearchForPatientDemographics(PdsSearchRequest request)
-		=> _POSTWithDTOPayload(_apiConstants.SearchForPatientDemographicsController, request, urlType: UrlType.GP);
+		=> _POSTWithDTOPayload(_apiConstants.SearchForPatientDemographicsController, request, urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> ConvertPatientRecordToPdf(PatientRecordPdfRequest request)
 	{
-		return _POSTWithDTOPayload(_apiConstants.ConvertPatientRecordToPdf, request, urlType: UrlType.GP);
+		return _POSTWithDTOPayload(_apiConstants.ConvertPatientRecordToPdf, request, urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> PingAuthedHeartbeat() => _GET(_apiConstants.HeartbeatAuthed);
@@ -856,7 +857,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		string fileName,
 		string contentType,
 		bool canLogPayload = false,
-		UrlType urlType = UrlType.GP,
+		UrlType urlType = UrlType.Server,
 		CancellationToken cancellationToken = default)
 	{
 		// The content type is parsed before any request is built. If it fails to parse, the method
