@@ -11,6 +11,8 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.HubClients;
 using valviRel.Shared.Classes;
+using InitialisationStage = valviRel.Domain.InitialisationStage;
+using ProviderStateChange = valviRel.Domain.ProviderStateChange;
 
 namespace valviRel.ServiceLayer.Services
 {
