@@ -55,3 +55,4 @@ namespace valviRel.Library.Extensions { }
 namespace valviRel.Library.Json { }
 namespace valviRel.Library.Extensions.ActionArgsSelector { }
 namespace Microsoft.Toolkit.Uwp.Notifications { }
+namespace valviRel.ServiceLayer.Chain.Constants { }

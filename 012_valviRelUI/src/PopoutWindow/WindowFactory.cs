@@ -64,10 +64,13 @@ using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.UI.Guide;
 using Serilog;
 
-using Constants = valviRel.Desktop.Shared.Constants;
-
 namespace valviRel.UI.PopoutWindow
 {
+    using Constants = valviRel.Desktop.Shared.Constants;
+    using MachineDetails = valviRel.ServiceLayer.Entities.MachineDetails;
+    using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
+    using ToolTip = valviRel.ServiceLayer.Entities.ToolTip;
+
     public partial class WindowFactory : IWindowFactory
     {
         private const int _ambientScribeWindowWidth = 1081;
@@ -165,7 +168,7 @@ namespace valviRel.UI.PopoutWindow
         public void OpenUnifiedCompose(IWebviewUrlProvider webviewUrlProvider)
         {
             // The legacy compose window and unified compose are never open together.
-            _TryCloseWindow(WindowType.Compose);
+            _TryCloseWindow(WindowType.PatientThreadSMSOnly);
 
             var windowType = WindowType.UnifiedCompose;
             var relatedFeatureFlags = ImmutableHashSet<FeatureName>.Empty;
@@ -335,7 +338,7 @@ namespace valviRel.UI.PopoutWindow
             Func<ReasonForCalling, Task> onSuggestEdit,
             Action<string> onAddNewItem) =>
             _CreateWindowOrBringIntoView(
-                windowType: WindowType.SyneNor2,
+                windowType: WindowType.SyneNor,
                 name: "SyneNor",
                 fnCreateViewModel: _ => new SyneNorViewModel2(
                     _schedulerProvider,
@@ -422,7 +425,7 @@ namespace valviRel.UI.PopoutWindow
 
         public void CreateReceptionStreamContentLoaderWindow()
         {
-            const Constants.WindowType windowType = Constants.WindowType.SyneNorUpload;
+            const Constants.WindowType windowType = Constants.WindowType.ReceptionStreamContentUpload;
 
             _CreateWindowOrBringIntoView(
                 windowType: windowType,
@@ -431,7 +434,7 @@ namespace valviRel.UI.PopoutWindow
                     schedulerProvider: _schedulerProvider,
                     receptionStreamService:
                     _serviceProvider.ReceptionStreamService,
-                    () => _TryCloseWindow(Constants.WindowType.SyneNor),
+                    () => _TryCloseWindow(Constants.WindowType.Reason),
                     async () =>
                     {
                         var closeOptions = _CreateContentDiscardOptions();
@@ -457,7 +460,7 @@ namespace valviRel.UI.PopoutWindow
 
         public void CreateReceptionStreamTemplateUploadWindow() =>
             _CreateWindowOrBringIntoView(
-                windowType: WindowType.TemplatePreviewer,
+                windowType: WindowType.ReceptionStreamTemplateUpload,
                 name: "Reception Stream Template Upload",
                 fnCreateViewModel: _ => new ReceptionStreamUploadTemplateViewModel(
                     _serviceProvider.ReceptionStreamService
@@ -483,9 +486,9 @@ namespace valviRel.UI.PopoutWindow
         {
             // Content review and entity management are never open together. Each method closes the
             // other first.
-            _TryCloseWindow(Constants.WindowType.EntityManagement);
+            _TryCloseWindow(Constants.WindowType.ReceptionStreamManageEntities);
 
-            const Constants.WindowType windowType = Constants.WindowType.ContentPreviewer;
+            const Constants.WindowType windowType = Constants.WindowType.ReceptionStreamContentReview;
 
             _CreateContentReviewWindow(
                 windowType: windowType,
@@ -516,7 +519,7 @@ namespace valviRel.UI.PopoutWindow
                             _CreateReasonWindowWithResult(r);
                         },
                         async cardTitle => await _ConfirmDeleteCard(cardTitle, tracker, windowType),
-                        () => _TryCloseWindow(Constants.WindowType.SyneNor),
+                        () => _TryCloseWindow(Constants.WindowType.Reason),
                         async (cardTitle) => await _ConfirmMoveAwayFromSelectedCard(cardTitle, tracker, windowType),
                         hasCardSelected
                     );
@@ -526,9 +529,9 @@ namespace valviRel.UI.PopoutWindow
 
         public void CreateReceptionStreamManageEntities()
         {
-            _TryCloseWindow(Constants.WindowType.ContentPreviewer);
+            _TryCloseWindow(Constants.WindowType.ReceptionStreamContentReview);
 
-            const Constants.WindowType windowType = Constants.WindowType.EntityManagement;
+            const Constants.WindowType windowType = Constants.WindowType.ReceptionStreamManageEntities;
 
             _CreateContentReviewWindow(
                 windowType: windowType,
@@ -657,7 +660,7 @@ namespace valviRel.UI.PopoutWindow
         {
             // Only one reason-card window is kept. An earlier card is closed before the next
             // opens.
-            _TryCloseWindow(Constants.WindowType.SyneNor);
+            _TryCloseWindow(Constants.WindowType.Reason);
 
             if (isUserCreated)
             {
@@ -667,7 +670,7 @@ namespace valviRel.UI.PopoutWindow
             else
             {
                 _CreateWindowOrBringIntoView(
-                    windowType: Constants.WindowType.SyneNor,
+                    windowType: Constants.WindowType.Reason,
                     name: "Reason for calling",
                     fnCreateViewModel: _ =>
                     {
@@ -689,7 +692,7 @@ namespace valviRel.UI.PopoutWindow
 
                 // Runs after creation because MaxHeight depends on the Top the window was given.
                 // If creation failed, _GetWindow returns null and the call does nothing.
-                _SetWindowMaxHeightToScreenWithBuffer(_GetWindow(Constants.WindowType.SyneNor), buffer: 50);
+                _SetWindowMaxHeightToScreenWithBuffer(_GetWindow(Constants.WindowType.Reason), buffer: 50);
             }
         }
 
@@ -699,7 +702,7 @@ namespace valviRel.UI.PopoutWindow
 
             // CreateReceptionStreamContentReview may have reused an existing window, so the model
             // is taken from the tracked window, not from a fresh construction.
-            var model = _GetModelFromWindow<ReceptionStreamManagementViewModel>(Constants.WindowType.ContentPreviewer, logIfNotFound: true);
+            var model = _GetModelFromWindow<ReceptionStreamManagementViewModel>(Constants.WindowType.ReceptionStreamContentReview, logIfNotFound: true);
 
             if (model == null)
             {
@@ -746,10 +749,10 @@ namespace valviRel.UI.PopoutWindow
             var message = $"Reason: {reason}\n\nSuggested {context}:" +
                 $"\n<Please suggest {context} here>\n";
 
-            var mainWindow = _GetWindow(WindowType.SyneNor) ?? _mainWindow;
+            var mainWindow = _GetWindow(WindowType.Reason) ?? _mainWindow;
             var helper = _BuildWindowHelperLeftOfWindow(mainWindow, _dictationWidth, 350);
 
-            _CreateFeedbackWindow(Constants.WindowType.ContentFeedback, message, helper);
+            _CreateFeedbackWindow(Constants.WindowType.FeedbackReceptionContent, message, helper);
         }
 
         public void OpenExternalEmail(
@@ -795,7 +798,7 @@ namespace valviRel.UI.PopoutWindow
                                                                  _serviceProvider.ExternalEmailService,
                                                                  emailDraftRepository: new EmailDraftRepository(_serviceProvider.JsonSerializer, _serviceProvider.SystemCalls),
                                                                  onViewInboxForSelectedPatient: async (onSelect) =>
-                                                                          await _SelectPatientThreadPatient(Constants.WindowType.ExternalEmailPatientFinder,
+                                                                          await _SelectPatientThreadPatient(Constants.WindowType.ExternalEmailPatientSelector,
                                                                           "Solvelin - Patient Finder",
                                                                           string.Empty,
                                                                           (_, selectedSuggestedPatient) => onSelect(selectedSuggestedPatient)),
@@ -843,7 +846,7 @@ namespace valviRel.UI.PopoutWindow
         public void CreateLoginOrRegisterWindow()
         {
             var workstationIdentifier = _serviceProvider.SystemCalls.GetMachineIdentifierSafe();
-            var windowType = Constants.WindowType.LoginOrRegister;
+            var windowType = Constants.WindowType.LogIn;
 
             _CreateWindowOrBringIntoView(windowType: windowType,
                         name: "valviRel Desktop",
@@ -870,12 +873,12 @@ namespace valviRel.UI.PopoutWindow
         /// </summary>
         public void UpdateLoginWindowStatus(MagicLinkStatus magicLinkStatus)
         {
-            if (_GetWindow(WindowType.LoginOrRegister) == null)
+            if (_GetWindow(WindowType.LogIn) == null)
             {
                 CreateLoginOrRegisterWindow();
             }
 
-            _GetModelFromWindow<LoginOrRegisterViewModel>(WindowType.LoginOrRegister, logIfNotFound: true)
+            _GetModelFromWindow<LoginOrRegisterViewModel>(WindowType.LogIn, logIfNotFound: true)
                 ?.Login
                 .UpdateFromMagicLinkStatus(magicLinkStatus);
         }
@@ -884,7 +887,7 @@ namespace valviRel.UI.PopoutWindow
         {
             // The confirmation is shown only if a login window was actually open and has now been
             // closed.
-            if (_TryCloseWindow(WindowType.LoginOrRegister))
+            if (_TryCloseWindow(WindowType.LogIn))
             {
                 _DisplayLoginConfirmationDialog();
             }
@@ -942,7 +945,7 @@ namespace valviRel.UI.PopoutWindow
 
         public void ShowOrganisationConnectedWindow(ConnectedOrganisation organisation)
         {
-            const WindowType windowType = WindowType.OrganisationConnection;
+            const WindowType windowType = WindowType.OrganisationConfirmation;
 
             _CreateWindowOrBringIntoView(
                 windowType: windowType,
@@ -1070,7 +1073,7 @@ namespace valviRel.UI.PopoutWindow
         {
             if (!shouldOpen)
             {
-                _TryCloseWindow(WindowType.UserInactiveInOrganisation);
+                _TryCloseWindow(WindowType.InactiveInOrganisation);
                 return;
             }
 
@@ -1083,7 +1086,7 @@ namespace valviRel.UI.PopoutWindow
         private void _CreateUserInactiveInOrganisationWindow(string userAccountName, string organisationName)
         {
             _CreateWindowOrBringIntoView(
-                windowType: WindowType.UserInactiveInOrganisation,
+                windowType: WindowType.InactiveInOrganisation,
                 name: "Inactive in Organisation",
                 _ => new InactiveUserInOrganisationViewModel(
                     _serviceProvider.UriOpenerService,
@@ -1142,18 +1145,18 @@ namespace valviRel.UI.PopoutWindow
 
         public void LaunchEmasHelpWindow()
         {
-            _CreateWelcomeWindowWith(WelcomeViewDisplaySettings.EMASHelp, "Setup EMAS Manager", WindowType.InfoWindow);
+            _CreateWelcomeWindowWith(WelcomeViewDisplaySettings.EMASHelp, "Setup EMAS Manager", WindowType.GuideSteps);
         }
 
         public void LaunchToubleshooting()
         {
-            _CreateWelcomeWindowWith(WelcomeViewDisplaySettings.Troubleshooting, "Troubleshooting", WindowType.InfoWindow);
+            _CreateWelcomeWindowWith(WelcomeViewDisplaySettings.Troubleshooting, "Troubleshooting", WindowType.GuideSteps);
         }
 
         public void CreateWelcomeWindow(bool showRegistrationWindow, bool showDisclaimer)
         {
             var displaySettings = WelcomeViewDisplaySettings.FromSettings(showRegistrationWindow, showDisclaimer);
-            _CreateWelcomeWindowWith(displaySettings, "valviRel Desktop", WindowType.Welcome);
+            _CreateWelcomeWindowWith(displaySettings, "valviRel Desktop", WindowType.WelcomeGuide);
         }
 
         private void _CreateWelcomeWindowWith(WelcomeViewDisplaySettings displaySettings, string title, WindowType windowType)
@@ -1336,15 +1339,15 @@ namespace valviRel.UI.PopoutWindow
 
         public void CreateToolTipsBrowserWindow() =>
             _CreateWindowOrBringIntoView(
-                windowType: WindowType.ToolTipsBrowser,
+                windowType: WindowType.TooltipsBrowser,
                 name: "ToolTips Browser",
                 fnCreateViewModel: _ => new ToolTipsBrowserViewModel(
                     _schedulerProvider,
                     _serviceProvider.ToolTipsService.GetObservableAllToolTips(),
                     toolTip =>
                     {
-                        _TryCloseWindow(WindowType.ToolTips);
-                        _CreateToolTipsWindow(toolTip, "Tooltips", WindowType.ToolTips);
+                        _TryCloseWindow(WindowType.Tooltips);
+                        _CreateToolTipsWindow(toolTip, "Tooltips", WindowType.Tooltips);
                     }),
                 width: _dictationWidth,
                 height: 800,
@@ -1359,7 +1362,7 @@ namespace valviRel.UI.PopoutWindow
 
         public void CreateLogsAndAnalyticsEventsBrowserWindow() =>
             _CreateWindowOrBringIntoView(
-                windowType: WindowType.LogsAndAnalyticsEventsBrowser,
+                windowType: WindowType.LogsAndAnalyticsEvents,
                 name: "Logs & Analytics",
                 _ => new EventsBrowserViewModel(_serviceProvider),
                 width: 900,
@@ -1442,9 +1445,9 @@ namespace valviRel.UI.PopoutWindow
         {
             var webviewUrlProvider = _serviceProvider.WebViewUrlProviderFactory.GetUnifiedInboxUrlProvider();
 
-            // The notification window shares WindowType.Inbox and is closed when the unified inbox
+            // The notification window shares WindowType.PatientThreadNotification and is closed when the unified inbox
             // opens.
-            _TryCloseWindow(WindowType.Inbox);
+            _TryCloseWindow(WindowType.PatientThreadNotification);
 
             var windowType = WindowType.UnifiedInbox;
             var showOrgSelect = _serviceProvider.SettingsService.GetAppSettings().IsPracticeGroupOrgSelectorEnabled;
@@ -1546,7 +1549,7 @@ namespace valviRel.UI.PopoutWindow
 
         public async Task OpenPatientThreadSMSOnly(PatientThreadPatient smsPatient, ActiveWorkflow tabSelection, Action onWindowOpened)
         {
-            const WindowType windowType = WindowType.Compose;
+            const WindowType windowType = WindowType.PatientThreadSMSOnly;
 
             // "Continue editing" is Affirmative and has the default focus, so Enter keeps the
             // draft. Only Negative (Discard) closes the window.
@@ -1579,13 +1582,13 @@ namespace valviRel.UI.PopoutWindow
                     _schedulerProvider,
                     _serviceProvider,
                     () => _CreateDialogServiceForWindowType(tracker, windowType),
-                    initialQuery => _SelectPatientThreadPatient(Constants.WindowType.PatientThreadPatientFinder, "Patient Thread - Patient Finder", initialQuery),
+                    initialQuery => _SelectPatientThreadPatient(Constants.WindowType.PatientThreadPatientSelector, "Patient Thread - Patient Finder", initialQuery),
                     hasWrittenToRecord => _RequestCanDeleteAttachment(tracker, windowType, hasWrittenToRecord),
                     openMachineDetails: CreateMachineDetailsWindow,
                     onMarkRead: identity => _PatientThreadOnMarkRead(schedulerProviderDispatcher, identity),
                     smsPatient,
                     onViewForms: (useCase, ptAnswers) => OpenExternalEmail(null, useCase, ptAnswers),
-                    () => _TryCloseWindow(WindowType.Compose)),
+                    () => _TryCloseWindow(WindowType.PatientThreadSMSOnly)),
                 width: 536,
                 height: _ambientScribeWindowHeight,
                 canMinimise: true,
@@ -1630,7 +1633,7 @@ namespace valviRel.UI.PopoutWindow
 
         public async Task<bool> TryShowExistingMessagePatientWindow(Func<Task<PatientIdentity>> fnGetSmsPatient, ActiveWorkflow tabSelection)
         {
-            const WindowType windowType = WindowType.Compose;
+            const WindowType windowType = WindowType.PatientThreadSMSOnly;
 
             // Returns false without acting when no compose window exists, so the caller can open a
             // new one.
@@ -1657,8 +1660,8 @@ namespace valviRel.UI.PopoutWindow
 
         public void RaisePatientThreadNotification(PatientThreadNotification notification)
         {
-            const WindowType type = WindowType.Inbox;
-            // Uses WindowType.Inbox for the notification popup. A notification that arrives while
+            const WindowType type = WindowType.PatientThreadNotification;
+            // Uses WindowType.PatientThreadNotification for the notification popup. A notification that arrives while
             // it is open is added to it, not shown in a new window.
             var viewModel = _GetModelFromWindow<PatientThreadNotificationViewModel>(type, logIfNotFound: false);
 
@@ -1711,7 +1714,7 @@ namespace valviRel.UI.PopoutWindow
             // raised from other threads.
             ObservableHelpers.CreateSingle(dispatcher, () =>
             {
-                var vm = _GetModelFromWindow<PatientThreadNotificationViewModel>(WindowType.Inbox, false);
+                var vm = _GetModelFromWindow<PatientThreadNotificationViewModel>(WindowType.PatientThreadNotification, false);
 
                 vm?.RemoveNotificationsForPatient(identity);
 
@@ -1779,7 +1782,7 @@ namespace valviRel.UI.PopoutWindow
             _serviceProvider.ConversationIdProvider.Update(conversationId);
             // After the conversation id is set, an open inbox is raised and the notification popup
             // closed. Otherwise the inbox opens, reading the id as it loads.
-            _OpenUnifiedInboxOrNavigate(() => _TryCloseWindow(WindowType.Inbox));
+            _OpenUnifiedInboxOrNavigate(() => _TryCloseWindow(WindowType.PatientThreadNotification));
         }
 
         private async Task<PatientThreadPatient> _SelectPatientThreadPatient(WindowType windowType, string windowTitle, string initialQuery, Action<PatientInfo, bool> onSelectedPatient = null)
@@ -1887,13 +1890,13 @@ namespace valviRel.UI.PopoutWindow
         {
             switch (windowType)
             {
-                case Constants.WindowType.PatientThreadPatientFinder:
+                case Constants.WindowType.PatientThreadPatientSelector:
                     AnalyticsTracker.PatientThread(DesktopAnalytics.Tracker).TrackSelectedPatient();
                     break;
                 case Constants.WindowType.PatientSelector:
                     AnalyticsTracker.Sms(DesktopAnalytics.Tracker).TrackSelectedPatient();
                     break;
-                case Constants.WindowType.ExternalEmailPatientFinder:
+                case Constants.WindowType.ExternalEmailPatientSelector:
                     AnalyticsTracker.Email(DesktopAnalytics.Tracker).TrackSelectedPatient();
                     break;
             }
@@ -1953,8 +1956,8 @@ namespace valviRel.UI.PopoutWindow
             }
 
             var toolTipsWindowType = isTermsAndConditionsTooltip
-                ? WindowType.TermsAndConditionsToolTips
-                : WindowType.ToolTips;
+                ? WindowType.TermsAndConditionsTooltip
+                : WindowType.Tooltips;
 
             _CreateToolTipsWindow(toolTip, windowTitle, toolTipsWindowType);
         }
@@ -1987,17 +1990,17 @@ namespace valviRel.UI.PopoutWindow
                 popoutWindowStartupLocation: PopoutWindowStartupLocation.TouchingMainWindow);
         }
 
-        private void _CloseToolTipsWindow(WindowType type = WindowType.ToolTips)
+        private void _CloseToolTipsWindow(WindowType type = WindowType.Tooltips)
         {
-            if (type == WindowType.TermsAndConditionsToolTips)
+            if (type == WindowType.TermsAndConditionsTooltip)
             {
                 // Closing the terms tooltip by any route records acceptance with a UTC timestamp.
                 _serviceProvider.LocalPersistence.SetAcceptedTermsServiceTimestamp(DateTime.UtcNow);
-                _TryCloseWindow(WindowType.TermsAndConditionsToolTips);
+                _TryCloseWindow(WindowType.TermsAndConditionsTooltip);
                 return;
             }
 
-            _TryCloseWindow(WindowType.ToolTips);
+            _TryCloseWindow(WindowType.Tooltips);
         }
 
         private ImmutableDictionary<WindowType, PopoutWindow> _GetWindowsMap()
@@ -2124,7 +2127,7 @@ namespace valviRel.UI.PopoutWindow
             // terms-and-conditions one.
             if (IsUserWorkflowWindow(type))
             {
-                _TryCloseWindow(WindowType.ToolTips);
+                _TryCloseWindow(WindowType.Tooltips);
             }
         }
 
@@ -2195,12 +2198,12 @@ namespace valviRel.UI.PopoutWindow
         {
             return
                 type != WindowType.UnsupportedChainVersion &&
-                type != WindowType.UserInactiveInOrganisation &&
-                type != WindowType.ToolTips &&
-                type != WindowType.LogsAndAnalyticsEventsBrowser &&
+                type != WindowType.InactiveInOrganisation &&
+                type != WindowType.Tooltips &&
+                type != WindowType.LogsAndAnalyticsEvents &&
                 type != WindowType.LoginConfirmation &&
-                type != WindowType.OrganisationConnection &&
-                type != WindowType.Inbox &&
+                type != WindowType.OrganisationConfirmation &&
+                type != WindowType.PatientThreadNotification &&
                 type != WindowType.PromptUserToJoinWorkspace;
         }
 
@@ -2225,8 +2228,8 @@ namespace valviRel.UI.PopoutWindow
                 type != WindowType.About &&
                 type != WindowType.Settings &&
                 type != WindowType.Disclaimer &&
-                type != WindowType.LogsAndAnalyticsEventsBrowser &&
-                type != WindowType.LoginOrRegister &&
+                type != WindowType.LogsAndAnalyticsEvents &&
+                type != WindowType.LogIn &&
                 type != WindowType.LoginConfirmation &&
                 type != WindowType.OrganisationSwitcher &&
                 type != WindowType.UiBrowser &&
@@ -2777,7 +2780,7 @@ namespace valviRel.UI.PopoutWindow
                 Log.Write(_level, "EmptyDialogService: No window of type {windowType}. Attempt to create custom modal dialog {name} with {viewmodel}", _windowType, name, typeof(M));
             }
 
-            public Task<(MessageDialogResult messageDialogResult, string inputString)> CreateConversationOtherLabelMessageDialog(string title, MessageDialogStyle style, Func<Exception, MessageDialogResult> onExceptionDefaultResult, MetroDialogSettings dialogSettings = null)
+            public Task<(MessageDialogResult result, string otherText)> CreateConversationOtherLabelMessageDialog(string title, MessageDialogStyle style, Func<Exception, MessageDialogResult> onExceptionDefaultResult, MetroDialogSettings dialogSettings = null)
             {
                 Log.Write(_level, "EmptyDialogService: No window of type {windowType}. Attempt to create dialog with {title}", _windowType, title);
                 return Task.FromResult((MessageDialogResult.Canceled, string.Empty));
