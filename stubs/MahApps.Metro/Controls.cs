@@ -9,7 +9,7 @@ using System.Windows.Markup;
 
 namespace MahApps.Metro.Controls
 {
-    public class MetroWindow : Window
+    public partial class MetroWindow : Window
     {
     }
 
