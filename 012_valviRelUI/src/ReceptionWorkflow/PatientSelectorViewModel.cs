@@ -12,30 +12,6 @@ using valviRel.UI.Shared;
 
 namespace valviRel.UI.ReceptionWorkflow
 {
-  public interface IPatientSelectorViewModel : IPatientInteractionViewModelBase
-  {
-    IPatientSearchResultsViewModel SuggestionsViewModel { get; }
-    bool ExplanationVisible { get; }
-    string ExplanationText { get; }
-    ButtonViewModel ResolutionButton { get; }
-    ButtonViewModel SearchButton { get; }
-    bool UseStructuredSearch { get; }
-    bool UseQuerySearch { get; }
-    bool UsePdsSearch { get; }
-
-    bool InitiallyExpandExplanation { get; }
-
-    string Query { get; }
-    string NhsNumber { get; }
-    string FirstName { get; }
-    string LastName { get; }
-    string DateOfBirth { get; }
-
-    bool IsProgressIndicatorVisible { get; }
-    IPatientSearchResultsViewModel SearchResultsViewModel { get; }
-    string ErrorMessage { get; }
-  }
-
   public class PatientSelectorViewModel : PatientInteractionViewModelBase, IPatientSelectorViewModel
   {
     private const string _searchResults = "Search Results";

@@ -1,3 +1,5 @@
+using System;
+
 namespace valviRel.UI.Shared
 {
     /// <summary>
@@ -14,5 +16,12 @@ namespace valviRel.UI.Shared
     public interface ISection
     {
         SectionType Type { get; }
+    }
+
+    /// <summary>
+    /// A section that compares by value with sections of its own kind.
+    /// </summary>
+    public interface ISection<T> : ISection, IEquatable<T>
+    {
     }
 }

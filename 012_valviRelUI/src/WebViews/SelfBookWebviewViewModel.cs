@@ -146,7 +146,7 @@ namespace valviRel.UI.WebViews
             return Task.CompletedTask;
         }
 
-        public override void UpdateUrl(UrlUpdateType type, string value)
+        public void UpdateUrl(UrlUpdateType type, string value)
         {
             Serilog.Log.Warning("SelfBookWebviewViewModel should not updated");
         }
@@ -167,10 +167,12 @@ namespace valviRel.UI.WebViews
 
         public override Action CloseAndReopenWindow { get; }
 
+        public override Action OnHide { get; } = () => { };
+
         public override ICommand ErrorPageCloseCommand { get; }
 
 
-        public override void NavigationCompleted(DateTimeOffset timestamp, bool isSuccess)
+        public override void NavigationCompleted(bool isSuccess)
         {
             _isNavigationCompletedSuccess = isSuccess;
         }
@@ -185,7 +187,7 @@ namespace valviRel.UI.WebViews
 
         public override IObservable<string> GetObservableMessagesForWebview() => _messageSenderSubject.SafeObservable();
 
-        public override bool SupportHideOnClose => true;
+        public bool SupportHideOnClose => true;
 
         /// <summary>
         /// The window is hidden instead of closed only when all of these hold: close was not
