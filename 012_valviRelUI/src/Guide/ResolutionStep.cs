@@ -33,42 +33,42 @@ namespace valviRel.UI.Guide
             switch (type)
             {
                 // ALTATEC
-                case RegistrationErrorType.AltatecNoOpenApp:
+                case RegistrationErrorType.AltatecNotRunning:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "Start ALTATEC",
                         _TextLine(_BoldText("ALTATEC isn't running."),
                             TextWithSpace("Click the button below to open it, and then login.")), ImmutableArray<string>.Empty);
                 // This and AltatecProcessesErrorOpenedProcess build the same step. The
                 // troubleshooting view treats them, along with AltatecNoOpenApp, as a single
                 // category.
-                case RegistrationErrorType.AltatecProcessesErrorNewApp:
+                case RegistrationErrorType.AltatecBrokenInstance:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "End ALTATEC processes",
                         _TextLine("Sometimes ALTATEC processes crash in the background. We can help you resolve by closing all ALTATEC processes below - just make sure you save your work first."),
                         ImmutableArray<string>.Empty);
-                case RegistrationErrorType.AltatecProcessesErrorOpenedProcess:
+                case RegistrationErrorType.AltatecMultipleInstances:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "End ALTATEC processes",
                         _TextLine("Sometimes ALTATEC processes crash in the background. We can help you resolve by closing all ALTATEC processes below - just make sure you save your work first."),
                         ImmutableArray<string>.Empty);
-                case RegistrationErrorType.AltatecMAccessDetails:
+                case RegistrationErrorType.EmasManager:
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Continue",
                         _TextLine(_Link("EMAS manager settings", emasHelp), TextWithSpace("reset/incorrect - check that you are ticked in ALTATEC for both Login Access and Edit Users")),
                         ImmutableArray.Create("Login Access is ticked (both boxes)", "Edit Users is ticked"));
-                case RegistrationErrorType.AltatecNoLocation:
+                case RegistrationErrorType.InvalidOrganisationCdb:
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Continue",
                         _TextLine(_BoldText("Incorrect Org ID/location"),
                             TextWithSpace("- check the ID matches the number across the top of ALTATEC and your location is correct - if not, please update")),
                         ImmutableArray.Create("Organisation ID is correct", "Location is correct"), true);
-                case RegistrationErrorType.AltatecNoValidSession:
+                case RegistrationErrorType.AltatecNotLoggedIn:
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Continue",
                         _TextLine(_BoldText("Please login to ALTATEC"),
                             TextWithSpace("- Make sure you are logged in to ALTATEC and it's unlocked.")),
                         ImmutableArray.Create("Logged into ALTATEC"));
 
                 // SystmOnes
-                case RegistrationErrorType.SystmOneAppNotStarted:
+                case RegistrationErrorType.SystmOneNotRunning:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "Start SystmOne",
                         _TextLine(_BoldText("SystmOne isn't running."),
                             TextWithSpace("Click the button below to open it, and then login.")), ImmutableArray<string>.Empty);
-                case RegistrationErrorType.SystmOneAnotherWindowsUserHasToClose:
+                case RegistrationErrorType.SystmOneOtherUserHasOpen:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "Restart SystmOne",
                         _TextLine(_BoldText("SystmOne is open for another Windows User."),
                             TextWithSpace("Click the button below to close other instances, and then login.")), ImmutableArray<string>.Empty);
@@ -76,34 +76,34 @@ namespace valviRel.UI.Guide
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Logged in",
                         _TextLine(_BoldText("SystmOne isn't logged in."),
                             TextWithSpace("Please login, then click below.")), ImmutableArray<string>.Empty);
-                case RegistrationErrorType.SystmOneValvirelNotApproved:
+                case RegistrationErrorType.SystmOneApproveIntegration:
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Approved valviRel",
                         _TextLine(_BoldText("valviRel isn't approved in SystmOne."),
                             TextWithSpace("Please switch to SystmOne and approve the valviRel integration.")), ImmutableArray<string>.Empty);
-                case RegistrationErrorType.SystmOneValvirelBlocked:
+                case RegistrationErrorType.SystmOneUnblockIntegration:
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Unblocked valviRel",
                         _TextLine(_BoldText("valviRel has been blocked in SystmOne."),
                             TextWithSpace("Please switch to SystmOne and unblock the valviRel integration.")), ImmutableArray<string>.Empty);
-                case RegistrationErrorType.SystmOneAppAccessDenied:
+                case RegistrationErrorType.SystmOneBrokenInstance:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "End SystmOne processes",
                         _TextLine("Sometimes SystmOne processes crash in the background. We can help you resolve by closing all SystmOne processes below - just make sure you save your work first."),
                         ImmutableArray<string>.Empty);
-                case RegistrationErrorType.SystmOneUnableToEstablishConnectionToResourcesErrorNewApp:
+                case RegistrationErrorType.SystmOneCannotConnectToCurrentInstance:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "End SystmOne processes",
                         _TextLine("We're having trouble connecting to the current SystmOne process. This can happen if another instance was open when the current one was started (i.e. another windows user may have SystmOne open). We can help you resolve by closing all SystmOne processes below - just make sure you save your work first."),
                         ImmutableArray<string>.Empty);
 
                 // Vision
-                case RegistrationErrorType.VisionNoOpenApp:
+                case RegistrationErrorType.VisionNotRunning:
                     return new ResolutionStep(type, restartFnWithRetry, onButtonPress, troubleshootingViewModel, "Start Vision",
                         _TextLine(_BoldText("Vision isn't running."),
                             TextWithSpace("Click the button below to open it, and then login.")), ImmutableArray<string>.Empty);
-                case RegistrationErrorType.VisionIncorrectRegion:
+                case RegistrationErrorType.VisionLoginError:
                     return new ResolutionStep(type, resetFnWithRetry, onButtonPress, troubleshootingViewModel, "Continue",
                         _TextLine(_BoldText("Incorrect Vision Region"),
                             TextWithSpace("- check the Vision region is correct - if not, please update")),
                         ImmutableArray.Create("Region is correct"), false, true);
-                case RegistrationErrorType.NewProductsErrorShouldRestart:
+                case RegistrationErrorType.RestartComputer:
                     // This uses the computer restart without a registration retry after it,
                     // because the machine is expected to go down.
                     return new ResolutionStep(type, fnRestartComputer, onButtonPress, troubleshootingViewModel, "Restart",
@@ -207,9 +207,10 @@ namespace valviRel.UI.Guide
                     var result = await fnPerform();
                     return result;
                 },
-                buttonText: buttonText,
+                visible: true,
+                text: buttonText,
                 enabled: RequiredCheckboxes.Length == 0,
-                onCompletion: (result) =>
+                postAction: (result) =>
                 {
                     // A failed action leaves the button visible so the user can try again. On
                     // success the step is locked and any earlier error is cleared.

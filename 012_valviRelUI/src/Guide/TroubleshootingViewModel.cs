@@ -238,9 +238,9 @@ namespace valviRel.UI.Guide
         /// </summary>
         private int _ToCategoryKey(RegistrationErrorType type) =>
             // For the problems in the opened app and new process, they should be rendered as the same type of resolution
-            type == RegistrationErrorType.AltatecNoOpenApp ||
-            type == RegistrationErrorType.AltatecProcessesErrorNewApp ||
-            type == RegistrationErrorType.AltatecProcessesErrorOpenedProcess
+            type == RegistrationErrorType.AltatecNotRunning ||
+            type == RegistrationErrorType.AltatecBrokenInstance ||
+            type == RegistrationErrorType.AltatecMultipleInstances
                 ? 1
                 : (int)type;
     }

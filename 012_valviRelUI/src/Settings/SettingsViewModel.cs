@@ -50,6 +50,27 @@ namespace valviRel.UI.Settings
             new WebViewBaseUrlOption("Custom", "")
         };
 
+        /// <summary>
+        /// The settings window: feature switches, refresh and internal tools go to the settings
+        /// service, switching environment opens the launcher, and every settings change is shown.
+        /// </summary>
+        public SettingsViewModel(
+            IDesktopSchedulerProvider schedulerProvider,
+            ISettingsService settingsService,
+            Action goToLauncher,
+            Action<RestartMode> fnRestartChain)
+            : this(settingsService.UpdateFeatureEnabled,
+                settingsService.RefreshFromServer,
+                fnRestartChain,
+                goToLauncher,
+                settingsService.ChangeValviRelTeamMemberToolsEnabled)
+        {
+            _settingsService = settingsService;
+            _disposable = settingsService.GetObservableAppSettings()
+                .ObserveOn(schedulerProvider.Dispatcher)
+                .Subscribe(_OnNextSettings);
+        }
+
         protected SettingsViewModel(
             Action<FeatureName, bool> fnUpdateFeatureEnabled,
             Func<Task> refreshFromServer,

@@ -46,10 +46,10 @@ namespace valviRel.UI.Guide.Altatec
             BackCommand = new RelayCommand(previous);
             TryRegisterButton = ButtonFactory.CreateSpinnerWithDisabledWhilePerform(
                 _TryRegister,
-                enabled: true,
-                buttonText: "Register",
-                registeringText: "Registering...",
-                performEnabled: _organisationCdb.HasValue);
+                visible: true,
+                text: "Register",
+                executingText: "Registering...",
+                enabled: _organisationCdb.HasValue);
             // Reads the fields when Next is pressed, not when the command is built, so the success
             // callback gets the registered values.
             NextCommand = new RelayCommand(() => onSuccess(_organisationLocation.Type, _organisationCdb));

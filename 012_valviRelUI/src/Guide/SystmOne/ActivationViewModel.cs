@@ -20,7 +20,7 @@ namespace valviRel.UI.Guide.SystmOne
                 // the result.
                 if (registrationResult.RegisterSuccess) onSuccess();
                 else onFail(registrationResult);
-            }, true, buttonText: "Register", registeringText: "Registering...");
+            }, true, text: "Register", executingText: "Registering...");
         }
         
         public ButtonSpinnerViewModel TryRegisterButton { get; }
