@@ -17,7 +17,7 @@ namespace Valvirel.Library.Extensions
         /// <summary>
         /// withInitialValue adds one Unit at subscription, before any source item.
         /// </summary>
-        static public IObservable<Unit> ToObsUnit<T>(this IObservable<T> obs, bool withInitialValue)
+        static public IObservable<Unit> ToObsUnit<T>(this IObservable<T> obs, bool withInitialValue = false)
         {
             var taken = obs.Select(_ => Unit.Instance);
             return withInitialValue ? taken.StartWith(Unit.Instance) : taken;

@@ -33,7 +33,7 @@ using valviRel.UI.Shared;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using Serilog;
 using Serilog.Events;
-using Valvirel.Library.Extensions.Analytics.Events;
+using static Valvirel.Library.Extensions.Analytics.Events;
 
 namespace valviRel.UI.ExternalEmail
 {

@@ -19,7 +19,7 @@ namespace valviRel.UI.MessagePatient
         {
             if (!_allowSendingWithoutLoadedConsent && !communicationConsent.SmsConsent.IsLoaded)
             {
-                return AdviceButtonStatus.CreateDisabled(string.Empty, origin: appOrigin);
+                return AdviceButtonStatus.CreateDisabled(string.Empty, AdviceButtonStatusTextType.None, origin: appOrigin);
             }
 
             return buttonStatus;

@@ -8,7 +8,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
-using Valvirel.Library.Extensions.Analytics.Events;
+using static Valvirel.Library.Extensions.Analytics.Events;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using Valvirel.PatientMessaging.PublicDto;
 using valviRel.ServiceLayer.Entities;

@@ -42,3 +42,4 @@ namespace valviRel.UI.Shared.Mvvm { }
 namespace valviRel.UI.Shared.Recording { }
 namespace valviRel.UI.Shared.Services { }
 namespace valviRel.UI.Analytics { }
+namespace valviRel.Desktop.Shared.Extensions.Dates { }

@@ -52,7 +52,8 @@ namespace valviRel.UI.MessagePatient
                     _MarkSendComplete();
                 }),
                 true,
-                "Send");
+                "Send",
+                null);
 
             // Observing on the dispatcher keeps writes to _canWriteToRecord on the UI thread, the
             // same thread the command reads it from. Until the first value arrives, the flag stays

@@ -17,10 +17,10 @@ namespace valviRel.UI.MessagePatient.Compose
         /// Two copies of the cross icon, the second coloured for the hover state.
         /// </summary>
         public ImageSource CloseIcon { get; } =
-            SvgIconsHelper.GetIcon(IconName: "Line.Cross", BrushColour: BrushesHelper.GreyScale.Night);
+            SvgIconsHelper.GetIcon("Line.Cross", BrushesHelper.GreyScale.Night);
 
         public ImageSource CloseIconHover { get; } =
-            SvgIconsHelper.GetIcon(IconName: "Line.Cross", BrushColour: BrushesHelper.Blue.Intensity100);
+            SvgIconsHelper.GetIcon("Line.Cross", BrushesHelper.Blue.Intensity100);
         public RelayCommand ViewDemo { get; }
         public RelayCommand TrySelfBook { get; }
 

@@ -25,10 +25,10 @@ namespace valviRel.UI.MessagePatient.Compose
         private readonly IDisposable _disposable;
 
         public ImageSource CloseIcon { get; } =
-            SvgIconsHelper.GetIcon(IconName: "Line.Cross", BrushColour: BrushesHelper.GreyScale.Night);
+            SvgIconsHelper.GetIcon("Line.Cross", BrushesHelper.GreyScale.Night);
 
         public ImageSource CloseIconHover { get; } =
-            SvgIconsHelper.GetIcon(IconName: "Line.Cross", BrushColour: BrushesHelper.Blue.Intensity100);
+            SvgIconsHelper.GetIcon("Line.Cross", BrushesHelper.Blue.Intensity100);
 
         private bool _showExperiment;
 
