@@ -41,7 +41,7 @@ namespace valviRel.UI.ExternalEmail
             PreviousMessages = previousMessages;
             // An email with no send time sorts as the earliest possible moment.
             HappenedAt = sendTime ?? DateTimeOffset.MinValue;
-            TimeDisplay = sendTime.ToDisplayDateAndTime();
+            TimeDisplay = DateTimeHelpers.ToDisplayDateAndTime(sendTime);
             Attachments = attachments;
             UniqueId = uniqueId;
             ArePreviousMessagesVisible = false;
@@ -85,7 +85,7 @@ namespace valviRel.UI.ExternalEmail
                 // heading shows.
                 var savedToRecordAuditDetail = string.IsNullOrWhiteSpace(WrittenToRecordBy) || !WrittenToRecordTime.HasValue
                     ? string.Empty
-                    : $"\r\n{WrittenToRecordBy} ({WrittenToRecordTime.ToDisplayDateAndTime()})";
+                    : $"\r\n{WrittenToRecordBy} ({DateTimeHelpers.ToDisplayDateAndTime(WrittenToRecordTime)})";
 
                 return savedToRecord + savedToRecordAuditDetail;
             }

@@ -98,7 +98,7 @@ namespace valviRel.UI.ExternalEmail.ContactCard
         public string Notes
         {
             get => _notes;
-            set => SetPropertyWithAction(ref _notes, value, _ => _onChanged(), nameof(Notes), forceNotify: false);
+            set => SetPropertyWithAction(ref _notes, value, _ => _onChanged(), nameof(Notes));
         }
 
         public string PhoneNumber
@@ -118,7 +118,7 @@ namespace valviRel.UI.ExternalEmail.ContactCard
                     OnErrorsChanged(nameof(PhoneNumber));
                     _onChanged();
                 },
-                nameof(PhoneNumber), forceNotify: false);
+                nameof(PhoneNumber));
         }
 
         public string WebsiteUrl 
