@@ -29,7 +29,7 @@ namespace Valvirel.Library.Extensions
         /// <typeparam name="TEnum"></typeparam>
         /// <returns></returns>
         /// <exception cref="ArgumentException"></exception>
-        public static TEnum EnumTypeFromObject<TEnum>(object jsonBlob, Func<string, TEnum> fnGetEnum, string typeFieldName)
+        public static TEnum EnumTypeFromObject<TEnum>(this object jsonBlob, Func<string, TEnum> fnGetEnum, string typeFieldName)
             where TEnum : struct, IConvertible
         {
             // The cast only succeeds when the value is a boxed JsonElement, as System.Text.Json
@@ -169,7 +169,7 @@ namespace Valvirel.Library.Extensions
         /// Never throws for bad content; on failure it logs and returns default(T), so callers
         /// cannot tell an empty body from a bad one.
         /// </summary>
-        public static Task<T> GetBodySafe<T>(HttpResponseMessage response, JsonSerializerOptions options = null)
+        public static Task<T> GetBodySafe<T>(this HttpResponseMessage response, JsonSerializerOptions options = null)
             => _GetBodyFromContentSafe<T>(response.Content, options ?? WithIgnoreCaseAndPreserveReferences);
 
         public static Task<T> GetBodySafe<T>(HttpRequestMessage requestMessage, JsonSerializerOptions options = null)
