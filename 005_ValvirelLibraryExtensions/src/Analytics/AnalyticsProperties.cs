@@ -61,6 +61,12 @@ namespace Valvirel.Library.Extensions.Analytics
         public static AnalyticsProperties CreateWithGlobalProperties() =>
             CreateWithGlobalProperties(1, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn);
 
+        /// <summary>
+        /// A desktop event (healthcare professional, logged in) under the given schema version.
+        /// </summary>
+        public static AnalyticsProperties CreateWithGlobalProperties(int schemaVersion) =>
+            CreateWithGlobalProperties(schemaVersion, EventUserType.HealthcareProfessional, EventUserLoggedInStatus.LoggedIn);
+
         public static AnalyticsProperties CreateWithGlobalProperties(
             EventVersionSchemaVersionId schemaVersion, EventUserType userType, EventUserLoggedInStatus loggedInStatus) =>
             CreateWithGlobalProperties((int)schemaVersion, userType, loggedInStatus);
