@@ -132,6 +132,11 @@ namespace Valvirel.Library.Extensions.Analytics
                 return new AnalyticsLoginTracker(x);
             }
 
+            public static SelfBookTracker SelfBook(this IAnalyticsTracker x)
+            {
+                return new SelfBookTracker(x);
+            }
+
              public static void TrackOrganisationFeatureUpdated(this IAnalyticsTracker x, EventUserType userType, string objectName, string objectDescription, bool oldValue, bool newValue, string updateType, string reason, string internalEmail, int userOrganisationId)
             {
                     // requires org id for properly identify the event against org, OR set global orgid to N/a, and buildForServer for server but not heap

@@ -449,6 +449,23 @@ public static class Events
     public static readonly ProductAnalyticsEvent RecordViewPdfDownload = new("Record View",
         "Patient PDF downloaded", "A patient downloaded the record view info PDF");
 
+    // Self-book (solicited appointment booking)
+    public static readonly ProductAnalyticsEvent AppointmentPatientBookingInEMR = new("SolicitedAppointmentBooking", "Appointment patient booking in EMR", "A self-booked appointment was written to the clinical system");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingComposeSectionLoaded = new("SolicitedAppointmentBooking", "Compose section loaded", "The booking link section of compose was loaded");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingClickSendButton = new("SolicitedAppointmentBooking", "Clicked send button", "The user clicked send on a booking link message");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingSendMessageSuccess = new("SolicitedAppointmentBooking", "Send message success", "A booking link message was sent");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingSendMessageFail = new("SolicitedAppointmentBooking", "Send message fail", "A booking link message failed to send");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingLinkAddedToTicket = new("SolicitedAppointmentBooking", "Link added to ticket", "The server sent a booking link in a conversation");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingLinkSentFromBatch = new("SolicitedAppointmentBooking", "Link sent from batch", "A booking link was sent in a batch message");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingSlotsAvailabilityReport = new("SolicitedAppointmentBooking", "Slots availability report", "The organisation's self-book slot availability was reported");
+    public static readonly ProductAnalyticsEvent SolicitedAppointmentBookingDeclineWriteToRecordResult = new("SolicitedAppointmentBooking", "Decline write to record result", "A declined booking was written to the record");
+    public static readonly ProductAnalyticsEvent SetupPopupOpened = new("SolicitedAppointmentBooking", "Setup popup opened", "The self-book setup popup was opened");
+    public static readonly ProductAnalyticsEvent SetupPopupClosed = new("SolicitedAppointmentBooking", "Setup popup closed", "The self-book setup popup was closed");
+    public static readonly ProductAnalyticsEvent SetupPopupUserTriedToMoveStep = new("SolicitedAppointmentBooking", "Setup popup user tried to move step", "The user tried to move a step in the self-book setup popup");
+    public static readonly ProductAnalyticsEvent SetupPopupSlotTypesLoaded = new("SolicitedAppointmentBooking", "Setup popup slot types loaded", "The slot types of the self-book setup popup were loaded");
+    public static readonly ProductAnalyticsEvent SetupPopupNewSlotTypeSaved = new("SolicitedAppointmentBooking", "Setup popup new slot type saved", "A new slot type was saved in the self-book setup popup");
+    public static readonly ProductAnalyticsEvent AddSelfBookLinkResult = new("SolicitedAppointmentBooking", "Add self-book link result", "A self-book link was added to the message, or failed to be");
+
     /// <summary>
     /// Built once on first read of AllEvents, through reflection over the public static fields and
     /// properties of this class that are of type ProductAnalyticsEvent. Adding such a member is

@@ -523,5 +523,10 @@ namespace Valvirel.Library.Extensions.Analytics
         public static readonly string IsCrossOrganisation = _FormatWithFirstLetterLowercase();
         public static readonly string CrossOrganisationNationalCode = _FormatWithFirstLetterLowercase();
         public static readonly string HasManualAppointmentAvailabilityOverride = _FormatWithFirstLetterLowercase();
+        public static readonly string DaysSinceLinkCreated = _FormatWithFirstLetterLowercase();
+        public static readonly string NextDayBookableTimePeriodsCount = _FormatWithFirstLetterLowercase();
+        public static readonly string NextWorkingDayBookableTimePeriodsCount = _FormatWithFirstLetterLowercase();
+        public static readonly string NextWeekBookableTimePeriodsCount = _FormatWithFirstLetterLowercase();
+        public static readonly string NextMonthBookableTimePeriodsCount = _FormatWithFirstLetterLowercase();
     }
 }
