@@ -18,6 +18,17 @@ public class ArchiveResponse
     public IReadOnlyCollection<ConversationUpdate> NotificationUpdates { get; set; } = [];
 }
 
+/// <summary>
+/// Unarchiving posts and answers the same shapes as archiving, to the conversation's unarchive route.
+/// </summary>
+public class UnarchiveRequest : ArchiveRequest
+{
+}
+
+public class UnarchiveResponse : ArchiveResponse
+{
+}
+
 public class AssignResponse
 {
     public ConversationSummary? Summary { get; set; }
