@@ -24,7 +24,7 @@ namespace Valvirel.Library.Extensions.Analytics
             this IAnalyticsTracker x,
             bool isFromPatientSelector,
             int openSmsOnlyCount,
-            bool isRedesignedToolbar,
+            bool isSendSMSOnlyWindow,
             TimeSpan elapsed
         )
         {
