@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Text.Json;
 using valviRel.Portal.PublicDto;
+using valviRel.Shared.Classes;
+using Valvirel.Desktop.PublicDto;
+using Valvirel.Library.Extensions;
 using Valvirel.Ticket.PublicDto;
 using Valvirel.Ticket.PublicDto.Conversations;
 using Valvirel.Ticket.PublicDto.Conversations.Contents;
@@ -68,6 +71,24 @@ namespace valviRel.Tests
             var identity = new TicketIdentity { Type = TicketIdentityType.Sms, Id = "42" };
 
             Assert.Equal("Sms : 42", identity.GetConversationId());
+        }
+
+        // Job 8: the server's content snapshot, read with the JSON helpers as WebContentManager reads it, becomes
+        // typed commands chosen by each blob's CommandType; a command type with no mapping is dropped.
+        [Fact]
+        public void ContentSnapshotCommandsAreTypedByTheirCommandTypeAndUnmappedOnesDropped()
+        {
+            var json = "{\"LatestCommandId\":9,\"Commits\":[{\"Identity\":{\"Id\":\"c4\",\"CommitDetails\":\"Titles\"},"
+                       + "\"Commands\":[{\"CommandType\":3,\"Id\":\"card-1\",\"Title\":\"Asthma review\"},{\"CommandType\":7}]}]}";
+
+            var state = ContentCommandDeserialiser.ToStructured(JSONHelpers.Deserialize<ContentGetObject>(json));
+
+            Assert.Equal(9, state.LatestCommandId);
+            var commit = Assert.Single(state.Commits);
+            Assert.Equal("c4", commit.Identity.Id);
+            var title = Assert.IsType<UpdateTitleContentCommand>(Assert.Single(commit.Commands));
+            Assert.Equal("card-1", title.Id);
+            Assert.Equal("Asthma review", title.Title);
         }
     }
 }

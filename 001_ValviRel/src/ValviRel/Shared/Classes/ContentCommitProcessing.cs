@@ -199,6 +199,14 @@ namespace valviRel.Shared.Classes
             }, "Error deserialising content commit", LogEventLevel.Error);
         }
 
+        /// <summary>
+        /// The server's content snapshot with each commit's command blobs read into typed commands.
+        /// </summary>
+        public static ContentGetStateStructured ToStructured(ContentGetObject content) =>
+            new ContentGetStateStructured(
+                content.Commits?.Select(_CommitFromDesktopCommit).ToImmutableArray() ?? ImmutableArray<ContentCommitStructured>.Empty,
+                content.LatestCommandId);
+
         private static ContentCommitStructured _CommitFromDesktopCommit(ContentCommit commit)
         {
             var sdo = commit.Commands?.Select(commitBlob =>
