@@ -1,3 +1,4 @@
+using System.Collections.Immutable;
 using System.Linq;
 using System.Text.Json;
 using valviRel.Portal.PublicDto;
@@ -89,6 +90,34 @@ namespace valviRel.Tests
             var title = Assert.IsType<UpdateTitleContentCommand>(Assert.Single(commit.Commands));
             Assert.Equal("card-1", title.Id);
             Assert.Equal("Asthma review", title.Title);
+        }
+
+        // Job 8: local card edits sit on the server's model: a second edit of the same title replaces the first as one
+        // undo step, undo/redo replay from the server model, and a server update keeps the local edit on top of it.
+        [Fact]
+        public void ContentStackKeepsLocalEditsOverTheServerModelThroughUndoRedoAndServerUpdates()
+        {
+            ImmutableArray<ContentCommitStructured> Server(string commands) => ContentCommandDeserialiser.ToStructured(
+                JSONHelpers.Deserialize<ContentGetObject>("{\"Commits\":[" + commands + "]}")).Commits;
+            const string create = "{\"Identity\":{\"Id\":\"c1\"},\"Commands\":[{\"CommandType\":1,\"Id\":\"card-1\",\"Title\":\"Asthma\",\"Visible\":true}]}";
+            string Title(IContentCommandStackState s) => s.LatestModel.Entries.Single(x => x.Id == "card-1").Title;
+
+            var state = ContentCommandStackState.Empty.WithServerUpdate(Server(create))
+                .AddLocalCommands(new UpdateTitleContentCommand("card-1", "Asthma review"))
+                .AddLocalCommands(new UpdateTitleContentCommand("card-1", "Asthma annual review"));
+            Assert.Equal("Asthma annual review", Title(state));
+            Assert.Equal("Asthma", state.ServerModel.Entries.Single().Title);
+
+            state = state.WithUndo();
+            Assert.Equal("Asthma", Title(state));
+            Assert.False(state.CanUndo());
+            state = state.WithRedo();
+            Assert.Equal("Asthma annual review", Title(state));
+
+            state = state.WithServerUpdate(Server(create + ",{\"Identity\":{\"Id\":\"c2\"},\"Commands\":[{\"CommandType\":2,\"Id\":\"card-1\"},"
+                + "{\"CommandType\":1,\"Id\":\"card-1\",\"Title\":\"Asthma clinic\",\"Visible\":false}]}"));
+            Assert.Equal("Asthma clinic", state.ServerModel.Entries.Single().Title);
+            Assert.Equal("Asthma annual review", Title(state));
         }
     }
 }
