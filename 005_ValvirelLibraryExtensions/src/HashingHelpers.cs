@@ -52,7 +52,7 @@ namespace Valvirel.Library.Extensions
                                .Replace("-", "");
         }
 
-        public static byte[] ComputeSha1Hash(string input)
+        public static byte[] ComputeSha1Hash(this string input)
         {
             return WithStringAsUtf8Bytes(input, ComputeSha1Hash);
         }
@@ -69,7 +69,7 @@ namespace Valvirel.Library.Extensions
             return ToHexString(hmacsha256.ComputeHash(input));
         }
 
-        public static byte[] ComputeSha1Hash(byte[] input)
+        public static byte[] ComputeSha1Hash(this byte[] input)
         {
             using (var sha1 = SHA1.Create())
             {

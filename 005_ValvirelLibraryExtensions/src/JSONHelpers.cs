@@ -107,7 +107,7 @@ namespace Valvirel.Library.Extensions
 
         public static T DeserializeIncludeFields<T>(string jsonData) => _Deserialize<T>(jsonData, WithIncludeFields);
 
-        public static T DeserializeIgnoreCaseAndStringEnums<T>(string jsonData) =>
+        public static T DeserializeIgnoreCaseAndStringEnums<T>(this string jsonData) =>
             _Deserialize<T>(jsonData, WithIgnoreCaseAndStringEnums);
 
         public static T DeserializeStrictCase<T>(string jsonData) =>
@@ -131,7 +131,7 @@ namespace Valvirel.Library.Extensions
         /// Failures are logged at Error with the full JSON unless shouldLogJson is false, which
         /// keeps message bodies out of the logs.
         /// </summary>
-        public static T DeserializeSafe<T>(string jsonData, string message, T defaultValue = default, bool shouldLogJson = true, bool ignoreCase = false, bool stringEnums = false)
+        public static T DeserializeSafe<T>(this string jsonData, string message, T defaultValue = default, bool shouldLogJson = true, bool ignoreCase = false, bool stringEnums = false)
         {
             string errorTemplate = message + " Data {data}";
             return _DeserializeSafe(jsonData, (e, _) => Log.Error(e, errorTemplate, _), defaultValue, null, shouldLogJson, ignoreCase, stringEnums);
@@ -290,16 +290,16 @@ namespace Valvirel.Library.Extensions
             }
         }
 
-        public static string SerializeWithOptions<T>(T item, JsonSerializerOptions options)
+        public static string SerializeWithOptions<T>(this T item, JsonSerializerOptions options)
             => _Serialize(item, options);
 
         public static string SerializeCamelCasePropertyNames<T>(T item)
             => _Serialize(item, WithCamelCase);
 
-        public static string SerializeCamelCaseAndStringEnums<T>(T item)
+        public static string SerializeCamelCaseAndStringEnums<T>(this T item)
             => _Serialize(item, WithCamelCaseAndStringEnums);
 
-        public static string SerializeSimpleIndent<T>(T item)
+        public static string SerializeSimpleIndent<T>(this T item)
             => _Serialize(item, WithWriteIndented);
 
         public static string SerializeIgnoreNulls<T>(T item)
@@ -321,7 +321,7 @@ namespace Valvirel.Library.Extensions
         /// <summary>
         /// Two nulls are equal; one null and one non-null are not, without serializing.
         /// </summary>
-        public static bool SerializeAreSame<T>(T item1, T item2) where T : class
+        public static bool SerializeAreSame<T>(this T item1, T item2) where T : class
         {
             if (item1 == null || item2 == null)
             {

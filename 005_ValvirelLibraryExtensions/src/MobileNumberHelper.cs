@@ -13,7 +13,7 @@ namespace Valvirel.Library.Extensions
     {
         public const string InvalidMobileNumberError = "Please enter a valid UK mobile number";
 
-        public static bool IsValidUkMobileNumber(string rawNumber)
+        public static bool IsValidUkMobileNumber(this string rawNumber)
         {
             WrappedResult<String> result = SanitiseUkMobileNumber(rawNumber);
             return result.Success;
@@ -31,7 +31,7 @@ namespace Valvirel.Library.Extensions
             return Result.Succeed();
         }
 
-        public static bool IsNA(string number)
+        public static bool IsNA(this string number)
         {
             // Lowercases with the current culture; only the exact text "n/a" in any case matches,
             // and null is false.

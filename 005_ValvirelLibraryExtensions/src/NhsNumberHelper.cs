@@ -120,7 +120,7 @@ namespace Valvirel.Library.Extensions
 			return NhsNumberValidity.Valid;
 		}
 
-		public static bool IsWellKnownTestNhsNumber(string? nhsNumber)
+		public static bool IsWellKnownTestNhsNumber(this string? nhsNumber)
 		{
 			return nhsNumber != null && (_knownTestNhsNumbers.Contains(nhsNumber) || _IsSyntheticNumber(nhsNumber));
 		}

@@ -11,7 +11,7 @@ namespace Valvirel.Library.Extensions
         /// <summary>
         /// If there is no match this returns an empty string, not null.
         /// </summary>
-        public static string GetFirstIntegerFromString(string record) => 
+        public static string GetFirstIntegerFromString(this string record) => 
             Regex.Match(record,@"\d+")?.Value;
 
         public static string CollapseMultipleNewLines(string text) =>

@@ -18,7 +18,7 @@ namespace Valvirel.Library.Extensions
             return (await item).AsNullable();
         }
 
-        public static T? TryCastStruct<T>(object item)
+        public static T? TryCastStruct<T>(this object item)
             where T : struct
         {
             if (item is T value)

@@ -65,7 +65,7 @@ namespace Valvirel.Library.Extensions
         /// <param name="xml">The string representation of the xml data</param>
         /// <param name="context">A description of the calling method</param>
         /// <returns>XML of the requested type</returns>
-        public static T GetClassFromString<T>(string xml, string context) where T : class
+        public static T GetClassFromString<T>(this string xml, string context) where T : class
         {
             // Null or empty input gives null rather than a serializer error.
             if (string.IsNullOrEmpty(xml))
@@ -131,7 +131,7 @@ namespace Valvirel.Library.Extensions
         /// <typeparam name="T">The class of xml to convert from</typeparam>
         /// <param name="xmlclass">The class to convert to xml</param>
         /// <returns>XML in string format</returns>
-        public static string GetStringFromClass<T>(T xmlclass, bool omitXmlDeclaration = false) where T : class
+        public static string GetStringFromClass<T>(this T xmlclass, bool omitXmlDeclaration = false) where T : class
         {
             // Null gives an empty string, unlike the two Get methods, which return null.
             if (xmlclass == null) {

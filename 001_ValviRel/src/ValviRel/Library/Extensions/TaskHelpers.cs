@@ -26,7 +26,7 @@ namespace Valvirel.Library.Extensions
             return true;
         }
 
-        public static Task<bool> TryPerformOnLoopFor(ISystemCalls systemCalls, Func<bool> fnIsComplete, TimeSpan totalWait, int loops = 10, CancellationToken? token = default)
+        public static Task<bool> TryPerformOnLoopFor(this ISystemCalls systemCalls, Func<bool> fnIsComplete, TimeSpan totalWait, int loops = 10, CancellationToken? token = default)
         {
             return TryPerformOnLoopFor(systemCalls, () => Task.FromResult(fnIsComplete.Invoke()), totalWait, loops, token);
         }
@@ -36,7 +36,7 @@ namespace Valvirel.Library.Extensions
         /// condition is checked up to loops + 1 times, the last after the final delay. loops must
         /// be positive.
         /// </summary>
-        public static async Task<bool> TryPerformOnLoopFor(ISystemCalls systemCalls, Func<Task<bool>> fnIsComplete, TimeSpan totalWait, int loops = 10, CancellationToken? token = default)
+        public static async Task<bool> TryPerformOnLoopFor(this ISystemCalls systemCalls, Func<Task<bool>> fnIsComplete, TimeSpan totalWait, int loops = 10, CancellationToken? token = default)
         {
             var setToken = token ?? CancellationToken.None;
             var delay = TimeSpan.FromTicks(totalWait.Ticks / loops);
