@@ -88,7 +88,7 @@ namespace Valvirel.Library.Extensions
         /// <param name="node">The xml data</param>
         /// <param name="context">A description of the calling method</param>
         /// <returns>XML of the requested type</returns>
-        public static T GetClassFromNode<T>(XmlNode node, string context) where T : class
+        public static T GetClassFromNode<T>(this XmlNode node, string context) where T : class
         {
             if (node == null)
             {
