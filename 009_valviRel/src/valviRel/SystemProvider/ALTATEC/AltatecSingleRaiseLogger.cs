@@ -5,7 +5,6 @@ using valviRel.Domain;
 using Serilog;
 using Serilog.Events;
 using Serilog.Core;
-using valviRel.PatientAccess;
 using valviRel.Shared.Patient;
 using Valvirel.Library.Extensions;
 

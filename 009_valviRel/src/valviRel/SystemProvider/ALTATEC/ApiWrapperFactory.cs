@@ -1,6 +1,5 @@
 using System;
 using valviRel.Domain;
-using valviRel.PatientAccess;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
 using Valvirel.Library.Extensions;

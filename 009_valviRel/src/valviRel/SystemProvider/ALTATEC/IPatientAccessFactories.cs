@@ -15,9 +15,3 @@ namespace valviRel.SystemProvider.ALTATEC
     {
     }
 }
-
-// The namespace of the patient access implementations; the factories above stand in the
-// SystemProvider namespace that the composition root reads.
-namespace valviRel.PatientAccess
-{
-}

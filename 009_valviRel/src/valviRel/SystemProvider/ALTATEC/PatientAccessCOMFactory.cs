@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Threading;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.PatientAccess;
 using Serilog.Events;
 
 namespace valviRel.SystemProvider.ALTATEC

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.PatientAccess;
 
 namespace valviRel.SystemProvider.ALTATEC
 {
