@@ -1,6 +1,10 @@
+using System.Collections.Immutable;
 using System.Linq;
 using System.Text.Json;
 using valviRel.Portal.PublicDto;
+using valviRel.Shared.Classes;
+using Valvirel.Desktop.PublicDto;
+using Valvirel.Library.Extensions;
 using Valvirel.Ticket.PublicDto;
 using Valvirel.Ticket.PublicDto.Conversations;
 using Valvirel.Ticket.PublicDto.Conversations.Contents;
@@ -68,6 +72,52 @@ namespace valviRel.Tests
             var identity = new TicketIdentity { Type = TicketIdentityType.Sms, Id = "42" };
 
             Assert.Equal("Sms : 42", identity.GetConversationId());
+        }
+
+        // Job 8: the server's content snapshot, read with the JSON helpers as WebContentManager reads it, becomes
+        // typed commands chosen by each blob's CommandType; a command type with no mapping is dropped.
+        [Fact]
+        public void ContentSnapshotCommandsAreTypedByTheirCommandTypeAndUnmappedOnesDropped()
+        {
+            var json = "{\"LatestCommandId\":9,\"Commits\":[{\"Identity\":{\"Id\":\"c4\",\"CommitDetails\":\"Titles\"},"
+                       + "\"Commands\":[{\"CommandType\":3,\"Id\":\"card-1\",\"Title\":\"Asthma review\"},{\"CommandType\":7}]}]}";
+
+            var state = ContentCommandDeserialiser.ToStructured(JSONHelpers.Deserialize<ContentGetObject>(json));
+
+            Assert.Equal(9, state.LatestCommandId);
+            var commit = Assert.Single(state.Commits);
+            Assert.Equal("c4", commit.Identity.Id);
+            var title = Assert.IsType<UpdateTitleContentCommand>(Assert.Single(commit.Commands));
+            Assert.Equal("card-1", title.Id);
+            Assert.Equal("Asthma review", title.Title);
+        }
+
+        // Job 8: local card edits sit on the server's model: a second edit of the same title replaces the first as one
+        // undo step, undo/redo replay from the server model, and a server update keeps the local edit on top of it.
+        [Fact]
+        public void ContentStackKeepsLocalEditsOverTheServerModelThroughUndoRedoAndServerUpdates()
+        {
+            ImmutableArray<ContentCommitStructured> Server(string commands) => ContentCommandDeserialiser.ToStructured(
+                JSONHelpers.Deserialize<ContentGetObject>("{\"Commits\":[" + commands + "]}")).Commits;
+            const string create = "{\"Identity\":{\"Id\":\"c1\"},\"Commands\":[{\"CommandType\":1,\"Id\":\"card-1\",\"Title\":\"Asthma\",\"Visible\":true}]}";
+            string Title(IContentCommandStackState s) => s.LatestModel.Entries.Single(x => x.Id == "card-1").Title;
+
+            var state = ContentCommandStackState.Empty.WithServerUpdate(Server(create))
+                .AddLocalCommands(new UpdateTitleContentCommand("card-1", "Asthma review"))
+                .AddLocalCommands(new UpdateTitleContentCommand("card-1", "Asthma annual review"));
+            Assert.Equal("Asthma annual review", Title(state));
+            Assert.Equal("Asthma", state.ServerModel.Entries.Single().Title);
+
+            state = state.WithUndo();
+            Assert.Equal("Asthma", Title(state));
+            Assert.False(state.CanUndo());
+            state = state.WithRedo();
+            Assert.Equal("Asthma annual review", Title(state));
+
+            state = state.WithServerUpdate(Server(create + ",{\"Identity\":{\"Id\":\"c2\"},\"Commands\":[{\"CommandType\":2,\"Id\":\"card-1\"},"
+                + "{\"CommandType\":1,\"Id\":\"card-1\",\"Title\":\"Asthma clinic\",\"Visible\":false}]}"));
+            Assert.Equal("Asthma clinic", state.ServerModel.Entries.Single().Title);
+            Assert.Equal("Asthma annual review", Title(state));
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Valvirel.Library.Extensions.Analytics
             this IAnalyticsTracker x,
             bool isFromPatientSelector,
             int openSmsOnlyCount,
-            bool isRedesignedToolbar,
+            bool isSendSMSOnlyWindow,
             TimeSpan elapsed
         )
         {
@@ -130,6 +130,11 @@ namespace Valvirel.Library.Extensions.Analytics
             public static AnalyticsLoginTracker Login(this IAnalyticsTracker x)
             {
                 return new AnalyticsLoginTracker(x);
+            }
+
+            public static SelfBookTracker SelfBook(this IAnalyticsTracker x)
+            {
+                return new SelfBookTracker(x);
             }
 
              public static void TrackOrganisationFeatureUpdated(this IAnalyticsTracker x, EventUserType userType, string objectName, string objectDescription, bool oldValue, bool newValue, string updateType, string reason, string internalEmail, int userOrganisationId)
