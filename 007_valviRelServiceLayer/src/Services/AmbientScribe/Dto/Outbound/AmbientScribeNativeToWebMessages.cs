@@ -22,7 +22,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Outbound
 
     #region ComposePatientMessage
 
-    public class ComposePatientMessageResponse(string requestId, AmbientScribeStatus status, string message)
+    public class ComposePatientMessageResponse(string requestId, AmbientScribeStatus status, string message = null)
         : AmbientScribeNativeToWebMessageBase(requestId, status, message)
     {
         public override AmbientScribeMessageType Type => AmbientScribeMessageType.ComposePatientMessage;
@@ -32,7 +32,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Outbound
 
     #region ComposePatientNote
 
-    public class ComposePatientNoteResponse(string requestId, AmbientScribeStatus status, string message)
+    public class ComposePatientNoteResponse(string requestId, AmbientScribeStatus status, string message = null)
         : AmbientScribeNativeToWebMessageBase(requestId, status, message)
     {
         public override AmbientScribeMessageType Type => AmbientScribeMessageType.ComposePatientNote;
