@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Reactive.Concurrency;
+using Valvirel.Library.Extensions;
+using valviRel.Domain;
+using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
+using valviRel.ServiceLayer.Services.Dictation.Dto;
+using valviRel.ServiceLayer.Services.Dictation.MessageHandlers;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Inbound;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Query;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.RequestCaches;
+using valviRel.Shared.Attachments;
+using valviRel.Shared.DTO;
+using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.Patient;
+using Xunit;
+
+namespace valviRel.Tests
+{
+    /// <summary>
+    /// Linked browser session (job 12) and dictation (job 11). A handler's replies reach the page
+    /// the way ValvirelWebMessageProcessor joins them: through the subscription cache the
+    /// SubscriptionCacheFactory builds over the outbound subject, serialised for the page.
+    /// </summary>
+    public class LinkedBrowserTests
+    {
+        private const int _workspaceId = 7;
+
+        // Job 12: the page asks for a patient's communication consent and gets the record's answer.
+        [Fact]
+        public void ConsentQueryAnswersThePageWithTheRecordsSmsAndEmailConsent()
+        {
+            var requestId = Guid.NewGuid();
+            var patient = PatientExternalIdentityDto.FromSingleId(new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.NhsNumber, Value = "9434765919" });
+            var handler = new QueryPatientCommunicationConsentHandler(requestId, _workspaceId, new ImmediateSchedulers(), new ConsentOnlyPatientProvider(), patient);
+
+            var reply = Assert.Single(_Run(handler, requestId));
+
+            Assert.True(reply.Success);
+            Assert.Equal(requestId, reply.RequestId);
+            Assert.True(reply.QueryPatientCommunicationConsent.SmsConsent.HasConsented);
+            Assert.False(reply.QueryPatientCommunicationConsent.EmailConsent.HasConsented);
+            var json = reply.SerializeCamelCaseAndStringEnums();
+            Assert.Contains("\"requestType\":\"QueryPatientCommunicationConsent\"", json);
+            Assert.Contains("\"smsConsent\":{\"hasConsented\":true", json);
+        }
+
+        // Error path: a type the desktop does not know gets an invalid-input reply for its request.
+        [Fact]
+        public void UnknownMessageTypeGetsAnInvalidInputReplyForItsRequest()
+        {
+            var requestId = Guid.NewGuid();
+            var handler = new RequestNotSupportedHandler(requestId, _workspaceId, "QueryNoSuchThing", new ImmediateSchedulers());
+
+            var reply = Assert.Single(_Run(handler, requestId));
+
+            Assert.False(reply.Success);
+            Assert.Equal(requestId, reply.RequestId);
+            Assert.Equal(WebToNativeMessageType.UnknownRequestType, reply.RequestType);
+            Assert.Equal(ErrorType.InvalidInput, reply.Error.Type);
+            Assert.Contains("QueryNoSuchThing", reply.Error.Message);
+        }
+
+        // Job 11: dictation's transcript is pasted into the application in front; an empty one is not.
+        [Fact]
+        public void DictationTranscriptIsPastedAndAnEmptyOneIsSkipped()
+        {
+            var systemCalls = new ClipboardSystemCalls();
+            var handler = new TranscriptMessageHandler(systemCalls);
+
+            handler.HandleMessage(new DictationTranscriptCommand { Transcript = "Chest clear, no wheeze." }).Wait();
+            handler.HandleMessage(new DictationTranscriptCommand()).Wait();
+
+            Assert.Equal(new[] { "Chest clear, no wheeze." }, systemCalls.Pasted);
+        }
+
+        private static List<NativeToWebMessage> _Run(IRequestHandler handler, Guid requestId)
+        {
+            var outbound = DisposeSafe.CreateSubject<NativeToWebMessage>();
+            var replies = new List<NativeToWebMessage>();
+            using (outbound.SafeObservable().Subscribe(replies.Add))
+            using (var caches = new SubscriptionCacheFactory(new ImmediateSchedulers()).Create(outbound))
+            {
+                caches.GetSubscriptionCache(handler.MessageType)
+                    .CreateAndCacheSubscription(handler.GetObservableMessages(), requestId, handler.MessageType, _workspaceId);
+            }
+            return replies;
+        }
+
+        private class ImmediateSchedulers : IDesktopSchedulerProvider
+        {
+            public IScheduler ThreadPool => ImmediateScheduler.Instance;
+            public IScheduler Dispatcher => ImmediateScheduler.Instance;
+            public IScheduler WithDelayHandling(IScheduler scheduler) => scheduler;
+        }
+
+        private class ClipboardSystemCalls : SystemCalls, ISystemCalls
+        {
+            public List<string> Pasted { get; } = new List<string>();
+
+            public new bool PasteTextUsingClipboard(string text)
+            {
+                Pasted.Add(text);
+                return true;
+            }
+        }
+
+        private class Consent : IConsentRecord
+        {
+            public CommunicationConsent SmsConsent { get; } = CommunicationConsent.LoadSuccessWithoutCodes(true);
+            public CommunicationConsent EmailConsent { get; } = CommunicationConsent.LoadSuccessWithoutCodes(false);
+        }
+
+        /// <summary>The medical record as far as the consent query reads it.</summary>
+        private class ConsentOnlyPatientProvider : IPatientProvider
+        {
+            public WrappedResult<IConsentRecord> GetConsentRecord(PatientIdentity identifier) => WrappedResult.Create<IConsentRecord>(new Consent());
+
+            public WrappedResult<IPatientDemographics> GetPatientDemographics(PatientIdentity identity) => throw new NotSupportedException();
+            public WrappedResult<IPatientDemographicsWithConsentRecord> GetPatientDemographicsWithConsentRecord(OrganisationData orgData, PatientIdentity identifier) => throw new NotSupportedException();
+            public WrappedResult<IMedicalRecord> GetMedicalRecord(PatientIdentity identifier) => throw new NotSupportedException();
+            public WrappedResult<RawMedicalRecord> GetMedicalRecordRaw(OrganisationData orgData, PatientIdentity identifier) => throw new NotSupportedException();
+            public Result WriteToRecord(OrganisationData orgData, PatientIdentity patientId, CreateConsultation consultation, bool isBackgroundProcess) => throw new NotSupportedException();
+            public Result CancelAppointment(OrganisationData orgData, PatientIdentity patientId, string appointmentId) => throw new NotSupportedException();
+            public Result BookAppointment(OrganisationData orgData, PatientIdentity patientId, BookableAppointmentSlot slot, string bookingNote) => throw new NotSupportedException();
+            public void RegisterRecentPatient(IPatientDemographics patientDemographics) => throw new NotSupportedException();
+            public void OnPatientWorkflowFinished(PatientIdentity identity) => throw new NotSupportedException();
+            public WrappedResult<ImmutableList<MatchedPatientDemographics>> SearchPatients(SearchParams query) => throw new NotSupportedException();
+            public WrappedResult<IPatientDemographicsWithRegistration> GetPatientDemographicsWithRegistration(OrganisationData orgData, PatientIdentity identity) => throw new NotSupportedException();
+            public IObservable<ImmutableList<IPatientDemographics>> GetObservableRecentPatients(bool includeInitial) => throw new NotSupportedException();
+            public WrappedResult<ICodedRecord> GetCodedRecord(PatientIdentity identity) => throw new NotSupportedException();
+            public WrappedResult<ImmutableList<IPatientDemographicsRegistration>> GetChangedPatientsDemographics(DateTime startFromDate) => throw new NotSupportedException();
+            public WrappedResult<ImmutableList<IPatientDemographicsRegistration>> GetChangedPatientsMedicalRecords(DateTime startFromDate) => throw new NotSupportedException();
+            public WrappedResult<ImmutableList<IPatientDemographicsRegistration>> GetPatientSequence(PatientIdentity lastPatient, int number) => throw new NotSupportedException();
+            public PrincipalSystemFeatureState CanGetAttachments(PatientIdentity patientIdentity) => throw new NotSupportedException();
+            public WrappedResult<ImmutableArray<ProviderAttachmentMetadata>> GetAttachments(PatientIdentity identity) => throw new NotSupportedException();
+            public WrappedResult<Attachment> GetAttachment(PatientIdentity identity, string documentId) => throw new NotSupportedException();
+        }
+    }
+}
