@@ -221,7 +221,7 @@ namespace valviRel.UI.ExternalEmail
         /// <summary>
         /// Static, so every instance reports to the same tracker.
         /// </summary>
-        private static readonly Analytics.Trackers.AnalyticsEmailTracker _tracker = Analytics.AnalyticsTrackerExtensions.Email(ServiceLayer.Services.DesktopAnalytics.Tracker);
+        private static readonly Valvirel.Library.Extensions.Analytics.Trackers.AnalyticsEmailTracker _tracker = Valvirel.Library.Extensions.Analytics.AnalyticsTrackerExtensions.Email(ServiceLayer.Services.DesktopAnalytics.Tracker);
 
         public SendToViewModel(
             IDesktopSchedulerProvider schedulerProvider,

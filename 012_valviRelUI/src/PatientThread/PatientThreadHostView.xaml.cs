@@ -1,6 +1,7 @@
 using System;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
+using Valvirel.Library.Extensions.Analytics.Trackers;
 using Serilog.Events;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
+using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
