@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
-using Valvirel.PatientMessaging.PublicDto.PatientSelfBookRequest;
+using static Valvirel.PatientMessaging.PublicDto.PatientSelfBookRequest;
 using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession;
