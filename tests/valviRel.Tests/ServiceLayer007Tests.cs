@@ -17,6 +17,10 @@ using valviRel.ServiceLayer.Content;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.Analytics;
 using valviRel.Shared.DTO;
+using valviRel.Domain;
+using Feature = valviRel.Shared.Classes.Feature;
+using valviRel.Shared.Constants;
+using System.Collections.Immutable;
 using Xunit;
 
 namespace valviRel.Tests
@@ -152,6 +156,28 @@ namespace valviRel.Tests
             var endPoint = listener.LocalEndpoint;
             listener.Stop();
             return endPoint;
+        }
+
+        // Settings (offline mode is UseRealChainServer false): the organisation selector and
+        // practice group flags follow the features the server sends, and only a region validated
+        // by login reaches the validated-region stream.
+        [Fact]
+        public void MutableAppSettingsFollowFeaturesAndValidatedRegion()
+        {
+            var settings = new MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, VisionRegion.England, false, null, false, false,
+                ImmutableArray<Feature>.Empty, false, null, false, false, false, false, false, null, null,
+                valviRel.Domain.PrincipalSystemType.Unknown, false, false);
+            var validated = new System.Collections.Generic.List<VisionRegion>();
+            settings.GetObservableValidatedVisionRegion(true).Subscribe(validated.Add);
+
+            settings.UpdateFeatures(ImmutableArray.Create(new Feature(FeatureName.DesktopOrganisationSelector, true), new Feature(FeatureName.PracticeGroups, true)));
+            settings.UpdateVisionRegion(VisionRegion.Wales, validatedByLogin: false);
+            settings.UpdateVisionRegion(VisionRegion.Fife, validatedByLogin: true);
+
+            Assert.False(settings.UseRealChainServer);
+            Assert.True(settings.IsOrgSelectorEnabled);
+            Assert.True(settings.IsPracticeGroupsEnabled);
+            Assert.Equal(new[] { VisionRegion.None, VisionRegion.Fife }, validated.ToArray());
         }
 
         public class Echo
