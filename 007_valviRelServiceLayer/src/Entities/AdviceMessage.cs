@@ -3,7 +3,6 @@ using Valvirel.Library.Extensions;
 using valviRel.Desktop.Shared.MessageValidation;
 using valviRel.Shared;
 using valviRel.Shared.Attachments;
-using valviRel.Shared.DTO.PatientAdvicePage;
 using valviRel.Shared.Patient;
 using System.Collections.Immutable;
 
