@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.PatientAccess;
 
 namespace valviRel.SystemProvider.ALTATEC
 {
@@ -18,7 +17,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         ) =>
             _fnGetMethods =
-            () => readAppSettings.UseMockPrincipalSystem && readAppSettings.MockPrincipalSystem == PrincipalSystemType.ALTATEC
+            () => readAppSettings.UseMockPrincipalSystem && readAppSettings.MockPrincipalSystem == PrincipalSystemType.Altatec
                 ? ImmutableList.Create(mockFactory.CreateAccessData())
                 : ImmutableList.Create(decompileFactory.CreateAccessData(), comFactory.CreateAccessData());
 
