@@ -4,6 +4,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using Valvirel.Ticket.PublicDto;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Validation
 {

@@ -7,6 +7,7 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using valviRel.ServiceLayer.Services.PatientThreadService;
 using Serilog;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Validation
 {
