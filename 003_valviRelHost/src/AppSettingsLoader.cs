@@ -95,7 +95,7 @@ namespace valviRel.Host
             // With the override set, a LogVerbose feature is put first, then the stored features
             // are deduplicated.
             return (overrideLogVerbose
-                       ? ImmutableArray.Create(new Feature(FeatureName.LogVerbose, true)).AddRange(features)
+                       ? ImmutableArray.Create(new Feature(FeatureName.EnableVerboseLogs, true)).AddRange(features)
                        : features
                    ).DistinctFeatureSetSafe();
         }

@@ -62,13 +62,13 @@ namespace valviRel.Host
 			}
 
 			// prevent multiple Chains running on the same machine
-			if (_systemCalls.IsOtherRunningProcessPreferable(false) && _appSettings.BlockMultipleChainInstances)
+			if (_systemCalls.IsOtherRunningProcessPreferable(false, null) && _appSettings.BlockMultipleChainInstances)
 			{
 				return ChainStartResult.Shutdown;
 			}
 
-			// if detect that we are in on prem mode
-			if (_localPersistence.GetAltatecCdbLocation() == RegistryLocationType.OnPremise)
+			// if detect that we are in on prem mode (the Altatec details are set for this user only)
+			if (_localPersistence.GetAltatecCdbLocation() == RegistryLocationType.CurrentUserOnly)
 			{
 				// if user is admin and altatec registry isn't set in machine - set it
 				if (_systemCalls.IsRunningAsAdmin())

@@ -1,5 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Threading.Tasks;
+using valviRel.Domain;
 using valviRel.Host;
+using valviRel.ServiceLayer.Entities;
+using LocationType = valviRel.Domain.LocationType;
+using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
+using VisionRegion = valviRel.Domain.VisionRegion;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
+using valviRel.Shared.Classes;
+using Valvirel.Library.Extensions;
 using Unity;
 using Unity.Lifetime;
 using Xunit;
@@ -27,6 +39,87 @@ namespace valviRel.Tests
             var first = container.Resolve<IFirst>();
             Assert.Same(first, container.Resolve<ISecond>());
             Assert.Same(first, container.Resolve<IThird>());
+        }
+
+        /// <summary>The program's offline mode: the mock web API and hubs, and the mock ALTATEC system.</summary>
+        private static MutableAppSettings _OfflineSettings() => new(
+            LocationType.Development, VisionRegion.None, useMockPrincipalSystem: true, organisationAltatecCDB: null,
+            isValidationMode: false, defaultEnableInternalValviRelUserTool: false, ImmutableArray<Feature>.Empty,
+            isOrgSelectorEnabled: false, artificialRequestDelay: null, useRealChainServer: false, installUpdater: false,
+            blockMultipleChainInstances: false, isPracticeGroupsEnabled: false, isPracticeGroupOrgSelectorEnabled: false,
+            unifiedInboxUrl: null, valvirelPrNumber: null, mockPrincipalSystem: PrincipalSystemType.Altatec,
+            enableTandemLocalTestingMode: false, useLeastStableWebView2Version: false);
+
+        /// <summary>Closes nothing: other processes of the test host's name are not the test's to close.</summary>
+        private class NoCloseProcessService : ICloseProcessService
+        {
+            public bool CloseUpdaterProcesses(ImmutableArray<ProcessInfo> processes) => throw new NotSupportedException();
+            public bool CloseAllUpdaterProcesses(string updaterProcessName) => throw new NotSupportedException();
+            public bool CloseAllChainProcesses(string chainProcessName) => throw new NotSupportedException();
+            public bool CloseChainProcesses(ImmutableArray<ProcessInfo> processes) => true;
+        }
+
+        /// <summary>A user not logged in, whose passwordless logins by id are recorded.</summary>
+        private class RecordingLoginService : ILoginService
+        {
+            public readonly List<string> LoginsById = new();
+            public Task<bool> IsLoggedIn() => Task.FromResult(false);
+            public Task<bool> LoginWithPasswordlessById(string applicationUserId, string token, PasswordlessType passwordlessType, string loginCorrelationId)
+            {
+                LoginsById.Add($"{applicationUserId} {token} {passwordlessType} {loginCorrelationId}");
+                return Task.FromResult(true);
+            }
+            public Task<Result> LoginWithPassword(string username, string password) => throw new NotSupportedException();
+            public Task<Result> LoginWithPasswordWith2FaForPlayWrightTests(string username, string password) => throw new NotSupportedException();
+            public Task<bool> RequestRegisterOrPasswordlessLogin(string email) => throw new NotSupportedException();
+            public Task<bool> LoginWithPasswordless(string email, string token, PasswordlessType passwordlessType) => throw new NotSupportedException();
+            public bool CanShowMagicLink() => throw new NotSupportedException();
+            public Task<bool> Logout() => throw new NotSupportedException();
+            public IObservable<AuthorisedUserState> PerformLoginWithObservableUserState() => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void StartArgumentsContinueOrShutDownAndTheirOneOffJobsRun()
+        {
+            var closeProcessService = new NoCloseProcessService();
+            var loginService = new RecordingLoginService();
+            var localPersistence = new RegistryPersistence();
+            var handler = new StartupArgsHandler(closeProcessService, new SystemCalls(), localPersistence, loginService, _OfflineSettings());
+
+            Assert.Equal(ChainStartResult.Continue, handler.ProcessStartArgs(new string[0]));
+            Assert.Equal(ChainStartResult.Continue, handler.ProcessStartArgs(new[] { ChainStartupArgs.RestartNormal }));
+            Assert.Equal(ChainStartResult.Continue, handler.ProcessStartArgs(new[] { ChainStartupArgs.PreviousChainCrashed }));
+            // A run that only copies the ALTATEC details to the machine ends straight away.
+            Assert.Equal(ChainStartResult.Shutdown, handler.ProcessStartArgs(new[] { ChainStartupArgs.MachineAltatecOrgDetails }));
+
+            // Resetting the screen position closes the other chains and forgets the saved window place.
+            localPersistence.SetUserPreferences(new UserPreferences(-5000, -5000));
+            Assert.Equal(ChainStartResult.Continue, handler.ProcessStartArgs(new[] { ChainStartupArgs.ResetScreenPosition }));
+            Assert.Null(localPersistence.GetUserPreferences());
+
+            // A link opened from the sign-in email logs the user in.
+            var link = "valviRelChain://login/?applicationUserId=u1&token=t1&loginCorrelationId=c1";
+            Assert.Equal(ChainStartResult.Continue, handler.ProcessStartArgs(new[] { ChainStartupArgs.MagicLink, link }));
+            Assert.Equal(new[] { "u1 t1 MagicLink c1" }, loginService.LoginsById);
+        }
+
+        [Fact]
+        public void StoredUnknownMockSystemBecomesTheDefaultAndAStoredOneIsKept()
+        {
+            var localPersistence = new RegistryPersistence();
+            var stored = localPersistence.LoadMockPrincipalSystemType();
+            try
+            {
+                localPersistence.SetMockPrincipalSystemType(nameof(PrincipalSystemType.Unknown));
+                Assert.Equal(PrincipalSystemType.Altatec, AppSettingsLoader.LoadFromConfig().MockPrincipalSystem);
+
+                localPersistence.SetMockPrincipalSystemType(nameof(PrincipalSystemType.Vision));
+                Assert.Equal(PrincipalSystemType.Vision, AppSettingsLoader.LoadFromConfig().MockPrincipalSystem);
+            }
+            finally
+            {
+                localPersistence.SetMockPrincipalSystemType(stored);
+            }
         }
     }
 }
