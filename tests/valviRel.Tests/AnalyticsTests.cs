@@ -9,9 +9,6 @@ using Xunit;
 
 namespace valviRel.Tests
 {
-    // DesktopAnalytics keeps its listeners in static state, so this class runs in the collection of the other
-    // test that registers listeners (ServiceLayer006Tests' own, named as xunit names a class's collection).
-    [Collection("Test collection for valviRel.Tests.ServiceLayer006Tests")]
     public class AnalyticsTests
     {
         // Job 14: events the screens send through DesktopAnalytics.Tracker reach the RudderStack client with their
