@@ -56,3 +56,7 @@ namespace valviRel.Library.Json { }
 namespace valviRel.Library.Extensions.ActionArgsSelector { }
 namespace Microsoft.Toolkit.Uwp.Notifications { }
 namespace valviRel.ServiceLayer.Chain.Constants { }
+namespace Valvirel.Library.Extensions.DTO.Analytics { }
+namespace valviRel.Desktop.Chain.ViewModel { }
+namespace Valvirel.Library.Extensions.DTO.Analytics.AppInsights { }
+namespace valviRel.UI.Messages { }
