@@ -67,7 +67,7 @@ namespace valviRel.UI.ReceptionStreamManagement
                     "",
                     imageSource:imgCollapsed,
                     tooltip:ttCollapse);
-            LaunchVersion = new ButtonViewModel( new RelayCommand(onLaunchVersion), false, "Open Version", visible: false);
+            LaunchVersion = new ButtonViewModel( new RelayCommand(onLaunchVersion), false, "Open Version");
             Commands = new LocalCommandsViewModel();
         }
     }
