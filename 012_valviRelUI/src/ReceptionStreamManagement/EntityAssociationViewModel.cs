@@ -53,7 +53,7 @@ namespace valviRel.UI.ReceptionStreamManagement
                             string entityName = x.EntityName;
                             CheckedType checkType =
                                 mapChecked.TryGetStruct(x.EntityId) ??
-                                CheckedType.Unchecked;
+                                CheckedType.None;
                             // The callback captures the reason and entity id so a click saves
                             // straight through the service without looking the cell up again.
                             return new EntityCheckBox(entityId, entityName, checkType, ch => service.ChangeEntityAssociation(c, x.EntityId, ch));
@@ -94,15 +94,15 @@ namespace valviRel.UI.ReceptionStreamManagement
         }
 
         /// <summary>
-        /// Only these two section types mark a cell; any other type reads as Unchecked.
+        /// Only these two section types mark a cell; any other type reads as None (unchecked).
         /// </summary>
         private CheckedType _ToChecked(ReasonInfoType type)
         {
             switch (type)
             {
-                case ReasonInfoType.ImplicitWithLogMessage: return CheckedType.Checked;
-                case ReasonInfoType.AutoWithLogMessage: return CheckedType.Silenced;
-                default: return CheckedType.Unchecked;
+                case ReasonInfoType.Appropriate: return CheckedType.On;
+                case ReasonInfoType.NotAppropriate: return CheckedType.Off;
+                default: return CheckedType.None;
             }
         }
 
@@ -207,9 +207,9 @@ namespace valviRel.UI.ReceptionStreamManagement
             {
                 switch (_type)
                 {
-                    case CheckedType.Unchecked: return BrushesHelper.GreyScale.White;
-                    case CheckedType.Checked: return BrushesHelper.AccentColourBrush;
-                    case CheckedType.Silenced: return BrushesHelper.Red.Intensity100;
+                    case CheckedType.None: return BrushesHelper.GreyScale.White;
+                    case CheckedType.On: return BrushesHelper.AccentColourBrush;
+                    case CheckedType.Off: return BrushesHelper.Red.Intensity100;
                     default: throw new ArgumentOutOfRangeException();
                 }
             }
@@ -233,9 +233,9 @@ namespace valviRel.UI.ReceptionStreamManagement
         {
             switch (type)
             {
-                case CheckedType.Unchecked: return CheckedType.Checked;
-                case CheckedType.Checked: return CheckedType.Silenced;
-                case CheckedType.Silenced: return CheckedType.Unchecked;
+                case CheckedType.None: return CheckedType.On;
+                case CheckedType.On: return CheckedType.Off;
+                case CheckedType.Off: return CheckedType.None;
                 default: throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
         }
