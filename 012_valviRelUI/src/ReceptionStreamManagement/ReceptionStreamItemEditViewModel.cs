@@ -52,7 +52,7 @@ namespace valviRel.UI.ReceptionStreamManagement
                     var result = await fnSave();
                     // A null result clears any earlier error, as does a result without an error.
                     SaveError = result?.Error;
-                });
+                }, "Save");
                 
                 CancelCommand = new AsyncRelayCommand(fnCancel);
         }
