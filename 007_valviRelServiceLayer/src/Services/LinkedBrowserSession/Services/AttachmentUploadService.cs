@@ -73,10 +73,10 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
 
             return AttachmentUploadResult.Create(new AttachmentUploadResponse
             (
-                grid: attachment.Id,
+                documentId: attachment.Id,
                 serverId: result.Result.Id,
-                urlId: result.Result.UrlId,
-                fileSize: fileSizeBytes
+                serverUrlId: result.Result.UrlId,
+                sizeBytes: fileSizeBytes
             ));
         }
         
@@ -94,10 +94,10 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
 
             return AttachmentUploadResult.Create(new AttachmentUploadResponse
             (
-                grid: attachment.Id,
+                documentId: attachment.Id,
                 serverId: result.Result.Attachment.Id,
-                urlId: null,
-                fileSize: fileSizeBytes
+                serverUrlId: null,
+                sizeBytes: fileSizeBytes
             ));
         }
     }

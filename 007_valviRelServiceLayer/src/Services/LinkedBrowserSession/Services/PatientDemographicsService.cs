@@ -61,7 +61,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
                     combinedPatientIdentity);
 
             return MaterialisedPatientDemographics.Create(
-                patientIdentityResponse.PatientId.ValviRelId.Value, patientDemographicsWithCombinedIdentity);
+                patientIdentityResponse.PatientId.ValviRelId, patientDemographicsWithCombinedIdentity);
         }
 
         public IPatientDemographics FetchPatientDemographics(PatientIdentity patientIdentity)
