@@ -13,6 +13,8 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Query;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.RequestCaches;
+using valviRel.ServiceLayer.Services.Webview;
+using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
@@ -76,6 +78,22 @@ namespace valviRel.Tests
             handler.HandleMessage(new DictationTranscriptCommand()).Wait();
 
             Assert.Equal(new[] { "Chest clear, no wheeze." }, systemCalls.Pasted);
+        }
+
+        // The webviews' WebView2 check: an installed runtime whose library gives no usable version
+        // needs repair; with no runtime either, WebView2 counts as missing instead.
+        [Fact]
+        public void WebView2WithAnInstalledRuntimeButNoUsableLibraryNeedsRepairNotInstall()
+        {
+            var brokenLibrary = new Webview2VersionDetails(Webview2InstallationType.User, "120.0", Webview2LibraryInstallationType.VersionError, "Not found");
+            var nothing = new Webview2VersionDetails(Webview2InstallationType.NotInstalled, null, Webview2LibraryInstallationType.NotInstalled, "Not found");
+            var tooOld = new Webview2VersionDetails(Webview2InstallationType.Machine, "100.0", Webview2LibraryInstallationType.NotSupported, "100.0");
+
+            Assert.True(brokenLibrary.NeedsRepair);
+            Assert.False(brokenLibrary.IsNotInstalledOrSupported);
+            Assert.False(nothing.NeedsRepair);
+            Assert.True(nothing.IsNotInstalledOrSupported);
+            Assert.True(tooOld.IsNotInstalledOrSupported);
         }
 
         private static List<NativeToWebMessage> _Run(IRequestHandler handler, Guid requestId)
