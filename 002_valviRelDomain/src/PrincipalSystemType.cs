@@ -5,6 +5,6 @@ namespace valviRel.Domain
     /// </summary>
     public enum PrincipalSystemType
     {
-        Unknown, Altatec, SystmOne, Vision, Server
+        Unknown, Altatec, SystmOne, Vision, Server, Manual
     }
 }

@@ -117,7 +117,7 @@ namespace Valvirel.Library.Extensions
         /// fnGetOnNexts is enumerated on the scheduler at subscription. Nothing here passes its
         /// exceptions to OnError.
         /// </summary>
-        static public IObservable<T> CreateSequence<T>(IScheduler scheduler, Func<IEnumerable<T>> fnGetOnNexts, bool autoRaiseComplete = true) => 
+        static public IObservable<T> CreateSequence<T>(this IScheduler scheduler, Func<IEnumerable<T>> fnGetOnNexts, bool autoRaiseComplete = true) => 
             _Create<T>(scheduler, obs => { foreach (var on in fnGetOnNexts()) obs.OnNext(on); }, autoRaiseComplete);
 
         // INFO - done to allow for thread redirection, but otherwise would stay in same thread - can observeOn easily after completion anyway, then is async subscribe to task

@@ -1665,5 +1665,13 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Cwc]
         [EnumDescription("Creates patient triage requests in CoMS")]
         PatientTriageRequestComsMigration = 267,
+
+        [Category.Configuration]
+        [FeatureCapability.Integrations]
+        UsePublicHealthLinkApi = 268,
+
+        [Category.Configuration]
+        [FeatureCapability.Integrations]
+        UseDevMedicusOrganisations = 269,
     }
 }

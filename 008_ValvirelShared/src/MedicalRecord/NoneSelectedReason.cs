@@ -9,6 +9,7 @@ namespace valviRel.Shared.MedicalRecord
         NoPatientSelected,
         MultipleALTATECWindows,
         AltatecNotRunning,
-        AltatecNotResponding
+        AltatecNotResponding,
+        DowntimePeriod
     }
 }

@@ -7,6 +7,7 @@ namespace valviRel.Shared.MedicalRecord
     {
         Supported,
         SupportedWithNhsNumber,
-        NotSupported
+        NotSupported,
+        Enabled
     }
 }

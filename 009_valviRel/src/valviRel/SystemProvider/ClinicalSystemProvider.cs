@@ -197,7 +197,7 @@ namespace valviRel.SystemProvider
         {
             return GetObservableStateChanges()
                 .CombineLatest(ObserveExistingInitialise(true), (_, init) => init)
-                .Select(inStg => inStg == InitialisationStage.PatientChangePollStarted)
+                .Select(inStg => inStg == InitialisationStage.BeginPatientPoll)
                 .DistinctUntilChangedSafe();
         }
 
@@ -304,7 +304,7 @@ namespace valviRel.SystemProvider
         {
             if (patientIdentity == null)
             {
-                return SwapPatientState.Error;
+                return SwapPatientState.NoPatientSpecified;
             }
 
             var swapPatientState = _SystemProviderSafePerformOnly(x => x.SwapPatient(patientIdentity));
@@ -578,7 +578,8 @@ namespace valviRel.SystemProvider
 
             _schedulerProvider.ThreadPool.GenerateAtIntervalFixed(
                     _pollSettings.AutoRestartPollInterval,
-                    _ => !tokenSafe.Value.IsCancellationRequested
+                    _ => !tokenSafe.Value.IsCancellationRequested,
+                    _ => Unit.Instance
                 )
                 .Take(1)
                 .Subscribe(_ => _KickOffInitialisationRoutine(false));
@@ -742,12 +743,12 @@ namespace valviRel.SystemProvider
         /// Runs lazily on the thread pool; each yielded stage is pushed to the initialise subject.
         /// Register runs first, then user, organisation and patient are fetched in parallel, and
         /// the patient poll starts only after all three succeed. Any failure schedules a
-        /// re-register and ends with Error, so a caller never sees Completed after Error in one
+        /// re-register and ends with Failed, so a caller never sees CompletedSuccess after Failed in one
         /// run.
         /// </summary>
         private IEnumerable<InitialisationStage> _YieldInitialisationRoutine(bool raiseConnectionAttempt)
         {
-            yield return InitialisationStage.Initialised;
+            yield return InitialisationStage.Registering;
 
             if (raiseConnectionAttempt)
             {
@@ -773,21 +774,21 @@ namespace valviRel.SystemProvider
             if (!success)
             {
                 _AutoReRegister();
-                yield return InitialisationStage.Error;
+                yield return InitialisationStage.Failed;
                 yield break;
             }
 
             _OnNextStateChangeConnectionStatus(MessageType.ConnectionRegistered,
                  null);
-            yield return InitialisationStage.ListeningOpen;
+            yield return InitialisationStage.GettingPatient;
 
             var taskGetUser = Task.Run(() => _GetAndCacheUser(false));
             _OnNextStateChangeConnectionStatus(MessageType.GettingUser, null);
-            yield return InitialisationStage.GetUser;
+            yield return InitialisationStage.GettingUser;
 
             var taskGetOrganisation = Task.Run(() => _GetAndCacheOrganisation(false));
             _OnNextStateChangeConnectionStatus(MessageType.GettingOrganisation, null);
-            yield return InitialisationStage.GetOrganisation;
+            yield return InitialisationStage.GettingOrganisation;
 
             var taskCurrentPatientIdentifier = Task.Run(() =>
             {
@@ -803,17 +804,17 @@ namespace valviRel.SystemProvider
             if (!new Result[] { taskGetUser.Result, taskGetOrganisation.Result, taskCurrentPatientIdentifier.Result }.All(x => x.Success))
             {
                 _AutoReRegister();
-                yield return InitialisationStage.Error;
+                yield return InitialisationStage.Failed;
                 yield break;
             }
 
-            yield return InitialisationStage.Completed;
+            yield return InitialisationStage.CompletedSuccess;
 
             // A previous poll may still be live if a re-initialisation ran without a cancel;
             // disposing first keeps at most one poll subscription.
             _subPatientPoll?.Dispose();
             _subPatientPoll = _StartPollPatient();
-            yield return InitialisationStage.PatientChangePollStarted;
+            yield return InitialisationStage.BeginPatientPoll;
         }
 
         private bool _ProcessRegisteredResult(SystemProviderResult<RegistrationResult> registerResult)

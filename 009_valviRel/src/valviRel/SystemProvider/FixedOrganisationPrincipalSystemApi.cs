@@ -49,14 +49,14 @@ namespace valviRel.SystemProvider
 
         public PrincipalSystemFeatureSupportType IsOptionalFeatureSupported(PrincipalSystemOptionalFeature feature)
         {
-            return PrincipalSystemFeatureSupportType.None;
+            return PrincipalSystemFeatureSupportType.NotSupported;
         }
 
         public SearchType GetSupportedSearch()
         {
             // PDS search is offered only while the feature flag is on; with it off, callers should
             // not send a Pds search at all.
-            if (_appSettings.IsFeatureEnabled(FeatureName.PdsDemographicsSearch))
+            if (_appSettings.IsFeatureEnabled(FeatureName.PdsSearchDemographicsForDesktopClient))
                 return SearchType.Pds;
             else
                 return SearchType.None;
@@ -94,10 +94,10 @@ namespace valviRel.SystemProvider
         /// selected" with UserDidNotChoose.
         /// </summary>
         public SystemProviderResult<PatientSelection> GetPatientIdentifierPoll() =>
-            SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.UserDidNotChoose));
+            SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected));
 
         public SystemProviderResult<PatientSelection> GetPatientIdentifier() =>
-            SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.UserDidNotChoose));
+            SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected));
 
         public SystemProviderResult<IPatientDemographicsWithRegistration> GetPatientDemographicsWithRegistration(OrganisationData orgData, PatientIdentity patientIdentifier) =>
             _Fail<IPatientDemographicsWithRegistration>();

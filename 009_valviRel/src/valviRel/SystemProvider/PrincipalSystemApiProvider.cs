@@ -164,7 +164,7 @@ namespace valviRel.SystemProvider
                 {
                     // This reads the features passed in, not the app settings. The caller's list
                     // decides whether the server-only ALTATEC connection is even tried.
-                    var isAltatecGpSoCFixedServerOnlyEnabled = features.Any(f => f.IsEnabled && f.FeatureName == FeatureName.AltatecOnlineApiFixedServerOnly);
+                    var isAltatecGpSoCFixedServerOnlyEnabled = features.Any(f => f.IsEnabled && f.FeatureName == FeatureName.AltatecGPSoCServer);
                     if (isAltatecGpSoCFixedServerOnlyEnabled)
                     {
                         var api = _altatecGpSoCServerOnlyFactory.Create(altatecOrg);
@@ -242,7 +242,7 @@ namespace valviRel.SystemProvider
         {
             // The server-only ALTATEC flag is read from the app settings on every call, so a change
             // takes effect on the next call without a reset.
-            return _manager.GetPossiblePrincipalSystemApis(_appSettings.IsFeatureEnabled(FeatureName.AltatecOnlineApiFixedServerOnly), respectUserSelection);
+            return _manager.GetPossiblePrincipalSystemApis(_appSettings.IsFeatureEnabled(FeatureName.AltatecGPSoCServer), respectUserSelection);
         }
 
         private static bool _CanUseApi(IPrincipalSystemApi api)
@@ -350,7 +350,7 @@ namespace valviRel.SystemProvider
                         case PrincipalSystemType.Vision:
                             // For Vision, only one of the two connections is offered, picked by
                             // the feature flag. Neither one is a fallback for the other.
-                            return _appSettings.IsFeatureEnabled(FeatureName.VisionPartnerApi)
+                            return _appSettings.IsFeatureEnabled(FeatureName.VisionPartnerApiServer)
                             ? ImmutableList.Create<IPrincipalSystemApi>(_visionPartnerApi)
                             : ImmutableList.Create<IPrincipalSystemApi>(_visionApi);
 

@@ -32,7 +32,7 @@ namespace Valvirel.Library.Extensions
         /// </summary>
         public T LatestValue { get; private set; }
 
-        public IObservable<T> GetObservable(bool withInitialValue, Func<IObservable<T>, IObservable<T>> fnPerformTransform = null)
+        public IObservable<T> GetObservable(bool withInitialValue = false, Func<IObservable<T>, IObservable<T>> fnPerformTransform = null)
         {
             lock (_subject)
             {
