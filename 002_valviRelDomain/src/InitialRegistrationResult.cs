@@ -42,7 +42,12 @@ namespace valviRel.Domain
             SystmOneBrokenInstance,
             SystmOneCannotConnectToCurrentInstance,
             VisionNotRunning,
-            VisionLoginError
+            VisionLoginError,
+            RegisteredButNoApiAccess,
+            WrongPartnerKey,
+            NotOdsCodeOfLicenceHolderInAltatec,
+            ProblemSendingRequestToAltatec,
+            OtherInternalProblem
         }
     }
 }

@@ -12,6 +12,26 @@ namespace valviRel.SystemProvider
         SelfBookScrape,
 
         AppointmentReminderScrape,
+
+        // Audited clinical-system calls (the audit event type is the name).
+        GetUser,
+        GetOrganisation,
+        GetPatientDemographics,
+        GetCodedRecord,
+        GetMedicalRecord,
+        GetActiveProblems,
+        WriteToRecord,
+        SwapPatient,
+        SearchPatients,
+        GetChangedPatientsDemographics,
+        GetChangedPatientsMedicalRecords,
+        GetPatientSequence,
+        GetBookedPatients,
+        GetAppointmentConfiguration,
+        GetAppointmentSessions,
+        GetSlotsForSession,
+        AppointmentBook,
+        AppointmentCancel,
     }
 }
 namespace valviRel.SystemProvider

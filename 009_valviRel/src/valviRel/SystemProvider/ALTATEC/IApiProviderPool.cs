@@ -19,6 +19,6 @@ namespace valviRel.SystemProvider.ALTATEC
         /// <summary>
         /// A null token means the call cannot be cancelled.
         /// </summary>
-        SystemProviderResult<T> PerformOnPool<T>(Func<IApiWrapper, SystemProviderResult<T>> fnPerform, CancellationToken? token);
+        SystemProviderResult<T> PerformOnPool<T>(Func<IApiWrapper, SystemProviderResult<T>> fnPerform, CancellationToken? token = null);
     }
 }

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
+using ClientAuditTypes = valviRel.GpClinicalSystem.PublicDto.ClientAuditTypes;
 using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.Constants;
@@ -69,17 +70,17 @@ namespace valviRel.SystemProvider.ALTATEC
             switch (feature)
             {
                 case PrincipalSystemOptionalFeature.GetAttachments:
-                    return PrincipalSystemFeatureSupportType.RequiresPatientPipContext;
+                    return PrincipalSystemFeatureSupportType.SupportedWithNhsNumber;
                 case PrincipalSystemOptionalFeature.SaveAttachments:
-                    return PrincipalSystemFeatureSupportType.AlwaysSupported;
+                    return PrincipalSystemFeatureSupportType.Supported;
                 default:
-                    return PrincipalSystemFeatureSupportType.RequiresPatientPipContext;
+                    return PrincipalSystemFeatureSupportType.SupportedWithNhsNumber;
             }
         }
 
         public SearchType GetSupportedSearch()
         {
-            return SearchType.Query;
+            return SearchType.QueryString;
         }
 
         public RegistrationRoutineResult PerformFirstTimeRegisterRoutine()
@@ -233,14 +234,14 @@ namespace valviRel.SystemProvider.ALTATEC
             => _GetAndCacheOrganisation().MapProvider<IPrincipalSystemOrganisation>(x => x);
 
         /// <summary>
-        /// The poll uses the Dynamic pool while the one-off lookup uses ExclusiveDynamic. Both are
+        /// The poll and the one-off lookup both use the Dynamic pool. Both are
         /// unaudited, since polling would otherwise flood the audit log.
         /// </summary>
         public SystemProviderResult<PatientSelection> GetPatientIdentifierPoll()
             => _MapPatientSelection(_ApiProviderSafeCall(ProviderPoolType.DynamicPool, x => x.GetAltatecIdSelection(), AuditMethod.NoAudit));
 
         public SystemProviderResult<PatientSelection> GetPatientIdentifier()
-            => _MapPatientSelection(_ApiProviderSafeCall(ProviderPoolType.ExclusiveDynamic, x => x.GetAltatecIdSelection(), AuditMethod.NoAudit));
+            => _MapPatientSelection(_ApiProviderSafeCall(ProviderPoolType.DynamicPool, x => x.GetAltatecIdSelection(), AuditMethod.NoAudit));
 
         public SystemProviderResult<IPatientDemographicsWithRegistration> GetPatientDemographicsWithRegistration(OrganisationData orgData, PatientIdentity patientIdentifier)
         {
@@ -412,7 +413,7 @@ namespace valviRel.SystemProvider.ALTATEC
         public Result WriteToRecord(OrganisationData orgData, PatientIdentity patientId, CreateConsultation domainConsultation, bool isBackgroundProcess)
         {
             // Only background writes require the CDB. Interactive writes go ahead without it on
-            // the ExclusiveDynamic pool.
+            // the dynamic pool.
             if (isBackgroundProcess && orgData?.AltatecCdb == null)
             {
                 return Result.Fail("No CDB provided");
@@ -431,7 +432,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 _GetAndCacheOrganisation();
             }
 
-            return _ApiProviderSafeCall(isBackgroundProcess ? ProviderPoolType.DynamicPool : ProviderPoolType.ExclusiveDynamic,
+            return _ApiProviderSafeCall(isBackgroundProcess ? ProviderPoolType.DynamicPool : ProviderPoolType.DynamicPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientId,
                     apiWrapper,
@@ -660,7 +661,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 })
                 .ToImmutableList();
 
-            if (_appSettings.IsFeatureEnabled(FeatureName.CanLogApiTrackerStats))
+            if (_appSettings.IsFeatureEnabled(FeatureName.TrackAltatecApiCallsInDesktop))
             {
                 Log.ForContext("Method", MethodName.AppointmentReminderScrape)
                     .ForContext(nameof(ApiCallTracker), tracker, destructureObjects: true)
@@ -825,7 +826,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 // example, a window of 14:00 to 16:00 drops a free slot at 09:00 on the same day.
                 var leftOverAvailableSlots = getSlotsResult.Result
                         .Where(x => shouldScrapeSlotTypeId(x.SlotTypeId)) // Noop if all slot types to be scraped
-                        .Where(x => !x.IsBooked && x.Status == SlotStatus.Free) // Apply the appointment slot filtering
+                        .Where(x => !x.IsBooked && x.Status == SlotStatus.SlotAvailable) // Apply the appointment slot filtering
                      .Select(slot =>
                      {
                          var siteName = mapSiteNameBySessionId.TryGet(session.Id);
@@ -848,7 +849,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 availableSlots.AddRange(leftOverAvailableSlots);
             }
 
-            if (_appSettings.IsFeatureEnabled(FeatureName.CanLogApiTrackerStats))
+            if (_appSettings.IsFeatureEnabled(FeatureName.TrackAltatecApiCallsInDesktop))
             {
                 Log.ForContext("Method", MethodName.SelfBookScrape)
                     .ForContext(nameof(ApiCallTracker), tracker, destructureObjects: true)
@@ -958,7 +959,7 @@ namespace valviRel.SystemProvider.ALTATEC
             var slotTypeIds = organisationSlotTypes
                 .Where(x => lowerCaseSlotTypeNames.Contains(x.Display))
                 .Select(x => x.Id)
-                .ToHashSet();
+                .ToImmutableHashSet();
             
             return (slotTypeId) => slotTypeIds.Contains(slotTypeId);
         }
@@ -998,7 +999,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
         private void _LogPartialData(ICollection<valviRel.Domain.AppointmentSession> sessionsToLog, ImmutableArray<ALTATECBookedAppointment> altatecBookedAppointments)
         {
-            if (_appSettings.IsFeatureEnabled(FeatureName.CanScrapeAppointmentSessionDetails))
+            if (_appSettings.IsFeatureEnabled(FeatureName.EnhancedDesktopScrapeLogging))
             {
                 var sessionDetails = sessionsToLog.Select(s => new
                 {
@@ -1012,7 +1013,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
             // The Ids are cast to int for this check, and an out-of-range Id would wrap and could
             // mismatch.
-            var sessionIdsWithReferenceData = sessionsToLog.Select(x => x.Id).ToHashSet();
+            var sessionIdsWithReferenceData = sessionsToLog.Select(x => x.Id).ToImmutableHashSet();
             var sessionIdsWithoutReferenceData = altatecBookedAppointments.Select(x => x.SessionId).Distinct()
                 .WhereNot(x => sessionIdsWithReferenceData.Contains((int)x))
                 .ToArray();
@@ -1117,7 +1118,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
             // If the slot is no longer free but already holds this patient, the booking is treated
             // as done. This makes a repeated request idempotent.
-            if (matchingSlots.None(x => x.Status == SlotStatus.Free))
+            if (matchingSlots.None(x => x.Status == SlotStatus.SlotAvailable))
             {
                 if (!matchingSlots.Any(x => x.Status == SlotStatus.Booked && _SlotContainsPatient(x, altatecId)))
                 {
@@ -1343,14 +1344,14 @@ namespace valviRel.SystemProvider.ALTATEC
         private SystemProviderResult<PartnerApiUser> _GetAndCacheUser()
         {
             // The cache is overwritten even when the call fails, which clears it to null.
-            var userResult = _ApiProviderSafeCall(ProviderPoolType.ExclusiveDynamic, x => x.GetUser(), AuditMethod.Create(MethodName.GetUser));
+            var userResult = _ApiProviderSafeCall(ProviderPoolType.DynamicPool, x => x.GetUser(), AuditMethod.Create(MethodName.GetUser));
             _pushCache.SetUserData(userResult.Result);
             return userResult;
         }
 
         private SystemProviderResult<PartnerApiOrganisation> _GetAndCacheOrganisation()
         {
-            var organisationResult = _ApiProviderSafeCall(ProviderPoolType.ExclusiveDynamic, x => x.GetOrganisation(), AuditMethod.Create(MethodName.GetOrganisation));
+            var organisationResult = _ApiProviderSafeCall(ProviderPoolType.DynamicPool, x => x.GetOrganisation(), AuditMethod.Create(MethodName.GetOrganisation));
             _pushCache.SetOrganisationData(organisationResult.Result?.OrganisationPushData);
             return organisationResult;
         }
