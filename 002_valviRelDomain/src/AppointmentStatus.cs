@@ -9,6 +9,7 @@ namespace valviRel.Domain
         Booked,
         Arrived,
         Left,
-        SentIn
+        SentIn,
+        Started
     }
 }

@@ -8,7 +8,7 @@ namespace valviRel.Shared.MedicalRecord
     /// The properties are get-only, but items inside the arrays, such as Medication, can still
     /// change through their own methods.
     /// </summary>
-    public class MedicalRecord : IMedicalRecord
+    public class MedicalRecord : IMedicalRecord, ICodedRecordWithDeathStatus
     {
         /// <summary>
         /// Used when the record could not be read. Both consents are EmptyCouldNotLoad and every

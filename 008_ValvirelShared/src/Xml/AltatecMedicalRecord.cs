@@ -42,15 +42,29 @@ namespace valviRel.Shared.Xml
     public class IdentType
     {
         public string RefID { get; set; }
+        public string GUID { get; set; }
     }
 
     public class PersonType
     {
         public string RefID { get; set; }
         public string GUID { get; set; }
+        public string DBID { get; set; }
+        public string NationalCode { get; set; }
+        public string Security1 { get; set; }
+        public PersonCategoryType Category { get; set; }
         public string Title { get; set; }
         public string FirstNames { get; set; }
         public string LastName { get; set; }
+    }
+
+    /// <summary>
+    /// A user's role in the organisation.
+    /// </summary>
+    public class PersonCategoryType
+    {
+        public string DBID { get; set; }
+        public string Description { get; set; }
     }
 
     public class TypeOfLocationType

@@ -8,6 +8,7 @@ using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.MedicalRecord.ALTATEC;
 using valviRel.Shared.Patient;
 using valviRel.Shared.Xml;
+using LocationType = valviRel.Shared.Xml.LocationType;
 using Serilog;
 using Serilog.Events;
 
@@ -186,7 +187,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 // be tied to a single instance.
                 if (detectedInstances > 1)
                 {
-                    return SystemProviderResult.Create(AltatecIdSelection.CreateNoneSelected(NoneSelectedReason.MultipleInstances));
+                    return SystemProviderResult.Create(AltatecIdSelection.CreateNoneSelected(NoneSelectedReason.MultipleALTATECWindows));
                 }   
             }
     
@@ -537,7 +538,7 @@ namespace valviRel.SystemProvider.ALTATEC
             // A negative system id means there is nothing to swap to, so no ALTATEC call is made.
             if (patientIdentifier.SystemId < 0)
             {
-                return SystemProviderResult.Create(SwapPatientState.NotBeingUsed);
+                return SystemProviderResult.Create(SwapPatientState.UnknownFailure);
             }
 
             return _PerformActionLogged(CallerNameHelper.CallerName(), (patientAccess, id) =>
@@ -576,17 +577,17 @@ namespace valviRel.SystemProvider.ALTATEC
 
         private SwapPatientState _ParseSwapTypeError(string altatecError)
         {
-            // Blank text and text that is not recognised both give NotBeingUsed.
+            // Blank text and text that is not recognised both give UnknownFailure.
             if (altatecError.IsNullEmptyOrWhiteSpace())
             {
-                return SwapPatientState.NotBeingUsed;
+                return SwapPatientState.UnknownFailure;
             }
             switch (altatecError)
             {
-                case "Cannot switch patient - unsaved data": return SwapPatientState.FailedToSavePatient;
-                case "AltatecWeb is locked, patient cannot be swapped at this time": return SwapPatientState.FailedLocked;
-                case "ALTATECWeb is not running": return SwapPatientState.FailedNotRunning;
-                default: return SwapPatientState.NotBeingUsed;
+                case "Cannot switch patient - unsaved data": return SwapPatientState.UnsavedPatientData;
+                case "AltatecWeb is locked, patient cannot be swapped at this time": return SwapPatientState.ALTATECLocked;
+                case "ALTATECWeb is not running": return SwapPatientState.ALTATECNotRunning;
+                default: return SwapPatientState.UnknownFailure;
             }
         }
 
@@ -1114,7 +1115,7 @@ namespace valviRel.SystemProvider.ALTATEC
         /// </summary>
         private static string _MapUserDisplayName(string title, string firstNames, string lastName) => ImmutableList.Create(title, firstNames, lastName)
                 .WhereNot(x => x.IsNullEmptyOrWhiteSpace())
-                .ToSeperatedString();
+                .ToSeperatedString(" ");
         
         private void _OnRegisterSuccessLogIfWindowTitleDoesNotMatchCdb(int cdb)
         {
@@ -1273,7 +1274,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
                     var slotTypeList = configuration.SlotTypeList?.ToImmutableList(x =>
                     {
-                        return new SlotType(x.ID, x.Display, x.Description, x.Bookable.TryParseBool());
+                        return new SlotType(x.ID, x.Display, x.Description, x.Bookable.TryParseBool() == true);
                     }) ?? ImmutableList<SlotType>.Empty;
                     
                     return SystemProviderResult.Create(new ALTATECAppointmentConfiguration(startDate, endDate, slotTypeList));
@@ -1436,11 +1437,11 @@ namespace valviRel.SystemProvider.ALTATEC
                 case "Slot Available": return SlotStatus.SlotAvailable;
                 case "Booked": return SlotStatus.Booked;
                 case "Arrived": return SlotStatus.Arrived;
-                case "Send In": return SlotStatus.SendIn;
-                case "Quiet Send In": return SlotStatus.SendIn;
+                case "Send In": return SlotStatus.SentIn;
+                case "Quiet Send In": return SlotStatus.SentIn;
                 case "Left": return SlotStatus.Left;
                 case "Walked Out": return SlotStatus.Left;
-                case "Start Call": return SlotStatus.StartCall;
+                case "Start Call": return SlotStatus.TelephoneStart;
                 case "Telephone - Complete": return SlotStatus.TelephoneComplete;
                 case "Telephone - Not In": return SlotStatus.TelephoneComplete;
                 case "Embargoed": return SlotStatus.Embargoed;

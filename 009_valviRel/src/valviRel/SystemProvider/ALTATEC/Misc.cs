@@ -97,16 +97,16 @@ namespace valviRel.SystemProvider.ALTATEC
 	public class ALTATECBookedAppointment
 	{
 		public ALTATECBookedAppointment(IPatientDemographics patient,
-			AppointmentStatus appointmentStatus,
-			string appointmentId,
-			long sessionId,
-			DateTime time)
+			AppointmentStatus status,
+			string id,
+			long altatecSessionId,
+			DateTime bookedTime)
 		{
-			AppointmentId = appointmentId;
-			SessionId = sessionId;
+			AppointmentId = id;
+			SessionId = altatecSessionId;
 			Patient = patient;
-			AppointmentStatus = appointmentStatus;
-			Time = time;
+			AppointmentStatus = status;
+			Time = bookedTime;
 		}
 		public string AppointmentId { get; }
 		public long SessionId { get; }
@@ -163,9 +163,9 @@ namespace valviRel.SystemProvider.ALTATEC
 	/// </summary>
 	public class ALTATECBookedSlot
 	{
-		public ALTATECBookedSlot(bool didBookSlot, int slotId)
+		public ALTATECBookedSlot(bool slotBookedBySamePatient, int slotId)
 		{
-			DidBookSlot = didBookSlot;
+			DidBookSlot = slotBookedBySamePatient;
 			SlotId = slotId;
 		}
 
