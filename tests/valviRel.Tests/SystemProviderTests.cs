@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Immutable;
 using System.Linq;
+using System.Reactive.Linq;
 using NAudio.Wave;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Xml;
+using valviRel.SystemProvider;
 using valviRel.SystemProvider.ALTATEC;
 using valviRel.SystemProvider.Mock;
 using valviRel.SystemProvider.Mock.ALTATEC;
@@ -30,6 +33,14 @@ namespace valviRel.Tests
         {
             public new string GetFullPathRelativeToExecuting(string relativePath) =>
                 System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath));
+
+            // Mono has no window enumeration (EnumWindows): the titles come from the processes.
+            public new ImmutableArray<string> GetWindowTitlesForUserProcess(string processName) =>
+                GetProcessesByNameForUser(processName).Select(x => x.MainWindowTitle).ToImmutableArray();
+            public new bool IsProcessRunningForUserWithWindow(string processName, string windowTitle) =>
+                GetWindowTitlesForUserProcess(processName).Contains(windowTitle);
+            public new bool IsProcessRunningForUserWithWindow(string processName, Func<string, bool> fnMatchesWindowTitle) =>
+                GetWindowTitlesForUserProcess(processName).Any(fnMatchesWindowTitle);
         }
 
         private static IAltatecInterface _MockAccess(Action<FileRecordParams> fnOnWrite = null)
@@ -46,8 +57,8 @@ namespace valviRel.Tests
             return (string)sessionId;
         }
 
-        // Job 9: the current patient is found through the mock principal system and its record
-        // is read into the medical record model.
+        // The current patient's record in the mock principal system is read into the medical
+        // record model.
         [Fact]
         public void MockPrincipalSystemGivesTheCurrentPatientAndTheirRecord()
         {
@@ -67,6 +78,76 @@ namespace valviRel.Tests
             var consultation = Assert.Single(record.Consultations);
             Assert.Equal("Dr Gail Practitioner", consultation.UserFullName);
             Assert.Equal("195967001", Assert.Single(consultation.Items).CodedTerm.Codes.Single().Code);
+        }
+
+        private class NoAudit : IPartnerApiAuditor, IPatientWorkflowActiveService, ISystemProviderRegisterSuccessPersistence, IAltatecCredentialsProvider
+        {
+            public void SendPartnerApiAuditEvent(int? cdb, string userIdentifier, string eventType, ImmutableArray<valviRel.GpClinicalSystem.PublicDto.ClientAuditData.NameValuePair> eventParameters, bool isSuccess, string operationDetails, TimeSpan elapsed) { }
+            public IObservable<Unit> GetObservableIsPatientWorkflowActive() => Observable.Never<Unit>();
+            public bool IsPatientWorkflowActive() => false;
+            public void RegisterSuccess(string systemName, string principalSystemIdentifier) { }
+            public bool HasEverRegisteredSuccess(string systemName, string principalSystemIdentifier) => true;
+            public (string Url, string SupplierId)? GetPartnerConnectionDetails() => ("localhost", "mock");
+        }
+
+        /// <summary>
+        /// ClinicalSystemProvider over the mock ALTATEC system, joined as CompositionRoot joins them
+        /// in mock mode. Only the partner API is reached with the mock set to ALTATEC; the other
+        /// principal systems (and the decompiled client) are not, and are left null.
+        /// </summary>
+        private static ClinicalSystemProvider _ClinicalSystemProvider()
+        {
+            var settings = new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
+                true, 54321, false, false, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false, null, false, false, false, false, false, null, null,
+                valviRel.Domain.PrincipalSystemType.Altatec, false, false);
+            var systemCalls = new TestOutputSystemCalls();
+            var schedulers = new SchedulerProvider(settings);
+            var host = new NoAudit();
+            var accessSet = new PatientAccessSet(new PatientAccessCOMFactory(systemCalls), null,
+                MockPatientAccessFactory.CreateTest(new NoAppSettings(), systemCalls, null, false, null), settings);
+            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, null, settings, null, systemCalls, host, host), systemCalls);
+            var partnerApi = new PartnerApiPrincipleSystem(schedulers, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), pools, systemCalls, host, host);
+            var apis = new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
+            return new ClinicalSystemProvider(schedulers, settings, valviRel.Host.SystemProviderPollSettings.CreateDefault(), apis, new PatientDemographicsCache(systemCalls));
+        }
+
+        /// <summary>
+        /// Dispose stops the poll, then resets every principal system last; the ones left null
+        /// throw there, after everything else is torn down.
+        /// </summary>
+        private static void _Dispose(ClinicalSystemProvider provider) =>
+            Assert.Throws<NullReferenceException>(provider.Dispose);
+
+        // Job 9: the patient open in the (mock) principal system is found through
+        // ClinicalSystemProvider once its initialisation routine has registered and fetched the
+        // user and organisation.
+        [Fact]
+        public void ClinicalSystemProviderFindsThePatientOpenInThePrincipalSystem()
+        {
+            var provider = _ClinicalSystemProvider();
+
+            provider.InitialiseSystem();
+            var stage = provider.ObserveExistingInitialise(true)
+                .FirstAsync(x => x == valviRel.Domain.InitialisationStage.CompletedSuccess || x == valviRel.Domain.InitialisationStage.BeginPatientPoll || x == valviRel.Domain.InitialisationStage.Failed)
+                .Timeout(TimeSpan.FromSeconds(30)).Wait();
+            var selection = provider.GetPatientSelectionAndDemographics();
+            var organisation = provider.GetCachedOrganisation();
+            _Dispose(provider);
+
+            Assert.Contains(stage, new[] { valviRel.Domain.InitialisationStage.CompletedSuccess, valviRel.Domain.InitialisationStage.BeginPatientPoll });
+            Assert.Equal("A12345", organisation.Result.NationalCode);
+            Assert.Equal(10179, selection.PatientSelection.Result.PatientIdentity.GetAltatecIdFor(54321).SystemId);
+            Assert.Equal("Mockford", selection.PatientDemographics.Result.PatientName.Surname);
+        }
+
+        // A swap with no patient is refused without asking the principal system.
+        [Fact]
+        public void SwappingToNoPatientIsRefused()
+        {
+            var provider = _ClinicalSystemProvider();
+
+            Assert.Equal(valviRel.Domain.SwapPatientState.NoPatientSpecified, provider.SwapPatient(null));
+            _Dispose(provider);
         }
 
         // Job 10: a consultation written to the record reaches the mock's write callback.

@@ -894,7 +894,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 return _PerformActionLogged(CallerNameHelper.CallerName(), (altatec, _) =>
                 {
                     var isAltatecRunningPre = _altatecDetectionHelper.IsAltatecRunning();
-                    altatec.InitializeWithID(_applicationType, altatecConnectionDetails.Value.Item1, _uci, _volumeGroup, loadedCdb, productId, out var outCdb, out var outcomeHRESULT, out var outcomeEventName, out var patientId, out var sessionId, out var outcome, out var error);
+                    altatec.InitializeWithID(_applicationType, altatecConnectionDetails.Value.Item1, _uci, _volumeGroup, loadedCdb, productId, out var outCdb, out var outcomeHRESULT, out var outcomeEventName, out var patientId, out var error, out var outcome, out var sessionId);
                     var windowState = new
                     {
                         openWithEmptyWindow = _altatecDetectionHelper.IsOpenWithEmptyWindowOnly(),
@@ -953,13 +953,13 @@ namespace valviRel.SystemProvider.ALTATEC
                 return _PerformActionLogged(CallerNameHelper.CallerName(helperMethodName), (altatec, _) =>
                 {
                     var isAltatecRunningPre = _altatecDetectionHelper.IsAltatecRunning();
-                    altatec.InitializeWithID(_applicationType, altatecConnectionDetails.Value.Item1, _uci, _volumeGroup, loadedCdb, altatecConnectionDetails.Value.Item2, out var outCdb, out var _1, out var _2, out var patientId, out var sessionId, out var outcome, out var error);
+                    altatec.InitializeWithID(_applicationType, altatecConnectionDetails.Value.Item1, _uci, _volumeGroup, loadedCdb, altatecConnectionDetails.Value.Item2, out var outCdb, out var _1, out var _2, out var patientId, out var error, out var outcome, out var sessionId);
                     // Logon runs only when initialisation gave neither an error nor a session id.
                     // Its outputs overwrite error, session id and outcome, so the later checks see
                     // the Logon result.
                     if ((error as string).IsNullOrEmpty() && (sessionId as string).IsNullOrEmpty())
                     {
-                        altatec.Logon(patientId as string, username, password, out error, out sessionId, out outcome);
+                        altatec.Logon(patientId as string, username, password, out sessionId, out error, out outcome);
                     }
                     var outcomeStatus = Extensions.TryParseToInt(outcome, -2);
                     return new { outcome, outcomeStatus, error, sessionId, isAltatecRunningPre, outCdb };

@@ -13,6 +13,6 @@ namespace valviRel.SystemProvider.ALTATEC
         /// Visible to allow unit testing for vision system provider
         /// </summary>
         [SuppressMessage("Minor Code Smell", "S1075:URIs should not be hardcoded", Justification = "Same for Altatec vision and Altatec server")]
-        (string username, string password)? GetPartnerConnectionDetails();
+        (string Url, string SupplierId)? GetPartnerConnectionDetails();
     }
 }
