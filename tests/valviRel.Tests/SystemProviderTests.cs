@@ -26,6 +26,16 @@ namespace valviRel.Tests
         }
 
         /// <summary>
+        /// Points the mock's organisation answer at another file (its MockOrganisationPath setting).
+        /// </summary>
+        private class OrganisationFileSetting : IConfigurationManagerHelper
+        {
+            private readonly string _path;
+            public OrganisationFileSetting(string path) => _path = path;
+            public string GetAppSetting(string key) => key == "MockOrganisationPath" ? _path : null;
+        }
+
+        /// <summary>
         /// The test runner shadow-copies the library, so the mock's canned files are found beside
         /// the test output instead.
         /// </summary>
@@ -95,7 +105,7 @@ namespace valviRel.Tests
         /// in mock mode. Only the partner API is reached with the mock set to ALTATEC; the other
         /// principal systems (and the decompiled client) are not, and are left null.
         /// </summary>
-        private static ClinicalSystemProvider _ClinicalSystemProvider()
+        private static ClinicalSystemProvider _ClinicalSystemProvider(IConfigurationManagerHelper mockSettings = null)
         {
             var settings = new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
                 true, 54321, false, false, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false, null, false, false, false, false, false, null, null,
@@ -104,7 +114,7 @@ namespace valviRel.Tests
             var schedulers = new SchedulerProvider(settings);
             var host = new NoAudit();
             var accessSet = new PatientAccessSet(new PatientAccessCOMFactory(systemCalls), null,
-                MockPatientAccessFactory.CreateTest(new NoAppSettings(), systemCalls, null, false, null), settings);
+                MockPatientAccessFactory.CreateTest(mockSettings ?? new NoAppSettings(), systemCalls, null, false, null), settings);
             var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, null, settings, null, systemCalls, host, host), systemCalls);
             var partnerApi = new PartnerApiPrincipleSystem(schedulers, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), pools, systemCalls, host, host);
             var apis = new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
@@ -118,6 +128,14 @@ namespace valviRel.Tests
         private static void _Dispose(ClinicalSystemProvider provider) =>
             Assert.Throws<NullReferenceException>(provider.Dispose);
 
+        private static valviRel.Domain.InitialisationStage _Initialise(ClinicalSystemProvider provider)
+        {
+            provider.InitialiseSystem();
+            return provider.ObserveExistingInitialise(true)
+                .FirstAsync(x => x == valviRel.Domain.InitialisationStage.CompletedSuccess || x == valviRel.Domain.InitialisationStage.BeginPatientPoll || x == valviRel.Domain.InitialisationStage.Failed)
+                .Timeout(TimeSpan.FromSeconds(30)).Wait();
+        }
+
         // Job 9: the patient open in the (mock) principal system is found through
         // ClinicalSystemProvider once its initialisation routine has registered and fetched the
         // user and organisation.
@@ -126,10 +144,7 @@ namespace valviRel.Tests
         {
             var provider = _ClinicalSystemProvider();
 
-            provider.InitialiseSystem();
-            var stage = provider.ObserveExistingInitialise(true)
-                .FirstAsync(x => x == valviRel.Domain.InitialisationStage.CompletedSuccess || x == valviRel.Domain.InitialisationStage.BeginPatientPoll || x == valviRel.Domain.InitialisationStage.Failed)
-                .Timeout(TimeSpan.FromSeconds(30)).Wait();
+            var stage = _Initialise(provider);
             var selection = provider.GetPatientSelectionAndDemographics();
             var organisation = provider.GetCachedOrganisation();
             _Dispose(provider);
@@ -138,6 +153,26 @@ namespace valviRel.Tests
             Assert.Equal("A12345", organisation.Result.NationalCode);
             Assert.Equal(10179, selection.PatientSelection.Result.PatientIdentity.GetAltatecIdFor(54321).SystemId);
             Assert.Equal("Mockford", selection.PatientDemographics.Result.PatientName.Surname);
+        }
+
+        // A malformed answer from the principal system fails the initialisation: no organisation is
+        // cached and the connection is not open.
+        [Fact]
+        public void MalformedOrganisationAnswerFailsTheInitialisation()
+        {
+            var malformed = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(malformed, "<OrganisationInformation><OrganisationList>");
+            var provider = _ClinicalSystemProvider(new OrganisationFileSetting(malformed));
+
+            var stage = _Initialise(provider);
+            var organisation = provider.GetCachedOrganisation();
+            var open = provider.ObserveOpenState().FirstAsync().Wait();
+            _Dispose(provider);
+            System.IO.File.Delete(malformed);
+
+            Assert.Equal(valviRel.Domain.InitialisationStage.Failed, stage);
+            Assert.False(organisation.Success);
+            Assert.False(open);
         }
 
         // A swap with no patient is refused without asking the principal system.
