@@ -162,7 +162,7 @@ namespace valviRel.ServiceLayer.HubClients
                             TicketState.Create(new PatientThreadTicketDetails
                             {
                                 Patient = patient,
-                                TicketSummary = _CreateTicketSummary(new TicketIdentity { Type = TicketIdentityType.SMS, Id = sms.Id }, null, false, null, sms.CreatedAt),
+                                TicketSummary = _CreateTicketSummary(new TicketIdentity { Type = TicketIdentityType.Sms, Id = sms.Id }, null, false, null, sms.CreatedAt),
                                 Items = ImmutableArray.Create(sms.ToTransport()),
                                 IsFullyLoaded = true
                             })
@@ -210,7 +210,7 @@ namespace valviRel.ServiceLayer.HubClients
                             var tagged = _RandomUser(rand, false);
                             var item = _CreatePatientNote(patient, fromUser, tagged);
                             var patientIdentity = _MapPatientId(thread);
-                            var identity = new TicketIdentity { Type = TicketIdentityType.ThreadItem, Id = item.Id };
+                            var identity = new TicketIdentity { Type = TicketIdentityType.Note, Id = item.Id };
                             var assign = nx % 2 == 0 ? _CreateUserAssignee(tagged) : null;
                             var ticketSummary = _CreateTicketSummary(identity, assign);
                             _OnNextThreadItem(patientIdentity, identity, item.ToUpdate(patient, _MatchingUsers(item), _MatchingUserGroups(item), ticketSummary));

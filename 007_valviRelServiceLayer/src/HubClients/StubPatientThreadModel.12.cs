@@ -216,7 +216,7 @@ namespace valviRel.ServiceLayer.HubClients
             // The ticket is keyed by the SMS id, so the SMS and its link note share one ticket.
             var ticketIdentity = new TicketIdentity()
             {
-                Type = TicketIdentityType.SMS,
+                Type = TicketIdentityType.Sms,
                 Id = sms.Id,
             };
             var ticketSummary = _CreateTicketSummary(ticketIdentity);
@@ -273,7 +273,7 @@ namespace valviRel.ServiceLayer.HubClients
             
             var ticketIdentity = ticketSummary?.Identity ?? new TicketIdentity()
             {
-                Type = TicketIdentityType.SMS,
+                Type = TicketIdentityType.Sms,
                 Id = smsId
             };
 
@@ -311,7 +311,7 @@ namespace valviRel.ServiceLayer.HubClients
             );
             var ticketIdentity = new TicketIdentity
             {
-                Type = TicketIdentityType.Email,
+                Type = TicketIdentityType.PatientEmail,
                 Id = email.Id
             };
             var ticketSummary = _CreateTicketSummary(ticketIdentity);
@@ -411,7 +411,7 @@ namespace valviRel.ServiceLayer.HubClients
             var ticketIdentity = ticketSummary?.Identity ??
                 new TicketIdentity
                 {
-                    Type = TicketIdentityType.Email,
+                    Type = TicketIdentityType.PatientEmail,
                     Id = emailId,
                 };
 

@@ -62,7 +62,7 @@ namespace valviRel.ServiceLayer.HubClients {
             // Mirrors WriteStubSMS for e-mails, with an Email-typed ticket fallback.
             void _WriteEmail(PatientThreadEmail email) {
                 var ticketSummary = _TryGetExistingTicketDetails(ticketModel.Patient.PatientExternalIdentity, ticketIdentity)?.TicketSummary
-                        ?? _CreateTicketSummary(new TicketIdentity { Type = TicketIdentityType.Email, Id = email.Id });
+                        ?? _CreateTicketSummary(new TicketIdentity { Type = TicketIdentityType.PatientEmail, Id = email.Id });
 
                 var ticketSummaryClone = _Clone(ticketSummary);
 

@@ -11,7 +11,7 @@ namespace valviRel.ServiceLayer.HubClients
         /// Generates sample thread items for each patient in the request and always reports
         /// success; when both generation flags are off it only ensures a thread exists per patient.
         /// </summary>
-        bool UpdatePatient(UpdatePatientsRequest x)
+        bool _UpdatePatients(UpdatePatientsRequest x)
         {
             // One generator is shared across all patients so rapid successive seeds do not repeat
             // the same user picks.
@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.HubClients
 
                         var ticket = new TicketIdentity()
                         {
-                            Type = TicketIdentityType.Details,
+                            Type = TicketIdentityType.Note,
                             Id = note.Id
                         };
 

@@ -189,7 +189,7 @@ namespace valviRel.ServiceLayer.HubClients
 								_MatchingUserGroups(note),
 								details.TicketSummary);
 						}
-						case PatientThreadContentType.SmsLink: {
+						case PatientThreadContentType.SmsLinkNote: {
 							var note = (PatientThreadSmsLinkNote)copyItem;
 							var msg = note.Message;
 							_UpdateAppendUserState(
@@ -201,7 +201,7 @@ namespace valviRel.ServiceLayer.HubClients
 								_MatchingUserGroups(note),
 								details.TicketSummary);
 						}
-						case PatientThreadContentType.EmailLink: {
+						case PatientThreadContentType.PatientEmailLinkNote: {
 							var note = (PatientThreadEmailLinkNote)copyItem;
 							var msg = note.Message;
 							_UpdateAppendUserState(
@@ -213,7 +213,7 @@ namespace valviRel.ServiceLayer.HubClients
 								_MatchingUserGroups(note),
 								details.TicketSummary);
 						}
-						case PatientThreadContentType.FloreyResponses: {
+						case PatientThreadContentType.FloreyResponseNote: {
 							var note = (PatientThreadFloreyResponseNote)copyItem;
 							var msg = note.Message;
 							_UpdateAppendUserState(
@@ -225,7 +225,7 @@ namespace valviRel.ServiceLayer.HubClients
 								_MatchingUserGroups(note),
 								details.TicketSummary);
 						}
-						case PatientThreadContentType.TriageRequest: {
+						case PatientThreadContentType.PatientThreadTriageRequestNote: {
 							var note = (PatientThreadTriageRequestNote)copyItem;
 							var msg = note.Message;
 							_UpdateAppendUserState(
@@ -237,7 +237,7 @@ namespace valviRel.ServiceLayer.HubClients
 								_MatchingUserGroups(note),
 								details.TicketSummary);
 						}
-						case PatientThreadContentType.Appointment: {
+						case PatientThreadContentType.PatientThreadPatientAppointmentRequestNote: {
 							var note = (PatientThreadPatientAppointmentRequestNote)copyItem;
 							var msg = note.Message;
 							_UpdateAppendUserState(

@@ -150,8 +150,8 @@ namespace valviRel.ServiceLayer.HubClients
             // Fire-and-forget POST: it is observed but no response body is built here.
             var obsMarkEmailAsWritten = _GetObsWebSystemPosts<ExternalEmailMarkAsWrittenToRecordRequest>(webSystemCalls, apiConstants, x => x.ExternalEmailMarkAsWrittenToRecord).Subscribe(_MarkEmailAsWrittenToRecord);
 
-            _HandleWebSystemRequestsAndRespond<PatientVideoConsultRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.PatientVideoConsultController, (m, x) => _SendInitialPatientVideoConsultMessage(x)); // PatientMssenging.Video
-            _HandleWebSystemRequestsAndRespond<PatientMessageRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.PatientMessageController, (m, x) => _SendInitialPatientMessageMessage(x)); // PatientMssenging.Text
+            _HandleWebSystemRequestsAndRespond<PatientVideoConsultRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.PatientVideoConsultController, (m, x) => _OnSendVideoConsult(x)); // PatientMssenging.Video
+            _HandleWebSystemRequestsAndRespond<PatientMessageRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.PatientMessageController, (m, x) => _OnSendPatientMessage(x)); // PatientMssenging.Text
 
             // InternalId is always 999; the workspace and identifiers are echoed back from the
             // request.
@@ -163,7 +163,7 @@ namespace valviRel.ServiceLayer.HubClients
 
             _HandleWebSystemRequestsAndRespond<Unit, valviRel.Appointment.PublicDto.AppointmentConfiguration>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(@"appointments/(\d+)/configuration"), (q, x) => new valviRel.Appointment.PublicDto.AppointmentConfiguration { SelfBookSchedulingWeeksIntoFuture = 2 });
 
-            _HandleWebSystemRequestsAndRespond<PatientSelfBookRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.SelfBookRequestMessagingController, (m, x) => _SendSelfBookPatientMessageMessage(x));
+            _HandleWebSystemRequestsAndRespond<PatientSelfBookRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.SelfBookRequestMessagingController, (m, x) => _OnSendSelfBookPatientMessage(x));
             // Random on every call: 1 to 29 weeks, and about one call in three (Next(100) < 33)
             // gets no cross-org organisations, so the client sees both cases. A zero count stands
             // for a slot type that exists but is full.
@@ -192,7 +192,7 @@ namespace valviRel.ServiceLayer.HubClients
                 };
             });
 
-            _HandleWebSystemRequestsAndRespond<FloreyEnrolmentRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentController, (m, x) => _BeginInviteToFreeTextWorkflow(x));
+            _HandleWebSystemRequestsAndRespond<FloreyEnrolmentRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentController, (m, x) => _OnSendFloreyEnrolment(x));
             // Enrolment checks always report that the feature is not enabled, whatever the
             // request.
             _HandleWebSystemRequestsAndRespond<FloreyEnrolmentCanBeEnrolledRequest, FloreyEnrolmentCanBeEnrolledResponse>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentValidationController, (q, x) => new FloreyEnrolmentCanBeEnrolledResponse { EnrolmentResultReason = EnrolmentResultReason.FloreyNotEnabled });
@@ -201,67 +201,67 @@ namespace valviRel.ServiceLayer.HubClients
 
             // These two use a fixed "/api/" path prefix rather than the apiConstants selector used
             // by the other handlers.
-            _HandleWebSystemRequestsAndRespond<Unit, PatientThreadSummaryDetails>(webSystemCalls, "/api/" + apiConstants.PatientThreadInitialSummaryDetails, (path, m, x) => _GetThreadTickets(x));
-            _HandleWebSystemRequestsAndRespond<Unit, PatientThreadInitialUnreadItems>(webSystemCalls, "/api/" + apiConstants.PatientThreadInitialUnreadItems, (path, m, x) => _GetThreadUpdates(x));
+            _HandleWebSystemRequestsAndRespond<Unit, PatientThreadSummaryDetails>(webSystemCalls, "/api/" + apiConstants.PatientThreadInitialSummaryDetails, (path, m, x) => GetInitialOrganisationDetails(_GetOrganisationIdFromUrl(path)));
+            _HandleWebSystemRequestsAndRespond<Unit, PatientThreadInitialUnreadItems>(webSystemCalls, "/api/" + apiConstants.PatientThreadInitialUnreadItems, (path, m, x) => GetInitialUnreadItems(_GetOrganisationIdFromUrl(path)));
 
             _HandleWebSystemRequestsAndRespond<Unit, Summary>(webSystemCalls, @"clinicianmessaging/workspaces/(\w+)/summary", (path, m, x) => new Summary { SolveLinHasUnread = _storeEmailData.HasUnread });
 
-            _HandleWebSystemRequestsAndRespond<GetTicketRequest, PatientThreadTicket>(webSystemCalls, apiConstants, x => x.PatientThreadTicket, (q, x) => _GetTicket(x));
-            _HandleWebSystemRequestsAndRespond<GetTicketsForPatientRequest, PatientThreadPatientTickets>(webSystemCalls, apiConstants, x => x.PatientThreadTicketsForPatient, (q, x) => _GetPatientTickets(x));
+            _HandleWebSystemRequestsAndRespond<GetTicketRequest, PatientThreadTicket>(webSystemCalls, apiConstants, x => x.PatientThreadTicket, (q, x) => GetTicket(x));
+            _HandleWebSystemRequestsAndRespond<GetTicketsForPatientRequest, PatientThreadPatientTickets>(webSystemCalls, apiConstants, x => x.PatientThreadTicketsForPatient, (q, x) => GetTicketsForPatient(x));
             _HandleWebSystemRequestsAndRespond<UpdatePatientsRequest, bool>(webSystemCalls, apiConstants, x => x.PatientThreadUpdatePatient, (q, x) => _UpdatePatients(x));
 
-            _HandleWebSystemRequestsAndRespond<PatientTicketCreate, TicketSummary>(webSystemCalls, apiConstants, x => x.PatientThreadAddTicket, (m, x) => _AddTicketInThread(x));
-            _HandleWebSystemRequestsAndRespond<PatientTicketNoteCreate, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadAddNote, (m, x) => _AddTicketNoteInThread(x));
-            _HandleWebSystemRequestsAndRespond<PatientNoteTags, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkNoteRead, (m, x) => _MarkThreadNotesRead(x));
+            _HandleWebSystemRequestsAndRespond<PatientTicketCreate, TicketSummary>(webSystemCalls, apiConstants, x => x.PatientThreadAddTicket, (m, x) => CreateTicketFromNote(x));
+            _HandleWebSystemRequestsAndRespond<PatientTicketNoteCreate, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadAddNote, (m, x) => AddTicketNote(x));
+            _HandleWebSystemRequestsAndRespond<PatientNoteTags, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkNoteRead, (m, x) => MarkNoteRead(x));
 
-            _HandleWebSystemRequestsAndRespond<PatientThreadAssignTicket, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadChangeAssignee, (m, x) => _ChangeTicketAssignment(x));
-            _HandleWebSystemRequestsAndRespond<PatientTicketMarkDone, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkTicketDone, (m, x) => _MarkTicketDone(x));
-            _HandleWebSystemRequestsAndRespond<PatientTicketReOpenTicket, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadReOpenTicket, (m, x) => _ReOpenTicket(x));
-            _HandleWebSystemRequestsAndRespond<PatientTicketMarkUrgent, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkTicketUrgent, (m, x) => _MarkUrgent(x));
-            _HandleWebSystemRequestsAndRespond<PatientTicketMarkNonUrgent, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkTicketNonUrgent, (m, x) => _MarkNonUrgent(x));
-            _HandleWebSystemRequestsAndRespond<PatientThreadMatchTicketWithExternalIdentity, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMatchTicketToPatient, (m, x) => _MatchTicketToPatient(x));
-            _HandleWebSystemRequestsAndRespond<PatientThreadUnmatchTicket, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadUnmatchTicketFromPatient, (m, x) => _UnmatchTicketFromPatient(x));
+            _HandleWebSystemRequestsAndRespond<PatientThreadAssignTicket, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadChangeAssignee, (m, x) => ChangeAssignee(x));
+            _HandleWebSystemRequestsAndRespond<PatientTicketMarkDone, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkTicketDone, (m, x) => MarkTicketDone(x));
+            _HandleWebSystemRequestsAndRespond<PatientTicketReOpenTicket, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadReOpenTicket, (m, x) => ReOpenTicket(x));
+            _HandleWebSystemRequestsAndRespond<PatientTicketMarkUrgent, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkTicketUrgent, (m, x) => MarkTicketUrgent(x));
+            _HandleWebSystemRequestsAndRespond<PatientTicketMarkNonUrgent, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkTicketNonUrgent, (m, x) => MarkTicketNonUrgent(x));
+            _HandleWebSystemRequestsAndRespond<PatientThreadMatchTicketWithExternalIdentity, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMatchTicketToPatient, (m, x) => MatchTicketToPatient(x));
+            _HandleWebSystemRequestsAndRespond<PatientThreadUnmatchTicket, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadUnmatchTicketFromPatient, (m, x) => UnmatchTicketFromPatient(x));
 
-            _HandleWebSystemRequestsAndRespond<WriteToRecordUpdate, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkNoteWrittenToRecordCommand, (m, x) => _MarkNoteWrittenToRecord(x));
-            _HandleWebSystemRequestsAndRespond<WriteCommunicationToRecordUpdate, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkCommunicationWrittenToRecordCommand, (m, x) => _MarkCommunicationWrittenToRecord(x));
+            _HandleWebSystemRequestsAndRespond<WriteToRecordUpdate, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkNoteWrittenToRecordCommand, (m, x) => MarkNoteWrittenToRecordCommand(x));
+            _HandleWebSystemRequestsAndRespond<WriteCommunicationToRecordUpdate, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadMarkCommunicationWrittenToRecordCommand, (m, x) => MarkCommunicationWrittenToRecordCommand(x));
 
-            _HandleWebSystemRequestsAndRespond<ExternalEmailSendInitialRequest, ExternalEmailSentResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailSendInitial, (m, x) => _AddNewEmailConversation(x));
-            _HandleWebSystemRequestsAndRespond<ExternalEmailSendReplyRequest, ExternalEmailSentResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailSendReply, (m, x) => _SendEmailAttempts(x));
-            _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailContactsResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailContacts), (m, x) => _GetContacts());
+            _HandleWebSystemRequestsAndRespond<ExternalEmailSendInitialRequest, ExternalEmailSentResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailSendInitial, (m, x) => _SendInitialEmail(x));
+            _HandleWebSystemRequestsAndRespond<ExternalEmailSendReplyRequest, ExternalEmailSentResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailSendReply, (m, x) => _SendReplyEmail(x));
+            _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailContactsResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailContacts), (m, x) => _GetEmailContacts(_GetQueryParamsFromUrl(m.Value)));
 
-            _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.GetContactsResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.DirectoryController + "/(\\w+)/contacts"), (m, x) => _GetContactsResponse());
+            _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.GetContactsResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.DirectoryController + "/(\\w+)/contacts"), (m, x) => _GetContactSearchResults(_GetQueryParamsFromUrl(m.Value)));
 
             // This pattern and the GlobalAndOrg routes below share the same prefix, so which
             // handler wins depends on how patterns are matched. The more specific literal segments
             // are what separate them.
-            _HandleWebSystemRequestsAndRespond<UpdateOrganisationContactDataRequest, UpdateOrganisationContactDataResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/Contacts/(\\w+)", (m, x) => MockUpdateOrganisationContactData(x));
-            _HandleWebSystemRequestsAndRespond<UpdateGlobalContactRequest, UpdateGlobalContactResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailController + "/Contacts/(\\w+)"), (m, x) => _MockUpdateGlobalContact());
-            _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailConversationCollection>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/conversations", (m, x) => _GetConversations());
-            _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailConversation>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/conversations/(\\w+)", (m, x) => _GetConversation(m));
+            _HandleWebSystemRequestsAndRespond<UpdateOrganisationContactDataRequest, UpdateOrganisationContactDataResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/Contacts/(\\w+)", (m, x) => _UpdateOrganisationContact(m.Groups[2].Value, x));
+            _HandleWebSystemRequestsAndRespond<UpdateGlobalContactRequest, UpdateGlobalContactResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailController + "/Contacts/(\\w+)"), (m, x) => _UpdateGlobalContact(m.Groups[1].Value, x));
+            _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailConversationCollection>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/conversations", (m, x) => _GetEmailConversations());
+            _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailConversation>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/conversations/(\\w+)", (m, x) => _GetEmailConversation(m.Groups[2].Value));
             _HandleWebSystemRequestsAndRespond<Unit, GetSubscribedDirectoriesResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/SubscribedDirectories", (m, x) => _GetSubscribedDirectories());
             _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailContactServicesResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailServices), (m, x) => _GetServices());
             _HandleWebSystemRequestsAndRespond<Unit, ExternalEmailContactInstitutionsResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailInstitutions), (m, x) => _GetInstitutions());
 
-            _HandleWebSystemRequestsAndRespond<Unit, GetContactResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailController + "/(\\w+)/Contacts/GlobalAndOrg"), (m, x) => _GetGlobalContacts());
+            _HandleWebSystemRequestsAndRespond<Unit, GetContactResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailController + "/(\\w+)/Contacts/GlobalAndOrg"), (m, x) => _GetContactByEmailAddress(_GetQueryParamsFromUrl(m.Value)));
             // The second delegate produces an error response for the conflict case, answering with
             // _conflictContact.
-            _HandleWebSystemRequestsAndRespond<AddContactRequest, ExternalEmailContact>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/Contacts/GlobalAndOrg", (q, x) => _AddContact(x), (q, x) => _ConflictContactError(x));
-            _HandleWebSystemRequestsAndRespond<UpdateContactRequest, ExternalEmailContact>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/Contacts/GlobalAndOrg/(\\w+)", (q, x) => _UpdateContact(x));
+            _HandleWebSystemRequestsAndRespond<AddContactRequest, ExternalEmailContact>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/Contacts/GlobalAndOrg", (q, x) => _AddContact(x), (q, x) => x.EmailAddress == _conflictContact.Email);
+            _HandleWebSystemRequestsAndRespond<UpdateContactRequest, ExternalEmailContact>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/Contacts/GlobalAndOrg/(\\w+)", (q, x) => _UpdateContact(q.Groups[2].Value, x));
             _HandleWebSystemRequestsAndRespond<Unit, GetContactMetadataResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/ContactMetadata/(\\w+)", (m, x) => _GetContactMetadata());
             _HandleWebSystemRequestsAndRespond<Unit, GetContactDirectoryMetadataResponse>(webSystemCalls, apiConstants, x => x.ExternalEmailController + "/(\\w+)/ContactDirectoryMetadata/(\\w+)", (m, x) => _GetContactDirectoryMetadata());
-            _HandleWebSystemRequestsAndRespond<Unit, GetNdrContactResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailController + "/(\\w+)/Contacts/NdrDetails"), (m, x) => _GetNdrContact());
+            _HandleWebSystemRequestsAndRespond<Unit, GetNdrContactResponse>(webSystemCalls, apiConstants, x => _WithOptionalQueryString(x.ExternalEmailController + "/(\\w+)/Contacts/NdrDetails"), (m, x) => _GetNdrDetails(_GetQueryParamsFromUrl(m.Value)));
 
-            _HandleWebSystemRequestsAndRespond<AssignConversationRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/assign", (m, x) => _UpdateAssignment(x));
-            _HandleWebSystemRequestsAndRespond<MarkAsReadRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/mark-as-read", (m, x) => _MarkAsRead(x));
+            _HandleWebSystemRequestsAndRespond<AssignConversationRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/assign", (m, x) => _AssignConversationToUser(m.Groups[2].Value, x));
+            _HandleWebSystemRequestsAndRespond<MarkAsReadRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/mark-as-read", (m, x) => _MarkAsRead(m.Groups[2].Value, x));
             _HandleWebSystemRequestsAndRespond<ArchiveRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/archive", (m, x) => _MarkEmailAsArchived(m.Groups[2].Value, x));
             // Unarchive reuses ArchiveRequest as its body type.
             _HandleWebSystemRequestsAndRespond<ArchiveRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/unarchive", (m, x) => _MarkEmailAsUnarchived(m.Groups[2].Value, x));
-            _HandleWebSystemRequestsAndRespond<PatientMatchingRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/match-to-patient", (m, x) => _MatchToPatient(x));
+            _HandleWebSystemRequestsAndRespond<PatientMatchingRequest, ConversationUpdateCollection>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations/(\\w+)/match-to-patient", (m, x) => _MatchPatientToEmailConversation(m.Groups[2].Value, x));
             _HandleWebSystemRequestsAndRespond<Valvirel.ClinicianMessaging.PublicDto.GetConversationsRequest, Valvirel.ClinicianMessaging.PublicDto.GetConversationsResponse>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/conversations", (m, x) => _GetConversationsResponse());
-            _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.GetTemplatesResponse>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/templates", (m, x) => _GetTemplatesResponse());
-            _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.Template>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/templates/(\\w+)", (m, x) => _GetTemplateResponse(x));
+            _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.GetTemplatesResponse>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/templates", (m, x) => _GetSolvelinTemplates());
+            _HandleWebSystemRequestsAndRespond<Unit, Valvirel.ClinicianMessaging.PublicDto.Template>(webSystemCalls, apiConstants, x => "clinicianmessaging/workspaces/(\\w+)/templates/(\\w+)", (m, x) => _GetSolvelinTemplateByUseCase(m.Groups[2].Value));
 
-            _HandleWebSystemRequestsAndRespond<AddLabelRequest, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadAddTicketLabel, (m, x) => _AddTicketLabel(x));
+            _HandleWebSystemRequestsAndRespond<AddLabelRequest, PatientThreadTicketCommandResult>(webSystemCalls, apiConstants, x => x.PatientThreadAddTicketLabel, (m, x) => AddLabelToTicket(x));
 
             // Sets the disposed flag before tearing down the subscriptions, so code that checks
             // the flag stops acting before the sources are gone. The request handlers registered
@@ -295,5 +295,9 @@ namespace valviRel.ServiceLayer.HubClients
                 return new CompositeDisposable(generateThreads, baseDispose);
             }, true);
         }
+
+        // The client sends the organisation as the "organisationId" query parameter.
+        private static int? _GetOrganisationIdFromUrl(string url) =>
+            _GetQueryParamsFromUrl(url).GetValueOrDefault("organisationId")?.TryParseInt();
     }
 }

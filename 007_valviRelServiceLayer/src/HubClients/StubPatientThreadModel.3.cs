@@ -237,7 +237,7 @@ namespace valviRel.ServiceLayer.HubClients
             // Requires the patient to already be in the store.
             var storedPatient = _storePatientTickets.GetExistingThreadPatient(patientTicketIdentity);
             var note = _CreatePatientNote(storedPatient, _currentUser, create.Segments);
-            var ticketIdentity = new TicketIdentity { Type = TicketIdentityType.NoteId, Id = note.Id };
+            var ticketIdentity = new TicketIdentity { Type = TicketIdentityType.Note, Id = note.Id };
             var ticketSummary = _CreateTicketSummary(ticketIdentity, create.Assignee);
             _OnNextThreadItem(patientTicketIdentity, ticketIdentity, note.ToUpdate(storedPatient, _MatchingUsers(note), _MatchingUserGroups(note), ticketSummary));
             return ticketSummary;
@@ -257,7 +257,7 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 if (!(existingTicketDetails.IsFullyLoaded == true && existingTicketDetails.Items.Value.Length == 1 &&
                       (existingTicketDetails.Items.Value[0].Type == PatientThreadContentType.Sms ||
-                       existingTicketDetails.Items.Value[0].Type == PatientThreadContentType.EmailReply)))
+                       existingTicketDetails.Items.Value[0].Type == PatientThreadContentType.PatientEmail)))
                 {
                     Log.Error("Stub Model - attempt to add Note to closed ticket!!!");
                     return PatientThreadTicketCommandResult.Failed();
@@ -329,7 +329,7 @@ namespace valviRel.ServiceLayer.HubClients
                                 var (users, userGroups) = _GetReferenceUsersAndUserGroups(details.TicketSummary);
                                 return sms.ToUpdate(copyThread.Patient, users, userGroups, details.TicketSummary);
                             }
-                            case PatientThreadContentType.EmailReply:
+                            case PatientThreadContentType.PatientEmail:
                             {
                                 var email = (PatientThreadEmail)copyItem;
                                 email.Message.MedicalRecordWriteState = PatientThreadContentMessage.MedicalRecordWriteStatus.Attempted;
@@ -362,7 +362,7 @@ namespace valviRel.ServiceLayer.HubClients
                     // accepted; other types throw.
                     switch (copyItem.Type)
                     {
-                        case PatientThreadContentType.FloreyResponses:
+                        case PatientThreadContentType.FloreyResponseNote:
                         {
                             var floreyNote = (PatientThreadFloreyResponseNote)copyItem;
                             // Attempt events accumulate: a missing state counts as empty, and each
@@ -371,14 +371,14 @@ namespace valviRel.ServiceLayer.HubClients
                             floreyNote.Message.WriteToRecordState = new PatientThreadWriteToRecordState { WriteToRecordAttemptEvents = attemptEvents.Add(medicalRecordWriteEvent) };
                             return floreyNote.ToUpdate(copyThread.Patient, _MatchingUsers(floreyNote), _MatchingUserGroups(floreyNote), details.TicketSummary);
                         }
-                        case PatientThreadContentType.TriageRequest:
+                        case PatientThreadContentType.PatientThreadTriageRequestNote:
                         {
                             var triageRequestNote = (PatientThreadTriageRequestNote)copyItem;
                             var attemptEvents = triageRequestNote.Message.WriteToRecordState?.WriteToRecordAttemptEvents ?? ImmutableArray<PatientThreadWriteToRecordAttemptEvent>.Empty;
                             triageRequestNote.Message.WriteToRecordState = new PatientThreadWriteToRecordState { WriteToRecordAttemptEvents = attemptEvents.Add(medicalRecordWriteEvent) };
                             return triageRequestNote.ToUpdate(copyThread.Patient, _MatchingUsers(triageRequestNote), _MatchingUserGroups(triageRequestNote), details.TicketSummary);
                         }
-                        case PatientThreadContentType.FloreyAppointmentRequest:
+                        case PatientThreadContentType.PatientThreadPatientAppointmentRequestNote:
                         {
                             var appointmentRequestNote = (PatientThreadPatientAppointmentRequestNote)copyItem;
                             var attemptEvents = appointmentRequestNote.Message.WriteToRecordState?.WriteToRecordAttemptEvents ?? ImmutableArray<PatientThreadWriteToRecordAttemptEvent>.Empty;

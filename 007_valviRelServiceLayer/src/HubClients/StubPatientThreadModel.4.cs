@@ -246,7 +246,7 @@ namespace valviRel.ServiceLayer.HubClients
             var note = _CreatePatientTriageRequestNote(patientDto, userGroupToAssignInfo.Group, userGroupToAssignInfo.Members, isSuggested);
 
             var assignee = _CreateUserGroupAssignee(userGroupToAssignInfo.Group);
-            var identity = new TicketIdentity { Type = TicketIdentityType.ThreadItem, Id = note.Id };
+            var identity = new TicketIdentity { Type = TicketIdentityType.Note, Id = note.Id };
             var ticketSummary = _CreateTicketSummary(identity, assignee);
 
             // For a suggested note the update also carries no patient details, matching the null
@@ -287,7 +287,7 @@ namespace valviRel.ServiceLayer.HubClients
             var note = _CreatePatientThreadPatientAppointmentRequestNote(userGroupToAssignInfo.Group, userGroupToAssignInfo.Members);
 
             var assignee = _CreateUserGroupAssignee(userGroupToAssignInfo.Group);
-            var identity = new TicketIdentity { Type = TicketIdentityType.ThreadItem, Id = note.Id };
+            var identity = new TicketIdentity { Type = TicketIdentityType.Note, Id = note.Id };
             var ticketSummary = _CreateTicketSummary(identity, assignee);
 
             return (note.ToUpdate(patientDto, userGroupToAssignInfo.Members, ImmutableArray.Create(userGroupToAssignInfo.Group), ticketSummary), identity);
@@ -353,7 +353,7 @@ namespace valviRel.ServiceLayer.HubClients
             var email = _CreatePatientEmail(ticketModel.Patient, user, "Some failed email", "doesnotexist@example.com",
                 "Failed");
 
-            var ticketIdentity = new TicketIdentity { Type = TicketIdentityType.Email, Id = email.Id };
+            var ticketIdentity = new TicketIdentity { Type = TicketIdentityType.PatientEmail, Id = email.Id };
             var ticketSummary = _CreateTicketSummary(ticketIdentity);
 
             _OnNextThreadItem(

@@ -69,7 +69,7 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 var ticketIdentityForSms = new TicketIdentity
                 {
-                    Type = TicketIdentityType.PatientThreadItem,
+                    Type = TicketIdentityType.Sms,
                     Id = sms.Id
                 };
 
@@ -192,7 +192,7 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 var ticketIdentityForSms = new TicketIdentity
                 {
-                    Type = TicketIdentityType.PatientThreadItem,
+                    Type = TicketIdentityType.Sms,
                     Id = sms.Id
                 };
 
@@ -331,7 +331,7 @@ namespace valviRel.ServiceLayer.HubClients
         {
             return new TicketIdentity
             {
-                Type = TicketIdentityType.PatientThreadItem,
+                Type = TicketIdentityType.Sms,
                 Id = sms.Id
             };
         }
@@ -348,7 +348,7 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 result = new TicketIdentity
                 {
-                    Type = TicketIdentityType.PatientThreadItemEmail,
+                    Type = TicketIdentityType.PatientEmail,
                     Id = email.Id
                 };
             }

@@ -28,7 +28,7 @@ namespace valviRel.ServiceLayer.HubClients
         public static PatientThreadItemTransport ToTransport(this PatientThreadSMS sms) =>
             new PatientThreadItemTransport
             {
-                Type = PatientThreadContentType.SMS,
+                Type = PatientThreadContentType.Sms,
                 Sms = sms
             };
 
@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.HubClients
         public static PatientThreadItemTransport ToTransport(this PatientThreadEmail email) =>
             new PatientThreadItemTransport
             {
-                Type = PatientThreadContentType.OutboundPatientEmail,
+                Type = PatientThreadContentType.PatientEmail,
                 PatientEmail = email
             };
         
@@ -61,7 +61,7 @@ namespace valviRel.ServiceLayer.HubClients
             this PatientThreadEmailLinkNote emailLinkNote) =>
             new PatientThreadItemTransport
             {
-                Type = PatientThreadContentType.EmailLinkNote,
+                Type = PatientThreadContentType.PatientEmailLinkNote,
                 PatientEmailLinkNote = emailLinkNote
             };
 
@@ -98,7 +98,7 @@ namespace valviRel.ServiceLayer.HubClients
         public static PatientThreadItemTransport ToTransport(this PatientThreadGenericNote genericNote) =>
             new PatientThreadItemTransport
             {
-                Type = PatientThreadContentType.PatientThreadGenericNote,
+                Type = PatientThreadContentType.GenericNote,
                 GenericNote = genericNote
             };
 
@@ -109,7 +109,7 @@ namespace valviRel.ServiceLayer.HubClients
         public static PatientThreadItemTransport ToTransport(this PatientThreadLabel patientThreadLabel) =>
             new PatientThreadItemTransport
             {
-                Type = PatientThreadContentType.PatientThreadLabel,
+                Type = PatientThreadContentType.ConversationLabel,
                 ConversationLabel = patientThreadLabel
             };
 

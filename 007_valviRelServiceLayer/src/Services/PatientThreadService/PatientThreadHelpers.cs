@@ -8,12 +8,9 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
 using IPatientDemographicsBasic = valviRel.Shared.MedicalRecord.IPatientDemographicsBasic;
-using PatientName = valviRel.ServiceLayer.Entities.PatientName;
-using PatientThreadCategory = valviRel.ServiceLayer.Entities.PatientThreadCategory;
 using Task = System.Threading.Tasks.Task;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
-using TicketState = valviRel.ServiceLayer.Entities.TicketState;
-using TicketStateChangeNote = valviRel.ServiceLayer.Entities.TicketStateChangeNote;
+using PatientThreadContentType = Valvirel.Ticket.PublicDto.PatientThreadContentType;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
@@ -122,7 +119,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             switch (type)
             {
                 case valviRel.ServiceLayer.Entities.TicketIdentity.IdentityType.SMS:
-                    return TicketIdentityType.SMS;
+                    return TicketIdentityType.Sms;
                 case valviRel.ServiceLayer.Entities.TicketIdentity.IdentityType.Note:
                     return TicketIdentityType.Note;
                 case valviRel.ServiceLayer.Entities.TicketIdentity.IdentityType.HealthcareEmail:
