@@ -82,7 +82,7 @@ namespace valviRel.ServiceLayer.HubClients
             return _CreatePatientNote(patient, sender, msgBody);
         }
 
-        private static PatientThreadUser _CreateUser(string name, string email)
+        private static PatientThreadUser _CreateUser(string name, string preferredEmail)
         {
             // The counter is static and Interlocked, so ids stay unique across instances and
             // threads. Each id is one above the previous one.
@@ -91,14 +91,14 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 ValviRelId = id.ToString(),
                 Name = name,
-                Email = email
+                Email = preferredEmail
             };
         }
 
         private PatientThreadItemUpdate _CreateStateChangeNote(
             PatientExternalIdentityDto patientId,
             PatientThreadAssignee assignee,
-            TicketState type,
+            PatientThreadContentTicketStateChangeNote.TicketState type,
             TicketSummary summary
         )
         {
@@ -135,7 +135,7 @@ namespace valviRel.ServiceLayer.HubClients
         private PatientThreadItemUpdate _CreateConversationLabelChangeNote(
             PatientExternalIdentityDto patientId,
             PatientThreadAssignee assignee,
-            TicketState type,
+            PatientThreadContentTicketStateChangeNote.TicketState type,
             TicketSummary summary,
             string labelDescription = null)
         {

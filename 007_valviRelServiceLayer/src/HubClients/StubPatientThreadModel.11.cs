@@ -49,7 +49,7 @@ namespace valviRel.ServiceLayer.HubClients
                     WriteToRecordState = new ExternalEmailWriteToRecordState { HasWrittenToRecord = false },
                     Id = _GenId,
                     Sender = sender,
-                    UserStates = _solveLinUserGroupMap[_solveLinToAssignGroupName].Users.ToImmutableArray(x => new ExternalEmailUserState
+                    UserStates = _solveLinUserGroupMap[_solveLinToAssignGroupName].Members.ToImmutableArray(x => new ExternalEmailUserState
                     {
                         HasRead = false,
                         ReadAt = null,

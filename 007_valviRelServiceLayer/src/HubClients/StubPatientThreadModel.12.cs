@@ -428,10 +428,17 @@ namespace valviRel.ServiceLayer.HubClients
 
         #endregion generate Videos
 
-        private PatientThreadUser _RandomUser(bool filterCurrent)
+        private PatientThreadUser _RandomUser(bool filterCurrent = false)
         {
             // A new Random on each call, so calls close together can return the same user.
             return _RandomUser(new Random(), filterCurrent);
+        }
+
+        // filterCurrent leaves the signed-in user out of the pick.
+        private PatientThreadUser _RandomUser(Random rand, bool filterCurrent)
+        {
+            var users = filterCurrent ? _allUsers.Remove(_currentUser) : _allUsers;
+            return users[rand.Next(users.Length)];
         }
 
         private ImmutableArray<PatientThreadUser> _MatchingUsers(params PatientThreadNote[] notes)

@@ -35,7 +35,7 @@ namespace valviRel.ServiceLayer.HubClients {
 
                 var updateMessage = sms.ToUpdate(ticketModel.Patient, usersClone.Add(user), userGroupsClone, ticketSummaryClone);
 
-                _OnNextThreadItem(patientIdentity, ticketSummaryClone.Identity, updateMessage, datePositionedAsFresh: true);
+                _OnNextThreadItem(patientIdentity, ticketSummaryClone.Identity, updateMessage);
             }
 
             listOfSms.ForEach(_WriteSms);
@@ -70,7 +70,7 @@ namespace valviRel.ServiceLayer.HubClients {
 
                 var updateMessage = email.ToUpdate(ticketModel.Patient, usersClone.Add(user), userGroupsClone, ticketSummaryClone);
 
-                _OnNextThreadItem(patientIdentity, ticketSummaryClone.Identity, updateMessage, datePositionedAsFresh: true);
+                _OnNextThreadItem(patientIdentity, ticketSummaryClone.Identity, updateMessage);
             }
 
             emails.ForEach(_WriteEmail);

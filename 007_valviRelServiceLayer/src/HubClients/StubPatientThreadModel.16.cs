@@ -30,8 +30,8 @@ namespace valviRel.ServiceLayer.HubClients
                     // create a bunch of replies from random internal/external users
                     Enumerable.Range(0, 5).ForEach(nx =>
                     {
-                        var userInternal = _RandomUser(rand, internalOnly: true);
-                        var userExternal = _RandomUser(rand, internalOnly: false);
+                        var userInternal = _RandomUser(rand, true);
+                        var userExternal = _RandomUser(rand, false);
 
                         var note = _CreatePatientNote(patient, userInternal, userExternal);
 
@@ -53,7 +53,7 @@ namespace valviRel.ServiceLayer.HubClients
                         _OnNextThreadItem(id, ticket,
                             note.ToUpdate(patient,
                                 _MatchingUsers(note), _MatchingUserGroups(note),
-                                _CreateTicketSummary(ticket, assignedTo: status)
+                                _CreateTicketSummary(ticket, status)
                             ),
                             sendNotification: false);
                     });

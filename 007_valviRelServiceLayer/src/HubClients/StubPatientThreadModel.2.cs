@@ -62,6 +62,9 @@ namespace valviRel.ServiceLayer.HubClients
             IReadAppSettings appSettings)
         {
             _identityProvider = identityProvider;
+            this.identityProvider = identityProvider;
+            this.clinicalSystemProvider = clinicalSystemProvider;
+            this.patientProvider = patientProvider;
             _appSettings = appSettings;
 
             // Kept apart from _allUsers so group membership for the current user can be worked out
@@ -88,12 +91,12 @@ namespace valviRel.ServiceLayer.HubClients
             // building the dictionary fails. _ImmutableTake(_allUsers, 5, 2) picks the sixth and
             // seventh users, leaving the current user out of Doctors.
             _userGroupMap = new[] {
-                (_CreateUserGroup("Admin", PatientThreadUserGroup.UserGroupType.Personal), _ImmutableTake(_allUsers, 0, 2)),
-                (_CreateUserGroup("Reception", PatientThreadUserGroup.UserGroupType.Personal), _ImmutableTake(_allUsers, 0, 4)),
-                (_CreateUserGroup("Nursing", PatientThreadUserGroup.UserGroupType.Personal), _ImmutableTake(_allUsers, 0, 2)),
-                (_CreateUserGroup("Doctors", PatientThreadUserGroup.UserGroupType.Personal), _ImmutableTake(_allUsers, 5, 2)),
-                (_CreateUserGroup(_toAssignGroupName, PatientThreadUserGroup.UserGroupType.SpecialToAssign), notAssignableUserGroupIUsers),
-                (_CreateUserGroup(_floreyGroupName, PatientThreadUserGroup.UserGroupType.SpecialFlorey), _allUsers)
+                (_CreateUserGroup("Admin", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 0, 2)),
+                (_CreateUserGroup("Reception", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 0, 4)),
+                (_CreateUserGroup("Nursing", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 0, 2)),
+                (_CreateUserGroup("Doctors", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 5, 2)),
+                (_CreateUserGroup(_toAssignGroupName, PatientThreadUserGroup.UserGroupType.ToAssign), notAssignableUserGroupIUsers),
+                (_CreateUserGroup(_floreyGroupName, PatientThreadUserGroup.UserGroupType.Florey), _allUsers)
             }.ToImmutableDictionaryOnKey(x => x.Item1.Id);
 
             _allUserGroups = _userGroupMap.Values.ToImmutableArray(x => x.Item1);
@@ -104,12 +107,12 @@ namespace valviRel.ServiceLayer.HubClients
             // Separate from _userGroupMap, so this to-assign group is never part of _allUserGroups
             // or the current user's groups.
             _solveLinUserGroupMap = new[] {
-                (_CreateUserGroup(_solveLinToAssignGroupName, PatientThreadUserGroup.UserGroupType.SpecialToAssign), _ImmutableTake(_allUsers, 0, 5))
+                (_CreateUserGroup(_solveLinToAssignGroupName, PatientThreadUserGroup.UserGroupType.ToAssign), _ImmutableTake(_allUsers, 0, 5))
             }.ToImmutableDictionaryOnKey(x => x.Item1.Id);
 
             // Each tick pushes an upload with a fresh id into thread "0"; the file name is the id
             // as text, so names never repeat.
-            var obsSms = _IntervalIfEnabled(_smsGenTimePeriod).Subscribe(_ =>
+            obsSms = _IntervalIfEnabled(_smsGenTimePeriod).Subscribe(_ =>
             {
                 var uploadId = _GetUniqueId();
                 var attachment = new PatientUpload
@@ -120,35 +123,35 @@ namespace valviRel.ServiceLayer.HubClients
                     FileName = uploadId.ToString(),
                     UploadType = "Pdf"
                 };
-                _ticksThreadChange.OnNext(PatientThreadItemUpdate.FileUploaded(attachment));
+                _ticksThreadChange.SafeOnNext(PatientThreadItemUpdate.FileUploaded(attachment));
             });
 
             // 9999 keeps the feature from looking used up in the client.
-            var obsAttachmentsUsage = _IntervalIfEnabled(_limitedFeatureUsagePeriod).Subscribe(_ =>
+            obsAttachmentsUsage = _IntervalIfEnabled(_limitedFeatureUsagePeriod).Subscribe(_ =>
             {
-                _ticksFeatureUsageRemaining.OnNext(new FeatureUsageRemaining { Feature = Features.EmailAttachments, UsageRemainingForMonth = 9999 });
+                _ticksFeatureUsageRemaining.SafeOnNext(new FeatureUsageRemaining { Feature = Features.EmailAttachments, UsageRemainingForMonth = 9999 });
             });
             // Runs at half the attachments period, so response-usage updates come twice as often,
             // for example every 30 seconds if the period is 60.
-            var obsResponsesUsage = _IntervalIfEnabled(_limitedFeatureUsagePeriod.Divide(2)).Subscribe(_ =>
+            obsResponsesUsage = _IntervalIfEnabled(_limitedFeatureUsagePeriod.Divide(2)).Subscribe(_ =>
             {
-                _ticksFeatureUsageRemaining.OnNext(new FeatureUsageRemaining { Feature = Features.PatientThreadResponse, UsageRemainingForMonth = 9999 });
+                _ticksFeatureUsageRemaining.SafeOnNext(new FeatureUsageRemaining { Feature = Features.PatientThreadResponse, UsageRemainingForMonth = 9999 });
             });
 
             // Both patient-initiated feeds share one period but differ by subject; each tick gets
             // a new thread id, so every event looks like a different thread.
-            var obsPatientTriage = _IntervalIfEnabled(_patientInitiatedGenTimePeriod).Subscribe(_ =>
+            obsPatientTriage = _IntervalIfEnabled(_patientInitiatedGenTimePeriod).Subscribe(_ =>
             {
-                _ticksThreadActive.OnNext(new ThreadActiveReceive { PatientThreadId = _GetUniqueId().ToString(), PatientName = null, PatientShortName = null, PatientDateOfBirthFormatted = null, PatientGenderFormatted = null, TicketSnippet = null, TicketSubject = "Pt No need", TicketNhsNumberFormatted = null, TicketEventString = null});
+                _ticksThreadActive.SafeOnNext(new ThreadActiveReceive { PatientThreadId = _GetUniqueId().ToString(), PatientName = null, PatientShortName = null, PatientDateOfBirthFormatted = null, PatientGenderFormatted = null, TicketSnippet = null, TicketSubject = "Pt No need", TicketNhsNumberFormatted = null, TicketEventString = null});
             });
 
-            var obsPatientAppointment = _IntervalIfEnabled(_patientInitiatedGenTimePeriod).Subscribe(_ =>
+            obsPatientAppointment = _IntervalIfEnabled(_patientInitiatedGenTimePeriod).Subscribe(_ =>
             {
-                _ticksThreadActive.OnNext(new ThreadActiveReceive { PatientThreadId = _GetUniqueId().ToString(), PatientName = null, PatientShortName = null, PatientDateOfBirthFormatted = null, PatientGenderFormatted = null, TicketSnippet = null, TicketSubject = "Book an appointment", TicketNhsNumberFormatted = null, TicketEventString = null});
+                _ticksThreadActive.SafeOnNext(new ThreadActiveReceive { PatientThreadId = _GetUniqueId().ToString(), PatientName = null, PatientShortName = null, PatientDateOfBirthFormatted = null, PatientGenderFormatted = null, TicketSnippet = null, TicketSubject = "Book an appointment", TicketNhsNumberFormatted = null, TicketEventString = null});
             });
 
             // Fire-and-forget POST: it is observed but no response body is built here.
-            var obsMarkEmailAsWritten = _GetObsWebSystemPosts<ExternalEmailMarkAsWrittenToRecordRequest>(webSystemCalls, apiConstants, x => x.ExternalEmailMarkAsWrittenToRecord).Subscribe(_MarkEmailAsWrittenToRecord);
+            obsMarkEmailAsWritten = _GetObsWebSystemPosts<ExternalEmailMarkAsWrittenToRecordRequest>(webSystemCalls, apiConstants, x => x.ExternalEmailMarkAsWrittenToRecord).Subscribe(_MarkEmailAsWrittenToRecord);
 
             _HandleWebSystemRequestsAndRespond<PatientVideoConsultRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.PatientVideoConsultController, (m, x) => _OnSendVideoConsult(x)); // PatientMssenging.Video
             _HandleWebSystemRequestsAndRespond<PatientMessageRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.PatientMessageController, (m, x) => _OnSendPatientMessage(x)); // PatientMssenging.Text
@@ -197,7 +200,7 @@ namespace valviRel.ServiceLayer.HubClients
             // request.
             _HandleWebSystemRequestsAndRespond<FloreyEnrolmentCanBeEnrolledRequest, FloreyEnrolmentCanBeEnrolledResponse>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentValidationController, (q, x) => new FloreyEnrolmentCanBeEnrolledResponse { EnrolmentResultReason = EnrolmentResultReason.FloreyNotEnabled });
 
-            var obsSoftDelete = _GetObsWebSystemPosts<PatientUploadSoftDelete>(webSystemCalls, apiConstants, x => x.SoftDeleteAttachment).Subscribe(_SoftDeleteAttachment);
+            obsSoftDelete = _GetObsWebSystemPosts<PatientUploadSoftDelete>(webSystemCalls, apiConstants, x => x.SoftDeleteAttachment).Subscribe(_SoftDeleteAttachment);
 
             // These two use a fixed "/api/" path prefix rather than the apiConstants selector used
             // by the other handlers.
@@ -266,7 +269,7 @@ namespace valviRel.ServiceLayer.HubClients
             // Sets the disposed flag before tearing down the subscriptions, so code that checks
             // the flag stops acting before the sources are gone. The request handlers registered
             // without a returned token are not listed here.
-            var baseDispose = Disposable.Create(() =>
+            baseDispose = Disposable.Create(() =>
             {
                 // Set first so any tick still running while the subscriptions are torn down can
                 // see that disposal has begun.
@@ -286,18 +289,20 @@ namespace valviRel.ServiceLayer.HubClients
             // fake traffic.
             _lazyGenerateInitialThreads = LazyHelper.Create<IDisposable>(() =>
             {
-                // Wait for the client to subscribe and be ready to receive updates (should take < 1 second)
-                var generateThreads = _ticksThreadChange.ObserverCount.Where(x => x == 0).Take(1)
-                .ContinueWith(_ => _storePatientTickets.GraduallyInsertPatientTicketThreads())
-                .ContinueWith(tickets => _storePatientTickets.GraduallyInsertPatientThreadItems());
-                // baseDispose is bundled here, so the timers and POST subscriptions are released
-                // only if the lazy value has been created and then disposed.
-                return new CompositeDisposable(generateThreads, baseDispose);
+                // The simulation's disposable owns baseDispose, so the timers and POST subscriptions
+                // are released only if the lazy value has been created and then disposed.
+                return _SubscribeSendSimulation();
             }, true);
         }
 
         // The client sends the organisation as the "organisationId" query parameter.
         private static int? _GetOrganisationIdFromUrl(string url) =>
             _GetQueryParamsFromUrl(url).GetValueOrDefault("organisationId")?.TryParseInt();
+
+        private static ImmutableArray<PatientThreadUser> _ImmutableTake(ImmutableArray<PatientThreadUser> users, int skip, int take) =>
+            users.Skip(skip).Take(take).ToImmutableArray();
+
+        private bool UserIsMemberOfUserGroup((PatientThreadUserGroup Group, ImmutableArray<PatientThreadUser> Members) userGroup) =>
+            userGroup.Members.Contains(_currentUser);
     }
 }

@@ -219,7 +219,7 @@ namespace valviRel.ServiceLayer.HubClients
                             // randomly chosen one; First cannot throw here because this branch
                             // runs only when the chosen model itself has a patient.
                             var targetPatientId = patientThreadTicketModels.First(x => x.Patient != null).Patient.PatientExternalIdentity;
-                            var updatedExternalId = _CreateStateChangeNote(targetPatientId, null, PatientThreadContentTicketStateChangeNote.TicketState.Updated, summary);
+                            var updatedExternalId = _CreateStateChangeNote(targetPatientId, null, PatientThreadContentTicketStateChangeNote.TicketState.PatientMatch, summary);
 
                             _UpdateWithTicketMatchToPatient(summary.Identity, targetPatientId, updatedExternalId);
                         });

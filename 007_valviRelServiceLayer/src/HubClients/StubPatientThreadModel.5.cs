@@ -47,7 +47,7 @@ namespace valviRel.ServiceLayer.HubClients
                 ImmutableArray<PatientThreadUser>.Empty,
                 ImmutableArray<PatientThreadUserGroup>.Empty,
                 currentSummary
-            ), sendWithUnread: true);
+            ), notify: true);
         }
 
         private void _GenerateFlorey(
@@ -190,7 +190,7 @@ namespace valviRel.ServiceLayer.HubClients
                 users,
                 userGroups,
                 ticketSummary
-            ), sendWithUnread: true);
+            ), notify: true);
 
             // Builds one question and answer; each SNOMED concept id passed in becomes a
             // write-to-record item of type Code carrying the display answer, and no ids gives an
@@ -275,7 +275,7 @@ namespace valviRel.ServiceLayer.HubClients
             TicketSummary ticketSummary = _CreateTicketSummary(
                 ticketIdentity, 
                 ticketAssignee, 
-                isTicketDone: null, 
+                isDone: null, 
                 isUrgent: true,
                 lastUpdated: null);
             var update = _CreateStateChangeNote(
@@ -287,9 +287,9 @@ namespace valviRel.ServiceLayer.HubClients
                 ticketIdentity,
                 patientId,
                 ticketAssignee,
-                isTicketDone: false,
+                isDone: false,
                 isUrgent: true,
-                itemUpdate: update
+                update: update
             );
         }
 

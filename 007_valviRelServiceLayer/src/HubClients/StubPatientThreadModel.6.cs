@@ -83,7 +83,7 @@ namespace valviRel.ServiceLayer.HubClients
                     assignee: requestData.Assignee,
                     isUrgent: isUrgent);
 
-                var stateChangeNote = _CreateStateChangeNote(requestData, requestData.Assignee, TicketState.Assigned, ticketSummaryNewItem);
+                var stateChangeNote = _CreateStateChangeNote(requestData, requestData.Assignee, PatientThreadContentTicketStateChangeNote.TicketState.Assignment, ticketSummaryNewItem);
 
                 _UpdateWithTicketAssignmentAndItem(
                     ticketIdentityForSms,
@@ -203,7 +203,7 @@ namespace valviRel.ServiceLayer.HubClients
                     assignee: requestData.Assignee,
                     isUrgent: isUrgent);
 
-                var stateChangeNote = _CreateStateChangeNote(requestData, requestData.Assignee, TicketState.Assigned, ticketSummaryNewItem);
+                var stateChangeNote = _CreateStateChangeNote(requestData, requestData.Assignee, PatientThreadContentTicketStateChangeNote.TicketState.Assignment, ticketSummaryNewItem);
 
                 _UpdateWithTicketAssignmentAndItem(
                     ticketIdentityForSms,

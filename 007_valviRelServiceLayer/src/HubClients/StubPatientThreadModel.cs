@@ -27,16 +27,16 @@ namespace valviRel.ServiceLayer.HubClients
         /// Keyed by group name; each entry pairs a group with its member users.
         /// </summary>
         private readonly ImmutableDictionary<string, (
-            PatientThreadUserGroup userGroup,
-            ImmutableArray<PatientThreadUser> users
+            PatientThreadUserGroup Group,
+            ImmutableArray<PatientThreadUser> Members
         )> _userGroupMap;
 
         /// <summary>
         /// Same shape as the thread group map, holding the solveLin inboxes separately.
         /// </summary>
         private readonly ImmutableDictionary<string, (
-            PatientThreadUserGroup userGroup,
-            ImmutableArray<PatientThreadUser> users
+            PatientThreadUserGroup Group,
+            ImmutableArray<PatientThreadUser> Members
         )> _solveLinUserGroupMap;
         
         private readonly ImmutableArray<PatientThreadUserGroup> _allUserGroups;
@@ -61,6 +61,14 @@ namespace valviRel.ServiceLayer.HubClients
         /// Null until an organisation is known.
         /// </summary>
         private int? _organisationId;
+
+        private bool _hasDisposed;
+
+        // Set by the constructor; the send simulation starts from and disposes them.
+        private readonly IIdentityProvider identityProvider;
+        private readonly IClinicalSystemProvider clinicalSystemProvider;
+        private readonly IPatientProvider patientProvider;
+        private IDisposable obsSms, obsAttachmentsUsage, obsResponsesUsage, obsPatientTriage, obsPatientAppointment, obsMarkEmailAsWritten, obsSoftDelete, baseDispose;
 
         private IIdentityProvider _identityProvider;
     }

@@ -30,7 +30,7 @@ namespace valviRel.ServiceLayer.HubClients
             var isUrgent = _GetUrgentStateOfTicket(ticketPatientId, identity);
 
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isUrgent: isUrgent);
-            var update = _CreateStateChangeNote(ticketPatientId, assignee, TicketState.Assigned, ticketSummary);
+            var update = _CreateStateChangeNote(ticketPatientId, assignee, PatientThreadContentTicketStateChangeNote.TicketState.Assignment, ticketSummary);
 
             // A missing urgency value is stored as not urgent, while the summary in the note keeps
             // the null.
@@ -48,7 +48,7 @@ namespace valviRel.ServiceLayer.HubClients
             PatientThreadAssignee assignee = _GetAssigneeForTicket(ticketPatientId, identity);
 
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isDone: true, isUrgent: isUrgent);
-            var update = _CreateStateChangeNote(ticketPatientId, assignee, TicketState.Done, ticketSummary);
+            var update = _CreateStateChangeNote(ticketPatientId, assignee, PatientThreadContentTicketStateChangeNote.TicketState.Done, ticketSummary);
 
             // Closing keeps the current assignee and urgency; only the done flag changes.
             _UpdateWithTicketAssignmentAndItem(identity, ticketPatientId, assignee, isDone: true, isUrgent: isUrgent ?? false, update);
@@ -65,7 +65,7 @@ namespace valviRel.ServiceLayer.HubClients
             var isUrgent = _GetUrgentStateOfTicket(ticketPatientId, identity);
 
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isDone: false, isUrgent: isUrgent);
-            var update = _CreateStateChangeNote(ticketPatientId, assignee, TicketState.ReOpened, ticketSummary);
+            var update = _CreateStateChangeNote(ticketPatientId, assignee, PatientThreadContentTicketStateChangeNote.TicketState.ReOpened, ticketSummary);
 
             _UpdateWithTicketAssignmentAndItem(identity, ticketPatientId, assignee, isDone: false, isUrgent: isUrgent ?? false, update);
 
@@ -85,7 +85,7 @@ namespace valviRel.ServiceLayer.HubClients
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isDone: false, isUrgent: isUrgent);
             // The note carries the new patient id but no assignee, even though an assignee is read
             // for the summary.
-            var update = _CreateStateChangeNote(patientId, null, TicketState.Matched, ticketSummary);
+            var update = _CreateStateChangeNote(patientId, null, PatientThreadContentTicketStateChangeNote.TicketState.PatientMatch, ticketSummary);
 
             _UpdateWithTicketMatchToPatient(identity, patientId, update);
 
@@ -103,7 +103,7 @@ namespace valviRel.ServiceLayer.HubClients
                     TicketSummary unmatchSummary = _CreateTicketSummary(identity, currentAssignee, isDone: false, isUrgent: currentIsUrgent);
                     // Unmatching passes null for both patient and assignee, so the note records no
                     // patient link.
-                    var unmatchUpdate = _CreateStateChangeNote(null, null, TicketState.UnmatchedFromPatient, unmatchSummary);
+                    var unmatchUpdate = _CreateStateChangeNote(null, null, PatientThreadContentTicketStateChangeNote.TicketState.UnmatchPatient, unmatchSummary);
 
                     _UpdateWithTicketUnmatchedFromPatient(identity, unmatchUpdate);
                 });
@@ -120,7 +120,7 @@ namespace valviRel.ServiceLayer.HubClients
             var isUrgent = _GetUrgentStateOfTicket(null, identity);
 
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isDone: false, isUrgent: isUrgent);
-            var update = _CreateStateChangeNote(null, null, TicketState.UnmatchedFromPatient, ticketSummary);
+            var update = _CreateStateChangeNote(null, null, PatientThreadContentTicketStateChangeNote.TicketState.UnmatchPatient, ticketSummary);
 
             _UpdateWithTicketUnmatchedFromPatient(identity, update);
 
@@ -137,7 +137,7 @@ namespace valviRel.ServiceLayer.HubClients
             // Urgency is set explicitly here, so the current value is never read. Any ticket that
             // is marked urgent or non-urgent is also stored as not done.
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isUrgent: true);
-            var update = _CreateStateChangeNote(ticketPatientId, assignee, TicketState.MarkedUrgent, ticketSummary);
+            var update = _CreateStateChangeNote(ticketPatientId, assignee, PatientThreadContentTicketStateChangeNote.TicketState.Urgent, ticketSummary);
 
             _UpdateWithTicketAssignmentAndItem(identity, ticketPatientId, assignee, isDone: false, isUrgent: true, update);
 
@@ -152,7 +152,7 @@ namespace valviRel.ServiceLayer.HubClients
             PatientThreadAssignee assignee = _GetAssigneeForTicket(ticketPatientId, identity);
 
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isUrgent: false);
-            var update = _CreateStateChangeNote(ticketPatientId, assignee, TicketState.MarkedNonUrgent, ticketSummary);
+            var update = _CreateStateChangeNote(ticketPatientId, assignee, PatientThreadContentTicketStateChangeNote.TicketState.NonUrgent, ticketSummary);
 
             _UpdateWithTicketAssignmentAndItem(identity, ticketPatientId, assignee, isDone: false, isUrgent: false, update);
 
@@ -169,7 +169,7 @@ namespace valviRel.ServiceLayer.HubClients
             TicketSummary ticketSummary = _CreateTicketSummary(identity, assignee, isDone: true, isUrgent: isUrgent);
             // A label change is recorded as Done, and the ticket is closed, with isDone true on
             // both the summary and the stored update.
-            var update = _CreateConversationLabelChangeNote(ticketPatientId, assignee, TicketState.Done, ticketSummary, request.LabelCode);
+            var update = _CreateConversationLabelChangeNote(ticketPatientId, assignee, PatientThreadContentTicketStateChangeNote.TicketState.Done, ticketSummary, request.LabelCode);
 
             _UpdateWithTicketAssignmentAndItem(identity, ticketPatientId, assignee, isDone: true, isUrgent: isUrgent ?? false, update);
 
@@ -184,7 +184,7 @@ namespace valviRel.ServiceLayer.HubClients
         /// </summary>
         private void _UpdateWithTicketAssignmentAndItem(TicketIdentity identity, PatientExternalIdentityDto patientId, PatientThreadAssignee assignee, bool isDone, bool isUrgent, PatientThreadItemUpdate update)
         {
-            _storePatientTickets.UpdateThreadForPatient(patientId.MapToPatientId(), existing =>
+            _storePatientTickets.UpdateThreadForPatient(PatientIdentityMapper.MapToPatientId(patientId), existing =>
             {
                 var copy = existing.Clone();
                 copy.Update(identity, ticket =>
@@ -214,7 +214,7 @@ namespace valviRel.ServiceLayer.HubClients
         /// </summary>
         private void _UpdateWithTicketMatchToPatient(TicketIdentity identity, PatientExternalIdentityDto patientId, PatientThreadItemUpdate update)
         {
-            _storePatientTickets.MatchTicketToPatient(patientId.MapToPatientId(), (existing, patient) =>
+            _storePatientTickets.MatchTicketToPatient(PatientIdentityMapper.MapToPatientId(patientId), (existing, patient) =>
             {
                 var copy = existing.Detach(identity);
                 copy.TicketSummary.UpdateSummaryWith(update);
