@@ -428,11 +428,42 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 OrganisationId = _organisationId,
                 CurrentUser = _currentUser,
-                CurrentOrganisationUserApprovalStatus = OrganisationUserApprovalStatus.APPROVED,
+                CurrentOrganisationUserApprovalStatus = OrganisationUserApprovalStatus.Approved,
                 ActiveUsers = _allUsers,
                 ActiveUserGroups = _allUserGroups.ToImmutableArray(_ToUserGroupWithMembership),
                 Folders = _GetFolders(),
                 ConversationOutcomeLabels = _GetConversationOutcomeLabels()
+            };
+        }
+
+        private PatientThreadUserGroupUserMembership _ToUserGroupWithMembership(PatientThreadUserGroup userGroup)
+        {
+            var isMember = _currentUserUserGroups.Contains(userGroup);
+            return new PatientThreadUserGroupUserMembership
+            {
+                Id = userGroup.Id,
+                Name = userGroup.Name,
+                GroupType = userGroup.GroupType,
+                CurrentUserIsMember = isMember,
+                UserHasConfirmedMembership = isMember
+            };
+        }
+
+        // The items pushed so far that the current user has a state for and has not read.
+        private PatientThreadInitialUnreadItems _CalculateSummary()
+        {
+            var unread = _storePatientTickets.GetAllModels()
+                .SelectMany(m => m.Tickets)
+                .SelectMany(t => t.Items ?? ImmutableArray<PatientThreadItemTransport>.Empty)
+                .OfType<PatientThreadItemTransportPush>()
+                .Where(x => x.Note?.Message.UserStates?.Any(s => s.UserId == _currentUser.ValviRelId && s.HasRead != true) == true)
+                .ToImmutableArray();
+            return new PatientThreadInitialUnreadItems
+            {
+                UnreadItems = unread,
+                ReferencedNotePatients = ImmutableArray<PatientThreadPatientId>.Empty,
+                ReferencedNoteUsers = _allUsers,
+                ReferencedNoteUserGroups = _allUserGroups
             };
         }
 
@@ -442,16 +473,16 @@ namespace valviRel.ServiceLayer.HubClients
             // system labels, so they are offered even when no custom labels exist.
             return ImmutableArray.ToImmutableArray(new[]
             {
-                new Label("f2f", "Face-To-Face", LabelType.System),
-                new Label("video", "Video", LabelType.System),
-                new Label("telephone", "Telephone", LabelType.System),
-                new Label("homevisit", "Home Visit", LabelType.System),
-                new Label("advice", "Advice", LabelType.System),
-                new Label("prescription", "Prescription", LabelType.System),
-                new Label("referral", "Referral", LabelType.System),
-                new Label("signposted", "Signposted", LabelType.System),
-                new Label("adminmessage", "Admin Message", LabelType.System),
-                new Label("other", "Other", LabelType.System),
+                new Label("f2f", "Face-To-Face", LabelType.Outcome),
+                new Label("video", "Video", LabelType.Outcome),
+                new Label("telephone", "Telephone", LabelType.Outcome),
+                new Label("homevisit", "Home Visit", LabelType.Outcome),
+                new Label("advice", "Advice", LabelType.Outcome),
+                new Label("prescription", "Prescription", LabelType.Outcome),
+                new Label("referral", "Referral", LabelType.Outcome),
+                new Label("signposted", "Signposted", LabelType.Outcome),
+                new Label("adminmessage", "Admin Message", LabelType.Outcome),
+                new Label("other", "Other", LabelType.Outcome),
             });
         }
     }

@@ -80,7 +80,7 @@ namespace valviRel.ServiceLayer.HubClients
         {
             return new Assignee
             {
-                AssigneeType = AssigneeType.UserGroup,
+                AssigneeType = valviRel.Shared.DTO.ExternalEmail.AssigneeType.UserGroup,
                 AssignedUser = null,
                 AssignedUserGroup = _solveLinUserGroupMap[_solveLinToAssignGroupName].Group
             };

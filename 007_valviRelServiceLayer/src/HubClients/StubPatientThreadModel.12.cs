@@ -41,7 +41,7 @@ namespace valviRel.ServiceLayer.HubClients
                 CreatedAt = createdAt ?? DateTimeOffset.UtcNow,
                 Message = new PatientThreadTriageRequest
                 {
-                    InitialRequestMatchState = patient == null ? PatientThreadTriageRequest.MatchState.NoMatch : isSuggested ? PatientThreadTriageRequest.MatchState.Suggested : PatientThreadTriageRequest.MatchState.ExactMatch,
+                    InitialRequestMatchState = patient == null ? PatientThreadTriageRequest.MatchState.NoMatch : isSuggested ? PatientThreadTriageRequest.MatchState.Suggested : PatientThreadTriageRequest.MatchState.Verified,
                     SuggestedMatch = patient switch
                     {
                         null => null,
@@ -109,9 +109,9 @@ namespace valviRel.ServiceLayer.HubClients
             var typeIndex = ImmutableArray.Create(0, 1, 2)[randomIndex];
             var type = typeIndex switch
             {
-                0 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Face2Face,
-                1 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Telephone,
-                _ => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Video,
+                0 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Reschedule,
+                1 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Cancel,
+                _ => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.GeneralEnquiry,
             };
 
             // The first four responses go in display section 1 and the free-text question in
@@ -186,7 +186,7 @@ namespace valviRel.ServiceLayer.HubClients
                             Text = answer,
                             Code = null,
                             NumericDoubleItem = null,
-                            WriteToRecordType = PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.PlainText
+                            WriteToRecordType = PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.Comment
                         }
                     )
                 }
@@ -264,7 +264,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentSmsLinkNote
                 {
                     LinkedSmsId = smsId,
-                    LinkType = PatientThreadContentLinkNote.NoteLinkType.Video,
+                    LinkType = PatientThreadContentLinkNote.NoteLinkType.VideoConsult,
                     UserStates = ImmutableArray<NoteUserState>.Empty,
                     UserGroupStates = ImmutableArray<NoteUserGroupState>.Empty,
                     ClinicianUrl = new Uri("https://clinician.example/"),
@@ -401,7 +401,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentEmailLinkNote
                 {
                     LinkedEmailId = emailId,
-                    LinkType = PatientThreadContentLinkNote.NoteLinkType.Video,
+                    LinkType = PatientThreadContentLinkNote.NoteLinkType.VideoConsult,
                     UserStates = ImmutableArray<NoteUserState>.Empty,
                     UserGroupStates = ImmutableArray<NoteUserGroupState>.Empty,
                     ClinicianUrl = new Uri("https://clinician.example/"),

@@ -158,7 +158,7 @@ namespace valviRel.ServiceLayer.HubClients
                         : null,
                     FloreyWriteToRecordItems = snomedCodes.ToImmutableArray(sc =>
                         FloreyWriteToRecordData.Create(answer, new SnomedCode { ConceptId = sc }, (NumericDoubleItem)null,
-                            FloreyResponseCodeWriteToRecordType.Coded)),
+                            FloreyResponseCodeWriteToRecordType.History)),
                 },
             };
         }

@@ -55,7 +55,7 @@ namespace valviRel.ServiceLayer.HubClients
                                 _MatchingUsers(note), _MatchingUserGroups(note),
                                 _CreateTicketSummary(ticket, status)
                             ),
-                            sendNotification: false);
+                            notify: false);
                     });
 
                     // The -36 and -2 hour offsets give each thread one older and one recent item

@@ -198,7 +198,7 @@ namespace valviRel.ServiceLayer.HubClients
             _HandleWebSystemRequestsAndRespond<FloreyEnrolmentRequest, SendAdviceResult>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentController, (m, x) => _OnSendFloreyEnrolment(x));
             // Enrolment checks always report that the feature is not enabled, whatever the
             // request.
-            _HandleWebSystemRequestsAndRespond<FloreyEnrolmentCanBeEnrolledRequest, FloreyEnrolmentCanBeEnrolledResponse>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentValidationController, (q, x) => new FloreyEnrolmentCanBeEnrolledResponse { EnrolmentResultReason = EnrolmentResultReason.FloreyNotEnabled });
+            _HandleWebSystemRequestsAndRespond<FloreyEnrolmentCanBeEnrolledRequest, FloreyEnrolmentCanBeEnrolledResponse>(webSystemCalls, apiConstants, x => x.FloreyEnrolmentValidationController, (q, x) => new FloreyEnrolmentCanBeEnrolledResponse { EnrolmentResultReason = EnrolmentResultReason.FailOther });
 
             obsSoftDelete = _GetObsWebSystemPosts<PatientUploadSoftDelete>(webSystemCalls, apiConstants, x => x.SoftDeleteAttachment).Subscribe(_SoftDeleteAttachment);
 

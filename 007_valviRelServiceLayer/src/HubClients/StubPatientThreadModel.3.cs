@@ -323,16 +323,16 @@ namespace valviRel.ServiceLayer.HubClients
                             case PatientThreadContentType.Sms:
                             {
                                 var sms = (PatientThreadSMS)copyItem;
-                                // Marks the copied message as attempted; the attempt event built
+                                // Marks the copied message with the write result; the attempt event built
                                 // above is not stored for these types.
-                                sms.Message.MedicalRecordWriteState = PatientThreadContentMessage.MedicalRecordWriteStatus.Attempted;
+                                sms.Message.MedicalRecordWriteState = writeCommunicationToRecordUpdate.WriteToRecordSuccess == true ? PatientThreadContentMessage.MedicalRecordWriteStatus.Success : PatientThreadContentMessage.MedicalRecordWriteStatus.Failed;
                                 var (users, userGroups) = _GetReferenceUsersAndUserGroups(details.TicketSummary);
                                 return sms.ToUpdate(copyThread.Patient, users, userGroups, details.TicketSummary);
                             }
                             case PatientThreadContentType.PatientEmail:
                             {
                                 var email = (PatientThreadEmail)copyItem;
-                                email.Message.MedicalRecordWriteState = PatientThreadContentMessage.MedicalRecordWriteStatus.Attempted;
+                                email.Message.MedicalRecordWriteState = writeCommunicationToRecordUpdate.WriteToRecordSuccess == true ? PatientThreadContentMessage.MedicalRecordWriteStatus.Success : PatientThreadContentMessage.MedicalRecordWriteStatus.Failed;
                                 var (users, userGroups) = _GetReferenceUsersAndUserGroups(details.TicketSummary);
                                 return email.ToUpdate(copyThread.Patient, users, userGroups, details.TicketSummary);
                             }

@@ -17,7 +17,7 @@ namespace valviRel.ServiceLayer.HubClients
         private PatientThreadNote _CreatePatientNote(PatientThreadPatientDetails patient,
             PatientThreadUser createdBy,
             NoteSegments segments,
-            int dayOffset)
+            int dayOffset = 0)
         {
             // Members of every tagged user group are flattened into one list, so a user reached
             // through several groups or also tagged directly appears more than once until Distinct
@@ -237,7 +237,7 @@ namespace valviRel.ServiceLayer.HubClients
             return itemUpdate.TicketSummary;
         }
 
-        private (PatientThreadItemUpdate, TicketIdentity) _GenerateTriageNote(PatientThreadPatientDetails patientDto, bool isSuggested = false)
+        private (PatientThreadItemUpdate ticketUpdate, TicketIdentity) _GenerateTriageNote(PatientThreadPatientDetails patientDto, bool isSuggested = false)
         {
             // The indexer requires the assign group to be present in the map; a missing group
             // throws here.
@@ -324,7 +324,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentSmsLinkNote 
                 { 
                     LinkedSmsId = sms.Id ,
-                    LinkType = PatientThreadContentSmsLinkNote.NoteLinkType.Internal,
+                    LinkType = PatientThreadContentSmsLinkNote.NoteLinkType.FailedDeliveryReceipt,
                     UserStates = users.ToImmutableArray(u => new NoteUserState
                     {
                         UserId = u.ValviRelId,
@@ -375,7 +375,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentEmailLinkNote
                 {
                     LinkedEmailId = email.Id,
-                    LinkType = PatientThreadContentEmailLinkNote.NoteLinkType.Internal,
+                    LinkType = PatientThreadContentEmailLinkNote.NoteLinkType.FailedDeliveryReceipt,
                     UserStates = users.ToImmutableArray(u => new NoteUserState
                     {
                         UserId = u.ValviRelId,

@@ -29,7 +29,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message         = new PatientThreadGenericNoteContent()
                 {
                     Markdown = "Patient has booked a telephone appointment for:\\\n**12:13pm\\\nWednesday 6th August 2022**",
-                    Theme = PatientThreadGenericNoteContent.GenericNoteTheme.Default,
+                    Theme = PatientThreadGenericNoteContent.GenericNoteTheme.Information,
                     DisplaySender = "Patient A"
                 }
             };
@@ -121,8 +121,8 @@ namespace valviRel.ServiceLayer.HubClients
                 // Users and groups already referenced by the ticket are merged in so the update
                 // still carries everyone the summary points at; Distinct keeps repeats out when
                 // the same user appears in both lists.
-                users = users.AddRange(usersAndUserGroups.users).Distinct().ToImmutableArray();
-                userGroups = userGroups.AddRange(usersAndUserGroups.userGroups).Distinct().ToImmutableArray();
+                users = users.AddRange(usersAndUserGroups.Users).Distinct().ToImmutableArray();
+                userGroups = userGroups.AddRange(usersAndUserGroups.UserGroups).Distinct().ToImmutableArray();
 
                 // When the ticket is assigned to a different group than the one receiving the
                 // questionnaire, that group also gets an unread group state on the note, so each
@@ -223,7 +223,7 @@ namespace valviRel.ServiceLayer.HubClients
                         answer,
                         new SnomedCode() { ConceptId = sc },
                         null,
-                        PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.Code));
+                        PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.History));
 
                 response.Answer = floreyAnswer;
                 return response;

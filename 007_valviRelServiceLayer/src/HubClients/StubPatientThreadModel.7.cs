@@ -26,7 +26,7 @@ namespace valviRel.ServiceLayer.HubClients
 
             var outgoingEmail = new ExternalEmailMessageItem
             {
-                Type = ExternalEmailMessageType.OUTGOING,
+                Type = ExternalEmailMessageType.Outgoing,
                 Outgoing = new ExternalEmailOutgoingMessage
                 {
                     MessageBody = new MessageBody
@@ -126,7 +126,7 @@ namespace valviRel.ServiceLayer.HubClients
 
             var outgoingEmail = new ExternalEmailMessageItem
             {
-                Type = ExternalEmailMessageType.OUTGOING,
+                Type = ExternalEmailMessageType.Outgoing,
                 Outgoing = new ExternalEmailOutgoingMessage
                 {
                     MessageBody = new MessageBody

@@ -370,7 +370,7 @@ namespace valviRel.ServiceLayer.HubClients
 
             var conversationEvent = new ConversationEvent
             {
-                Type = EventType.ConversationAssigned,
+                Type = EventType.Assigned,
                 Id = _GenId,
                 Assignee = assignee,
                 RaisedAt = DateTimeOffset.Now,

@@ -248,23 +248,7 @@ namespace valviRel.ServiceLayer.HubClients
         {
             // Every id goes through _PerformChangeOnItem, and ids that produce no update are
             // dropped. A null id array makes Value throw before any work starts.
-            var changedMessages = patientThreadItemIds.Value.Select(patientThreadItemId => _PerformChangeOnItem(patientThreadItemId, (model, _, item) =>
-            {
-                // Each user has at most one note state per item; SingleOrDefault throws if the
-                // logged-in user already has two.
-                var existingNoteState = item.NoteUserStates.Where(x => x.UserId == _loggedInUser.Id).SingleOrDefault();
-                bool hasExistingState = existingNoteState != null;
-                var newUserState = hasExistingState ? fnUpdateExisting(existingNoteState) : fnCreate(_loggedInUser);
-                item.ModifiedAt = DateTimeOffset.Now;
-                // The old state is removed and the new one appended, so the user's entry moves to
-                // the end of the list rather than keeping its position.
-                if (hasExistingState)
-                    item.NoteUserStates = item.NoteUserStates.Remove(existingNoteState);
-
-                item.NoteUserStates = item.NoteUserStates.Add(newUserState);
-
-                return _CreateTicketStateItemUpdate(item);
-            })).FilterNotNullImmutableArray();
+            var changedMessages = patientThreadItemIds.Value.Select(_ChangeItemUserState(fnUpdateExisting, fnCreate)).FilterNotNullImmutableArray();
 
             // Fails only when no item produced an update, so one successful id among failed ones
             // still reports success.

@@ -334,6 +334,12 @@ namespace valviRel.ServiceLayer.HubClients
         public static ImmutableHashSet<string> GetReferencedUserIds(
             this PatientThreadFloreyResponseNote note) => note.Message.UserStates.Value.Select(x => x.UserId).WhereNotNull().ToImmutableHashSet();
 
+        public static ImmutableHashSet<string> MatchingUserIds(
+            this PatientThreadTriageRequestNote note) => note.Message.UserStates.Value.Select(x => x.UserId).WhereNotNull().ToImmutableHashSet();
+
+        public static ImmutableHashSet<string> MatchingUserIds(
+            this PatientThreadPatientAppointmentRequestNote note) => note.Message.UserStates.Value.Select(x => x.UserId).WhereNotNull().ToImmutableHashSet();
+
         public static ImmutableHashSet<string> GetReferencedUserIds(
             this PatientThreadNhsAppMessageLinkNote note) =>
             note.Message.UserStates.Value.Select(x => x.UserId).WhereNotNull().ToImmutableHashSet();
