@@ -39,9 +39,12 @@ namespace valviRel.ServiceLayer.HubClients
             )
                 .Subscribe(
                     isTyping =>
-
-                        PatientThreadUserAction(x => x.SendUserTyping(_currentUser.Name, isTyping))
-                );
+                    {
+                        if (isTyping)
+                        {
+                            _ticksTyping.SafeOnNext(new NoteTypingReceive { OrganisationId = _organisationId, Sender = sender });
+                        }
+                    });
         }
 
         private PatientThreadNote _CreatePatientNote(
@@ -281,51 +284,51 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.AllTickets,
+                    ViewType = View.UserInbox,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.ArchivedTickets,
+                    ViewType = View.UserDone,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SnoozedTickets,
+                    ViewType = View.UserScheduled,
                     UserId = _currentUser.ValviRelId
                 }
             });
 
             var userGroupFolders = _allUserGroups.SelectMany(x =>
             {
-                // A shared inbox gets five folders (unassigned, assigned, snoozed assigned,
-                // archived, snoozed). Every other group gets a single UserTickets folder.
-                return x.GroupType == UserGroupType.SharedInbox
+                // A to-assign group gets five folders (to assign, teams, scheduled, done, scheduled).
+                // Every other group gets a single teams folder.
+                return x.GroupType == UserGroupType.ToAssign
                     ? new[]
                     {
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.UnassignedTickets,
+                            ViewType = View.ToAssign,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.AssignedTickets,
+                            ViewType = View.UsersTeams,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.SnoozedAssignedTickets,
+                            ViewType = View.Scheduled,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.ArchivedUserTickets,
+                            ViewType = View.Done,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.SnoozedUserTickets,
+                            ViewType = View.Scheduled,
                             UserGroupId = x.Id
                         },
                     }
@@ -333,7 +336,7 @@ namespace valviRel.ServiceLayer.HubClients
                     {
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.UserTickets,
+                            ViewType = View.UsersTeams,
                             UserGroupId = x.Id
                         },
                     };
@@ -346,42 +349,42 @@ namespace valviRel.ServiceLayer.HubClients
                 // Sent by you
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SentReplies
+                    ViewType = View.Sent
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SentByMe
+                    ViewType = View.UserSent
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.NotFooterCompliantConversation
+                    ViewType = View.Failed
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.ArchivedConversation
+                    ViewType = View.Done
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.BulkSendReadByYouWaitingOnReply
+                    ViewType = View.PracticeInboxAndSent
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SnoozedByUser,
+                    ViewType = View.UserScheduled,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.ArchivedByUser,
+                    ViewType = View.UserDone,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.AssignedToUser,
+                    ViewType = View.UserInbox,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.InboxEverythingUnassigned
+                    ViewType = View.PracticeInbox
                 },
             };
 
@@ -395,22 +398,22 @@ namespace valviRel.ServiceLayer.HubClients
                 {
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.AllTickets,
+                        ViewType = View.UserInbox,
                         UserId = x.ValviRelId
                     },
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.SnoozedByUser,
+                        ViewType = View.UserScheduled,
                         UserId = x.ValviRelId
                     },
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.ArchivedByUser,
+                        ViewType = View.UserDone,
                         UserId = x.ValviRelId
                     },
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.AssignedToUser,
+                        ViewType = View.UserInbox,
                         UserId = x.ValviRelId
                     },
                 };

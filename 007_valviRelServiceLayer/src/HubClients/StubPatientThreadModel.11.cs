@@ -248,6 +248,17 @@ namespace valviRel.ServiceLayer.HubClients
             return PatientThreadAssignee.ForUser(tagged.ValviRelId);
         }
 
+        // E-mail conversations name their assignee by the user's place in the user list.
+        private Assignee _CreateUserAssignee(int userIndex)
+        {
+            return new Assignee
+            {
+                AssigneeType = valviRel.Shared.DTO.ExternalEmail.AssigneeType.User,
+                AssignedUser = _allUsers[userIndex],
+                AssignedUserGroup = null
+            };
+        }
+
         private static PatientThreadAssignee _CreateUserGroupAssignee(PatientThreadUserGroup tagged)
         {
             return PatientThreadAssignee.ForUserGroup(tagged.Id);

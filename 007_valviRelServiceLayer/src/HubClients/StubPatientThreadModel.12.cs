@@ -251,7 +251,7 @@ namespace valviRel.ServiceLayer.HubClients
             PatientThreadTicketModel model,
             string smsId,
             PatientIdentity patientIdentity,
-            DateTimeOffset? createdAt,
+            DateTimeOffset? createdAt = null,
             TicketSummary? ticketSummary = null
         )
         {
@@ -388,7 +388,7 @@ namespace valviRel.ServiceLayer.HubClients
             PatientThreadTicketModel model,
             string emailId,
             PatientIdentity patientIdentity,
-            DateTimeOffset? createdAt,
+            DateTimeOffset? createdAt = null,
             TicketSummary? ticketSummary = null
         )
         {

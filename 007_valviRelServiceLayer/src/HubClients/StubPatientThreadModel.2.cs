@@ -110,32 +110,18 @@ namespace valviRel.ServiceLayer.HubClients
                 (_CreateUserGroup(_solveLinToAssignGroupName, PatientThreadUserGroup.UserGroupType.ToAssign), _ImmutableTake(_allUsers, 0, 5))
             }.ToImmutableDictionaryOnKey(x => x.Item1.Id);
 
-            // Each tick pushes an upload with a fresh id into thread "0"; the file name is the id
-            // as text, so names never repeat.
-            obsSms = _IntervalIfEnabled(_smsGenTimePeriod).Subscribe(_ =>
-            {
-                var uploadId = _GetUniqueId();
-                var attachment = new PatientUpload
-                {
-                    UploadId = uploadId,
-                    PatientThreadId = "0",
-                    NoteId = null,
-                    FileName = uploadId.ToString(),
-                    UploadType = "Pdf"
-                };
-                _ticksThreadChange.SafeOnNext(PatientThreadItemUpdate.FileUploaded(attachment));
-            });
+            // Each tick sends generated messages into the stored threads.
+            obsSms = _IntervalIfEnabled(_smsGenTimePeriod).Subscribe(_ => _SendGeneratedMessages());
 
-            // 9999 keeps the feature from looking used up in the client.
             obsAttachmentsUsage = _IntervalIfEnabled(_limitedFeatureUsagePeriod).Subscribe(_ =>
             {
-                _ticksFeatureUsageRemaining.SafeOnNext(new FeatureUsageRemaining { Feature = Features.EmailAttachments, UsageRemainingForMonth = 9999 });
+                _DecrementFeatureUsageRemaining(valviRel.Shared.Constants.FeatureName.SmsAttachDocuments, ref _attachmentsUsageRemaining);
             });
             // Runs at half the attachments period, so response-usage updates come twice as often,
             // for example every 30 seconds if the period is 60.
             obsResponsesUsage = _IntervalIfEnabled(_limitedFeatureUsagePeriod.Divide(2)).Subscribe(_ =>
             {
-                _ticksFeatureUsageRemaining.SafeOnNext(new FeatureUsageRemaining { Feature = Features.PatientThreadResponse, UsageRemainingForMonth = 9999 });
+                _DecrementFeatureUsageRemaining(valviRel.Shared.Constants.FeatureName.PatientSingleResponse, ref _responsesUsageRemaining);
             });
 
             // Both patient-initiated feeds share one period but differ by subject; each tick gets
@@ -207,7 +193,7 @@ namespace valviRel.ServiceLayer.HubClients
             _HandleWebSystemRequestsAndRespond<Unit, PatientThreadSummaryDetails>(webSystemCalls, "/api/" + apiConstants.PatientThreadInitialSummaryDetails, (path, m, x) => GetInitialOrganisationDetails(_GetOrganisationIdFromUrl(path)));
             _HandleWebSystemRequestsAndRespond<Unit, PatientThreadInitialUnreadItems>(webSystemCalls, "/api/" + apiConstants.PatientThreadInitialUnreadItems, (path, m, x) => GetInitialUnreadItems(_GetOrganisationIdFromUrl(path)));
 
-            _HandleWebSystemRequestsAndRespond<Unit, Summary>(webSystemCalls, @"clinicianmessaging/workspaces/(\w+)/summary", (path, m, x) => new Summary { SolveLinHasUnread = _storeEmailData.HasUnread });
+            _HandleWebSystemRequestsAndRespond<Unit, Summary>(webSystemCalls, @"clinicianmessaging/workspaces/(\w+)/summary", (path, m, x) => new Summary { NotificationState = new NotificationState { UnreadMessageIds = _UnreadEmailMessageIds() } });
 
             _HandleWebSystemRequestsAndRespond<GetTicketRequest, PatientThreadTicket>(webSystemCalls, apiConstants, x => x.PatientThreadTicket, (q, x) => GetTicket(x));
             _HandleWebSystemRequestsAndRespond<GetTicketsForPatientRequest, PatientThreadPatientTickets>(webSystemCalls, apiConstants, x => x.PatientThreadTicketsForPatient, (q, x) => GetTicketsForPatient(x));

@@ -316,7 +316,7 @@ namespace valviRel.ServiceLayer.HubClients
                     var sms = _GenerateSms(patientDetails, user, text, "Queued");
 
                     _SendSmsMessages(patientId, ticketsModel, user, ImmutableArray.Create(sms),
-                        ticketSummary: ticketDetails.TicketSummary?.Identity);
+                        ticketIdentity: ticketDetails.TicketSummary?.Identity);
                 });
             });
         }

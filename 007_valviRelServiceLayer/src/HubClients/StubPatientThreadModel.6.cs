@@ -137,7 +137,7 @@ namespace valviRel.ServiceLayer.HubClients
             // .Result blocks until the sanitised number is ready. It runs again for every message,
             // and each message gets its own built text.
             ImmutableArray<PatientThreadSMS> smsList = requestData.Messages.Value.ToImmutableArray(message =>
-                _CreateSms(patientThread.Patient, _currentUser, _BuildMessageText(message), requestData.MobileNumber.SanitiseUkMobileNumber().Result, "Queued"));
+                _CreateSms(patientThread.Patient, _currentUser, _BuildMessageText(message), MobileNumberHelper.SanitiseUkMobileNumber(requestData.MobileNumber).Result, "Queued"));
 
             _SendSmsMessages(patientIdentity, patientThread, _currentUser, smsList, requestData.TicketIdentity);
 
@@ -245,7 +245,7 @@ namespace valviRel.ServiceLayer.HubClients
         {
             var messageBuilder = new StringBuilder(request.MessageBody);
 
-            var link = PatientAdviceSelfBookLink.GenerateMessageLink(true);
+            var link = PatientAdviceSelfBookLink.GenerateMessageLink(true, request.TimeoutDays.GetValueOrDefault());
             messageBuilder.AppendLine(link);
 
             messageBuilder.AppendLine(request.MessageFooter);
@@ -399,20 +399,13 @@ namespace valviRel.ServiceLayer.HubClients
             ImmutableArray<PatientThreadSMS> listOfSms,
             TicketIdentity ticketIdentity = null)
         {
-            // Each text goes to the thread's subject in list order. What subscribers see therefore
-            // follows the order of the array.
+            // Each text goes into the thread in list order, under the given ticket or its own.
             listOfSms.ForEach(sms =>
             {
-                ticketModel.PreviousPatientSms.OnNext(sms);
+                var identity = _GetTicketIdentity(ticketIdentity, sms);
+                _OnNextThreadItem(patientIdentity, identity, sms.ToUpdate(ticketModel.Patient, ImmutableArray.Create(user),
+                    ImmutableArray<PatientThreadUserGroup>.Empty, _CreateTicketSummary(identity, lastUpdated: sms.CreatedAt)));
             });
-
-
-            // The three-second timer has an empty body, so nothing happens after the delay.
-            // ticketIdentity, patientIdentity and user are not used here.
-            Observable.Timer(TimeSpan.FromSeconds(3)).Subscribe(_ =>
-            {
-            });
-
         }
 
         /// <summary>
@@ -450,15 +443,12 @@ namespace valviRel.ServiceLayer.HubClients
             ImmutableArray<PatientThreadEmail> emails,
             TicketIdentity ticketIdentity = null)
         {
-            // Works the same way as _SendSmsMessages, but pushes to the e-mail subject.
+            // Works the same way as _SendSmsMessages, for e-mails.
             emails.ForEach(email =>
             {
-                ticketModel.PreviousPatientEmails.OnNext(email);
-            });
-
-
-            Observable.Timer(TimeSpan.FromSeconds(3)).Subscribe(_ =>
-            {
+                var identity = _GetTicketIdentity(ticketIdentity, email);
+                _OnNextThreadItem(patientIdentity, identity, email.ToUpdate(ticketModel.Patient, ImmutableArray.Create(user),
+                    ImmutableArray<PatientThreadUserGroup>.Empty, _CreateTicketSummary(identity, lastUpdated: email.CreatedAt)));
             });
         }
     }

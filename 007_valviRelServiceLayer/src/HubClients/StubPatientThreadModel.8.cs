@@ -283,16 +283,16 @@ namespace valviRel.ServiceLayer.HubClients
                 Templates = new[]
                 {
                     _CreateTemplate("1", "New Referral",
-                        "Please find attached a referral for the above patient for your attention", TemplateType.Practice),
+                        "Please find attached a referral for the above patient for your attention", TemplateType.WorkspaceTemplate),
                     _CreateTemplate("2", "Referral to CPCS",
                         "I have attached a CPCS referral for a same-day appointment. Please arrange this with the patient, contact number: %PATIENT_PHONE_NUMBER%",
-                        TemplateType.Practice,
+                        TemplateType.WorkspaceTemplate,
                         new[] {new SnomedCodeFull{ ConceptId = "1362511000000107"} }),
-                    _CreateTemplate("3", "Sharing RESPECT Form", "Please find attached the above patient's RESPECT form", TemplateType.Practice),
-                    _CreateTemplate("4", "Local hospital referrals", "Please find attached the above patient's referral form", TemplateType.NhProvider),
+                    _CreateTemplate("3", "Sharing RESPECT Form", "Please find attached the above patient's RESPECT form", TemplateType.WorkspaceTemplate),
+                    _CreateTemplate("4", "Local hospital referrals", "Please find attached the above patient's referral form", TemplateType.GlobalTemplate),
                     _CreateTemplate("5", "District nurse nudge",
                         "Please see the attached form, could you let me know if this medication is still appropriate for the above patient?",
-                        TemplateType.PharmacyFirstServiceAssessment,
+                        TemplateType.GlobalTemplate,
                         new[]
                         {
                             new SnomedCodeFull { ConceptId = "325921000000107", DescriptionId = "Description1", Term = "Term1" },
@@ -313,18 +313,18 @@ namespace valviRel.ServiceLayer.HubClients
 
             switch (dtoUseCase)
             {
-                case UseCase.Practice:
+                case UseCase.Referral:
                     return _CreateTemplate("1", "New Referral",
-                        "Please find attached a referral for the above patient for your attention", TemplateType.Practice);
+                        "Please find attached a referral for the above patient for your attention", TemplateType.WorkspaceTemplate);
                 case UseCase.PatientRecordSummary:
-                    return _CreateTemplate("6", "Patient record summary", "Please find attached the record summary for the above patient.", TemplateType.Practice);
-                case UseCase.PharmacyFirstServiceAssessment:
+                    return _CreateTemplate("6", "Patient record summary", "Please find attached the record summary for the above patient.", TemplateType.WorkspaceTemplate);
+                case UseCase.CpcsReferral:
                     return _CreateTemplate("2", "Referral to CPCS",
                         "I have attached a CPCS referral for a same-day appointment. Please arrange this with the patient, contact number: %PATIENT_PHONE_NUMBER%",
-                        TemplateType.Practice,
+                        TemplateType.WorkspaceTemplate,
                         new[] { new SnomedCodeFull { ConceptId = "1362511000000107" } });
                 case UseCase.Test:
-                    return _CreateTemplate("7", "Test template", "This is a test message.", TemplateType.Practice);
+                    return _CreateTemplate("7", "Test template", "This is a test message.", TemplateType.WorkspaceTemplate);
                 default:
                     // This is reached by a numeric or otherwise unlisted use case that parsed
                     // successfully.

@@ -84,6 +84,30 @@ namespace valviRel.ServiceLayer.HubClients
             _OnNextConversationUpdate(em, result.EmailConversations.Conversations.Value.Single(x => x.CaseReference == caseRef));
         }
 
+        // An incoming e-mail from a random contact starts a new conversation in the patient's thread.
+        private void _GenerateInitialEmailCollection(Valvirel.Ticket.PublicDto.UpdatePatientsPatient patient, Random rand) =>
+            _GenerateNewSolveLinMessages(valviRel.Shared.Classes.PatientIdentityMapper.MapToPatientId(patient.PatientExternalIdentity), rand);
+
+        private void _GenerateNewSolveLinMessages(PatientIdentity patientIdentity, Random rand)
+        {
+            var contacts = _storeEmailData.GetAllContacts();
+            if (contacts.IsEmpty)
+            {
+                return;
+            }
+
+            _AddIncomingEmailToConversation(contacts[rand.Next(contacts.Length)], "Patient query", patientIdentity, _GenId, rand.Next(1000).ToString(), true);
+        }
+
+        // The incoming e-mail messages the current user has not read yet.
+        private ImmutableArray<string> _UnreadEmailMessageIds() =>
+            _storePatientTickets.GetAllModels()
+                .SelectMany(m => m.EmailConversations.Conversations ?? ImmutableArray<ExternalEmailConversation>.Empty)
+                .SelectMany(c => c.Messages ?? ImmutableArray<ExternalEmailMessageItem>.Empty)
+                .Where(m => m.Incoming?.UserStates?.Any(s => s.UserId == _currentUser.ValviRelId && s.HasRead != true) == true)
+                .Select(m => m.Incoming.Id)
+                .ToImmutableArray();
+
         private Func<PatientThreadTicketModel, PatientThreadTicketModel> _AddEmailItemsToThread(
             string caseReference,
             string subject,

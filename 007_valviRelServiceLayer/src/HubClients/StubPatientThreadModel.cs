@@ -64,6 +64,10 @@ namespace valviRel.ServiceLayer.HubClients
 
         private bool _hasDisposed;
 
+        // Remaining uses the usage timers count down per limited feature.
+        private int _attachmentsUsageRemaining = 20;
+        private int _responsesUsageRemaining = 20;
+
         // Set by the constructor; the send simulation starts from and disposes them.
         private readonly IIdentityProvider identityProvider;
         private readonly IClinicalSystemProvider clinicalSystemProvider;
