@@ -29,7 +29,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message         = new PatientThreadGenericNoteContent()
                 {
                     Markdown = "Patient has booked a telephone appointment for:\\\n**12:13pm\\\nWednesday 6th August 2022**",
-                    Theme = PatientThreadGenericNoteContent.GenericNoteTheme.Default,
+                    Theme = PatientThreadGenericNoteContent.GenericNoteTheme.Information,
                     DisplaySender = "Patient A"
                 }
             };
@@ -47,7 +47,7 @@ namespace valviRel.ServiceLayer.HubClients
                 ImmutableArray<PatientThreadUser>.Empty,
                 ImmutableArray<PatientThreadUserGroup>.Empty,
                 currentSummary
-            ), sendWithUnread: true);
+            ), notify: true);
         }
 
         private void _GenerateFlorey(
@@ -121,8 +121,8 @@ namespace valviRel.ServiceLayer.HubClients
                 // Users and groups already referenced by the ticket are merged in so the update
                 // still carries everyone the summary points at; Distinct keeps repeats out when
                 // the same user appears in both lists.
-                users = users.AddRange(usersAndUserGroups.users).Distinct().ToImmutableArray();
-                userGroups = userGroups.AddRange(usersAndUserGroups.userGroups).Distinct().ToImmutableArray();
+                users = users.AddRange(usersAndUserGroups.Users).Distinct().ToImmutableArray();
+                userGroups = userGroups.AddRange(usersAndUserGroups.UserGroups).Distinct().ToImmutableArray();
 
                 // When the ticket is assigned to a different group than the one receiving the
                 // questionnaire, that group also gets an unread group state on the note, so each
@@ -190,7 +190,7 @@ namespace valviRel.ServiceLayer.HubClients
                 users,
                 userGroups,
                 ticketSummary
-            ), sendWithUnread: true);
+            ), notify: true);
 
             // Builds one question and answer; each SNOMED concept id passed in becomes a
             // write-to-record item of type Code carrying the display answer, and no ids gives an
@@ -223,7 +223,7 @@ namespace valviRel.ServiceLayer.HubClients
                         answer,
                         new SnomedCode() { ConceptId = sc },
                         null,
-                        PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.Code));
+                        PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.History));
 
                 response.Answer = floreyAnswer;
                 return response;
@@ -275,7 +275,7 @@ namespace valviRel.ServiceLayer.HubClients
             TicketSummary ticketSummary = _CreateTicketSummary(
                 ticketIdentity, 
                 ticketAssignee, 
-                isTicketDone: null, 
+                isDone: null, 
                 isUrgent: true,
                 lastUpdated: null);
             var update = _CreateStateChangeNote(
@@ -287,9 +287,9 @@ namespace valviRel.ServiceLayer.HubClients
                 ticketIdentity,
                 patientId,
                 ticketAssignee,
-                isTicketDone: false,
+                isDone: false,
                 isUrgent: true,
-                itemUpdate: update
+                update: update
             );
         }
 
@@ -316,7 +316,7 @@ namespace valviRel.ServiceLayer.HubClients
                     var sms = _GenerateSms(patientDetails, user, text, "Queued");
 
                     _SendSmsMessages(patientId, ticketsModel, user, ImmutableArray.Create(sms),
-                        ticketSummary: ticketDetails.TicketSummary?.Identity);
+                        ticketIdentity: ticketDetails.TicketSummary?.Identity);
                 });
             });
         }
