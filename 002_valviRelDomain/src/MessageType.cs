@@ -157,5 +157,12 @@ namespace valviRel.Domain
         VisionPartnerApiError,
         diagnostic,
         error,
+        // The states the service layer's status display (DomainMapper) names besides the above.
+        OfflineMode,
+        SameWindowsUserIpmSessionAlreadyRunning,
+        AnotherWindowsUserIpmSessionAlreadyRunning,
+        NoAccessToGPTOObject,
+        SystmOneApiUserLoginFailed,
+        SystmOneApiUserLogoutFailed,
     }
 }

@@ -60,7 +60,11 @@ namespace valviRel.ServiceLayer.Entities
             [AnalyticsName("Florey")]
             Florey,
             [AnalyticsName("CustomOrganisationFlorey")]
-            CustomOrganisationFlorey
+            CustomOrganisationFlorey,
+            [AnalyticsName("ChildMessageTemplate")]
+            ChildMessageTemplate,
+            [AnalyticsName("FloreyTeam")]
+            FloreyTeam
         }
 
         public bool Equals(MessageTemplate? other)

@@ -28,7 +28,7 @@ namespace valviRel.ServiceLayer.Services;
 /// <summary>
 /// Typed client for the practice-facing service. Every call returns a wrapped result instead of
 /// throwing on HTTP failure, so callers must check the wrapper. Almost every endpoint goes to the
-/// GP base address; the exceptions are conversation message attachments (ClinicalRecord) and client
+/// server base address of its route; the exception is client
 /// audit logs (Audit).
 /// </summary>
 public class ApiClient : ApiClientShared, IApiClient
@@ -225,7 +225,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		// Consecutive identical cookie sets are dropped by comparing their serialized form. A null
 		// set serializes as an empty string, so repeated nulls also collapse into one emission.
 		// The endpoint is therefore hit only when the cookies actually change.
-		return _schedulerProvider.ThreadPool.PerformWorkOnLoopWithDelay(
+		return ObservableHelpers.PerformWorkOnLoopWithDelay(_schedulerProvider.ThreadPool,
 				() => PerformSafe.Perform(_cookieStore.LoadCookies, $"Error loading cookies from cookie store", LogEventLevel.Error),
 				period)
 			.DistinctUntilChangedSafe(x => x?.SerializeSimple() ?? "")
@@ -238,9 +238,9 @@ public class ApiClient : ApiClientShared, IApiClient
 					// unauthorised response, but no request was sent and the response content is
 					// empty.
 					return new WrappedResult<HttpResponseMessage>(
-						wasSuccessful: false,
-						reason: "No Identity Cookie",
-						responseContent: "",
+						success: false,
+						error: "No Identity Cookie",
+						helperText: "",
 						new HttpResponseMessage(HttpStatusCode.Unauthorized)
 					);
 				}
@@ -792,12 +792,12 @@ public class ApiClient : ApiClientShared, IApiClient
 	}
 	
 	/// <summary>
-	/// Conversation attachments come from the ClinicalRecord base address, not the GP one. All
-	/// three identifiers are escaped.
+	/// Conversation attachments take the server base address of their route. All three
+	/// identifiers are escaped.
 	/// </summary>
 	public Task<WrappedResult<HttpResponseMessage>> GetConversationMessageAttachment(int workspaceId, string conversationId, string messageId, string attachmentId)
 		=> _GETPayload(
-			$"{_apiConstants.WorkspacesApi}/{workspaceId}/conversations/{_Escape(conversationId)}/messages/{_Escape(messageId)}/attachments/{_Escape(attachmentId)}", urlType: UrlType.ClinicalRecord);
+			$"{_apiConstants.WorkspacesApi}/{workspaceId}/conversations/{_Escape(conversationId)}/messages/{_Escape(messageId)}/attachments/{_Escape(attachmentId)}", urlType: UrlType.Server);
 
 	public Task<WrappedResult<HttpResponseMessage>> UploadConversationMessageAttachment(byte[] fileContents, string fileName, string contentType, int workspaceId)
 	{
@@ -811,7 +811,7 @@ public class ApiClient : ApiClientShared, IApiClient
 			fileContents,
 			fileName,
 			contentType,
-			urlType: UrlType.ClinicalRecord);
+			urlType: UrlType.Server);
 	}
 
 	public Task<WrappedResult<HttpResponseMessage>> GetPatientTriageToken(TokenRequest tokenRequest)
@@ -863,7 +863,7 @@ public class ApiClient : ApiClientShared, IApiClient
 		// The content type is parsed before any request is built. If it fails to parse, the method
 		// returns a local 400 failure and never touches the network or the request tracking.
 		if (!MediaTypeHeaderValue.TryParse(contentType, out var mediaType))
-			return WrappedHttpResult.Fail<HttpResponseMessage>("Unable to parse file media type", response: new HttpResponseMessage(HttpStatusCode.BadRequest));
+			return new WrappedResult<HttpResponseMessage>(false, "Unable to parse file media type", null, new HttpResponseMessage(HttpStatusCode.BadRequest));
 
 		// Only the type and byte count are logged, never the file bytes. For example, a 2048-byte
 		// PDF is logged as "<File Upload: Type: application/pdf. ByteArrayLength: 2048>". A null
@@ -880,7 +880,7 @@ public class ApiClient : ApiClientShared, IApiClient
 			(
 				async (sp, correlationId, currentRetry, url, token) => await _webSystemCalls.PostFileAsync(apiParameter, fileContents, fileName, mediaType ,url, token)
 			),
-			logRequest: canLogPayload,
+			canLogPayload: canLogPayload,
 			cancellationToken: cancellationToken);
 	}
 	

@@ -10,6 +10,7 @@ using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
 using Serilog;
 using static valviRel.Shared.Patient.PatientIdentity;
+using SearchType = valviRel.ServiceLayer.Entities.SearchType;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -137,12 +138,12 @@ namespace valviRel.ServiceLayer.Services
         }
 
         /// <summary>
-        /// Only CustomOrganisationFlorey is kept. Every other source, including non-Florey ones,
+        /// An organisation source is kept as CustomOrganisationFlorey. Every other source, including non-Florey ones,
         /// becomes Florey.
         /// </summary>
         private static MessageTemplate.MessageTemplateSource _MapFloreySource(MessageTemplateSource source)
         {
-            return source == MessageTemplateSource.CustomOrganisationFlorey
+            return source == MessageTemplateSource.Organisation
                 ? MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey
                 : MessageTemplate.MessageTemplateSource.Florey;
         }
@@ -174,7 +175,7 @@ namespace valviRel.ServiceLayer.Services
                 messageTemplate.Title,
                 MessageTemplate.MessageTemplateSource.ChildMessageTemplate,
                 messageTemplate.Path.ToEntities(),
-                hasSelfBookSnomed: _MapHasSelfBookTemplateSnomed(messageTemplate.Codes)
+                hasSelfBookTemplateSnomed: _MapHasSelfBookTemplateSnomed(messageTemplate.Codes)
                 );
         
         /// <summary>
@@ -184,7 +185,7 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         private static bool _MapHasSelfBookTemplateSnomed(ImmutableArray<MedicalCodeIdentity> messageTemplateCodes)
         {
-            return messageTemplateCodes.Where(x => x.CodeScheme == Scheme.Snomed).Any(x => _selfBookTemplateSnomedCodes.Contains(x.Code));
+            return messageTemplateCodes.Where(x => x.CodeScheme == Scheme.SNOMED).Any(x => _selfBookTemplateSnomedCodes.Contains(x.Code));
         }
 
         /// <summary>
@@ -240,14 +241,14 @@ namespace valviRel.ServiceLayer.Services
 
         /// <summary>
         /// Returns the status message with an optional help action. A null action means the status
-        /// has no troubleshooting link. NoProviderShowProvidersDisabled returns an empty message,
+        /// has no troubleshooting link. None returns an empty message,
         /// so nothing is shown.
         /// </summary>
         private static (string, HelpAction) _MapMessageType(MessageType changeMessageType)
         {
             switch (changeMessageType)
             {
-                case MessageType.NoProviderShowProvidersDisabled:
+                case MessageType.None:
                     return (string.Empty, null);
 
                 case MessageType.Connected:
@@ -256,111 +257,111 @@ namespace valviRel.ServiceLayer.Services
                 case MessageType.Connecting:
                     return ("Connecting...", null);
 
-                case MessageType.GettingIpmUser:
-                case MessageType.GettingIpmOrganisation:
-                case MessageType.GettingCurrentIpmPatient:
+                case MessageType.LoadingUser:
+                case MessageType.LoadingOrganisation:
+                case MessageType.LoadingCurrentPatient:
                     return ("Loading...", null);
 
-                case MessageType.LoadingAltatecWeb:
+                case MessageType.ALTATECIsLoading:
                     return ("ALTATEC Web is loading...", null);
 
                 case MessageType.NoPatientSelected:
                     return ("No patient selected", null);
 
-                case MessageType.SettingState:
+                case MessageType.ChangeSettings:
                     return ("Changing settings...", null);
 
-                case MessageType.IpmMarkedAsLocked:
+                case MessageType.ALTATECIsLocked:
                     return ("We noticed ALTATEC Web is locked", null);
 
-                case MessageType.IpmNotLoggedIn:
+                case MessageType.NotLoggedInToAltatec:
                     return ("We noticed you're not logged into ALTATEC Web", null);
 
-                case MessageType.AltatecJavaScriptCallFailed:
+                case MessageType.UnknownError:
                 case MessageType.SameWindowsUserIpmSessionAlreadyRunning:
                 case MessageType.AnotherWindowsUserIpmSessionAlreadyRunning:
-                case MessageType.IpmNotRunningAsAdmin:
+                case MessageType.CannotConnectToAltatecRunningAdmin:
                     return ("Something went wrong with ALTATEC", TroubleshootingAction.Instance);
 
-                case MessageType.NoAccessToProgrammingCall:
+                case MessageType.AccessDeniedToAPI:
                 case MessageType.NoAccessToGPTOObject:
                     return ("Looks like you don't have access to do that in ALTATEC", TroubleshootingAction.Instance);
 
-                case MessageType.CantFindPatientOnPatientSearch:
+                case MessageType.PatientNotFound:
                     return ("We couldn't find that patient", null);
 
-                case MessageType.IncorrectSystemDateFormat:
+                case MessageType.IncorrectDateFormat:
                     return ("You need to update your system date format to UK format", null);
 
-                case MessageType.EditingByDefaultDisabled:
+                case MessageType.RegisterFailedCheckEMAS:
                     return ("You need to activate yourself in EMAS", EmasGuideAction.Instance);
 
-                case MessageType.OrganisationAccessDisabled:
+                case MessageType.AccessDisabled:
                     return ("You need to be approved in your Organisation", null);
 
                 case MessageType.OfflineMode:
                     return ("ALTATEC has been launched in Administrator mode", null);
 
-                case MessageType.CannotFindPatientWithoutNhsNumber:
+                case MessageType.GetMedicalRecordMissingNHSNumber:
                     return ("Cannot get Medical Record for patient without an NHSNumber", null);
 
-                case MessageType.CannotGetAttachmentsPatientWithoutNhsNumber:
+                case MessageType.GetAttachmentsMissingNHSNumber:
                     return ("Cannot get Attachments for patient without an NHSNumber", null);
 
-                case MessageType.AltatecInsufficientPermissions:
+                case MessageType.UserAccessDeniedToAPI:
                     return ("Looks like your ALTATEC User account doesn't have permission to access this integration in ALTATEC", null);
 
-                case MessageType.IpmNotOpen:
-                case MessageType.IpmNotSupportingWebAddressCall:
-                case MessageType.IpmNotSupportingJavaScriptCall:
-                case MessageType.IpmLoadingOpenWindowsExist:
-                case MessageType.AltatecGptoSearchUpdateFailed:
-                case MessageType.ErrorGettingCurrentIpmPatient:
-                case MessageType.PermissionDeniedForThisOrganisation:
-                case MessageType.IpmUnexpectedError:
-                case MessageType.HandshakeFailed:
+                case MessageType.OpenAltatecWeb:
+                case MessageType.PleaseRestartAltatecWeb:
+                case MessageType.TechnicalError:
+                case MessageType.PreviousInstanceALTATEC:
+                case MessageType.ALTATECReinstall:
+                case MessageType.CouldNotConnectToALTATEC:
+                case MessageType.EnterCDB:
+                case MessageType.ALTATECNotResponding:
+                case MessageType.RestartChainContactSupport:
                     return ("We couldn't connect to ALTATEC Web", TroubleshootingAction.Instance);
 
-                case MessageType.ClinicalSystemNotOpen:
+                case MessageType.SystmOneNotOpen:
                     return ("We noticed SystmOne is not open", TroubleshootingAction.Instance);
 
-                case MessageType.AnotherWindowsUserSystmOneSessionAlreadyRunning:
+                case MessageType.SystmOneOtherUserHasOpen:
                     return ("SystmOne is open for another Windows User", TroubleshootingAction.Instance);
 
-                // Despite its name, ClinicalSystemLoggedIn is shown as the not-logged-in state.
-                case MessageType.ClinicalSystemLoggedIn:
+                // SystmOneWaitingLogin is shown as the not-logged-in state.
+                case MessageType.SystmOneWaitingLogin:
                     return ("We noticed you're not logged into SystmOne", null);
 
-                case MessageType.OfflineClinicalSystemApiMode:
+                case MessageType.SystmOneCannotConnectToCurrentInstance:
                     return ("We couldn't connect to SystmOne", null);
 
-                case MessageType.SystmOneApiNotOpen:
-                case MessageType.SystmOneApiAccessBlocked:
-                case MessageType.SystmOneApiAccessNotApproved:
+                case MessageType.CouldNotConnectToSystmOne:
+                case MessageType.SystmOneAPIBlockedByUser:
+                case MessageType.SystmOneAPIApprovalDismissedByUser:
                     return ("We couldn't connect to SystmOne", TroubleshootingAction.Instance);
 
-                case MessageType.SystmOneApiMissingCredentials:
-                case MessageType.SystmOneApiUnauthorisedDomain:
+                case MessageType.SystmOneMissingApiKey:
+                case MessageType.SystmOneUnknownApiKey:
                     return ("We couldn't connect to SystmOne - missing Api Key", null);
 
                 case MessageType.SystmOneApiUserLoginFailed:
                 case MessageType.SystmOneApiUserLogoutFailed:
-                case MessageType.SystmOneApiUnexpectedError:
+                case MessageType.SystmOneAPIError:
                     return ("Oh no! Something went wrong with SystmOne!", TroubleshootingAction.Instance);
 
-                case MessageType.NoAccessToSystmOneAttachments:
+                case MessageType.SystmOneGetAttachmentFailedToGetTempPath:
                     return ("We couldn't get that attachment", null);
 
-                case MessageType.VisionApiUnexpectedError:
+                case MessageType.VisionError:
                     return ("Oh no! Something went wrong with Vision!", null);
 
-                case MessageType.VisionApiMissingCredentials:
+                case MessageType.VisionMissingApiKey:
                     return ("We couldn't connect to Vision - missing Api Keys", null);
 
-                case MessageType.VisionApiInvalidCredentials:
+                case MessageType.VisionLoginError:
                     return ("We couldn't log in to Vision - possibly incorrect region", null);
 
-                case MessageType.NoClinicalSystemBridgeServiceClient:
+                case MessageType.NoSupportedAPIsAvailable:
                     return ("No medical record system found", null);
 
                 // Unknown message types are logged and still get a generic message, so a new enum
@@ -382,113 +383,113 @@ namespace valviRel.ServiceLayer.Services
         {
             switch (messageType)
             {
-                case MessageType.NoProviderShowProvidersDisabled:
+                case MessageType.None:
                 case MessageType.Connected:
                 case MessageType.Connecting:
-                case MessageType.SettingState:
+                case MessageType.ChangeSettings:
                     return string.Empty;
 
-                case MessageType.LoadingAltatecWeb:
+                case MessageType.ALTATECIsLoading:
                     return "Please wait";
 
-                case MessageType.GettingIpmUser:
+                case MessageType.LoadingUser:
                     return "Getting User";
 
-                case MessageType.GettingIpmOrganisation:
+                case MessageType.LoadingOrganisation:
                     return "Getting Organisation";
 
-                case MessageType.GettingCurrentIpmPatient:
+                case MessageType.LoadingCurrentPatient:
                     return "Getting Current Patient";
 
-                case MessageType.IpmMarkedAsLocked:
+                case MessageType.ALTATECIsLocked:
                     return "Please unlock ALTATEC";
 
-                case MessageType.IpmNotLoggedIn:
+                case MessageType.NotLoggedInToAltatec:
                     return "Please ensure that ALTATEC Web is open and that you are logged in, Valvirel Desktop will then connect";
 
-                case MessageType.IpmNotOpen:
+                case MessageType.OpenAltatecWeb:
                     return "Please open ALTATEC Web. Valvirel Desktop will try to connect automatically";
 
-                case MessageType.PermissionDeniedForThisOrganisation:
+                case MessageType.EnterCDB:
                     return "Enter Altatec CDB in settings";
 
-                case MessageType.IpmNotRunningAsAdmin:
-                case MessageType.NoAccessToProgrammingCall:
-                case MessageType.CannotFindPatientWithoutNhsNumber:
-                case MessageType.CannotGetAttachmentsPatientWithoutNhsNumber:
+                case MessageType.CannotConnectToAltatecRunningAdmin:
+                case MessageType.AccessDeniedToAPI:
+                case MessageType.GetMedicalRecordMissingNHSNumber:
+                case MessageType.GetAttachmentsMissingNHSNumber:
                     return "Please contact support@desktop-help.example to get this ALTATEC Web call enabled";
 
-                case MessageType.IpmNotSupportingWebAddressCall:
+                case MessageType.PleaseRestartAltatecWeb:
                 case MessageType.OfflineMode:
                     return "Please restart ALTATEC Web";
 
-                case MessageType.IpmLoadingOpenWindowsExist:
+                case MessageType.PreviousInstanceALTATEC:
                     return "A previous instance of ALTATEC was open when the current was started and so no connections can be made";
 
-                case MessageType.IpmUnexpectedError:
+                case MessageType.ALTATECNotResponding:
                     return "ALTATEC has encountered an error and is not responding";
 
-                case MessageType.AltatecGptoSearchUpdateFailed:
+                case MessageType.ALTATECReinstall:
                     return "Please contact Valvirel as ALTATEC may need to be re-installed";
 
-                case MessageType.EditingByDefaultDisabled:
+                case MessageType.RegisterFailedCheckEMAS:
                     return "Please enable Valvirel Desktop and user in EMAS Manager";
 
-                case MessageType.AltatecInsufficientPermissions:
+                case MessageType.UserAccessDeniedToAPI:
                     return "Your ALTATEC user account does not support this integration. Please update your ALTATEC user permissions.";
 
-                case MessageType.HandshakeFailed:
+                case MessageType.RestartChainContactSupport:
                     return "Please restart Valvirel Desktop. If this error continues contact support";
 
-                case MessageType.AltatecJavaScriptCallFailed:
+                case MessageType.UnknownError:
                     return "Something unexpected went wrong. We've logged the error but please submit a bug for this. If the problem continues please restart Valvirel Desktop";
 
                 case MessageType.NoPatientSelected:
                 case MessageType.SameWindowsUserIpmSessionAlreadyRunning:
                 case MessageType.AnotherWindowsUserIpmSessionAlreadyRunning:
                 case MessageType.NoAccessToGPTOObject:
-                case MessageType.ErrorGettingCurrentIpmPatient:
-                case MessageType.CantFindPatientOnPatientSearch:
-                case MessageType.IncorrectSystemDateFormat:
-                case MessageType.IpmNotSupportingJavaScriptCall:
-                case MessageType.OrganisationAccessDisabled:
+                case MessageType.CouldNotConnectToALTATEC:
+                case MessageType.PatientNotFound:
+                case MessageType.IncorrectDateFormat:
+                case MessageType.TechnicalError:
+                case MessageType.AccessDisabled:
                     return string.Empty;
 
                 case MessageType.SystmOneApiUserLoginFailed:
                 case MessageType.SystmOneApiUserLogoutFailed:
-                case MessageType.SystmOneApiUnauthorisedDomain:
-                case MessageType.SystmOneApiMissingCredentials:
+                case MessageType.SystmOneUnknownApiKey:
+                case MessageType.SystmOneMissingApiKey:
                     return string.Empty;
 
-                case MessageType.OfflineClinicalSystemApiMode:
+                case MessageType.SystmOneCannotConnectToCurrentInstance:
                     return "Please log-out all other Windows Users or restart your computer";
 
-                case MessageType.AnotherWindowsUserSystmOneSessionAlreadyRunning:
+                case MessageType.SystmOneOtherUserHasOpen:
                     return "Please log-out all other Windows Users or restart your computer";
 
-                case MessageType.ClinicalSystemNotOpen:
-                case MessageType.ClinicalSystemLoggedIn:
+                case MessageType.SystmOneNotOpen:
+                case MessageType.SystmOneWaitingLogin:
                     return "Please ensure that SystmOne is open and that you are logged in, Valvirel Desktop will then connect";
 
-                case MessageType.SystmOneApiAccessBlocked:
+                case MessageType.SystmOneAPIBlockedByUser:
                     return "Please unblock Valvirel in SystmOne";
 
-                case MessageType.SystmOneApiAccessNotApproved:
-                case MessageType.SystmOneApiNotOpen:
+                case MessageType.SystmOneAPIApprovalDismissedByUser:
+                case MessageType.CouldNotConnectToSystmOne:
                     return "Please approve Valvirel in SystmOne";
 
-                case MessageType.SystmOneApiUnexpectedError:
+                case MessageType.SystmOneAPIError:
                     return string.Empty;
 
-                case MessageType.NoAccessToSystmOneAttachments:
+                case MessageType.SystmOneGetAttachmentFailedToGetTempPath:
                     return string.Empty;
 
-                case MessageType.VisionApiUnexpectedError:
-                case MessageType.VisionApiMissingCredentials:
-                case MessageType.VisionApiInvalidCredentials:
+                case MessageType.VisionError:
+                case MessageType.VisionMissingApiKey:
+                case MessageType.VisionLoginError:
                     return string.Empty;
 
-                case MessageType.NoClinicalSystemBridgeServiceClient:
+                case MessageType.NoSupportedAPIsAvailable:
                     return "Please ensure that your medical record system is installed correctly and is running";
 
                 // Throwing here makes MapStateChange fail for any MessageType not listed above,
