@@ -205,7 +205,7 @@ namespace valviRel.UI
         /// Recurses up visual tree to find parent with corresponding name
         /// </summary>
         /// <returns>Parent that matches name (null if none match)</returns>
-        public static T FindParentByName<T>(DependencyObject child, string name) where T : FrameworkElement
+        public static T FindParentByName<T>(this DependencyObject child, string name) where T : FrameworkElement
         {
             return _FindParent<T>(ref child, element => element.Name == name);
         }
@@ -214,7 +214,7 @@ namespace valviRel.UI
         /// Recurses up visual tree to find parent with corresponding type
         /// </summary>
         /// <returns>Parent that matches type (null if none match)</returns>
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             return _FindParent<T>(ref child, _ => true);
         }
@@ -247,7 +247,7 @@ namespace valviRel.UI
         /// <summary>
         /// Will depth-first search all children looking for the first child of type T (optionally matching fnFilter)
         /// </summary>
-        public static T FindFirstChild<T>(DependencyObject parent, Func<T, bool> fnFilter = null) where T : DependencyObject
+        public static T FindFirstChild<T>(this DependencyObject parent, Func<T, bool> fnFilter = null) where T : DependencyObject
         {
             // Returns the first match in depth-first order, or null. Because every T stops its
             // level, the descendants of a T child are not searched here.
@@ -257,7 +257,7 @@ namespace valviRel.UI
         /// <summary>
         /// Returns every descendant of type T, including ones nested inside other T.
         /// </summary>
-        public static IEnumerable<T> FindChildren<T>(DependencyObject parent) where T : DependencyObject
+        public static IEnumerable<T> FindChildren<T>(this DependencyObject parent) where T : DependencyObject
         {
             return FindChildren<T>(parent, x => true, _ => false);
         }
@@ -268,7 +268,7 @@ namespace valviRel.UI
         /// later siblings, while outer levels carry on. A null parent gives an empty sequence. The
         /// list is built eagerly.
         /// </summary>
-        public static IEnumerable<T> FindChildren<T>(DependencyObject parent, Func<T, bool> filter, Func<T, bool> shouldStopAfter) where T : DependencyObject
+        public static IEnumerable<T> FindChildren<T>(this DependencyObject parent, Func<T, bool> filter, Func<T, bool> shouldStopAfter) where T : DependencyObject
         {
             if (parent == null) return Enumerable.Empty<T>();
 

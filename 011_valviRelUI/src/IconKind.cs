@@ -127,6 +127,7 @@ namespace valviRel.UI
         Warning,
         Warning_Fill,
         Window,
-        Write
+        Write,
+        People
     }
 }

@@ -115,6 +115,15 @@ namespace valviRel.UI
                 : observable;
         }
 
+        /// <summary>
+        /// The property named by the expression, starting with its current value.
+        /// </summary>
+        public static IObservable<T> ToObservableChanges<TPropChange, T>(this TPropChange notify, System.Linq.Expressions.Expression<Func<TPropChange, T>> property)
+            where TPropChange : System.ComponentModel.INotifyPropertyChanged
+        {
+            return notify.ToObservableChanges(property.GetPropertyName(), property.Compile(), true);
+        }
+
         #region Extensions
 
         // ref: https://stackoverflow.com/questions/3159451/observablecollection-overwriting-collection-properly-supporting-binding

@@ -31,11 +31,11 @@ namespace valviRel.Desktop.Shared.ViewModels
         }
 
         /// <summary>
-        /// The action runs after the notification, and only when the value changed.
+        /// The action runs after the notification, and only when the value changed (or always, with forceUpdate).
         /// </summary>
-        protected void SetPropertyWithAction<T>(ref T member, T val, Action<T> action, [CallerMemberName] string propertyName = null)
+        protected void SetPropertyWithAction<T>(ref T member, T val, Action<T> action, [CallerMemberName] string propertyName = null, bool forceUpdate = false)
         {
-            if (_Set(ref member, val, propertyName)) action?.Invoke(val);
+            if (_Set(ref member, val, propertyName, forceUpdate)) action?.Invoke(val);
         }
 
         /// <summary>
@@ -76,9 +76,9 @@ namespace valviRel.Desktop.Shared.ViewModels
             OnPropertyChanged(propertyName);
         }
 
-        private bool _Set<T>(ref T member, T val, string propertyName)
+        private bool _Set<T>(ref T member, T val, string propertyName, bool forceUpdate = false)
         {
-            if (EqualityComparer<T>.Default.Equals(member, val)) return false;
+            if (!forceUpdate && EqualityComparer<T>.Default.Equals(member, val)) return false;
             member = val;
             OnPropertyChanged(propertyName);
             return true;

@@ -1239,19 +1239,20 @@ namespace valviRel.UI.Toolbar
         }
 
         /// <summary>
-        /// Error and NonRecoverableSession are shown as a warning. Only ExtensionAndDesktopError is
-        /// shown as an error. Any type not listed here counts as connected.
+        /// An open connection with a warning and a clinical system with no login are shown as a
+        /// warning. Only a closed connection is shown as an error. Any type not listed here counts
+        /// as connected.
         /// </summary>
         private static ValidityType _ToValidity(ConnectionType type)
         {
             switch (type)
             {
-                case ConnectionType.Error:
-                case ConnectionType.NonRecoverableSession:
+                case ConnectionType.OpenWarning:
+                case ConnectionType.NoLogin:
                     return ValidityType.Warning;
-                case ConnectionType.ExtensionAndDesktopError:
+                case ConnectionType.Closed:
                     return ValidityType.Error;
-                case ConnectionType.InitialConnection:
+                case ConnectionType.ConnectionStatus:
                     return ValidityType.Connecting;
                 default:
                     return ValidityType.Normal;
