@@ -24,7 +24,7 @@ namespace valviRel.UI
                                                                                       new RectangleGeometry(new Rect(new Point(0, 0), new Point(64, 64))))
                                                     };
 
-        public static DrawingImage GetIcon(string icon, SolidColorBrush brush)
+        public static DrawingImage GetIcon(string icon, SolidColorBrush brush = null)
         {
             // A null brush skips the lookup, so icons in their own colours are rebuilt on every
             // call.

@@ -13,7 +13,7 @@ namespace valviRel.UI.Shared
     /// View model behind the auto-complete box: typed text is debounced, filtered on the thread
     /// pool, then applied on the dispatcher.
     /// </summary>
-    public class AutoCompleteTextBoxViewModel<T> : ViewModelBase, IAutoCompleteTextBoxViewModel<T>
+    public class AutoCompleteTextBoxViewModel<T> : ViewModelBase, IAutoCompleteTextBoxViewModel<T>, IDisposable
         where T : ItemWithIsEnabled
     {
         protected string _text;
@@ -42,6 +42,24 @@ namespace valviRel.UI.Shared
         protected readonly DisposeSafeSubject<string> _typingSubject = DisposeSafe.CreateSubject<string>();
         private readonly DisposeSafeSubject<Unit> _itemsUpdatedSubject = new DisposeSafeSubject<Unit>();
         private readonly bool _showPopupWhenNoResults;
+
+        /// <summary>
+        /// A plain search box: every text searches at once, with no keyboard, mouse or delete
+        /// hooks, and the text is kept when the popup closes.
+        /// </summary>
+        public AutoCompleteTextBoxViewModel(
+            IDesktopSchedulerProvider schedulerProvider,
+            Func<string, IEnumerable<T>> fnGetFilteredItems,
+            Action<T> fnSelectItem,
+            Func<bool> fnHasSelectedItem,
+            Action fnAddItem,
+            string watermarkText)
+            : this(schedulerProvider, fnGetFilteredItems, fnSelectItem, fnHasSelectedItem, fnAddItem,
+                Actions.Empty, Actions.Empty, Actions.Empty, Actions.Empty, Actions.Empty<bool>, Actions.Empty,
+                Actions.Empty<Key, ModifierKeys>, Actions.Empty<string>, null, watermarkText, false, () => false,
+                false, 0, true, false, TimeSpan.Zero, ImmutableArray<T>.Empty, double.PositiveInfinity, false)
+        {
+        }
 
         public AutoCompleteTextBoxViewModel(
             IDesktopSchedulerProvider schedulerProvider,

@@ -79,7 +79,7 @@ namespace valviRel.UI.Shared
                 null,
                 _userGroupIconResource,
                 _userGroupIcon,
-                userGroup.GroupType == PatientThreadUserGroup.UserGroupType.SmsBroadcast ? UserStatusType.SmsBroadcast : UserStatusType.Default);
+                UserStatusType.None);
         }
 
         public static TagItem ForMock(

@@ -208,6 +208,13 @@ namespace valviRel.UI.Shared
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Plain text as text sections, one per line, with a newline section between lines.
+        /// </summary>
+        private static IEnumerable<ISection> _ConvertTextToSections(string text) =>
+            (text ?? string.Empty).Replace("\r\n", "\n").Split('\n')
+                .SelectMany((line, i) => i == 0 ? new ISection[] { new TextSection(line) } : new ISection[] { TextSection.Newline, new TextSection(line) });
+
         private bool _useTooltips => false;
 
         private void RichTextBox_OnMouseMove(object sender, MouseEventArgs e)
@@ -1158,7 +1165,7 @@ namespace valviRel.UI.Shared
         {
             this.WithDataContextOf(
                 action,
-                warnIfDataContextNotOfCorrectType: false
+                logIfFails: false
             );
         }
 
@@ -1173,7 +1180,7 @@ namespace valviRel.UI.Shared
             T result = default(T);
             this.WithDataContextOf<TaggingViewModel>(
                 m => result = func(m),
-                warnIfDataContextNotOfCorrectType: false
+                logIfFails: false
             );
 
             return result;

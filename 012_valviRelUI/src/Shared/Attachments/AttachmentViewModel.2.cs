@@ -8,7 +8,6 @@ using System.Windows.Media;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.Extensions;
 using valviRel.UI.Types;
-using valviRel.UI.Views.Attachments;
 
 namespace valviRel.UI.Shared.Attachments
 {
