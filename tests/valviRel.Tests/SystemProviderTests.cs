@@ -51,6 +51,11 @@ namespace valviRel.Tests
                 GetWindowTitlesForUserProcess(processName).Contains(windowTitle);
             public new bool IsProcessRunningForUserWithWindow(string processName, Func<string, bool> fnMatchesWindowTitle) =>
                 GetWindowTitlesForUserProcess(processName).Any(fnMatchesWindowTitle);
+            // The user's short date (a Windows registry value) is the UK one the record writer needs.
+            public new string GetShortDateFormat() => "dd/MM/yyyy";
+            // The mock fails one write in four at random (a draw of 1); tests choose the draw.
+            public int Draw { get; set; } = 2;
+            public new int RandomInteger(int minValue, int maxValue) => Draw;
         }
 
         private static IAltatecInterface _MockAccess(Action<FileRecordParams> fnOnWrite = null)
@@ -101,24 +106,31 @@ namespace valviRel.Tests
         }
 
         /// <summary>
-        /// ClinicalSystemProvider over the mock ALTATEC system, joined as CompositionRoot joins them
+        /// The principal systems over the mock ALTATEC system, joined as CompositionRoot joins them
         /// in mock mode. Only the partner API is reached with the mock set to ALTATEC; the other
-        /// principal systems (and the decompiled client) are not, and are left null.
+        /// principal systems (and the decompiled client) are not, and are left null, as are the
+        /// drug list and the code lookup's web loader (uncoded items only).
         /// </summary>
-        private static ClinicalSystemProvider _ClinicalSystemProvider(IConfigurationManagerHelper mockSettings = null)
-        {
-            var settings = new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
+        private static ClinicalSystemProvider _ClinicalSystemProvider(IConfigurationManagerHelper mockSettings = null) =>
+            new ClinicalSystemProvider(new SchedulerProvider(_Settings()), _Settings(), valviRel.Host.SystemProviderPollSettings.CreateDefault(),
+                _PrincipalSystemApis(mockSettings, null), new PatientDemographicsCache(new TestOutputSystemCalls()));
+
+        private static valviRel.ServiceLayer.Services.MutableAppSettings _Settings() =>
+            new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
                 true, 54321, false, false, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false, null, false, false, false, false, false, null, null,
                 valviRel.Domain.PrincipalSystemType.Altatec, false, false);
-            var systemCalls = new TestOutputSystemCalls();
+
+        private static PrincipalSystemApiProvider _PrincipalSystemApis(IConfigurationManagerHelper mockSettings, Action<FileRecordParams> fnOnWrite, TestOutputSystemCalls systemCalls = null)
+        {
+            var settings = _Settings();
+            systemCalls ??= new TestOutputSystemCalls();
             var schedulers = new SchedulerProvider(settings);
             var host = new NoAudit();
             var accessSet = new PatientAccessSet(new PatientAccessCOMFactory(systemCalls), null,
-                MockPatientAccessFactory.CreateTest(mockSettings ?? new NoAppSettings(), systemCalls, null, false, null), settings);
-            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, null, settings, null, systemCalls, host, host), systemCalls);
+                MockPatientAccessFactory.CreateTest(mockSettings ?? new NoAppSettings(), systemCalls, null, false, fnOnWrite), settings);
+            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, null, settings, new MedicalCodeProvider(null), systemCalls, host, host), systemCalls);
             var partnerApi = new PartnerApiPrincipleSystem(schedulers, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), pools, systemCalls, host, host);
-            var apis = new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
-            return new ClinicalSystemProvider(schedulers, settings, valviRel.Host.SystemProviderPollSettings.CreateDefault(), apis, new PatientDemographicsCache(systemCalls));
+            return new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
         }
 
         /// <summary>
@@ -185,20 +197,37 @@ namespace valviRel.Tests
             _Dispose(provider);
         }
 
-        // Job 10: a consultation written to the record reaches the mock's write callback.
-        [Fact]
-        public void WritingToTheRecordThroughTheMockHandsOnTheXml()
+        private static (Result result, FileRecordParams written) _WriteNote(int draw)
         {
             FileRecordParams written = null;
-            var access = _MockAccess(x => written = x);
-            var session = _Connect(access);
+            var systemCalls = new TestOutputSystemCalls { Draw = draw };
+            var patients = new PatientProvider(_PrincipalSystemApis(null, x => written = x, systemCalls), new PatientDemographicsCache(systemCalls));
+            var patient = new valviRel.Shared.Patient.PatientIdentity(new valviRel.Shared.Patient.AltatecId(54321, 10179));
+            var note = new ConsultationItem(Guid.NewGuid(), ConsultationItemType.Comment, "Asked to rebook", null);
 
-            access.FileRecord(session, "", "10179", "<MedicalRecord PatientID=\"10179\" />", @"C:\attachment.pdf", out var error, out var outcome);
+            return (patients.WriteToRecord(null, patient, CreateConsultation.Generate(ImmutableArray.Create(note)), false), written);
+        }
 
-            Assert.Equal("<MedicalRecord PatientID=\"10179\" />", written.XML);
-            Assert.Equal(@"C:\attachment.pdf", written.AttachmentPath);
-            Assert.Equal("", error);
-            Assert.Contains((int)outcome, new[] { 0, 1 });
+        // Job 10: a consultation written through the patient provider reaches the principal
+        // system's record as a new consultation for that patient.
+        [Fact]
+        public void WritingAConsultationThroughThePatientProviderFilesItInTheRecord()
+        {
+            var (result, written) = _WriteNote(draw: 2);
+
+            Assert.True(result.Success, result.Error);
+            Assert.Equal("10179", written.XML.GetClassFromString<MedicalRecordType>("test").PatientID);
+            Assert.Contains("Asked to rebook", written.XML);
+        }
+
+        // A write the principal system does not confirm (outcome 0) is reported as failed.
+        [Fact]
+        public void AnUnconfirmedWriteIsReportedAsFailed()
+        {
+            var (result, written) = _WriteNote(draw: 1);
+
+            Assert.NotNull(written);
+            Assert.False(result.Success);
         }
 
         // The mock Vision system: the access factory starts a connection whose calls run on its

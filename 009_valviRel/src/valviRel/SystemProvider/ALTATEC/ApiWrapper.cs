@@ -65,7 +65,7 @@ namespace valviRel.SystemProvider.ALTATEC
         {
             return _PerformActionLogged(CallerNameHelper.CallerName(), (patientAccess, id) =>
             {
-                patientAccess.SetAppointmentStatusEx(id, slotId, patientId.SystemId.ToString(), _ToALTATECStatusInt(status), out object outcome, out object error);
+                patientAccess.SetAppointmentStatusEx(id, slotId, patientId.SystemId.ToString(), _ToALTATECStatusInt(status), out object error, out object outcome);
                 return new { outcome, error };
             },
             (sessData, item) =>
@@ -480,7 +480,7 @@ namespace valviRel.SystemProvider.ALTATEC
                     // The temp folder is passed so ALTATEC can pick up the attachment files from it.
                     // They must still exist at this point, which is why deletion waits for
                     // finally.
-                    altatec.FileRecord(id, accessPassword, patientId.SystemId.ToString(), stringrecord, tempFileDirectory, out var outcome, out var error);
+                    altatec.FileRecord(id, accessPassword, patientId.SystemId.ToString(), stringrecord, tempFileDirectory, out var error, out var outcome);
                     return new {outcome, error};
                 },
                 (sessData, item) =>
@@ -1465,7 +1465,7 @@ namespace valviRel.SystemProvider.ALTATEC
         {
             return _PerformActionLogged(CallerNameHelper.CallerName(), (patientAccess, id) =>
                 {
-                    patientAccess.SetSlotType(id, slotId, newType, note, out var outcome, out var error);
+                    patientAccess.SetSlotType(id, slotId, newType, note, out var error, out var outcome);
                     return new { outcome, error };
                 },
                 (altatec, item) =>
@@ -1553,7 +1553,7 @@ namespace valviRel.SystemProvider.ALTATEC
         {
             return _PerformActionLogged(CallerNameHelper.CallerName(), (patientAccess, id) =>
                 {
-                    patientAccess.CancelAppointment(id, slotId, patientIdentifier.SystemId.ToString(), out var outcome, out var error);
+                    patientAccess.CancelAppointment(id, slotId, patientIdentifier.SystemId.ToString(), out var error, out var outcome);
                     return new { outcome, error };
                 },
                 (altatec, item) =>

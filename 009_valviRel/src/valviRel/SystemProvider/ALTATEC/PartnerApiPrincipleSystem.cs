@@ -432,7 +432,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 _GetAndCacheOrganisation();
             }
 
-            return _ApiProviderSafeCall(isBackgroundProcess ? ProviderPoolType.DynamicPool : ProviderPoolType.DynamicPool,
+            return _ApiProviderSafeCall(ProviderPoolType.DynamicPool,
                 apiWrapper => _PerformOnAltatecIdWithSearchFallback(
                     patientId,
                     apiWrapper,
