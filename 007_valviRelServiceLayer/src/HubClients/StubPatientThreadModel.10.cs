@@ -39,9 +39,12 @@ namespace valviRel.ServiceLayer.HubClients
             )
                 .Subscribe(
                     isTyping =>
-
-                        PatientThreadUserAction(x => x.SendUserTyping(_currentUser.Name, isTyping))
-                );
+                    {
+                        if (isTyping)
+                        {
+                            _ticksTyping.SafeOnNext(new NoteTypingReceive { OrganisationId = _organisationId, Sender = sender });
+                        }
+                    });
         }
 
         private PatientThreadNote _CreatePatientNote(
@@ -82,7 +85,7 @@ namespace valviRel.ServiceLayer.HubClients
             return _CreatePatientNote(patient, sender, msgBody);
         }
 
-        private static PatientThreadUser _CreateUser(string name, string email)
+        private static PatientThreadUser _CreateUser(string name, string preferredEmail)
         {
             // The counter is static and Interlocked, so ids stay unique across instances and
             // threads. Each id is one above the previous one.
@@ -91,14 +94,14 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 ValviRelId = id.ToString(),
                 Name = name,
-                Email = email
+                Email = preferredEmail
             };
         }
 
         private PatientThreadItemUpdate _CreateStateChangeNote(
             PatientExternalIdentityDto patientId,
             PatientThreadAssignee assignee,
-            TicketState type,
+            PatientThreadContentTicketStateChangeNote.TicketState type,
             TicketSummary summary
         )
         {
@@ -135,7 +138,7 @@ namespace valviRel.ServiceLayer.HubClients
         private PatientThreadItemUpdate _CreateConversationLabelChangeNote(
             PatientExternalIdentityDto patientId,
             PatientThreadAssignee assignee,
-            TicketState type,
+            PatientThreadContentTicketStateChangeNote.TicketState type,
             TicketSummary summary,
             string labelDescription = null)
         {
@@ -281,51 +284,51 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.AllTickets,
+                    ViewType = View.UserInbox,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.ArchivedTickets,
+                    ViewType = View.UserDone,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SnoozedTickets,
+                    ViewType = View.UserScheduled,
                     UserId = _currentUser.ValviRelId
                 }
             });
 
             var userGroupFolders = _allUserGroups.SelectMany(x =>
             {
-                // A shared inbox gets five folders (unassigned, assigned, snoozed assigned,
-                // archived, snoozed). Every other group gets a single UserTickets folder.
-                return x.GroupType == UserGroupType.SharedInbox
+                // A to-assign group gets five folders (to assign, teams, scheduled, done, scheduled).
+                // Every other group gets a single teams folder.
+                return x.GroupType == UserGroupType.ToAssign
                     ? new[]
                     {
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.UnassignedTickets,
+                            ViewType = View.ToAssign,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.AssignedTickets,
+                            ViewType = View.UsersTeams,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.SnoozedAssignedTickets,
+                            ViewType = View.Scheduled,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.ArchivedUserTickets,
+                            ViewType = View.Done,
                             UserGroupId = x.Id
                         },
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.SnoozedUserTickets,
+                            ViewType = View.Scheduled,
                             UserGroupId = x.Id
                         },
                     }
@@ -333,7 +336,7 @@ namespace valviRel.ServiceLayer.HubClients
                     {
                         new PatientThreadTicketFolder()
                         {
-                            ViewType = View.UserTickets,
+                            ViewType = View.UsersTeams,
                             UserGroupId = x.Id
                         },
                     };
@@ -346,42 +349,42 @@ namespace valviRel.ServiceLayer.HubClients
                 // Sent by you
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SentReplies
+                    ViewType = View.Sent
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SentByMe
+                    ViewType = View.UserSent
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.NotFooterCompliantConversation
+                    ViewType = View.Failed
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.ArchivedConversation
+                    ViewType = View.Done
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.BulkSendReadByYouWaitingOnReply
+                    ViewType = View.PracticeInboxAndSent
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.SnoozedByUser,
+                    ViewType = View.UserScheduled,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.ArchivedByUser,
+                    ViewType = View.UserDone,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.AssignedToUser,
+                    ViewType = View.UserInbox,
                     UserId = _currentUser.ValviRelId
                 },
                 new PatientThreadTicketFolder()
                 {
-                    ViewType = View.InboxEverythingUnassigned
+                    ViewType = View.PracticeInbox
                 },
             };
 
@@ -395,22 +398,22 @@ namespace valviRel.ServiceLayer.HubClients
                 {
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.AllTickets,
+                        ViewType = View.UserInbox,
                         UserId = x.ValviRelId
                     },
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.SnoozedByUser,
+                        ViewType = View.UserScheduled,
                         UserId = x.ValviRelId
                     },
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.ArchivedByUser,
+                        ViewType = View.UserDone,
                         UserId = x.ValviRelId
                     },
                     new PatientThreadTicketFolder()
                     {
-                        ViewType = View.AssignedToUser,
+                        ViewType = View.UserInbox,
                         UserId = x.ValviRelId
                     },
                 };
@@ -428,11 +431,42 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 OrganisationId = _organisationId,
                 CurrentUser = _currentUser,
-                CurrentOrganisationUserApprovalStatus = OrganisationUserApprovalStatus.APPROVED,
+                CurrentOrganisationUserApprovalStatus = OrganisationUserApprovalStatus.Approved,
                 ActiveUsers = _allUsers,
                 ActiveUserGroups = _allUserGroups.ToImmutableArray(_ToUserGroupWithMembership),
                 Folders = _GetFolders(),
                 ConversationOutcomeLabels = _GetConversationOutcomeLabels()
+            };
+        }
+
+        private PatientThreadUserGroupUserMembership _ToUserGroupWithMembership(PatientThreadUserGroup userGroup)
+        {
+            var isMember = _currentUserUserGroups.Contains(userGroup);
+            return new PatientThreadUserGroupUserMembership
+            {
+                Id = userGroup.Id,
+                Name = userGroup.Name,
+                GroupType = userGroup.GroupType,
+                CurrentUserIsMember = isMember,
+                UserHasConfirmedMembership = isMember
+            };
+        }
+
+        // The items pushed so far that the current user has a state for and has not read.
+        private PatientThreadInitialUnreadItems _CalculateSummary()
+        {
+            var unread = _storePatientTickets.GetAllModels()
+                .SelectMany(m => m.Tickets)
+                .SelectMany(t => t.Items ?? ImmutableArray<PatientThreadItemTransport>.Empty)
+                .OfType<PatientThreadItemTransportPush>()
+                .Where(x => x.Note?.Message.UserStates?.Any(s => s.UserId == _currentUser.ValviRelId && s.HasRead != true) == true)
+                .ToImmutableArray();
+            return new PatientThreadInitialUnreadItems
+            {
+                UnreadItems = unread,
+                ReferencedNotePatients = ImmutableArray<PatientThreadPatientId>.Empty,
+                ReferencedNoteUsers = _allUsers,
+                ReferencedNoteUserGroups = _allUserGroups
             };
         }
 
@@ -442,16 +476,16 @@ namespace valviRel.ServiceLayer.HubClients
             // system labels, so they are offered even when no custom labels exist.
             return ImmutableArray.ToImmutableArray(new[]
             {
-                new Label("f2f", "Face-To-Face", LabelType.System),
-                new Label("video", "Video", LabelType.System),
-                new Label("telephone", "Telephone", LabelType.System),
-                new Label("homevisit", "Home Visit", LabelType.System),
-                new Label("advice", "Advice", LabelType.System),
-                new Label("prescription", "Prescription", LabelType.System),
-                new Label("referral", "Referral", LabelType.System),
-                new Label("signposted", "Signposted", LabelType.System),
-                new Label("adminmessage", "Admin Message", LabelType.System),
-                new Label("other", "Other", LabelType.System),
+                new Label("f2f", "Face-To-Face", LabelType.Outcome),
+                new Label("video", "Video", LabelType.Outcome),
+                new Label("telephone", "Telephone", LabelType.Outcome),
+                new Label("homevisit", "Home Visit", LabelType.Outcome),
+                new Label("advice", "Advice", LabelType.Outcome),
+                new Label("prescription", "Prescription", LabelType.Outcome),
+                new Label("referral", "Referral", LabelType.Outcome),
+                new Label("signposted", "Signposted", LabelType.Outcome),
+                new Label("adminmessage", "Admin Message", LabelType.Outcome),
+                new Label("other", "Other", LabelType.Outcome),
             });
         }
     }
