@@ -108,8 +108,8 @@ namespace valviRel.Tests
         /// <summary>
         /// The principal systems over the mock ALTATEC system, joined as CompositionRoot joins them
         /// in mock mode. Only the partner API is reached with the mock set to ALTATEC; the other
-        /// principal systems (and the decompiled client) are not, and are left null, as are the
-        /// drug list and the code lookup's web loader (uncoded items only).
+        /// principal systems (and the decompiled client) are not, and are left null, as is the code
+        /// lookup's web loader (uncoded items only).
         /// </summary>
         private static ClinicalSystemProvider _ClinicalSystemProvider(IConfigurationManagerHelper mockSettings = null) =>
             new ClinicalSystemProvider(new SchedulerProvider(_Settings()), _Settings(), valviRel.Host.SystemProviderPollSettings.CreateDefault(),
@@ -128,7 +128,7 @@ namespace valviRel.Tests
             var host = new NoAudit();
             var accessSet = new PatientAccessSet(new PatientAccessCOMFactory(systemCalls), null,
                 MockPatientAccessFactory.CreateTest(mockSettings ?? new NoAppSettings(), systemCalls, null, false, fnOnWrite), settings);
-            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, null, settings, new MedicalCodeProvider(null), systemCalls, host, host), systemCalls);
+            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, new EmptyDrugProvider(), settings, new MedicalCodeProvider(null), systemCalls, host, host), systemCalls);
             var partnerApi = new PartnerApiPrincipleSystem(schedulers, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), pools, systemCalls, host, host);
             return new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
         }
