@@ -47,7 +47,8 @@ namespace valviRel.Domain
             WrongPartnerKey,
             NotOdsCodeOfLicenceHolderInAltatec,
             ProblemSendingRequestToAltatec,
-            OtherInternalProblem
+            OtherInternalProblem,
+            InvalidPartnerSystemState
         }
     }
 }

@@ -78,9 +78,9 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
             {
                 case PrincipalSystemOptionalFeature.GetAttachments:
                 case PrincipalSystemOptionalFeature.SaveAttachments:
-                    return PrincipalSystemFeatureSupportType.PartiallyExposedByPrincipalSystemApi;
+                    return PrincipalSystemFeatureSupportType.SupportedWithNhsNumber;
                 default:
-                    return PrincipalSystemFeatureSupportType.NotExposedByPrincipalSystemApi;
+                    return PrincipalSystemFeatureSupportType.NotSupported;
             }
         }
 
@@ -95,13 +95,13 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
                 caller: nameof(PerformFirstTimeRegisterRoutine));
 
             // When registration has no data or login fails, Result is not read. NotYetRegistered
-            // here comes from a failed login and is reported as CredentialsBlocked. Any other
+            // here comes from a failed login and is reported as VisionLoginError. Any other
             // failure is reported as InvalidPartnerSystemState.
             if (!registrationResult.Success || !registrationResult.Result.CanUseApi)
             {
                 return RegistrationRoutineResult.FromRegistrationFailed(
                     registrationResult.MessageType == MessageType.NotYetRegistered
-                        ? InitialRegistrationResult.Failed(InitialRegistrationResult.ErrorType.CredentialsBlocked)
+                        ? InitialRegistrationResult.Failed(InitialRegistrationResult.ErrorType.VisionLoginError)
                         : InitialRegistrationResult.Failed(InitialRegistrationResult.ErrorType
                             .InvalidPartnerSystemState),
                     registrationResult);
@@ -185,7 +185,7 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
                     // older interface's copy, and only when that lookup succeeds.
                     if (_PreferLegacyDemographics())
                     {
-                        return partnerResult.MapProvider(x =>
+                        return partnerResult.MapProvider<IPatientDemographicsWithRegistration>(x =>
                         {
                             var legacyResult =
                                 _visionApiPrincipalSystem.GetPatientDemographics(x.PatientDemographics
@@ -205,7 +205,7 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
         /// <summary>Temporary method to allow mixed-mode usage where the partner api does not return things correctly for private code in custom codes e.g. 'attended status'</summary>
         private bool _PreferLegacyDemographics() =>
             !_appSettings.UseMockPrincipalSystem
-            && _appSettings.IsFeatureEnabled(FeatureName.ProRightPatientDemographicsPreferLegacyDemographics);
+            && _appSettings.IsFeatureEnabled(FeatureName.VisionPreferLegacyApiForDemographics);
 
         public SystemProviderResult<IPatientDemographics> GetPatientDemographics(
             PatientIdentity patientIdentifier) =>
@@ -238,7 +238,7 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
             // Unlike _PreferLegacyDemographics, this check does not exclude the mock principal
             // system. It also goes straight to the older interface without taking _apiLock,
             // although the identifier fix-up calls the partner wrapper.
-            if (_appSettings.IsFeatureEnabled(FeatureName.ProRightPatientDemographicsPreferLegacyDemographics))
+            if (_appSettings.IsFeatureEnabled(FeatureName.VisionPreferLegacyApiForDemographics))
             {
                 // This is a temporary hack to allow rolling out vision partner api whilst still support custom codes
                 var fixedIdentifier = _GetPatientIdentifierWithVisionId(orgData.NationalCode, patientIdentifier);
@@ -383,7 +383,7 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
                     {
                         var contents = result.Result.Contents;
                         return SystemProviderResult.Create(Attachment.CreateWithLoadedAttachments(
-                            AttachmentSourceType.PrincipalSystemAttachments,
+                            AttachmentSourceType.MedicalRecord,
                             documentId,
                             attachmentMetadata.FileName,
                             contents,

@@ -109,9 +109,9 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
         {
             return new ContactDetails(
                 _GetContact(demographics, ContactTypeDto.Email),
-                _GetContact(demographics, ContactTypeDto.LandlineTelephone),
                 _GetContact(demographics, ContactTypeDto.MobileTelephone),
-                _GetContact(demographics, ContactTypeDto.NhsAppId),
+                _GetContact(demographics, ContactTypeDto.HomeTelephone),
+                _GetContact(demographics, ContactTypeDto.WorkTelephone),
                 _MapAddress(demographics.Address)
             );
         }
