@@ -48,7 +48,8 @@ namespace valviRel.Domain
             NotOdsCodeOfLicenceHolderInAltatec,
             ProblemSendingRequestToAltatec,
             OtherInternalProblem,
-            InvalidPartnerSystemState
+            InvalidPartnerSystemState,
+            InitialRegistrationFailure
         }
     }
 }

@@ -28,3 +28,24 @@ namespace valviRel.SystemProvider
         public ImmutableArray<NameValuePair> Parameters { get; }
     }
 }
+
+namespace valviRel.SystemProvider
+{
+    /// <summary>
+    /// Who an audited clinical-system call ran for (user and organisation, either may be null) and
+    /// what it audits.
+    /// </summary>
+    public class AuditParams
+    {
+        public AuditParams(valviRel.Domain.IPrincipalSystemUser user, valviRel.Domain.IPrincipalSystemOrganisation organisation, AuditMethod method)
+        {
+            User = user;
+            Organisation = organisation;
+            Method = method;
+        }
+
+        public valviRel.Domain.IPrincipalSystemUser User { get; }
+        public valviRel.Domain.IPrincipalSystemOrganisation Organisation { get; }
+        public AuditMethod Method { get; }
+    }
+}

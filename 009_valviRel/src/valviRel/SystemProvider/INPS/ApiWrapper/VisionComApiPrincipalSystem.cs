@@ -62,9 +62,9 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
 
         public PrincipalSystemFeatureSupportType IsOptionalFeatureSupported
             (PrincipalSystemOptionalFeature feature) =>
-            PrincipalSystemFeatureSupportType.NotImplemented;
+            PrincipalSystemFeatureSupportType.NotSupported;
 
-        public SearchType GetSupportedSearch() => SearchType.TextOnly;
+        public SearchType GetSupportedSearch() => SearchType.QueryString;
 
         /// <summary>
         /// Registers, then proves the demographic path works with a read-only selection call. A
@@ -334,7 +334,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             if (isBackgroundProcess) { _LogWarning($"Writing to Vision medical record as a background process is not supported."); }
 
             // Master is disabled
-            if (!_appSettings.IsFeatureEnabled(FeatureName.VisionArchitectureReadWriteV2))
+            if (!_appSettings.IsFeatureEnabled(FeatureName.VisionIntegrationImprovement))
             {
                 return _Write(false);
             }
