@@ -187,6 +187,24 @@ namespace valviRel.Tests
             Assert.False(open);
         }
 
+        // A practice the user chooses replaces detection: its fixed organisation connection answers
+        // (Manual), and it has no open patient.
+        [Fact]
+        public void AChosenPracticeReplacesTheDetectedPrincipalSystem()
+        {
+            var apis = _PrincipalSystemApis(null, null);
+            var organisation = apis.PerformOnProvider(x => x.GetOrganisation()).Result;
+            var user = apis.PerformOnProvider(x => x.GetUser()).Result;
+
+            apis.RegisterUserSelectedOrganisation(organisation, user, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false);
+            var selection = apis.PerformOnProvider(x => x.GetPatientIdentifier());
+
+            Assert.Equal(valviRel.Domain.PrincipalSystemType.Manual, apis.DetectPrincipalSystemType());
+            Assert.Same(organisation, apis.PerformOnProvider(x => x.GetOrganisation()).Result);
+            Assert.Null(selection.Result.PatientIdentity);
+            Assert.Equal(NoneSelectedReason.NoPatientSelected, selection.Result.NoneSelectedReason);
+        }
+
         // A swap with no patient is refused without asking the principal system.
         [Fact]
         public void SwappingToNoPatientIsRefused()
