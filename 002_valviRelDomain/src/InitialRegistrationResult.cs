@@ -47,7 +47,9 @@ namespace valviRel.Domain
             WrongPartnerKey,
             NotOdsCodeOfLicenceHolderInAltatec,
             ProblemSendingRequestToAltatec,
-            OtherInternalProblem
+            OtherInternalProblem,
+            InvalidPartnerSystemState,
+            InitialRegistrationFailure
         }
     }
 }
