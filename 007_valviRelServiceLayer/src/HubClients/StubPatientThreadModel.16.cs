@@ -16,6 +16,8 @@ namespace valviRel.ServiceLayer.HubClients
             // One generator is shared across all patients so rapid successive seeds do not repeat
             // the same user picks.
             var rand = new Random();
+            // The organisation is taken from the request, as the other requests that name it do.
+            _organisationId = x.OrganisationId;
 
             foreach (var p in x.Patients)
             {

@@ -3,8 +3,6 @@ using System.Collections.Immutable;
 using System.Collections.Generic;
 using System.Linq;
 using valviRel.Shared.DTO;
-using valviRel.Shared.Response;
-using valviRel.Utils;
 using Valvirel.Ticket.PublicDto;
 using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.Classes;

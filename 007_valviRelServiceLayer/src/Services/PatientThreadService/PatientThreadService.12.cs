@@ -8,7 +8,6 @@ using Valvirel.Library.Extensions;
 using valviRel.Desktop.Shared;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
-using valviRel.ServiceLayer.Response;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Patient;
 using Serilog;

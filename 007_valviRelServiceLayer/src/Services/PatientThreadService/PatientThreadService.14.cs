@@ -15,7 +15,6 @@ using Serilog;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Desktop)]
     // ReSharper disable once ClassNeverInstantiated.Global - Used through Foundation Bootstrapper
     public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {

@@ -9,7 +9,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
-using valviRel.ServiceLayer.Logic.Extensions;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Patient;
 using Serilog;

@@ -10,9 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using valviRel.Desktop.Shared;
 using valviRel.Domain;
-using valviRel.Migration;
-using valviRel.Patients;
-using valviRel.ServiceLayer.Dtos;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Extensions;
 using valviRel.ServiceLayer.Interfaces;
@@ -26,8 +23,6 @@ using Microsoft.Extensions.Caching.Memory;
 using Serilog;
 using static valviRel.ServiceLayer.Services.PatientThreadService.PatientThreadHelpers;
 using static Valvirel.Library.Extensions.LazyHelper;
-using static valviRel.ServiceLayer.Dtos.VersionedTextMessageHelper;
-using ExternalPatientIdentityDto = Valvirel.Ticket.PublicDto.ExternalPatientIdentity;
 using TicketIdentityDto = Valvirel.Ticket.PublicDto.TicketIdentity;
 using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
 using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
@@ -37,12 +32,10 @@ using NoteUserGroupTagSegment = valviRel.ServiceLayer.Entities.NoteUserGroupTagS
 using NoteTextSegmentDto = Valvirel.Ticket.PublicDto.NoteTextSegment;
 using NoteTagSegmentDto = Valvirel.Ticket.PublicDto.NoteTagSegment;
 using NoteUserGroupTagSegmentDto = Valvirel.Ticket.PublicDto.NoteUserGroupTagSegment;
-using valviRel.ServiceLayer.Chain.PatientThreadService.Extensions;
 using Valvirel.Library.Extensions;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-	[DesktopSentryRoute(DesktopSentryAlertRoute.Conversations)]
 	public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
 	{
         /// <summary>

@@ -11,8 +11,6 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.HubClients;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services.PatientThreadClients.Communication;
-using valviRel.ServiceLayer.Services.PatientThreadClients.Interfaces;
-using valviRel.ServiceLayer.Services.PatientThreadService.Strategies;
 using valviRel.ServiceLayer.SignalRClient;
 using valviRel.Shared;
 using valviRel.Shared.Classes;

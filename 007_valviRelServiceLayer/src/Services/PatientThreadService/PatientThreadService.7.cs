@@ -4,7 +4,6 @@ using System;
 using System.Threading.Tasks;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
-using Valvirel.Library.Extensions.RateLimiting;
 using Valvirel.Ticket.PublicDto;
 using Serilog;
 using System.Collections.Immutable;
@@ -15,7 +14,6 @@ using valviRel.Shared.Patient;
 using System.Reactive.Subjects;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics.Trackers;
-using Valvirel.Library.Extensions.API;
 using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService

@@ -25,7 +25,6 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
     /// <summary>
     /// Patient thread serivce manages summaries of SMS history.
     /// </summary>
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Mads7Epic)]
     public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         public void FinishSmsForPatient(PatientKey patientKey, bool keepDrafts)

@@ -9,14 +9,11 @@ using valviRel.Desktop.Shared;
 using valviRel.Domain;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
-using valviRel.Shared.Analytics;
 using valviRel.Shared.Chain;
-using valviRel.Shared.Chain.Interfaces;
 using valviRel.Shared.Chain.SignalR.Client;
 using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ExternalEmail;
-using valviRel.Shared.DTO.TicketDataCollection;
 using valviRel.Shared.Extensions;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Observables;
@@ -32,12 +29,10 @@ using System.Reactive.Subjects;
 using System.Runtime.Caching;
 using System.Threading.Tasks;
 using System.Web;
-using Valvirel.Library.Extensions.Tracking;
 using valviRel.Shared;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.SupportMessage)]
     public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         // Folder mapping to entities

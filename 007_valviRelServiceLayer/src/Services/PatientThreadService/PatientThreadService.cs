@@ -23,7 +23,6 @@ using UserApprovalStatus = valviRel.Shared.DTO.OrganisationUserApprovalStatus;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Clinician)]
     public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         private const string _vaccineTemplateTitle = "Shingles vaccination invitation";
