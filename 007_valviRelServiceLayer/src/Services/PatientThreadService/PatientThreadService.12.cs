@@ -11,6 +11,8 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Patient;
 using Serilog;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

@@ -24,6 +24,7 @@ using NoteTextSegment = valviRel.ServiceLayer.Entities.NoteTextSegment;
 using NoteTagSegment = valviRel.ServiceLayer.Entities.NoteTagSegment;
 using NoteUserGroupTagSegment = valviRel.ServiceLayer.Entities.NoteUserGroupTagSegment;
 using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 /// <summary>
 /// Design

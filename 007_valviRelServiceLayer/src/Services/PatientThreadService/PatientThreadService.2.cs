@@ -10,6 +10,8 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 // ReSharper disable ExplicitCallerInfoArgument
 

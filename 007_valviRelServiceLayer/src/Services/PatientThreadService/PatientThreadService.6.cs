@@ -21,6 +21,8 @@ using valviRel.Shared.Patient;
 using valviRel.Domain;
 using Serilog;
 using Serilog.Events;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

@@ -30,6 +30,8 @@ using System.Runtime.Caching;
 using System.Threading.Tasks;
 using System.Web;
 using valviRel.Shared;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
