@@ -402,9 +402,9 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                     return transport.FloreyResponseNote.MapFlorey(entityMap, currentUser);
                 case PatientThreadContentType.TicketStateChangeNote:
                     return transport.TicketStateChangeNote.MapStateChange(entityMap, currentUser);
-                case PatientThreadContentType.PatientTriageNote:
+                case PatientThreadContentType.PatientThreadTriageRequestNote:
                     return transport.PatientThreadTriageRequestNote.MapPatientTriage(entityMap, currentUser);
-                case PatientThreadContentType.PatientAppointmentRequestNote:
+                case PatientThreadContentType.PatientThreadPatientAppointmentRequestNote:
                     return transport.PatientThreadPatientAppointmentRequestNote.MapPatientAppointmentRequest(entityMap, currentUser);
                 case PatientThreadContentType.GenericNote:
                     return transport.GenericNote.MapGenericNote();
