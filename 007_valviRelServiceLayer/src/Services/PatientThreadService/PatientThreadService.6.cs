@@ -11,8 +11,6 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.HubClients;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services.PatientThreadClients.Communication;
-using valviRel.ServiceLayer.Services.PatientThreadClients.Interfaces;
-using valviRel.ServiceLayer.Services.PatientThreadService.Strategies;
 using valviRel.ServiceLayer.SignalRClient;
 using valviRel.Shared;
 using valviRel.Shared.Classes;
@@ -23,6 +21,8 @@ using valviRel.Shared.Patient;
 using valviRel.Domain;
 using Serilog;
 using Serilog.Events;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
