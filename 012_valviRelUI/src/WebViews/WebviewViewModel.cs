@@ -7,7 +7,6 @@ using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
 using valviRel.ServiceLayer.Interfaces.Webview;
 using valviRel.ServiceLayer.Routing;
 using valviRel.ServiceLayer.Services.ActivityMonitoring;
-using valviRel.ServiceLayer.Services.DesktopAnalytics;
 using valviRel.ServiceLayer.Services.MedicalRecordManagement;
 using valviRel.ServiceLayer.Services.SideNavBar;
 using valviRel.Shared.Constants;

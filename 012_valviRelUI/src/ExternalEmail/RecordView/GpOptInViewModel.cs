@@ -9,7 +9,7 @@ using valviRel.ServiceLayer.Services;
 namespace valviRel.UI.ExternalEmail.RecordView;
 
 /// <summary>
-/// Opt-in dialog that enables Record View with the Pkb source. Both cancel and enable finish
+/// Opt-in dialog, opened from the attach patient record prompt, that enables Record View. Both cancel and enable finish
 /// through onActionComplete.
 /// </summary>
 public class GpOptInViewModel : EnableRecordViewViewModelBase
@@ -18,7 +18,7 @@ public class GpOptInViewModel : EnableRecordViewViewModelBase
     private static readonly AnalyticsRecordViewTracker _tracker = DesktopAnalytics.Tracker.RecordView();
 
     public GpOptInViewModel(IRecordViewService recordViewService, Action onActionComplete)
-        : base(recordViewService, RecordViewEnableSource.Pkb)
+        : base(recordViewService, RecordViewEnableSource.AttachPatientRecordPrompt)
     {
         _onActionComplete = onActionComplete;
         CancelCommand = new RelayCommand(_OnCancel);
