@@ -41,7 +41,7 @@ namespace valviRel.ServiceLayer.HubClients
                 CreatedAt = createdAt ?? DateTimeOffset.UtcNow,
                 Message = new PatientThreadTriageRequest
                 {
-                    InitialRequestMatchState = patient == null ? PatientThreadTriageRequest.MatchState.NoMatch : isSuggested ? PatientThreadTriageRequest.MatchState.Suggested : PatientThreadTriageRequest.MatchState.ExactMatch,
+                    InitialRequestMatchState = patient == null ? PatientThreadTriageRequest.MatchState.NoMatch : isSuggested ? PatientThreadTriageRequest.MatchState.Suggested : PatientThreadTriageRequest.MatchState.Verified,
                     SuggestedMatch = patient switch
                     {
                         null => null,
@@ -109,9 +109,9 @@ namespace valviRel.ServiceLayer.HubClients
             var typeIndex = ImmutableArray.Create(0, 1, 2)[randomIndex];
             var type = typeIndex switch
             {
-                0 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Face2Face,
-                1 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Telephone,
-                _ => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Video,
+                0 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Reschedule,
+                1 => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.Cancel,
+                _ => PatientThreadPatientAppointmentRequest.PatientAppointmentRequestType.GeneralEnquiry,
             };
 
             // The first four responses go in display section 1 and the free-text question in
@@ -186,7 +186,7 @@ namespace valviRel.ServiceLayer.HubClients
                             Text = answer,
                             Code = null,
                             NumericDoubleItem = null,
-                            WriteToRecordType = PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.PlainText
+                            WriteToRecordType = PatientThreadFloreyResponses.FloreyResponseCodeWriteToRecordType.Comment
                         }
                     )
                 }
@@ -216,7 +216,7 @@ namespace valviRel.ServiceLayer.HubClients
             // The ticket is keyed by the SMS id, so the SMS and its link note share one ticket.
             var ticketIdentity = new TicketIdentity()
             {
-                Type = TicketIdentityType.SMS,
+                Type = TicketIdentityType.Sms,
                 Id = sms.Id,
             };
             var ticketSummary = _CreateTicketSummary(ticketIdentity);
@@ -251,7 +251,7 @@ namespace valviRel.ServiceLayer.HubClients
             PatientThreadTicketModel model,
             string smsId,
             PatientIdentity patientIdentity,
-            DateTimeOffset? createdAt,
+            DateTimeOffset? createdAt = null,
             TicketSummary? ticketSummary = null
         )
         {
@@ -264,7 +264,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentSmsLinkNote
                 {
                     LinkedSmsId = smsId,
-                    LinkType = PatientThreadContentLinkNote.NoteLinkType.Video,
+                    LinkType = PatientThreadContentLinkNote.NoteLinkType.VideoConsult,
                     UserStates = ImmutableArray<NoteUserState>.Empty,
                     UserGroupStates = ImmutableArray<NoteUserGroupState>.Empty,
                     ClinicianUrl = new Uri("https://clinician.example/"),
@@ -273,7 +273,7 @@ namespace valviRel.ServiceLayer.HubClients
             
             var ticketIdentity = ticketSummary?.Identity ?? new TicketIdentity()
             {
-                Type = TicketIdentityType.SMS,
+                Type = TicketIdentityType.Sms,
                 Id = smsId
             };
 
@@ -311,7 +311,7 @@ namespace valviRel.ServiceLayer.HubClients
             );
             var ticketIdentity = new TicketIdentity
             {
-                Type = TicketIdentityType.Email,
+                Type = TicketIdentityType.PatientEmail,
                 Id = email.Id
             };
             var ticketSummary = _CreateTicketSummary(ticketIdentity);
@@ -388,7 +388,7 @@ namespace valviRel.ServiceLayer.HubClients
             PatientThreadTicketModel model,
             string emailId,
             PatientIdentity patientIdentity,
-            DateTimeOffset? createdAt,
+            DateTimeOffset? createdAt = null,
             TicketSummary? ticketSummary = null
         )
         {
@@ -401,7 +401,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentEmailLinkNote
                 {
                     LinkedEmailId = emailId,
-                    LinkType = PatientThreadContentLinkNote.NoteLinkType.Video,
+                    LinkType = PatientThreadContentLinkNote.NoteLinkType.VideoConsult,
                     UserStates = ImmutableArray<NoteUserState>.Empty,
                     UserGroupStates = ImmutableArray<NoteUserGroupState>.Empty,
                     ClinicianUrl = new Uri("https://clinician.example/"),
@@ -411,7 +411,7 @@ namespace valviRel.ServiceLayer.HubClients
             var ticketIdentity = ticketSummary?.Identity ??
                 new TicketIdentity
                 {
-                    Type = TicketIdentityType.Email,
+                    Type = TicketIdentityType.PatientEmail,
                     Id = emailId,
                 };
 
@@ -428,10 +428,17 @@ namespace valviRel.ServiceLayer.HubClients
 
         #endregion generate Videos
 
-        private PatientThreadUser _RandomUser(bool filterCurrent)
+        private PatientThreadUser _RandomUser(bool filterCurrent = false)
         {
             // A new Random on each call, so calls close together can return the same user.
             return _RandomUser(new Random(), filterCurrent);
+        }
+
+        // filterCurrent leaves the signed-in user out of the pick.
+        private PatientThreadUser _RandomUser(Random rand, bool filterCurrent)
+        {
+            var users = filterCurrent ? _allUsers.Remove(_currentUser) : _allUsers;
+            return users[rand.Next(users.Length)];
         }
 
         private ImmutableArray<PatientThreadUser> _MatchingUsers(params PatientThreadNote[] notes)

@@ -11,7 +11,7 @@ namespace valviRel.ServiceLayer.HubClients
         /// Generates sample thread items for each patient in the request and always reports
         /// success; when both generation flags are off it only ensures a thread exists per patient.
         /// </summary>
-        bool UpdatePatient(UpdatePatientsRequest x)
+        bool _UpdatePatients(UpdatePatientsRequest x)
         {
             // One generator is shared across all patients so rapid successive seeds do not repeat
             // the same user picks.
@@ -30,8 +30,8 @@ namespace valviRel.ServiceLayer.HubClients
                     // create a bunch of replies from random internal/external users
                     Enumerable.Range(0, 5).ForEach(nx =>
                     {
-                        var userInternal = _RandomUser(rand, internalOnly: true);
-                        var userExternal = _RandomUser(rand, internalOnly: false);
+                        var userInternal = _RandomUser(rand, true);
+                        var userExternal = _RandomUser(rand, false);
 
                         var note = _CreatePatientNote(patient, userInternal, userExternal);
 
@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.HubClients
 
                         var ticket = new TicketIdentity()
                         {
-                            Type = TicketIdentityType.Details,
+                            Type = TicketIdentityType.Note,
                             Id = note.Id
                         };
 
@@ -53,9 +53,9 @@ namespace valviRel.ServiceLayer.HubClients
                         _OnNextThreadItem(id, ticket,
                             note.ToUpdate(patient,
                                 _MatchingUsers(note), _MatchingUserGroups(note),
-                                _CreateTicketSummary(ticket, assignedTo: status)
+                                _CreateTicketSummary(ticket, status)
                             ),
-                            sendNotification: false);
+                            notify: false);
                     });
 
                     // The -36 and -2 hour offsets give each thread one older and one recent item
