@@ -60,3 +60,10 @@ namespace Valvirel.Library.Extensions.DTO.Analytics { }
 namespace valviRel.Desktop.Chain.ViewModel { }
 namespace Valvirel.Library.Extensions.DTO.Analytics.AppInsights { }
 namespace valviRel.UI.Messages { }
+namespace valviRel.ServiceLayer.Interfaces.ClinicianMessaging { }
+namespace Valvirel.Desktop.Shared.Services.Remote { }
+namespace valviRel.UI.PatientList.Patient { }
+namespace valviRel.UI.PatientList.Share { }
+namespace valviRel.UI.Pharmacy { }
+namespace valviRel.ServiceLayer.Services.Telemetry.Messaging { }
+namespace valviRel.ServiceLayer.Services.Messaging.Inbox { }

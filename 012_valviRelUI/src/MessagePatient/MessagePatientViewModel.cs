@@ -12,6 +12,7 @@ using static Valvirel.Library.Extensions.Analytics.Events;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using Valvirel.PatientMessaging.PublicDto;
 using valviRel.ServiceLayer.Entities;
+using MessageTemplate = valviRel.ServiceLayer.Entities.MessageTemplate;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;

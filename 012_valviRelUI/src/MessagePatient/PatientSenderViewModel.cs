@@ -9,6 +9,7 @@ using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.Desktop.Shared.MessageValidation;
 using valviRel.ServiceLayer.Entities;
+using MessageTemplate = valviRel.ServiceLayer.Entities.MessageTemplate;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Classes;

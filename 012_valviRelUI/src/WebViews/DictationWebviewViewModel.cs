@@ -5,7 +5,6 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Interfaces.Webview;
 using valviRel.ServiceLayer.Routing;
 using valviRel.ServiceLayer.Services.ActivityMonitoring;
-using valviRel.ServiceLayer.Services.DesktopAnalytics;
 using valviRel.ServiceLayer.Services.Dictation.Dto;
 using valviRel.ServiceLayer.Services.MedicalRecordManagement;
 using valviRel.ServiceLayer.Services.SideNavBar;

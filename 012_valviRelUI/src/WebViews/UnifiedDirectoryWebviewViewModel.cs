@@ -3,8 +3,6 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
 using valviRel.ServiceLayer.Interfaces.Webview;
-using valviRel.ServiceLayer.Services.DesktopAnalytics;
-using valviRel.ServiceLayer.Services.DesktopAnalytics.Events.Webview;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession;
 using valviRel.ServiceLayer.Services.Telemetry.Messaging;
 using valviRel.Shared.Classes;

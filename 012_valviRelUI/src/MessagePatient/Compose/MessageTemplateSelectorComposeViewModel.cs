@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using MahApps.Metro.Controls.Dialogs;
 using valviRel.ServiceLayer.Entities;
+using MessageTemplate = valviRel.ServiceLayer.Entities.MessageTemplate;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
