@@ -123,6 +123,14 @@ namespace valviRel.Shared.Xml
         public ClientIntegrationRequestFunctionParametersClinicalEventReport[] Report { get; set; }
         [XmlElement("Narrative")]
         public ClientIntegrationRequestFunctionParametersClinicalEventNarrative[] Narrative { get; set; }
+        [XmlElement("Attachment")]
+        public ClientIntegrationRequestFunctionParametersClinicalEventAttachment[] Attachment { get; set; }
+        [XmlElement("Letter")]
+        public ClientIntegrationRequestFunctionParametersClinicalEventLetter[] Letter { get; set; }
+        /// <summary>How the consultation took place ("Face to face", "Telephone").</summary>
+        public string Method { get; set; }
+        [XmlIgnore]
+        public bool MethodSpecified { get; set; }
     }
 
     public class ClientIntegrationRequestFunctionParametersClinicalEventClinicalCode

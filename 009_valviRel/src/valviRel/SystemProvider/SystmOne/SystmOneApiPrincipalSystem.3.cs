@@ -10,11 +10,9 @@ using Valvirel.Library.Extensions;
 using Serilog;
 using valviRel.Domain;
 using static valviRel.GpClinicalSystem.PublicDto.ClientAuditData;
-using valviRel.Shared.Links;
 using valviRel.Shared.Patient;
 using valviRel.Shared.Xml;
 using valviRel.Shared.Constants;
-using valviRel.Shared.GpSystemCompatibility;
 using Microsoft.Win32;
 
 namespace valviRel.SystemProvider.SystmOne

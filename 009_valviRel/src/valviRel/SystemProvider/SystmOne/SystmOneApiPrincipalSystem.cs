@@ -1,10 +1,8 @@
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.Domain.GPSoCAudit;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
-using valviRel.Shared.Spine;
 using valviRel.Shared.Xml;
 using System;
 using System.Collections.Immutable;
@@ -13,7 +11,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using Serilog;
-using valviRel.Shared.MedicalRecord.Ontology;
 
 namespace valviRel.SystemProvider.SystmOne
 {
