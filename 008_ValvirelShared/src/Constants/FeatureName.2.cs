@@ -1673,5 +1673,9 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [FeatureCapability.Integrations]
         UseDevMedicusOrganisations = 269,
+
+        [Category.Configuration]
+        [FeatureCapability.Integrations]
+        IncludeSystmOneGetOrganisationResponseInAudit = 270,
     }
 }

@@ -64,8 +64,7 @@ namespace valviRel.SystemProvider.SystmOne
 
                     // Only structured searches are handled; other types are logged and answered
                     // with an empty successful list rather than an error.
-                    case SearchType.Unstructured:
-                    case SearchType.DateOfBirth:
+                    case SearchType.QueryString:
                     default:
 
                         Log.Error("SystmOne SearchPatients: Unexpected SearchType of {type}", searchParams.Type);
@@ -111,7 +110,7 @@ namespace valviRel.SystemProvider.SystmOne
         public WrappedResult<ICodedRecord> GetCodedRecord(PatientIdentity patientIdentifier)
         {
             return _PerformLogged(() =>
-                    _GetPatientDemographics(null, patientIdentifier).MapProvider(x => MedicalRecord.CreateWithConsentOnly(x.patientDemographics, x.consent.SmsConsent, x.consent.EmailConsent))
+                    _GetPatientDemographics(null, patientIdentifier).MapProvider<ICodedRecord>(x => MedicalRecord.CreateWithConsentOnly(x.patientDemographics, x.consent.SmsConsent, x.consent.EmailConsent))
                 , nameof(GetCodedRecord));
         }
 
@@ -162,13 +161,13 @@ namespace valviRel.SystemProvider.SystmOne
             return _PerformLogged(() =>
             {
 
-                var result = _GetDiaryResponse(startTime: startFromDateTimeInclusive, endTime: endAtDateTimeExclusive, nationalCode: orgData.NationalCode)
+                var result = _GetDiaryResponse(startDate: startFromDateTimeInclusive, endDate: endAtDateTimeExclusive, nationalCodeIfSpecified: orgData.NationalCode)
                     .MapProvider(
                         orgAndDiaryEntries => _MapDiaryToBookedAppointmentSlots(
                                 orgAndDiaryEntries.organisation,
                                 orgAndDiaryEntries.diaryEntries ?? Array.Empty<DiaryEntry>(),
                                 startFromDateTimeInclusive,
-                                _appSettings.IsFeatureEnabled(FeatureName.scrapeEmbargoed1)
+                                _appSettings.IsFeatureEnabled(FeatureName.ScrapeChangeS1EmbargoedSlots)
                             )
                         )
                 .MapProvider(appointments => new AppointmentSlotsResult<BookedAppointmentSlot>(appointments, PrincipalSystemType.SystmOne, default));
@@ -182,7 +181,7 @@ namespace valviRel.SystemProvider.SystmOne
             // slot types on the request. Therefore we cannot send multiple slotTypes and
             // hope things impartially map back; we should just send all and filter later
             return _PerformLogged(() =>
-                _DoGetBookableAppointmentSlots(orgData, startFromDateTimeInclusive, endAtDateTimeExclusive, slotTypes, _appSettings.IsFeatureEnabled(FeatureName.scrapeEmbargoed1))
+                _DoGetBookableAppointmentSlots(orgData, startFromDateTimeInclusive, endAtDateTimeExclusive, slotTypes, _appSettings.IsFeatureEnabled(FeatureName.ScrapeChangeS1EmbargoedSlots))
                     .MapProvider(appointments =>
                         new AppointmentSlotsResult<BookableAppointmentSlot>(
                             appointments,
@@ -204,7 +203,7 @@ namespace valviRel.SystemProvider.SystmOne
             if (orgData.NationalCode == null)
             {
                 return SystemProviderResult.Error<ImmutableList<BookableAppointmentSlot>>(
-                    "National code not provided");
+                    "National code not provided", MessageType.SystmOneOtherError);
             }
 
             var organisationResult = GetOrganisationData(orgData.NationalCode);
@@ -268,8 +267,7 @@ namespace valviRel.SystemProvider.SystmOne
             // organisation's lists, so a sanitised slot type that is still unknown is dropped
             // here.
             var results = slots
-                .Where(x => organisation.SiteIds.Contains(x.LocationExternalId))
-                .Where(x => organisation.SiteNames.Contains(x.LocationName))
+                .Where(x => organisation.SiteNames.Contains(x.SiteName))
                 .Where(x => organisation.SlotTypes.Contains(x.SlotType))
                 .ToImmutableList();
 
@@ -321,7 +319,7 @@ namespace valviRel.SystemProvider.SystmOne
             var result = _PerformRegisteredWithData<GetAppointmentSlotsRequest, GetAppointmentSlotsResponse, ImmutableList<SystmOneClinic>>(
                     request,
                     (x, nationalCode) => x.Response.Clinic?.ToImmutableList(_MapAppointment) ?? ImmutableList.Create<SystmOneClinic>(),
-                    AuditMethod.Create(nameof(GetAppointmentSlots)),
+                    AuditMethod.Create("GetAppointmentSlots"),
                     nationalCodeIfSpecified
                 );
             return result;
@@ -337,14 +335,14 @@ namespace valviRel.SystemProvider.SystmOne
                 bool hasScrapeEmbargoedFeatureFlag
             ) => systmOneClinics.SelectMany(clinic =>
                 clinic.Slots.Select(slot => new BookableAppointmentSlot(
-                    externalId: null,
-                    schedulableResourceId: null,
-                    startTime: slot.StartTime,
+                    appointmentId: null,
+                    altatecSessionId: null,
+                    time: slot.StartTime,
                     slotType: _SanitiseSlotType(slot.SlotType, organisation, hasScrapeEmbargoedFeatureFlag),
-                    locationName: clinic.SiteName,
+                    siteName: clinic.SiteName,
                     duration: TimeSpan.FromMinutes(slot.DurationMinutes),
-                    oda: ImmutableArray.Create(clinic.UserName),
-                    clinicians: ImmutableArray.Create(organisation.GetClinician(clinic.UserName))
+                    clinicians: ImmutableArray.Create(clinic.UserName),
+                    structuredClinicians: ImmutableArray.Create(organisation.GetClinician(clinic.UserName))
                 ))).ToImmutableList();
 
         /// <summary>

@@ -21,10 +21,10 @@ namespace valviRel.SystemProvider.SystmOne
     {
         private static SystmOneClinic _MapAppointment(AppointmentResponse appointment) => new SystmOneClinic
         (
-            clinicianName: appointment.UserName,
+            userName: appointment.UserName,
             siteName: appointment.SiteName,
             clinicType: appointment.ClinicType,
-            appointmentSlots: appointment.Slot?.ToImmutableList(_MapAppointmentSlot) ?? ImmutableList<SystmOneAppointmentSlot>.Empty
+            slots: appointment.Slot?.ToImmutableList(_MapAppointmentSlot) ?? ImmutableList<SystmOneAppointmentSlot>.Empty
         );
 
         private static SystmOneAppointmentSlot _MapAppointmentSlot(AppointmentSlot slot)
@@ -75,7 +75,7 @@ namespace valviRel.SystemProvider.SystmOne
             return _PerformLogged(() =>
             {
                 // The flag is read once per call so both identity paths use the same value.
-                bool hasScrapeEmbargoedFeatureFlag = _appSettings.IsFeatureEnabled(FeatureName.ScrapeEmbargoedFeatureDeprecationFlag);
+                bool hasScrapeEmbargoedFeatureFlag = _appSettings.IsFeatureEnabled(FeatureName.ScrapeChangeS1EmbargoedSlots);
 
                 return _PerformWithIdentity
 
@@ -409,7 +409,7 @@ namespace valviRel.SystemProvider.SystmOne
                 var data = _appSettings.IsFeatureEnabled(FeatureName.IncludeSystmOneGetOrganisationResponseInAudit)
                     ? new NameValuePair[] { new NameValuePair { Name = "Response", Value = organisationStreamResult.text } }
                     : Array.Empty<NameValuePair>();
-                var organisationResult = _ProcessStreamResponse
+                var organisationResult = _ProcessStreamResponse<GetOrganisationMetadataRequest, GetOrganisationMetaDataResponse, SystmOneOrganisation>
                 (
                     organisationStreamResult, 
                     _TryMapSystmOneOrganisation,
@@ -501,11 +501,11 @@ namespace valviRel.SystemProvider.SystmOne
                 switch (shortCircuitRegistrationType)
                 {
                     case SystmOneShortCircuitType.SystmOneNotOpen:
-                        return InitialRegistrationResult.ErrorType.SystmOne;
+                        return InitialRegistrationResult.ErrorType.SystmOneNotRunning;
                     case SystmOneShortCircuitType.SystmOneOtherUserHasOpen:
-                        return InitialRegistrationResult.ErrorType.SystmOneUser;
+                        return InitialRegistrationResult.ErrorType.SystmOneOtherUserHasOpen;
                     case SystmOneShortCircuitType.SystmOneWaitingLogin:
-                        return InitialRegistrationResult.ErrorType.SystmOneWaitingLogin;
+                        return InitialRegistrationResult.ErrorType.SystmOneNotLoggedIn;
                     case SystmOneShortCircuitType.SystmOneCannotConnectToCurrentInstance:
                         return InitialRegistrationResult.ErrorType.SystmOneCannotConnectToCurrentInstance;
                     default:
@@ -521,17 +521,17 @@ namespace valviRel.SystemProvider.SystmOne
                 // A connect timeout is reported to the user as a device refusal.
                 case MessageType.ConnectTimedOut:
                 case MessageType.DeviceIdRefused:
-                    return InitialRegistrationResult.ErrorType.SystmOneDeviceRefused;
+                    return InitialRegistrationResult.ErrorType.SystmOneUnblockIntegration;
 
                 case MessageType.OlderDeviceIdRefused:
-                    return InitialRegistrationResult.ErrorType.SystmOneOlderDevice;
+                    return InitialRegistrationResult.ErrorType.SystmOneApproveIntegration;
 
                 // Failures on this application's side (connection, key generation, invalid key)
                 // share one error type.
                 case MessageType.ConnectFailed:
                 case MessageType.ApiKeyGenerationFailed:
                 case MessageType.ApiKeyInvalidOrExpired:
-                    return InitialRegistrationResult.ErrorType.ValviRel;
+                    return InitialRegistrationResult.ErrorType.OtherInternalProblem;
                 default:
                     // Unmapped message types are logged once and produce no error type, so the
                     // failed-result list simply omits them.

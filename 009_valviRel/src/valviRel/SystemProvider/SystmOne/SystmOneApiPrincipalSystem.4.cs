@@ -33,14 +33,14 @@ namespace valviRel.SystemProvider.SystmOne
 
                     // No identity in the response means no patient is open. That is reported as a
                     // selection with no patient, not as a failure.
-                    if (identity == null) { return PatientSelection.CreateNoneSelected(NoneSelectedReason.PatientNotFound); }
+                    if (identity == null) { return PatientSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected); }
 
                     // The mapper can return null when the numbers it is given do not form a usable
                     // identity. That case is reported the same way as no patient.
                     PatientIdentity ident = SystmOneMedicalRecordMapper.MapPatientIdentity(identity.NHSNumber, nationalCode, identity.PseudoNumber);
                     if (ident != null) { return PatientSelection.CreateSelected(ident); }
 
-                    return PatientSelection.CreateNoneSelected(NoneSelectedReason.PatientNotFound);
+                    return PatientSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected);
                 };
 
             return _PerformRegisteredWithData(request, func, AuditMethod.NoAudit, null);
@@ -50,7 +50,7 @@ namespace valviRel.SystemProvider.SystmOne
         /// Turns the caller's patient identity into a request identity and loads demographics.
         /// Consent codes are loaded only when asked, since they widen the request.
         /// </summary>
-        private SystemProviderResult<(IPatientDemographics, IConsentRecord)> _GetPatientDemographics(
+        private SystemProviderResult<(IPatientDemographics patientDemographics, IConsentRecord consent)> _GetPatientDemographics(
             OrganisationData    orgData,
             PatientIdentity     patientIdentifier,
             bool                loadConsentCodes              = false,
@@ -68,7 +68,7 @@ namespace valviRel.SystemProvider.SystmOne
                 orgData?.NationalCode);
         }
 
-        private SystemProviderResult<(IPatientDemographics, IConsentRecord)> _GetPatientDemographics(
+        private SystemProviderResult<(IPatientDemographics patientDemographics, IConsentRecord consent)> _GetPatientDemographics(
             PatientIdentity     patientIdentifier,
             FunctionParametersIdentity identity,
             string              nationalCodeIfSpecified,
@@ -101,7 +101,7 @@ namespace valviRel.SystemProvider.SystmOne
             // Each demographics read is audited under the patient's identity.
             AuditMethod audit = AuditMethod.Create("GetPatientDemographics", _CreateIdentityParamValue(patientIdentifier));
             
-            Func<GetPatientRecordResponse, string, (IPatientDemographics, IConsentRecord)> func =
+            Func<GetPatientRecordResponse, string, (IPatientDemographics patientDemographics, IConsentRecord consent)> func =
                 (x, nationalCode) => SystmOneMedicalRecordMapper.MapDemographicsAndConsent(patientIdentifier, x, nationalCode, loadConsentCodes);
 
             return _PerformRegisteredWithData(
@@ -140,7 +140,7 @@ namespace valviRel.SystemProvider.SystmOne
                 // adds no audit entry.
                 AuditMethod audit = AuditMethod.Create("GetDocumentList", _CreateIdentityParamValue(patientIdentifier));
 
-                return _PerformRegisteredWithData(
+                return _PerformRegisteredWithData<GetPatientRecordRequest, GetPatientRecordResponse, ImmutableArray<ProviderAttachmentMetadata>>(
                     request,
                     (x, nationalCode) => {
                         ClientIntegrationRequestFunctionParametersClinicalEvent[] clinical = x.Response.Clinical.Event;

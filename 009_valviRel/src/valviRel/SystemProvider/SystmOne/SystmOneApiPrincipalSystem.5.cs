@@ -73,18 +73,15 @@ namespace valviRel.SystemProvider.SystmOne
                 .WhereNot(x => x is AttachmentItem)
                 .Select(ui => new
                 {
-                    code = _MapClinicalCode(ui.Code),
-                    numericItem = ui as NumericItem,
-                    type = ui.ConsultationItemType,
-                    freeText = ui.FreeText,
-                    ccgId = ui.CcgAdministeredId,
-                    beSensitive = ui.MarkAsSensitive
+                    code = _MapClinicalCode(ui.CodedTerm),
+                    numericItem = ui.NumericItem,
+                    type = ui.Type,
+                    freeText = ui.FreeText
                 })
                 .ToFiltered(x => x.code != null);
             var api = clinicalCodes.Included.ToArray(x => new ClientIntegrationRequestFunctionParametersClinicalEventClinicalCode
             {
-                Scheme = x.code.Scheme,
-                Code = x.code.Code,
+                Code = x.code,
             });
 
             ClientIntegrationRequestFunctionParametersClinicalEventAttachment[] attachments = null;
@@ -269,13 +266,13 @@ namespace valviRel.SystemProvider.SystmOne
             // Preference order is a SNOMED refset CTV3 code, then a cached CTV3 override for a
             // SNOMED code, then the SNOMED code itself. Any other scheme maps to null, which turns
             // the item into narrative.
-            var snomedRefsetCtv3Code = codedTerm.Codes.FirstOrDefault(y => y.CodeScheme == Scheme.SnomedRefsetCTV3);
+            var snomedRefsetCtv3Code = codedTerm.Codes.FirstOrDefault(y => y.CodeScheme == Scheme.CTV3);
             if (snomedRefsetCtv3Code != null)
             {
                 return _MapMedicalCode(snomedRefsetCtv3Code, ClientIntegrationRequestFunctionParametersClinicalEventClinicalCodeCodeScheme.CTV3);
             }
 
-            var snomedCode = codedTerm.Codes.FirstOrDefault(y => y.CodeScheme == Scheme.Snomed);
+            var snomedCode = codedTerm.Codes.FirstOrDefault(y => y.CodeScheme == Scheme.SNOMED);
             if (snomedCode != null)
             {
                 var ctv3Override = _GetCtv3Override(snomedCode);
@@ -284,7 +281,7 @@ namespace valviRel.SystemProvider.SystmOne
                     return _MapMedicalCode(ctv3Override, ClientIntegrationRequestFunctionParametersClinicalEventClinicalCodeCodeScheme.CTV3);
                 }
 
-                return _MapMedicalCode(snomedCode, ClientIntegrationRequestFunctionParametersClinicalEventClinicalCodeCodeScheme.SNOMED);
+                return _MapMedicalCode(snomedCode, ClientIntegrationRequestFunctionParametersClinicalEventClinicalCodeCodeScheme.Snomed);
             }
 
             return null;
@@ -327,7 +324,7 @@ namespace valviRel.SystemProvider.SystmOne
                 // error branch.
                 return result.Error switch
                 {
-                    "Cannot launch functionality while another dialog or window is open" => SystemProviderResult.Create(SwapPatientState.AnotherDialogOrWindowOpen),
+                    "Cannot launch functionality while another dialog or window is open" => SystemProviderResult.Create(SwapPatientState.SystmOneDialogOrWindowCurrentlyOpen),
                     _ => SystemProviderResult.Fail<SwapPatientState>(SystemProviderStateType.Error, result.Error, MessageType.SystemProviderCantSwapPatient)
                 };
             }

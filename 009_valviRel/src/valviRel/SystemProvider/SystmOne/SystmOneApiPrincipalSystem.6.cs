@@ -43,11 +43,6 @@ namespace valviRel.SystemProvider.SystmOne
             // Clinician codes come from site names, and duplicates collapse in the set.
             ImmutableHashSet<string> clinicianCodes = orgResponseXml.Response.Site?.ToImmutableHashSet(x => x.Name) ?? ImmutableHashSet<string>.Empty;
 
-            // Sites and the HIEL flag are updated as a side effect of mapping. This happens only
-            // when a national code was found.
-            _UpdateSitesFromGetOrganisationMetadataResponse(orgResponseXml.Response.Site);
-            _SetOrganisationHielEnabledFromClinicTypeResponse(orgResponseXml.Response?.ClinicType);
-
             return new SystmOneOrganisation(organisation.Name, nationalCode, organisation.Telephone, address, users, slotTypes, clinicianCodes);
         }
 
@@ -68,7 +63,7 @@ namespace valviRel.SystemProvider.SystmOne
             _systemCalls.FileDeleteSafe(filePath);
             // The attachment is only created when the bytes were read. The creation time may still
             // be null.
-            return attachmentData == null ? null : Attachment.CreateWithLoadedAttachments(AttachmentSourceType.SystmOne, documentId, filePath, attachmentData, fileCreatedAt);
+            return attachmentData == null ? null : Attachment.CreateWithLoadedAttachments(AttachmentSourceType.MedicalRecord, documentId, filePath, attachmentData, fileCreatedAt);
         }
 
         private static ProviderAttachmentMetadata _MapAttachment(
@@ -113,27 +108,27 @@ namespace valviRel.SystemProvider.SystmOne
 
         private SystemProviderResult<T> _PerformWithIdentity<T>(
             PatientIdentity patientIdentifier,
-            Func<FunctionParametersIdentity, SystemProviderResult<T>> fnPerformWithNhsNumber,
-            Func<FunctionParametersIdentity, string, SystemProviderResult<T>> fnPerformWithPseudoNumber,
-            string nationalCodeIfSpecified = null)
+            Func<FunctionParametersIdentity, SystemProviderResult<T>> fnPerformWithResolvedIdentity,
+            Func<FunctionParametersIdentity, string, SystemProviderResult<T>> fnPerformWithNationalCodeRequest,
+            string nationalCode = null)
         {
             // A missing identity is reported with the integration-key message type.
             return _PerformWithIdentity(patientIdentifier, 
-                nhsNumber => fnPerformWithNhsNumber(new FunctionParametersIdentity { NhsNumber = nhsNumber }),
-                pseudoNumber => fnPerformWithPseudoNumber(new FunctionParametersIdentity { PseudoNumber = pseudoNumber.PseudoNumber }, pseudoNumber.NationalCode),
-                message => SystemProviderResult.Fail<T>(SystemProviderStateType.Error, message, MessageType.OrganisationMetaDataCouldNotRetrieveIntegrationKey), nationalCodeIfSpecified);
+                nhsNumber => fnPerformWithResolvedIdentity(new FunctionParametersIdentity { NhsNumber = nhsNumber }),
+                pseudoNumber => fnPerformWithNationalCodeRequest(new FunctionParametersIdentity { PseudoNumber = pseudoNumber.PseudoNumber }, pseudoNumber.NationalCode),
+                message => SystemProviderResult.Fail<T>(SystemProviderStateType.Error, message, MessageType.OrganisationMetaDataCouldNotRetrieveIntegrationKey), nationalCode);
         }
 
         private Result _PerformWithIdentity(
             PatientIdentity patientIdentifier,
-            Func<ClientIntegrationRequestFunctionParametersIdentity, Result> fnPerformWithNhsNumber,
-            Func<ClientIntegrationRequestFunctionParametersIdentity, string, Result> fnPerformWithPseudoNumber,
-            string nationalCodeIfSpecified = null)
+            Func<ClientIntegrationRequestFunctionParametersIdentity, Result> fnPerformWithResolvedIdentity,
+            Func<ClientIntegrationRequestFunctionParametersIdentity, string, Result> fnPerformWithNationalCodeRequest,
+            string nationalCode = null)
         {
             return _PerformWithIdentity(patientIdentifier,
-                nhsNumber => fnPerformWithNhsNumber(new ClientIntegrationRequestFunctionParametersIdentity { NHSNumber = nhsNumber }),
-                pseudoNumber => fnPerformWithPseudoNumber(new ClientIntegrationRequestFunctionParametersIdentity { PseudoNumber = pseudoNumber.PseudoNumber }, pseudoNumber.NationalCode),
-                message => Result.Fail(message, null), nationalCodeIfSpecified);
+                nhsNumber => fnPerformWithResolvedIdentity(new ClientIntegrationRequestFunctionParametersIdentity { NHSNumber = nhsNumber }),
+                pseudoNumber => fnPerformWithNationalCodeRequest(new ClientIntegrationRequestFunctionParametersIdentity { PseudoNumber = pseudoNumber.PseudoNumber }, pseudoNumber.NationalCode),
+                message => Result.Fail(message, null), nationalCode);
         }
 
         private TResult _PerformWithIdentity<TResult>(
@@ -170,7 +165,7 @@ namespace valviRel.SystemProvider.SystmOne
         }
 
         private SystemProviderResult<TResult> _PerformRegisteredWithData<TRequest, TResponse, TResult>(TRequest request, Func<TResponse, string, TResult> fnMap, AuditMethod auditMethod,
-            string nationalCodeIfSpecified, TimeSpan? overrideStreamTimeout = default)
+            string nationalCodeIfSpecified = null, TimeSpan? overrideStreamTimeout = default)
             where TResponse : ClientIntegrationResponse
             where TRequest : ClientIntegrationRequest
         {
@@ -229,7 +224,7 @@ namespace valviRel.SystemProvider.SystmOne
                         // is not counted.
                         Stopwatch sw = _StartStopwach();
 
-                        (string raw, bool timedOut) response = data.PerformOnStream(x => _GetRawResponse(request, x.stream, x.apiKey, x.deviceId, readResponse, overrideStreamTimeout));
+                        (string raw, bool timedOut) response = data.PerformOnStream(x => _GetRawResponse(request, x.stream, x.encryptionKey, x.deviceId, readResponse, overrideStreamTimeout));
                         return fnMap(response, data, sw);
                     }
                     catch (Exception e)
@@ -363,7 +358,7 @@ namespace valviRel.SystemProvider.SystmOne
             return x.MapProviderFail<TResult>();
         }
 
-        private TResult _PerformRegisteredWithLock<TResult>(Func<SystmOneData, TResult> fnPerformInLock, Func<SystemProviderResult<RegistrationResult>, TResult> fnFailMapper, string nationalCodeIfSpecified) 
+        private TResult _PerformRegisteredWithLock<TResult>(Func<SystmOneData, TResult> fnPerformInLock, Func<SystemProviderResult<RegistrationResult>, TResult> fnFailMapper, string nationalCodeIfSpecified = null) 
             where TResult : Result
         {
             lock (_dataLock)

@@ -107,11 +107,11 @@ namespace valviRel.SystemProvider.SystmOne
             switch (feature)
             {
                 case PrincipalSystemOptionalFeature.GetAttachments:
-                    return PrincipalSystemFeatureSupportType.PatientSpecificSupport;
+                    return PrincipalSystemFeatureSupportType.SupportedWithNhsNumber;
                 case PrincipalSystemOptionalFeature.SaveAttachments:
-                    return PrincipalSystemFeatureSupportType.PatientSpecificSupport;
+                    return PrincipalSystemFeatureSupportType.SupportedWithNhsNumber;
                 default:
-                    return PrincipalSystemFeatureSupportType.UnSupported;
+                    return PrincipalSystemFeatureSupportType.NotSupported;
             }
         }
 
@@ -134,7 +134,7 @@ namespace valviRel.SystemProvider.SystmOne
 
         public SearchType GetSupportedSearch()
         {
-            return SearchType.Targeted;
+            return SearchType.Structured;
         }
 
         #region Registration
@@ -244,7 +244,7 @@ namespace valviRel.SystemProvider.SystmOne
         public SystemProviderResult<IPatientDemographicsWithRegistration> GetPatientDemographicsWithRegistration(OrganisationData orgData, PatientIdentity patientIdentifier)
         {
             return _PerformLogged(
-                () =>   _GetPatientDemographics(orgData, patientIdentifier, true).MapProvider<IPatientDemographicsWithRegistration>(x => x.Item1),
+                () =>   _GetPatientDemographics(orgData, patientIdentifier, true).MapProvider<IPatientDemographicsWithRegistration>(x => new SystmOneDemographicsWithRegistration(x.Item1)),
                 nameof(GetPatientDemographicsWithRegistration)
             );
         }
@@ -266,7 +266,7 @@ namespace valviRel.SystemProvider.SystmOne
             return _PerformLogged(
                 () => orgData.NationalCode == null ? SystemProviderResult.Error<IPatientDemographicsWithConsentRecord>("National code not provided", MessageType.Unknown) :
                     _GetPatientDemographics(orgData, patientIdentifier, false)
-                        .MapProvider(x => MedicalRecord.CreateWithConsentOnly(x.Item1, x.Item2.SmsConsent, x.Item2.EmailConsent)),
+                        .MapProvider<IPatientDemographicsWithConsentRecord>(x => MedicalRecord.CreateWithConsentOnly(x.Item1, x.Item2.SmsConsent, x.Item2.EmailConsent)),
                 nameof(GetPatientDemographicsWithConsentRecord)
             );
         }
