@@ -9,6 +9,8 @@ using valviRel.SystemProvider;
 using valviRel.SystemProvider.ALTATEC;
 using valviRel.SystemProvider.Mock;
 using valviRel.SystemProvider.Mock.ALTATEC;
+using valviRel.SystemProvider.SystmOne;
+using valviRel.Shared.Patient;
 using Valvirel.Library.Extensions;
 using Xunit;
 
@@ -367,6 +369,121 @@ namespace valviRel.Tests
         {
             Assert.Throws<ArgumentException>(() => _Recorder("ToMonoSampleProvider", new BufferProvider(new WaveFormat(48000, 16, 2))));
             Assert.Throws<ArgumentException>(() => _Recorder("AGCSampleProvider", new BufferProvider(WaveFormat.CreateIeeeFloatWaveFormat(48000, 2))));
+        }
+    
+        /// <summary>SystmOne running for this user and logged in (its window title holds a colon).</summary>
+        private class SystmOneRunning : TestOutputSystemCalls, ISystemCalls
+        {
+            private static readonly ImmutableArray<ProcessInfo> _systmOne = ImmutableArray.Create(ProcessInfo.CreateWithDefaults(4242, "java", "SystmOne GP: Dr Test", isCurrentUserProcess: true));
+            public new ImmutableArray<ProcessInfo> GetProcessesByNameAllUsers(string processName) => processName == "java" ? _systmOne : ImmutableArray<ProcessInfo>.Empty;
+            public new ImmutableArray<ProcessInfo> GetProcessesByNameForUser(string processName) => GetProcessesByNameAllUsers(processName);
+            public new ImmutableArray<ProcessInfoWindowTitles>? GetWindowTitlesForProcessesSafe(ImmutableArray<ProcessInfo> processes) =>
+                processes.Select(x => ProcessInfoWindowTitles.CreateFromInfo(x, ImmutableArray.Create(x.MainWindowTitle))).ToImmutableArray();
+        }
+
+        /// <summary>
+        /// SystmOne's end of the client integration socket: each request written gets the answer
+        /// the test gives for its Function, as one line.
+        /// </summary>
+        private class SystmOneSocket : System.IO.Stream, ISystmOneStreamFactory
+        {
+            private readonly Func<string, string> _answer;
+            private readonly System.IO.MemoryStream _written = new System.IO.MemoryStream();
+            private byte[] _reply = new byte[0];
+            private int _read;
+            public SystmOneSocket(Func<string, string> answer) => _answer = answer;
+            public System.IO.Stream Create() => this;
+            public override void Write(byte[] buffer, int offset, int count) => _written.Write(buffer, offset, count);
+            public override void Flush()
+            {
+                var request = System.Text.Encoding.UTF8.GetString(_written.ToArray());
+                _written.SetLength(0);
+                var function = System.Text.RegularExpressions.Regex.Match(request, "<Function>(\\w+)</Function>").Groups[1].Value;
+                _reply = System.Text.Encoding.UTF8.GetBytes(_answer(function) + "\n");
+                _read = 0;
+            }
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                var n = Math.Min(count, _reply.Length - _read);
+                Array.Copy(_reply, _read, buffer, offset, n);
+                _read += n;
+                return n;
+            }
+            public override bool CanRead => true;
+            public override bool CanWrite => true;
+            public override bool CanSeek => false;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override long Seek(long offset, System.IO.SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+        }
+
+        private class SystmOneHost : ISystmOneApiKeyProvider, ISystmOneStableUserIdProvider, IGPSoCAuditor
+        {
+            public WrappedResult<string> GetSystmOneApiKey() => WrappedResult.Create("key-1");
+            public string GetStableIdForUser() => "user-1";
+            public void SendGpSocAuditEvent(string principalSystemName, string nationalCode, string userIdentifier, string eventType, ImmutableArray<valviRel.GpClinicalSystem.PublicDto.ClientAuditData.NameValuePair> eventParameters, bool isSuccess, string operationDetails, TimeSpan elapsed) { }
+        }
+
+        /// <summary>The web API as the CTV3 mapping cache calls it: no mappings.</summary>
+        private class NoCtv3Mappings : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NoCtv3Mappings() : base(typeof(valviRel.ServiceLayer.Interfaces.IApiClient)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                var answer = call.MethodName == "GetCtv3Mappings"
+                    ? System.Threading.Tasks.Task.FromResult(WrappedResult.Create(new System.Net.Http.HttpResponseMessage { Content = new System.Net.Http.StringContent("[]", System.Text.Encoding.UTF8, "application/json") }))
+                    : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private const string _systmOneOrganisation = "<ClientIntegrationResponse><Function>GetOrganisationMetadata</Function><Response>" +
+            "<Site><ID>A81001</ID><Name>Leeds Surgery</Name></Site><User><Title>Dr</Title><FirstName>Gail</FirstName><Surname>Test</Surname><UserName>gtest</UserName><Role>GP</Role></User>" +
+            "</Response></ClientIntegrationResponse>";
+
+        private const string _systmOneRecord = "<ClientIntegrationResponse><Function>GetPatientRecord</Function><Response>" +
+            "<Identity><NHSNumber>9434765919</NHSNumber></Identity><Demographics><FirstName>Ann</FirstName><Surname>Smith</Surname><Sex>F</Sex></Demographics>" +
+            "<Clinical><Event><DateTime>2024-01-05T10:00:00</DateTime><DoneBy>Dr Jones</DoneBy><ClinicalCode><Code><Code>195967001</Code><Scheme>Snomed</Scheme><Term>Asthma</Term></Code><ProblemUID>0d355345ae834e52</ProblemUID><ProblemSeverity>Minor</ProblemSeverity></ClinicalCode></Event></Clinical>" +
+            "</Response></ClientIntegrationResponse>";
+
+        private static SystmOneApiPrincipalSystem _SystmOne(Func<string, string> recordAnswer)
+        {
+            var settings = _Settings();
+            var systemCalls = new SystmOneRunning();
+            var host = new SystmOneHost();
+            var socket = new SystmOneSocket(function => function switch
+            {
+                "GetFunctions" => "<ClientIntegrationResponse><Function>GetFunctions</Function><DeviceID>dev-1</DeviceID><Response><Function>GetPatientRecord</Function></Response></ClientIntegrationResponse>",
+                "GetOrganisationMetadata" => _systmOneOrganisation,
+                _ => recordAnswer(function),
+            });
+            return new SystmOneApiPrincipalSystem(new SchedulerProvider(settings), systemCalls, host, valviRel.Host.SystmOnePollSettings.CreateDefault(), socket, new NoAudit(),
+                host, new SystmOneLogger(systemCalls, settings), host, settings, (valviRel.ServiceLayer.Interfaces.IApiClient)new NoCtv3Mappings().GetTransparentProxy());
+        }
+
+        // A SystmOne answer is read into the medical record model through the principal system,
+        // after it registers on the socket; a malformed answer fails the read.
+        [Fact]
+        public void SystmOneRecordIsReadThroughThePrincipalSystemAndAMalformedAnswerFails()
+        {
+            var patient = new PatientIdentity(new NhsNumber("9434765919"));
+            using var systmOne = _SystmOne(_ => _systmOneRecord);
+
+            var record = systmOne.GetMedicalRecordComplete(patient);
+
+            Assert.True(record.Success, record.Error);
+            Assert.Equal("Smith", record.Result.PatientDemographics.PatientName.Surname);
+            var problems = systmOne.GetActiveProblems(patient);
+            Assert.True(problems.Success, problems.Error);
+            Assert.Equal("195967001", Assert.Single(problems.Result).CodedTerm.Codes.Single().Code);
+
+            using var broken = _SystmOne(_ => "<ClientIntegrationResponse><Function>GetPatientRecord</Function><Response>");
+            var failed = broken.GetMedicalRecordComplete(patient);
+
+            Assert.False(failed.Success);
+            Assert.Equal("Could not parse XML", failed.Error);
         }
     }
 }
