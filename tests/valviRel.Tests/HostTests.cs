@@ -4,6 +4,8 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using valviRel.Domain;
 using valviRel.Host;
+using valviRel.Host.Services;
+using valviRel.UI;
 using valviRel.ServiceLayer.Entities;
 using LocationType = valviRel.Domain.LocationType;
 using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
@@ -120,6 +122,41 @@ namespace valviRel.Tests
             {
                 localPersistence.SetMockPrincipalSystemType(stored);
             }
+        }
+
+        /// <summary>SystemCalls whose clock the test sets.</summary>
+        private class ClockSystemCalls : SystemCalls, ISystemCalls
+        {
+            public DateTime Now = new(2026, 1, 1, 10, 0, 0);
+            public new DateTime DateTimeNow => Now;
+        }
+
+        [Fact]
+        public void PatientWorkflowIsActiveWhileAWindowIsShownOrTheToolbarHoveredAndForAMinuteAfter()
+        {
+            var clock = new ClockSystemCalls();
+            using var tracker = new PatientWorkflowWindowTracker(clock);
+            clock.Now += TimeSpan.FromMinutes(2);
+            Assert.False(tracker.IsPatientWorkflowActive());
+
+            var window = Guid.NewGuid();
+            tracker.UpdateWindowVisibility(window, WindowVisibility.AnyOfWindowVisible);
+            Assert.True(tracker.IsPatientWorkflowActive());
+            clock.Now += TimeSpan.FromSeconds(30);
+            tracker.UpdateWindowVisibility(window, WindowVisibility.WindowFullyHidden);
+            Assert.True(tracker.IsPatientWorkflowActive());
+            // A minute after the window was last seen shown, the workflow is over.
+            clock.Now += TimeSpan.FromSeconds(40);
+            Assert.False(tracker.IsPatientWorkflowActive());
+
+            tracker.UpdateIsMouseOverToolbar(true);
+            clock.Now += TimeSpan.FromMinutes(5);
+            Assert.True(tracker.IsPatientWorkflowActive());
+            tracker.UpdateIsMouseOverToolbar(false);
+            clock.Now += TimeSpan.FromSeconds(50);
+            Assert.True(tracker.IsPatientWorkflowActive());
+            clock.Now += TimeSpan.FromSeconds(20);
+            Assert.False(tracker.IsPatientWorkflowActive());
         }
     }
 }
