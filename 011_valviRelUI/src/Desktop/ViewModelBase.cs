@@ -23,6 +23,14 @@ namespace valviRel.Desktop.Shared.ViewModels
         }
 
         /// <summary>
+        /// SetPropertyWithAction under the name the patient details form calls.
+        /// </summary>
+        protected void SetProperty<T>(ref T member, T val, Action<T> action, bool forceUpdate, [CallerMemberName] string propertyName = null)
+        {
+            SetPropertyWithAction(ref member, val, action, propertyName, forceUpdate);
+        }
+
+        /// <summary>
         /// Like SetProperty, but not overridable, so a derived class's extra work is skipped.
         /// </summary>
         protected void SetPropertyExplicit<T>(ref T member, T val, [CallerMemberName] string propertyName = null)

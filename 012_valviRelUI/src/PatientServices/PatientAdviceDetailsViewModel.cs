@@ -3,7 +3,7 @@ namespace valviRel.UI.PatientServices
     using System;
     using Valvirel.Library.Extensions;
     using ServiceLayer.Entities;
-    using Shared.Classes;
+    using valviRel.Shared.Classes;
     using System.ComponentModel;
     using System.Reactive.Linq;
     using System.Windows.Input;
