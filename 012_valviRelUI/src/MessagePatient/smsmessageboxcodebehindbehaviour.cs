@@ -41,15 +41,15 @@ namespace valviRel.UI.MessagePatient
 
                 // Hover, focus and selection can change the message box's border brush, so each of
                 // these events copies it again.
-                trackedObservables.SubscribeAndRegister(h => messageTextBox.MouseEnter += h, h => messageTextBox.MouseEnter -= h, _ => AlignBorders());
-                trackedObservables.SubscribeAndRegister(h => messageTextBox.MouseLeave += h, h => messageTextBox.MouseLeave -= h, _ => AlignBorders());
-                trackedObservables.SubscribeAndRegister(h => messageTextBox.SelectionChanged += h, h => messageTextBox.SelectionChanged -= h, _ => AlignBorders());
-                trackedObservables.SubscribeAndRegister(h => messageTextBox.GotKeyboardFocus += h, h => messageTextBox.GotKeyboardFocus -= h, _ => AlignBorders());
+                trackedObservables.SubscribeAndRegister<MouseEventHandler, MouseEventArgs>(h => messageTextBox.MouseEnter += h, h => messageTextBox.MouseEnter -= h, _ => AlignBorders());
+                trackedObservables.SubscribeAndRegister<MouseEventHandler, MouseEventArgs>(h => messageTextBox.MouseLeave += h, h => messageTextBox.MouseLeave -= h, _ => AlignBorders());
+                trackedObservables.SubscribeAndRegister<RoutedEventHandler, RoutedEventArgs>(h => messageTextBox.SelectionChanged += h, h => messageTextBox.SelectionChanged -= h, _ => AlignBorders());
+                trackedObservables.SubscribeAndRegister<KeyboardFocusChangedEventHandler, KeyboardFocusChangedEventArgs>(h => messageTextBox.GotKeyboardFocus += h, h => messageTextBox.GotKeyboardFocus -= h, _ => AlignBorders());
                 // Without a hosting Window, window-wide mouse-up is not tracked.
                 var parent = view.FindParent<Window>();
                 if (parent != null)
                 {
-                    trackedObservables.SubscribeAndRegister(h => parent.PreviewMouseUp += h, h => parent.PreviewMouseUp -= h, _ => AlignBorders());
+                    trackedObservables.SubscribeAndRegister<MouseButtonEventHandler, MouseButtonEventArgs>(h => parent.PreviewMouseUp += h, h => parent.PreviewMouseUp -= h, _ => AlignBorders());
                 }
             });
             // All subscriptions above are disposed when the view unloads.
