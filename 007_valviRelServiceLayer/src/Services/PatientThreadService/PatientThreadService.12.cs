@@ -8,10 +8,11 @@ using Valvirel.Library.Extensions;
 using valviRel.Desktop.Shared;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
-using valviRel.ServiceLayer.Response;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Patient;
 using Serilog;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

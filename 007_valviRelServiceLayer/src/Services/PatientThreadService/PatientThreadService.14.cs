@@ -12,10 +12,11 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Desktop)]
     // ReSharper disable once ClassNeverInstantiated.Global - Used through Foundation Bootstrapper
     public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
