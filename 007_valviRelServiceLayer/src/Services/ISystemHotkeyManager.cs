@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Windows.Input;
 using Valvirel.Library.Extensions;
-using Valvirel.Library.Extensions.Scheduling;
 using Serilog;
 
 namespace valviRel.ServiceLayer.Services

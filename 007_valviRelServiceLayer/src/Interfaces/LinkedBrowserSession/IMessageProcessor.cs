@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using valviRel.ServiceLayer.Interfaces.ClinicianMessaging;
 
 namespace valviRel.ServiceLayer.Interfaces.LinkedBrowserSession
 {
