@@ -88,7 +88,7 @@ namespace valviRel.UI.PatientThread
 
         protected abstract bool _EnableTicketActionsInCurrentView { get; }
 
-        protected abstract Task<WrappedResult<(bool isDone, DateTimeOffset eventTime)>> _ChangeDoneState(PatientTicketIdentity identity, bool isMarkingDone);
+        protected abstract Task<WrappedResult<(bool shouldReFocus, DateTimeOffset startedAt)>> _ChangeDoneState(PatientTicketIdentity identity, bool isMarkingDone);
 
         protected abstract Task<bool> _ChangeUrgentState(PatientTicketIdentity identity, bool isMarkingUrgent, PatientThreadViewModel.ConversationActionType viewToDisplay);
 

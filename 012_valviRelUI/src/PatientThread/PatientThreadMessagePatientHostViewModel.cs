@@ -157,7 +157,7 @@ namespace valviRel.UI.PatientThread
         /// Always fails; on this host the ticket actions are disabled by
         /// _EnableTicketActionsInCurrentView.
         /// </summary>
-        protected override Task<WrappedResult<(bool, DateTimeOffset doneAtDate)>> _ChangeDoneState(PatientTicketIdentity identity, bool isMarkingDone)
+        protected override Task<WrappedResult<(bool shouldReFocus, DateTimeOffset startedAt)>> _ChangeDoneState(PatientTicketIdentity identity, bool isMarkingDone)
         {
             Log.Warning("Message Patient: Do not expect to Change Ticket Done State");
             return Task.FromResult(WrappedResult.FailStruct((false, DateTimeOffset.UtcNow), "Failed marking done"));

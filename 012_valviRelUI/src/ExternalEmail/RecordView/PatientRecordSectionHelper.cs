@@ -1,4 +1,5 @@
 using valviRel.ServiceLayer.Entities;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 using valviRel.Shared.DTO;
 using Valvirel.Library.Extensions;
 using valviRel.UI.Shared.Attachments;

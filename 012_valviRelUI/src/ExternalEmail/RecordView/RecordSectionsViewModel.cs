@@ -1,4 +1,5 @@
 using valviRel.ServiceLayer.Entities;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 using valviRel.Shared.DTO;
 using valviRel.UI.Shared.Dialogs;
 using Valvirel.Library.Extensions;

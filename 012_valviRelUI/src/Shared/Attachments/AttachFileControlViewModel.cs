@@ -14,6 +14,7 @@ using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.Desktop.Shared;
 using valviRel.ServiceLayer.Entities;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Attachments;
