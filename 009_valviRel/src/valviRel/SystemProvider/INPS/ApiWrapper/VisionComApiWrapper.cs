@@ -84,7 +84,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
                     var loginServiceXml = XMLHelpers.GetStringFromClass(_GetLoginRequest(cipherSupplierCode, cipherSystemCode));
                     var xmlLoginResponse = visionAccess.InvokeService(ServiceName.Login, _serviceVersion, loginServiceXml);
 
-                    var loginResponse = _GetServiceContent<loginResponse>(xmlLoginResponse);
+                    var loginResponse = _GetServiceContent<Classes.loginResponse>(xmlLoginResponse);
                     // Both organisation and user must be present to count as a successful login.
                     // Anything else is read as a visionFault, and its text may be null.
                     if (loginResponse?.organization != null && loginResponse?.user != null)
@@ -127,7 +127,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
 
         private class VisionOrganisation : IPrincipalSystemOrganisation
         {
-            public PrincipalSystemConnectionType ConnectionType => PrincipalSystemConnectionType.Api;
+            public PrincipalSystemConnectionType ConnectionType => PrincipalSystemConnectionType.Vision;
 
             public string Name { get; }
 
@@ -150,7 +150,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
 
         private class VisionUser : IPrincipalSystemUser
         {
-            public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.Api;
+            public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.Vision;
 
             public int? Id { get; }
 
@@ -190,7 +190,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             catch (Exception ex)
             {
                 _logger.LogOnce(ex, "Vision: Error on CloseConnection");
-                return SystemProviderResult.FailEmpty(SystemProviderStateType.Error, "Error closing connection");
+                return SystemProviderResult.FailEmpty(SystemProviderStateType.Error, "Error closing connection", MessageType.diagnostic);
             } 
             finally 
             {
@@ -225,7 +225,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             // and state with id 0 both give NoneSelected.
             return SystemProviderResult.Create(selectedPatientId is int notNullId && notNullId != 0
                                                 ? VisionIdSelection.CreateSelected(new VisionId(nationalCode, notNullId))
-                                                : VisionIdSelection.CreateNoneSelected(NoneSelectedReason.NoneSelected));
+                                                : VisionIdSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected));
         }
 
         public SystemProviderResult<ICodedRecord> GetCodedRecord(string nationalCode, PatientIdentity identifier)
@@ -240,7 +240,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
 
         public SystemProviderResult<RawMedicalRecord> GetMedicalRecordRaw(string nationalCode, PatientIdentity identifier)
         {
-            return _GetMedicalRecordRaw(nationalCode, identifier).MapProvider(x => new RawMedicalRecord(XMLHelpers.GetStringFromClass(x.Response), PrincipalSystemType.Api));
+            return _GetMedicalRecordRaw(nationalCode, identifier).MapProvider(x => new RawMedicalRecord(XMLHelpers.GetStringFromClass(x.Response), PrincipalSystemType.Vision));
         }
 
         class RecordData
@@ -440,7 +440,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
         {
             // The deconstruction pattern fails when the lookup returns null, and the code is then
             // dropped by WhereNotNull.
-            if (tryGetConsent.Invoke(new MedicalCodeIdentity(code, Scheme.Read)) is (var medicalCode, var consentType))
+            if (tryGetConsent.Invoke(new MedicalCodeIdentity(code, Scheme.READV2)) is (var medicalCode, var consentType))
             {
                 return new ConsentMedicalCode(medicalCode, hasConsented, date, consentType);
             }
@@ -490,15 +490,15 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             {
                 case "SEX001":
                     {
-                        return Gender.Mal;
+                        return Gender.Male;
                     }
                 case "SEX002":
                     {
-                        return Gender.Fem;
+                        return Gender.Female;
                     }
                 default:
                     {
-                        return Gender.Unk; 
+                        return Gender.Unknown; 
                     }
             }
         }
@@ -592,12 +592,12 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             var date = consultationItem.Date.GetValueOrDefault(createdDateTime);
 
             var codes = consultationItem.CodedTerm?.Codes ?? ImmutableArray<MedicalCode>.Empty;
-            var code = codes.FirstOrDefault(x => x.CodeScheme == Scheme.Read)?.Code
-                       ?? _TryMapSnomedToReadV2(codes.FirstOrDefault(x => x.CodeScheme == Scheme.SnomedCt)?.Code);
+            var code = codes.FirstOrDefault(x => x.CodeScheme == Scheme.READV2)?.Code
+                       ?? _TryMapSnomedToReadV2(codes.FirstOrDefault(x => x.CodeScheme == Scheme.SNOMED)?.Code);
 
             // The SNOMED term is kept as text only when no Read code was found directly or through
             // the map; it then travels in a TEXT attribute beside the generic notes code.
-            var snomedCode = code == null ? codes.FirstOrDefault(x => x.CodeScheme == Scheme.SnomedCt) : null;
+            var snomedCode = code == null ? codes.FirstOrDefault(x => x.CodeScheme == Scheme.SNOMED) : null;
             
             var freeText = (consultationItem as AttachmentItem)?.Url.ToString() ?? consultationItem.FreeText;
             var freeTextAttribute = _GenerateFreeTextAttribute(freeText);
@@ -650,8 +650,8 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
         private static data _CreateConsultationDataWithSnomedCodes(ConsultationItem consultationItem, DateTime createdDateTime)
         {
             var date = consultationItem.Date.GetValueOrDefault(createdDateTime);
-            var readCode = consultationItem.CodedTerm?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.Read)?.Code;
-            var snomedDescriptionIdCode = consultationItem.CodedTerm?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.SnomedCt);
+            var readCode = consultationItem.CodedTerm?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.READV2)?.Code;
+            var snomedDescriptionIdCode = consultationItem.CodedTerm?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.SNOMED);
             var freeText = (consultationItem as AttachmentItem)?.Url.ToString() ?? consultationItem.FreeText;
             var freeTextAttribute = _GenerateFreeTextAttribute(freeText);
             var dateAttribute = _GenerateDateAttribute(date);
@@ -850,7 +850,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
                    // call itself did not fault.
                    if (rawDataResult == null || rawDataResult.idSpecified is false || rawDataResult.id != 1)
                    {
-                       return SystemProviderResult.Create(SwapPatientState.Unknown);
+                       return SystemProviderResult.Create(SwapPatientState.UnknownFailure);
                    }
                    else
                    {

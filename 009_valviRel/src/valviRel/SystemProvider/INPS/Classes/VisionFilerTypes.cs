@@ -114,4 +114,115 @@ namespace valviRel.SystemProvider.INPS.Classes
     public class readClinicalDataRequestAuthors
     {
     }
+
+    /// <summary>A Vision service reply; its serviceContent holds the service's own document.</summary>
+    public class visionResponse
+    {
+    }
+
+    /// <summary>A Vision service's failure reply.</summary>
+    public class visionFault
+    {
+        public visionFaultError error { get; set; }
+    }
+
+    public class visionFaultError
+    {
+        public string text { get; set; }
+        public string category { get; set; }
+        public string details { get; set; }
+    }
+
+    /// <summary>Runs a Vision module (by id) for the patients given.</summary>
+    public class runModuleRequest
+    {
+        public runModuleRequestModule module { get; set; }
+        [XmlElement("patient")]
+        public runModuleRequestPatient[] patient { get; set; }
+    }
+
+    public class runModuleRequestModule
+    {
+        public int id { get; set; }
+        [XmlIgnore]
+        public bool idSpecified { get; set; }
+    }
+
+    public class runModuleRequestPatient
+    {
+        public int patientVisionId { get; set; }
+        [XmlIgnore]
+        public bool patientVisionIdSpecified { get; set; }
+    }
+
+    public class patientDemographicsRequest
+    {
+        public int patientVisionId { get; set; }
+        [XmlIgnore]
+        public bool patientVisionIdSpecified { get; set; }
+    }
+
+    /// <summary>The clinical entries a readClinicalData request found.</summary>
+    public class readAllClinicalDataResponse
+    {
+        [XmlElement("clinical")]
+        public readAllClinicalDataResponseClinical[] clinical { get; set; }
+    }
+
+    public class readAllClinicalDataResponseClinical
+    {
+        public string read_code { get; set; }
+        public System.DateTime eventdate { get; set; }
+        [XmlIgnore]
+        public bool eventdateSpecified { get; set; }
+    }
+
+    /// <summary>The services the Vision API offers (Session.Login among them).</summary>
+    public class GetServicePropertiesResponse
+    {
+        [XmlElement("service")]
+        public GetServicePropertiesResponseService[] service { get; set; }
+    }
+
+    public class GetServicePropertiesResponseService
+    {
+        public string name { get; set; }
+    }
+
+    public class loginResponse
+    {
+        public loginResponseOrganization organization { get; set; }
+        public loginResponseUser user { get; set; }
+    }
+
+    /// <summary>The state of the Vision modules: the patient each has selected.</summary>
+    public class moduleStateResponse
+    {
+        public moduleStateResponseModules Modules { get; set; }
+    }
+
+    public class moduleStateResponseModules
+    {
+        [XmlElement("Module")]
+        public moduleStateResponseModule[] ModuleList { get; set; }
+    }
+
+    public class moduleStateResponseModule
+    {
+        public int? selectedPatientId { get; set; }
+    }
+
+    public class runModuleResponse
+    {
+        public runModuleResponseModules modules { get; set; }
+    }
+
+    public class runModuleResponseModules
+    {
+        public runModuleRequestModule module { get; set; }
+    }
+
+    public class writeClinicalDataResponse
+    {
+    }
 }
