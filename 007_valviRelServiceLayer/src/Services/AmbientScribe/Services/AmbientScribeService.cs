@@ -86,7 +86,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Services
             // rather than inline on the calling thread.
             var result = await _systemCalls.TaskRun(() => _writeToRecordOrchestrator.WriteConsultationToRecord(patientIdentity,
                 CreateConsultation.Generate(mapConsultationItems.Result,
-                    consultationType: setConsultationType ? ConsultationTypeMapper.Map(request.ConsultationTypeDescription) : CreateConsultationType.SystemGenerated), 
+                    consultationType: setConsultationType ? ConsultationTypeMapper.Map(request.ConsultationTypeDescription) : CreateConsultationType.ValvirelScribe), 
                 "AmbientScribeService"));
 
             // Analytics is tracked for both success and failure, but only after the write has been

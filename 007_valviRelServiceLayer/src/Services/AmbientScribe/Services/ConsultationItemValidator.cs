@@ -35,16 +35,16 @@ public class ConsultationItemsValidator : IConsultationItemValidator
     /// </summary>
     static readonly ObservableEntity[] _allowedCodes =
     [
-        new("72313002", UnitEnum.metres, 1, 350),
-        new("1091811000000102", UnitEnum.metres, 1, 300),
-        new("27113001", UnitEnum.kg, 0.1, 500),
-        new("248333004", UnitEnum.kg_per_m2, 0.1, 3),
-        new("415974002", UnitEnum.result_Icon, 1, 50),
-        new("18491006", UnitEnum.bpm, 1, 800),
-        new("431314004", UnitEnum.mmol_L, 1, 100),
-        new("86290005", UnitEnum.mmHg, 1, 150),
-        new("15527001", UnitEnum.inches, 0, 60),
-        new("364075005", UnitEnum.cm, 0, 350),
+        new("72313002", UnitEnum.Metres, 1, 350),
+        new("1091811000000102", UnitEnum.Metres, 1, 300),
+        new("27113001", UnitEnum.Kilograms, 0.1, 500),
+        new("248333004", UnitEnum.None, 0.1, 3),
+        new("415974002", UnitEnum.None, 1, 50),
+        new("18491006", UnitEnum.BeatsPerMinute, 1, 800),
+        new("431314004", UnitEnum.None, 1, 100),
+        new("86290005", UnitEnum.BloodPressure, 1, 150),
+        new("15527001", UnitEnum.None, 0, 60),
+        new("364075005", UnitEnum.Centimetres, 0, 350),
     ];
 
     public string[] ValidateConsultationItems(List<ConsultationItemDto> consultationItems)

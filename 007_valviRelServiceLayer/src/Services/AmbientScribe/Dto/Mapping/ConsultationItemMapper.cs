@@ -34,10 +34,10 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
             {
                 foreach (var item in request.ConsultationItems)
                 {
-                    // Otherwise, each line of the presenting-complaint text becomes its own item
+                    // Otherwise, each line of the History (presenting-complaint) text becomes its own item
                     // with a new Id. For example, "a\r\n\r\nb" gives two items, "a" and "b". Such
                     // items with null text are dropped entirely.
-                    if (item.Type == ConsultationItemTypeEnum.HistoryOfPresentingComplaint)
+                    if (item.Type == ConsultationItemTypeEnum.History)
                     {
                         if (item.TextValue != null)
                         {
@@ -83,8 +83,8 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
                 return WrappedResult.Fail<ImmutableArray<ConsultationItem>>("Failed to parse consultation start time " + request.ConsultationStartTime);
             }
 
-            // The timestamp is stored as a presenting-complaint item when not saving to SystmOne,
-            // and as an AmbientScribeConsultation item when saving there.
+            // The timestamp is stored as a History item when not saving to SystmOne,
+            // and as a Comment item when saving there.
             var timestampConsultationItem = _MapConsultationItemFromTimestamp(consultationStart, !saveToSystmOne);
 
             // The timestamp item always goes first, ahead of every generated item.
@@ -94,7 +94,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
         private static ConsultationItem _MapConsultationItemFromTimestamp(DateTime consultationTime, bool saveAsHistory) =>
             new(
                 Guid.NewGuid(),
-                saveAsHistory ? ConsultationItemType.HistoryOfPresentingComplaint : ConsultationItemType.AmbientScribeConsultation,
+                saveAsHistory ? ConsultationItemType.History : ConsultationItemType.Comment,
                 $"Consultation using Valvirel Scribe on {consultationTime:dd-MM-yyyy HH:mm}",
                 null,
                 null,
@@ -107,32 +107,31 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
         /// </summary>
         private static ConsultationItemType Map(ConsultationItemTypeEnum consultationItemType) => consultationItemType switch
         {
+            ConsultationItemTypeEnum.Problem => ConsultationItemType.Problem,
             ConsultationItemTypeEnum.History => ConsultationItemType.History,
-            ConsultationItemTypeEnum.HistoryOfPresentingComplaint => ConsultationItemType.HistoryOfPresentingComplaint,
             ConsultationItemTypeEnum.Examination => ConsultationItemType.Examination,
-            ConsultationItemTypeEnum.Investigation => ConsultationItemType.Investigation,
-            ConsultationItemTypeEnum.Diagnosis => ConsultationItemType.Diagnosis,
-            ConsultationItemTypeEnum.AmbientScribeConsultation => ConsultationItemType.AmbientScribeConsultation,
+            ConsultationItemTypeEnum.Comment => ConsultationItemType.Comment,
+            ConsultationItemTypeEnum.Additional => ConsultationItemType.Additional,
+            ConsultationItemTypeEnum.FamilyHistory => ConsultationItemType.FamilyHistory,
+            ConsultationItemTypeEnum.Allergy => ConsultationItemType.Allergy,
+            ConsultationItemTypeEnum.Result => ConsultationItemType.Result,
+            ConsultationItemTypeEnum.Document => ConsultationItemType.Document,
+            ConsultationItemTypeEnum.Social => ConsultationItemType.Social,
+            ConsultationItemTypeEnum.TestRequest => ConsultationItemType.TestRequest,
+            ConsultationItemTypeEnum.FollowUp => ConsultationItemType.FollowUp,
             ConsultationItemTypeEnum.Medication => ConsultationItemType.Medication,
-            ConsultationItemTypeEnum.AllergyOrSensitivity => ConsultationItemType.AllergyOrSensitivity,
-            ConsultationItemTypeEnum.AdverseReactionToDrug => ConsultationItemType.AdverseReactionToDrug,
-            ConsultationItemTypeEnum.ClinicalItemNoNoLongerUsed => ConsultationItemType.ClinicalItemNoNoLongerUsed,
-            ConsultationItemTypeEnum.ProblemHeading => ConsultationItemType.ProblemHeading,
-            ConsultationItemTypeEnum.ProcedureReport => ConsultationItemType.ProcedureReport,
-            ConsultationItemTypeEnum.SecondaryCareAdmission => ConsultationItemType.SecondaryCareAdmission,
-            ConsultationItemTypeEnum.Immunisation => ConsultationItemType.Immunisation,
-            ConsultationItemTypeEnum.Contact => ConsultationItemType.Contact,
+            ConsultationItemTypeEnum.Procedure => ConsultationItemType.Procedure,
             _ => throw new ArgumentOutOfRangeException(nameof(consultationItemType), consultationItemType, null)
         };
 
         private static string MapTextValue(ConsultationItemDto dto, bool includeHeaders)
         {
             // A "Description:\n" header is only added when headers are requested and the item is
-            // plain text. Coded, numeric, diagnosis and Scribe-consultation items keep their raw
+            // plain text. Coded, numeric, problem and comment (Scribe-consultation) items keep their raw
             // text.
             if (!includeHeaders
-                || dto.Type == ConsultationItemTypeEnum.AmbientScribeConsultation
-                || dto.Type == ConsultationItemTypeEnum.Diagnosis
+                || dto.Type == ConsultationItemTypeEnum.Comment
+                || dto.Type == ConsultationItemTypeEnum.Problem
                 || dto.CodedTerm != null
                 || dto.NumericItem is not null)
             {
@@ -163,14 +162,13 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
 
         private static Scheme Map(SchemeEnum scheme) => scheme switch
         {
-            SchemeEnum.Read => Scheme.Read,
-            SchemeEnum.ALTATEC => Scheme.Altatec,
-            SchemeEnum.SNOMED_CT => Scheme.SnomedCt,
-            SchemeEnum.AR => Scheme.Ar,
-            SchemeEnum.AT => Scheme.At,
-            SchemeEnum.HSC => Scheme.Hsc,
-            SchemeEnum.ISN => Scheme.Isn,
-            SchemeEnum.SCCM => Scheme.Sccm,
+            SchemeEnum.READV2 => Scheme.READV2,
+            SchemeEnum.SNOMED => Scheme.SNOMED,
+            SchemeEnum.ALTATEC => Scheme.ALTATEC,
+            SchemeEnum.OTHER => Scheme.OTHER,
+            SchemeEnum.CTV3 => Scheme.CTV3,
+            SchemeEnum.MULTILEX => Scheme.MULTILEX,
+            SchemeEnum.DMD => Scheme.DMD,
             _ => throw new ArgumentOutOfRangeException(nameof(scheme), scheme, null)
         };
 
@@ -184,22 +182,22 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
         /// </summary>
         private static UoM? Map(UnitEnum? dto) => dto switch
         {
-            UnitEnum.UOM_N => UoM.None,
-            UnitEnum.UOM_D => UoM.Days,
-            UnitEnum.UOM_M => UoM.Months,
-            UnitEnum.UOM_Y => UoM.Years,
-            UnitEnum.UOM_DEG_C => UoM.Celsius,
-            UnitEnum.UOM_KG => UoM.Kilograms,
-            UnitEnum.UOM_M_1 => UoM.Metres,
-            UnitEnum.UOM_CM => UoM.Centimetres,
-            UnitEnum.UOM_MMHG => UoM.BloodPressure,
-            UnitEnum.UOM_PC => UoM.Percent,
-            UnitEnum.UOM_BPM => UoM.BeatsPerMinute,
-            UnitEnum.UOM__BREATHS_PER_MINUTE => UoM.BreathsPerMinute,
-            UnitEnum.UOM__RESPIRATIONS_PER_MINUTE => UoM.RespirationsPerMinute,
-            UnitEnum.UOM_PER_MN => UoM.PerMinute,
-            UnitEnum.UOM_SEC => UoM.Seconds,
-            UnitEnum.UOM_L_MIN => UoM.LitresPerMinute,
+            UnitEnum.None => UoM.None,
+            UnitEnum.Days => UoM.Days,
+            UnitEnum.Months => UoM.Months,
+            UnitEnum.Years => UoM.Years,
+            UnitEnum.Celsius => UoM.Celsius,
+            UnitEnum.Kilograms => UoM.Kilograms,
+            UnitEnum.Metres => UoM.Metres,
+            UnitEnum.Centimetres => UoM.Centimetres,
+            UnitEnum.BloodPressure => UoM.BloodPressure,
+            UnitEnum.Percent => UoM.Percent,
+            UnitEnum.BeatsPerMinute => UoM.BeatsPerMinute,
+            UnitEnum.BreathsPerMinute => UoM.BreathsPerMinute,
+            UnitEnum.RespirationsPerMinute => UoM.RespirationsPerMinute,
+            UnitEnum.PerMinute => UoM.PerMinute,
+            UnitEnum.Seconds => UoM.Seconds,
+            UnitEnum.LitresPerMinute => UoM.LitresPerMinute,
             null => null,
             _ => throw new ArgumentOutOfRangeException(nameof(dto), dto, null)
         };

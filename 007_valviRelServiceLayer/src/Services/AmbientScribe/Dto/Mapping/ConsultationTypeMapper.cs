@@ -6,13 +6,13 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.Dto.Mapping
     public class ConsultationTypeMapper
     {
         /// <summary>
-        /// Any type other than Phone or FaceToFace quietly becomes Unknown instead of throwing.
+        /// Any type other than Telephone or FaceToFace quietly becomes ValvirelScribe (no type named) instead of throwing.
         /// </summary>
         public static CreateConsultationType Map(ConsultationTypeEnum consultationType) => (consultationType) switch
         {
-            ConsultationTypeEnum.Phone => CreateConsultationType.Phone,
+            ConsultationTypeEnum.Telephone => CreateConsultationType.Telephone,
             ConsultationTypeEnum.FaceToFace => CreateConsultationType.FaceToFace,
-            _ => CreateConsultationType.Unknown
+            _ => CreateConsultationType.ValvirelScribe
         };
     }
 }
