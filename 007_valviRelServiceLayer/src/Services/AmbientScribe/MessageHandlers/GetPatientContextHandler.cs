@@ -83,7 +83,7 @@ namespace valviRel.ServiceLayer.Services.AmbientScribe.MessageHandlers
                 Gender = patientInfo.Gender,
             };
             
-            return new GetPatientContextResponse(requestId, AmbientScribeStatus.completed, patient, emrType: principalSystemType.ToString());
+            return new GetPatientContextResponse(requestId, AmbientScribeStatus.completed, patient, emr: principalSystemType.ToString());
         }
 
         /// <summary>

@@ -69,9 +69,9 @@ public class SaveToRecordHandler : ScribeMessageHandlerBase<SaveToRecordRequest,
                 return new SaveToRecordResponse(request.RequestId, AmbientScribeStatus.failed, message: patientMatchResult.Error);
             }
             
-            // The send-back feature flag is read at save time, so a settings change applies to the
+            // The consultation-type feature flag is read at save time, so a settings change applies to the
             // next save without a restart.
-            var writeToRecordResult = await _ambientScribeService.WriteToRecord(currentPatientWithInternalId, request, currentEmrType, _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.ScribeSendBackToRecord), patientMatchResult.Result.Value);
+            var writeToRecordResult = await _ambientScribeService.WriteToRecord(currentPatientWithInternalId, request, currentEmrType, _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.EnableConsultationTypeDescriptionForScribe), patientMatchResult.Result.Value);
 
             if (writeToRecordResult.Success)
             {
