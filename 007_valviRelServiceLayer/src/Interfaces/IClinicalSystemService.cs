@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.MedicalRecord;
 using Valvirel.Library.Extensions;
+using NoneSelectedReason = valviRel.Shared.MedicalRecord.NoneSelectedReason;
 
 namespace valviRel.ServiceLayer.Interfaces
 {
