@@ -7,6 +7,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services.PatientThreadService;
 using Valvirel.Ticket.PublicDto;
 using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
+using PatientAdviceMessageDelivery = valviRel.Domain.PatientAdviceMessageDelivery;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -29,7 +30,7 @@ namespace valviRel.ServiceLayer.Services
 
             populate.ValviRelOrgId = organisation.ValviRelId;
             // Empty ticket identities are not accepted when converting to the request DTO.
-            populate.TicketIdentity = ticketIdentity.ToTicketIdentityDto(acceptEmpty: false);
+            populate.TicketIdentity = ticketIdentity.ToTicketIdentityDto();
             populate.Assignee = assignee;
             // This is the number entered for the advice, which may differ from
             // DemographicMobileNumber, the number held in the patient record.
