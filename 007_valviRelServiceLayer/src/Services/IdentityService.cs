@@ -84,7 +84,7 @@ namespace valviRel.ServiceLayer.Services
             */
             var loginResult = new[] { _latestIdentityState.LatestValue }.ToObservable()
                 .Concat(initialLoggedIn)
-                .Concat(_latestIdentityState.GetObservable())
+                .Concat(_latestIdentityState.GetObservable(false))
                 .DistinctUntilChangedByDeepPropertyWiseComparison();
 
             return loginResult;
@@ -92,7 +92,7 @@ namespace valviRel.ServiceLayer.Services
 
         public IObservable<AuthorisedUserState> GetObservableUserState()
         {
-            return _latestIdentityState.GetObservable()
+            return _latestIdentityState.GetObservable(false)
                 .DistinctUntilChangedByDeepPropertyWiseComparison();
         }
 
@@ -154,7 +154,7 @@ namespace valviRel.ServiceLayer.Services
         public async Task<bool> RequestRegisterOrPasswordlessLogin(string email)
         {
             var response = await _apiClient
-                .RequestRegisterOrPasswordlessLogin(email, ProductType.Desktop);
+                .RequestRegisterOrPasswordlessLogin(email, ProductType.Chain);
 
             return response.Success;
 
@@ -171,7 +171,7 @@ namespace valviRel.ServiceLayer.Services
                     return await _interChainProcessService
                         .WithMagicLinkNotify(() => _LoginWithCode(email, token));
                 }
-                case PasswordlessType.LoginCode:
+                case PasswordlessType.Code:
                 {
                     return await _LoginWithCode(email, token);
                 }
@@ -192,7 +192,7 @@ namespace valviRel.ServiceLayer.Services
                     return await _interChainProcessService
                         .WithMagicLinkNotify(() => _LoginWithCodeUsingUserId( applicationUserId,  token,  loginCorrelationId));
                 }
-                case PasswordlessType.LoginCode:
+                case PasswordlessType.Code:
                 {
                     return await _LoginWithCodeUsingUserId( applicationUserId,  token,  loginCorrelationId);
                 }
@@ -237,10 +237,10 @@ namespace valviRel.ServiceLayer.Services
         {
             var state = _latestIdentityState.LatestValue;
 
-            return new OrganisationStatus(valviRelId: state.OrganisationIdentity?.ValviRelId,
+            return new OrganisationStatus(orgId: state.OrganisationIdentity?.ValviRelId,
                 nationalCode: state.OrganisationIdentity?.NationalCode,
                 altatecCdb: state.OrganisationIdentity?.AltatecCdb,
-                organisationUserStatus: state.OrganisationUserState?.Status);
+                status: state.OrganisationUserState?.Status);
         }
 
         public OrganisationUserRole? GetOrganisationUserRole()
@@ -291,10 +291,10 @@ namespace valviRel.ServiceLayer.Services
                 .DistinctUntilChangedStruct()
                 .Select(x => new OrganisationStatus
                 (
-                    valviRelId: x.valviRelId,
+                    orgId: x.valviRelId,
                     nationalCode: x.nationalCode,
                     altatecCdb: x.cdb,
-                    organisationUserStatus: x.status
+                    status: x.status
                 ));
 
             return result;
@@ -385,7 +385,7 @@ namespace valviRel.ServiceLayer.Services
             // ***************************************-IL+D------
             // Take(1)---------1-------------------------e-------
             var initialLoggedIn = _PollIsLoggedIn(TimeSpan.FromSeconds(3))
-                .Where(x => x.AuthorisedStatus != AuthorisedStatus.NotYetCompleted)
+                .Where(x => x.AuthorisedStatus != AuthorisedStatus.Unknown)
                 .Take(1);
             return initialLoggedIn;
         }
@@ -522,7 +522,7 @@ namespace valviRel.ServiceLayer.Services
             // Logs only on a transition out of Authorised, so repeated 401s or polls while already
             // signed out don't flood the log. The state is still set to UnAuthorised every time,
             // and the object equality of the observable absorbs the repeats.
-            if (_latestIdentityState.LatestValue.AuthorisedStatus == AuthorisedStatus.Authorised)
+            if (_latestIdentityState.LatestValue.AuthorisedStatus == AuthorisedStatus.AuthorisedIdentity)
             {
                 Log.Information($"Logged-in Client is has become Unauthorised. Context: {{context}}", context);
             }
@@ -535,8 +535,8 @@ namespace valviRel.ServiceLayer.Services
             // This was changed (by accident) from how we operated on apps-services, but somehow it is better to
             // touch the server to refresh the cookie, so we spam it with some requests.
             var ticks = _latestIdentityState
-                .GetObservable()
-                .Where(x => x.AuthorisedStatus == AuthorisedStatus.Authorised)
+                .GetObservable(false)
+                .Where(x => x.AuthorisedStatus == AuthorisedStatus.AuthorisedIdentity)
                 .Take(1)
                 .SelectMany(_ =>
                     Observable
@@ -553,14 +553,14 @@ namespace valviRel.ServiceLayer.Services
                 .SelectMany(refresh => Observable.Interval(refresh, _schedulerProvider.ThreadPool));
 
             var authStatus = _latestIdentityState
-                .GetObservable()
+                .GetObservable(false)
                 .Select(x => x.AuthorisedStatus)
                 .DistinctUntilChangedStruct();
 
             var disposableCookieRefresh =
                 ticks
                     .CombineLatest(authStatus, (tick, auth) => auth)
-                    .Where(x => x == AuthorisedStatus.Authorised)
+                    .Where(x => x == AuthorisedStatus.AuthorisedIdentity)
                     .SelectAsync(_ => _apiClient.PingAuthedHeartbeat(), _schedulerProvider.ThreadPool)
                     .TakeWhile(x => x.Result != null && (int)x.Result.StatusCode < 500)
                     .Run();
