@@ -42,7 +42,14 @@ namespace valviRel.Domain
             SystmOneBrokenInstance,
             SystmOneCannotConnectToCurrentInstance,
             VisionNotRunning,
-            VisionLoginError
+            VisionLoginError,
+            RegisteredButNoApiAccess,
+            WrongPartnerKey,
+            NotOdsCodeOfLicenceHolderInAltatec,
+            ProblemSendingRequestToAltatec,
+            OtherInternalProblem,
+            InvalidPartnerSystemState,
+            InitialRegistrationFailure
         }
     }
 }

@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Immutable;
 using System.Linq;
+using System.Reactive.Linq;
 using NAudio.Wave;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Xml;
+using valviRel.SystemProvider;
 using valviRel.SystemProvider.ALTATEC;
 using valviRel.SystemProvider.Mock;
 using valviRel.SystemProvider.Mock.ALTATEC;
+using valviRel.SystemProvider.SystmOne;
+using valviRel.Shared.Patient;
 using Valvirel.Library.Extensions;
 using Xunit;
 
@@ -23,6 +28,16 @@ namespace valviRel.Tests
         }
 
         /// <summary>
+        /// Points the mock's organisation answer at another file (its MockOrganisationPath setting).
+        /// </summary>
+        private class OrganisationFileSetting : IConfigurationManagerHelper
+        {
+            private readonly string _path;
+            public OrganisationFileSetting(string path) => _path = path;
+            public string GetAppSetting(string key) => key == "MockOrganisationPath" ? _path : null;
+        }
+
+        /// <summary>
         /// The test runner shadow-copies the library, so the mock's canned files are found beside
         /// the test output instead.
         /// </summary>
@@ -30,6 +45,19 @@ namespace valviRel.Tests
         {
             public new string GetFullPathRelativeToExecuting(string relativePath) =>
                 System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath));
+
+            // Mono has no window enumeration (EnumWindows): the titles come from the processes.
+            public new ImmutableArray<string> GetWindowTitlesForUserProcess(string processName) =>
+                GetProcessesByNameForUser(processName).Select(x => x.MainWindowTitle).ToImmutableArray();
+            public new bool IsProcessRunningForUserWithWindow(string processName, string windowTitle) =>
+                GetWindowTitlesForUserProcess(processName).Contains(windowTitle);
+            public new bool IsProcessRunningForUserWithWindow(string processName, Func<string, bool> fnMatchesWindowTitle) =>
+                GetWindowTitlesForUserProcess(processName).Any(fnMatchesWindowTitle);
+            // The user's short date (a Windows registry value) is the UK one the record writer needs.
+            public new string GetShortDateFormat() => "dd/MM/yyyy";
+            // The mock fails one write in four at random (a draw of 1); tests choose the draw.
+            public int Draw { get; set; } = 2;
+            public new int RandomInteger(int minValue, int maxValue) => Draw;
         }
 
         private static IAltatecInterface _MockAccess(Action<FileRecordParams> fnOnWrite = null)
@@ -46,8 +74,8 @@ namespace valviRel.Tests
             return (string)sessionId;
         }
 
-        // Job 9: the current patient is found through the mock principal system and its record
-        // is read into the medical record model.
+        // The current patient's record in the mock principal system is read into the medical
+        // record model.
         [Fact]
         public void MockPrincipalSystemGivesTheCurrentPatientAndTheirRecord()
         {
@@ -69,20 +97,157 @@ namespace valviRel.Tests
             Assert.Equal("195967001", Assert.Single(consultation.Items).CodedTerm.Codes.Single().Code);
         }
 
-        // Job 10: a consultation written to the record reaches the mock's write callback.
+        private class NoAudit : IPartnerApiAuditor, IPatientWorkflowActiveService, ISystemProviderRegisterSuccessPersistence, IAltatecCredentialsProvider
+        {
+            public void SendPartnerApiAuditEvent(int? cdb, string userIdentifier, string eventType, ImmutableArray<valviRel.GpClinicalSystem.PublicDto.ClientAuditData.NameValuePair> eventParameters, bool isSuccess, string operationDetails, TimeSpan elapsed) { }
+            public IObservable<Unit> GetObservableIsPatientWorkflowActive() => Observable.Never<Unit>();
+            public bool IsPatientWorkflowActive() => false;
+            public void RegisterSuccess(string systemName, string principalSystemIdentifier) { }
+            public bool HasEverRegisteredSuccess(string systemName, string principalSystemIdentifier) => true;
+            public (string Url, string SupplierId)? GetPartnerConnectionDetails() => ("localhost", "mock");
+        }
+
+        /// <summary>
+        /// The principal systems over the mock ALTATEC system, joined as CompositionRoot joins them
+        /// in mock mode. Only the partner API is reached with the mock set to ALTATEC; the other
+        /// principal systems (and the decompiled client) are not, and are left null, as is the code
+        /// lookup's web loader (uncoded items only).
+        /// </summary>
+        private static ClinicalSystemProvider _ClinicalSystemProvider(IConfigurationManagerHelper mockSettings = null) =>
+            new ClinicalSystemProvider(new SchedulerProvider(_Settings()), _Settings(), valviRel.Host.SystemProviderPollSettings.CreateDefault(),
+                _PrincipalSystemApis(mockSettings, null), new PatientDemographicsCache(new TestOutputSystemCalls()));
+
+        private static valviRel.ServiceLayer.Services.MutableAppSettings _Settings() =>
+            new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
+                true, 54321, false, false, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false, null, false, false, false, false, false, null, null,
+                valviRel.Domain.PrincipalSystemType.Altatec, false, false);
+
+        private static PrincipalSystemApiProvider _PrincipalSystemApis(IConfigurationManagerHelper mockSettings, Action<FileRecordParams> fnOnWrite, TestOutputSystemCalls systemCalls = null)
+        {
+            var settings = _Settings();
+            systemCalls ??= new TestOutputSystemCalls();
+            var schedulers = new SchedulerProvider(settings);
+            var host = new NoAudit();
+            var accessSet = new PatientAccessSet(new PatientAccessCOMFactory(systemCalls), null,
+                MockPatientAccessFactory.CreateTest(mockSettings ?? new NoAppSettings(), systemCalls, null, false, fnOnWrite), settings);
+            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, new EmptyDrugProvider(), settings, new MedicalCodeProvider(null), systemCalls, host, host), systemCalls);
+            var partnerApi = new PartnerApiPrincipleSystem(schedulers, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), pools, systemCalls, host, host);
+            return new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
+        }
+
+        /// <summary>
+        /// Dispose stops the poll, then resets every principal system last; the ones left null
+        /// throw there, after everything else is torn down.
+        /// </summary>
+        private static void _Dispose(ClinicalSystemProvider provider) =>
+            Assert.Throws<NullReferenceException>(provider.Dispose);
+
+        private static valviRel.Domain.InitialisationStage _Initialise(ClinicalSystemProvider provider)
+        {
+            provider.InitialiseSystem();
+            return provider.ObserveExistingInitialise(true)
+                .FirstAsync(x => x == valviRel.Domain.InitialisationStage.CompletedSuccess || x == valviRel.Domain.InitialisationStage.BeginPatientPoll || x == valviRel.Domain.InitialisationStage.Failed)
+                .Timeout(TimeSpan.FromSeconds(30)).Wait();
+        }
+
+        // Job 9: the patient open in the (mock) principal system is found through
+        // ClinicalSystemProvider once its initialisation routine has registered and fetched the
+        // user and organisation.
         [Fact]
-        public void WritingToTheRecordThroughTheMockHandsOnTheXml()
+        public void ClinicalSystemProviderFindsThePatientOpenInThePrincipalSystem()
+        {
+            var provider = _ClinicalSystemProvider();
+
+            var stage = _Initialise(provider);
+            var selection = provider.GetPatientSelectionAndDemographics();
+            var organisation = provider.GetCachedOrganisation();
+            _Dispose(provider);
+
+            Assert.Contains(stage, new[] { valviRel.Domain.InitialisationStage.CompletedSuccess, valviRel.Domain.InitialisationStage.BeginPatientPoll });
+            Assert.Equal("A12345", organisation.Result.NationalCode);
+            Assert.Equal(10179, selection.PatientSelection.Result.PatientIdentity.GetAltatecIdFor(54321).SystemId);
+            Assert.Equal("Mockford", selection.PatientDemographics.Result.PatientName.Surname);
+        }
+
+        // A malformed answer from the principal system fails the initialisation: no organisation is
+        // cached and the connection is not open.
+        [Fact]
+        public void MalformedOrganisationAnswerFailsTheInitialisation()
+        {
+            var malformed = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(malformed, "<OrganisationInformation><OrganisationList>");
+            var provider = _ClinicalSystemProvider(new OrganisationFileSetting(malformed));
+
+            var stage = _Initialise(provider);
+            var organisation = provider.GetCachedOrganisation();
+            var open = provider.ObserveOpenState().FirstAsync().Wait();
+            _Dispose(provider);
+            System.IO.File.Delete(malformed);
+
+            Assert.Equal(valviRel.Domain.InitialisationStage.Failed, stage);
+            Assert.False(organisation.Success);
+            Assert.False(open);
+        }
+
+        // A practice the user chooses replaces detection: its fixed organisation connection answers
+        // (Manual), and it has no open patient.
+        [Fact]
+        public void AChosenPracticeReplacesTheDetectedPrincipalSystem()
+        {
+            var apis = _PrincipalSystemApis(null, null);
+            var organisation = apis.PerformOnProvider(x => x.GetOrganisation()).Result;
+            var user = apis.PerformOnProvider(x => x.GetUser()).Result;
+
+            apis.RegisterUserSelectedOrganisation(organisation, user, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false);
+            var selection = apis.PerformOnProvider(x => x.GetPatientIdentifier());
+
+            Assert.Equal(valviRel.Domain.PrincipalSystemType.Manual, apis.DetectPrincipalSystemType());
+            Assert.Same(organisation, apis.PerformOnProvider(x => x.GetOrganisation()).Result);
+            Assert.Null(selection.Result.PatientIdentity);
+            Assert.Equal(NoneSelectedReason.NoPatientSelected, selection.Result.NoneSelectedReason);
+        }
+
+        // A swap with no patient is refused without asking the principal system.
+        [Fact]
+        public void SwappingToNoPatientIsRefused()
+        {
+            var provider = _ClinicalSystemProvider();
+
+            Assert.Equal(valviRel.Domain.SwapPatientState.NoPatientSpecified, provider.SwapPatient(null));
+            _Dispose(provider);
+        }
+
+        private static (Result result, FileRecordParams written) _WriteNote(int draw)
         {
             FileRecordParams written = null;
-            var access = _MockAccess(x => written = x);
-            var session = _Connect(access);
+            var systemCalls = new TestOutputSystemCalls { Draw = draw };
+            var patients = new PatientProvider(_PrincipalSystemApis(null, x => written = x, systemCalls), new PatientDemographicsCache(systemCalls));
+            var patient = new valviRel.Shared.Patient.PatientIdentity(new valviRel.Shared.Patient.AltatecId(54321, 10179));
+            var note = new ConsultationItem(Guid.NewGuid(), ConsultationItemType.Comment, "Asked to rebook", null);
 
-            access.FileRecord(session, "", "10179", "<MedicalRecord PatientID=\"10179\" />", @"C:\attachment.pdf", out var error, out var outcome);
+            return (patients.WriteToRecord(null, patient, CreateConsultation.Generate(ImmutableArray.Create(note)), false), written);
+        }
 
-            Assert.Equal("<MedicalRecord PatientID=\"10179\" />", written.XML);
-            Assert.Equal(@"C:\attachment.pdf", written.AttachmentPath);
-            Assert.Equal("", error);
-            Assert.Contains((int)outcome, new[] { 0, 1 });
+        // Job 10: a consultation written through the patient provider reaches the principal
+        // system's record as a new consultation for that patient.
+        [Fact]
+        public void WritingAConsultationThroughThePatientProviderFilesItInTheRecord()
+        {
+            var (result, written) = _WriteNote(draw: 2);
+
+            Assert.True(result.Success, result.Error);
+            Assert.Equal("10179", written.XML.GetClassFromString<MedicalRecordType>("test").PatientID);
+            Assert.Contains("Asked to rebook", written.XML);
+        }
+
+        // A write the principal system does not confirm (outcome 0) is reported as failed.
+        [Fact]
+        public void AnUnconfirmedWriteIsReportedAsFailed()
+        {
+            var (result, written) = _WriteNote(draw: 1);
+
+            Assert.NotNull(written);
+            Assert.False(result.Success);
         }
 
         // The mock Vision system: the access factory starts a connection whose calls run on its
@@ -204,6 +369,121 @@ namespace valviRel.Tests
         {
             Assert.Throws<ArgumentException>(() => _Recorder("ToMonoSampleProvider", new BufferProvider(new WaveFormat(48000, 16, 2))));
             Assert.Throws<ArgumentException>(() => _Recorder("AGCSampleProvider", new BufferProvider(WaveFormat.CreateIeeeFloatWaveFormat(48000, 2))));
+        }
+    
+        /// <summary>SystmOne running for this user and logged in (its window title holds a colon).</summary>
+        private class SystmOneRunning : TestOutputSystemCalls, ISystemCalls
+        {
+            private static readonly ImmutableArray<ProcessInfo> _systmOne = ImmutableArray.Create(ProcessInfo.CreateWithDefaults(4242, "java", "SystmOne GP: Dr Test", isCurrentUserProcess: true));
+            public new ImmutableArray<ProcessInfo> GetProcessesByNameAllUsers(string processName) => processName == "java" ? _systmOne : ImmutableArray<ProcessInfo>.Empty;
+            public new ImmutableArray<ProcessInfo> GetProcessesByNameForUser(string processName) => GetProcessesByNameAllUsers(processName);
+            public new ImmutableArray<ProcessInfoWindowTitles>? GetWindowTitlesForProcessesSafe(ImmutableArray<ProcessInfo> processes) =>
+                processes.Select(x => ProcessInfoWindowTitles.CreateFromInfo(x, ImmutableArray.Create(x.MainWindowTitle))).ToImmutableArray();
+        }
+
+        /// <summary>
+        /// SystmOne's end of the client integration socket: each request written gets the answer
+        /// the test gives for its Function, as one line.
+        /// </summary>
+        private class SystmOneSocket : System.IO.Stream, ISystmOneStreamFactory
+        {
+            private readonly Func<string, string> _answer;
+            private readonly System.IO.MemoryStream _written = new System.IO.MemoryStream();
+            private byte[] _reply = new byte[0];
+            private int _read;
+            public SystmOneSocket(Func<string, string> answer) => _answer = answer;
+            public System.IO.Stream Create() => this;
+            public override void Write(byte[] buffer, int offset, int count) => _written.Write(buffer, offset, count);
+            public override void Flush()
+            {
+                var request = System.Text.Encoding.UTF8.GetString(_written.ToArray());
+                _written.SetLength(0);
+                var function = System.Text.RegularExpressions.Regex.Match(request, "<Function>(\\w+)</Function>").Groups[1].Value;
+                _reply = System.Text.Encoding.UTF8.GetBytes(_answer(function) + "\n");
+                _read = 0;
+            }
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                var n = Math.Min(count, _reply.Length - _read);
+                Array.Copy(_reply, _read, buffer, offset, n);
+                _read += n;
+                return n;
+            }
+            public override bool CanRead => true;
+            public override bool CanWrite => true;
+            public override bool CanSeek => false;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override long Seek(long offset, System.IO.SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+        }
+
+        private class SystmOneHost : ISystmOneApiKeyProvider, ISystmOneStableUserIdProvider, IGPSoCAuditor
+        {
+            public WrappedResult<string> GetSystmOneApiKey() => WrappedResult.Create("key-1");
+            public string GetStableIdForUser() => "user-1";
+            public void SendGpSocAuditEvent(string principalSystemName, string nationalCode, string userIdentifier, string eventType, ImmutableArray<valviRel.GpClinicalSystem.PublicDto.ClientAuditData.NameValuePair> eventParameters, bool isSuccess, string operationDetails, TimeSpan elapsed) { }
+        }
+
+        /// <summary>The web API as the CTV3 mapping cache calls it: no mappings.</summary>
+        private class NoCtv3Mappings : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NoCtv3Mappings() : base(typeof(valviRel.ServiceLayer.Interfaces.IApiClient)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                var answer = call.MethodName == "GetCtv3Mappings"
+                    ? System.Threading.Tasks.Task.FromResult(WrappedResult.Create(new System.Net.Http.HttpResponseMessage { Content = new System.Net.Http.StringContent("[]", System.Text.Encoding.UTF8, "application/json") }))
+                    : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private const string _systmOneOrganisation = "<ClientIntegrationResponse><Function>GetOrganisationMetadata</Function><Response>" +
+            "<Site><ID>A81001</ID><Name>Leeds Surgery</Name></Site><User><Title>Dr</Title><FirstName>Gail</FirstName><Surname>Test</Surname><UserName>gtest</UserName><Role>GP</Role></User>" +
+            "</Response></ClientIntegrationResponse>";
+
+        private const string _systmOneRecord = "<ClientIntegrationResponse><Function>GetPatientRecord</Function><Response>" +
+            "<Identity><NHSNumber>9434765919</NHSNumber></Identity><Demographics><FirstName>Ann</FirstName><Surname>Smith</Surname><Sex>F</Sex></Demographics>" +
+            "<Clinical><Event><DateTime>2024-01-05T10:00:00</DateTime><DoneBy>Dr Jones</DoneBy><ClinicalCode><Code><Code>195967001</Code><Scheme>Snomed</Scheme><Term>Asthma</Term></Code><ProblemUID>0d355345ae834e52</ProblemUID><ProblemSeverity>Minor</ProblemSeverity></ClinicalCode></Event></Clinical>" +
+            "</Response></ClientIntegrationResponse>";
+
+        private static SystmOneApiPrincipalSystem _SystmOne(Func<string, string> recordAnswer)
+        {
+            var settings = _Settings();
+            var systemCalls = new SystmOneRunning();
+            var host = new SystmOneHost();
+            var socket = new SystmOneSocket(function => function switch
+            {
+                "GetFunctions" => "<ClientIntegrationResponse><Function>GetFunctions</Function><DeviceID>dev-1</DeviceID><Response><Function>GetPatientRecord</Function></Response></ClientIntegrationResponse>",
+                "GetOrganisationMetadata" => _systmOneOrganisation,
+                _ => recordAnswer(function),
+            });
+            return new SystmOneApiPrincipalSystem(new SchedulerProvider(settings), systemCalls, host, valviRel.Host.SystmOnePollSettings.CreateDefault(), socket, new NoAudit(),
+                host, new SystmOneLogger(systemCalls, settings), host, settings, (valviRel.ServiceLayer.Interfaces.IApiClient)new NoCtv3Mappings().GetTransparentProxy());
+        }
+
+        // A SystmOne answer is read into the medical record model through the principal system,
+        // after it registers on the socket; a malformed answer fails the read.
+        [Fact]
+        public void SystmOneRecordIsReadThroughThePrincipalSystemAndAMalformedAnswerFails()
+        {
+            var patient = new PatientIdentity(new NhsNumber("9434765919"));
+            using var systmOne = _SystmOne(_ => _systmOneRecord);
+
+            var record = systmOne.GetMedicalRecordComplete(patient);
+
+            Assert.True(record.Success, record.Error);
+            Assert.Equal("Smith", record.Result.PatientDemographics.PatientName.Surname);
+            var problems = systmOne.GetActiveProblems(patient);
+            Assert.True(problems.Success, problems.Error);
+            Assert.Equal("195967001", Assert.Single(problems.Result).CodedTerm.Codes.Single().Code);
+
+            using var broken = _SystmOne(_ => "<ClientIntegrationResponse><Function>GetPatientRecord</Function><Response>");
+            var failed = broken.GetMedicalRecordComplete(patient);
+
+            Assert.False(failed.Success);
+            Assert.Equal("Could not parse XML", failed.Error);
         }
     }
 }

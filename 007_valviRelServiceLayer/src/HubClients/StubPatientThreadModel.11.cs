@@ -49,7 +49,7 @@ namespace valviRel.ServiceLayer.HubClients
                     WriteToRecordState = new ExternalEmailWriteToRecordState { HasWrittenToRecord = false },
                     Id = _GenId,
                     Sender = sender,
-                    UserStates = _solveLinUserGroupMap[_solveLinToAssignGroupName].Users.ToImmutableArray(x => new ExternalEmailUserState
+                    UserStates = _solveLinUserGroupMap[_solveLinToAssignGroupName].Members.ToImmutableArray(x => new ExternalEmailUserState
                     {
                         HasRead = false,
                         ReadAt = null,
@@ -80,7 +80,7 @@ namespace valviRel.ServiceLayer.HubClients
         {
             return new Assignee
             {
-                AssigneeType = AssigneeType.UserGroup,
+                AssigneeType = valviRel.Shared.DTO.ExternalEmail.AssigneeType.UserGroup,
                 AssignedUser = null,
                 AssignedUserGroup = _solveLinUserGroupMap[_solveLinToAssignGroupName].Group
             };
@@ -162,7 +162,7 @@ namespace valviRel.ServiceLayer.HubClients
                             TicketState.Create(new PatientThreadTicketDetails
                             {
                                 Patient = patient,
-                                TicketSummary = _CreateTicketSummary(new TicketIdentity { Type = TicketIdentityType.SMS, Id = sms.Id }, null, false, null, sms.CreatedAt),
+                                TicketSummary = _CreateTicketSummary(new TicketIdentity { Type = TicketIdentityType.Sms, Id = sms.Id }, null, false, null, sms.CreatedAt),
                                 Items = ImmutableArray.Create(sms.ToTransport()),
                                 IsFullyLoaded = true
                             })
@@ -210,7 +210,7 @@ namespace valviRel.ServiceLayer.HubClients
                             var tagged = _RandomUser(rand, false);
                             var item = _CreatePatientNote(patient, fromUser, tagged);
                             var patientIdentity = _MapPatientId(thread);
-                            var identity = new TicketIdentity { Type = TicketIdentityType.ThreadItem, Id = item.Id };
+                            var identity = new TicketIdentity { Type = TicketIdentityType.Note, Id = item.Id };
                             var assign = nx % 2 == 0 ? _CreateUserAssignee(tagged) : null;
                             var ticketSummary = _CreateTicketSummary(identity, assign);
                             _OnNextThreadItem(patientIdentity, identity, item.ToUpdate(patient, _MatchingUsers(item), _MatchingUserGroups(item), ticketSummary));
@@ -246,6 +246,17 @@ namespace valviRel.ServiceLayer.HubClients
         private static PatientThreadAssignee _CreateUserAssignee(PatientThreadUser tagged)
         {
             return PatientThreadAssignee.ForUser(tagged.ValviRelId);
+        }
+
+        // E-mail conversations name their assignee by the user's place in the user list.
+        private Assignee _CreateUserAssignee(int userIndex)
+        {
+            return new Assignee
+            {
+                AssigneeType = valviRel.Shared.DTO.ExternalEmail.AssigneeType.User,
+                AssignedUser = _allUsers[userIndex],
+                AssignedUserGroup = null
+            };
         }
 
         private static PatientThreadAssignee _CreateUserGroupAssignee(PatientThreadUserGroup tagged)

@@ -17,7 +17,7 @@ namespace valviRel.ServiceLayer.HubClients
         private PatientThreadNote _CreatePatientNote(PatientThreadPatientDetails patient,
             PatientThreadUser createdBy,
             NoteSegments segments,
-            int dayOffset)
+            int dayOffset = 0)
         {
             // Members of every tagged user group are flattened into one list, so a user reached
             // through several groups or also tagged directly appears more than once until Distinct
@@ -219,7 +219,7 @@ namespace valviRel.ServiceLayer.HubClients
                             // randomly chosen one; First cannot throw here because this branch
                             // runs only when the chosen model itself has a patient.
                             var targetPatientId = patientThreadTicketModels.First(x => x.Patient != null).Patient.PatientExternalIdentity;
-                            var updatedExternalId = _CreateStateChangeNote(targetPatientId, null, PatientThreadContentTicketStateChangeNote.TicketState.Updated, summary);
+                            var updatedExternalId = _CreateStateChangeNote(targetPatientId, null, PatientThreadContentTicketStateChangeNote.TicketState.PatientMatch, summary);
 
                             _UpdateWithTicketMatchToPatient(summary.Identity, targetPatientId, updatedExternalId);
                         });
@@ -237,7 +237,7 @@ namespace valviRel.ServiceLayer.HubClients
             return itemUpdate.TicketSummary;
         }
 
-        private (PatientThreadItemUpdate, TicketIdentity) _GenerateTriageNote(PatientThreadPatientDetails patientDto, bool isSuggested = false)
+        private (PatientThreadItemUpdate ticketUpdate, TicketIdentity) _GenerateTriageNote(PatientThreadPatientDetails patientDto, bool isSuggested = false)
         {
             // The indexer requires the assign group to be present in the map; a missing group
             // throws here.
@@ -246,7 +246,7 @@ namespace valviRel.ServiceLayer.HubClients
             var note = _CreatePatientTriageRequestNote(patientDto, userGroupToAssignInfo.Group, userGroupToAssignInfo.Members, isSuggested);
 
             var assignee = _CreateUserGroupAssignee(userGroupToAssignInfo.Group);
-            var identity = new TicketIdentity { Type = TicketIdentityType.ThreadItem, Id = note.Id };
+            var identity = new TicketIdentity { Type = TicketIdentityType.Note, Id = note.Id };
             var ticketSummary = _CreateTicketSummary(identity, assignee);
 
             // For a suggested note the update also carries no patient details, matching the null
@@ -287,7 +287,7 @@ namespace valviRel.ServiceLayer.HubClients
             var note = _CreatePatientThreadPatientAppointmentRequestNote(userGroupToAssignInfo.Group, userGroupToAssignInfo.Members);
 
             var assignee = _CreateUserGroupAssignee(userGroupToAssignInfo.Group);
-            var identity = new TicketIdentity { Type = TicketIdentityType.ThreadItem, Id = note.Id };
+            var identity = new TicketIdentity { Type = TicketIdentityType.Note, Id = note.Id };
             var ticketSummary = _CreateTicketSummary(identity, assignee);
 
             return (note.ToUpdate(patientDto, userGroupToAssignInfo.Members, ImmutableArray.Create(userGroupToAssignInfo.Group), ticketSummary), identity);
@@ -324,7 +324,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentSmsLinkNote 
                 { 
                     LinkedSmsId = sms.Id ,
-                    LinkType = PatientThreadContentSmsLinkNote.NoteLinkType.Internal,
+                    LinkType = PatientThreadContentSmsLinkNote.NoteLinkType.FailedDeliveryReceipt,
                     UserStates = users.ToImmutableArray(u => new NoteUserState
                     {
                         UserId = u.ValviRelId,
@@ -353,7 +353,7 @@ namespace valviRel.ServiceLayer.HubClients
             var email = _CreatePatientEmail(ticketModel.Patient, user, "Some failed email", "doesnotexist@example.com",
                 "Failed");
 
-            var ticketIdentity = new TicketIdentity { Type = TicketIdentityType.Email, Id = email.Id };
+            var ticketIdentity = new TicketIdentity { Type = TicketIdentityType.PatientEmail, Id = email.Id };
             var ticketSummary = _CreateTicketSummary(ticketIdentity);
 
             _OnNextThreadItem(
@@ -375,7 +375,7 @@ namespace valviRel.ServiceLayer.HubClients
                 Message = new PatientThreadContentEmailLinkNote
                 {
                     LinkedEmailId = email.Id,
-                    LinkType = PatientThreadContentEmailLinkNote.NoteLinkType.Internal,
+                    LinkType = PatientThreadContentEmailLinkNote.NoteLinkType.FailedDeliveryReceipt,
                     UserStates = users.ToImmutableArray(u => new NoteUserState
                     {
                         UserId = u.ValviRelId,

@@ -23,6 +23,14 @@ namespace valviRel.Desktop.Shared.ViewModels
         }
 
         /// <summary>
+        /// SetPropertyWithAction under the name the patient details form calls.
+        /// </summary>
+        protected void SetProperty<T>(ref T member, T val, Action<T> action, bool forceUpdate, [CallerMemberName] string propertyName = null)
+        {
+            SetPropertyWithAction(ref member, val, action, propertyName, forceUpdate);
+        }
+
+        /// <summary>
         /// Like SetProperty, but not overridable, so a derived class's extra work is skipped.
         /// </summary>
         protected void SetPropertyExplicit<T>(ref T member, T val, [CallerMemberName] string propertyName = null)
@@ -31,11 +39,11 @@ namespace valviRel.Desktop.Shared.ViewModels
         }
 
         /// <summary>
-        /// The action runs after the notification, and only when the value changed.
+        /// The action runs after the notification, and only when the value changed (or always, with forceUpdate).
         /// </summary>
-        protected void SetPropertyWithAction<T>(ref T member, T val, Action<T> action, [CallerMemberName] string propertyName = null)
+        protected void SetPropertyWithAction<T>(ref T member, T val, Action<T> action, [CallerMemberName] string propertyName = null, bool forceUpdate = false)
         {
-            if (_Set(ref member, val, propertyName)) action?.Invoke(val);
+            if (_Set(ref member, val, propertyName, forceUpdate)) action?.Invoke(val);
         }
 
         /// <summary>
@@ -76,9 +84,9 @@ namespace valviRel.Desktop.Shared.ViewModels
             OnPropertyChanged(propertyName);
         }
 
-        private bool _Set<T>(ref T member, T val, string propertyName)
+        private bool _Set<T>(ref T member, T val, string propertyName, bool forceUpdate = false)
         {
-            if (EqualityComparer<T>.Default.Equals(member, val)) return false;
+            if (!forceUpdate && EqualityComparer<T>.Default.Equals(member, val)) return false;
             member = val;
             OnPropertyChanged(propertyName);
             return true;
