@@ -13,7 +13,10 @@ using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using RudderStack;
+using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Content;
+using ApplicationContext = valviRel.ServiceLayer.Entities.ApplicationContext;
+using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.Analytics;
 using valviRel.Shared.DTO;
@@ -178,6 +181,45 @@ namespace valviRel.Tests
             Assert.True(settings.IsOrgSelectorEnabled);
             Assert.True(settings.IsPracticeGroupsEnabled);
             Assert.Equal(new[] { VisionRegion.None, VisionRegion.Fife }, validated.ToArray());
+        }
+
+        // Job 3: a magic link signs in through the API client (offline, MockWebSystemCalls as the
+        // server) and the identity service then holds the signed-in user; a refused token
+        // leaves the user signed out.
+        [Fact]
+        public async Task MagicLinkSignInGivesTheSignedInIdentity()
+        {
+            var (identity, web, constants) = _IdentityServiceOffline();
+            web.RegisterRequestHandler<Valvirel.Account.PublicDto.LoginWithPasswordlessRequest, Valvirel.Account.PublicDto.LoginResult>(
+                new Regex(Regex.Escape(constants.AccountApiLoginWithPasswordless) + "$"),
+                (url, match, req) => Task.FromResult(new Valvirel.Account.PublicDto.LoginResult { ValviRelUserId = "u-7", FullName = "Dr Jones", Email = req.Email }),
+                (match, req) => req.PasswordlessToken != "good-token");
+
+            Assert.False(await identity.LoginWithPasswordless("jones@example.org", "stale-token", PasswordlessType.MagicLink));
+            Assert.Null(identity.GetUser().Id);
+
+            Assert.True(await identity.LoginWithPasswordless("jones@example.org", "good-token", PasswordlessType.MagicLink));
+            Assert.Equal("u-7", identity.GetUser().Id);
+            Assert.Equal("jones@example.org", identity.GetUser().Email);
+        }
+
+        private static (IdentityService, MockWebSystemCalls, ApiConstants) _IdentityServiceOffline()
+        {
+            var systemCalls = new SystemCalls();
+            var constants = new ApiConstants();
+            var web = new MockWebSystemCalls(systemCalls, FixedWebSystemCallsSettings.Instance);
+            var schedulers = new SchedulerProvider(new NoDelaySimulator());
+            var apiClient = new ApiClient(schedulers, new ChainContext(), constants, systemCalls, web,
+                new RegistryCookieStore(new valviRel.ServiceLayer.AuthHelper(), constants),
+                new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
+                Enumerable.Empty<IHeaderMutator>());
+            var identity = new IdentityService(schedulers, apiClient, new InterChainProcessService(systemCalls), new RegistryPersistence(), systemCalls);
+            return (identity, web, constants);
+        }
+
+        private class ChainContext : IApplicationContextProvider
+        {
+            public IApplicationContext GetContext() => ApplicationContext.CreateChain(new Version(1, 2), null, "machine");
         }
 
         public class Echo
