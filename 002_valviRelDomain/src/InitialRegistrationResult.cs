@@ -49,7 +49,10 @@ namespace valviRel.Domain
             ProblemSendingRequestToAltatec,
             OtherInternalProblem,
             InvalidPartnerSystemState,
-            InitialRegistrationFailure
+            InitialRegistrationFailure,
+            AltatecGPServiceNeedsRestarting,
+            BadApiSettings,
+            BadOdsCode
         }
     }
 }

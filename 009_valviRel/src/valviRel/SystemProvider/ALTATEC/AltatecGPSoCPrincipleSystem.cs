@@ -131,7 +131,7 @@ namespace valviRel.SystemProvider.ALTATEC
             {
                 TaskGpSoCPatientDemographics = _systemCalls.TaskRun(() => _GetPatientDemographics(patientIdentifier, nameof(GetPatientDemographics))),
                 TaskPartnerApiPatientDemographics = _systemCalls.TaskRun(() =>
-                    _appSettings.LocationType == LocationType.TestEnvironment
+                    _appSettings.LocationType == LocationType.Development
                         ? null
                         : _partnerApiPrincipleSystem.GetPatientDemographics(patientIdentifier)
                     ),
@@ -262,7 +262,7 @@ namespace valviRel.SystemProvider.ALTATEC
         {
             // The test environment cannot use the partner interface, so it derives the
             // organisation from the pipe, the current patient and server-cached details.
-            if (_appSettings.LocationType == LocationType.TestEnvironment)
+            if (_appSettings.LocationType == LocationType.Development)
             {
                 return _GetRegistrationResultTestEnvironmentFlow();
             }
@@ -282,7 +282,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 // In the test environment access denied at practice level is reported as no
                 // patient selected rather than as an error.
                 case GetCurrentPatientResult.Type.FailedPracticeAccessDenied:
-                    if (_appSettings.LocationType == LocationType.TestEnvironment)
+                    if (_appSettings.LocationType == LocationType.Development)
                     {
                         return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected));
                     }
@@ -294,21 +294,21 @@ namespace valviRel.SystemProvider.ALTATEC
                 case GetCurrentPatientResult.Type.FailedInvalidUsername:
                     return Fail("User access denied to ALTATEC Api", MessageType.AltatecAccessDenied);
                 case GetCurrentPatientResult.Type.FailedServerError:
-                    return Fail("ALTATEC Server Error", MessageType.Error_InternalServer403);
+                    return Fail("ALTATEC Server Error", MessageType.Error_InternalServer);
                 case GetCurrentPatientResult.Type.FailedNoXml:
                     // No XML from the pipe is split by whether the ALTATEC process is running, so
                     // callers can tell an unresponsive pipe from a closed application.
                     return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(_altatecDetectionHelper.IsAltatecRunning()
-                            ? NoneSelectedReason.NoAltatecPipeResponse
-                            : NoneSelectedReason.NoAltatecRunning
+                            ? NoneSelectedReason.AltatecNotResponding
+                            : NoneSelectedReason.AltatecNotRunning
                         )
                     );
                 case GetCurrentPatientResult.Type.FailedUnknown:
-                    return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NoAltatecPipeResponse));
+                    return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.AltatecNotResponding));
                 case GetCurrentPatientResult.Type.RespondedMultipleInstances:
-                    return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.AltatecMultiInstanceMessageReceived));
+                    return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.MultipleALTATECWindows));
                 case GetCurrentPatientResult.Type.RespondedNoSelectedPatient:
-                    return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NoAltatecPatientSelected));
+                    return SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NoPatientSelected));
                 case GetCurrentPatientResult.Type.FailedNonNHSType:
                 case GetCurrentPatientResult.Type.RespondedEmptyNHSNumber:
                 case GetCurrentPatientResult.Type.RespondedUnknownNHSNumber:
@@ -381,7 +381,7 @@ namespace valviRel.SystemProvider.ALTATEC
                     return SystemProviderResult.Fail<RegistrationResultData>(
                         SystemProviderStateType.Error,
                         "Could not get Organisation from Altatec",
-                        MessageType.Error_InternalServer403
+                        MessageType.Error_InternalServer
                     );
                 }
 
@@ -474,12 +474,12 @@ namespace valviRel.SystemProvider.ALTATEC
 
                     return altatecAdminMismatch
                         ? ToFail("Cannot connect to Transaction IM pipe when ALTATEC running admin: " + jsonResultAndResponse, MessageType.AltatecElevatedMismatchMachine)
-                        : ToFail("Cannot connect to Transaction IM pipe: " + jsonResultAndResponse, MessageType.Error_InternalServer403);
+                        : ToFail("Cannot connect to Transaction IM pipe: " + jsonResultAndResponse, MessageType.Error_InternalServer);
                 }
 
                 case ResponseDataType.FailedUserLogonRequest:
                 case ResponseDataType.FailedUserLogonReceive:
-                    return ToFail("Cannot get User from Transaction IM pipe: " + jsonResultAndResponse, MessageType.Error_InternalServer403);
+                    return ToFail("Cannot get User from Transaction IM pipe: " + jsonResultAndResponse, MessageType.Error_InternalServer);
                 case ResponseDataType.Success:
                     var logonName = responseData?.UserLogOnName;
                     // A reported success without a logon name is treated as ALTATEC not responding.
@@ -542,7 +542,7 @@ namespace valviRel.SystemProvider.ALTATEC
                 return SystemProviderResult.Fail<RegistrationResultData>(
                     SystemProviderStateType.Error,
                     "Could not detect ALTATEC Organisation",
-                    MessageType.Error_InternalServer403
+                    MessageType.Error_InternalServer
                 );
             }
             

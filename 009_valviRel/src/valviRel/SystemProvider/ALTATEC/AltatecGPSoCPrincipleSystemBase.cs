@@ -116,15 +116,15 @@ namespace valviRel.SystemProvider.ALTATEC
                 case PrincipalSystemOptionalFeature.GetAttachments:
                     return _EnsureRegisteredSuccessfully(
                         ifRegistered: PrincipalSystemFeatureSupportType.Supported,
-                        ifError: PrincipalSystemFeatureSupportType.UnSupported);
+                        ifError: PrincipalSystemFeatureSupportType.NotSupported);
 
                 case PrincipalSystemOptionalFeature.SaveAttachments:
                     // Whether saving is allowed is decided for each message, not once for the
                     // provider.
-                    return PrincipalSystemFeatureSupportType.PerMessageCheck;
+                    return PrincipalSystemFeatureSupportType.Supported;
 
                 default:
-                    return PrincipalSystemFeatureSupportType.UnSupported;
+                    return PrincipalSystemFeatureSupportType.NotSupported;
             }
         }
 
@@ -149,7 +149,7 @@ namespace valviRel.SystemProvider.ALTATEC
             return ifRegistered;
         }
 
-        public SearchType GetSupportedSearch() => SearchType.Query;
+        public SearchType GetSupportedSearch() => SearchType.QueryString;
 
         public RegistrationRoutineResult PerformFirstTimeRegisterRoutine()
         {
@@ -234,7 +234,7 @@ namespace valviRel.SystemProvider.ALTATEC
         private class GPSoCOrganisation : IAltatecSystemOrganisation
         {
             public PrincipalSystemConnectionType ConnectionType { get; }
-                = PrincipalSystemConnectionType.ValviRelDesktopProvider;
+                = PrincipalSystemConnectionType.AltatecGPSoC;
 
             public Address Address { get; } = Address.Empty;
 
@@ -258,7 +258,7 @@ namespace valviRel.SystemProvider.ALTATEC
         private class GPSoCUser : IAltatecGPSoCSystemUser
         {
             public PrincipalSystemConnectionType ConnectionType { get; }
-                = PrincipalSystemConnectionType.ValviRelDesktopProvider;
+                = PrincipalSystemConnectionType.AltatecGPSoC;
 
             public GPSoCUser(string displayName, string altatecLogonName, string altatecDisplayName, bool hasLocalPipeConnection)
             {
@@ -442,10 +442,10 @@ namespace valviRel.SystemProvider.ALTATEC
                         GPSoC.ApiType.GetMedicalRecord,
                         GPSoC.ApiParameter.NhsNumber(patientIdentifier.GetNhsNumber()),
                         (cdb, xml) => MedicalRecordMapper.GetMedicalRecord(
-                            altatecRecord: xml,
+                            record: xml,
                             drugProvider: _drugProvider,
-                            cdb: cdb,
-                            currentPatient: patientIdentifier),
+                            patientSystemID: cdb,
+                            patientIdentity: patientIdentifier),
                         () => SystemProviderResult.Fail<MedicalRecord.MedicalRecord>(
                             SystemProviderStateType.Error,
                             "Failed to retrieve active problems from medical record",
@@ -521,7 +521,7 @@ namespace valviRel.SystemProvider.ALTATEC
 
             var dateTimeComposed = date?.Add(time ?? TimeSpan.Zero);
 
-            if (attachment?.DDSIdentifier == null ||
+            if (attachment?.GUID == null ||
                 attachment.DescriptiveText == null ||
                 attachment.Title == null)
             {
@@ -529,10 +529,10 @@ namespace valviRel.SystemProvider.ALTATEC
             }
 
             return new ProviderAttachmentMetadata(
-                identifier: attachment.DDSIdentifier,
-                name: attachment.Title,
-                details: attachment.DescriptiveText,
-                dateTime: dateTimeComposed);
+                documentId: attachment.GUID,
+                fileName: attachment.Title,
+                descriptiveText: attachment.DescriptiveText,
+                addedAt: dateTimeComposed);
         }
 
         public SystemProviderResult<Attachment> GetAttachment(Patient.PatientIdentity patientIdentifier, string documentId)
@@ -594,19 +594,19 @@ namespace valviRel.SystemProvider.ALTATEC
             }
 
             var attachmentData = PerformSafe.Perform(
-                funcToTry: () => Convert.FromBase64String(attachment.FileData),
-                actionDescription: "AltatecGPSoC::GetAttachment: Convert from Base64 string to byte[]",
-                logLevelForFailure: Serilog.Events.LogEventLevel.Error);
+                fnPerform: () => Convert.FromBase64String(attachment.FileData),
+                message: "AltatecGPSoC::GetAttachment: Convert from Base64 string to byte[]",
+                level: Serilog.Events.LogEventLevel.Error);
 
             if (attachmentData == null)
                 return null;
 
             // The requested document id is used as the identifier, not a value from the payload.
             return Attachment.CreateWithLoadedAttachments(
-                AttachmentSourceType.AltatecGPSoC,
-                identifier: documentId,
-                name: attachment.FileName,
-                 data: attachmentData);
+                AttachmentSourceType.MedicalRecord,
+                id: documentId,
+                fileName: attachment.FileName,
+                contents: attachmentData, fileCreatedAt: null);
         }
 
         /// <summary>
@@ -625,11 +625,11 @@ namespace valviRel.SystemProvider.ALTATEC
                 // upper case). The real destination comes from the NHS number and the registration
                 // details used in Send.
                 var pushData = new MedicalRecordPushData(
-                    toCdbNo: "1",
-                    toCdbUser: Guid.Empty.ToString().ToUpper(),
-                    toCdbSystemUser: "1",
-                    toCdbSession: Guid.Empty.ToString().ToUpper(),
-                    sourceText: _MapConsultationTypeToDescription(domainConsultation.ConsultationType));
+                    gpReferenceCode: "1",
+                    gpReferenceGuid: Guid.Empty.ToString().ToUpper(),
+                    locationTypeId: "1",
+                    locationTypeGuid: Guid.Empty.ToString().ToUpper(),
+                    locationTypeDescription: _MapConsultationTypeToDescription(domainConsultation.ConsultationType));
 
                 string nhsNumber = patientIdentity.GetNhsNumber();
                 if (nhsNumber == null)
@@ -654,7 +654,7 @@ namespace valviRel.SystemProvider.ALTATEC
                         MessageType.ApiMissingData);
                 }
 
-                string xmlRecord = record.GetStringFromClass(addXmlnsInfo: true);
+                string xmlRecord = record.GetStringFromClass();
                 if (xmlRecord.IsNullOrEmpty())
                 {
                     return SystemProviderResult.FailEmpty(SystemProviderStateType.Error,
@@ -1224,14 +1224,14 @@ namespace valviRel.SystemProvider.ALTATEC
         {
             switch (consultationType)
             {
-                case CreateConsultationType.PhoneCall:
+                case CreateConsultationType.ValvirelScribe:
                     return "Consultation using Valvirel Scribe";
                 case CreateConsultationType.FaceToFace:
                     return "Face to face consultation using Valvirel Scribe";
                 case CreateConsultationType.Telephone:
                     return "Telephone consultation using Valvirel Scribe";
                 case null:
-                case CreateConsultationType.Unknown:
+                case CreateConsultationType.Valvirel:
                 default:
                     return "Valvirel Consultation";
             }

@@ -60,7 +60,7 @@ namespace valviRel.SystemProvider.ALTATEC
         /// by every selection query.
         /// </summary>
         private static readonly SystemProviderResult<PatientSelection> _patientNoneSelected =
-            SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.NotSupported));
+            SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.None));
 
 
         public SystemProviderResult<PatientSelection> GetPatientIdentifierPoll()

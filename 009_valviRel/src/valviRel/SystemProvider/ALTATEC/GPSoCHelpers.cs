@@ -24,7 +24,7 @@ namespace valviRel.SystemProvider.ALTATEC
             // reaches the API.
             if (nacs.IsNullOrEmpty() || username.IsNullOrEmpty())
                 return SystemProviderResult.Fail<Unit>(SystemProviderStateType.Error,
-                    "Empty NationalCode or Username", Domain.MessageType.APIFailure);
+                    "Empty NationalCode or Username", Domain.MessageType.EMISAPIError);
 
             var response = entryTransactionIm.Send(nacs, username, ApiType.ValidateServerPermissions);
 
@@ -40,7 +40,7 @@ namespace valviRel.SystemProvider.ALTATEC
         /// fallback, then parsing. A null map result is reported as a parse failure, which is why T
         /// must be a class.
         /// </summary>
-        public static SystemProviderResult<T> ProcessTransactionResponse<T, TXml>(TransactionResult response, System.Func<TXml, T> fnMapToResult, System.Func<SystemProviderResult<T>> fnGetEmptyXmlValue) 
+        public static SystemProviderResult<T> ProcessTransactionResponse<T, TXml>(this TransactionResult response, System.Func<TXml, T> fnMapToResult, System.Func<SystemProviderResult<T>> fnGetEmptyXmlValue) 
             where T : class
             where TXml : class
         {
@@ -50,12 +50,12 @@ namespace valviRel.SystemProvider.ALTATEC
                 {
                     // Practice-level denial and user-level denial map to different message types
                     // so the user sees a distinct explanation.
-                    case AltatecGPSoCWebCallResult.AccessType.Invalid:
-                        return SystemProviderResult.Error<T>("Access denied to ALTATEC GPSoC Api", Domain.MessageType.APIAccessDenied);
-                    case AltatecGPSoCWebCallResult.AccessType.UserInvalid:
-                        return SystemProviderResult.Error<T>("User Access denied to ALTATEC GPSoC Api", Domain.MessageType.PatientAccessDisabled);
+                    case AltatecGPSoCWebCallResult.AccessType.SystemAccessDenied:
+                        return SystemProviderResult.Error<T>("Access denied to ALTATEC GPSoC Api", Domain.MessageType.AccessDeniedToAPI);
+                    case AltatecGPSoCWebCallResult.AccessType.UserAccessDenied:
+                        return SystemProviderResult.Error<T>("User Access denied to ALTATEC GPSoC Api", Domain.MessageType.UserAccessDeniedToAPI);
                     default:
-                        return SystemProviderResult.Error<T>("ALTATEC GPSoC Api failed", Domain.MessageType.APIFailure);
+                        return SystemProviderResult.Error<T>("ALTATEC GPSoC Api failed", Domain.MessageType.EMISAPIError);
                 }
             }
 
@@ -74,7 +74,7 @@ namespace valviRel.SystemProvider.ALTATEC
             if (result == null)
                 return SystemProviderResult.Error<T>(
                     $"Could not parse {typeof(T)}",
-                    Domain.MessageType.APIFailure);
+                    Domain.MessageType.EMISAPIError);
 
             return SystemProviderResult.Create(result);
         }

@@ -49,7 +49,7 @@ namespace valviRel.SystemProvider.ALTATEC.GPSoC
         {
             var gpSocDetails = _altatecGpSoCCredentials.GetGPSoCDetails();
             // The hash is computed from the registration key. Null details give a null hash.
-            return gpSocDetails == null ? null : MD5Helper.InsecureHash(gpSocDetails.Value.registrationKey);
+            return gpSocDetails == null ? null : MD5Helper.InsecureHash(gpSocDetails.Value.CompanyId);
         }
     }
 

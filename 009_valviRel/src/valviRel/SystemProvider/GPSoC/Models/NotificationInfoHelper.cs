@@ -11,7 +11,7 @@ namespace valviRel.SystemProvider.GPSoC.Models
 	/// </summary>
 	public static class NotificationInfoHelper
 	{
-		public static NotificationInfo CreateNotificationInfo(BroadcastArgs args)
+		public static NotificationInfo CreateNotificationInfo(this BroadcastArgs args)
 		{
 			var timestamp = args.Time;
 			var subscriber = "[Subscriber Identifier] : " + args.SubscriberIdentifier;
@@ -54,7 +54,7 @@ namespace valviRel.SystemProvider.GPSoC.Models
 					// Guid: 123)".
 					foreach (var patientIdentifier in patientChangedArgs.PatientIdentifiers)
 					{
-						if (patientIdentifier.PatientIdentificationType == PatientIdentificationType.LocalCareRecordNumber)
+						if (patientIdentifier.PatientIdentificationType == PatientIdentificationType.InternalGuid)
 						{
 							localPatientIdentifier = patientIdentifier.PatientIdentifierToken;
 						}

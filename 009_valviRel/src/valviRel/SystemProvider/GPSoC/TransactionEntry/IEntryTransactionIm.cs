@@ -1,6 +1,6 @@
 using valviRel.SystemProvider.ALTATEC.GPSoC;
 
-namespace valviRel.SystemProvider.GPSoC.TransactionEntry
+namespace valviRel.SystemProvider.ALTATEC.GPSoC
 {
     /// <summary>
     /// Sends one GPSoC transaction: GetCurrentPatientId to the local listener, the rest through the
@@ -8,6 +8,6 @@ namespace valviRel.SystemProvider.GPSoC.TransactionEntry
     /// </summary>
     public interface IEntryTransactionIm
     {
-        TransactionResult Send(string nationalCode, string userLogonName, ApiType type, params ApiParameter[] parameters);
+        TransactionResult Send(string nationalCode, string username, ApiType command, params ApiParameter[] commands);
     }
 }

@@ -168,7 +168,7 @@ namespace valviRel.SystemProvider.GPSoC.TransactionStandard
 
                     var userDetails = details.UserDetails;
                     var userLogOnName = userDetails.UserLogOnDetails.UserLogOnName;
-                    var subscriberNullableGuid = response.EventCode != default(EventCode) ? default(Guid?) : response.SubscriberIdentifier.AsNullable();
+                    var subscriberNullableGuid = response.EventCode != default(int) ? default(Guid?) : response.SubscriberIdentifier.AsNullable();
                     return new ResponseData(userLogOnName, userDetails.DisplayName, subscriberNullableGuid, symmetricKey.ToImmutableList());
                 }
                 catch (Exception exception)
