@@ -117,10 +117,10 @@ namespace valviRel.Tests
             new ClinicalSystemProvider(new SchedulerProvider(_Settings()), _Settings(), valviRel.Host.SystemProviderPollSettings.CreateDefault(),
                 _PrincipalSystemApis(mockSettings, null), new PatientDemographicsCache(new TestOutputSystemCalls()));
 
-        private static valviRel.ServiceLayer.Services.MutableAppSettings _Settings() =>
+        private static valviRel.ServiceLayer.Services.MutableAppSettings _Settings(valviRel.Domain.PrincipalSystemType mock = valviRel.Domain.PrincipalSystemType.Altatec) =>
             new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
                 true, 54321, false, false, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false, null, false, false, false, false, false, null, null,
-                valviRel.Domain.PrincipalSystemType.Altatec, false, false);
+                mock, false, false);
 
         private static PrincipalSystemApiProvider _PrincipalSystemApis(IConfigurationManagerHelper mockSettings, Action<FileRecordParams> fnOnWrite, TestOutputSystemCalls systemCalls = null)
         {
@@ -485,5 +485,164 @@ namespace valviRel.Tests
             Assert.False(failed.Success);
             Assert.Equal("Could not parse XML", failed.Error);
         }
-    }
+    
+        private class VisionCodes : valviRel.SystemProvider.INPS.ApiWrapper.IVisionApiCodesProvider
+        {
+            public (string SupplierCode, string SystemCode)? GetVisionApiCodes() => ("supplier-1", "system-1");
+        }
+
+        // Job 9 with the mock Vision system (mock set to Vision): its canned answers give the
+        // organisation, the patient open in Vision and their demographics.
+        [Fact]
+        public void ClinicalSystemProviderFindsThePatientOpenInTheMockVisionSystem()
+        {
+            var settings = _Settings(valviRel.Domain.PrincipalSystemType.Vision);
+            var systemCalls = new TestOutputSystemCalls();
+            var logger = new valviRel.SystemProvider.INPS.ApiWrapper.VisionLogger(systemCalls, null);
+            var wrapper = new valviRel.SystemProvider.INPS.ApiWrapper.VisionComApiWrapper(new valviRel.SystemProvider.INPS.ApiWrapper.VisionAccessSelectorFactory(settings, null,
+                new valviRel.SystemProvider.Mock.Vision.MockVisionAccessFactory(logger, systemCalls)), settings, new VisionCodes(), logger);
+            var vision = new valviRel.SystemProvider.INPS.ApiWrapper.VisionComApiPrincipalSystem(new SchedulerProvider(settings), valviRel.Host.VisionPollSettings.CreateDefault(), wrapper, new SystmOneHost(), settings);
+            var provider = new ClinicalSystemProvider(new SchedulerProvider(settings), settings, valviRel.Host.SystemProviderPollSettings.CreateDefault(),
+                new PrincipalSystemApiProvider(null, null, null, vision, null, settings, systemCalls, null, null), new PatientDemographicsCache(systemCalls));
+
+            var stage = _Initialise(provider);
+            var selection = provider.GetPatientSelectionAndDemographics();
+            var organisation = provider.GetCachedOrganisation();
+            _Dispose(provider);
+            wrapper.CloseConnection();
+
+            Assert.Contains(stage, new[] { valviRel.Domain.InitialisationStage.CompletedSuccess, valviRel.Domain.InitialisationStage.BeginPatientPoll });
+            Assert.Equal("V81999", organisation.Result.NationalCode);
+            Assert.Equal(4321, selection.PatientSelection.Result.PatientIdentity.GetVisionIdFor("V81999").PatientId);
+            Assert.Equal("Mockley", selection.PatientDemographics.Result.PatientName.Surname);
+            Assert.Equal("9434765870", selection.PatientDemographics.Result.PatientIdentity.GetNhsNumber());
+        }
+
+        /// <summary>
+        /// The GPSoC services the transactions go through: the server's SOAP proxy (answers per
+        /// call type, requests recorded) and the local listener (the current patient).
+        /// </summary>
+        private class GPSoCServices : valviRel.SystemProvider.ALTATEC.GPSoC.IAltatecGPSoCCredentialsProvider, valviRel.SystemProvider.GPSoC.TransactionEntry.ILocalAltatecGPSoCService,
+            valviRel.Domain.IAltatecSystemOrganisation, valviRel.ServiceLayer.Interfaces.IApplicationContextProvider, valviRel.ServiceLayer.Interfaces.IApplicationContext
+        {
+            public Func<valviRel.SystemProvider.ALTATEC.GPSoC.ApiType, string> Answer { get; set; } = _ => "<Response />";
+            public string LocalAnswer { get; set; }
+            public System.Collections.Generic.List<(string nationalCode, string user, valviRel.SystemProvider.ALTATEC.GPSoC.ApiType type, ImmutableArray<valviRel.SystemProvider.ALTATEC.GPSoC.ApiParameter> parameters)> Sent { get; } = new();
+
+            public string GetCertificateName() => "valvirel.com";
+            public (string Url, string CompanyId)? GetGPSoCDetails() => null;
+            public (string SecurityToken, string Signature)? SignGetCurrentPatientRequest(string digest) => ("token", "signature");
+            public valviRel.SystemProvider.ALTATEC.GPSoC.TransactionResult GetSoapResponse(string nationalCode, string userLogonName, valviRel.SystemProvider.ALTATEC.GPSoC.ApiType type, ImmutableArray<valviRel.SystemProvider.ALTATEC.GPSoC.ApiParameter> parameters)
+            {
+                Sent.Add((nationalCode, userLogonName, type, parameters));
+                return valviRel.SystemProvider.ALTATEC.GPSoC.TransactionResult.FromRawXml(System.Net.HttpStatusCode.OK, Answer(type), true);
+            }
+            public (System.Net.HttpStatusCode statusCode, string responseXml) CallLocalHost(Func<string, (string publicToken, string signedData)?> fnGetSignatures) => (System.Net.HttpStatusCode.OK, LocalAnswer);
+
+            public int CDB => 54321;
+            public string NationalCode => "A12345";
+            public string Name => "Mock Surgery";
+            public string PhoneNumber => null;
+            public valviRel.Domain.Address Address => valviRel.Domain.Address.Empty;
+            public ImmutableArray<valviRel.Domain.IPrincipalSystemUser> Users => ImmutableArray<valviRel.Domain.IPrincipalSystemUser>.Empty;
+            public valviRel.Domain.PrincipalSystemConnectionType ConnectionType => valviRel.Domain.PrincipalSystemConnectionType.AltatecGPSoC;
+            public bool HasLocalSystemConnection => false;
+            public valviRel.ServiceLayer.Interfaces.IApplicationContext GetContext() => this;
+            public string ApplicationName => "test";
+            public Version ApplicationVersion => null;
+            public Version ChainVersion => null;
+            public Version UpdaterVersion => null;
+            public string MachineId => "machine-1";
+        }
+
+        /// <summary>The web API as the organisation lookup calls it: the practice and its GPSoC user.</summary>
+        private class GPSoCOrganisations : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public GPSoCOrganisations() : base(typeof(valviRel.ServiceLayer.Interfaces.IApiClient)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                const string json = "{\"Organisations\":[{\"NationalCode\":\"A12345\",\"CDB\":54321,\"UserCredentials\":[{\"GPSoCUserLogOnName\":\"gp1\",\"GPSoCUserDisplayName\":\"Dr Gail\"}]}]}";
+                var answer = call.MethodName == "GetAltatecOrganisationUserDetails"
+                    ? System.Threading.Tasks.Task.FromResult(WrappedResult.Create(new System.Net.Http.HttpResponseMessage { Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json") }))
+                    : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>
+        /// The server-only GPSoC connection to one practice, joined as CompositionRoot joins it.
+        /// </summary>
+        private static IAltatecGPSoCPrincipleSystem _GPSoC(GPSoCServices services)
+        {
+            var settings = _Settings();
+            var systemCalls = new TestOutputSystemCalls();
+            var entry = new valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionIm(services, services);
+            var lookup = new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecSystemOrganisationLookup((valviRel.ServiceLayer.Interfaces.IApiClient)new GPSoCOrganisations().GetTransparentProxy(), services);
+            return new AltatecGPSoCPrincipleSystemFixedServerOnlyFactory(new SchedulerProvider(settings), null, entry, lookup, new MedicalCodeProvider(null), new EmptyDrugProvider(), systemCalls,
+                services, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecGPSoCLogger(systemCalls, settings)).Create(services);
+        }
+
+        private static string _Payload(string xml) => $"<Response><Payload>{System.Security.SecurityElement.Escape(xml)}</Payload></Response>";
+
+        // Job 9: a GPSoC demographics transaction is built from the patient's NHS number for the
+        // practice and user the organisation lookup validated, and its answer is parsed.
+        [Fact]
+        public void GPSoCTransactionIsBuiltFromThePatientAndItsAnswerParsed()
+        {
+            var services = new GPSoCServices();
+            var demographicsXml = System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ALTATEC", "MockData", "PatientDemographics.xml"));
+            services.Answer = type => type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiType.GetPatientDemographics ? _Payload(demographicsXml) : "<Response />";
+
+            var demographics = _GPSoC(services).GetPatientDemographics(new PatientIdentity(new NhsNumber("9434765919")));
+
+            Assert.True(demographics.Success, demographics.Error);
+            Assert.Equal("Mockford", demographics.Result.PatientName.Surname);
+            Assert.Equal("Ann Marie", demographics.Result.PatientName.FirstNames);
+            var sent = services.Sent.Last();
+            Assert.Equal(("A12345", "gp1", valviRel.SystemProvider.ALTATEC.GPSoC.ApiType.GetPatientDemographics), (sent.nationalCode, sent.user, sent.type));
+            Assert.Equal("9434765919", Assert.Single(sent.parameters, x => x.Type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiParameter.ParameterType.NHSNumber).Value);
+        }
+
+        // A GPSoC answer whose payload is not the record asked for, or one the server refuses for
+        // the practice, fails the call with its own message.
+        [Fact]
+        public void MalformedOrRefusedGPSoCAnswersFailTheCall()
+        {
+            var patient = new PatientIdentity(new NhsNumber("9434765919"));
+            var services = new GPSoCServices();
+            var gpsoc = _GPSoC(services);
+
+            services.Answer = type => type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiType.GetPatientDemographics ? _Payload("<PatientMatches />") : "<Response />";
+            var malformed = gpsoc.GetPatientDemographics(patient);
+            services.Answer = type => type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiType.GetPatientDemographics ? "<Response><Error code=\"FailedPracticeAccessDenied\">denied</Error></Response>" : "<Response />";
+            var refused = gpsoc.GetPatientDemographics(patient);
+
+            Assert.False(malformed.Success);
+            Assert.StartsWith("Could not parse", malformed.Error);
+            Assert.False(refused.Success);
+            Assert.Equal(valviRel.Domain.MessageType.AccessDeniedToAPI, refused.MessageType);
+        }
+
+        // The local GPSoC listener's current patient: an NHS number with the practice's code, or a
+        // "no current patient" failure, which means no patient is open.
+        [Fact]
+        public void GPSoCCurrentPatientIsReadAndNoPatientOpenIsRecognised()
+        {
+            var services = new GPSoCServices
+            {
+                LocalAnswer = "<Response xmlns:q1=\"urn:test\"><Payload><q1:id uri=\"urn:nhs-uk:identity:ods:A12345\" /><Type>NHS</Type><Value>9434765919</Value></Payload></Response>"
+            };
+            var entry = new valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionIm(services, services);
+            var logger = new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecGPSoCLogger(new TestOutputSystemCalls(), _Settings());
+
+            var open = valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionImExtensions.GetCurrentPatient(entry, logger);
+            services.LocalAnswer = "<Response><Error code=\"FailedEnsureGpSystemConnectionNoCurrentPatient\">No patient</Error></Response>";
+            var none = valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionImExtensions.GetCurrentPatient(entry, logger);
+
+            Assert.Equal(valviRel.SystemProvider.GPSoC.TransactionEntry.GetCurrentPatientResult.Type.RespondedAllKnown, open.ResultType);
+            Assert.Equal(("9434765919", "A12345"), (open.NHSNumber, open.NationalCode));
+            Assert.Equal(valviRel.SystemProvider.GPSoC.TransactionEntry.GetCurrentPatientResult.Type.RespondedNoSelectedPatient, none.ResultType);
+        }
+}
 }
