@@ -16,7 +16,7 @@ namespace valviRel.ServiceLayer.Entities
         {
             switch (delayResultReason)
             {
-                case DelayReason.NonWorkingHours:
+                case DelayReason.OutOfHours:
                     return "Out of hours delay";
                 case DelayReason.Weekend:
                     return "Weekend delay";

@@ -332,7 +332,7 @@ namespace valviRel.ServiceLayer.Entities
                             isTicketUrgent: server.IsTicketUrgent,
                             lastUpdated: server.LastUpdated,
                             latestToken: server.LatestToken,
-                            items: server.Items,
+                            serverItems: server.Items,
                             isTicketFullyLoaded: existing.IsTicketFullyLoaded || server.IsTicketFullyLoaded
                         );
                     }

@@ -16,4 +16,13 @@ namespace valviRel.ServiceLayer.Entities
         GenericNote = 8,
         NhsAppMessage = 9
     }
+
+    public static class PatientThreadContentTypeExtensions
+    {
+        /// <summary>
+        /// The outbound single-message types (SMS, patient email, NHS App message) are user-to-patient messages.
+        /// </summary>
+        public static bool IsNotUserToPatientMessage(this PatientThreadContentType type)
+            => type != PatientThreadContentType.SMS && type != PatientThreadContentType.PatientEmail && type != PatientThreadContentType.NhsAppMessage;
+    }
 }

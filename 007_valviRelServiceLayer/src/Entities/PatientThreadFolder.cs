@@ -276,7 +276,7 @@ namespace valviRel.ServiceLayer.Entities
                 case FolderViewType.UserAggregateInbox:
                     // A null User means the current user's own folder; a set User means a
                     // colleague's.
-                    return User == null ? PatientThreadFolderViewSection.MyInbox : PatientThreadFolderViewSection.UserInboxes;
+                    return User == null ? PatientThreadFolderViewSection.User : PatientThreadFolderViewSection.Colleagues;
                 case FolderViewType.UserGroupInbox:
                     // A group folder takes its section from the group type; only when no group
                     // object is attached does membership choose between Teams and Other.
@@ -298,7 +298,7 @@ namespace valviRel.ServiceLayer.Entities
                         }
                     }
 
-                    return _isCurrentUserMemberOfUserGroup ? PatientThreadFolderViewSection.Teams : PatientThreadFolderViewSection.Other;
+                    return _isCurrentUserMemberOfUserGroup ? PatientThreadFolderViewSection.Teams : PatientThreadFolderViewSection.OtherTeams;
                 case FolderViewType.MyTeams:
                     return PatientThreadFolderViewSection.MyTeams;
                 case FolderViewType.OtherTeams:

@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.Entities
                 var hashCode = Folder.GetHashCodeSafe();
                 hashCode = (hashCode * 397) ^ IsFullyLoaded.GetHashCode();
                 hashCode = (hashCode * 397) ^ CanRequestMore.GetHashCode();
-                hashCode = (hashCode * 397) ^ Items.Aggregate();
+                hashCode = (hashCode * 397) ^ Items.Aggregate(0, (h, x) => (h * 397) ^ (x?.GetHashCode() ?? 0));
                 return hashCode;
             }
         }

@@ -28,5 +28,7 @@ namespace valviRel.ServiceLayer.Entities
             => IsLocal ? ConversationIdentity.Empty() : ConversationIdentity.Create(Id, Type.ToString());
 
         public override string ToString() => $"{Type} : {Id}";
+
+        public string GetLogDisplay() => ToString();
     }
 }

@@ -6,6 +6,8 @@ using Valvirel.Library.Extensions;
 using Valvirel.PatientMessaging.PublicDto;
 using Valvirel.Ticket.PublicDto;
 using SessionKey = valviRel.Domain.SessionKey;
+using FloreyMessageTemplate = valviRel.Domain.FloreyMessageTemplate;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

@@ -5,6 +5,12 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Patient;
 using Valvirel.Ticket.PublicDto;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
+using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
+using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
+using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using valviRel.Domain;
-using valviRel.Domain.Constants.Workflows;
 using valviRel.ServiceLayer.Entities;
 using SessionKey = valviRel.Domain.SessionKey;
 
