@@ -13,6 +13,10 @@ using SearchType = valviRel.ServiceLayer.Entities.SearchType;
 using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 using InitialisationStage = valviRel.ServiceLayer.Entities.InitialisationStage;
 using ProviderStateChange = valviRel.ServiceLayer.Entities.ProviderStateChange;
+using RegistrationResult = valviRel.ServiceLayer.Entities.RegistrationResult;
+using SwapPatientState = valviRel.ServiceLayer.Entities.SwapPatientState;
+using SearchParams = valviRel.ServiceLayer.Entities.SearchParams;
+using NoneSelectedReason = valviRel.Shared.MedicalRecord.NoneSelectedReason;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -28,7 +32,7 @@ namespace valviRel.ServiceLayer.Services
         /// Holds the latest write permission and drops repeats by value equality; its subscribers
         /// read it through GetObservableCanWriteToRecord.
         /// </summary>
-        private readonly LatestValueObservable<bool> _subjectCanWriteToRecord = LatestValueObservable.CreateStructEquality<bool>();
+        private readonly LatestValueObservable<bool> _subjectCanWriteToRecord = LatestValueObservable.CreateStructEquality(false);
         private readonly IDisposable _subCanWriteToRecord;
 
         private readonly IObservable<(bool IsConnected, bool HasLocalSystemConnection)> _obsIsProviderReady;
@@ -47,9 +51,9 @@ namespace valviRel.ServiceLayer.Services
             _systemCalls = systemCalls;
             _schedulerProvider = schedulerProvider;
 
-            var isConnectedToProvider = clinicalSystemProvider.ObserveExistingInitialise()
+            var isConnectedToProvider = clinicalSystemProvider.ObserveExistingInitialise(true)
                 .ObserveOn(schedulerProvider.ThreadPool)
-                .Select(connection => connection == Domain.InitialisationStage.Initialised);
+                .Select(connection => connection == Domain.InitialisationStage.CompletedSuccess);
 
             // Pairs each connection value with the organisation's local-connection flag.
             // GetOrganisation is blocked on with .Result, so this runs on the thread-pool
@@ -97,8 +101,8 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         public IObservable<PrincipleSystemBasicOrganisation> GetPrincipalSystemBasicOrganisation() =>
             _clinicalSystemProvider
-                .ObserveExistingInitialise()
-                .Select(s => s == Domain.InitialisationStage.Initialised ? _ToPrincipleSystemBasicOrganisation(_clinicalSystemProvider.GetOrganisation().Result) : null)
+                .ObserveExistingInitialise(true)
+                .Select(s => s == Domain.InitialisationStage.CompletedSuccess ? _ToPrincipleSystemBasicOrganisation(_clinicalSystemProvider.GetOrganisation().Result) : null)
                 .WhereNotNull();
 
         private static PrincipleSystemBasicOrganisation _ToPrincipleSystemBasicOrganisation(IPrincipalSystemOrganisation principalSystemOrganisation) =>
@@ -183,7 +187,7 @@ namespace valviRel.ServiceLayer.Services
         public IObservable<PatientInfo> GetObservableCurrentPatient()
         {
             return _clinicalSystemProvider
-                .GetObservablePatientDemographics(withInitialValue: true)
+                .GetObservablePatientDemographics(true)
                 .Select(x => x.Result)
                 .Select(x => x == null ? null : DomainMapper.MapPatient(x));
         }
@@ -198,12 +202,12 @@ namespace valviRel.ServiceLayer.Services
         {
             var isConnected = _clinicalSystemProvider
                 .GetObservableStateChangesFilterSame()
-                .Select(state => state.ConnectionType == ConnectionType.Connected)
+                .Select(state => state.ConnectionType == Domain.ConnectionType.Open)
                 .DistinctUntilChanged(); //This is here because we observe on building window and are seeing more invocations than the initial single state
 
             var isInitialised = _clinicalSystemProvider
-                .ObserveExistingInitialise()
-                .Select(x => x == Domain.InitialisationStage.Initialised);
+                .ObserveExistingInitialise(true)
+                .Select(x => x == Domain.InitialisationStage.CompletedSuccess);
 
             // CombineLatest emits nothing until both sources have produced a value.
             return Observable.CombineLatest(
@@ -219,7 +223,7 @@ namespace valviRel.ServiceLayer.Services
                     _clinicalSystemProvider.GetAttachmentsFeatureState(),
                     _clinicalSystemProvider.CanSaveAttachments(),
                     _clinicalSystemProvider.GetCachedUser().Result?.Role?.Role,
-                    _clinicalSystemProvider.GetSupportedSearch()
+                    GetSupportedSearchType()
                     )
                 )
                 .DistinctUntilChangedByDeepPropertyWiseComparison();
@@ -374,7 +378,7 @@ namespace valviRel.ServiceLayer.Services
         /// A missing patient gives (false, null). Otherwise the mobile number comes from the
         /// contacts helper and the home number is read directly.
         /// </summary>
-        public IObservable<(bool IsSuccess, PatientVoipDetails Details)> GetObservableVoipDetails() =>
+        public IObservable<(bool, PatientVoipDetails)> GetObservableVoipDetails() =>
             _clinicalSystemProvider.GetObservablePatientDemographics(true)
                 .Select(result =>
                 {
@@ -411,7 +415,7 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         public void FetchCurrentPatientDemographicsIfNotCached()
         {
-            var currentPatientSelection = _clinicalSystemProvider.GetPatientSelectionOnly().Result;
+            var currentPatientSelection = _clinicalSystemProvider.GetPatientSelectionOnly(true).Result;
             if (currentPatientSelection != null &&
                 currentPatientSelection.PatientIdentity == null &&
                 currentPatientSelection.NoneSelectedReason == NoneSelectedReason.NotCached)
@@ -425,14 +429,14 @@ namespace valviRel.ServiceLayer.Services
         private static System.Collections.Generic.IEnumerable<RegistrationErrorType> _MapErrorType(InitialRegistrationResult.ErrorType type) => type switch
         {
             InitialRegistrationResult.ErrorType.None => new[] { RegistrationErrorType.None },
-            InitialRegistrationResult.ErrorType.AltatecNoPid => new[] { RegistrationErrorType.AltatecNotRunning },
+            InitialRegistrationResult.ErrorType.AltatecNotRunning => new[] { RegistrationErrorType.AltatecNotRunning },
             InitialRegistrationResult.ErrorType.AltatecBrokenInstance => new[] { RegistrationErrorType.AltatecBrokenInstance },
             InitialRegistrationResult.ErrorType.AltatecMultipleInstances => new[] { RegistrationErrorType.AltatecMultipleInstances },
-            InitialRegistrationResult.ErrorType.EmasManager => new[] { RegistrationErrorType.EmasManager },
-            InitialRegistrationResult.ErrorType.EmasInvalidCdb => new[] { RegistrationErrorType.InvalidOrganisationCdb },
+            InitialRegistrationResult.ErrorType.EmasManagerPermissions => new[] { RegistrationErrorType.EmasManager },
+            InitialRegistrationResult.ErrorType.InvalidOrganisationCdb => new[] { RegistrationErrorType.InvalidOrganisationCdb },
             InitialRegistrationResult.ErrorType.AltatecNotLoggedIn => new[] { RegistrationErrorType.AltatecNotLoggedIn },
             InitialRegistrationResult.ErrorType.SystmOneNotRunning => new[] { RegistrationErrorType.SystmOneNotRunning },
-            InitialRegistrationResult.ErrorType.SystmOneOtherUserActive => new[] { RegistrationErrorType.SystmOneOtherUserHasOpen },
+            InitialRegistrationResult.ErrorType.SystmOneOtherUserHasOpen => new[] { RegistrationErrorType.SystmOneOtherUserHasOpen },
             InitialRegistrationResult.ErrorType.SystmOneNotLoggedIn => new[] { RegistrationErrorType.SystmOneNotLoggedIn },
             InitialRegistrationResult.ErrorType.SystmOneApproveIntegration => new[] { RegistrationErrorType.SystmOneApproveIntegration },
             InitialRegistrationResult.ErrorType.SystmOneUnblockIntegration => new[] { RegistrationErrorType.SystmOneUnblockIntegration },
@@ -440,6 +444,14 @@ namespace valviRel.ServiceLayer.Services
             InitialRegistrationResult.ErrorType.SystmOneCannotConnectToCurrentInstance => new[] { RegistrationErrorType.SystmOneCannotConnectToCurrentInstance },
             InitialRegistrationResult.ErrorType.VisionNotRunning => new[] { RegistrationErrorType.VisionNotRunning },
             InitialRegistrationResult.ErrorType.VisionLoginError => new[] { RegistrationErrorType.VisionLoginError },
+            // Partner API and Vision set-up failures have no remedy of their own; RestartComputer is added after.
+            InitialRegistrationResult.ErrorType.RegisteredButNoApiAccess
+                or InitialRegistrationResult.ErrorType.WrongPartnerKey
+                or InitialRegistrationResult.ErrorType.NotOdsCodeOfLicenceHolderInAltatec
+                or InitialRegistrationResult.ErrorType.ProblemSendingRequestToAltatec
+                or InitialRegistrationResult.ErrorType.OtherInternalProblem
+                or InitialRegistrationResult.ErrorType.InvalidPartnerSystemState
+                or InitialRegistrationResult.ErrorType.InitialRegistrationFailure => Array.Empty<RegistrationErrorType>(),
             _ => throw new ArgumentOutOfRangeException(paramName: nameof(type), actualValue: type, null)
         };
     }

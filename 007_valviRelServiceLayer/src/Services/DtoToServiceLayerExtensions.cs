@@ -84,7 +84,7 @@ namespace valviRel.ServiceLayer.Services
                         return Entities.PatientThreadUserGroup.UserGroupType.ToAssign;
                     case Shared.DTO.PatientThreadUserGroup.UserGroupType.DefaultRoles:
                         return Entities.PatientThreadUserGroup.UserGroupType.DefaultRoles;
-                    case Shared.DTO.PatientThreadUserGroup.UserGroupType.PracticeGroupTeams:
+                    case Shared.DTO.PatientThreadUserGroup.UserGroupType.PracticeGroup:
                         return Entities.PatientThreadUserGroup.UserGroupType.PracticeGroupTeams;
                 }
             }

@@ -7,7 +7,6 @@ namespace valviRel.ServiceLayer.Services
     using System.Threading.Tasks;
     using Valvirel.Desktop.PublicDto;
     using Valvirel.Library.Extensions;
-    using Api.Shared.Response;
     using Entities;
     using Interfaces;
     using Serilog;
@@ -88,7 +87,7 @@ namespace valviRel.ServiceLayer.Services
         
         private async Task _GetUserOrgMemberships(OrganisationIdentity currentOrg)
         {
-            var wr = await _apiClient.GetUserOrganisationMembershipWithResponse();
+            var wr = await _apiClient.GetUserOrganisationMembershipWithResponse(true);
             
             // On a failed request or missing organisation list the last known membership is kept
             // unchanged.
@@ -166,11 +165,11 @@ namespace valviRel.ServiceLayer.Services
             ImmutableArray<Valvirel.Desktop.PublicDto.UserOrganisationMembership.MemberOrganisation> orgMembershipOrganisations,
             OrganisationIdentity current)
         {
-            // Entries without an organisation are dropped, and only Accepted or Approved
+            // Entries without an organisation are dropped, and only Approved
             // memberships are kept; IsCurrent marks the organisation matching the signed-in one.
             return orgMembershipOrganisations
                    .Where(o => o?.Organisation != null)
-                   .Where(x => x.Status == OrganisationUserApprovalStatus.Accepted || x.Status == OrganisationUserApprovalStatus.Approved)
+                   .Where(x => x.Status == OrganisationUserApprovalStatus.Approved)
                    .Select(o => new UserOrganisationMembership.MemberOrganisation(o.Organisation, o.Status, o.Role, o.Organisation.Id == current.ValviRelId, o.PracticeGroupLinks))
                    .ToImmutableArray();
         }

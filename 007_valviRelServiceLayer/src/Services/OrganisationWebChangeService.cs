@@ -129,7 +129,7 @@ public class OrganisationWebChangeService : IDisposable, IOrganisationWebChangeS
 
     private IObservable<int> _GetHubOrOrganisationChangesWithInitial(bool tickOnReconnect) =>
         _identityProvider
-            .GetObservableOrganisation(initialTickOnSubscribe: true)
+            .GetObservableOrganisation(true)
             .Select(x => x.ValviRelId)
             .WhereHasValue()
             .DistinctUntilChangedStruct()
@@ -138,7 +138,7 @@ public class OrganisationWebChangeService : IDisposable, IOrganisationWebChangeS
                     if (!tickOnReconnect) return x;
 
                     var obsReconnects = _fnGetRunningClient()
-                        .GetObservableConnectionState()
+                        .GetObservableConnectionState(true)
                         .Where(x => x == HubConnectionState.Open)
                         .ToObsUnit();
 

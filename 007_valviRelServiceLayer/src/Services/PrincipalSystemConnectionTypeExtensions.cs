@@ -6,7 +6,7 @@ namespace valviRel.ServiceLayer.Services
     public static class PrincipalSystemConnectionTypeExtensions
     {
         /// <summary>
-        /// Maps the domain connection type to the shared DTO type. Mobile has no DTO counterpart
+        /// Maps the domain connection type to the shared DTO type. Server (a manually chosen organisation) has no DTO counterpart
         /// and yields null, so callers must handle a missing value. None and any unlisted value
         /// throw.
         /// </summary>
@@ -14,15 +14,15 @@ namespace valviRel.ServiceLayer.Services
         {
             switch (connectionType)
             {
-                case Domain.PrincipalSystemConnectionType.Desktop:
-                    return PrincipalSystemConnectionType.Desktop;
-                case Domain.PrincipalSystemConnectionType.GpSystemAdHoc:
-                    return PrincipalSystemConnectionType.GpSystemAdHoc;
-                case Domain.PrincipalSystemConnectionType.GpSystemRealTime:
-                    return PrincipalSystemConnectionType.GpSystemRealTime;
-                case Domain.PrincipalSystemConnectionType.Local:
-                    return PrincipalSystemConnectionType.Local;
-                case Domain.PrincipalSystemConnectionType.Mobile:
+                case Domain.PrincipalSystemConnectionType.AltatecPartnerApi:
+                    return PrincipalSystemConnectionType.AltatecPartnerApi;
+                case Domain.PrincipalSystemConnectionType.AltatecGPSoC:
+                    return PrincipalSystemConnectionType.AltatecGPSoC;
+                case Domain.PrincipalSystemConnectionType.SystmOne:
+                    return PrincipalSystemConnectionType.SystmOne;
+                case Domain.PrincipalSystemConnectionType.Vision:
+                    return PrincipalSystemConnectionType.Vision;
+                case Domain.PrincipalSystemConnectionType.Server:
                     return null;
                 case Domain.PrincipalSystemConnectionType.None:
                 default:

@@ -1,7 +1,6 @@
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
-using valviRel.Domain.Chain;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Helpers;
 using valviRel.ServiceLayer.Interfaces;
@@ -16,6 +15,9 @@ using System.Reactive.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Serilog;
+using VisionRegion = valviRel.Domain.VisionRegion;
+using PrincipalSystemConnectionType = valviRel.Domain.PrincipalSystemConnectionType;
+using Feature = valviRel.Shared.Classes.Feature;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -84,7 +86,7 @@ namespace valviRel.ServiceLayer.Services
                 .Select(x => x.Context)
                 .DistinctUntilChangedByDeepPropertyWiseComparison();
 
-        public IObservable<(bool UserWithChainChanged, LoggedInUserContext Context)> GetObservablePrincipalUserChangedWithoutValvirelLogout()
+        public IObservable<(bool IsLoggingOut, LoggedInUserContext NewUserContext)> GetObservablePrincipalUserChangedWithoutValvirelLogout()
             => _subjectLoggedInContext
                 .GetObservable()
                 .DistinctUntilChangedStruct(
@@ -128,7 +130,7 @@ namespace valviRel.ServiceLayer.Services
             // registration is not missed.
             var waitTask = _clinicalSystemProvider.ObserveExistingInitialiseSuccess(false).TakeFirstWithTimeout(timeout, _schedulerProvider.ThreadPool);
 
-            await _systemCalls.TaskRun(() => _clinicalSystemProvider.RegisterUserSelectedOrganisation(prinSysOrg, prinSysUser, features));
+            await _systemCalls.TaskRun(() => _clinicalSystemProvider.RegisterUserSelectedOrganisation(prinSysOrg, prinSysUser, features, true));
             await waitTask;
             elapsedTracker.Stop();
             // The previous organisation id is read after the wait, so it reflects whatever the
@@ -148,8 +150,8 @@ namespace valviRel.ServiceLayer.Services
         {
             var isAuthorised = _identityProvider.GetObservableAuthStatus();
             var kaki = _mutableAppSettings.GetObservableValidatedVisionRegion();
-            var principalSysOrgAndUser = _clinicalSystemProvider.ObserveExistingInitialise()
-                .Select(s => s == InitialisationStage.FullyIdentified ? new { org = _clinicalSystemProvider.GetOrganisation().Result, user = _clinicalSystemProvider.GetUser().Result } : null);
+            var principalSysOrgAndUser = _clinicalSystemProvider.ObserveExistingInitialise(true)
+                .Select(s => s == Domain.InitialisationStage.CompletedSuccess ? new { org = _clinicalSystemProvider.GetOrganisation().Result, user = _clinicalSystemProvider.GetUser().Result } : null);
 
             // The tick starts at 0 so the first sync runs as soon as the other inputs are ready,
             // then repeats every 12 hours even if nothing else changes.
@@ -158,7 +160,7 @@ namespace valviRel.ServiceLayer.Services
             // CombineLatest emits nothing until every source, including the region, has produced a
             // value; unauthorised or not fully identified states are filtered out.
             return isAuthorised.CombineLatest(principalSysOrgAndUser, intervalTick, kaki, (auth, prinSys, _, region) => (auth, prinSys, region))
-                .Where(x => x.auth == AuthorisedStatus.Authorised && x.prinSys != null)
+                .Where(x => x.auth == AuthorisedStatus.AuthorisedIdentity && x.prinSys != null)
                 .SubscribeAsync(_schedulerProvider.ThreadPool, x => _PerformResilientSyncUpdateOrganisation(x.prinSys.org, x.prinSys.user, x.region));
         }
 
@@ -464,7 +466,7 @@ namespace valviRel.ServiceLayer.Services
         private class ServerUser : IPrincipalSystemUser
         {
             private readonly UserIdentity _user;
-            public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.ServerAuthorative;
+            public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.Server;
             public ServerUser(UserIdentity user)
             {
                 _user = user;
@@ -481,7 +483,7 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         private class ServerOrg : IPrincipalSystemOrganisation
         {
-            public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.ServerAuthorative;
+            public PrincipalSystemConnectionType ConnectionType { get; } = PrincipalSystemConnectionType.Server;
             public ImmutableArray<IPrincipalSystemUser> Users { get; } = ImmutableArray<IPrincipalSystemUser>.Empty;
             public ServerOrg(ValviRelOrganisation organisation)
             {

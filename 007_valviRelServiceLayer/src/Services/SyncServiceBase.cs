@@ -2,6 +2,8 @@ namespace valviRel.ServiceLayer.Services {
     using global::System.Collections.Immutable;
     using global::System.Reactive.Linq;
     using Domain;
+    using Valvirel.Library.Extensions;
+    using PrincipalSystemType = Domain.PrincipalSystemType;
     using HubClients;
     using Interfaces;
     using Shared.DTO;
@@ -68,7 +70,7 @@ namespace valviRel.ServiceLayer.Services {
                 .Merge((AttemptInitialWorkFetch ? observableOrganisationId : Observable.Empty<OrganisationStatus>()).Merge(
                     AttemptRoutineWorkFetchIfHubDown ? _organisationClient.TickOnHeartbeatIfHubNotRemainedOpen(Observable.Interval(TimeSpan.FromMinutes(30), _schedulerProvider.ThreadPool).Select(_ => Unit.Instance)).Select(_ => _identityProvider.GetOrganisationStatus()) : Observable.Empty<OrganisationStatus>()
                     //Subsequent requests if the hub has been down for longer than 30 mins
-                ).Where(x => x.OrgId != null && x.Status == OrganisationUserApprovalStatus.Active).Select(CreateSyncWork).WhereNotNull())
+                ).Where(x => x.OrgId != null && x.Status == OrganisationUserApprovalStatus.Approved).Select(CreateSyncWork).WhereNotNull())
                 .Select(x => new { orgId = x.ValviRelOrgId!.Value, workDto = x, workRequestedAt = _systemCalls.DateTimeNow });;
 
             // Ready only once initialisation is complete and the organisation has a local system
@@ -76,7 +78,7 @@ namespace valviRel.ServiceLayer.Services {
             // thread pool.
             var clinSystemReady = _clinicalSystemProvider.ObserveExistingInitialise(true)
                 .ObserveOn(_schedulerProvider.ThreadPool)
-                .Select(stage => stage == InitialisationStage.Complete && (_clinicalSystemProvider.GetOrganisation().Result?.HasLocalSystemConnection ?? false));
+                .Select(stage => stage == InitialisationStage.CompletedSuccess && (_clinicalSystemProvider.GetOrganisation().Result?.HasLocalSystemConnection ?? false));
 
             // CombineLatest emits nothing until all four sources have produced a value. After
             // that, any change in org status, readiness or settings re-emits the latest work item.
@@ -97,7 +99,7 @@ namespace valviRel.ServiceLayer.Services {
                         altatecCdb = orgData.AltatecCdb
                 })
                 .Where(x => !x.UseMockPrincipalSystem || (x.IsValviRelTeamMember && x.MockPrincipalSystem == PrincipalSystemType.Altatec)) //Support mocking ALTATEC only
-                .Where(x => x.clinSystemReady && x.Status == OrganisationUserApprovalStatus.Active && x.workOrgId == x.currentOrgId && _systemCalls.DateTimeNow - x.workRequestedAt < TimeoutForRequest)
+                .Where(x => x.clinSystemReady && x.Status == OrganisationUserApprovalStatus.Approved && x.workOrgId == x.currentOrgId && _systemCalls.DateTimeNow - x.workRequestedAt < TimeoutForRequest)
                 .SubscribeAsync(_schedulerProvider.ThreadPool, //Safe to run multiple instances at the same time - the request needs a RepositoryId per request and can only be accepted (so owned) by a single instance
                     x => _ProcessSyncWork(OrganisationData.Create(
                         x.workOrgId, x.nationalCode, x.altatecCdb, x.Status), x.workDto)

@@ -1,6 +1,7 @@
 namespace valviRel.ServiceLayer.Services {
     using global::System.Collections.Immutable;
     using Domain;
+    using Valvirel.Library.Extensions;
     using HubClients;
     using Interfaces;
     using Shared.DTO;

@@ -2,6 +2,7 @@ namespace valviRel.ServiceLayer.Services;
 
 using global::System.Reactive.Linq;
 using Interfaces;
+using Valvirel.Library.Extensions;
 
 /// <summary>
 /// Reports user activity from the screen lock status combined with the time since the last input,

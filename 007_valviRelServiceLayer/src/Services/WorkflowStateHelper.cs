@@ -7,7 +7,7 @@ using valviRel.Domain;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
 using Valvirel.Library.Extensions;
-using SessionKey = valviRel.ServiceLayer.Entities.SessionKey;
+using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -113,6 +113,40 @@ namespace valviRel.ServiceLayer.Services
             return _WithOneWayCommand(sessionKey, fnUpdate, defaultFailValue, blockGlobalEditing);
         }
 
+        /// <summary>
+        /// Creates the model for newKey with the existing session's system context and applies the
+        /// existing model's captured state to it. False when either key is null or the existing
+        /// session has no consultation state.
+        /// </summary>
+        public bool CloneModel(SessionKey existingKey, SessionKey newKey)
+        {
+            if (existingKey == null || newKey == null)
+            {
+                return false;
+            }
+
+            var existing = _modelRepository.GetModelState(_CreateDomainKey(existingKey));
+            var context = existing?.ConsultationState?.SystemContext;
+            if (context == null)
+            {
+                return false;
+            }
+
+            var model = _modelRepository.GetCreateModel(_CreateDomainKey(newKey), k =>
+            {
+                var created = _CreateModel(k);
+                _RegisterConsultationState(k, created, () => context);
+                return created;
+            });
+            if (model == null)
+            {
+                return false;
+            }
+
+            model.WorkflowState.ApplyStateData(existing.CaptureStateData());
+            return true;
+        }
+
         public bool ClearSession(SessionKey sessionKey)
         {
             // A null key clears nothing and returns false.
@@ -199,7 +233,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 return null;
             }
-            return new valviRel.Domain.SessionKey(sessionKey.Id);
+            return new valviRel.Domain.SessionKey(sessionKey.PublicKey);
         }
 
         private IWorkflowModel _CreateWithConsultationState(ISessionKey key, Func<SystemContext> fnCreateContext)

@@ -10,6 +10,7 @@ namespace valviRel.Shared.MedicalRecord
         MultipleALTATECWindows,
         AltatecNotRunning,
         AltatecNotResponding,
-        DowntimePeriod
+        DowntimePeriod,
+        NotCached
     }
 }
