@@ -62,7 +62,7 @@ namespace valviRel.ServiceLayer.Services
             
             // Each stream replaces its whole list on every event, so readers always see a complete
             // immutable snapshot and need no locking across threads.
-            var systemProviderStagesSub = clinicalSystemProvider.ObserveExistingInitialise()
+            var systemProviderStagesSub = clinicalSystemProvider.ObserveExistingInitialise(true)
                                                                 .ScanLastItemsToLimit(_systemProviderHistoryLimit)
                                                                 .Subscribe(x => _systemProviderStages = x);
             
@@ -73,7 +73,7 @@ namespace valviRel.ServiceLayer.Services
 
             // The timestamp is captured when the state is projected, so it reflects arrival time
             // here, not when the connection actually changed.
-            var hubConnectionStateSub = organisationClient.GetObservableConnectionState()
+            var hubConnectionStateSub = organisationClient.GetObservableConnectionState(true)
                                                           .Select(x => (systemCalls.DateTimeNow, x))
                                                           .ScanLastItemsToLimit(_connectionHistoryLimit)
                                                           .Subscribe(x => _serverConnectionStates = x);

@@ -59,8 +59,8 @@ namespace valviRel.ServiceLayer.Services
                                                             .StartWith(0L)
                                                             .Where(_ => _TimePassedSinceLastFetchedAccreditedDomains() is not { } time || time >= TimeSpan.FromDays(1d))
                                                             .CombineLatest(identityProvider.GetObservableAuthStatus(), (_, cs) => cs)
-                                                            .Where(auth => auth == AuthorisedStatus.True)
-                                                            .SelectMany(_ => apiClient.GetAccreditedEmailDomains())
+                                                            .Where(auth => auth == AuthorisedStatus.AuthorisedIdentity)
+                                                            .SelectMany(_ => apiClient.GetAccreditedEmailDomainsResponse())
                                                             .ObserveOn(schedulerProvider.ThreadPool)
                                                             .Subscribe(_UpdateAccreditedDomains));
         }
@@ -191,5 +191,13 @@ namespace valviRel.ServiceLayer.Services
         {
             return emailOne.NormalizeEmailAddress().Equals(emailTwo.NormalizeEmailAddress());
         }
+    }
+
+    internal static class EmailAddressNormalisation
+    {
+        /// <summary>
+        /// Addresses compare case-insensitively and without surrounding spaces.
+        /// </summary>
+        public static string NormalizeEmailAddress(this string emailAddress) => emailAddress?.Trim().ToLowerInvariant();
     }
 }

@@ -178,7 +178,7 @@ namespace valviRel.ServiceLayer.Services
             return
                 _organisationWebChangeService
                     .CombinePushesAndReconnect<HubReconnectDataUsers, OrganisationUsersApproval>(
-                        OrganisationChangeType.UserStatusOrganisation,
+                        OrganisationChangeType.UserStatusChange,
                         false,
                         async orgId =>
                         {
@@ -201,7 +201,7 @@ namespace valviRel.ServiceLayer.Services
                                     result.Role,
                                     result.OrganisationHasAdmins.GetValueOrDefault());
                                 
-                                if (result.Role != OrganisationUserRole.OrgAdmin)
+                                if (result.Role != OrganisationUserRole.Admin)
                                 {
                                     return OrganisationUsersApproval.NotAdmin;
                                 }
@@ -554,7 +554,7 @@ namespace valviRel.ServiceLayer.Services
                     WrappedResult<HttpResponseMessage> webSettingsResult = await _apiClient.GetSettings(valviRelOrgId);
                     return await _GetSettingsFromWebResult(webSettingsResult);
                 },
-                defaultValue: null,
+                failValue: null,
                 "Error getting settings from web server");
         }
 
@@ -569,7 +569,8 @@ namespace valviRel.ServiceLayer.Services
             {
                 ImmutableArray<Classes.Feature> features = _MapServerToDomainFeatures(webSettings.Features, canLocallyOverrideFeatures);
                 _mutableAppSettings.UpdateFeatures(features);
-                _mutableAppSettings.UpdateMaxPathwayMessageCount(webSettings.TextMessageLengthLimit);
+                if (webSettings.TextMessageLengthLimit is { } messageLengthLimit)
+                    _mutableAppSettings.UpdatePatientAdviceMessageLength(messageLengthLimit);
             }, "Error Updating settings");
         }
 
@@ -723,14 +724,14 @@ namespace valviRel.ServiceLayer.Services
         private static OrganisationUsersApproval MapNullableArrayToOrganisationUsersApproval(
             ImmutableArrayRef<OrganisationUserStatus> users)
         {
-            // Only users with Unverified status are listed. A non-null empty array gives WithUsers
+            // Only users with Unapproved status are listed. A non-null empty array gives WithUsers
             // with no names, which is not the same as NotAdmin.
             return users == null ? OrganisationUsersApproval.NotAdmin : OrganisationUsersApproval.WithUsers(MapToUnapprovedUserNames(users.Array));
 
             ImmutableArray<string> MapToUnapprovedUserNames(ImmutableArray<OrganisationUserStatus> users)
             {
                 return users
-                    .Where(x => x.Status == OrganisationUserApprovalStatus.Unverified)
+                    .Where(x => x.Status == OrganisationUserApprovalStatus.Unapproved)
                     .ToImmutableArray(u => u.User.FullName);
             }
         }

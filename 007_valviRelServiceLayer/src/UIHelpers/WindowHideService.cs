@@ -6,7 +6,7 @@ namespace valviRel.ServiceLayer.UIHelpers
     using Desktop.Shared.Constants;
 
     /// <summary>
-    /// Publishes window hide requests to subscribers; requests for WindowType.Unknown are dropped
+    /// Publishes window hide requests to subscribers; requests for WindowType.None are dropped
     /// and never reach observers.
     /// </summary>
     public class WindowHideService : IWindowHideService
@@ -20,7 +20,7 @@ namespace valviRel.ServiceLayer.UIHelpers
 
         public void HideWindow(WindowType windowType)
         {
-            if (windowType == WindowType.Unknown)
+            if (windowType == WindowType.None)
             {
                 return;
             }

@@ -1,6 +1,7 @@
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
 using valviRel.Desktop.Shared;
+using valviRel.Domain;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
@@ -81,7 +82,7 @@ namespace valviRel.ServiceLayer.Updater
     /// The About menu ignores the rollout ramp, so a user can take a new version before their
     /// machine's scheduled time.
     /// </summary>
-    public Task<(bool canTakeServerVersion, ChainVersionData? serverVersionData, string? errorMessage)> IsChainServerVersionNewerForAboutMenu() => _IsChainServerVersionNewer(false);
+    public Task<(bool AreServerAndLocalShaDifferent, ChainVersionData ServerVersion, string ReleaseNotesHtml)> IsChainServerVersionNewerForAboutMenu() => _IsChainServerVersionNewer(false);
 
     public async Task PerformUpdaterInstall()
     {
@@ -97,11 +98,11 @@ namespace valviRel.ServiceLayer.Updater
 
       // The per-user install runs before the per-machine one. Each keeps its own attempt count in
       // persistence, so a failure in one does not use up the other's retries.
-      var localServerData = baseUpdaterStateData.CreateServerDataFor(updaterVersionData.Version, InstallLocation.User);
+      var localServerData = baseUpdaterStateData.CreateServerDataFor(updaterVersionData.Version, InstallLocation.UserLocal);
       var localVersionCount = PerformSafe.Perform(() => _registryPersistenceShared.GetLatestAttemptedLocalUpdaterInstall(), "Local Updater Version Count");
       if (localServerData.IsServerVersionNewer && _CanAttemptInstallForVersion(updaterVersionData, localVersionCount, machineId))
       {
-        await _PerformUpdaterDownloadAndInstall(updaterVersionData.UserLocalUrl, InstallLocation.User,
+        await _PerformUpdaterDownloadAndInstall(updaterVersionData.UserLocalUrl, InstallLocation.UserLocal,
         didInstall =>
         {
           _RegisterPostInstallAttempt(didInstall, localVersionCount, localServerData.ServerVersion, machineId, (reg, count) => reg.SetLatestAttemptedLocalUpdaterInstall(count));

@@ -7,6 +7,8 @@ namespace valviRel.ServiceLayer.Entities.ClinicianMessaging
     {
         UserTemplate,
         WorkspaceTemplate,
-        ValvirelTemplate
+        ValvirelTemplate,
+        Unknown,
+        PharmacyFirst
     }
 }

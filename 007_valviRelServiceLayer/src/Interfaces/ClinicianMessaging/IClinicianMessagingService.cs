@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.Shared.DTO.ExternalEmail;
+using valviRel.Shared.DTO.ClinicianMessaging;
+using ConversationEvent = valviRel.ServiceLayer.Entities.ConversationEvent;
 using valviRel.Shared.Patient;
 using Valvirel.Library.Extensions;
 

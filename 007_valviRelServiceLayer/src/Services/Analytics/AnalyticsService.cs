@@ -192,11 +192,11 @@ public abstract class AnalyticsService : IAnalyticsService, IAnalyticsListener, 
     {
         switch (newAuthorisedStatus)
         {
-            case AuthorisedStatus.UserUnknown:
-            case AuthorisedStatus.NoLogin:
+            case AuthorisedStatus.Unknown:
+            case AuthorisedStatus.UnAuthorised:
                 _SetAnonymousUser(telemetryClient);
                 break;
-            case AuthorisedStatus.LoggedIn:
+            case AuthorisedStatus.AuthorisedIdentity:
                 _SetAuthenticatedUser(telemetryClient, newAnalyticsUserIdentifier, organisationUserRole);
                 break;
             default:

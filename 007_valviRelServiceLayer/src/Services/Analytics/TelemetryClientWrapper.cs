@@ -49,7 +49,7 @@ public class TelemetryClientWrapper : ITelemetryClientWrapper
 
             var trackingProperties = AnalyticsProperties.Empty
                                         .AddProperty("WebView2RuntimeVersion", webview2VersionDetails.InstalledVersionFromRuntime)
-                                        .AddProperty("IsMachineWebView2RuntimeInstall", webview2VersionDetails.RuntimeInstallationType == Webview2InstallationType.System)
+                                        .AddProperty("IsMachineWebView2RuntimeInstall", webview2VersionDetails.RuntimeInstallationType == Webview2InstallationType.Machine)
                                         .AddProperty("WebView2RuntimeVersionFromLibrary", webview2VersionDetails.InstalledVersionFromLibrary)
                                         .AddProperty("MachineOs", machineOs);
 

@@ -10,6 +10,7 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.MedicalRecord;
 using valviRel.ServiceLayer.Entities;
+using Assignee = valviRel.Shared.DTO.ExternalEmail.Assignee;
 
 namespace valviRel.ServiceLayer.Services.ClinicianMessaging {
     /// <summary>
@@ -196,9 +197,9 @@ default:
         /// and falling back.
         /// </summary>
         private static Entities.ClinicianMessaging.TemplateType _Map(this Valvirel.ClinicianMessaging.PublicDto.TemplateType type) => type switch {
-            Valvirel.ClinicianMessaging.PublicDto.TemplateType.ValviRel => Entities.ClinicianMessaging.TemplateType.ValvirelTemplate,
-            Valvirel.ClinicianMessaging.PublicDto.TemplateType.Workspace => Entities.ClinicianMessaging.TemplateType.WorkspaceTemplate,
-            Valvirel.ClinicianMessaging.PublicDto.TemplateType.User => Entities.ClinicianMessaging.TemplateType.UserTemplate,
+            Valvirel.ClinicianMessaging.PublicDto.TemplateType.GlobalTemplate => Entities.ClinicianMessaging.TemplateType.ValvirelTemplate,
+            Valvirel.ClinicianMessaging.PublicDto.TemplateType.WorkspaceTemplate => Entities.ClinicianMessaging.TemplateType.WorkspaceTemplate,
+            Valvirel.ClinicianMessaging.PublicDto.TemplateType.UserTemplate => Entities.ClinicianMessaging.TemplateType.UserTemplate,
             _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
         };
 

@@ -1,5 +1,6 @@
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
+using valviRel.Shared.DTO.ClinicianMessaging;
 
 namespace valviRel.ServiceLayer.Services.ClinicianMessaging {
     /// <summary>

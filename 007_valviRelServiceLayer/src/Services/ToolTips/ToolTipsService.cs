@@ -24,7 +24,7 @@ namespace valviRel.ServiceLayer.Services.ToolTips
 		private readonly Lazy<IDisposable> _obsToolTips;
 
 		private readonly LatestValueObservable<ImmutableArray<ToolTip>?> _latestToolTips =
-			LatestValueObservable.Create<ImmutableArray<ToolTip>?>();
+			LatestValueObservable.Create<ImmutableArray<ToolTip>?>(null);
 
 		public ToolTipsService(
 			ISchedulerProvider scheduleProvider,
@@ -45,9 +45,11 @@ namespace valviRel.ServiceLayer.Services.ToolTips
 						TimeSpan.FromSeconds(_pollPeriodSeconds),
 						_ => true,
 						count => count < _timeoutSeconds)
-					.SelectMap(_ =>
-						apiClient.SendGetToolTipsAsync(identityProvider.Current.SystemCorrelationId)
-							.ToObservable()
+					.Select(_ =>
+						// No tooltips are asked for until the organisation is known.
+						(identityProvider.GetOrganisation().ValviRelId is { } organisationId
+							? apiClient.GetTooltipsWithResponse(organisationId).ToObservable()
+							: Observable.Empty<WrappedHttpResult<ImmutableArray<Valvirel.Desktop.PublicDto.ToolTip>?>>())
 							.Where(x => x.Success && x.Result.HasValue)
 							.Select(x => x.Result.Value))
 					.Switch()

@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.Services.ToolTips
 			// name, using the While wording by default.
 			var title = dto.TitleText ?? _GetPrincipalSystemTitle(
 					principalSystem,
-					dto.PrincipalSystemTitle ?? PrincipalSystemTitle.While);
+					dto.PrincipalSystemTitle ?? PrincipalSystemTitle.Default);
 
 			return new ToolTip(
 				dto.Content,
@@ -59,13 +59,13 @@ namespace valviRel.ServiceLayer.Services.ToolTips
 		{
 			switch (title)
 			{
-				case PrincipalSystemTitle.While:
+				case PrincipalSystemTitle.Default:
 					return $"While {principalSystem} is opening…";
-				case PrincipalSystemTitle.WhilstDidYouKnow:
+				case PrincipalSystemTitle.DidYouKnow:
 					return $"While {principalSystem} is opening, did you know…";
-				case PrincipalSystemTitle.WhileWhatsNew:
+				case PrincipalSystemTitle.News:
 					return $"While {principalSystem} is opening, here’s some news…";
-				case PrincipalSystemTitle.WhileDefaultTooltip:
+				case PrincipalSystemTitle.ToolTip:
 					return $"While {principalSystem} is opening, here's a tooltip…";
 				default:
 					throw new ArgumentOutOfRangeException(nameof(title), title, null);
