@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using RudderStack;
+using Valvirel.Desktop.PublicDto;
+using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
+using valviRel.ServiceLayer.Services.Analytics;
+using valviRel.ServiceLayer.Updater;
+using valviRel.Shared.Classes;
+using valviRel.Shared.Constants;
+using valviRel.Shared.DTO;
+using valviRel.Shared.Email;
+using Xunit;
+using AllowedDomainDto = valviRel.Shared.DTO.AllowedDomain;
+using ApplicationContext = valviRel.ServiceLayer.Entities.ApplicationContext;
+using Feature = valviRel.Shared.Classes.Feature;
+
+namespace valviRel.Tests
+{
+    public class ClinicianMessagingTests
+    {
+        // Job 7: the secure-address validator fetches the accredited domains and blocked contacts
+        // from the server (offline: MockWebSystemCalls) once signed in; an address outside them,
+        // or no address at all, is rejected, and a blocked contact matches whatever its case.
+        [Fact]
+        public async Task SecureEmailValidatorRejectsAnAddressOutsideTheAccreditedDomains()
+        {
+            var (apiClient, web, constants) = _ApiClientOffline();
+            web.RegisterRequestHandler<System.Reactive.Unit, AccreditedEmailDomainsResponse>(new Regex(Regex.Escape(constants.AccreditedEmailDomains) + "$"),
+                (url, match, req) => Task.FromResult(new AccreditedEmailDomainsResponse(
+                    ImmutableArray.Create(new AllowedDomainDto("surgery.example", true, true)),
+                    ImmutableArray.Create(new BlockedContact("noreply@surgery.example")))), null);
+            var systemCalls = new TempSystemCalls();
+            var validator = new SecureEmailAddressValidator(apiClient, new SchedulerProvider(new NoDelaySimulator()),
+                new FileContentManagerFactory(systemCalls), systemCalls, new SecureDomainValidatorShared(), _SignedIn(new BehaviorSubject<AuthorisedUserState>(_Authorised("u-1"))));
+
+            validator.StartPollingForDomains();
+            await _WaitFor(() => validator.IsValidSecureEmailAddress("gp@ward.surgery.example"));
+
+            Assert.False(validator.IsValidSecureEmailAddress("gp@freemail.example"));
+            Assert.False(validator.IsValidSecureEmailAddress("not an address"));
+            Assert.True(validator.IsBlockedEmailAddress(" NoReply@Surgery.example"));
+            Assert.False(validator.IsBlockedEmailAddress("gp@ward.surgery.example"));
+            validator.Dispose();
+        }
+
+        // Job 14: a tracker event reaches RudderStack through RudderStackAnalyticsService and the
+        // project's RudderStackClientWrapper, tagged with the signed-in user's analytics id and
+        // organisation; once signed out the same events go under an anonymous id.
+        [Fact]
+        public void TrackedEventsReachRudderStackUnderTheSignedInOrAnonymousUser()
+        {
+            var client = new RecordingRudderClient();
+            var userState = new BehaviorSubject<AuthorisedUserState>(_Authorised("analytics-7"));
+            var service = new RudderStackAnalyticsService(new SystemCalls(), _ImmediateSchedulers(), _SignedIn(userState),
+                new RecordingLibrary(client), new ChainContext(), Fake<valviRel.Domain.IClinicalSystemProvider>.Create());
+            DesktopAnalytics.Register(service);
+            try
+            {
+                DesktopAnalytics.Tracker.ContactBrowser().TrackAddContactFlowStarted();
+                userState.OnNext(AuthorisedUserState.UnAuthorised);
+                DesktopAnalytics.Tracker.ContactBrowser().TrackAddContactFlowStarted();
+            }
+            finally
+            {
+                DesktopAnalytics.Deregister(service);
+            }
+
+            Assert.Equal(2, client.Tracked.Count);
+            Assert.Equal("analytics-7", client.Tracked[0].UserId);
+            Assert.Equal("12", client.Tracked[0].Properties["userOrganisationId"]);
+            Assert.NotNull(client.Tracked[1].UserId);
+            Assert.NotEqual("analytics-7", client.Tracked[1].UserId);
+        }
+
+        // Job 15: turning verbose logs on in the settings makes the app settings log verbosely
+        // (the host's level switch follows LogVerbose) and stores the feature; turning it off
+        // replaces the stored entry rather than adding a second one.
+        [Fact]
+        public void SettingsServiceTurnsVerboseLoggingOnAndOff()
+        {
+            var appSettings = _AppSettings();
+            var stored = new List<ImmutableArray<Feature>>();
+            var persistence = Fake<ILocalPersistence>.Create((method, args) =>
+            {
+                if (method.Name == nameof(ILocalPersistence.SetFeatures)) stored.Add((ImmutableArray<Feature>)args[0]);
+                return null;
+            });
+            var settings = new SettingsService(_ImmediateSchedulers(), Fake<IOrganisationWebChangeService>.Create(), appSettings, persistence,
+                Fake<IMutableIdentityProvider>.Create(), null, new SystemCalls(), new ChainContext(), null, null);
+            var changes = 0;
+            appSettings.GetObservableChanges().Subscribe(_ => changes++);
+
+            settings.UpdateFeatureEnabled(FeatureName.EnableVerboseLogs, true);
+            Assert.True(appSettings.LogVerbose);
+            settings.UpdateFeatureEnabled(FeatureName.EnableVerboseLogs, false);
+
+            Assert.False(appSettings.LogVerbose);
+            Assert.Equal(2, changes);
+            Assert.Equal(new[] { false }, stored.Last().Where(x => x.FeatureName == FeatureName.EnableVerboseLogs).Select(x => x.IsEnabled));
+            settings.Dispose();
+        }
+
+        // Job 16: from the About menu the chain takes the server's version only when it is newer
+        // than the running one; a server that cannot be reached offers nothing, with its error.
+        [Fact]
+        public async Task StartupUpdaterOffersOnlyANewerServerVersion()
+        {
+            var (apiClient, web, constants) = _ApiClientOffline();
+            var serverVersion = "2.5.0.0";
+            web.RegisterRequestHandler<System.Reactive.Unit, ChainVersionResponse>(new Regex(Regex.Escape(constants.DesktopVersionData) + "$"),
+                (url, match, req) => Task.FromResult(new ChainVersionResponse { Version = serverVersion, Url = "https://cdn.local/chain.msi" }), null);
+
+            var newer = await _Updater(apiClient).IsChainServerVersionNewerForAboutMenu();
+            serverVersion = "2.4.0.0";
+            var same = await _Updater(apiClient).IsChainServerVersionNewerForAboutMenu();
+            var unreachable = await _Updater(_ApiClientOffline().Item1).IsChainServerVersionNewerForAboutMenu();
+
+            Assert.True(newer.AreServerAndLocalShaDifferent);
+            Assert.Equal(new Version(2, 5, 0, 0), newer.ServerVersion.Version);
+            Assert.False(same.AreServerAndLocalShaDifferent);
+            Assert.False(unreachable.AreServerAndLocalShaDifferent);
+            Assert.NotNull(unreachable.ReleaseNotesHtml);
+        }
+
+        private static StartupUpdater _Updater(IApiClientShared apiClient) =>
+            new StartupUpdater(_ImmediateSchedulers(), apiClient, Fake<ISettingsService>.Create(), new SystemCalls(), _AppSettings(),
+                Fake<IUserActivityService>.Create(), new ApplicationInfo(new Version(2, 4, 0, 0), null, null), Fake<ILocalPersistenceShared>.Create(),
+                Fake<ICloseProcessService>.Create());
+
+        private static AuthorisedUserState _Authorised(string analyticsId) =>
+            AuthorisedUserState.AuthorisedIdentity(new UserIdentity("u-1", analyticsId, "Dr Jones", "jones@surgery.example", null),
+                new OrganisationIdentity(12, "A12345", "Riverside Surgery", null, null, null), null);
+
+        private static IMutableIdentityProvider _SignedIn(IObservable<AuthorisedUserState> userState) =>
+            Fake<IMutableIdentityProvider>.Create((method, args) => method.Name switch
+            {
+                nameof(IIdentityProvider.GetObservableUserState) => userState,
+                nameof(IIdentityProvider.GetObservableOrganisation) => userState.Select(x => x.OrganisationIdentity ?? OrganisationIdentity.Empty),
+                nameof(IIdentityProvider.GetOrganisation) => OrganisationIdentity.FromId(12),
+                _ => null,
+            });
+
+        private static ISchedulerProvider _ImmediateSchedulers() =>
+            Fake<ISchedulerProvider>.Create((method, args) => method.ReturnType == typeof(IScheduler) ? Scheduler.Immediate : null);
+
+        private static MutableAppSettings _AppSettings() =>
+            new MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England, false, null, false, false,
+                ImmutableArray<Feature>.Empty, false, null, false, false, false, false, false, null, null,
+                valviRel.Domain.PrincipalSystemType.Unknown, false, false);
+
+        private static (ApiClient, MockWebSystemCalls, ApiConstants) _ApiClientOffline()
+        {
+            var systemCalls = new SystemCalls();
+            var constants = new ApiConstants();
+            var web = new MockWebSystemCalls(systemCalls, FixedWebSystemCallsSettings.Instance);
+            var apiClient = new ApiClient(new SchedulerProvider(new NoDelaySimulator()), new ChainContext(), constants, systemCalls, web,
+                new RegistryCookieStore(new AuthHelper(), constants),
+                new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
+                Enumerable.Empty<IHeaderMutator>());
+            return (apiClient, web, constants);
+        }
+
+        private static async Task _WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition());
+        }
+
+        private class ChainContext : IApplicationContextProvider
+        {
+            public IApplicationContext GetContext() => ApplicationContext.CreateChain(new Version(2, 4), null, "machine");
+        }
+
+        // A temp folder of its own for the validator's cache of accredited domains.
+        private class TempSystemCalls : SystemCalls, ISystemCalls
+        {
+            private readonly string _path = Path.Combine(Path.GetTempPath(), "email-tests-" + Guid.NewGuid().ToString("N"));
+            public new string PathGetTempPath() => _path;
+        }
+
+        private class RecordingLibrary : IRudderStackLibraryWrapper
+        {
+            private readonly IRudderAnalyticsClient _client;
+            public RecordingLibrary(IRudderAnalyticsClient client) => _client = client;
+            public ITelemetryClientWrapper Create() => new RudderStackClientWrapper(_client);
+        }
+
+        private class RecordingRudderClient : IRudderAnalyticsClient
+        {
+            public readonly List<(string UserId, string Event, IDictionary<string, object> Properties)> Tracked = new();
+            public void Track(string userId, string eventName, IDictionary<string, object> properties) => Tracked.Add((userId, eventName, properties));
+            public void Flush() { }
+            public void Dispose() { }
+        }
+
+        /// <summary>
+        /// An interface whose calls go to a function; a null answer gives the return type's
+        /// default (an observable that never emits for IObservable).
+        /// </summary>
+        private class Fake<T> : RealProxy where T : class
+        {
+            private readonly Func<MethodInfo, object[], object> _fnCall;
+
+            private Fake(Func<MethodInfo, object[], object> fnCall) : base(typeof(T)) => _fnCall = fnCall;
+
+            public static T Create(Func<MethodInfo, object[], object> fnCall = null) => (T)new Fake<T>(fnCall).GetTransparentProxy();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var method = (MethodInfo)call.MethodBase;
+                var result = _fnCall?.Invoke(method, call.Args) ?? _Default(method.ReturnType);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+
+            private static object _Default(Type type) =>
+                type == typeof(void) ? null
+                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>)
+                    ? typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null)
+                : type.IsValueType ? Activator.CreateInstance(type) : null;
+        }
+    }
+}
