@@ -11,6 +11,11 @@ namespace valviRel.Domain
     /// </summary>
     public class CustomMessageTemplate : MessageTemplateBase, IMessageTemplate
     {
+        public static CustomMessageTemplate CreateCustomMessageTemplate(string id, string title, string body,
+            ImmutableArray<MedicalCodeIdentity> codes, MessageTemplateSource source, MessageTemplatePath path,
+            bool allowReplyByDefault, ImmutableArray<TemplateAttachment> attachments) =>
+            new CustomMessageTemplate(id, title, body, codes, source, path, allowReplyByDefault, attachments);
+
         protected CustomMessageTemplate(
             string id,
             string title,

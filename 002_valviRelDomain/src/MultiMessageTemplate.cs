@@ -24,6 +24,22 @@ namespace valviRel.Domain
             new MessageTemplatePath(ImmutableArray<MessageTemplateFolder>.Empty),
             ImmutableArray.Create(ScheduledMessageTemplate.EmptyTemplate(0)));
 
+        /// <summary>
+        /// Validating factory: a template needs at least one scheduled message.
+        /// </summary>
+        public static WrappedResult<MultiMessageTemplate> CreateMultiMessageTemplate(
+            string id,
+            string title,
+            ImmutableArray<MedicalCodeIdentity> codes,
+            MessageTemplateSource source,
+            MessageTemplatePath path,
+            ImmutableArray<ScheduledMessageTemplate> messageTemplates)
+        {
+            return messageTemplates.IsDefaultOrEmpty
+                ? WrappedResult.Fail<MultiMessageTemplate>("Expected at least one scheduled message template.")
+                : WrappedResult.Create(new MultiMessageTemplate(id, title, codes, source, path, messageTemplates));
+        }
+
         private MultiMessageTemplate(
             string id,
             string title,

@@ -16,6 +16,7 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
 using Serilog.Events;
+using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -125,7 +126,7 @@ namespace valviRel.ServiceLayer.Services
                     var fileCreatedAt = PerformSafe.Perform<DateTimeOffset>(() => _systemCalls.GetFileCreatedAt(filePath), $"because we couldn't read the date that it was created");
 
                     return WrappedResult.Create(Attachment.CreateWithLoadedAttachments(
-                            AttachmentSourceType.System,
+                            AttachmentSourceType.LocalFile,
                     filePath,
                             attachmentFileName,
                             contents,
@@ -192,7 +193,7 @@ namespace valviRel.ServiceLayer.Services
             // 140307250.
             var now = _systemCalls.DateTimeOffsetNow;
             return WrappedResult.Create(Attachment.CreateWithLoadedAttachments(
-                    AttachmentSourceType.RecordSummary,
+                    AttachmentSourceType.PatientRecordPdf,
                     $"{string.Format("{0:yyyyMMddHHmmssfff}", now)}_{patient?.PatientInfo?.DisplayName.Replace(" ", "") ?? "Patient"}RecordSummary.pdf",
                     $"{patient?.PatientInfo?.DisplayName ?? "Patient"} Record Summary.pdf",
                     pdfBytes,
@@ -225,7 +226,7 @@ namespace valviRel.ServiceLayer.Services
         {
             // Preloading happens only with the new toolbar and only if attachments were viewed
             // within the last 30 days; if never viewed, the answer is false.
-            if (_appSettings.IsFeatureEnabled(FeatureName.NewToolbarDesign))
+            if (_appSettings.IsFeatureEnabled(FeatureName.NavigationDesktopRedesign))
             {
                 var lastUsedAttachments = _localPersistence.GetLastUsedAttachments();
                 var limit = _systemCalls.DateTimeNow.AddDays(-30);
@@ -317,12 +318,10 @@ namespace valviRel.ServiceLayer.Services
         {
             switch (resultSystemType)
             {
-                case PrincipalSystemType.Tpp:
-                    return RecordSnapshotFormat.Tpp;
-                case PrincipalSystemType.Microtest:
-                    return RecordSnapshotFormat.Microtest;
-                case PrincipalSystemType.Systmone:
-                    return RecordSnapshotFormat.Systmone;
+                case PrincipalSystemType.Altatec:
+                    return RecordSnapshotFormat.AltatecXml;
+                case PrincipalSystemType.SystmOne:
+                    return RecordSnapshotFormat.SystmOneXml;
                 case PrincipalSystemType.Vision:
                 case PrincipalSystemType.Unknown:
                 default:

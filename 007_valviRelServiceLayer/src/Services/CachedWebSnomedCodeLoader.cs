@@ -4,7 +4,6 @@ using valviRel.Desktop.Shared.Interfaces;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
-using valviRel.Shared.MedicalRecord.Interfaces;
 using Valvirel.Library.Extensions;
 
 namespace valviRel.ServiceLayer.Services

@@ -10,6 +10,7 @@ using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using SessionKey = valviRel.Domain.SessionKey;
+using FloreyMessageTemplate = valviRel.Domain.FloreyMessageTemplate;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using valviRel.Shared.Attachments;
-using valviRel.Domain.Models;
 using valviRel.ServiceLayer.Entities;
 
 namespace valviRel.ServiceLayer.Services

@@ -12,7 +12,7 @@ using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using static Valvirel.Library.Extensions.StringExtensions;
-using static valviRel.ServiceLayer.Interfaces.IdentityServiceExtensions;
+using static valviRel.ServiceLayer.Services.IdentityServiceExtensions;
 using Serilog;
 using FloreyMessageTemplate = valviRel.Domain.FloreyMessageTemplate;
 using ScheduledMessageTemplate = valviRel.Domain.ScheduledMessageTemplate;
@@ -24,10 +24,10 @@ namespace valviRel.ServiceLayer.Services
     {
         private static readonly ImmutableArray<FeatureName> _floreyFeatures = ImmutableArray.Create
         (
-            FeatureName.FloreyEnablePatientStatusFollowup,
-            FeatureName.FloreyEnablePsiQuestionnaireFollowup,
-            FeatureName.FloreyEnableResultsCollectionFollowup,
-            FeatureName.FloreyFeatureGpInitiatedNominalCode
+            FeatureName.Florey,
+            FeatureName.FloreyBeta,
+            FeatureName.FloreyAlpha,
+            FeatureName.FloreyValviRelPlus
         );
 
         private readonly ISchedulerProvider _schedulerProvider;
@@ -56,14 +56,14 @@ namespace valviRel.ServiceLayer.Services
             // A pushed change to individual templates only marks the cache stale; the refetch
             // happens in the subscribed observable pipeline.
             var subCacheSmsTemplatesClear = organisationWebChangeService
-                .GetObservableTicksOnTypePush(OrganisationChangeType.IndividualMessageTemplateUpdate)
+                .GetObservableTicksOnTypePush(OrganisationChangeType.Templates, false, false)
                 .ObserveOn(schedulerProvider.ThreadPool)
                 .Subscribe(a => _messageTemplateCache.UpdateFromExisting(x => x.AsStale()));
 
             // A Florey feature toggling either way, or a pushed Florey settings change, marks the
             // cache stale so the next observable pass refetches.
             var subFloreyTemplatesClear = _GetObservableFeaturesChanged(_floreyFeatures)
-                .Merge(organisationWebChangeService.GetObservableTicksOnTypePush(OrganisationChangeType.FloreySettingsChanged))
+                .Merge(organisationWebChangeService.GetObservableTicksOnTypePush(OrganisationChangeType.FloreyTemplate, false, false))
                 .ObserveOn(schedulerProvider.ThreadPool)
                 .Subscribe(a => _floreyTemplateCache.UpdateFromExisting(x => x.AsStale()));
 
@@ -176,7 +176,7 @@ namespace valviRel.ServiceLayer.Services
             // Given a set of candidate features.
             // As soon as any of them is enabled.
             // Call back the function provided.
-            var approvedOrganisationId = GetObservableApprovedOrganisationId(_identityProvider);
+            var approvedOrganisationId = _identityProvider.GetObservableApprovedOrganisationId();
 
             Func<ImmutableHashSet<FeatureName>> fnGetEnabledSet = () => _FilterToEnabled(features);
 
@@ -197,7 +197,7 @@ namespace valviRel.ServiceLayer.Services
 
         private IDisposable _SubscribeOnOrganisationKnown(Func<int, Task> fnSubscribe)
         {
-            var isOrnganisationKnown = GetObservableApprovedOrganisationId(_identityProvider)
+            var isOrnganisationKnown = _identityProvider.GetObservableApprovedOrganisationId()
                 .SubscribeAsync(_schedulerProvider.ThreadPool, fnSubscribe);
 
             return isOrnganisationKnown;
@@ -366,7 +366,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 var (templatesFromServer, success) = await _GetTemplates
                 (
-                    FeatureName.FloreyEnablePatientStatusFollowup,
+                    FeatureName.Florey,
                     x => x.GetFloreyTemplatesWithResponse(organisationId),
                     _MapFloreyTemplatesResponse
                 );
@@ -410,9 +410,9 @@ namespace valviRel.ServiceLayer.Services
                 floreyMessageTemplate.Title,
                 floreyMessageTemplate.MedicalCodeIdentity);
 
-            // Bloods products count as organisation-sourced; all other Florey products are
-            // vendor-supplied.
-            var source = floreyMessageTemplate.Type == FloreyProductType.Bloods
+            // Organisation-made products count as organisation-sourced; all other Florey products
+            // are vendor-supplied.
+            var source = floreyMessageTemplate.Type == FloreyProductType.OrganisationCustom
                 ? MessageTemplateSource.Organisation
                 : MessageTemplateSource.ValviRel;
 
@@ -436,25 +436,25 @@ namespace valviRel.ServiceLayer.Services
         {
             switch (availabilityState)
             {
-                // Available and BatchOnly map to the same domain state; batch-only access is
-                // carried separately by AvailableInBatchForFree.
+                // Available and AvailableForTestPatient map to the same domain state; batch-only
+                // access is carried separately by AvailableInBatchForFree.
                 case Valvirel.PatientMessaging.PublicDto.FloreyAvailabilityState.Available:
-                case Valvirel.PatientMessaging.PublicDto.FloreyAvailabilityState.BatchOnly:
+                case Valvirel.PatientMessaging.PublicDto.FloreyAvailabilityState.AvailableForTestPatient:
                     switch (productType)
                     {
-                        case FloreyProductType.PatientGeneral:
-                        case FloreyProductType.PatientSpecificHealthProblems:
-                        case FloreyProductType.ArrangeFollowUps:
-                        case FloreyProductType.Bloods:
-                        case FloreyProductType.Result:
-                        case FloreyProductType.Workflows:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.Available;
+                        case FloreyProductType.Standard:
+                        case FloreyProductType.Partnered:
+                        case FloreyProductType.BehaviourChange:
+                        case FloreyProductType.OrganisationCustom:
+                        case FloreyProductType.WaitingListValidation:
+                        case FloreyProductType.RenbetiaQuestionnaires:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.FreeAvailable;
 
-                        case FloreyProductType.Psi:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.SendOnceOnly;
+                        case FloreyProductType.Paywall:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.PaywallAvailable;
 
-                        case FloreyProductType.ProvideInformation:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.Uncategorised;
+                        case FloreyProductType.ValviRelPlus:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.ValviRelPlusAvailable;
 
                         default:
                             Log.Warning($"Unknown Available Florey Product Type {productType}");
@@ -464,43 +464,36 @@ namespace valviRel.ServiceLayer.Services
                 case Valvirel.PatientMessaging.PublicDto.FloreyAvailabilityState.ComingSoon:
                     switch (productType)
                     {
-                        case FloreyProductType.PatientGeneral:
-                        case FloreyProductType.PatientSpecificHealthProblems:
-                        case FloreyProductType.ArrangeFollowUps:
-                        case FloreyProductType.Bloods:
-                        case FloreyProductType.Result:
-                        case FloreyProductType.Workflows:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.ComingSoon;
+                        case FloreyProductType.Standard:
+                        case FloreyProductType.Partnered:
+                        case FloreyProductType.BehaviourChange:
+                        case FloreyProductType.OrganisationCustom:
+                        case FloreyProductType.WaitingListValidation:
+                        case FloreyProductType.RenbetiaQuestionnaires:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.FreeComingSoon;
 
-                        case FloreyProductType.Psi:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.SendOnceOnlyComingSoon;
+                        case FloreyProductType.Paywall:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.PaywallComingSoon;
 
-                        case FloreyProductType.ProvideInformation:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.UncategorisedComingSoon;
+                        case FloreyProductType.ValviRelPlus:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.ValviRelPlusComingSoon;
 
                         default:
                             Log.Warning($"Unknown Coming Soon Florey Product Type {productType}");
                             return null;
                     }
 
-                // Only Psi and ProvideInformation have a blocked domain state; any other blocked
-                // product is logged and dropped.
+                // Only paid products have a blocked domain state; any other blocked product is
+                // logged and dropped.
                 case Valvirel.PatientMessaging.PublicDto.FloreyAvailabilityState.Blocked:
                     switch (productType)
                     {
-                        case FloreyProductType.Psi:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.SendOnceOnlyBlocked;
+                        case FloreyProductType.Paywall:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.PaywallBlocked;
 
-                        case FloreyProductType.ProvideInformation:
-                            return FloreyMessageTemplate.FloreyAvailabilityState.UncategorisedBlocked;
+                        case FloreyProductType.ValviRelPlus:
+                            return FloreyMessageTemplate.FloreyAvailabilityState.ValviRelPlusBlocked;
 
-                        case FloreyProductType.PatientGeneral:
-                        case FloreyProductType.PatientSpecificHealthProblems:
-                        case FloreyProductType.ArrangeFollowUps:
-                        case FloreyProductType.Bloods:
-                        case FloreyProductType.Uncategorised:
-                        case FloreyProductType.Result:
-                        case FloreyProductType.Workflows:
                         default:
                             Log.Warning($"Unexpected Blocked Florey Product Type {productType}");
                             return null;
@@ -529,7 +522,7 @@ namespace valviRel.ServiceLayer.Services
 
                 var success = successOne && successTwo && successThree;
 
-                var individualDomainModels = _MapToDomainMessageTemplates(individual, MessageTemplateSource.Individual);
+                var individualDomainModels = _MapToDomainMessageTemplates(individual, MessageTemplateSource.User);
                 var groupDomainModels = _MapToDomainMessageTemplates(group, MessageTemplateSource.Organisation);
                 var valviRelDomainModels = _MapToDomainMessageTemplates(valvirel, MessageTemplateSource.ValviRel);
 
@@ -539,7 +532,7 @@ namespace valviRel.ServiceLayer.Services
                 // An empty result for a source keeps that source's previously cached templates, so
                 // a failed or empty call never wipes what is already shown. The flip side is that
                 // a source whose list truly became empty on the server keeps its old templates.
-                var individualResultOf = individualDomainModels.Length > 0 ? individualDomainModels : existingTemplates.FilterToImmutableArray(_ => _.Source == MessageTemplateSource.Individual);
+                var individualResultOf = individualDomainModels.Length > 0 ? individualDomainModels : existingTemplates.FilterToImmutableArray(_ => _.Source == MessageTemplateSource.User);
                 var groupResultOf = groupDomainModels.Length > 0 ? groupDomainModels : existingTemplates.FilterToImmutableArray(_ => _.Source == MessageTemplateSource.Organisation);
                 var valviRelResultOf = valviRelDomainModels.Length > 0 ? valviRelDomainModels : existingTemplates.FilterToImmutableArray(_ => _.Source == MessageTemplateSource.ValviRel);
 
@@ -554,6 +547,32 @@ namespace valviRel.ServiceLayer.Services
                 return TemplateCache<CustomMessageTemplate>.FromServer(success, organisationId, existing.FetchAttemptCount + 1, mergedCachableItems);
 
             }, null, "Error getting templates from web server");
+        }
+
+        /// <summary>
+        /// Preset templates are hidden when the organisation turns on HidePresetMessageTemplates.
+        /// </summary>
+        private bool _IsTemplateEnabled(CustomMessageTemplate template)
+        {
+            return template.Source != MessageTemplateSource.ValviRel || !_IsFeatureEnabled(FeatureName.HidePresetMessageTemplates);
+        }
+
+        private ImmutableArray<CustomMessageTemplate> _MapToDomainMessageTemplates(ImmutableArray<MessageTemplateResponse> templates, MessageTemplateSource source)
+        {
+            return templates.ToImmutableArray(x => CustomMessageTemplate.CreateCustomMessageTemplate(
+                x.Id,
+                x.Title,
+                x.Body,
+                _MapToDomainMedicalCodes(x.SnomedCodes?.CastArray<SnomedCode>()),
+                source,
+                _MapPath(x.Path),
+                x.AllowReplyByDefault,
+                _MapToDomainAttachments(x.Attachments) ?? ImmutableArray<TemplateAttachment>.Empty));
+        }
+
+        private static ImmutableArray<FloreyMessageTemplate>? _MapFloreyTemplatesResponse(FloreyTemplatesResponse response)
+        {
+            return response?.Groups?.SelectMany(g => _MapFloreyMessageGroup(g)).ToImmutableArray();
         }
 
         private async Task<(ImmutableArray<T>, bool)> _GetTemplates<T>(Func<IApiClient, Task<WrappedHttpResult<ImmutableArray<T>?>>> fnGetTemplates)
