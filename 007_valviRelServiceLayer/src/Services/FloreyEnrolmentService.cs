@@ -71,15 +71,15 @@ namespace valviRel.ServiceLayer.Services
             {
                 switch (reason.Value)
                 {
-                    case EnrolmentResultReason.IsValid:
+                    case EnrolmentResultReason.Success:
                         return CanEnrolResult.CanEnrol;
-                    case EnrolmentResultReason.MustBeTestPatient:
+                    case EnrolmentResultReason.FailedMustBeTestPatient:
                         return CanEnrolResult.PatientCannotBeEnrolledMustBeTestPatient;
-                    case EnrolmentResultReason.MustBeInternalUser:
+                    case EnrolmentResultReason.FailedMustBeInternalUser:
                         return CanEnrolResult.PatientCannotBeEnrolledMustBeInternalUser;
                     // An already enrolled NHS number maps to the general cannot-enrol result, with
                     // no dedicated reason.
-                    case EnrolmentResultReason.PatientWithNHSNumberAlreadyEnrolled:
+                    case EnrolmentResultReason.FailAlreadyEnrolled:
                         return CanEnrolResult.PatientCannotBeEnrolled;
                 }
             }
@@ -132,7 +132,7 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         private CanEnrolResult? _PerformPreCheckFail(FloreyMessageTemplate floreyMessageTemplate)
         {
-            if (!_appSettings.IsFeatureEnabled(FeatureName.FloreyIntegration))
+            if (!_appSettings.IsFeatureEnabled(FeatureName.Florey))
             {
                 return CanEnrolResult.FeatureDisabled;
             }
@@ -190,7 +190,7 @@ namespace valviRel.ServiceLayer.Services
             // first; the Florey-specific fields below are set on top of that.
             var messageTemplateRequest = MessagePatientRequestMapper
                 .GetPopulatePatientDetails<valviRel.Shared.DTO.FloreyEnrolmentRequest>
-                    (organisation, status, patientDemographics, ticketIdentity, floreyAssignee, _appSettings.IsFeatureEnabled(FeatureName.ReplyToneOfVoice));
+                    (organisation, status, patientDemographics, ticketIdentity, floreyAssignee, _appSettings.IsFeatureEnabled(FeatureName.SendSmsViaNhsApp));
 
             messageTemplateRequest.ConditionId = condition.Id;
             messageTemplateRequest.ConditionName = condition.Name;

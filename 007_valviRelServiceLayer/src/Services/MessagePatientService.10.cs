@@ -16,7 +16,6 @@ using SessionKey = valviRel.Domain.SessionKey;
 
 namespace valviRel.ServiceLayer.Services
 {
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Integrations)]
     public partial class MessagePatientService : ServiceBase, IMessagePatientService
     {
         public async Task<WrappedResult<SendAdviceResult>> SendVideoConsult(

@@ -7,7 +7,6 @@ namespace valviRel.ServiceLayer.Services
     using System.Threading.Tasks;
     using Domain;
     using Desktop.Shared;
-    using Domain.AdviceFlorey;
     using Desktop.Shared.MessageValidation;
     using Valvirel.Library.Extensions;
     using Valvirel.Library.Extensions.Analytics;
@@ -20,18 +19,16 @@ namespace valviRel.ServiceLayer.Services
     using Shared.MedicalRecord;
     using Entities;
     using SessionKey = valviRel.Domain.SessionKey;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
     using Extensions;
     using Interfaces;
     using Serilog;
-    using Library.Extensions.Analytics.AnalyticProperties;
     using Valvirel.Ticket.PublicDto;
-    using Valvirel.PatientMessaging.PublicDto.Errors;
-    using Library.Errors;
 
-    [DesktopSentryRoute(DesktopSentryAlertRoute.Messaging)]
     public partial class MessagePatientService : ServiceBase, IMessagePatientService, IDisposable
     {
-        public async Task<WrappedResult<SendAdviceResult>> SendMessages(SessionKey sessionKey, TicketIdentity ticketIdentity, Analytics.AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
+        public async Task<Result> SendMessages(SessionKey sessionKey, TicketIdentity ticketIdentity, AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
         {
             // The session state is read once into this snapshot, and every later step uses it. A
             // null result means the session has no consultation state, so nothing is sent or
@@ -159,7 +156,7 @@ namespace valviRel.ServiceLayer.Services
             return result;
         }
 
-        public async Task<WrappedResult<SendAdviceResult>> SendFlorey(SessionKey sessionKey, TicketIdentity ticketIdentity, Analytics.AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
+        public async Task<WrappedResult<SendAdviceResult>> SendFlorey(SessionKey sessionKey, TicketIdentity ticketIdentity, AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
         {
             var state = _PerformMapOnConsultationState(sessionKey, x => new { x.SystemContext.Organisation, x.PatientAdviceStatus, x.PatientDemographics, Consent = x.GetConsentPair() });
 

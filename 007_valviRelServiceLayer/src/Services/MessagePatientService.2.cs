@@ -7,7 +7,6 @@ using valviRel.Domain;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.DTO;
-using valviRel.Shared.Domain;
 using valviRel.Shared.MedicalRecord;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics.Trackers;
@@ -15,6 +14,7 @@ using valviRel.ServiceLayer.Entities;
 using Serilog;
 using SelectedSchedule = valviRel.Domain.SelectedSchedule;
 using SessionKey = valviRel.Domain.SessionKey;
+using Assignee = valviRel.ServiceLayer.Entities.Assignee;
 
 namespace valviRel.ServiceLayer.Services
 {

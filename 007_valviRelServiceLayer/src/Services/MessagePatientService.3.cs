@@ -18,7 +18,6 @@ using valviRel.Shared.Enums.Logging;
 using valviRel.Shared.Extensions;
 using Serilog;
 using SessionKey = valviRel.Domain.SessionKey;
-using static valviRel.ServiceLayer.Services.ServiceHelpers;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -137,27 +136,6 @@ namespace valviRel.ServiceLayer.Services
                     var updatedStatus = state.PatientAdviceStatus.CloneWithAdviceMessages(updatedMessages);
                     return state.UpdatePatientAdviceStatus(updatedStatus);
                 });
-        }
-
-        public async Task<Result> SendMessages(
-            SessionKey sessionKey, 
-            TicketIdentity ticketIdentity,
-            AnalyticPropertyValue.AppOrigin appOrigin,
-            ServiceLayer.Entities.PatientThreadTicket patientThreadTicket)
-        {
-            // This result is returned when the one-way command cannot run against the session
-            // state.
-            var failValue = _CreateFailSendMessageResult("Could not send message");
-            return await _workflowStateHelper.WithOneWayCommandAsync(sessionKey, async state =>
-            {
-                var adviceModel = state.PatientAdviceStatus.ToPathwayDocumentsModelItem();
-                var response = await 
-                    ApiClientResponseHandler.SendMessageForPathwayWithResponse(
-                        _apiClient, 
-                        ticketIdentity.ToTicketIdentityModelItem(), 
-                        adviceModel);
-                return response;
-            }, failValue, true);
         }
 
         #endregion
@@ -356,14 +334,7 @@ namespace valviRel.ServiceLayer.Services
             AnalyticPropertyValue.AppOrigin appOrigin,
             ServiceLayer.Entities.PatientThreadTicket patientThreadTicket)
         {
-            var failValue = _CreateFailSendMessageResult("Could not send Florey");
-            return await _workflowStateHelper.WithOneWayCommandAsync(sessionKey, async (state) =>
-                await ApiClientResponseHandler.SendFloreyMessageWithResponse(
-                    _apiClient, 
-                    ticketIdentity.ToTicketIdentityModelItem(), 
-                    state.PatientAdviceStatus.ToPathwayDocumentsModelItem()), 
-                failValue, 
-                true);
+            return await SendFlorey(sessionKey, ticketIdentity, appOrigin, patientThreadTicket);
         }
 
         public async Task<string> TryGetFloreyPreviewUrl(SessionKey sessionKey, valviRel.ServiceLayer.Entities.MessageTemplate template)

@@ -12,6 +12,7 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
 using SessionKey = valviRel.Domain.SessionKey;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -76,7 +77,7 @@ namespace valviRel.ServiceLayer.Services
 			var failValue = _CreateFailSendMessageResult("Could not send Video Consult");
 		    return await _workflowStateHelper.WithOneWayCommandAsync(
 			    sessionKey,
-			    oneWayChanges => _SendVideoConsultation(oneWayChanges, ticketIdentity),
+			    oneWayChanges => SendVideoConsult(sessionKey, ticketIdentity, oneWayChanges),
 			    failValue,
 			    true);
 	    }
@@ -95,7 +96,7 @@ namespace valviRel.ServiceLayer.Services
 				(_, existing) => existing.WithMessageSignOff(messageSignOff ?? string.Empty));
         }
 
-		public void UpdateSelfBookSchedule(SessionKey sessionKey, DateTime? sendTime, SelectedSchedule selectedSchedule)
+		public void UpdateSelfBookSchedule(SessionKey sessionKey, DateTime? sendTime, Entities.SelectedSchedule selectedSchedule)
 		{
 			var domainShedule = _MapSelectedSchedule(selectedSchedule);
 			
@@ -284,7 +285,7 @@ namespace valviRel.ServiceLayer.Services
 			var failValue = _CreateFailSendMessageResult("Could not send Solicited Appointment Booking Link");
 		    return await _workflowStateHelper.WithOneWayCommandAsync(
 			    sessionKey,
-			    oneWayChanges => _SendSelfBook(oneWayChanges, ticketIdentity, appOrigin, patientThreadTicket),
+			    oneWayChanges => SendSelfBookLink(sessionKey, ticketIdentity, appOrigin, patientThreadTicket, oneWayChanges),
 			    failValue,
 			    true);
 	    }
@@ -360,7 +361,7 @@ namespace valviRel.ServiceLayer.Services
             return null;
         }
 
-		public (bool PrincipalSystemInstanceIdsChanged, PrincipalSystemType PrincipalSystemType) GetPrincipalSystemInstanceChangeInfo(SessionKey sessionKey)
+		public (bool, PrincipalSystemType) GetPrincipalSystemInstanceChangeInfo(SessionKey sessionKey)
 		{
 			// An undetectable or unmapped system type becomes the enum default rather than
 			// failing.

@@ -8,15 +8,12 @@ using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using Valvirel.PatientMessaging.PublicDto;
 using valviRel.Desktop.Shared;
-using valviRel.Desktop.Shared.Clients.Web;
 using valviRel.Desktop.Shared.MessageValidation;
-using valviRel.Desktop.Shared.Validation;
 using valviRel.Domain;
 using valviRel.ExternalServices.GenerateWebUrl;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.HubClients;
 using valviRel.ServiceLayer.Interfaces;
-using valviRel.ServiceLayer.Utilities;
 using valviRel.Shared;
 using valviRel.Shared.Classes;
 using valviRel.Shared.Commands;
@@ -25,6 +22,9 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.Extensions;
 using valviRel.Shared.MedicalRecord;
 using SessionKey = valviRel.Domain.SessionKey;
+using PatientAdviceMessageDelivery = valviRel.Domain.PatientAdviceMessageDelivery;
+using MultiMessageTemplate = valviRel.Domain.MultiMessageTemplate;
+using CommunicationConsent = valviRel.ServiceLayer.Entities.CommunicationConsent;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -15,8 +15,8 @@ using valviRel.Shared.MedicalRecord;
 using Serilog;
 using CommunicationConsent = valviRel.ServiceLayer.Entities.CommunicationConsent;
 using DelayState = valviRel.ServiceLayer.Entities.DelayState;
-using FileFormat = valviRel.Shared.MedicalRecord.FileFormat;
 using SelectedSchedule = valviRel.ServiceLayer.Entities.SelectedSchedule;
+using PatientAdviceMessageDelivery = valviRel.Domain.PatientAdviceMessageDelivery;
 
 namespace valviRel.ServiceLayer.Services
 {

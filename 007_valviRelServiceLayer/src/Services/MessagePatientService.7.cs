@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using Valvirel.PatientMessaging.PublicDto;
 using valviRel.Domain;
-using valviRel.Domain.Interfaces;
 using valviRel.ServiceLayer.Entities;
-using valviRel.ServiceLayer.Exceptions;
 using valviRel.ServiceLayer.EventSystem;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Classes;
@@ -17,21 +15,17 @@ using valviRel.Shared.DTO;
 using valviRel.Shared.Extensions;
 using valviRel.Shared.MedicalRecord;
 using Valvirel.Library.Extensions.Analytics;
-using valviRel.Domain.Extensions;
 using valviRel.ServiceLayer.Extensions;
 using Serilog;
 using Serilog.Events;
-using AnalyticPropertyName = valviRel.Shared.Constants.AnalyticPropertyName;
 using AnalyticPropertyValue = Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue;
 using valviRel.Desktop.Shared;
-using Floreys;
-using Valvirel.PatientMessaging.Constants;
-using valviRel.Shared.Entities;
-using valviRel.Shared.Extensions.Features;
-using Floreys.Pathway;
 using Valvirel.Ticket.PublicDto;
-using Conditions = valviRel.Shared.MedicalRecord.Conditions;
 using SessionKey = valviRel.Domain.SessionKey;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using FloreyMessageTemplate = valviRel.Domain.FloreyMessageTemplate;
+using PatientAdviceMessageDelivery = valviRel.Domain.PatientAdviceMessageDelivery;
 
 namespace valviRel.ServiceLayer.Services
 {

@@ -12,7 +12,6 @@ using Valvirel.Library.Extensions.Analytics.Trackers;
 using Valvirel.PatientMessaging.PublicDto;
 using valviRel.Desktop.Shared;
 using valviRel.Domain;
-using valviRel.ServiceLayer.DTO;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Extensions;
 using valviRel.ServiceLayer.Interfaces;

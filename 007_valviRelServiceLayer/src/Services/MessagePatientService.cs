@@ -2,7 +2,6 @@ using Valvirel.Library.Extensions;
 using valviRel.Desktop.Shared;
 using valviRel.Domain;
 using valviRel.ServiceLayer;
-using valviRel.ServiceLayer.DTOs;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Helpers;
 using valviRel.ServiceLayer.HubClients;
@@ -11,7 +10,6 @@ using valviRel.Shared;
 using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
-using valviRel.Shared.MedicalRecord.Entities;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Immutable;
@@ -134,6 +132,11 @@ namespace valviRel.ServiceLayer.Services
             // the first call.
             _subjectGetNotifyFeatureLimits.SafeOnNext(Unit.Instance);
             return _featureLimitsState.GetObservable().Select(x => x.Limit);
+        }
+
+        public IObservable<ImmutableArray<PatientInformationLink>> GetObservableAllPatientInformationLinks()
+        {
+            return Observable.Start(() => _lazyAllInformationLinks.Value, _schedulerProvider.ThreadPool);
         }
 
         public ImmutableArray<PatientInformationLink> GetResultsForSearch(string search)
