@@ -103,9 +103,9 @@ namespace valviRel.UI
 
             private bool _GetAllowsTransparency()
             {
-                // Transparency is on unless the DisableFeatureInstantWindowDeactivation feature
+                // Transparency is on unless the DisableTransparencyInDesktop feature
                 // flag is enabled.
-                return !_settingsService.GetAppSettings().IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.DisableFeatureInstantWindowDeactivation);
+                return !_settingsService.GetAppSettings().IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.DisableTransparencyInDesktop);
             }
 
             /// <summary>
@@ -147,7 +147,7 @@ namespace valviRel.UI
             public ImmutableArray<string> GetFilePathsFromOpenFileDialog(ImmutableArray<DialogFilter> allowedExtensions)
             {
                 return PerformSafe.PerformWithDefault(
-                    fnPerformAction: () =>
+                    () =>
                                      {
                                          OpenFileDialog openFileDialog = new()
                                          {
@@ -163,8 +163,8 @@ namespace valviRel.UI
                                                     ? ImmutableArray<string>.Empty
                                                     : ImmutableArray.CreateRange(openFileDialog.FileNames);
                                      },
-                    fallback: ImmutableArray<string>.Empty,
-                    context: "Error occurred in OpenFileDialog");
+                    ImmutableArray<string>.Empty,
+                    "Error occurred in OpenFileDialog");
             }
 
             /// <summary>

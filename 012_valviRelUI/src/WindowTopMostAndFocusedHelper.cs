@@ -75,7 +75,7 @@ namespace valviRel.UI
                                                             && window.IsLoaded
                                                             && window.IsInitialized
                                                             && window.WindowState != WindowState.Minimized,
-                                                         fallback: null,
+                                                         null,
                                                          "Get Window Active State");
         }
 

@@ -1677,5 +1677,10 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [FeatureCapability.Integrations]
         IncludeSystmOneGetOrganisationResponseInAudit = 270,
+
+        [Category.Configuration]
+        [FeatureCapability.Integrations]
+        [EnumDescription("Region settings shown for ALTATEC Web")]
+        ALTATEC_WEB_REGIONS = 271,
     }
 }

@@ -161,9 +161,9 @@ namespace valviRel.UI.About
             }, null);
             ShowDisclaimerWindow = new ButtonViewModel(new RelayCommand(fnCreateDisclaimerWindow), true, "Show Disclaimer", "", true, false);
             CloseAllWindows = new ButtonViewModel(new RelayCommand(fnCloseNonSettingsWindows), "Close all windows", "", true, true);
-            // Both feature flags must be on; reading app settings is skipped entirely when no
+            // The dictation feature flag must be on; reading app settings is skipped entirely when no
             // settings service is given.
-            bool showDictationButton = settingsService != null && settingsService.GetAppSettings().EnabledFeatures.IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.ReporterAssistantMenu) && settingsService.GetAppSettings().EnabledFeatures.IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.ReporterAssistant);
+            bool showDictationButton = settingsService != null && settingsService.GetAppSettings().EnabledFeatures.IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.EnableDictation);
 
             OpenDictation = new ButtonViewModel(new RelayCommand(fnOpenDictation ?? (() => { })), showDictationButton, "Open Dictation", "", true, false);
         }
@@ -258,13 +258,13 @@ namespace valviRel.UI.About
         {
             switch (state)
             {
-                case HubConnectionState.Idle:
+                case HubConnectionState.Uninitialised:
                     return BrushesHelper.GreyScale.Metal;
-                case HubConnectionState.Polling:
+                case HubConnectionState.Starting:
                     return BrushesHelper.Orange.Intensity100;
-                case HubConnectionState.Disconnected:
+                case HubConnectionState.Closed:
                     return BrushesHelper.Red.Intensity100;
-                case HubConnectionState.Connected:
+                case HubConnectionState.Open:
                     return BrushesHelper.AccentColourBrush;
                 default:
                     return Brushes.Transparent;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Immutable;
+using System.Reactive.Linq;
 using System.Windows.Input;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
@@ -34,6 +35,32 @@ namespace valviRel.UI.About
         private string _computerLocation;
         private string _telephoneExtension;
         private bool _useMockPrincipalSystem;
+
+        /// <summary>
+        /// Follows the app settings on the dispatcher, and reads this computer's details once so
+        /// they show beside the edit button, which hands them to fnEditMachineDetails.
+        /// </summary>
+        public RegionSettingsViewModel(ISettingsService settingsService, IDesktopSchedulerProvider schedulerProvider,
+            PrincipalSystemType principalSystemType, bool isCdbVisible, Action<MachineDetails> fnEditMachineDetails)
+        {
+            _settingsService = settingsService;
+            _principalSystemType = principalSystemType;
+            IsCdbVisible = isCdbVisible;
+            OrganisationRegionOptions = VisionRegionDisplay.GetInstancesFor(settingsService.GetVisionRegions());
+            EditMachineDetails = new RelayCommand(() => fnEditMachineDetails(new MachineDetails(ComputerLocation, TelephoneExtension)));
+            IsGettingMachineDetails = true;
+            _disposable = DisposableExtensions.Combine(
+                settingsService.GetObservableAppSettings().ObserveOn(schedulerProvider.Dispatcher).Subscribe(_OnNextSettings),
+                Observable.FromAsync(settingsService.GetMachineDetails).ObserveOn(schedulerProvider.Dispatcher).Subscribe(result =>
+                {
+                    IsGettingMachineDetails = false;
+                    if (result.Success)
+                    {
+                        ComputerLocation = result.Result.ComputerLocation;
+                        TelephoneExtension = result.Result.TelephoneExtension;
+                    }
+                }));
+        }
 
         /// <summary>
         /// Set only at construction and never raised as changed, so the binding sees one fixed
@@ -74,11 +101,11 @@ namespace valviRel.UI.About
                     return false;
 
                 if (!UseMockPrincipalSystem)
-                    return _principalSystemType == PrincipalSystemType.AltatecWeb;
+                    return _principalSystemType == PrincipalSystemType.Altatec;
 
                 // Assumes MockPrincipalSystemType has been set whenever UseMockPrincipalSystem is
                 // true.
-                return MockPrincipalSystemType.PrincipalSystemType == PrincipalSystemType.AltatecWeb;
+                return MockPrincipalSystemType.PrincipalSystemType == PrincipalSystemType.Altatec;
             }
         }
 

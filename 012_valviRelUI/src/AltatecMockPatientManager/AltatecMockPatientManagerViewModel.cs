@@ -48,7 +48,7 @@ namespace valviRel.UI.AltatecMockPatientManager
                             isSelected: !clearButtonEnabled,
                             select: _CreateButton("Clear Current", clearButtonEnabled, () =>
                             {
-                                clinicalSystemService.SwapPatientInSystemProvider(new PatientIdentity(new AltatecId(cdb: clearCdb ?? -1, pds: -1)));
+                                clinicalSystemService.SwapPatientInSystemProvider(new PatientIdentity(new AltatecId(cdb: clearCdb ?? -1, systemId: -1)));
                             })
                         );
                         

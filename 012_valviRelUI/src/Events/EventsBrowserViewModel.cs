@@ -280,12 +280,12 @@ namespace valviRel.UI.Events
         private void _OnLevelChange(LogEventLevel? eventLevel, bool isEnabled)
         {
             // Verbose and Debug act as one switch: toggling either updates both boxes without
-            // recursion and flips the SnomedOutputTesting feature.
+            // recursion and flips the detailed logging (EnableVerboseLogs) feature.
             if (eventLevel == LogEventLevel.Verbose || eventLevel == LogEventLevel.Debug)
             {
                 _mapLevelChecks[(LogEventLevel.Verbose, false)].UpdateNoAction(isEnabled);
                 _mapLevelChecks[(LogEventLevel.Debug, false)].UpdateNoAction(isEnabled);
-                _settingsService.UpdateFeatureEnabled(FeatureName.SnomedOutputTesting, isEnabled);
+                _settingsService.UpdateFeatureEnabled(FeatureName.EnableVerboseLogs, isEnabled);
             }
 
             // Enabling has to re-scan the whole history to bring back hidden events. Disabling

@@ -17,12 +17,12 @@ namespace valviRel.UI.Guide
             var trackedEvents = new TrackedObservables();
             // The subscription is held by the tracker so it can be removed when the view unloads
             // rather than keeping the view alive.
-            trackedEvents.SubscribeAndRegister(
+            trackedEvents.SubscribeAndRegister<SizeChangedEventHandler, SizeChangedEventArgs>(
                 h => ResolutionSteps.SizeChanged += h,
                 h => ResolutionSteps.SizeChanged -= h,
                 _ => _ScrollToBottom());
 
-            this.BindDisposeOnUnloaded(trackedEvents);
+            trackedEvents.BindDisposeOnUnloaded(this);
         }
 
         private void _ScrollToBottom()

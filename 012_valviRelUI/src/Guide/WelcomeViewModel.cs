@@ -172,7 +172,7 @@ namespace valviRel.UI.Guide
 				switch (_lazyInitialState.Value.SystemType)
 				{
 					case PrincipalSystemType.Unknown:
-					case PrincipalSystemType.NotSupported:
+					case PrincipalSystemType.Server:
 						return _DontAutoRegisterUnknown();
 
 					case PrincipalSystemType.Altatec:
@@ -180,7 +180,7 @@ namespace valviRel.UI.Guide
 						// manual activation step.
 						return _TryAutoRegisterAltatec(() => _SetViewModel(_GetStage(++current.Item)), _PostRegisterAltatecSuccess);
 
-					case PrincipalSystemType.Tpp:
+					case PrincipalSystemType.SystmOne:
 						return _TryAutoRegisterSystmOne(() => _SetViewModel(_GetStage(++current.Item)), _PostRegisterSystmOneSuccess);
 
 					case PrincipalSystemType.Vision:
@@ -244,7 +244,7 @@ namespace valviRel.UI.Guide
 			switch (systemType)
 			{
 				case PrincipalSystemType.Unknown:
-				case PrincipalSystemType.NotSupported:
+				case PrincipalSystemType.Server:
 					return new ViewModelBase[]
 					{
 						new Unknown.ActivationAutoRegisterViewModel(),
@@ -265,7 +265,7 @@ namespace valviRel.UI.Guide
 						}, locations, _PostRegisterAltatecSuccess, _TryRegisterAltatec, currentLocation, lazySuggestedOrgCdb, _GetFinalActivationCompleteText()),
 					}.ToImmutableArray();
 
-				case PrincipalSystemType.Tpp:
+				case PrincipalSystemType.SystmOne:
 					return new ViewModelBase[]
 					{
 						new ActivationAutoRegisterViewModel(),

@@ -29,15 +29,15 @@ namespace valviRel.UI.Shared
         {
             switch (status)
             {
-                case HubConnectionState.Unknown:
+                case HubConnectionState.Uninitialised:
                     return new TextBrush("Unknown", BrushesHelper.Orange.Intensity100, true, false);
-                case HubConnectionState.Connecting:
+                case HubConnectionState.Starting:
                     return new TextBrush("Starting", BrushesHelper.Orange.Intensity100, true, true);
                 case HubConnectionState.Closed:
                     // Closed keeps the spinner active, so the banner reads as still trying rather
                     // than finished.
                     return new TextBrush("Connection Closed", BrushesHelper.Red.Intensity100, true, true);
-                case HubConnectionState.Connected:
+                case HubConnectionState.Open:
                     // Connected hides the banner; only non-connected states are shown.
                     return new TextBrush("Connected", BrushesHelper.AccentColourBrush, false, false);
                 default:
