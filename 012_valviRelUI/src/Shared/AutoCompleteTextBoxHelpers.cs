@@ -45,7 +45,7 @@ namespace valviRel.UI.Shared
             (itemList.ItemContainerGenerator.ContainerFromIndex(itemList.SelectedIndex) as ListBoxItem)?.Focus();
         }
 
-        public static int? FindFirstEnabledIndex(IList list)
+        public static int? FindFirstEnabledIndex(this IList list)
         {
             var indexedWithIsEnabled = list.OfType<ItemWithIsEnabled>().SelectWithIndexes(x => x.IsEnabled);
             // OfType drops items of other types, so a count mismatch means the list holds foreign
@@ -65,7 +65,7 @@ namespace valviRel.UI.Shared
             model.TriggerTextChange();
         }
 
-        public static ItemIndex<ItemWithIsEnabled> GetSelectedItem(ItemWithIsEnabled item, ListBox itemList)
+        public static ItemIndex<ItemWithIsEnabled> GetSelectedItem(this ItemWithIsEnabled item, ListBox itemList)
         {
             // Compared by reference, so an equal but separate instance is not matched.
             return itemList.Items.Cast<ItemWithIsEnabled>()

@@ -88,7 +88,7 @@ namespace valviRel.UI.SyneNor
                         }
                     });
 
-            ViewHelpers.ParentWindowPopupHandler(this, _trackedObservables, Popup, isMouseOutsidePopup: () => Popup.IsMouseOver || TextBox.IsMouseOver, _ClosePopup,
+            ViewHelpers.ParentWindowPopupHandler(this, _trackedObservables, Popup, fnIsMouseOverTargetArea: () => Popup.IsMouseOver || TextBox.IsMouseOver, _ClosePopup,
                 (wind, pop) =>
                 {
                     // stops scroll propagation after user wheels over the popup

@@ -1,4 +1,5 @@
 using System.Windows;
+using valviRel.UI.Shared;
 
 namespace valviRel.UI.SyneNor
 {

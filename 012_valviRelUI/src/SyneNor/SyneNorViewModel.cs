@@ -6,6 +6,7 @@ using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading.Tasks;
@@ -23,6 +24,27 @@ namespace valviRel.UI.SyneNor
         private string _dropdownResults;
         private readonly Func<ReasonForCalling, Task> _onSuggestEdit;
         private readonly IDisposable _disposable;
+
+        /// <summary>
+        /// Enter opens the selected reason's card; with nothing selected, as on the no-results
+        /// page, AddItemCommand hands the typed text to fnAddNewItem.
+        /// </summary>
+        public SyneNorViewModel(IDesktopSchedulerProvider schedulerProvider, Func<string, IEnumerable<ReasonListItem>> fnGetFilteredItems,
+            Func<bool> fnHasSelectedItem, Action fnAddItem, Action<Key, ModifierKeys> onSearchBoxKeyDown, Action<string> onItemMouseDown,
+            Func<ReasonForCalling, Task> onSuggestEdit, Action<string> fnAddNewItem)
+            : base(schedulerProvider, fnGetFilteredItems, Actions.Empty<ReasonListItem>, fnHasSelectedItem, fnAddItem,
+                Actions.Empty, Actions.Empty, Actions.Empty, Actions.Empty, Actions.Empty<bool>, Actions.Empty,
+                onSearchBoxKeyDown, onItemMouseDown, null, "Ask me anything...", false, () => false,
+                false, 0, true, false, TimeSpan.Zero, ImmutableArray<ReasonListItem>.Empty, 350, false, true, 650)
+        {
+            _onSuggestEdit = onSuggestEdit;
+            AddItemCommand = new RelayCommand(() => fnAddNewItem(Text));
+            _disposable = ItemsUpdated.Subscribe(_ =>
+            {
+                DisplayItems = PossibleItems.Any();
+                DropdownResults = $"{PossibleItems.Length} {_GetResultsText(PossibleItems.Length)}";
+            });
+        }
 
         /// <summary>
         /// Releases _disposable before the base class.
