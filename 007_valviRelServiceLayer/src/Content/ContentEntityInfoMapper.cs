@@ -38,7 +38,7 @@ namespace valviRel.ServiceLayer.Content
                             var entityStats = new ReasonEntityData(map.EntityId, map.EntityType, map.EntityName, entityData.Rank, entityData.Comments);
                             // Comments are appended in brackets after the name, and a name with no
                             // comments is shown bare.
-                            var entityDisplayString = map.EntityName + (entityData.Comments.Any() ? $" ({entityData.Comments.ToSeperatedStringDifferentFinal()})" : string.Empty);
+                            var entityDisplayString = map.EntityName + (entityData.Comments.Any() ? $" ({entityData.Comments.ToSeperatedStringDifferentFinal(", ", " and ")})" : string.Empty);
                             return (display: prefix + entityDisplayString, entityData: entityStats);
                         });
                     })

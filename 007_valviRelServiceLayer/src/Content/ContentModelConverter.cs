@@ -117,12 +117,12 @@ namespace valviRel.ServiceLayer.Content
             var entity = new ReasonForCalling
             (
                 id: id,
-                modifiable: isVisible,
+                isVisible: isVisible,
                 description: reason,
                 reason: reason,
-                exposureMapping: searchTerms,
-                sectionViewModels: sectionSet.Sections,
-                isNational: false
+                searchTerms: searchTerms,
+                sections: sectionSet.Sections,
+                isUserCreated: false
             );
             return new ReasonSetPair(entity, sectionSet);
         }

@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
-using valviRel.ServiceLayer.ContentStateManager.Entities;
 using valviRel.ServiceLayer.Entities;
 
 namespace valviRel.ServiceLayer.Content
@@ -14,7 +13,7 @@ namespace valviRel.ServiceLayer.Content
     /// </summary>
     public static class ContentStateManagerHelper
     {
-        public static ContentCommandDisplay GenerateDisplay(this ContentCommandProcessResult result)
+        public static ContentCommandDisplay GenerateDisplay(this ContentCommandProcessResult result, IContentModelConverter contentModelConverter)
         {
             ContentCommandDescription commandDescription =
                 result.Command.DescribeCommand(result.InputModel);

@@ -16,7 +16,7 @@ namespace valviRel.ServiceLayer.Services
     using valviRel.Shared.Classes;
     using Serilog.Events;
 
-    public class ReceptionStreamService : IReceptionStreamWorkflowService
+    public class ReceptionStreamService : IReceptionStreamService, IDisposable
     {
         public ReceptionStreamService(
             ISchedulerProvider schedulerProvider,
@@ -339,7 +339,7 @@ namespace valviRel.ServiceLayer.Services
                 () =>
                     {
                         var temporaryFilePath = this._systemCalls.CreateTemporaryFilePath(_temporaryFilePrefix, "xlsx");
-                        this._systemCalls.FileCopy(contentSource, temporaryFilePath);
+                        this._systemCalls.FileCopy(contentSource, temporaryFilePath, false);
                         return temporaryFilePath;
                     },
                 "Error copying reception stream content to temporary file",

@@ -45,7 +45,7 @@ namespace valviRel.ServiceLayer.Services
                     return Result.Fail($"Unsuccessful HTTP response code: {result.Result.StatusCode}");
                 }
 
-                _settingsService.UpdateFeatureEnabled(FeatureName.RecordView, true);
+                _settingsService.UpdateFeatureEnabled(FeatureName.RecordViewGpOptIn, true);
                 
                 var user = _identityProvider.GetUser();
                 _analytics.EnabledRecordView(source.ToString(), user.AnalyticsUserIdentifier, org.ValviRelId.ToString(), org.Name);

@@ -140,19 +140,19 @@ namespace valviRel.ServiceLayer.Services
 
 		public bool IsSpecificClinicianPatientExperienceChoiceEnabled()
 		{
-			return _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.SpecificClinicianPatientExperienceChoice);
+			return _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.SelfBookEnableSpecificClinicianPerBooking);
 		}
 
 		public bool IsCrossOrgBookingEnabled()
 		{
-			return _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.SelfBookCrossOrgBooking);
+			return _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.HasCrossOrgBooking);
 		}
 
 		public bool IsSelfBookConfigurationWebview()
 		{
 			return
 				_settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.Appointments) &&
-				_settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.AppointmentConfigurationWebView);
+				_settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.SelfBookConfigurationWebviewV5);
 			}
 
 		/// <summary>

@@ -6,16 +6,9 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.Shared;
 using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
-using Valvirel.Library.Extensions.Collections;
 using Serilog;
-using ValvirelDataContentType = valviRel.Shared.DTO.ValvirelDataContentType;
 using ContentGetObject = Valvirel.Desktop.PublicDto.ContentGetObject;
-using ContentPartialDataObject = Valvirel.Desktop.PublicDto.ContentPartialDataObject;
-using ContentVersionObject = Valvirel.Desktop.PublicDto.ContentVersionObject;
-using MedicalRecordTemplateContent = Valvirel.Desktop.PublicDto.MedicalRecordTemplateContent;
 using Result = Valvirel.Library.Extensions.Result;
-using WriteToMedicalRecord = valviRel.Shared.DTO.WriteToMedicalRecord;
-using WriteToMedicalRecordContent = Valvirel.Desktop.PublicDto.WriteToMedicalRecordContent;
 
 namespace valviRel.ServiceLayer.WebContentManager
 {

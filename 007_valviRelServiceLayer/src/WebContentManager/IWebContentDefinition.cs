@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Interfaces;
-using Valvirel.Library.Extensions.Attributes;
 using valviRel.Shared.DTO;
 using Serilog;
 

@@ -52,7 +52,7 @@ namespace valviRel.ServiceLayer.WebContentManager
             _identityProvider = identityProvider;
         }
 
-        public OrganisationChangeType WebChangeType { get; } = OrganisationChangeType.ReceptionContentPush;
+        public OrganisationChangeType WebChangeType { get; } = OrganisationChangeType.Content;
         public string FolderName { get; } = "Content";
         public string FilePrefix { get; } = "Content_";
         public string FileExtension { get; } = "json";
@@ -125,6 +125,12 @@ namespace valviRel.ServiceLayer.WebContentManager
 
         public bool VersionValid(string version) =>
             !version.IsNullEmptyOrWhiteSpace();
+
+        /// <summary>
+        /// Data is kept only when it carries a valid version to compare later polls against.
+        /// </summary>
+        public bool ServerDataValid(ContentGetObject serverData) =>
+            serverData != null && VersionValid(serverData.Version);
 
         /// <summary>
         /// May be null before an organisation is known; every request method checks for that.

@@ -142,8 +142,8 @@ namespace valviRel.ServiceLayer.WebContentManager
 
                 return Observable
                     .Merge(observableServerChanged, observableFormRefreshCalled)
-                    .SubscribeAsync(_OnNextVersion, scheduler: schedulerProvider.ThreadPool);
-            }, withLocking: true);
+                    .SubscribeAsync(schedulerProvider.ThreadPool, _OnNextVersion);
+            }, isThreadSafe: true);
         }
         #endregion Constructors
 
@@ -216,7 +216,7 @@ namespace valviRel.ServiceLayer.WebContentManager
                 case true when wrappedResponse.Result.StatusCode == HttpStatusCode.NoContent:
                     return default;
                 default:
-                    var bodyString = await wrappedResponse.Result.GetBodyStringSafe();
+                    var bodyString = await HttpResponseHelper.GetBodyStringSafe(wrappedResponse.Result);
                     return _webContentDefinition.GetVersionFromServer(bodyString);
             }
         }
@@ -281,7 +281,7 @@ namespace valviRel.ServiceLayer.WebContentManager
 
             if (deserializedPayload == null || !_webContentDefinition.ServerDataValid(deserializedPayload))
             {
-                _contentManager.ClearDownloadDirectoryContentExceptFile();
+                _contentManager.ClearDownloadDirectoryContentExceptFile(null);
                 return default;
             }
 

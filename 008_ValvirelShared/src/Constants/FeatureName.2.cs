@@ -1677,5 +1677,10 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [FeatureCapability.Integrations]
         IncludeSystmOneGetOrganisationResponseInAudit = 270,
+
+        [Category.Configuration]
+        [FeatureCapability.Appointments]
+        [EnumDescription("Appointments")]
+        Appointments = 271,
     }
 }
