@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Immutable;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Security;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Valvirel.Desktop.PublicDto;
+using Valvirel.Library.Extensions;
+using valviRel.Domain;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Content;
+using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.HubClients;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
+using valviRel.ServiceLayer.WebContentManager;
+using valviRel.Shared.Classes;
+using valviRel.Shared.DTO;
+using Feature = valviRel.Shared.Classes.Feature;
+using LocationType = valviRel.Domain.LocationType;
+using VisionRegion = valviRel.Domain.VisionRegion;
+using Xunit;
+
+namespace valviRel.Tests
+{
+    /// <summary>
+    /// Jobs 8 (reception content) and 13 (self-book configuration), offline: the services are
+    /// joined as CompositionRoot joins them, with MockWebSystemCalls as the server.
+    /// </summary>
+    public class ReceptionContentTests
+    {
+        // Job 8: a content workbook loaded by the user shows its visible reasons, searchable by
+        // alternative term, with the mapped clinician listed as appropriate; committing pushes the
+        // loaded commands for the organisation and clears the local edits.
+        [Fact]
+        public async Task LoadedContentFileIsShownAndCommittedToTheServer()
+        {
+            var (service, web, api) = _Offline(_Identity(71));
+            var path = _Workbook(
+                ("EntityMapping", new[] { new object[] { "Type", "Name", "External Id", "External Name" }, new object[] { "User", "Dr Smith", "S1", "SystmOne" } }),
+                ("Data", new[]
+                {
+                    new object[] { "Reason", "Hide", "Alternative Terms", "Comment", "Dr Smith" },
+                    new object[] { "(how to fill in)", "", "", "", "" },
+                    new object[] { "Repeat prescription", "", "meds, tablets", "Check the template", "1\nmornings only" },
+                    new object[] { "Internal reason", "Y", "", "Staff only", "" },
+                }));
+            var shown = service.GetObservableAllReasonsForCalling().FirstAsync(x => x.Reasons.Any()).Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+            Assert.True((await service.LoadManualContent(path)).Success);
+            await shown;
+
+            var reason = Assert.Single(service.GetReasonsForCalling("tablets"));
+            Assert.Equal("Repeat prescription", reason.Reason);
+            Assert.Equal(new[] { "Repeat prescription" }, service.GetReasonsForCalling("").Select(x => x.Reason));
+            var appropriate = Assert.Single(reason.Sections, x => x.Type == ReasonInfoType.Appropriate);
+            Assert.Equal("Dr Smith (mornings only)", string.Concat(appropriate.Details.Single().Select(x => x.Text)));
+
+            ContentPostObject received = null;
+            web.RegisterRequestHandler<ContentPostObject, Unit>(new Regex(Regex.Escape(api.ContentPushUpdate) + "$"),
+                (url, match, req) => { received = req; return Task.FromResult(Unit.Instance); }, null);
+            Assert.Equal("Please add a Commit Comment", (await service.CommitChanges("")).Error);
+            Assert.True((await service.CommitChanges("First import")).Success);
+            Assert.Equal(71, received.OrganisationId);
+            Assert.Equal("First import", received.CommitDetails);
+            Assert.NotEmpty(received.Commands);
+            Assert.False(service.UserHasLocalEdits());
+        }
+
+        // What the content jobs rest on: a bad path or a file with no usable sheets is refused,
+        // a push the server refuses keeps the local edits for a retry, and with no organisation nothing is
+        // sent.
+        [Fact]
+        public async Task ContentLoadAndCommitFailuresKeepTheLocalState()
+        {
+            var (service, web, api) = _Offline(_Identity(72));
+            Assert.Equal("Invalid File Path", (await service.LoadManualContent(Path.Combine(Path.GetTempPath(), "missing.xlsx"))).Error);
+            Assert.Equal("Could not load data from file", (await service.LoadManualContent(_Workbook(("Data", new[] { new object[] { "Reason" } })))).Error);
+            Assert.Equal("No local commands", (await service.CommitChanges("x")).Error);
+
+            Assert.True(service.CreateReason("Sick note").Success);
+            web.RegisterRequestHandler<ContentPostObject, Unit>(new Regex(Regex.Escape(api.ContentPushUpdate) + "$"),
+                (url, match, req) => Task.FromResult(Unit.Instance), (match, req) => true);
+            Assert.False((await service.CommitChanges("Add sick note")).Success);
+            Assert.True(service.UserHasLocalEdits());
+
+            var (noOrg, _, _) = _Offline(_Identity(null));
+            noOrg.CreateReason("Sick note");
+            Assert.Equal("Missing Org Id", (await noOrg.CommitChanges("Add sick note")).Error);
+        }
+
+        // Job 13: in offline mode the stub server answers the self-book availability and the
+        // appointment configuration; this practice heads the cross-organisation list, and an
+        // unapproved user gets no scheduling window without asking the server.
+        [Fact]
+        public async Task SelfBookConfigurationComesFromTheOfflineServer()
+        {
+            var approved = _Identity(73);
+            var (_, web, api) = _Offline(approved);
+            var settings = _Settings();
+            using (var hubs = new StubHubConnectionFactory(new SchedulerProvider(settings), approved, null, null, web, api, settings))
+            {
+                hubs.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.SelfBookAvailability) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
+                var service = new SelfBookConfigurationService(_ApiClient(web, api), approved, null);
+                var unapproved = new SelfBookConfigurationService(_ApiClient(web, api), _Identity(74, OrganisationUserApprovalStatus.Unapproved), null);
+
+                var availability = await service.GetAvailabilityFromServer();
+
+                Assert.Equal("Practice 73 (Default)", availability.CrossOrgAvailableOdsAndNames[""]);
+                Assert.InRange(availability.WeeksAvailable, 1, 29);
+                Assert.Equal(2, await service.GetSelfBookScheduleAllowedWeeksIntoFuture());
+                Assert.Equal(0, await unapproved.GetSelfBookScheduleAllowedWeeksIntoFuture());
+            }
+        }
+
+        [Fact]
+        public async Task SelfBookAvailabilityIsEmptyWhenTheServerRefuses()
+        {
+            var identity = _Identity(75);
+            var (_, web, api) = _Offline(identity);
+            web.RegisterRequestHandler<Unit, valviRel.Appointment.PublicDto.SelfBookAvailability>(new Regex(Regex.Escape(api.SelfBookAvailability)),
+                (url, match, req) => Task.FromResult(new valviRel.Appointment.PublicDto.SelfBookAvailability()), (match, req) => true);
+
+            var availability = await new SelfBookConfigurationService(_ApiClient(web, api), identity, null).GetAvailabilityFromServer();
+
+            Assert.Empty(availability.CrossOrgAvailableOdsAndNames);
+            Assert.Equal(0, availability.WeeksAvailable);
+        }
+
+        private static (ReceptionStreamService, MockWebSystemCalls, ApiConstants) _Offline(TestIdentity identity)
+        {
+            var systemCalls = new SystemCalls();
+            var settings = _Settings();
+            var schedulers = new SchedulerProvider(settings);
+            var api = new ApiConstants();
+            var web = new MockWebSystemCalls(systemCalls, settings);
+            // The organisation change service only drives the server poll, which these tests do not start.
+            var contentManager = new ReceptionContentManager(schedulers, null, systemCalls, _ApiClient(web, api),
+                new FileContentManagerFactory(systemCalls), new ReceptionContentDefintion(new RegistryPersistence(), identity));
+            var stateManager = new ContentStateManager(schedulers, new ContentModelConverter(systemCalls));
+            return (new ReceptionStreamService(schedulers, systemCalls, contentManager, stateManager, new ContentExcelFileParser(), settings, identity), web, api);
+        }
+
+        private static ApiClient _ApiClient(MockWebSystemCalls web, ApiConstants api)
+        {
+            var systemCalls = new SystemCalls();
+            return new ApiClient(new SchedulerProvider(new NoDelaySimulator()), new ChainContext(), api, systemCalls, web,
+                new RegistryCookieStore(new AuthHelper(), api),
+                new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
+                Enumerable.Empty<IHeaderMutator>());
+        }
+
+        private static MutableAppSettings _Settings() => new MutableAppSettings(
+            LocationType.Development, VisionRegion.None, useMockPrincipalSystem: true, organisationAltatecCDB: null,
+            isValidationMode: false, defaultEnableInternalValviRelUserTool: false, ImmutableArray<Feature>.Empty,
+            isOrgSelectorEnabled: false, artificialRequestDelay: null, useRealChainServer: false, installUpdater: false,
+            blockMultipleChainInstances: false, isPracticeGroupsEnabled: false, isPracticeGroupOrgSelectorEnabled: false,
+            unifiedInboxUrl: null, valvirelPrNumber: null, mockPrincipalSystem: valviRel.Domain.PrincipalSystemType.Altatec,
+            enableTandemLocalTestingMode: false, useLeastStableWebView2Version: false);
+
+        private static TestIdentity _Identity(int? orgId, OrganisationUserApprovalStatus status = OrganisationUserApprovalStatus.Approved) =>
+            new TestIdentity(new OrganisationIdentity(orgId, "A81001", $"Practice {orgId}", null, null, null), new OrganisationStatus(orgId, "A81001", null, status));
+
+        /// <summary>Writes a minimal .xlsx (inline strings) with the given sheets.</summary>
+        private static string _Workbook(params (string Name, object[][] Rows)[] sheets)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"reception-{Guid.NewGuid():N}.xlsx");
+            const string ns = "http://schemas.openxmlformats.org/spreadsheetml/2006/main", rns = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+            const string pns = "http://schemas.openxmlformats.org/package/2006/relationships", ct = "application/vnd.openxmlformats-officedocument.spreadsheetml.";
+            using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+            void Add(string name, string xml)
+            {
+                using var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false));
+                writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xml);
+            }
+            string Each(Func<int, string> item) => string.Concat(sheets.Select((_, i) => item(i + 1)));
+            Add("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>" +
+                $"<Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/xl/workbook.xml\" ContentType=\"{ct}sheet.main+xml\"/>" +
+                Each(i => $"<Override PartName=\"/xl/worksheets/sheet{i}.xml\" ContentType=\"{ct}worksheet+xml\"/>") + "</Types>");
+            Add("_rels/.rels", $"<Relationships xmlns=\"{pns}\"><Relationship Id=\"rId1\" Type=\"{rns}/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
+            Add("xl/workbook.xml", $"<workbook xmlns=\"{ns}\" xmlns:r=\"{rns}\"><sheets>" + Each(i => $"<sheet name=\"{sheets[i - 1].Name}\" sheetId=\"{i}\" r:id=\"rId{i}\"/>") + "</sheets></workbook>");
+            Add("xl/_rels/workbook.xml.rels", $"<Relationships xmlns=\"{pns}\">" + Each(i => $"<Relationship Id=\"rId{i}\" Type=\"{rns}/worksheet\" Target=\"worksheets/sheet{i}.xml\"/>") + "</Relationships>");
+            for (var s = 0; s < sheets.Length; s++)
+            {
+                Add($"xl/worksheets/sheet{s + 1}.xml", $"<worksheet xmlns=\"{ns}\"><sheetData>" + string.Concat(sheets[s].Rows.Select((row, r) => $"<row r=\"{r + 1}\">" +
+                    string.Concat(row.Select((cell, c) => $"<c r=\"{(char)('A' + c)}{r + 1}\" t=\"inlineStr\"><is><t xml:space=\"preserve\">{SecurityElement.Escape((string)cell)}</t></is></c>")) + "</row>")) +
+                    "</sheetData></worksheet>");
+            }
+            return path;
+        }
+
+        private class ChainContext : IApplicationContextProvider
+        {
+            public IApplicationContext GetContext() => ApplicationContext.CreateChain(new Version(1, 2), null, "machine");
+        }
+
+        private class TestIdentity(OrganisationIdentity organisation, OrganisationStatus status) : IIdentityProvider
+        {
+            public OrganisationIdentity GetOrganisation() => organisation;
+            public OrganisationStatus GetOrganisationStatus() => status;
+            public IObservable<OrganisationIdentity> GetObservableOrganisation(bool withInitialValue = true) => Observable.Return(organisation);
+            public IObservable<OrganisationStatus> GetObservableOrganisationStatus(bool withInitialValue = true) => Observable.Return(status);
+            public IObservable<AuthorisedUserState> GetObservableUserState() => Observable.Never<AuthorisedUserState>();
+            public IObservable<AuthorisedStatus> PollAuthStatus() => Observable.Never<AuthorisedStatus>();
+            public UserIdentity GetUser() => throw new NotSupportedException();
+            public OrganisationUserRole? GetOrganisationUserRole() => null;
+            public ValviRelOrganisation GetManuallySelectedOrganisation() => null;
+            public IObservable<UserIdentity> GetObservableUser(bool withInitialValue = true) => Observable.Never<UserIdentity>();
+            public bool IsUserApproved() => status.Status == OrganisationUserApprovalStatus.Approved;
+        }
+    }
+}
