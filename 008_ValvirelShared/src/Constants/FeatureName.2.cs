@@ -1682,5 +1682,9 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Integrations]
         [EnumDescription("Region settings shown for ALTATEC Web")]
         ALTATEC_WEB_REGIONS = 271,
+
+        [FeatureCapability.Appointments]
+        [EnumDescription("Appointments")]
+        Appointments = 272,
     }
 }
