@@ -10,13 +10,25 @@ using Valvirel.Ticket.PublicDto;
 using valviRel.Desktop.Shared.Interfaces;
 using valviRel.Domain;
 using valviRel.ServiceLayer;
+using OrgId = valviRel.ServiceLayer.Entities.OrgId;
+using PatientKey = valviRel.ServiceLayer.Entities.PatientKey;
 using valviRel.ServiceLayer.HubClients;
+using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using valviRel.ServiceLayer.Services;
+using valviRel.ServiceLayer.Services.WriteToRecord;
+using valviRel.Shared.MedicalCodes;
+using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.Patient;
+using valviRel.SystemProvider;
+using valviRel.SystemProvider.Mock;
+using Valvirel.Ticket.PublicDto.Conversations;
+using Valvirel.Ticket.PublicDto.Conversations.Contents;
 using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
 using Xunit;
 using Feature = valviRel.Shared.Classes.Feature;
 using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
+using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 
 namespace valviRel.Tests
 {
@@ -103,5 +115,61 @@ namespace valviRel.Tests
 
         private static Task<HttpResponseMessage> _Post<T>(MockWebSystemCalls web, IApiConstants api, string route, T body) =>
             web.PostAsync(api.GetServerUrlFromRoute(route) + "/api/" + route, JSONHelpers.SerializeSimpleToRequestContent(body));
+            // Job 10: a clinician's message in a conversation, saved to the record, reaches the mock
+        // principal system's record with its code, the outside-agency comment and its text.
+        [Fact]
+        public async Task SavingAConversationItemFilesItsCodeAndTextInThePatientsRecord()
+        {
+            FileRecordParams written = null;
+            var result = await _ConversationWriter(x => written = x).WriteConversationItemsToRecord(OrgId.Create(54321), _RecordPatient(),
+                new[] { OtherConceptIds.SMSSentToPatient }, new TicketIdentity { Id = "t1" }, _Message("Bloods normal,\r\n\r\nno action"), false);
+
+            Assert.True(result.Success);
+            Assert.Contains("SMS text message sent to patient", written.XML);
+            Assert.Contains("Sent to outside agency through Valvirel", written.XML);
+            Assert.Contains("Bloods normal,\nno action", written.XML);
+        }
+
+        // A patient with no identity in the principal system is refused before anything is
+        // written; a write the principal system does not confirm is reported as failed.
+        [Fact]
+        public async Task SavingAConversationItemFailsWithNoPatientOrAnUnconfirmedWrite()
+        {
+            FileRecordParams written = null;
+            var unknown = await _ConversationWriter(x => written = x).WriteConversationItemsToRecord(OrgId.Create(54321), PatientKey.UnmatchedPatientKey,
+                Array.Empty<string>(), null, _Message("Hello"), false);
+            Assert.Equal(WriteToRecordError.ValidationFailed, unknown.Error);
+            Assert.Null(written);
+
+            var unconfirmed = await _ConversationWriter(x => written = x, draw: 1).WriteConversationItemsToRecord(OrgId.Create(54321), _RecordPatient(),
+                Array.Empty<string>(), null, _Message("Hello"), false);
+            Assert.Equal(WriteToRecordError.WriteFailed, unconfirmed.Error);
+            Assert.NotNull(written);
+        }
+
+        private static PatientKey _RecordPatient() => PatientKey.Create(new PatientIdentity(new AltatecId(54321, 10179)));
+
+        private static MessageConversationItem _Message(string text) => new()
+        {
+            Id = "m1", CreatedAt = DateTimeOffset.Now, CreatedBy = new UserCreator { Id = "u1", WorkspaceId = "54321" },
+            Notifications = Array.Empty<Notification>(), Content = new SimpleMessageContent { Message = text },
+            ReadBy = Array.Empty<ReadingUser>(), IntegrationActions = Array.Empty<IntegrationAction>()
+        };
+
+        /// <summary>
+        /// The write-to-record classes as CompositionRoot joins them, over the patient provider and
+        /// the mock principal system that SystemProviderTests builds (its draw decides whether the
+        /// mock confirms the write). The code lookup needs no web loader for the built-in codes.
+        /// </summary>
+        private static ConversationItemWriteToRecordOrchestrator _ConversationWriter(Action<FileRecordParams> fnOnWrite, int draw = 2)
+        {
+            const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            var systemCalls = (SystemCalls)Activator.CreateInstance(typeof(SystemProviderTests).GetNestedType("TestOutputSystemCalls", System.Reflection.BindingFlags.NonPublic));
+            systemCalls.GetType().GetProperty("Draw").SetValue(systemCalls, draw);
+            var apis = (PrincipalSystemApiProvider)typeof(SystemProviderTests).GetMethod("_PrincipalSystemApis", hidden).Invoke(null, new object[] { null, fnOnWrite, systemCalls });
+            var codes = new MedicalCodeProvider(null);
+            return new ConversationItemWriteToRecordOrchestrator(new WriteToRecordOrchestrator(new PatientProvider(apis, new PatientDemographicsCache(systemCalls))),
+                systemCalls, new AttachmentConsultationItemFactory(null, new ImageResizerService(systemCalls)), codes);
+        }
     }
 }

@@ -5,12 +5,10 @@ using Valvirel.Library.Extensions;
 using Valvirel.Ticket.PublicDto.Conversations;
 using Valvirel.Ticket.PublicDto.Conversations.Contents;
 using valviRel.ServiceLayer.Entities;
-using valviRel.ServiceLayer.Entities.PatientThreadContentFlorey;
+using static valviRel.ServiceLayer.Entities.PatientThreadContentFlorey;
 using valviRel.ServiceLayer.Services.Attachments;
-using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval;
 using valviRel.ServiceLayer.Services.Webview;
 using valviRel.ServiceLayer.Services.WriteToRecord;
-using valviRel.Shared.MedicalRecord.Notes;
 using ConsultationItem = valviRel.Shared.MedicalRecord.ConsultationItem;
 
 namespace valviRel.ServiceLayer.Interfaces.WriteToRecord

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
-using Valvirel.Library.Extensions.Models;
 using Valvirel.Ticket.PublicDto.Conversations;
 using valviRel.ServiceLayer.Entities;
 

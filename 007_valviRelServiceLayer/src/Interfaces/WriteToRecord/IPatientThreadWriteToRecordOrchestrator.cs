@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
-using Valvirel.Library.Extensions.Models;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services.WriteToRecord;
 

@@ -8,7 +8,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Entities;
-using valviRel.ServiceLayer.Entities.PatientThreadContentFlorey;
+using static valviRel.ServiceLayer.Entities.PatientThreadContentFlorey;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using valviRel.Shared.Constants;

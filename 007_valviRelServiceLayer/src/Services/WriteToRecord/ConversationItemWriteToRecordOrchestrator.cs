@@ -195,7 +195,7 @@ public class ConversationItemWriteToRecordOrchestrator : IConversationItemWriteT
         // Codes are looked up in parallel. Codes the provider returns null for are skipped, and
         // the coded items keep the order of codesToWrite.
         return (await Task.WhenAll(codesToWrite.Select(x =>
-                    _medicalCodeProvider.GetMedicalCode(new MedicalCodeIdentity(x, Scheme.Snomed))
+                    _medicalCodeProvider.GetMedicalCode(new MedicalCodeIdentity(x, Scheme.SNOMED))
                 ))
               )
              .Where(x => x != null)

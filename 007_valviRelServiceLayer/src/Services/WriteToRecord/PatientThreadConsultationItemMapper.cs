@@ -112,7 +112,7 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
         // Only triage requests get the coded term; if the provider has no such code the comment is
         // written uncoded.
         var requestComment = isTriage
-                ? await _GetCodedTerm(new MedicalCodeIdentity("1068881000000101", Scheme.Snomed))
+                ? await _GetCodedTerm(new MedicalCodeIdentity("1068881000000101", Scheme.SNOMED))
                 : null;
 
         var patientRequestItem =
@@ -186,7 +186,7 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
         // code, which is still passed on to the code lookup.
         var snomedCode = PatientOutcomeCodes.MedicalCodes.SingleOrDefault(x => x.Key == conversationLabel).Value;
 
-        var conversationLabelCode = await _GetCodedTerm(new MedicalCodeIdentity(snomedCode, Scheme.Snomed));
+        var conversationLabelCode = await _GetCodedTerm(new MedicalCodeIdentity(snomedCode, Scheme.SNOMED));
 
         // The leading newline sets the outcome apart from preceding record text, and the entry is
         // dated now rather than at createdAt.

@@ -392,7 +392,7 @@ namespace valviRel.ServiceLayer.Services.WriteToRecord
         private async Task<ImmutableArray<MedicalCode>> _GetMedicalCodesFromSnomed(IReadOnlyCollection<string> snomedCodes)
         {
             var medicalCodes = await snomedCodes.ToImmutableArrayAsync(async x =>
-                await _medicalCodeProvider.GetMedicalCode(new MedicalCodeIdentity(x, Scheme.Snomed)));
+                await _medicalCodeProvider.GetMedicalCode(new MedicalCodeIdentity(x, Scheme.SNOMED)));
 
             // Codes the provider cannot resolve are dropped without error, so unknown SNOMED codes
             // are simply not written.

@@ -24,13 +24,13 @@ public class WriteToRecordOrchestrator : IWriteToRecordOrchestrator
         [CallerMemberName] string caller = null
     )
     {
-        // The items are written unresolved (immediatelyResolve false) and with no org info; the
+        // The items are written as a foreground write (isBackgroundProcess false) and with no org data; the
         // provider's result is returned unchanged, whether it succeeded or failed.
         var result = _patientProvider.WriteToRecord(
-            orgInfo: null,
+            orgData: null,
             patientIdentity,
             consultation: CreateConsultation.Generate(consultationItems, null),
-            immediatelyResolve: false
+            isBackgroundProcess: false
         );
 
         if (!result.Success)
@@ -67,10 +67,10 @@ public class WriteToRecordOrchestrator : IWriteToRecordOrchestrator
         // This does the same as WriteToRecord but takes a ready-built consultation, so there are
         // no per-item codes to list when the write fails.
         var result = _patientProvider.WriteToRecord(
-            orgInfo: null,
+            orgData: null,
             patientIdentity,
             consultation,
-            immediatelyResolve: false
+            isBackgroundProcess: false
         );
 
         if (!result.Success)
