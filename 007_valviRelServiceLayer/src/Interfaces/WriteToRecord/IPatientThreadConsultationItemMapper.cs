@@ -7,7 +7,6 @@ using Valvirel.Library.Extensions;
 using Valvirel.Ticket.PublicDto.Conversations.Contents;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Services.WriteToRecord;
-using valviRel.Shared.MedicalRecord.Notes;
 
 namespace valviRel.ServiceLayer.Interfaces.WriteToRecord
 {
@@ -19,7 +18,9 @@ namespace valviRel.ServiceLayer.Interfaces.WriteToRecord
     {
         NoteInvalid,
         NoteMightBeStale,
-        AttachmentError
+        AttachmentError,
+        FetchMediaFailed,
+        Unknown
     }
     
     /// <summary>

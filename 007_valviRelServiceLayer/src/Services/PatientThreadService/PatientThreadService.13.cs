@@ -10,6 +10,7 @@ using Valvirel.Library.Extensions;
 using Valvirel.Ticket.PublicDto;
 using Serilog;
 using static Valvirel.Library.Extensions.LatestValueObservable;
+using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 
 #pragma warning disable 8629
 

@@ -14,6 +14,7 @@ using valviRel.Shared.MedicalRecord;
 using Serilog;
 using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
 using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
+using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

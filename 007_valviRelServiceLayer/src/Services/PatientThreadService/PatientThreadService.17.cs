@@ -16,6 +16,8 @@ using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
 using PatientThreadSMS = valviRel.ServiceLayer.Entities.PatientThreadSMS;
 using PatientThreadEmail = valviRel.ServiceLayer.Entities.PatientThreadEmail;
 using PatientThreadNhsAppMessage = valviRel.ServiceLayer.Entities.PatientThreadNhsAppMessage;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService;
 

@@ -19,6 +19,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using EmailMessagesDto = valviRel.Shared.DTO.ExternalEmail.ConversationUpdateCollection;
+using MedicalCode = valviRel.Shared.MedicalRecord.MedicalCode;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

@@ -23,6 +23,9 @@ using Serilog;
 using Serilog.Events;
 using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
 using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

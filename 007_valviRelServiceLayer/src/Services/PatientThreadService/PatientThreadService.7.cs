@@ -15,6 +15,9 @@ using System.Reactive.Subjects;
 using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.ServiceLayer.Interfaces.WriteToRecord;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
+using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

@@ -32,6 +32,11 @@ using System.Web;
 using valviRel.Shared;
 using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
 using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
+using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
+using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
+using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
+using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
+using ConnectionType = valviRel.Domain.ConnectionType;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

@@ -10,6 +10,7 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.MedicalCodes;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
+using MedicalCode = valviRel.Shared.MedicalRecord.MedicalCode;
 
 namespace valviRel.ServiceLayer.Services.WriteToRecord;
 
@@ -44,7 +45,7 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
                 .ToJoinedWithNewline(),
             PatientAdviceCodes.SmsSentToPatientSnomed);
 
-        return new[] { mobileNumberConsultationItem, sendSmsConsultationItem }.AsImmutableArray();
+        return new[] { mobileNumberConsultationItem, sendSmsConsultationItem }.ToImmutableArray();
     }
 
     public ImmutableArray<ConsultationItem> MapFromEmail(IReadOnlyCollection<PatientThreadContentEmail> emailContent, string emailAddress,
@@ -56,7 +57,7 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
         // This entry has no code; the address appears only as free text.
         var sendEmailWithUsernameConsultationItem = _CreateConsultationItem($"Email sent to: {emailAddress}");
 
-        return new[] { sendSmsConsultationItem, sendEmailWithUsernameConsultationItem }.AsImmutableArray();
+        return new[] { sendSmsConsultationItem, sendEmailWithUsernameConsultationItem }.ToImmutableArray();
     }
 
     public ImmutableArray<ConsultationItem> MapFromNhsAppMessage(
@@ -71,7 +72,7 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
             _CreateConsultationItem("NHS app message sent")
         };
 
-        return consultationItems.AsImmutableArray();
+        return consultationItems.ToImmutableArray();
     }
 
     public async Task<WrappedResult<ImmutableArray<ConsultationItem>, MapConsultationError>> TryMapFromPatientInitiated(
@@ -97,7 +98,7 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
             patientInitiatedContent.Responses,
             orgId,
             patientKey,
-            createAttachments, isTriage ? AttachmentOwnerType.TriageResponse : AttachmentOwnerType.PatientRegistrationRequestResponse);
+            createAttachments, isTriage ? AttachmentOwnerType.TriageRequest : AttachmentOwnerType.AppointmentRequest);
 
         // A failed fetch maps to FetchMediaFailed so callers can tell it apart from other
         // failures, which all become Unknown.

@@ -13,6 +13,7 @@ using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
 using valviRel.Shared.Constants;
 using Serilog;
+using MedicalCode = valviRel.Shared.MedicalRecord.MedicalCode;
 
 namespace valviRel.ServiceLayer.Services.WriteToRecord
 {
@@ -107,8 +108,7 @@ namespace valviRel.ServiceLayer.Services.WriteToRecord
                 GetAttachmentDetails(consultationItemsImmutableArray).ImagesCount,
                 GetAttachmentDetails(consultationItemsImmutableArray).TotalAttachmentsSizeInKb,
                 _GetIsSavedOnSend(items),
-                conversationIdentity,
-                analyticsContext: null);
+                conversationIdentity);
 
             // Any write failure is reported as WriteFailed, whatever the underlying cause.
             return result.OrElse(_ => WriteToRecordError.WriteFailed);
@@ -141,7 +141,7 @@ namespace valviRel.ServiceLayer.Services.WriteToRecord
         {
             if(patientThreadItems.Count > 1)
             {
-                return nameof(ProductAnalytics.Ticket.Context.PatientMessageOutbound);
+                return "PatientMessageOutbound";
             }
 
             var singleMessageType = patientThreadItems.SingleOrDefault()?.Type;
@@ -153,10 +153,10 @@ namespace valviRel.ServiceLayer.Services.WriteToRecord
                     case PatientThreadContentType.SMS:
                     case PatientThreadContentType.PatientEmail:
                     case PatientThreadContentType.NhsAppMessage:
-                        return nameof(ProductAnalytics.Ticket.Context.PatientMessageOutbound);
+                        return "PatientMessageOutbound";
 
                     case PatientThreadContentType.Florey:
-                        return nameof(ProductAnalytics.Ticket.Context.PatientMessageInbound);
+                        return "PatientMessageInbound";
 
                     case PatientThreadContentType.PatientInitiated:
                         var patientInitiated =
@@ -167,16 +167,16 @@ namespace valviRel.ServiceLayer.Services.WriteToRecord
                         if(patientInitiated?.Message.ContentRequestType ==
                            PatientThreadContentPatientInitiated.PatientInitiatedContentRequestType.Triage)
                         {
-                            return nameof(ProductAnalytics.Ticket.Context.PatientTriageInbound);
+                            return "PatientTriageInbound";
                         }
                         else
                         {
-                            return nameof(ProductAnalytics.Ticket.Context.PatientAppointmentInbound);
+                            return "PatientAppointmentInbound";
                         }
 
                     case PatientThreadContentType.TicketEvent:
 
-                        return nameof(ProductAnalytics.Ticket.Context.PatientOutcomeSelected);
+                        return "PatientOutcomeSelected";
                 }
             }
 
