@@ -11,6 +11,7 @@ using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
 using Valvirel.Library.Extensions;
 using Serilog;
+using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -116,7 +117,7 @@ namespace valviRel.ServiceLayer.Services
 
             // A successful read with an unknown system type sends nothing back, yet still returns
             // true and is audited as a success.
-            if (isSuccess && medicalRecord.Result.SystemType != PrincipalSystemType.UnKnown)
+            if (isSuccess && medicalRecord.Result.SystemType != PrincipalSystemType.Unknown)
             {
                 var workResult = new PatientRecordViewWorkResult
                 {
@@ -130,14 +131,12 @@ namespace valviRel.ServiceLayer.Services
                     },
                 };
 
-                // Ergo records have a snapshot format but no parser here, so they are always sent
-                // as invalid.
                 var resultResponse = _IsXmlValid(medicalRecord.Result)
                     ? await _apiClient.SendRecordViewWorkResult(workResult)
                     : await _apiClient.SendRecordViewInvalidWorkResult(workResult);
             }
 
-            SendAuditEvent(nameof(StatsEventType.PatientRecordAccess), isSuccess, medicalRecord.Error);
+            SendAuditEvent(valviRel.Shared.Constants.ClientAuditTypes.AuditEventType.PatientRecordView, isSuccess, medicalRecord.Error);
 
             return isSuccess;
         }
@@ -157,9 +156,8 @@ namespace valviRel.ServiceLayer.Services
         {
             return resultSystemType switch
             {
-                PrincipalSystemType.Altatec => RecordSnapshotFormat.Altatec,
-                PrincipalSystemType.SystmOne => RecordSnapshotFormat.SystmOne,
-                PrincipalSystemType.Ergo_OnlyUsedToDirectRequestsToErgo => RecordSnapshotFormat.Ergo,
+                PrincipalSystemType.Altatec => RecordSnapshotFormat.AltatecXml,
+                PrincipalSystemType.SystmOne => RecordSnapshotFormat.SystmOneXml,
                 var invalidSystemType => throw new ArgumentOutOfRangeException(nameof(resultSystemType), invalidSystemType, null)
             };
         }

@@ -130,7 +130,7 @@ namespace valviRel.ServiceLayer.Services
             }
 
             var stopWatch = Stopwatch.StartNew();
-            var outcome = _patientProvider.WriteToRecord(orgData, chainPatient, work.Consultation, containsAttachments: true);
+            var outcome = _patientProvider.WriteToRecord(orgData, chainPatient, work.Consultation, isBackgroundProcess: true);
             var isSuccess = outcome.Success;
 
             Log.Information(
@@ -139,7 +139,7 @@ namespace valviRel.ServiceLayer.Services
                 _LogDescribeTypes(chainPatient),
                 outcome.Error, 
                 stopWatch.ElapsedMilliseconds);
-            SendAuditEvent(nameof(StatsEventType.WriteToRecord), isSuccess, outcome.Error);
+            SendAuditEvent(valviRel.Shared.Constants.ClientAuditTypes.AuditEventType.WriteToRecord, isSuccess, outcome.Error);
 
             await _apiClient.SendWriteToRecordWorkResult(new WriteToRecordWorkResult
             {
