@@ -14,17 +14,17 @@ namespace AlnoLor
     {
         public PatientAPIMessage(ApiMessageType messageType)
         {
-            MessageType = messageType;
+            RequestType = messageType;
         }
 
-        public ApiMessageType MessageType { get; }
+        public ApiMessageType RequestType { get; }
 
         public Dictionary<string, string> Parameters { get; } = new Dictionary<string, string>();
 
         public string ToXml() =>
-            $"<PatientAPI><{MessageType}>" +
+            $"<PatientAPI><{RequestType}>" +
             string.Concat(Parameters.Select(x => $"<{x.Key}>{SecurityElement.Escape(x.Value)}</{x.Key}>")) +
-            $"</{MessageType}></PatientAPI>";
+            $"</{RequestType}></PatientAPI>";
 
         /// <summary>
         /// The PatientAPI wrapper is optional; an unknown message name gives Unknown.

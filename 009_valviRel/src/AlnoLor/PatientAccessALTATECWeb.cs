@@ -236,7 +236,7 @@ namespace AlnoLor
 
                 var guid = Guid.NewGuid();
                 object resultInternalGuid;
-                InternalSessionId = resultInternalGuid = guid.ToString();
+                resultInternalGuid = InternalSessionId = guid.ToString();
                 sessionId = resultInternalGuid;
 
                 if (bProductActivated == true)
@@ -332,7 +332,7 @@ namespace AlnoLor
                         
                         var guid = Guid.NewGuid();
                         object managedResult;
-                        InternalSessionId = managedResult = guid.ToString();
+                        managedResult = InternalSessionId = guid.ToString();
                         sessionId = managedResult;
                         CheckAppointmentCacheEnabled();
                     }
@@ -1041,7 +1041,7 @@ namespace AlnoLor
                 var actionPerformedOn = long.Parse(GetStringFromId(xml, "actionPerformedOn"));
 
                 var message = new MessageSender(MessageSenderPortId, CDB.ToString());
-                message.SendMessage(new BookSlotMessage(sessionId, patientId, name, reason, bookingNotes, slotInfo, pnum, LED, DOB, hasPatientWarnings: hasPatientWarnings, actionPerformedOn: actionPerformedOn).Send());
+                message.SendMessage(new BookSlotMessage(sessionId, patientId, name, reason, bookingNotes, slotInfo, pnum, LED, DOB, patientHasWarnings: hasPatientWarnings, assignmentListPatientScheduleId: null, newSlotTypeId: null, listEntryId: null, actionPerformedOn: actionPerformedOn).Send());
             }
             return returnVal;
         }
@@ -1837,7 +1837,7 @@ namespace AlnoLor
         private void SendRefreshMessage(long AppointmentSessionId, int SlotId, int StatusId, long actionPerformedOn)
         {
             var message = new MessageSender(MessageSenderPortId, CDB.ToString());
-            message.SendMessage(new ChangeSlotStatusMessage(AppointmentSessionId, SlotId, StatusId, actionPerformedOn: actionPerformedOn).Send());
+            message.SendMessage(new ChangeSlotStatusMessage(AppointmentSessionId, SlotId, StatusId, reason: null, actionPerformedOn: actionPerformedOn).Send());
         }
 
         private bool IsProductInstalled(string loginId, string password, string CDB, bool bAltatecWebRunning)

@@ -1,8 +1,6 @@
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
-using AlnoLor.Em_Pacc_Universal.GenUtils;
-using AlnoLor.Em_Pacc_Universal.MedicalRecordFormat11;
 
 namespace AlnoLor.InteropFileRecordService {
     /// <remarks/>
