@@ -1683,6 +1683,7 @@ namespace valviRel.Shared.Constants
         [EnumDescription("Region settings shown for ALTATEC Web")]
         ALTATEC_WEB_REGIONS = 271,
 
+        [Category.Configuration]
         [FeatureCapability.Appointments]
         [EnumDescription("Appointments")]
         Appointments = 272,
