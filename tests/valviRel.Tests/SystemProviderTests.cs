@@ -520,13 +520,12 @@ namespace valviRel.Tests
 
         /// <summary>
         /// The GPSoC services the transactions go through: the server's SOAP proxy (answers per
-        /// call type, requests recorded) and the local listener (the current patient).
+        /// call type, requests recorded) and the signing of the local listener's request.
         /// </summary>
-        private class GPSoCServices : valviRel.SystemProvider.ALTATEC.GPSoC.IAltatecGPSoCCredentialsProvider, valviRel.SystemProvider.GPSoC.TransactionEntry.ILocalAltatecGPSoCService,
+        private class GPSoCServices : valviRel.SystemProvider.ALTATEC.GPSoC.IAltatecGPSoCCredentialsProvider,
             valviRel.Domain.IAltatecSystemOrganisation, valviRel.ServiceLayer.Interfaces.IApplicationContextProvider, valviRel.ServiceLayer.Interfaces.IApplicationContext
         {
             public Func<valviRel.SystemProvider.ALTATEC.GPSoC.ApiType, string> Answer { get; set; } = _ => "<Response />";
-            public string LocalAnswer { get; set; }
             public System.Collections.Generic.List<(string nationalCode, string user, valviRel.SystemProvider.ALTATEC.GPSoC.ApiType type, ImmutableArray<valviRel.SystemProvider.ALTATEC.GPSoC.ApiParameter> parameters)> Sent { get; } = new();
 
             public string GetCertificateName() => "valvirel.com";
@@ -537,7 +536,6 @@ namespace valviRel.Tests
                 Sent.Add((nationalCode, userLogonName, type, parameters));
                 return valviRel.SystemProvider.ALTATEC.GPSoC.TransactionResult.FromRawXml(System.Net.HttpStatusCode.OK, Answer(type), true);
             }
-            public (System.Net.HttpStatusCode statusCode, string responseXml) CallLocalHost(Func<string, (string publicToken, string signedData)?> fnGetSignatures) => (System.Net.HttpStatusCode.OK, LocalAnswer);
 
             public int CDB => 54321;
             public string NationalCode => "A12345";
@@ -577,7 +575,7 @@ namespace valviRel.Tests
         {
             var settings = _Settings();
             var systemCalls = new TestOutputSystemCalls();
-            var entry = new valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionIm(services, services);
+            var entry = new valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionIm(new valviRel.SystemProvider.GPSoC.TransactionEntry.LocalAltatecGPSoCService(systemCalls), services);
             var lookup = new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecSystemOrganisationLookup((valviRel.ServiceLayer.Interfaces.IApiClient)new GPSoCOrganisations().GetTransparentProxy(), services);
             return new AltatecGPSoCPrincipleSystemFixedServerOnlyFactory(new SchedulerProvider(settings), null, entry, lookup, new MedicalCodeProvider(null), new EmptyDrugProvider(), systemCalls,
                 services, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecGPSoCLogger(systemCalls, settings)).Create(services);
@@ -624,25 +622,47 @@ namespace valviRel.Tests
             Assert.Equal(valviRel.Domain.MessageType.AccessDeniedToAPI, refused.MessageType);
         }
 
-        // The local GPSoC listener's current patient: an NHS number with the practice's code, or a
-        // "no current patient" failure, which means no patient is open.
+        // The current patient from the local GPSoC listener: the request is built from the template,
+        // signed and posted to this machine's listener; its answer gives the NHS number with the
+        // practice's code, or a "no current patient" failure, which means no patient is open.
         [Fact]
         public void GPSoCCurrentPatientIsReadAndNoPatientOpenIsRecognised()
         {
-            var services = new GPSoCServices
+            var answers = new[]
             {
-                LocalAnswer = "<Response xmlns:q1=\"urn:test\"><Payload><q1:id uri=\"urn:nhs-uk:identity:ods:A12345\" /><Type>NHS</Type><Value>9434765919</Value></Payload></Response>"
+                "<Response xmlns:q1=\"urn:test\"><Payload><q1:id uri=\"urn:nhs-uk:identity:ods:A12345\" /><Type>NHS</Type><Value>9434765919</Value></Payload></Response>",
+                "<Response><Error code=\"FailedEnsureGpSystemConnectionNoCurrentPatient\">No patient</Error></Response>"
             };
-            var entry = new valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionIm(services, services);
-            var logger = new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecGPSoCLogger(new TestOutputSystemCalls(), _Settings());
+            var requests = new System.Collections.Generic.List<string>();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://localhost:8093/");
+            listener.Start();
+            var serve = System.Threading.Tasks.Task.Run(() =>
+            {
+                foreach (var answer in answers)
+                {
+                    var context = listener.GetContext();
+                    requests.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
+                    var bytes = System.Text.Encoding.UTF8.GetBytes(answer);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            });
+            var systemCalls = new TestOutputSystemCalls();
+            var entry = new valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionIm(new valviRel.SystemProvider.GPSoC.TransactionEntry.LocalAltatecGPSoCService(systemCalls), new GPSoCServices());
+            var logger = new valviRel.SystemProvider.ALTATEC.GPSoC.AltatecGPSoCLogger(systemCalls, _Settings());
 
             var open = valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionImExtensions.GetCurrentPatient(entry, logger);
-            services.LocalAnswer = "<Response><Error code=\"FailedEnsureGpSystemConnectionNoCurrentPatient\">No patient</Error></Response>";
             var none = valviRel.SystemProvider.GPSoC.TransactionEntry.EntryTransactionImExtensions.GetCurrentPatient(entry, logger);
+            serve.Wait(TimeSpan.FromSeconds(10));
+            listener.Stop();
 
             Assert.Equal(valviRel.SystemProvider.GPSoC.TransactionEntry.GetCurrentPatientResult.Type.RespondedAllKnown, open.ResultType);
             Assert.Equal(("9434765919", "A12345"), (open.NHSNumber, open.NationalCode));
             Assert.Equal(valviRel.SystemProvider.GPSoC.TransactionEntry.GetCurrentPatientResult.Type.RespondedNoSelectedPatient, none.ResultType);
+            Assert.Contains("value=\"token\"", requests[0]);
+            Assert.Contains("value=\"signature\"", requests[0]);
+            Assert.DoesNotContain("AltatecTestHarness", requests[0]);
         }
 }
 }
