@@ -622,6 +622,34 @@ namespace valviRel.Tests
             Assert.Equal(valviRel.Domain.MessageType.AccessDeniedToAPI, refused.MessageType);
         }
 
+        // Job 10 through GPSoC: the consultation goes out with the patient's NHS number as a record
+        // XML; only an "OK" answer counts as written, and a consultation already in the record
+        // counts as written too (a retried write).
+        [Fact]
+        public void GPSoCWriteToRecordNeedsAnOkAndTakesAnExistingConsultationAsWritten()
+        {
+            var services = new GPSoCServices();
+            var gpsoc = _GPSoC(services);
+            var patient = new PatientIdentity(new NhsNumber("9434765919"));
+            var consultation = CreateConsultation.Generate(ImmutableArray.Create(new ConsultationItem(Guid.NewGuid(), ConsultationItemType.Comment, "Asked to rebook", null)));
+            Result Write(string answer)
+            {
+                services.Answer = type => type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiType.WriteToRecord ? answer : "<Response />";
+                return gpsoc.WriteToRecord(null, patient, consultation, false);
+            }
+
+            var written = Write("<Response><SimpleMessage>OK</SimpleMessage></Response>");
+            var sent = services.Sent.Last();
+            var existing = Write("<Response><Error code=\"ConsultationAlreadyExists\">Duplicate</Error></Response>");
+            var notConfirmed = Write("<Response><SimpleMessage>Pending</SimpleMessage></Response>");
+
+            Assert.True(written.Success, written.Error);
+            Assert.Equal("9434765919", sent.parameters.Single(x => x.Type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiParameter.ParameterType.NHSNumber).Value);
+            Assert.Contains("Asked to rebook", sent.parameters.Single(x => x.Type == valviRel.SystemProvider.ALTATEC.GPSoC.ApiParameter.ParameterType.WriteToRecordXml).Value);
+            Assert.True(existing.Success, existing.Error);
+            Assert.False(notConfirmed.Success);
+        }
+
         // The current patient from the local GPSoC listener: the request is built from the template,
         // signed and posted to this machine's listener; its answer gives the NHS number with the
         // practice's code, or a "no current patient" failure, which means no patient is open.
