@@ -13,6 +13,7 @@ using valviRel.ServiceLayer;
 using OrgId = valviRel.ServiceLayer.Entities.OrgId;
 using PatientKey = valviRel.ServiceLayer.Entities.PatientKey;
 using valviRel.ServiceLayer.HubClients;
+using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.WriteToRecord;
@@ -122,12 +123,12 @@ namespace valviRel.Tests
         {
             FileRecordParams written = null;
             var result = await _ConversationWriter(x => written = x).WriteConversationItemsToRecord(OrgId.Create(54321), _RecordPatient(),
-                new[] { OtherConceptIds.SMSSentToPatient }, new TicketIdentity { Id = "t1" }, _Message("Bloods normal,\r\n\r\nno action"), false);
+                new[] { OtherConceptIds.SMSSentToPatient }, new TicketIdentity { Id = "t1" }, _Message("Bloods normal,\r\n\r\nno action", "bloods.pdf"), false);
 
             Assert.True(result.Success);
             Assert.Contains("SMS text message sent to patient", written.XML);
             Assert.Contains("Sent to outside agency through Valvirel", written.XML);
-            Assert.Contains("Bloods normal,\nno action", written.XML);
+            Assert.Contains("Bloods normal,\nno action\nAttachments:\n\tbloods.pdf", written.XML);
         }
 
         // A patient with no identity in the principal system is refused before anything is
@@ -147,19 +148,40 @@ namespace valviRel.Tests
             Assert.NotNull(written);
         }
 
+        // An attachment the server cannot give (offline, it has none) stops the save: the note is
+        // reported as possibly stale and nothing reaches the record.
+        [Fact]
+        public async Task SavingAConversationItemWithAnAttachmentThatCannotBeFetchedWritesNothing()
+        {
+            FileRecordParams written = null;
+            var result = await _ConversationWriter(x => written = x).WriteConversationItemsToRecord(OrgId.Create(54321), _RecordPatient(),
+                Array.Empty<string>(), new TicketIdentity { Id = "t1" }, _Message("See letter", "letter.pdf"), true);
+
+            Assert.Equal(WriteToRecordError.NoteMightBeStale, result.Error);
+            Assert.Null(written);
+        }
+
+        private class ChainContext : IApplicationContextProvider
+        {
+            public IApplicationContext GetContext() => valviRel.ServiceLayer.Entities.ApplicationContext.CreateChain(new Version(1, 2), null, "machine");
+        }
+
         private static PatientKey _RecordPatient() => PatientKey.Create(new PatientIdentity(new AltatecId(54321, 10179)));
 
-        private static MessageConversationItem _Message(string text) => new()
+        private static MessageConversationItem _Message(string text, string attachment = null) => new()
         {
             Id = "m1", CreatedAt = DateTimeOffset.Now, CreatedBy = new UserCreator { Id = "u1", WorkspaceId = "54321" },
-            Notifications = Array.Empty<Notification>(), Content = new SimpleMessageContent { Message = text },
+            Notifications = Array.Empty<Notification>(),
+            Content = attachment == null ? new SimpleMessageContent { Message = text }
+                : new LinkedMessageContent { Message = text, LinkedItems = ImmutableArray.Create<LinkedItem>(new AttachmentLinkedItem { Id = "a1", Description = attachment }) },
             ReadBy = Array.Empty<ReadingUser>(), IntegrationActions = Array.Empty<IntegrationAction>()
         };
 
         /// <summary>
         /// The write-to-record classes as CompositionRoot joins them, over the patient provider and
         /// the mock principal system that SystemProviderTests builds (its draw decides whether the
-        /// mock confirms the write). The code lookup needs no web loader for the built-in codes.
+        /// mock confirms the write), with the web API offline. The code lookup needs no web loader
+        /// for the built-in codes.
         /// </summary>
         private static ConversationItemWriteToRecordOrchestrator _ConversationWriter(Action<FileRecordParams> fnOnWrite, int draw = 2)
         {
@@ -167,9 +189,14 @@ namespace valviRel.Tests
             var systemCalls = (SystemCalls)Activator.CreateInstance(typeof(SystemProviderTests).GetNestedType("TestOutputSystemCalls", System.Reflection.BindingFlags.NonPublic));
             systemCalls.GetType().GetProperty("Draw").SetValue(systemCalls, draw);
             var apis = (PrincipalSystemApiProvider)typeof(SystemProviderTests).GetMethod("_PrincipalSystemApis", hidden).Invoke(null, new object[] { null, fnOnWrite, systemCalls });
-            var codes = new MedicalCodeProvider(null);
+            var constants = new ApiConstants();
+            var web = new MockWebSystemCalls(systemCalls, FixedWebSystemCallsSettings.Instance);
+            var apiClient = new ApiClient(new SchedulerProvider(new NoDelaySimulator()), new ChainContext(), constants, systemCalls, web,
+                new RegistryCookieStore(new AuthHelper(), constants),
+                new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
+                Enumerable.Empty<IHeaderMutator>());
             return new ConversationItemWriteToRecordOrchestrator(new WriteToRecordOrchestrator(new PatientProvider(apis, new PatientDemographicsCache(systemCalls))),
-                systemCalls, new AttachmentConsultationItemFactory(null, new ImageResizerService(systemCalls)), codes);
+                systemCalls, new AttachmentConsultationItemFactory(apiClient, new ImageResizerService(systemCalls)), new MedicalCodeProvider(null));
         }
     }
 }
