@@ -53,7 +53,7 @@ namespace valviRel.ServiceLayer.Services
 
             var isConnectedToProvider = clinicalSystemProvider.ObserveExistingInitialise(true)
                 .ObserveOn(schedulerProvider.ThreadPool)
-                .Select(connection => connection == Domain.InitialisationStage.CompletedSuccess);
+                .Select(connection => connection is Domain.InitialisationStage.CompletedSuccess or Domain.InitialisationStage.BeginPatientPoll);
 
             // Pairs each connection value with the organisation's local-connection flag.
             // GetOrganisation is blocked on with .Result, so this runs on the thread-pool
@@ -96,13 +96,13 @@ namespace valviRel.ServiceLayer.Services
             => _clinicalSystemProvider.GetOrganisation().Result?.HasLocalSystemConnection ?? false;
 
         /// <summary>
-        /// Emits an organisation only on the Initialised stage; other stages map to null and
+        /// Emits the organisation once initialisation has completed (CompletedSuccess, then the patient poll); other stages map to null and
         /// WhereNotNull drops them, so subscribers never see null.
         /// </summary>
         public IObservable<PrincipleSystemBasicOrganisation> GetPrincipalSystemBasicOrganisation() =>
             _clinicalSystemProvider
                 .ObserveExistingInitialise(true)
-                .Select(s => s == Domain.InitialisationStage.CompletedSuccess ? _ToPrincipleSystemBasicOrganisation(_clinicalSystemProvider.GetOrganisation().Result) : null)
+                .Select(s => s is Domain.InitialisationStage.CompletedSuccess or Domain.InitialisationStage.BeginPatientPoll ? _ToPrincipleSystemBasicOrganisation(_clinicalSystemProvider.GetOrganisation().Result) : null)
                 .WhereNotNull();
 
         private static PrincipleSystemBasicOrganisation _ToPrincipleSystemBasicOrganisation(IPrincipalSystemOrganisation principalSystemOrganisation) =>
@@ -207,7 +207,7 @@ namespace valviRel.ServiceLayer.Services
 
             var isInitialised = _clinicalSystemProvider
                 .ObserveExistingInitialise(true)
-                .Select(x => x == Domain.InitialisationStage.CompletedSuccess);
+                .Select(x => x is Domain.InitialisationStage.CompletedSuccess or Domain.InitialisationStage.BeginPatientPoll);
 
             // CombineLatest emits nothing until both sources have produced a value.
             return Observable.CombineLatest(

@@ -149,9 +149,11 @@ namespace valviRel.ServiceLayer.Services
         private IDisposable _SyncPrincipalSystemUserAndOrganisation()
         {
             var isAuthorised = _identityProvider.GetObservableAuthStatus();
-            var kaki = _mutableAppSettings.GetObservableValidatedVisionRegion();
+            var kaki = _mutableAppSettings.GetObservableValidatedVisionRegion(true);
             var principalSysOrgAndUser = _clinicalSystemProvider.ObserveExistingInitialise(true)
-                .Select(s => s == Domain.InitialisationStage.CompletedSuccess ? new { org = _clinicalSystemProvider.GetOrganisation().Result, user = _clinicalSystemProvider.GetUser().Result } : null);
+                .Select(s => s is Domain.InitialisationStage.CompletedSuccess or Domain.InitialisationStage.BeginPatientPoll)
+                .DistinctUntilChanged()
+                .Select(ready => ready ? new { org = _clinicalSystemProvider.GetOrganisation().Result, user = _clinicalSystemProvider.GetUser().Result } : null);
 
             // The tick starts at 0 so the first sync runs as soon as the other inputs are ready,
             // then repeats every 12 hours even if nothing else changes.

@@ -78,7 +78,8 @@ namespace valviRel.ServiceLayer.Services {
             // thread pool.
             var clinSystemReady = _clinicalSystemProvider.ObserveExistingInitialise(true)
                 .ObserveOn(_schedulerProvider.ThreadPool)
-                .Select(stage => stage == InitialisationStage.CompletedSuccess && (_clinicalSystemProvider.GetOrganisation().Result?.HasLocalSystemConnection ?? false));
+                .Select(stage => stage is InitialisationStage.CompletedSuccess or InitialisationStage.BeginPatientPoll && (_clinicalSystemProvider.GetOrganisation().Result?.HasLocalSystemConnection ?? false))
+                .DistinctUntilChanged();
 
             // CombineLatest emits nothing until all four sources have produced a value. After
             // that, any change in org status, readiness or settings re-emits the latest work item.
