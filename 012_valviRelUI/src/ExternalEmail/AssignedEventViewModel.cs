@@ -34,12 +34,12 @@ namespace valviRel.UI.ExternalEmail
         public string Notes { get; }
 
         /// <summary>
-        /// An assignment to a group of the Unassignment type stands for removing the assignee, not
-        /// for a real group.
+        /// An assignment to the to-assign group stands for removing the assignee, not for a real
+        /// group.
         /// </summary>
         public bool IsUnassignment => Assignee is UserGroupAssignee ag &&
                                       ag.UserGroup.GroupType ==
-                                      PatientThreadUserGroup.UserGroupType.Unassignment;
+                                      PatientThreadUserGroup.UserGroupType.ToAssign;
     }
     
 }

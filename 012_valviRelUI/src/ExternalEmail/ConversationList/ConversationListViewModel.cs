@@ -92,7 +92,7 @@ namespace valviRel.UI.ExternalEmail.ConversationList
             // trusting a window that missed live updates. Once connected, the inner stream never
             // emits and states are kept.
             clinicianMessagingService.HubConnectionStatus.Select(status =>
-                    status == HubConnectionState.Connected ? Observable.Never<valviRel.ServiceLayer.Entities.ClinicianMessaging.ConversationFilter>() : this.WhenAnyValue(x => x.CurrentFilter)
+                    status == HubConnectionState.Open ? Observable.Never<valviRel.ServiceLayer.Entities.ClinicianMessaging.ConversationFilter>() : this.WhenAnyValue(x => x.CurrentFilter)
                 )
                 .Switch()
                 .Subscribe(filter =>
@@ -105,7 +105,7 @@ namespace valviRel.UI.ExternalEmail.ConversationList
             // Each time the hub reports Connected, all request states are cleared. Filter
             // predicates then hide every conversation until a load for the current filter rebuilds
             // its state.
-            clinicianMessagingService.HubConnectionStatus.Where(x => x == HubConnectionState.Connected)
+            clinicianMessagingService.HubConnectionStatus.Where(x => x == HubConnectionState.Open)
                 .Subscribe(_ => _requestStates.Clear())
                 .DisposeWith(_compositeDisposable);
         }

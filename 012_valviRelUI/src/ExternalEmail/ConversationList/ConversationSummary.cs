@@ -203,9 +203,9 @@ namespace valviRel.UI.ExternalEmail.ConversationList
         {
             switch (subfolder)
             {
-                case Subfolder.ToDo:
+                case Subfolder.Open:
                     return !conversation.IsArchived && conversation.HasIncoming;
-                case Subfolder.Archived:
+                case Subfolder.Done:
                     return conversation.IsArchived;
                 case Subfolder.Sent:
                     return conversation.HasOutgoing;
