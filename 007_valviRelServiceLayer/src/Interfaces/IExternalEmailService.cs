@@ -9,6 +9,8 @@ using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
+using valviRel.Shared.DTO.ClinicianMessaging;
+using MedicalCode = valviRel.Shared.MedicalRecord.MedicalCode;
 
 namespace valviRel.ServiceLayer.Interfaces
 {

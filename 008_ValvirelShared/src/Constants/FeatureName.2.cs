@@ -1686,5 +1686,45 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Appointments]
         [EnumDescription("Appointments")]
         Appointments = 272,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        AttachFirstClinicianMessage = 273,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        AttachFirstEnabled = 274,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        ClinicianInitiateV1Enabled = 275,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        GenerateLinkToReplyFromWebEmail = 276,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        IsGpEnabledForRecordView = 277,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        LocalExternalDirectory = 278,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        MessagingDomainAmberList = 279,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        ShowActivityForContactCards = 280,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        SolvelinUnmatch = 281,
+
+        [Category.Configuration]
+        [FeatureCapability.Conversation]
+        SolvelinUnmatchKillSwitch = 282,
     }
 }

@@ -598,7 +598,7 @@ namespace valviRel.UI.ExternalEmail
         {
             // The feature flag picks the directory box: the national variant takes no validation
             // function and no scanned-address callback.
-            var isInixNational = _settingsService.GetAppSettings().IsFeatureEnabled(Constants.FeatureName.LocalExternalDirectory);
+            var isInixNational = _settingsService.GetAppSettings().IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.LocalExternalDirectory);
             if (isInixNational)
             {
                 return new EmailAddressBoxWithNationalDirectoryPopOverViewModel(_schedulerProvider, _contactSearchService, _externalEmailService,
@@ -616,7 +616,7 @@ namespace valviRel.UI.ExternalEmail
         {
             Func<string, bool> isSecureFn = (address) => _secureEmailAddressValidator.IsValidSecureEmailAddress(address);
             
-            var isAmberListEnabled = _settingsService.GetAppSettings().IsFeatureEnabled(Constants.FeatureName.MessagingDomainAmberList);
+            var isAmberListEnabled = _settingsService.GetAppSettings().IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.MessagingDomainAmberList);
             
             // With the amber list on, the directory treats amber-listed addresses as acceptable
             // too.
@@ -750,7 +750,7 @@ namespace valviRel.UI.ExternalEmail
                 return new ToFieldResponse(ToFieldStatus.NhsUk);
             }
 
-            if (_settingsService.GetAppSettings().IsFeatureEnabled(Constants.FeatureName.MessagingDomainAmberList) &&
+            if (_settingsService.GetAppSettings().IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.MessagingDomainAmberList) &&
                 _clinicianMessagingDomainValidator.IsEmailAddressOnAmberList(EmailAddress))
             {
                 return new ToFieldResponse(ToFieldStatus.OnAmberList);

@@ -221,10 +221,10 @@ namespace valviRel.UI.ExternalEmail
                                                    !Equals(OriginalContact.Institution, Contact.Organisation),
                                                    editedContact.DisplayName is not null,
                                                    OriginalContact.DisplayName != Contact.DisplayName,
-                                                   wasInferredContact: false,
-                                                   wasSaved: true,
-                                                   phoneNumberSet: OriginalContact.PhoneNumber != Contact.PhoneNumber,
-                                                   urlSet: OriginalContact.WebsiteUrl != Contact.WebsiteUrl
+                                                   notesChanged: false,
+                                                   postMessageSend: true,
+                                                   phoneNumberChanged: OriginalContact.PhoneNumber != Contact.PhoneNumber,
+                                                   websiteUrlChanged: OriginalContact.WebsiteUrl != Contact.WebsiteUrl
                                                    );
 
             // If the update throws, this line is never reached, and Save stays disabled.

@@ -7,6 +7,7 @@ namespace valviRel.ServiceLayer.Entities.ClinicianMessaging
     {
         MessageFrequency,
         Distance,
-        RecentlyContacted
+        RecentlyContacted,
+        Alphabetical
     }
 }

@@ -94,7 +94,7 @@ namespace valviRel.UI.ExternalEmail.AddContact
                     null,
                     null);
             // hadMatch is true only when the lookup returned an existing contact id.
-            _tracker.TrackClickedContinueInAddContactFlow(hadMatch: contact.ExternalEmailContactId != null);
+            _tracker.TrackClickedContinueInAddContactFlow(contactAlreadyExists: contact.ExternalEmailContactId != null);
             CurrentPage = new EditContactDetailsViewModel(contact,
                 _schedulerProvider,
                 _externalEmailService,

@@ -196,9 +196,9 @@ namespace valviRel.UI.ExternalEmail.AddContact
                 hasDisplayName: !editedContact.DisplayName.IsNullEmptyOrWhiteSpace(),
                 displayNameChanged: _originalContact.DisplayName != editedContact.DisplayName,
                 notesChanged: _originalContact.Notes != editedContact.Notes,
-                hasCustomGroupBeenUsed: false,
-                hasPhoneNumber: _originalContact.PhoneNumber != editedContact.PhoneNumber,
-                hasWebsiteUrl: _originalContact.WebsiteUrl != editedContact.WebsiteUrl);
+                postMessageSend: false,
+                phoneNumberChanged: _originalContact.PhoneNumber != editedContact.PhoneNumber,
+                websiteUrlChanged: _originalContact.WebsiteUrl != editedContact.WebsiteUrl);
 
             IsSaving = false;
         }

@@ -25,7 +25,7 @@ namespace valviRel.UI.ExternalEmail.ContactCard
         /// Object-equality latest-value stream, so showing an equal contact again does not trigger
         /// another metadata fetch.
         /// </summary>
-        private readonly LatestValueObservable<EmailContact> _latestContact = LatestValueObservable.CreateObjectEquality<EmailContact>();
+        private readonly LatestValueObservable<EmailContact> _latestContact = LatestValueObservable.CreateObjectEquality<EmailContact>(null);
         private EmailContact _contact;
         private EmailContactMetadata _contactMetadata;
         private bool _hasActivity = false;
@@ -256,11 +256,11 @@ namespace valviRel.UI.ExternalEmail.ContactCard
         private void _TrackContactCardLoaded(EmailContact contact)
         {
             _tracker.TrackViewedContactCard(
-                externalEmailId: contact.ExternalEmailContactId,
+                contactId: contact.ExternalEmailContactId,
                 hasService: contact.Service != null,
-                hasInstitution: contact.Institution != null,
-                hasContactInfo: HasActivity,
-                hasNotes: true
+                hasOrganisation: contact.Institution != null,
+                hasActivity: HasActivity,
+                showActivity: true
             );            
         }
         #endregion
