@@ -26,6 +26,7 @@ namespace valviRel.ServiceLayer.Services
         {
             // Exceptions from the send are caught and logged at Error level, and failValue is
             // returned instead, so the caller always gets a result.
+            var failValue = _CreateFailSendMessageResult("Could not send Video Consult");
             var result = await PerformSafe.PerformTask(
                 () => _SendVideoConsult(sessionKey, ticketIdentity),
                 failValue,
@@ -35,7 +36,7 @@ namespace valviRel.ServiceLayer.Services
 
             // Recorded after PerformTask returns, so the attempt is logged against the
             // consultation whether the send succeeded or fell back to failValue.
-            consultationState.AddAttemptedAction(ActionTypeSuccess.MapFromResult(AdviceType.Video, result));
+            consultationState.AddAttemptedAction(ActionTypeSuccess.MapFromResult(AdviceType.VideoConsult, result));
 
             return result;
         }
@@ -48,6 +49,7 @@ namespace valviRel.ServiceLayer.Services
             IOneWayUpdateConsultationState consultationState
         )
         {
+            var failValue = _CreateFailSendMessageResult("Could not send Solicited Appointment Booking Link");
             var result = await PerformSafe.PerformTask(
                 () => _SendSelfBookLink(sessionKey, ticketIdentity, appOrigin, patientThreadTicket),
                 failValue,
@@ -57,10 +59,12 @@ namespace valviRel.ServiceLayer.Services
 
             // Same ordering as the video send: the action is recorded even when the link failed to
             // send.
-            consultationState.AddAttemptedAction(ActionTypeSuccess.MapFromResult(AdviceType.SelfBook, result));
+            consultationState.AddAttemptedAction(ActionTypeSuccess.MapFromResult(AdviceType.BookingLink, result));
 
             return result;
         }
+
+        private static bool IsActiveNotification(OnboardingNotification notification) => notification.ShouldNotify == true;
 
         private async Task<OnboardingState> GetOnboardingState(int orgId)
         {

@@ -25,6 +25,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
     using Interfaces;
     using Serilog;
     using Valvirel.Ticket.PublicDto;
+    using valviRel.ServiceLayer.Services.PatientThreadService;
 
     public partial class MessagePatientService : ServiceBase, IMessagePatientService, IDisposable
     {
@@ -57,7 +58,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 return _WithSendAdviceFailedValidation(validation.Failures.ToImmutableArray(x => (x.Validity.GetDescription(), x.Message)), "SendMessages");
             }
 
-            var messages = status.AdviceMessages.ScheduledMessages.ToImmutableArray(MessagePatientRequestMapper.FilterSectionsAndMapToPatientMessage);
+            var messages = status.AdviceMessages.ScheduledMessages.ToImmutableArray(_MapToPatientMessage);
 
             // An assignee is set only when all three hold: at least one message accepts a patient
             // reply, an assignee is chosen, and the ticket is local. A user id takes precedence
@@ -67,11 +68,11 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                     ? PatientThreadAssignee.ForUser(status.AdviceMessages.Assignee.UserId)
                     : PatientThreadAssignee.ForUserGroup(status.AdviceMessages.Assignee.UserGroupId)
                 : null;
-            var request = MessagePatientRequestMapper.GetPopulatePatientDetails<PatientMessageRequest>(state.Organisation, state.PatientAdviceStatus, state.PatientDemographics, ticketIdentity, assignees, _appSettings.IsFeatureEnabled(FeatureName.EnableGPAppSMSRepliesConversationScreen));
+            var request = MessagePatientRequestMapper.GetPopulatePatientDetails<PatientMessageRequest>(state.Organisation, state.PatientAdviceStatus, state.PatientDemographics, ticketIdentity, assignees, _appSettings.IsFeatureEnabled(FeatureName.SendSmsViaNhsApp));
             request.Messages = messages;
 
             // Item1 is the send result. Item2 is the elapsed time that both trackers receive.
-            var withTiming = await _WithTiming(() => PublicDtoService.SendAdvice(request));
+            var withTiming = await _WithTiming(() => _PerformSendMessage(request, x => _apiClient.SendPatientMessageWithResponse(x)));
             var result = withTiming.Item1;
             var time = withTiming.Item2;
 
@@ -79,7 +80,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
             // The same value goes to both trackers.
             var scheduledMessagesCount = advice.ScheduledMessages.Count(x => x.Message.ShouldAllowPatientResponse);
             // Tracking runs whether or not the send succeeded. The error is passed only on
-            // failure. storeRepliesInEhr is the inverse of IsLocal.
+            // failure.
             _smsTracker.TrackMessage(result.Success,
                 result.Success ? null : result.Error,
                 time,
@@ -88,7 +89,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 state.PatientAdviceStatus.MessageDelivery.ToString(),
                 advice.ScheduledMessages.ToImmutableArray(x => x.Message.Link is not null),
                 advice.ScheduledMessages.ToImmutableArray(x => x.Message.MessageBody.Length),
-                advice.ScheduledMessages.ToImmutableArray(_GetAllowedResponseTypeCount),
+                advice.ScheduledMessages.ToImmutableArray(x => SmsCharacterResult.WithGsmSanitisation(x.Message.MessageBody).CharacterCount),
                 smsConsent?.LoadType.GetDescription(),
                 smsConsent?.HasConsented,
                 emailConsent?.LoadType.GetDescription(),
@@ -96,12 +97,12 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 advice.ScheduledMessages.ToImmutableArray(x => x.Message.ShouldAllowPatientResponse),
                 request.Assignee is not null,
                 advice.ScheduledMessages.ToImmutableArray(x => x.Message.DocumentTracker.Documents.Any()),
-                storeRepliesInEhr: !ticketIdentity.IsLocal,
-                exportedConversationsCount: state.PatientAdviceStatus.AdviceMessages.ScheduledMessages.Length,
-                conversationIdentity: ticketIdentity?.GetConversationId(),
+                !ticketIdentity.IsLocal,
+                state.PatientAdviceStatus.AdviceMessages.ScheduledMessages.Length,
+                ticketIdentity?.ToTicketIdentityDto().GetConversationId(),
                 state.PatientAdviceStatus.SaveToRecordOnSend,
-                hasAnyMessageBeenUpdated: advice.ScheduledMessages.ToImmutableArray(x => x.Message.MessageEditState != MessageEditState.Clean),
-                changedPatientContactDetails: _HasUserChangedPatientContactDetails(state.PatientAdviceStatus),
+                advice.ScheduledMessages.ToImmutableArray(x => x.Message.MessageEditState != MessageEditState.UnmodifiedByUser),
+                _HasUserChangedPatientContactDetails(state.PatientAdviceStatus),
                 hasEmail);
 
             // The unicode flag is set as a side effect inside the Sum lambda, so it is only valid
@@ -110,8 +111,9 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
             bool withUnicodeCharacter = false;
             int totalMessageCharacterCount = advice.ScheduledMessages.Sum(x =>
             {
-                withUnicodeCharacter = (withUnicodeCharacter || x.Message.IsUsingUnicode);
-                return x.Message.MessageCharacterCount;
+                var characters = SmsCharacterResult.WithGsmSanitisation(x.Message.MessageBody);
+                withUnicodeCharacter = (withUnicodeCharacter || characters.UsingUnicode);
+                return characters.CharacterCount;
             });
 
             // These arguments are positional and their order must match the tracker signature. The
@@ -125,9 +127,9 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 advice.ScheduledMessages.Count(x => x.Message.ShouldAllowPatientResponse),
                 advice.ScheduledMessages.Count(x => x.Message.Link is not null),
                 appOrigin,
-                advice.SelectedMessageTemplate?.TemplateType?.GetAnalyticsName(),
+                advice.SelectedMessageTemplate?.TemplateType.GetAnalyticsName(),
                 advice.SelectedMessageTemplate?.Title,
-                advice.SelectedMessageTemplate?.Source.IsOneOf(MessageTemplateSource.Pharmacy, MessageTemplateSource.BloodTest),
+                advice.SelectedMessageTemplate?.Source.IsOneOf(MessageTemplateSource.User, MessageTemplateSource.Organisation),
                 advice.SelectedMessageTemplate?.Source.ToString(),
                 advice.SelectedMessageTemplate?.Path?.GetDisplay(),
                 null,
@@ -135,8 +137,8 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 advice.SelectedMessageTemplate?.Id,
                 patientThreadTicket?.GetDescription(),
                 ticketIdentity.GetConversationIdentity(),
-                characterCount: totalMessageCharacterCount,
-                usingUnicode: withUnicodeCharacter);
+                totalMessageCharacterCount,
+                withUnicodeCharacter);
 
             // Features are marked as used only after a successful send. A failed send still
             // produces analytics above.
@@ -144,16 +146,39 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
             {
                 if (advice.ScheduledMessages.Any(x => x.Message.ShouldAllowPatientResponse))
                 {
-                    _MarkFeatureUsed(FeatureName.EnableGPAppSMSReplies);
+                    _MarkFeatureUsed(FeatureName.PatientSingleResponse);
                 }
 
                 if (advice.ScheduledMessages.Any(x => x.Message.DocumentTracker.Documents.Any()))
                 {
-                    _MarkFeatureUsed(FeatureName.EnableGPAppPathwaySheets);
+                    _MarkFeatureUsed(FeatureName.SmsAttachDocuments);
                 }
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// One scheduled message as the server takes it: its text, send time, reply option,
+        /// uploaded documents, information link and the template it came from.
+        /// </summary>
+        private static PatientMessage _MapToPatientMessage(PatientAdviceMessages.ScheduledMessage scheduled)
+        {
+            var message = scheduled.Message;
+            var template = scheduled.MessageTemplate;
+            return new PatientMessage
+            {
+                MessageBody = message.MessageBody,
+                MessageSignoff = message.MessageSignoff,
+                SendTime = scheduled.SendTime,
+                EnablePatientResponse = message.ShouldAllowPatientResponse,
+                AttachedDocumentIds = message.DocumentTracker.Documents.ToImmutableArray(x => x.ServerId),
+                MessageTemplate = template?.TemplateId is int templateId
+                    ? new MessageTemplateWithAttachments { Id = templateId, AttachmentIds = template.Attachments.ToImmutableArray(x => x.Id) }
+                    : null,
+                NhsChoicesLink = message.Link == null ? null : new NHSChoicesLink { Name = message.Link.Name, Url = message.Link.Url },
+                ClientMessageId = scheduled.Id
+            };
         }
 
         public async Task<WrappedResult<SendAdviceResult>> SendFlorey(SessionKey sessionKey, TicketIdentity ticketIdentity, AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
@@ -190,42 +215,9 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
             // in no assignee.
             var assignee = florey.Assignee?.UserGroupId != null ? PatientThreadAssignee.ForUserGroup(florey.Assignee?.UserGroupId) : null;
 
-            // ScheduleTimes must hold at least one entry, because Last() throws on an empty
-            // sequence. Only the last entry is sent. One chat message is built per generated
-            // timing, and no documents are attached.
-            var withTiming = await _WithTiming(() => PublicDtoService.SendAdvice(new PatientMessageRequest
-            {
-                PatientName = state.PatientDemographics.PatientName,
-                NhsNumber = state.PatientDemographics.NhsNumber,
-                DateOfBirth = state.PatientDemographics.BirthDate,
-                Gender = (Valvirel.Ticket.PublicDto.PatientGender)state.PatientDemographics.Gender,
-                PatientAgeInYears = state.PatientDemographics.AgeInYears,
-                IsTestPatient = state.PatientDemographics.IsTestPatient,
-                OrganisationId = state.Organisation.Identity,
-                AdviceId = patientAdviceStatus.AdviceMessages.ExternalId,
-                MostRecentConsentValue = patientAdviceStatus.AdviceMessages.MostRecentConsentValue,
-                AdviceFloreySchedule = (Valvirel.Ticket.PublicDto.AdviceFloreySchedule)florey.SelectedSchedule,
-                SelectedFloreyScheduleTimes = florey.ScheduleTimes.Last(),
-                Messages = florey.GeneratedMessageTimings.ToImmutableArray(x => new Valvirel.PatientMessaging.PublicDto.PatientMessage
-                {
-                    Body = x.MessageBody,
-                    ScheduledTime = x.Timing,
-                    Type = Valvirel.Ticket.PublicDto.MessageType.Chat,
-                }),
-                DeliveryType = (Valvirel.Ticket.PublicDto.MessageDilveryType)patientAdviceStatus.MessageDelivery,
-                AttachedDocuments = ImmutableArray<Valvirel.Ticket.PublicDto.Document>.Empty,
-                Assignee = assignee,
-                TicketType = patientAdviceStatus.ToTicketType(ticketIdentity),
-                QuestionIds = patientAdviceStatus.SelectedQuestions.ToImmutableArray(x => x.Id),
-                HasOverwritten = patientAdviceStatus.HasOverwritten,
-                SaveToRecordOnSend = patientAdviceStatus.SaveToRecordOnSend,
-                FeatureTPP = _appSettings.IsFeatureEnabled(FeatureName.EnableGPAppTPP),
-                FeatureFallbackToALTATECSms = _appSettings.IsFeatureEnabled(FeatureName.EnableGPAppAltatecFallback),
-                NSICodes = state.Organisation.NationalSuppliersInteroperabilityCodeAsString,
-                ReportAggregateType = Valvirel.PatientMessaging.PublicDto.ReportType.None,
-                ReportDefinitionTypeId = 0,
-                DataSources = new string[] { },
-            }));
+            // The enrolment request goes through the Florey enrolment service, timed for the
+            // trackers.
+            var withTiming = await _WithTiming(() => _floreyEnrolmentService.EnrolFromTemplate(sessionKey, ticketIdentity, floreyMessageTemplate, assignee));
             var result = withTiming.Item1;
             var time = withTiming.Item2;
 
@@ -244,11 +236,11 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 patientAdviceStatus.AdviceFlorey.SelectedSchedule != 0,
                 patientAdviceStatus.MessageDelivery.ToString(),
                 florey.ScheduleTimes.Length,
-                isSentFromTicket: ticketIdentity != null && !ticketIdentity.IsLocal,
+                ticketIdentity != null && !ticketIdentity.IsLocal,
                 floreyMessageTemplate.FloreyAvailability.GetDescription(),
-                changedPatientContactDetails: _HasUserChangedPatientContactDetails(patientAdviceStatus),
-                changedDefaultAssignee: _HasUserChangedDefaultAssignee(assignee, floreyMessageTemplate),
-                conversationIdentity: ticketIdentity?.GetConversationId());
+                _HasUserChangedPatientContactDetails(patientAdviceStatus),
+                _HasUserChangedDefaultAssignee(assignee, floreyMessageTemplate),
+                ticketIdentity?.ToTicketIdentityDto().GetConversationId());
 
             // The generated text is sanitised to GSM first, so the fragment count and the unicode
             // flag describe the text as it would be encoded.
@@ -268,9 +260,9 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 1,
                 0,
                 appOrigin,
-                patientAdviceStatus.AdviceFlorey.SelectedTemplate?.TemplateType?.GetAnalyticsName(),
+                patientAdviceStatus.AdviceFlorey.SelectedTemplate?.TemplateType.GetAnalyticsName(),
                 patientAdviceStatus.AdviceFlorey.SelectedTemplate?.Title,
-                patientAdviceStatus.AdviceFlorey.SelectedTemplate?.Source.IsOneOf(MessageTemplateSource.Pharmacy, MessageTemplateSource.BloodTest),
+                patientAdviceStatus.AdviceFlorey.SelectedTemplate?.Source.IsOneOf(MessageTemplateSource.User, MessageTemplateSource.Organisation),
                 patientAdviceStatus.AdviceFlorey.SelectedTemplate?.Source.ToString(),
                 patientAdviceStatus.AdviceFlorey.SelectedTemplate?.Path?.GetDisplay(),
                 null,
@@ -284,7 +276,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
             if (result.Success)
             {
                 // The florey template feature is marked only when the send succeeds.
-                _MarkFeatureUsed(FeatureName.EnableGPAppFloreyTemplates);
+                _MarkFeatureUsed(FeatureName.Florey);
             }
 
             return result;

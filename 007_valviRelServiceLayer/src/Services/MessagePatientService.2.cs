@@ -15,6 +15,7 @@ using Serilog;
 using SelectedSchedule = valviRel.Domain.SelectedSchedule;
 using SessionKey = valviRel.Domain.SessionKey;
 using Assignee = valviRel.ServiceLayer.Entities.Assignee;
+using MultiMessageTemplate = valviRel.Domain.MultiMessageTemplate;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -29,7 +30,7 @@ namespace valviRel.ServiceLayer.Services
             {
                 // The predicate always returns true so the reset is applied even when the state
                 // looks unchanged.
-                _PerformPatientAdviceMessagesUpdate(sessionKey, ConsultationStateCommandType.PatientAdviceStartNewMessageTemplate,
+                _PerformPatientAdviceMessagesUpdate(sessionKey, ConsultationStateCommandType.ApplyPatientMessageTemplate,
                     cur => true,
                     (state, _) =>
                         PatientAdviceMessages.CreateNoneSelectedWithCustomTemplateMessage(state.SystemContext, _systemCalls.DateTimeNow, outOfHoursDelayResult?.DelayTime),
@@ -60,10 +61,10 @@ namespace valviRel.ServiceLayer.Services
                         }
                         // Only the description stripped of sensitive data is passed to analytics.
                         _floreyTracker.TrackSelectedFloreyTemplate(domainFloreyTemplate.GetSafeDescriptionWithoutSensitiveData());
-                        _PerformPatientAdviceFloreyUpdate(sessionKey, ConsultationStateCommandType.PatientAdviceFloreyStartNewMessageTemplate,
+                        _PerformPatientAdviceFloreyUpdate(sessionKey, ConsultationStateCommandType.SelectFloreyTemplate,
                             cur => true,
                             (state, _) =>
-                            (PatientAdviceFlorey) state.PatientAdviceStatus.AdviceFlorey.GetRevisionFromNewTemplate(state.SystemContext, _systemCalls.DateTimeNow, domainFloreyTemplate),
+                            PatientAdviceStatus.CreatePatientAdviceFlorey(state.SystemContext, domainFloreyTemplate, state.PatientAdviceStatus.MessageDelayResult),
                             false);
                         return;
                     case MessageTemplate.MessageTemplateSource.Pathway:
@@ -79,7 +80,7 @@ namespace valviRel.ServiceLayer.Services
                         }
 
                         _smsTracker.TrackSelectedMessageTemplate(multiTemplate.GetSafeDescriptionWithoutSensitiveData());
-                        _PerformPatientAdviceMessagesUpdate(sessionKey, ConsultationStateCommandType.PatientAdviceStartNewMessageTemplate,
+                        _PerformPatientAdviceMessagesUpdate(sessionKey, ConsultationStateCommandType.ApplyPatientMessageTemplate,
                             cur => true,
                         (state, messages) =>
                         {
@@ -104,7 +105,7 @@ namespace valviRel.ServiceLayer.Services
                         var domainTemplate = _FindMessageTemplateOrNoTemplateHandlingCustomMessageTemplateDeletion(messageTemplate.Id);
 
                         var wrappedMessageTemplate = ScheduledMessageTemplate.CreateScheduledMessageTemplate(domainTemplate.Title, domainTemplate.Body,
-                            domainTemplate.Source, messageTemplateId: domainTemplate.Id.TryParseInt(), allowReplyByDefault: domainTemplate.AllowReplyByDefault,
+                            domainTemplate.Source, delay: null, order: 0, templateId: domainTemplate.Id.TryParseInt(), allowReplyByDefault: domainTemplate.AllowReplyByDefault,
                             attachments: domainTemplate.Attachments);
 
                         var multiTemplateForSingleMessage = MultiMessageTemplate.CreateMultiMessageTemplate(domainTemplate.Id,
@@ -112,7 +113,7 @@ namespace valviRel.ServiceLayer.Services
                             ImmutableArray.Create(wrappedMessageTemplate.Result));
 
                         _smsTracker.TrackSelectedMessageTemplate(multiTemplateForSingleMessage.Result.GetSafeDescriptionWithoutSensitiveData());
-                        _PerformPatientAdviceMessagesUpdate(sessionKey, ConsultationStateCommandType.PatientAdviceStartNewMessageTemplate,
+                        _PerformPatientAdviceMessagesUpdate(sessionKey, ConsultationStateCommandType.ApplyPatientMessageTemplate,
                             cur => true,
                             (state, messages) =>
                             {
@@ -175,9 +176,9 @@ namespace valviRel.ServiceLayer.Services
                         return ImmutableArray<TemplatePreview>.Empty;
                     }
 
-                    // Attachment links are fetched asynchronously but waited on here, so this call
-                    // blocks until the attachments are resolved.
-                    return ImmutableArray.Create(new TemplatePreview(domainFloreyTemplate.ToPreview(patient, signOff), supportArticleUrl: domainFloreyTemplate.SupportArticleUrl, attachments:  _systemCalls.TaskRunTask(async () => (await _GetTemplateAttachments(messageTemplate)).Select(x => x.FileLink.ToString()).ToImmutableArray()).GetAwaiterResult()));
+                    // The code descriptions are looked up asynchronously but waited on here, so this
+                    // call blocks until they are resolved.
+                    return ImmutableArray.Create(new TemplatePreview(_GetPreviewBody(domainFloreyTemplate, patient, signOff), null, domainFloreyTemplate.SupportArticleUrl, _GetPreviewCodeDescriptions(domainFloreyTemplate.Codes)));
                 case MessageTemplate.MessageTemplateSource.Pathway:
                     var availablePathwayTemplates = _messageTemplateService.GetPathwayTemplates();
 
@@ -190,32 +191,38 @@ namespace valviRel.ServiceLayer.Services
 
                     // A pathway yields one preview per message, each keyed by its message id;
                     // other sources yield a single preview.
-                    return multiTemplate.MessageTemplates.ToImmutableArray(x => new TemplatePreview(x.Id, x.GetMessageBody(patient, signOff)));
+                    return multiTemplate.MessageTemplates.ToImmutableArray(x => new TemplatePreview(_GetPreviewBody(x, patient, signOff), (int)x.Delay.TotalDays, null, _GetPreviewCodeDescriptions(multiTemplate.Codes)));
                 case MessageTemplate.MessageTemplateSource.User:
                 case MessageTemplate.MessageTemplateSource.Organisation:
                 case MessageTemplate.MessageTemplateSource.ValviRel:
                     var domainTemplate = _FindMessageTemplateOrNoTemplateHandlingCustomMessageTemplateDeletion(messageTemplate.Id);
 
                     return ImmutableArray.Create(
-                        new TemplatePreview(domainTemplate.GetMessageBody(patient, signOff), attachments: _systemCalls.TaskRunTask(async () => (await _GetTemplateAttachments(messageTemplate)).Select(x => x.FileLink.ToString()).ToImmutableArray()).GetAwaiterResult()));
+                        new TemplatePreview(_GetPreviewBody(domainTemplate, patient, signOff), null, null, _GetPreviewCodeDescriptions(domainTemplate.Codes)));
                 case MessageTemplate.MessageTemplateSource.None:
                 default:
                     throw new ArgumentOutOfRangeException(nameof(messageTemplate.Source), messageTemplate.Source, null);
             }
         }
+
+        private static string _GetPreviewBody(IMessageTemplate template, MessageTemplatePatient patient, string signOff) =>
+            template.Render(patient).TrimEnd() + "\n\n" + signOff;
+
+        private ImmutableArray<string> _GetPreviewCodeDescriptions(ImmutableArray<MedicalCodeIdentity> codes) =>
+            _systemCalls.TaskRunTask(() => _GetCodeDescriptions(codes)).GetAwaiterResult();
         #endregion
 
         #region Message Body & Signof
         public void UpdateSingleMessageBody(SessionKey sessionKey, string messageId, string messageBody)
         {
             _UpdateMessagesSingleMessage(sessionKey, messageId, message => message.WithMessageBody(messageBody),
-                ConsultationStateCommandType.UpdatePatientAdviceMessageBody);
+                ConsultationStateCommandType.UpdatePatientMessageBody);
         }
 
         public void UpdateSingleMessageSignoff(SessionKey sessionKey, string messageId, string messageSignoff)
         {
             _UpdateMessagesSingleMessage(sessionKey, messageId, message => message.WithMessageSignoff(messageSignoff),
-                ConsultationStateCommandType.UpdatePatientAdviceMessageSignoff);
+                ConsultationStateCommandType.UpdatePatientMessageSignoff);
         }
 
         public void UpdateSingleMessageAllowPatientResponse(SessionKey sessionKey, string messageId,
@@ -224,7 +231,7 @@ namespace valviRel.ServiceLayer.Services
             // Allowing a patient response needs an assignee for replies, so the current user is
             // assigned when none is set; an existing assignee is never replaced.
             _UpdateMessagesSingleMessage(sessionKey, messageId, message => message.WithShouldAllowPatientResponse(shouldAllowPatientResponse),
-                ConsultationStateCommandType.UpdatePatientAdviceMessageAllowPatientResponse,
+                ConsultationStateCommandType.UpdatePatientMessageShouldAllowPatientResponse,
                 (state, messages) => messages.Assignee == null
                     ? messages.WithAssignee(Assignee.FromUser(state.SystemContext.User.Id).ToDomain())
                     : messages);
@@ -235,7 +242,7 @@ namespace valviRel.ServiceLayer.Services
         public void UpdateMessagesAssignee(SessionKey sessionKey, Assignee? assignee)
         {
             _PerformPatientAdviceMessagesUpdate(sessionKey,
-                ConsultationStateCommandType.UpdatePatientAdviceMessageAssignee,
+                ConsultationStateCommandType.UpdatePatientMessagesAssignee,
                 cur => cur.Assignee?.UserGroupId != assignee?.UserGroupId || cur.Assignee?.UserId != assignee?.UserId,
                 (_, existing) => existing.WithAssignee(assignee?.ToDomain()));
         }
@@ -243,7 +250,7 @@ namespace valviRel.ServiceLayer.Services
         public void UpdateFloreyAssignee(SessionKey sessionKey, Assignee? assignee)
         {
             _PerformPatientAdviceFloreyUpdate(sessionKey,
-                ConsultationStateCommandType.UpdatePatientAdviceFloreyAssignee,
+                ConsultationStateCommandType.UpdateFloreyAssignee,
                 cur => cur.Assignee?.UserGroupId != assignee?.UserGroupId || cur.Assignee?.UserId != assignee?.UserId,
                 (_, existing) => existing.WithAssignee(assignee?.ToDomain()));
         }
@@ -260,7 +267,7 @@ namespace valviRel.ServiceLayer.Services
                 message => message.WithAdviceLink(selected is null
                     ? null
                     : new PatientAdviceLink(selected.Name, selected.Url)),
-                ConsultationStateCommandType.UpdatePatientAdviceMessageAdviceLink);
+                ConsultationStateCommandType.UpdatePatientMessageSelectPatientAdviceCondition);
         }
 
         #endregion
@@ -308,15 +315,15 @@ namespace valviRel.ServiceLayer.Services
                 return false;
             }
 
-            var hasFloreyBeenEdited = patientAdviceStatus.ActiveWorkflow == AdviceType.Florey &&
-                                      patientAdviceStatus.AdviceFlorey.MessageEditState == MessageEditState.EditedAfterSelected;
+            var hasFloreyBeenEdited = patientAdviceStatus.ActiveWorkflow == AdviceType.FloreyEnrolment &&
+                                      patientAdviceStatus.AdviceFlorey.MessageEditState == MessageEditState.ModifiedByUser;
             var hasMessageBeenEdited =
-                patientAdviceStatus.ActiveWorkflow == AdviceType.PatientAdvice &&
+                patientAdviceStatus.ActiveWorkflow == AdviceType.AdviceMessage &&
                 patientAdviceStatus.AdviceMessages.ScheduledMessages.Any(x =>
-                    x.Message.MessageEditState == MessageEditState.EditedAfterSelected);
+                    x.Message.MessageEditState == MessageEditState.ModifiedByUser);
 
-            var hasSelfBookEdited = patientAdviceStatus.ActiveWorkflow == AdviceType.SelfBook &&
-                                    patientAdviceStatus.AdviceSelfBookLink.MessageEditState == MessageEditState.EditedAfterSelected;
+            var hasSelfBookEdited = patientAdviceStatus.ActiveWorkflow == AdviceType.BookingLink &&
+                                    patientAdviceStatus.AdviceSelfBookLink.MessageEditState == MessageEditState.ModifiedByUser;
 
             if (hasMessageBeenEdited || hasFloreyBeenEdited || hasSelfBookEdited)
             {
@@ -349,7 +356,7 @@ namespace valviRel.ServiceLayer.Services
         {
             _UpdateMessagesSingleMessage(sessionKey, messageId,
                 message => message.WithSendTime(sendDate, _MapSelectedSchedule(selectedSchedule)),
-                ConsultationStateCommandType.UpdatePatientAdviceMessageSendDate);
+                ConsultationStateCommandType.UpdatePatientMessageSendTime);
         }
 
         /// <summary>
@@ -366,10 +373,10 @@ namespace valviRel.ServiceLayer.Services
 
         #region DocumentUpload
         public void MarkDocumentUploadInProgress(SessionKey sessionKey, string messageId) =>
-            _MarkDocumentUpload(sessionKey, messageId, ConsultationStateCommandType.PatientAdviceUploadInProgress, msg => msg.WithNewDoc(msg.Message.DocumentTracker.AsLoading()));
+            _MarkDocumentUpload(sessionKey, messageId, ConsultationStateCommandType.DocumentUploadInProgress, msg => msg.WithNewDoc(msg.Message.DocumentTracker.AsLoading()));
 
         public void MarkDocumentUploadFinished(SessionKey sessionKey, string messageId) =>
-            _MarkDocumentUpload(sessionKey, messageId, ConsultationStateCommandType.PatientAdviceUploadFinished, msg => msg.WithNewDoc(msg.Message.DocumentTracker.BackToIdle()));
+            _MarkDocumentUpload(sessionKey, messageId, ConsultationStateCommandType.DocumentUploadFinished, msg => msg.WithNewDoc(msg.Message.DocumentTracker.BackToIdle()));
 
         /// <summary>
         /// The predicate always returns true, so the loading and idle markers are recorded even if
@@ -395,7 +402,7 @@ namespace valviRel.ServiceLayer.Services
                 (response, documentId, fileLink) =>
                 {
                     _PerformPatientAdviceMessagesUpdate(sessionKey,
-                        ConsultationStateCommandType.UpdatePatientAdviceDocumentUpload,
+                        ConsultationStateCommandType.UpdatePatientMessageAttachDocument,
                         cur => _ShouldUpdateMessageInMessages(cur, messageId, m => m.Id == messageId),
                         (_, existing) => _UpdateMessageInMessages(existing, messageId, msg =>
                         {

@@ -18,6 +18,7 @@ using valviRel.Shared.Enums.Logging;
 using valviRel.Shared.Extensions;
 using Serilog;
 using SessionKey = valviRel.Domain.SessionKey;
+using ScheduledMessageTemplate = valviRel.Domain.ScheduledMessageTemplate;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -32,19 +33,19 @@ namespace valviRel.ServiceLayer.Services
             // The removal runs only when the message exists and still holds the attachment, so a
             // repeated or late remove issues no command.
             _PerformPatientAdviceMessagesUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.RemovePathwayScheduledMessageAttachment,
-                fnShouldUpdate: cur => 
+                sessionKey,
+                ConsultationStateCommandType.UpdatePatientMessageRemoveDocument,
+                cur => 
                     _ShouldUpdateMessageInMessages(
                         cur, 
                         messageId, 
                         msg => msg.Message.DocumentTracker.ContainsDocument(attachment)),
-                fnGetUpdatedAdviceMessages: (_, existing) =>
+                (_, existing) =>
                     _UpdateMessageInMessages(
                         existing, 
                         messageId,
                         msg => msg.WithNewDoc(msg.Message.DocumentTracker.WithRemovedDocumentFromAttachment(attachment))),
-                returnNewState: true);
+                true);
         }
 
         #endregion
@@ -55,29 +56,28 @@ namespace valviRel.ServiceLayer.Services
         {
             _PerformOnConsultationState(
                 sessionKey,
-                commandType: ConsultationStateCommandType.AddPathwayScheduledMessage,
-                fn: state =>
+                ConsultationStateCommandType.AddPatientAdviceMessage,
+                state =>
                 {
                     var existing = state.PatientAdviceStatus.AdviceMessages;
                     // Existing messages are renumbered 0..n-1 first so that the new message, given
                     // order n (the current count), always sorts last without clashing with a stale
                     // order value.
-                    _AddScheduledMessage(
+                    var updatedMessages = _CreateMessagesFromUpdate(existing,
                         existing
                             .ScheduledMessages
                             .OrderBySafe(x => x.MessageTemplate.Order)
                             .Select(
                                 (x, i) => x.WithMessageTemplate(x.MessageTemplate.WithDifferentOrder(i)))
-                            .ToImmutableArray(),
-                        _CreateDefaultScheduledMessage(
+                            .ToImmutableArray()
+                            .Add(_CreateEmptyScheduledMessage(
                             state: state,
                             id: Guid.NewGuid().ToString("D"),
                             sendTime: null,
-                            selectedSchedule: valviRel.ServiceLayer.Entities.SelectedSchedule.Immediately.ToSelectedSchedule(),
+                            selectedSchedule: valviRel.ServiceLayer.Entities.SelectedSchedule.Now,
                             smartDelaySendTime: null,
-                            order: existing.ScheduledMessages.Length),
-                        out var updatedMessages);
-                    _smsTracker.TrackAddMessage();
+                            order: existing.ScheduledMessages.Length)));
+                    _smsTracker.TrackAddPatientMessage(existing.SelectedMessageTemplate?.Title);
                     var updatedStatus = state.PatientAdviceStatus.CloneWithAdviceMessages(updatedMessages);
                     return state.UpdatePatientAdviceStatus(updatedStatus);
                 });
@@ -93,10 +93,10 @@ namespace valviRel.ServiceLayer.Services
         {
             return new PatientAdviceMessages.ScheduledMessage(
                     id: id,
-                    createdBy: PatientAdviceStatus
+                    message: PatientAdviceStatus
                         .CreatePatientAdviceMessageForPathwayScheduledMessage(state.SystemContext),
-                    sentAt: sendTime,
-                    smartDelaySentAt: smartDelaySendTime,
+                    sendTime: sendTime,
+                    smartDelaySendTime: smartDelaySendTime,
                     messageTemplate: ScheduledMessageTemplate.EmptyTemplate(order),
                     selectedSchedule: _MapSelectedSchedule(selectedSchedule));
         }
@@ -107,8 +107,8 @@ namespace valviRel.ServiceLayer.Services
         {
             _PerformOnConsultationState(
                 sessionKey,
-                commandType: ConsultationStateCommandType.RemovePathwayScheduledMessage,
-                fn: state =>
+                ConsultationStateCommandType.RemovePatientAdviceMessage,
+                state =>
                 {
                     var existing = state.PatientAdviceStatus.AdviceMessages;
                     _smsTracker.TrackRemovePatientMessage(existing.SelectedMessageTemplate?.Title);
@@ -187,7 +187,7 @@ namespace valviRel.ServiceLayer.Services
         public IObservable<ImmutableArray<FloreyTemplate>> GetObservableFloreyTemplates()
         {
             return _messageTemplateService.GetObservableFloreyMessageTemplates()
-                .Select(floreyTemplates => floreyTemplates.Select(FloreyTemplate.FromDomain).ToImmutableArray());
+                .Select(floreyTemplates => floreyTemplates.Select(x => x.ToEntities()).ToImmutableArray());
         }
 
         public void SelectFloreyTemplate(SessionKey sessionKey, FloreyTemplate floreyTemplate)
@@ -217,32 +217,31 @@ namespace valviRel.ServiceLayer.Services
             // Only a description with sensitive data removed is sent to analytics.
             _floreyTracker.TrackSelectedFloreyTemplate(domainFloreyTemplate.GetSafeDescriptionWithoutSensitiveData());
             _PerformPatientAdviceFloreyUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.SelectFloreyTemplate,
-                fnShouldUpdate: cur => true,
-                fnGetUpdatedAdviceMessages:
+                sessionKey,
+                ConsultationStateCommandType.SelectFloreyTemplate,
+                cur => true,
                 (state, _) => PatientAdviceStatus.CreatePatientAdviceFlorey(state.SystemContext, domainFloreyTemplate),
-                returnNewState: false);
+                false);
         }
 
         public void UpdateFloreyTextMessageBody(SessionKey sessionKey, string messageBody)
         {
             _PerformPatientAdviceFloreyUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.UpdateFloreyTextMessageBody,
-                fnShouldUpdate: cur => cur.MessageBody != messageBody,
-                fnGetUpdatedAdviceMessages: (_, existing) => existing.WithMessageBody(messageBody ?? string.Empty),
-                returnNewState: true);
+                sessionKey,
+                ConsultationStateCommandType.UpdatePatientFloreyTextBody,
+                cur => cur.MessageBody != messageBody,
+                (_, existing) => existing.WithMessageBody(messageBody ?? string.Empty),
+                true);
         }
 
         public void UpdateFloreyTextMessageSignoff(SessionKey sessionKey, string messageSignoff)
         {
             _PerformPatientAdviceFloreyUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.UpdateFloreyTextMessageSignoff,
-                fnShouldUpdate: cur => cur.MessageSignoff != messageSignoff,
-                fnGetUpdatedAdviceMessages: (_, existing) => existing.WithMessageSignoff(messageSignoff ?? string.Empty),
-                returnNewState: true);
+                sessionKey,
+                ConsultationStateCommandType.UpdatePatientFloreyTextSignoff,
+                cur => cur.MessageSignoff != messageSignoff,
+                (_, existing) => existing.WithMessageSignoff(messageSignoff ?? string.Empty),
+                true);
         }
 
         public bool DoesFloreyMessageContainProfaneLanguage(SessionKey sessionKey)
@@ -267,17 +266,16 @@ namespace valviRel.ServiceLayer.Services
                 result.User, 
                 result.PatientDemographics, 
                 result.PatientAdviceStatus?.PatientName,
-                adviceFlorey?.MessageBody, 
-                adviceFlorey?.MessageSignoff);
+                new[] { adviceFlorey?.MessageBody, adviceFlorey?.MessageSignoff });
         }
         
         public void AddFloreyScheduleDate(SessionKey sessionKey)
         {
             _PerformPatientAdviceFloreyUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.AddFloreyScheduleDate,
-                fnShouldUpdate: cur => true,
-                fnGetUpdatedAdviceMessages: (state, existFlorey) =>
+                sessionKey,
+                ConsultationStateCommandType.AddFloreyScheduleDate,
+                cur => true,
+                (state, existFlorey) =>
                 {
                     var dates = existFlorey.ScheduleTimes;
                     // Each added date is the day after the last one, at the default schedule hour.
@@ -295,7 +293,7 @@ namespace valviRel.ServiceLayer.Services
 
                     return existFlorey.WithScheduleDates(updatedDates);
                 },
-                returnNewState: true);
+                true);
         }
         
         public void UpdateFloreySendDate(SessionKey sessionKey, DateTime? sendDate, valviRel.ServiceLayer.Entities.SelectedSchedule selectedSchedule)
@@ -303,15 +301,15 @@ namespace valviRel.ServiceLayer.Services
             var mappedSelectedSchedule = _MapSelectedSchedule(selectedSchedule);
             
             _PerformPatientAdviceFloreyUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.UpdateFloreySendDate,
-                fnShouldUpdate: 
+                sessionKey,
+                ConsultationStateCommandType.UpdateFloreyScheduleTime,
+                
                 cur => 
                     (cur.SelectedSchedule != mappedSelectedSchedule || cur.ScheduleTimes.Length< 1 || cur.ScheduleTimes.First() != sendDate),
-                fnGetUpdatedAdviceMessages: 
+                
                     (_, existFlorey) =>
                         existFlorey.WithSelectedScheduleAndDates(sendDate, mappedSelectedSchedule),
-                returnNewState: true);
+                true);
         }
         
         public void SetFloreyScheduleDates(SessionKey sessionKey, ImmutableArray<DateTime> scheduleDates)
@@ -320,12 +318,12 @@ namespace valviRel.ServiceLayer.Services
             // only in order or repeats does not issue a command.
             var datesWithTimes = scheduleDates.OrderBySafe().DistinctSafe().ToImmutableArray();
             _PerformPatientAdviceFloreyUpdate(
-                sessionKey: sessionKey,
-                commandType: ConsultationStateCommandType.SetFloreyScheduleDate,
-                fnShouldUpdate: cur =>
+                sessionKey,
+                ConsultationStateCommandType.SetFloreyScheduleDates,
+                cur =>
                     !cur.ScheduleTimes.SequenceEqual(datesWithTimes), 
-                fnGetUpdatedAdviceMessages: (_, existing) => existing.WithScheduleDates(datesWithTimes),
-                returnNewState: true);
+                (_, existing) => existing.WithScheduleDates(datesWithTimes),
+                true);
         }
 
         public async Task<Result> SendFloreyMessage(
@@ -342,7 +340,7 @@ namespace valviRel.ServiceLayer.Services
             switch (template.Source)
             {
                 case valviRel.ServiceLayer.Entities.MessageTemplate.MessageTemplateSource.Florey:
-                case valviRel.ServiceLayer.Entities.MessageTemplate.MessageTemplateSource.PersonalFlorey:
+                case valviRel.ServiceLayer.Entities.MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey:
                     var floreyCondition = _messageTemplateService
                         .GetFloreyMessageTemplates()
                         .FirstOrDefault(x => x.Id == template.Id)
@@ -399,11 +397,10 @@ namespace valviRel.ServiceLayer.Services
                 return _FileUploadFailResult();
             }
             
-            // An explicit content type wins. Otherwise it is derived from the file extension and
-            // the proposed extensions, and any exception there is logged and yields an empty
-            // result, caught by the next check.
+            // The content type is derived from the file name; any exception there is logged and
+            // yields an empty result, caught by the next check.
             var contentType = PerformSafe.Perform(
-                () => !string.IsNullOrWhiteSpace(attachment.ContentType) ? attachment.ContentType : attachment.FileExtensionWithPeriod.ToContentTypeFromFileExtension(attachment.ProposedExtensions),
+                () => System.Web.MimeMapping.GetMimeMapping(attachment.FileName),
                 "Could not find ContentType", 
                 Serilog.Events.LogEventLevel.Error);
             
@@ -470,13 +467,16 @@ namespace valviRel.ServiceLayer.Services
             // upload is cleared.
             return response.Success && documentId != null && fileLink != null && documentTracker.Documents.Length < 1 
                 ? documentTracker.WithLoadedDocuments(ImmutableArray.Create(new Document(
-                    id: documentId, 
-                    link: fileLink,
+                    serverId: documentId, 
+                    url: fileLink,
                     attachment: attachment)))
                 : documentTracker.BackToIdle();
         }
 
         #endregion
+
+        private static WrappedResult<string> _FileUploadFailResult() =>
+            WrappedResult.Fail<string>("Unfortunately the file could not be attached.", "Please click okay and try again.");
 
         private bool _ShouldUpdateMessageInMessages(PatientAdviceMessages pap,
             string msgId,

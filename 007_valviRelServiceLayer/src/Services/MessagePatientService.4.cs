@@ -13,6 +13,8 @@ using valviRel.Shared.MedicalRecord;
 using Serilog;
 using SessionKey = valviRel.Domain.SessionKey;
 using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
+using SelectedSchedule = valviRel.Domain.SelectedSchedule;
+using PatientAdviceMessageDelivery = valviRel.Domain.PatientAdviceMessageDelivery;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -20,14 +22,14 @@ namespace valviRel.ServiceLayer.Services
     {
 		public void UpdateVideoConsultTextMessageBody(SessionKey sessionKey, string messageBody)
         {
-            _PerformPatientAdviceVideoConsultUpdate(sessionKey, ConsultationStateCommandType.SetVideoConsultTextMessageBody,
+            _PerformPatientAdviceVideoConsultUpdate(sessionKey, ConsultationStateCommandType.UpdatePatientVideoConsultTextBody,
 				cur => cur.MessageBody != messageBody,
 				(_, existing) => existing.WithMessageBody(messageBody ?? string.Empty));
         }
 
 		public void UpdateVideoConsultTextMessageSignoff(SessionKey sessionKey, string messageSignoff)
         {
-            _PerformPatientAdviceVideoConsultUpdate(sessionKey, ConsultationStateCommandType.SetVideoConsultTextMessageSignoff,
+            _PerformPatientAdviceVideoConsultUpdate(sessionKey, ConsultationStateCommandType.UpdatePatientVideoConsultTextSignoff,
 				cur => cur.MessageSignoff != messageSignoff,
 				(_, existing) => existing.WithMessageSignoff(messageSignoff ?? string.Empty));
         }
@@ -46,12 +48,12 @@ namespace valviRel.ServiceLayer.Services
 		        return false;
 
 	        var link = data.PatientAdviceStatus?.AdviceVideoConsult;
-	        return _DoMessagesContainProfaneLanguage(data.User, data.PatientDemographics, data.PatientAdviceStatus?.PatientName, link?.MessageBody, link?.MessageSignoff);
+	        return _DoMessagesContainProfaneLanguage(data.User, data.PatientDemographics, data.PatientAdviceStatus?.PatientName, new[] { link?.MessageBody, link?.MessageSignoff });
         }
 
 		public void UpdateVideoConsultClinicianMobileNumber(SessionKey sessionKey, string clinicianMobileNumber)
         {
-            _PerformPatientAdviceVideoConsultUpdate(sessionKey, ConsultationStateCommandType.SetVideoConsultClinicianMobileNumber,
+            _PerformPatientAdviceVideoConsultUpdate(sessionKey, ConsultationStateCommandType.UpdateClinicianMobileNumber,
 				cur => cur.ClinicianMobileNumber != clinicianMobileNumber,
 				(_, existing) => existing.WithClinicianMobileNumber(clinicianMobileNumber ?? string.Empty));
         }
@@ -59,7 +61,7 @@ namespace valviRel.ServiceLayer.Services
         public void UpdateVideoConsultIsDesktopConsultation(SessionKey sessionKey, bool isDesktopConsultation)
         {
             _PerformPatientAdviceVideoConsultUpdate(sessionKey,
-                ConsultationStateCommandType.SetVideoConsultIsDesktopConsultation,
+                ConsultationStateCommandType.UpdateIsDesktopConsultation,
                 cur => cur.IsDesktopConsultation != isDesktopConsultation,
                 (_, existing) => existing.WithIsDesktopConsultation(isDesktopConsultation));
         }
@@ -84,14 +86,14 @@ namespace valviRel.ServiceLayer.Services
 	    
 		public void UpdateSelfBookTextMessageBody(SessionKey sessionKey, string messageBody)
         {
-            _PatientAdviceSelfBookLinkUpdate(sessionKey, ConsultationStateCommandType.SetSelfBookTextMessageBody,
+            _PatientAdviceSelfBookLinkUpdate(sessionKey, ConsultationStateCommandType.UpdateSelfBookLinkTextBody,
 				cur => (cur.MessageBody != messageBody),
 				(_, existing) => existing.WithMessageBody(messageBody ?? string.Empty));
         }
 
         public void UpdateSelfBookTextMessageSignOff(SessionKey sessionKey, string messageSignOff)
         {
-            _PatientAdviceSelfBookLinkUpdate(sessionKey, ConsultationStateCommandType.SetSelfBookTextSignOff,
+            _PatientAdviceSelfBookLinkUpdate(sessionKey, ConsultationStateCommandType.UpdateSelfBookLinkTextSignOff,
 				cur => (cur.MessageSignOff != messageSignOff),
 				(_, existing) => existing.WithMessageSignOff(messageSignOff ?? string.Empty));
         }
@@ -101,7 +103,7 @@ namespace valviRel.ServiceLayer.Services
 			var domainShedule = _MapSelectedSchedule(selectedSchedule);
 			
 			_PatientAdviceSelfBookLinkUpdate(sessionKey,
-				ConsultationStateCommandType.SetSelfBookSendTime,
+				ConsultationStateCommandType.UpdateSelfBookSchedule,
 				cur => cur.SelectedSchedule != domainShedule || cur.SendTime != sendTime,
 				(_, existing) =>
 				{
@@ -123,7 +125,7 @@ namespace valviRel.ServiceLayer.Services
 	        TimeSpan availabilityPeriod
 			)
         {
-            _PatientAdviceSelfBookLinkUpdate(sessionKey, ConsultationStateCommandType.ActivateSelfBook,
+            _PatientAdviceSelfBookLinkUpdate(sessionKey, ConsultationStateCommandType.UpdateSelfBookLinkTextHeader,
 				_ => true,
 				(state, existing) =>
 				{
@@ -144,7 +146,7 @@ namespace valviRel.ServiceLayer.Services
 								clinicianNames,
 								null,
 								null,
-								SelectedSchedule.TimeOfDay, 
+								SelectedSchedule.Now, 
 								targetOdsCode,
 								targetOdsName,
 								_GetAvailabilityRestriction(availabilityPeriod));
@@ -152,11 +154,11 @@ namespace valviRel.ServiceLayer.Services
 					}
 					
 					var patientMessage = messages.Single();
-					// Only time-of-day and route-out schedules carry over to the link. Any other
-					// schedule becomes time-of-day with no send time.
+					// Only custom and next-working-morning schedules carry over to the link. Any other
+					// schedule becomes send-now with no send time.
 					var isScheduled =
-						patientMessage.SelectedSchedule == SelectedSchedule.TimeOfDay || patientMessage.SelectedSchedule == SelectedSchedule.RouteOut;
-					var selectedSchedule = isScheduled ? patientMessage.SelectedSchedule : SelectedSchedule.TimeOfDay;
+						patientMessage.SelectedSchedule == SelectedSchedule.Custom || patientMessage.SelectedSchedule == SelectedSchedule.NextWorkingMorning;
+					var selectedSchedule = isScheduled ? patientMessage.SelectedSchedule : SelectedSchedule.Now;
 					DateTime? sendTime = isScheduled ? patientMessage.SendTime : null;
 
 					var hasMessageBeenEdited = HasMessageBeenEdited(sessionKey);
@@ -185,7 +187,7 @@ namespace valviRel.ServiceLayer.Services
 					// message's current text. Its first clinical-scheme code, if any, is taken; a
 					// null template gives a null code.
 					var template = (MessageTemplateBase)state.PatientAdviceStatus.AdviceMessages.SelectedMessageTemplate;
-					var clinicalCode = template?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.ClinicalCode)?.Code;
+					var clinicalCode = template?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.SNOMED)?.Code;
 					return existing.WithReset(
 						patientMessage.Message.MessageBody, 
 						patientMessage.Message.MessageSignoff,
@@ -228,7 +230,7 @@ namespace valviRel.ServiceLayer.Services
 
         public void UpdateSinglePatientMessageFromSelfBook(SessionKey sessionKey)
         {
-            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateSingleSelfBookPatientMessage, 
+            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdatePatientMessageFromSelfBook, 
                 state =>
                 {
                     // The link's text and schedule can only be copied back onto a single message.
@@ -256,7 +258,7 @@ namespace valviRel.ServiceLayer.Services
 
                     return state.UpdatePatientAdviceStatus(updatedAdviceStatus);
                 }, 
-                true);
+                true, Unit.Instance);
         }
 
         public bool DoesSelfBookMessageContainProfaneLanguage(SessionKey sessionKey)
@@ -273,7 +275,7 @@ namespace valviRel.ServiceLayer.Services
 	        var link = data.PatientAdviceStatus?.AdviceSelfBookLink;
 	        // The self-book check also covers the message tail, which video-consult messages do
 	        // not have.
-	        return _DoMessagesContainProfaneLanguage(data.User, data.PatientDemographics, data.PatientAdviceStatus?.PatientName, link?.MessageBody, link?.MessageSignOff, link?.MessageTail);
+	        return _DoMessagesContainProfaneLanguage(data.User, data.PatientDemographics, data.PatientAdviceStatus?.PatientName, new[] { link?.MessageBody, link?.MessageSignOff, link?.MessageTail });
         }
 
         public async Task<Result> SendSelfBookMessage(
@@ -313,7 +315,7 @@ namespace valviRel.ServiceLayer.Services
                 {
                     case AdviceType.None:
                         break;
-                    case AdviceType.PatientMessaging:
+                    case AdviceType.AdviceMessage:
 
                         var currentTime = _systemCalls.DateTimeNow;
                         // FirstOrDefault on an empty array would give a default element, so this
@@ -327,11 +329,11 @@ namespace valviRel.ServiceLayer.Services
                         // Picks a random summary title and image for each call, so repeated calls
                         // can differ.
                         return _patientAdviceSummaryTitlesAndImages[_random.Next(0, _patientAdviceSummaryTitlesAndImages.Length)](
-                            status.MessageDelivery == PatientAdviceMessageDelivery.Text ? "text" : "email",
+                            status.MessageDelivery == PatientAdviceMessageDelivery.Sms ? "text" : "email",
                             patientName,
                             delayMessage);
                             
-                    case AdviceType.Florey:
+                    case AdviceType.FloreyEnrolment:
                         var utilisedCondition = status.AdviceFlorey?.SelectedTemplate?.Condition;
                         if (utilisedCondition == null)
                         {
@@ -347,10 +349,10 @@ namespace valviRel.ServiceLayer.Services
 
                         return CreateSummaryDataiPhone($"{patientName} will be enrolled in {indefiniteArticle} {conditionName}");
                             
-                    case AdviceType.VideoConsultation:
+                    case AdviceType.VideoConsult:
                         return CreateSummaryDataiPhone($"Video link sent to {patientName}.\nPlease check your phone or the patient thread for your link!");
 
-                    case AdviceType.SolicitedAppointmentBookingLink:
+                    case AdviceType.BookingLink:
                         return CreateSummaryDataiPhone($"Booking request link send to {patientName}");
                             
                 }

@@ -62,8 +62,8 @@ namespace valviRel.ServiceLayer.Services
             // pair is de-duplicated so settings changes that leave both flags unchanged cause no
             // reload.
             var obsAnyLimited = appSettings.GetObservableChanges()
-                .Select(x => (MopMax: appSettings.IsFeatureEnabled(FeatureName.MopPatientMaximumFiguresExceeded),
-                    MopLimit: appSettings.IsFeatureEnabled(FeatureName.MopPatientLimitOutOfHours)))
+                .Select(x => (MopMax: appSettings.IsFeatureEnabled(FeatureName.UnlimitedAttachments),
+                    MopLimit: appSettings.IsFeatureEnabled(FeatureName.UnlimitedPatientResponses)))
                 .DistinctUntilChangedStruct()
                 .Select(feats => !feats.MopMax || !feats.MopLimit);
 
@@ -95,7 +95,7 @@ namespace valviRel.ServiceLayer.Services
                     {
                         // With both features enabled there is nothing to limit, so the state is
                         // reset to an empty, valid one instead of calling the server.
-                        return FeatureLimitState.Empty(limitValid: true);
+                        return FeatureLimitState.Empty(isDataLive: true);
                     }
                 }, _schedulerProvider.ThreadPool)
                 .Subscribe(x =>
@@ -114,7 +114,7 @@ namespace valviRel.ServiceLayer.Services
         private IObservable<(bool HasSelection, FloreyCanEnrolResult)> _GetObservableCanEnrolPatientInFlorey(SessionKey sessionKey, IReadConsultationState state)
         {
             var noneSelected = (false, new FloreyCanEnrolResult(CanEnrolResult.Unknown));
-            return state.GetObservablePatientAdviceStatus()
+            return state.GetObservablePatientAdviceStatus(true)
                 .Select(x => x.AdviceFlorey?.SelectedTemplate)
                 .DistinctUntilChangedSafe(x => x?.Id)
                 .SelectMany(template =>
@@ -184,17 +184,25 @@ namespace valviRel.ServiceLayer.Services
             return messages.Any(m => AbuseWordChecker.DoesMessageContainAbuse(m, allFilterNames) != null);
         }
 
+        /// <summary>
+        /// A section's button follows the last send of its advice type; a section never sent shows
+        /// as not sent.
+        /// </summary>
+        private static AdviceButtonStatus _MapStateButton(AdviceType type, SentAdviceStateActionSet actionSet, string itemToSend) =>
+            _GetMessageButtonStatus(actionSet?.TryGetLastStatus(type) ?? SentAdviceStatus.NeverSent, itemToSend);
+
         private static AdviceButtonStatus _GetMessageButtonStatus(SentAdviceStatus status, string itemToSend)
         {
             switch (status)
             {
-                case SentAdviceStatus.NotSent:
+                case SentAdviceStatus.None:
+                case SentAdviceStatus.NeverSent:
                     return _CreateAdviceButtonStatusVisible("", AdviceButtonStatusTextType.None, true);
                 case SentAdviceStatus.Sent:
                     // A sent item disables the button; a failure re-enables it so the user can
                     // retry.
                     return _CreateAdviceButtonStatusVisible(itemToSend.ToLowerWithInitialCapital() + " sent", AdviceButtonStatusTextType.OK, false);
-                case SentAdviceStatus.SendFailed:
+                case SentAdviceStatus.ErrorSending:
                     return _CreateAdviceButtonStatusVisible("Failed to send " + itemToSend.ToLower() + " - click button to retry", AdviceButtonStatusTextType.Error, true);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(status), status, null);
@@ -208,25 +216,25 @@ namespace valviRel.ServiceLayer.Services
             switch (canEnrol.CanEnrol)
             {
                 case CanEnrolResult.PatientCannotBeEnrolled:
-                    result.Add(new MessageValidity(MessageValidityType.Error, "This patient is already enrolled in this Florey questionnaire"));
+                    result.Add(new MessageValidity(MessageValidityType.InvalidFloreyTemplate, "This patient is already enrolled in this Florey questionnaire"));
                     break;
                 case CanEnrolResult.NoTemplateSelected:
-                    result.Add(new MessageValidity(MessageValidityType.Warning, "Please select a Florey questionnaire"));
+                    result.Add(new MessageValidity(MessageValidityType.FloreyWarning, "Please select a Florey questionnaire"));
                     break;
                 case CanEnrolResult.FeatureDisabled:
                 case CanEnrolResult.ConditionNotEnabled:
-                    result.Add(new MessageValidity(MessageValidityType.Error, "Unfortunately you are not able to use this Template"));
+                    result.Add(new MessageValidity(MessageValidityType.InvalidFloreyTemplate, "Unfortunately you are not able to use this Template"));
                     break;
                 //Any code paths that may have erred (can't reach network  etc) should just send anyway
                 case CanEnrolResult.Unknown:
                 case CanEnrolResult.CanEnrol:
-                    result.Add(new MessageValidity(MessageValidityType.MessageValidityOk, ""));
+                    result.Add(new MessageValidity(MessageValidityType.Valid, ""));
                     break;
                 case CanEnrolResult.PatientCannotBeEnrolledMustBeInternalUser:
-                    result.Add(new MessageValidity(MessageValidityType.Error, "Only internal users can use this template"));
+                    result.Add(new MessageValidity(MessageValidityType.InvalidFloreyTemplate, "Only internal users can use this template"));
                     break;
                 case CanEnrolResult.PatientCannotBeEnrolledMustBeTestPatient:
-                    result.Add(new MessageValidity(MessageValidityType.Error, "This Florey questionnaire can only be sent to test patients"));
+                    result.Add(new MessageValidity(MessageValidityType.InvalidFloreyTemplate, "This Florey questionnaire can only be sent to test patients"));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(canEnrol), canEnrol, null);
@@ -245,7 +253,7 @@ namespace valviRel.ServiceLayer.Services
                         // A start date at or before now means the questionnaire has already gone
                         // out; a later start means it is still pending.
                         var warningMessage = overlappingSchedule.StartDate.Value <= DateTimeOffset.Now ? $"This Florey Questionnaire was already sent to this patient on {startDate}. They have until {endDate} to respond." : $"This Florey Questionnaire is already scheduled to be sent to this patient on {startDate}. They will have until {endDate} to respond.";
-                        return new MessageValidity(MessageValidityType.Warning, warningMessage);
+                        return new MessageValidity(MessageValidityType.FloreyWarning, warningMessage);
                     });
 
                 result.AddRange(schedulingWarnings);
@@ -378,7 +386,7 @@ namespace valviRel.ServiceLayer.Services
             var messageDelivery = adviceStatus.MessageDelivery;
             // Converts directly to the service enum, so the two enums are expected to keep
             // matching members.
-            var domainMessageDelivery = messageDelivery.CastEnumDirect<PatientAdviceMessageDelivery>();
+            var domainMessageDelivery = messageDelivery.CastEnumDirect<Entities.PatientAdviceMessageDelivery>();
             var workFlow = adviceStatus.ActiveWorkflow.CastEnumDirect<ActiveWorkflow>();
             var delayState = _MapDelayState(adviceStatus);
             var oohResult = _MapDelayResult(adviceStatus);
@@ -387,7 +395,7 @@ namespace valviRel.ServiceLayer.Services
 
             var demographics = systemContext.Demographics;
             var adviceState = _MapPathwayState((type, itemToSend) =>
-                    _MapStateButton(consent, type, actionSet, adviceStatus.AdviceMessages.SentAdvice, itemToSend),
+                    _MapStateButton(type, actionSet, itemToSend),
                 systemContext.Organisation,
                 demographics,
                 messageDelivery,
@@ -397,7 +405,7 @@ namespace valviRel.ServiceLayer.Services
                 oohResult);
 
             var floreyState = _MapFloreyState((type, itemToSend) =>
-                    _MapStateButton(consent, type, actionSet, adviceStatus.AdviceFlorey.SentFlorey, itemToSend),
+                    _MapStateButton(type, actionSet, itemToSend),
                 systemContext.Organisation,
                 demographics,
                 messageDelivery,
@@ -409,13 +417,13 @@ namespace valviRel.ServiceLayer.Services
                 selectedSchedule);
 
             var videoConsultState = _MapVideoConsultState(systemContext, adviceStatus, (type, itemToSend) =>
-                    _MapStateButton(consent, type, actionSet, adviceStatus.AdviceVideoConsult.SentVideoConsult, itemToSend),
+                    _MapStateButton(type, actionSet, itemToSend),
                 adviceStatus.AdviceVideoConsult,
                 messageDelivery,
                 consent);
 
             var bookingState = _MapBookingLinkState(systemContext, adviceStatus, (type, itemToSend) =>
-                    _MapStateButton(consent, type, actionSet, adviceStatus.AdviceSelfBookLink.SentSelfBookLink, itemToSend),
+                    _MapStateButton(type, actionSet, itemToSend),
                 adviceStatus.AdviceSelfBookLink,
                 messageDelivery,
                 consent,

@@ -17,6 +17,7 @@ using CommunicationConsent = valviRel.ServiceLayer.Entities.CommunicationConsent
 using DelayState = valviRel.ServiceLayer.Entities.DelayState;
 using SelectedSchedule = valviRel.ServiceLayer.Entities.SelectedSchedule;
 using PatientAdviceMessageDelivery = valviRel.Domain.PatientAdviceMessageDelivery;
+using Assignee = valviRel.ServiceLayer.Entities.Assignee;
 
 namespace valviRel.ServiceLayer.Services
 {
@@ -62,10 +63,10 @@ namespace valviRel.ServiceLayer.Services
 					case null:
 						return CommunicationConsent.ConsentLoadedStatus.IsNotLoaded;
 
-					case CommunicationConsentLoadType.IsAvailableButCouldNotLoad:
+					case CommunicationConsentLoadType.CouldNotLoad:
 						return CommunicationConsent.ConsentLoadedStatus.IsAvailableButCouldNotLoad;
 
-					case CommunicationConsentLoadType.IsAvailableAndLoaded:
+					case CommunicationConsentLoadType.Loaded:
 						return CommunicationConsent.ConsentLoadedStatus.IsAvailableAndLoaded;
 
 					// An unexpected load type is reported as not available rather than thrown, so
@@ -83,12 +84,12 @@ namespace valviRel.ServiceLayer.Services
 					? CommunicationConsent.ModeConsent.ModeNotLoaded
 					: new CommunicationConsent.ModeConsent(
 						loadedStatus: ToLoadedStatus(consent.LoadType),
-						consentInfo: GenerateConsentInfos(consent, type)
+						codes: GenerateConsentInfos(consent, type)
 					);
 
 			return CommunicationConsent.FromBoth(
-				smsConsent: Map(sms, ConsentType.Sms),
-				emailConsent: Map(email, ConsentType.Email)
+				sms: Map(sms, ConsentType.SMS),
+				email: Map(email, ConsentType.Email)
 			);
 		}
 
@@ -97,7 +98,7 @@ namespace valviRel.ServiceLayer.Services
 			return reason switch
 			{
 				null => null,
-				DelayReason.None => null,
+				DelayReason.OutOfHours => null,
 				DelayReason.Weekend => "Weekend delay",
 				DelayReason.BankHoliday => "Bank holiday delay",
 				_ => throw new ArgumentOutOfRangeException(nameof(reason), reason, "Ensure all enum values have a switch branch")
@@ -120,13 +121,11 @@ namespace valviRel.ServiceLayer.Services
 
 			var hoverText = _GetDelayReasonHoverText(delayResult.Result?.Reason);
 
-			var showScheduleOptions = domain.AdviceFlorey.ScheduleTimes.Length > 0;
-
 			return new valviRel.ServiceLayer.Entities.DelayState(
-				isDelayChecked: isDelayChecked,
-				showScheduleOptions: showScheduleOptions,
-				checkboxText: text,
-				hoverText: hoverText
+				canBeDelayed: isDelayChecked,
+				isDelayed: isDelayChecked,
+				delayText: text,
+				delayHoverText: hoverText
 			);
 		}
 
@@ -162,7 +161,7 @@ namespace valviRel.ServiceLayer.Services
 
 			var validation = messages.GetValidation(organisation, patientDemographics, delivery, _appSettings.PatientAdviceMessageLength, _appSettings.MaxPathwayMessageCount);
 
-			var pathway = getButtonStatus(AdviceType.MessagingPatientInformation, "sms");
+			var pathway = getButtonStatus(AdviceType.AdviceMessage, "sms");
 
 			var messageTail = messages.GenerateMessageTail(organisation);
 
@@ -170,36 +169,29 @@ namespace valviRel.ServiceLayer.Services
 			var assignee = DomainMapper.ToEntities(messages.Assignee);
 
 			return new valviRel.ServiceLayer.Entities.PatientMessagesState(
-				pathway: pathway,
-				messages: validation,
-				communicationConsent: communicationConsent,
-				selectedTemplate: selectedTemplate,
-				scheduledMessages: scheduledMessages,
-				messageTail: messageTail,
-				assignee: assignee,
-				reasonForMessage: messageCodeDescriptions,
-				outOfHoursDelayResult: outOfHoursDelayResult,
-				organisationName: organisation.Name
+				pathway,
+				validation,
+				communicationConsent,
+				selectedTemplate,
+				scheduledMessages,
+				messageTail,
+				assignee,
+				messageCodeDescriptions,
+				outOfHoursDelayResult,
+				organisation.Name
 			);
 		}
 
 		private ImmutableArray<AdviceMessage> _MapScheduledMessagesToAdviceMessages(OrganisationIdentity organisation, IPatientDemographics patientDemographics, PatientAdviceMessageDelivery delivery, PatientAdviceMessages messages)
 		{
-			// The first message in the sequence, number 0, is the one shown as selected.
-			return messages.ScheduledMessages.ToImmutableArray(sm => new AdviceMessage(
-				id: sm.Id,
-				communicationType: CommunicationType.Message,
-				body: sm.Body,
-				link: _MapMessageDetails(organisation, patientDemographics, delivery, sm).Item1,
-				allowPatientResponse: sm.ShouldAllowPatientResponse,
-				timeNumber: sm.SequenceNumber,
-				mode: null,
-				sendNowTime: sm.SendNowTime,
-				sendAt: sm.SendAt,
-				completed: sm.CompletedTime,
-				selected: sm.SequenceNumber == 0,
-				added: sm.Added,
-				floreyMessageId: sm.FloreyMessageId));
+			// Each message is shown with its own validation, header, links and tail, in sequence order.
+			return messages.ScheduledMessages.ToImmutableArray((sm, i) =>
+			{
+				var (link, allowPatientResponse, doNotReply, messageLinks, messageTail, validations) = _MapMessageDetails(organisation, patientDemographics, delivery, sm.Message);
+				return new AdviceMessage(sm.Id, validations, doNotReply, sm.Message.MessageBody, messageLinks, sm.Message.MessageSignoff, messageTail,
+					sm.MessageTemplate?.Title, allowPatientResponse, sm.SendTime, sm.SmartDelaySendTime, i, link, _MapSelectedSchedule(sm.SelectedSchedule),
+					sm.Message.DocumentTracker.Documents.ToImmutableArray(x => x.Attachment));
+			});
 		}
 
 		private (PatientInformationLink?, bool, string?, string?, string?, MessageValidations<MessageValidity>) _MapMessageDetails(OrganisationIdentity organisation, IPatientDemographics patientDemographics, PatientAdviceMessageDelivery delivery, PatientAdviceMessage message)
@@ -237,7 +229,7 @@ namespace valviRel.ServiceLayer.Services
 			CommunicationConsent communicationConsent,
 			ImmutableArray<string> floreyCodeDescriptions,
 			FloreyCanEnrolResult canEnrolResult,
-			SelectedSchedule? selectedSchedule)
+			SelectedSchedule selectedSchedule)
 		{
 			var selectedTemplate = florey.SelectedTemplate == null
 				? null
@@ -252,7 +244,7 @@ namespace valviRel.ServiceLayer.Services
 				validation.Add(v);
 			}
 
-			var template = getButtonStatus(AdviceType.InvitationToFlorey, "Florey Questionnaire");
+			var template = getButtonStatus(AdviceType.FloreyEnrolment, "Florey Questionnaire");
 
 			// Questionnaire emails always use the with-response notice, and video invites always
 			// use the plain one.
@@ -274,22 +266,22 @@ namespace valviRel.ServiceLayer.Services
 				: Assignee.FromUserGroup(florey.Assignee.UserGroupId);
 
 			return new PatientFloreyState(
-				template: template,
-				validation: validation,
-				communicationConsent: communicationConsent,
-				selectedTemplate: selectedTemplate,
-				doNotReply: doNotReply,
-				messageBody: messageBody,
-				messageSignoff: messageSignoff,
-				messageLinks: messageLinks,
-				messageTail: messageTail,
-				canSendMultiple: florey.CanSendMultiple,
-				scheduledMessageTimes: florey.ScheduleTimes,
-				delayState: scheduleState,
-				reasonForMessage: floreyCodeDescriptions,
-				selectedSchedule: selectedSchedule,
-				canEnrolResult: canEnrolResult,
-				assignee: assignee
+				template,
+				validation,
+				communicationConsent,
+				selectedTemplate,
+				doNotReply,
+				messageBody,
+				messageSignoff,
+				messageLinks,
+				messageTail,
+				florey.CanSendMultiple,
+				florey.ScheduleTimes,
+				scheduleState,
+				floreyCodeDescriptions,
+				selectedSchedule,
+				canEnrolResult,
+				assignee
 			);
 		}
 
@@ -301,7 +293,7 @@ namespace valviRel.ServiceLayer.Services
 			PatientAdviceMessageDelivery delivery,
 			CommunicationConsent communicationConsent)
 		{
-			var template = getButtonStatus(AdviceType.VideoConsultationInvite, "video");
+			var template = getButtonStatus(AdviceType.VideoConsult, "video");
 
 			var validation = videoConsult.GetValidation(systemContext.Organisation, systemContext.Demographics, adviceStatus, _appSettings.PatientAdviceMessageLength);
 
@@ -314,17 +306,17 @@ namespace valviRel.ServiceLayer.Services
 			var messageLink = PatientAdviceVideoConsult.GenerateMessageLink(false);
 
 			return new PatientVideoConsultState(
-				template: template,
-				validation: validation,
-				communicationConsent: communicationConsent,
-				isDesktop: videoConsult.IsDesktopConsultation,
-				mobileNumber: videoConsult.ClinicianMobileNumber,
-				doNotReply: doNotReply,
-				footer: footer,
-				messageBody: videoConsult.MessageBody,
-				messageLink: messageLink,
-				messageSignoff: videoConsult.MessageSignoff,
-				messageTail: messageTail
+				template,
+				validation,
+				communicationConsent,
+				videoConsult.IsDesktopConsultation,
+				videoConsult.ClinicianMobileNumber,
+				doNotReply,
+				footer,
+				videoConsult.MessageBody,
+				messageLink,
+				videoConsult.MessageSignoff,
+				messageTail
 			);
 		}
 
@@ -338,7 +330,7 @@ namespace valviRel.ServiceLayer.Services
 			OrganisationIdentity organisation,
 			IPatientDemographics patientDemographics)
 		{
-			var template = getButtonStatus(AdviceType.SelfBookLink, "booking link");
+			var template = getButtonStatus(AdviceType.BookingLink, "booking link");
 
 			var validation = bookingLink.GetValidation(systemContext.Organisation, systemContext.Demographics, delivery, _appSettings.PatientAdviceMessageLength);
 
@@ -349,30 +341,30 @@ namespace valviRel.ServiceLayer.Services
 			var messageSignoff = bookingLink.MessageSignOff;
 
 			return new PatientSelfBookState(
-				template: template,
-				validation: validation,
-				communicationConsent: communicationConsent,
+				template,
+				validation,
+				communicationConsent,
 
-				messageBody: messageBody,
-				messageLink: messageLink,
-				messageSignoff: messageSignoff,
-				messageTail: bookingLink.MessageTail,
+				messageBody,
+				messageLink,
+				messageSignoff,
+				bookingLink.MessageTail,
 
-				isTelephoneAppointment: bookingLink.IsTelephone ?? false,
-				slotType: bookingLink.SlotType,
+				bookingLink.IsTelephone ?? false,
+				bookingLink.SlotType,
 
-				linkExpiryDays: bookingLink.LinkExpiryInDays,
+				bookingLink.LinkExpiryInDays,
 
-				isSpecificClinicianPatientExperienceEnabled: bookingLink.IsSpecificClinicianPatientExperienceEnabled,
+				bookingLink.IsSpecificClinicianPatientExperienceEnabled,
 
-				sendTime: bookingLink.SendTime,
-				smartDelaySendTime: bookingLink.SmartDelaySendTime,
+				bookingLink.SendTime,
+				bookingLink.SmartDelaySendTime,
 
-				selectedSchedule: _MapSelectedSchedule(bookingLink.SelectedSchedule),
+				_MapSelectedSchedule(bookingLink.SelectedSchedule),
 
-				targetBookingOdsName: bookingLink.TargetOdsName,
-				bookingLongNameRestrictions: bookingLink.ClinicianNames,
-				availabilityRestriction: bookingLink.AvailabilityRestriction == null ? null : new ValueTuple<DateTimeOffset, DateTimeOffset>(bookingLink.AvailabilityRestriction.Value.Item1, bookingLink.AvailabilityRestriction.Value.Item2)
+				bookingLink.TargetOdsName,
+				bookingLink.ClinicianNames,
+				bookingLink.AvailabilityRestriction == null ? null : new ValueTuple<DateTimeOffset, DateTimeOffset>(bookingLink.AvailabilityRestriction.Value.Item1, bookingLink.AvailabilityRestriction.Value.Item2)
 			);
 		}
 
@@ -437,21 +429,19 @@ namespace valviRel.ServiceLayer.Services
 		{
 			switch (scheme)
 			{
-				// The display labels here do not match the enum names: CTV3 shows as "READ v2
-				// Code" and ReadV3 shows as "CTV3 Code".
-				case Shared.MedicalRecord.Scheme.CTV3:
+				case Shared.MedicalRecord.Scheme.READV2:
 					return "READ v2 Code";
 
-				case Shared.MedicalRecord.Scheme.Snomed:
+				case Shared.MedicalRecord.Scheme.SNOMED:
 					return "Snomed CT Code";
 
-				case Shared.MedicalRecord.Scheme.Altatec:
+				case Shared.MedicalRecord.Scheme.ALTATEC:
 					return "ALTATEC Code";
 
-				case Shared.MedicalRecord.Scheme.Other:
+				case Shared.MedicalRecord.Scheme.OTHER:
 					return "Other Code";
 
-				case Shared.MedicalRecord.Scheme.ReadV3:
+				case Shared.MedicalRecord.Scheme.CTV3:
 					return "CTV3 Code";
 
 				default:

@@ -46,7 +46,7 @@ namespace valviRel.ServiceLayer.Services
                     var absolutePath = _systemCalls.GetFullPathRelativeToExecuting(relativeFilePath);
                     return _systemCalls.FileReadAllText(absolutePath);
                 }, "", "Error loading nhs choices data from file"),
-                "Could not deserialise NHS Choices file");
+                "Could not deserialise NHS Choices file", null);
 
             // Entries with no name or no URL are dropped so later search ranking can rely on both
             // being present.
@@ -101,7 +101,7 @@ namespace valviRel.ServiceLayer.Services
         {
             _PerformPatientAdviceVideoConsultUpdate(
                 sessionKey,
-                ConsultationStateCommandType.PatientAdvice_VideoConsult_LoadSnomedCodes,
+                ConsultationStateCommandType.ApplyVideoConsultCode,
                 _ => true,
                 (_, existing) => existing,
                 true,
@@ -112,8 +112,6 @@ namespace valviRel.ServiceLayer.Services
         {
             return await _ExecuteSend(sessionKey, async state =>
             {
-                AdviceCommands.LogPatientAdvice(state);
-
                 return await _PerformSendVideoConsultRequest(
                     state.PatientAdviceStatus,
                     state.Demographics,
@@ -124,7 +122,28 @@ namespace valviRel.ServiceLayer.Services
 
         private async Task<WrappedResult<SendAdviceResult>> _SendSelfBookLink(SessionKey sessionKey, TicketIdentity ticketIdentity, AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
         {
-            return await _PerformSendMessageRequest(sessionKey, ticketIdentity, appOrigin, patientThreadTicket);
+            return await _ExecuteSend(sessionKey, state => _PerformSendSelfBookLinkRequest(
+                state.PatientAdviceStatus,
+                state.Demographics,
+                state.OrganisationIdentity,
+                ticketIdentity));
+        }
+
+        /// <summary>
+        /// Runs a send against one snapshot of the session's advice status, demographics and
+        /// organisation; with no session state the send fails without a request.
+        /// </summary>
+        private async Task<WrappedResult<SendAdviceResult>> _ExecuteSend(SessionKey sessionKey,
+            Func<(PatientAdviceStatus PatientAdviceStatus, IPatientDemographics Demographics, OrganisationIdentity OrganisationIdentity), Task<WrappedResult<SendAdviceResult>>> fnSend)
+        {
+            var state = _PerformMapOnConsultationState(sessionKey, x => new { x.PatientAdviceStatus, x.PatientDemographics, x.SystemContext.Organisation });
+            if (state == null)
+            {
+                Log.Error("Missing session state in _ExecuteSend");
+                return _CreateFailSendMessageResult("Failed to send message");
+            }
+
+            return await fnSend((state.PatientAdviceStatus, state.PatientDemographics, state.Organisation));
         }
 
         /// <summary>
@@ -149,131 +168,6 @@ namespace valviRel.ServiceLayer.Services
             }
         }
 
-        private async Task<WrappedResult<SendAdviceResult>> _PerformSendMessageRequest(SessionKey sessionKey, TicketIdentity ticketIdentity, AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
-        {
-            return await _ExecuteSend(sessionKey, async state =>
-            {
-                ImmutableArray<(string type, string message)> typeAndMessage;
-                // First daily-limit check; failing here returns before any state change, analytics
-                // or request mapping happens.
-                if (_canMessage.ReachedDailyLimitsForMessaging(out typeAndMessage))
-                {
-                    Log.Warning("User blocked from sending message at limit. count");
-                    return _WithSendAdviceFailedValidation(typeAndMessage, "Over message limit");
-                }
-
-                var status = state.PatientAdviceStatus;
-                var patientDemographicsData = state.Demographics.Contact;
-                var email = _GetEmailContextForAnalytics(status, state.Demographics);
-
-                // Changing the assignee away from the template's default user group is recorded as
-                // its own consultation state command before the send.
-                if (_HasUserChangedDefaultAssignee(patientThreadTicket.Assignee, state.Florey.MessageTemplate))
-                {
-                    _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.Florey_AssigneeChanged, (_) => false);
-                }
-
-                var templateAttachmentIds = state.Florey.MessageTemplate.AttachmentsIds;
-                bool templateHadAttachments = !state.Florey.MessageTemplate.AttachmentsIds.IsEmpty;
-                bool templateHadUrls = state.Florey.MessageTemplate.RequestableLinkIds.Any();
-
-                // Stays empty when the patient has no conditions, so the condition list is only
-                // loaded when it is needed.
-                ImmutableList<string> codes = [];
-                if (state.Demographics.Conditions.Any())
-                {
-                    var allConditions = _medicalRecord.AllConditions;
-                    ValvirelLogger.LogIfTooSevere($"_PerformSendMessageRequest has loaded in {allConditions.Count} conditions", LogEventLevel.Information);
-                    // Each patient condition is looked up by key in the full list, national common
-                    // codes are dropped, and the remaining codes are sorted so the request always
-                    // carries them in the same order.
-                    codes = state.Demographics.Conditions.Select(x => allConditions[x])
-                        .Where(x => x.Type != Conditions.ConditionType.NationalCommonCode)
-                        .Select(x => x.Code)
-                        .OrderBy(x => x)
-                        .ToImmutableList();
-                }
-
-                var request = MessagePatientRequestMapper.MapToSendFloreyMessageRequest(
-                    state.OrganisationIdentity, 
-                    status, 
-                    state.Demographics, 
-                    ticketIdentity,
-                    patientThreadTicket.Assignee,
-                    state.Florey.SelectedInternalRequestableLinks,
-                    state.IsFeatureEnabled,
-                    _MapToMessageTemplateIfAvailable(
-                        state.Florey.MessageTemplate.Id,
-                        state.Florey.MessageTemplate.AttachmentsIds),
-                    [..state.Florey.MessageTemplate.RequestableLinkIds],
-                    _appSettings.IsFeatureEnabled(FeatureName.EnablePatientMessagingQueue),
-                    codes);
-
-                // Checked again after the request is built, not only at the top, so a limit
-                // reached while the request was being mapped still stops the send before it
-                // reaches the API.
-                if (_canMessage.ReachedDailyLimitsForMessaging(out typeAndMessage))
-                {
-                    Log.Warning("User blocked from sending message at limit");
-                    return _WithSendAdviceFailedValidation(typeAndMessage, "Over message limit");
-                }
-
-                var activeLinkNames = state.Florey.SelectedInternalRequestableLinks.Select(x => x.LinkType).ToImmutableArray();
-
-                var activeInternalLinkNames = state.Florey.SelectedInternalRequestableLinks
-                    .ToImmutableArray(x => x.LinkType);
-
-                var properties = state.GetBaseAnalyticProperties().With(new Dictionary<string, object>
-                {
-                    { AnalyticPropertyName.FloreyType, state.Florey.MessageTemplate.Type },
-                    { AnalyticPropertyName.PatientAdviceToOrg, state.Florey.PathwayTrees.Any() && state.Demographics.IsOdsCodeRegistered },
-                    { AnalyticPropertyName.PathwayPickLists, state.Florey.AnswersToActivePickLists },
-                    { AnalyticPropertyName.MessageSource, appOrigin.ToString() },
-                    { AnalyticPropertyName.WasTextHidden, false },
-                    { AnalyticPropertyName.WasUrlHidden, state.Florey.RequestableLinkOption.Equals(RequestableLinkOption.RequestableWhenHidden) },
-                    { AnalyticPropertyName.SMS, status.MessageDelivery== PatientAdviceMessageDelivery.SMS ? "Yes" : "No" },
-                    { AnalyticPropertyName.Email, status.MessageDelivery== PatientAdviceMessageDelivery.Email ? "Yes" : "No" },
-                    { AnalyticPropertyName.Post, "No" },
-                    { AnalyticPropertyName.FloreyInternalLink, activeInternalLinkNames },
-                    { AnalyticPropertyName.SendMessageEmailContext, email }
-                });
-
-                var response = await _apiClient.SendFloreyMessageWithResponse(request);
-                return response.MapToWrappedResult(r => 
-                {
-                    // Runs only inside the success mapping, so the broadcast, analytics and the
-                    // move to the sent state all happen only after the server accepts the message.
-                    _broadcast.OnMessageSent();
-
-                    // These properties are added only on success, on top of the base set built
-                    // before sending, so the event carries both.
-                    properties = properties.With(new Dictionary<string, object>
-                    {
-                        { AnalyticPropertyName.UsedPathways, activeLinkNames },
-                        { AnalyticPropertyName.AttachmentIDs, templateAttachmentIds },
-                        { AnalyticPropertyName.Attachments, templateHadAttachments? AnalyticPropertyValue.YesNo.Yes : AnalyticPropertyValue.YesNo.No },
-                        { AnalyticPropertyName.OutboundURLs, templateHadUrls? AnalyticPropertyValue.YesNo.Yes : AnalyticPropertyValue.YesNo.No }
-                    });
-
-                    // Analytics is fired and forgotten so a slow or failing analytics call never
-                    // delays or fails a send the server has already accepted.
-                    SafeAsync.SafeFireAndForget(() => _analytics.AddEventAndPersonProperties(AnalyticEvent.ScheduleMessage, valviRelUserId, properties), true);
-
-                    // Moves the Florey to its sent status only after server success; a failed
-                    // response leaves the consultation state as it was so the user can retry.
-                    _PerformPatientAdviceFloreyUpdate(sessionKey,
-                        ConsultationStateCommandType.Florey_ScheduleOnServerWithSuccess,
-                        (_) => true,
-                        (_, existing) => _ToSentFloreyStatus(existing),
-                        true,
-                        Unit.Instance);
-
-                    return r;
-                });
-            });
-
-        }
-
         /// <summary>
         /// Returns null unless there is both a template id and at least one attachment; a template
         /// with no attachments is sent without this block.
@@ -290,32 +184,6 @@ namespace valviRel.ServiceLayer.Services
                 Id = templateId.Value,
                 AttachmentIds = attachments
             };
-        }
-
-        private async Task<WrappedResult<SendAdviceResult>> _SendFlorey(SessionKey sessionKey, TicketIdentity ticketIdentity, AnalyticPropertyValue.AppOrigin appOrigin, PatientThreadTicket patientThreadTicket)
-        {
-            return await _ExecuteSend(sessionKey, async state =>
-            {
-                // Letter path: sends no internal links, no template attachments and no requestable
-                // link ids, and flags the request as a letter.
-                var request = MessagePatientRequestMapper.MapToSendFloreyMessageRequest(
-                    state.OrganisationIdentity,
-                    state.PatientAdviceStatus,
-                    state.Demographics,
-                    ticketIdentity,
-                    patientThreadTicket.Assignee,
-                    [],
-                    state.IsFeatureEnabled,
-                    null,
-                    ImmutableList<int>.Empty,
-                    _appSettings.IsFeatureEnabled(FeatureName.EnablePatientMessagingQueue),
-                    isLetter: true);
-
-                var response = await _apiClient.SendFloreyMessageWithResponse(request);
-                // The response is passed through unchanged; no analytics or state change happens
-                // on this path.
-                return response.MapToWrappedResult(r => r);
-            });
         }
 
         /// <summary>
@@ -335,7 +203,7 @@ namespace valviRel.ServiceLayer.Services
             // sending by SMS does not count.
             return
                 (status.MessageDelivery == PatientAdviceMessageDelivery.Email && status.EmailAddress != status.InitialEmailAddress) ||
-                (status.MessageDelivery == PatientAdviceMessageDelivery.SMS && status.SMSNumber != status.InitialSMSNumber);
+                (status.MessageDelivery == PatientAdviceMessageDelivery.Sms && status.SMSNumber != status.InitialSMSNumber);
         }
 
         /// <summary>
@@ -362,7 +230,7 @@ namespace valviRel.ServiceLayer.Services
 
             var videoConsult = status.AdviceVideoConsult;
 
-            var request = MessagePatientRequestMapper.GetPopulatePatientDetails<PatientVideoConsultRequest>(organisation, status, demographics, ticketIdentity, null, _appSettings.IsFeatureEnabled(FeatureName.EnablePatientMessagingQueue));
+            var request = MessagePatientRequestMapper.GetPopulatePatientDetails<PatientVideoConsultRequest>(organisation, status, demographics, ticketIdentity, null, _appSettings.IsFeatureEnabled(FeatureName.SendSmsViaNhsApp));
 
             // No clinician number is sent for desktop consultations or when the number is marked
             // not applicable.
@@ -390,7 +258,7 @@ namespace valviRel.ServiceLayer.Services
 
             var selfBookLink = status.AdviceSelfBookLink;
 
-            var request = MessagePatientRequestMapper.GetPopulatePatientDetails<PatientSelfBookRequest>(organisation, status, demographics, ticketIdentity, null, _appSettings.IsFeatureEnabled(FeatureName.EnablePatientMessagingQueue));
+            var request = MessagePatientRequestMapper.GetPopulatePatientDetails<PatientSelfBookRequest>(organisation, status, demographics, ticketIdentity, null, _appSettings.IsFeatureEnabled(FeatureName.SendSmsViaNhsApp));
 
             request.MessageBody = selfBookLink.MessageBody;
             request.MessageFooter = selfBookLink.MessageSignOff;
@@ -398,8 +266,8 @@ namespace valviRel.ServiceLayer.Services
             request.SlotType = selfBookLink.SlotType;
             request.TargetOdsCode = selfBookLink.TargetOdsCode;
             request.SnomedConceptId = selfBookLink.SnomedConceptId;
-            // A null IsTelephone is treated as plain online booking.
-            request.Type = selfBookLink.IsTelephone == true ? PatientSelfBookRequest.SelfBookRequestType.OnlineTelephone : PatientSelfBookRequest.SelfBookRequestType.Online;
+            // A null IsTelephone is treated as a face-to-face booking.
+            request.Type = selfBookLink.IsTelephone == true ? PatientSelfBookRequest.SelfBookRequestType.Telephone : PatientSelfBookRequest.SelfBookRequestType.FaceToFace;
             request.TimeoutDays = selfBookLink.LinkExpiryInDays;
             request.SpecificClinicianEnabled = selfBookLink.IsSpecificClinicianPatientExperienceEnabled;
             request.ClinicianGroupIds = 
@@ -546,16 +414,26 @@ namespace valviRel.ServiceLayer.Services
             }, tryMergeCommands, identity);
         }
 
+        // The forms without an identity: commands of one type merge only when tryMergeCommands is set.
+        private void _PerformPatientAdviceMessagesUpdate(SessionKey sessionKey, ConsultationStateCommandType commandAction, Func<PatientAdviceMessages, bool> fnShouldPerformUpdate,
+            Func<IReadConsultationState, PatientAdviceMessages, PatientAdviceMessages> fnMap, bool tryMergeCommands = false) =>
+            _PerformPatientAdviceMessagesUpdate(sessionKey, commandAction, fnShouldPerformUpdate, fnMap, tryMergeCommands, Unit.Instance);
+
+        private void _PerformPatientAdviceFloreyUpdate(SessionKey sessionKey, ConsultationStateCommandType commandAction, Func<PatientAdviceFlorey, bool> fnHasChanged,
+            Func<IReadConsultationState, PatientAdviceFlorey, PatientAdviceFlorey> fnMap, bool tryMergeCommands = false) =>
+            _PerformPatientAdviceFloreyUpdate(sessionKey, commandAction, fnHasChanged, fnMap, tryMergeCommands, Unit.Instance);
+
+        private void _PerformPatientAdviceVideoConsultUpdate(SessionKey sessionKey, ConsultationStateCommandType commandAction, Func<PatientAdviceVideoConsult, bool> fnHasChanged,
+            Func<IReadConsultationState, PatientAdviceVideoConsult, PatientAdviceVideoConsult> fnMap, bool tryMergeCommands = false) =>
+            _PerformPatientAdviceVideoConsultUpdate(sessionKey, commandAction, fnHasChanged, fnMap, tryMergeCommands, Unit.Instance);
+
+        private void _PatientAdviceSelfBookLinkUpdate(SessionKey sessionKey, ConsultationStateCommandType commandAction, Func<PatientAdviceSelfBookLink, bool> fnHasChanged,
+            Func<IReadConsultationState, PatientAdviceSelfBookLink, PatientAdviceSelfBookLink> fnMap, bool tryMergeCommands = false) =>
+            _PatientAdviceSelfBookLinkUpdate(sessionKey, commandAction, fnHasChanged, fnMap, tryMergeCommands, Unit.Instance);
+
         private PatientAdviceMessages _CreateMessagesFromUpdate(PatientAdviceMessages existing, ImmutableArray<PatientAdviceMessages.ScheduledMessage> updatedMessages)
         {
             return new PatientAdviceMessages(updatedMessages, existing.SelectedMessageTemplate, existing.Assignee);
-        }
-
-        private async Task<OnboardingState> _LoadOnboardingFromServer(int orgId)
-        {
-            var response = await _apiClient.GetOnboardingProcessForOrgWithResponse(orgId);
-            // A missing result becomes an empty state rather than null.
-            return response.Result is not null ? OnboardingState.FromFullyLoaded(response.Result) : OnboardingState.Empty(true);
         }
 
         private async Task<FeatureLimitState> _LoadFeatureLimitsFromServer(int orgId)

@@ -112,14 +112,14 @@ namespace valviRel.ServiceLayer.Services
                 ImmutableDictionary<FeatureName, int?> mapRemaining
             )
             {
-                // PatientMessaging feeds the SMS attachment limit and PatientReply the patient
+                // UnlimitedAttachments feeds the SMS attachment limit and UnlimitedPatientResponses the patient
                 // response limit. A feature missing from the map keeps its previous value, so a
                 // partial push only overwrites what it names; a present key with a null value does
                 // overwrite.
-                int? nextSms = mapRemaining.TryGetValue(FeatureName.PatientMessaging, out int? sm)
+                int? nextSms = mapRemaining.TryGetValue(FeatureName.UnlimitedAttachments, out int? sm)
                     ? sm
                     : initial.SmsAttachmentsRemaining;
-                int? nextPatient = mapRemaining.TryGetValue(FeatureName.PatientReply, out int? pr)
+                int? nextPatient = mapRemaining.TryGetValue(FeatureName.UnlimitedPatientResponses, out int? pr)
                     ? pr
                     : initial.SmsPatientResponseRemaining;
 
@@ -231,47 +231,6 @@ namespace valviRel.ServiceLayer.Services
             }
 
             return res;
-        }
-
-        private bool UpdateStateWithNewScheduledMessage(IConsultationState state)
-        {
-            PatientAdviceMessages patientAdviceSettings = state.PatientAdviceStatus.AdviceMessages;
-
-            _smsTracker.TrackAddPatientMessage(patientAdviceSettings.SelectedMessageTemplate?.Title ?? Messages.NoTemplate);
-
-            var scheduledMessages = patientAdviceSettings.ScheduledMessages;
-
-            // The new message goes after the highest template order, one template step further on;
-            // with no scheduled messages it takes the default order.
-            var lastMessage = scheduledMessages.OrderBy(x => x.MessageTemplate.Order).LastOrDefault();
-            var order = lastMessage == null
-                ? ConsultationDefaultData.PatientAdviceSettings.MessageOrder
-                : lastMessage.MessageTemplate.Order + OrderConstants.OrderDifferenceBetweenTemplates;
-
-            // The send time and schedule are copied from the last message in list order, but the
-            // smart delay time from the first, so the new message follows on from the existing
-            // schedule.
-            var newSendTime = scheduledMessages.LastOrDefault()?.SendTime;
-            var newSmartDelaySendTime = scheduledMessages.FirstOrDefault()?.SmartDelaySendTime;
-            var selectedSchedule = scheduledMessages.LastOrDefault()?.SelectedSchedule;
-
-            var newMessage = _CreateEmptyScheduledMessage(
-                state,
-                Guid.NewGuid().ToString(),
-                newSendTime, 
-                newSmartDelaySendTime, 
-                _MapSelectedSchedule(selectedSchedule ?? ConsultationDefaultData.PatientAdviceSettings.SelectedSchedule), 
-                order
-            );
-        
-            var newScheduledMessages = scheduledMessages.Add(newMessage);
-        
-            var newPatientMessageAdviceSettings = _CreateMessagesFromUpdate(
-                patientAdviceSettings,
-                newScheduledMessages);
-            
-            var updatedPatientStatus = state.PatientAdviceStatus.CloneWithAdviceMessages(newPatientMessageAdviceSettings);
-            return state.UpdatePatientAdviceStatus(updatedPatientStatus);
         }
 
         private Task<WrappedHttpResult<SendAdviceResult>> HandleNhsSelfBookResult(PatientSelfBookRequest x)

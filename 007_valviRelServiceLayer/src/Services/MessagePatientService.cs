@@ -78,7 +78,7 @@ namespace valviRel.ServiceLayer.Services
             // GetObservableNotifyFeaturesAvailable first evaluates this Lazy. The subscription is
             // held here so that Dispose can end it.
             _lazyNotifyFeatures = LazyHelper.Create(() => _identityProvider.GetObservableOrganisationId(true)
-                .SelectAsync(_LoadOnboardingFromServer, _schedulerProvider.ThreadPool)
+                .SelectAsync(GetOnboardingState, _schedulerProvider.ThreadPool)
                 .Subscribe(x => _onboardingNotificationState.Update(x)));
 
             // The limit subscription is also deferred until GetObservableFeatureLimits is first
@@ -164,31 +164,23 @@ namespace valviRel.ServiceLayer.Services
 
         public IObservable<MessagePatientState> GetObservableMessagePatientState(SessionKey sessionKey)
         {
-            // skipDistinctCheck is true, so a new MessagePatientState is emitted even when the
-            // mapped values have not changed.
+            // A new state is mapped on every change of the advice status, of the sent status or
+            // of the Florey enrolment check, with the codes of the selected templates described.
             return _PerformMapOnConsultationStateObservable(sessionKey, state =>
-                {
-                    var adviceStatus = state.PatientAdviceStatus;
-                    var patientMessageTemplate = state.PathwaysMessageTemplateObject;
-                    var floreyMessageTemplate = state.FloreyMessageTemplateObject;
-                    var customMessageTemplate = state.CustomMessageTemplate;
-                    var hasVideoConsultationOrInPersonAppointmentWithInTimeframe = state.HasVideoConsultationOrInPersonAppointmentWithInTimeframe;
-                    var templateIsEditable = state.TemplateIsEditable;
-
-                    // resetLinkText is false here because this is a read-only projection of the
-                    // state.
-                    var info = _MapMessagePatientInfo(state, resetLinkText: false);
-                    return new MessagePatientState(adviceStatus,
-                        info.PersonalResultingCode,
-                        info.wasReferredViaAppointment,
-                        patientMessageTemplate,
-                        floreyMessageTemplate,
-                        customMessageTemplate,
-                        hasVideoConsultationOrInPersonAppointmentWithInTimeframe,
-                        templateIsEditable,
-                        info.UseParentDetails);
-                },
-                skipDistinctCheck: true);
+                state.GetObservablePatientAdviceStatus(true)
+                    .CombineLatest(state.GetObservableSentAdviceStatus(true), _GetObservableCanEnrolPatientInFlorey(sessionKey, state),
+                        (adviceStatus, sent, canEnrol) => (adviceStatus, sent, canEnrol))
+                    .SelectAsync(async x =>
+                    {
+                        var consentPair = state.GetConsentPair();
+                        return _MapPatientAdviceDetails(state.SystemContext,
+                            _MapConsent(consentPair?.SmsConsent, consentPair?.EmailConsent),
+                            x.adviceStatus,
+                            x.sent,
+                            x.canEnrol,
+                            await _GetCodeDescriptions(x.adviceStatus.AdviceMessages.SelectedMessageTemplate?.Codes),
+                            await _GetCodeDescriptions(x.adviceStatus.AdviceFlorey.SelectedTemplate?.Codes));
+                    }, _schedulerProvider.ThreadPool));
         }
 
         public bool UpdatePatientAdviceDetails(SessionKey sessionKey, string name, string mobileNumber, string emailAddress)
@@ -208,7 +200,7 @@ namespace valviRel.ServiceLayer.Services
 
         public void UpdateMessageDeliveryType(SessionKey sessionKey, valviRel.ServiceLayer.Entities.PatientAdviceMessageDelivery messageDelivery)
         {
-            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdatePatientAdviceStatus, state =>
+            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateMessageDelivery, state =>
                 {
                     var adviceStatus = state.PatientAdviceStatus;
                     var adviceMessageDelivery = messageDelivery.CastEnumDirect<valviRel.Domain.PatientAdviceMessageDelivery>();
@@ -219,13 +211,12 @@ namespace valviRel.ServiceLayer.Services
 
                     var updatedAdvice = state.PatientAdviceStatus.CloneWithMessageDeliveryMode(adviceMessageDelivery);
                     return state.UpdatePatientAdviceStatus(updatedAdvice);
-                },
-                skipDistinctCheck: true);
+                });
         }
 
         public void UpdateActiveWorkFlow(SessionKey sessionKey, ActiveWorkflow type)
         {
-            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateActiveWorkflow, state =>
+            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateAdviceType, state =>
                 {
                     var adviceStatus = state.PatientAdviceStatus;
                     var workflow = type.CastEnumDirect<AdviceType>();
@@ -236,8 +227,7 @@ namespace valviRel.ServiceLayer.Services
 
                     var updatedAdvice = state.PatientAdviceStatus.CloneWithAdviceType(workflow);
                     return state.UpdatePatientAdviceStatus(updatedAdvice);
-                },
-                skipDistinctCheck: true);
+                });
         }
 
         public void UpdateIsSendInProgress(SessionKey sessionKey, bool isSendInProgress)
@@ -253,13 +243,12 @@ namespace valviRel.ServiceLayer.Services
 
                     var updatedAdvice = state.PatientAdviceStatus.CloneWithIsSendInProgress(sendInProgress);
                     return state.UpdatePatientAdviceStatus(updatedAdvice);
-                },
-                skipDistinctCheck: true);
+                });
         }
 
         public void UpdateSaveToRecordOnSend(SessionKey sessionKey, bool saveToRecordOnSend)
         {
-            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateSaveToRecordOnSend, state =>
+            _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateMessageSendBehaviour, state =>
                 {
                     var adviceStatus = state.PatientAdviceStatus;
                     var save = saveToRecordOnSend;
@@ -268,8 +257,7 @@ namespace valviRel.ServiceLayer.Services
 
                     var updatedAdvice = state.PatientAdviceStatus.CloneWithSaveToRecordOnSend(save);
                     return state.UpdatePatientAdviceStatus(updatedAdvice);
-                },
-                skipDistinctCheck: true);
+                });
         }
 
         private bool _UpdatePatientAdviceDetails(SessionKey sessionKey, Func<PatientAdviceStatus, PatientAdviceDetails> fnCreatePatientAdviceDetails)
@@ -283,7 +271,7 @@ namespace valviRel.ServiceLayer.Services
                 if (existing == null || newAdviceDetails == null)
                     return null;
 
-                var @new = state.PatientAdviceStatus.CloneWithAdviceDetails(newAdviceDetails);
+                var @new = _MapDomainStatus(state, newAdviceDetails);
                 return new { Existing = existing, New = @new };
             });
 
@@ -313,7 +301,7 @@ namespace valviRel.ServiceLayer.Services
             // have produced at least one value. After that, a change in any one of them re-emits
             // the whole merged list, sorted by source and then title.
             return _messageTemplateService.GetObservableCustomMessageTemplates()
-                .Select(x => x.ToImmutableArray(y => y.ToTemplateEntities()))
+                .Select(x => x.ToImmutableArray(y => y.ToEntities()))
                 .CombineLatest(pathways, florey, (ct, pt, ft) =>
                     new[] {ct, pt, ft}
                         .SelectMany(x => x)

@@ -47,6 +47,21 @@ namespace valviRel.ServiceLayer.Services
 		/// Runs the command through the session's command stack so it goes through Execute with the
 		/// action type and identity. When tryMergeCommands is set, commands may be merged.
 		/// </summary>
+		protected T _PerformMapOnConsultationState<T>(SessionKey sessionKey, Func<IReadConsultationState, T> fnMap)
+		{
+			return _PerformMapOnConsultationState(sessionKey, fnMap, default(T));
+		}
+
+		protected bool _PerformOnConsultationState(SessionKey sessionKey, ConsultationStateCommandType actionType, Func<IConsultationState, bool> fnCommand)
+		{
+			return _PerformOnStateInner
+			(
+				sessionKey,
+				w => _PerformIfNotNull(w.ConsultationState, fnCommand),
+				(stk, cmd) => stk.Execute(CommandAction.Wrap(actionType), cmd)
+			);
+		}
+
 		protected bool _PerformOnConsultationState<T>(SessionKey sessionKey, ConsultationStateCommandType actionType, Func<IConsultationState, bool> fnCommand, bool tryMergeCommands, T identity) where T : IEquatable<T>
 		{
 			return _PerformOnStateInner
