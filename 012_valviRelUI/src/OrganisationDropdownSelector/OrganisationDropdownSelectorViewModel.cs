@@ -9,6 +9,7 @@ using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.Services;
 using valviRel.Shared.DTO;
 using valviRel.UI.Shared;
 
