@@ -1682,5 +1682,10 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Integrations]
         [EnumDescription("Region settings shown for ALTATEC Web")]
         ALTATEC_WEB_REGIONS = 271,
+
+        [Category.Configuration]
+        [FeatureCapability.Appointments]
+        [EnumDescription("Appointments")]
+        Appointments = 272,
     }
 }
