@@ -23,6 +23,12 @@ namespace valviRel.Shared.Classes
     public static class Features
     {
         /// <summary>
+        /// Every feature switch there is (None is no feature), in the enum's order.
+        /// </summary>
+        public static ImmutableArray<FeatureName> All { get; } =
+            ((FeatureName[])System.Enum.GetValues(typeof(FeatureName))).Where(x => x != FeatureName.None).ToImmutableArray();
+
+        /// <summary>
         /// Matches the enum name or one of its alternative names, ignoring case; null when none
         /// matches.
         /// </summary>

@@ -28,7 +28,7 @@ namespace valviRel.UI.Settings
         private bool _isValidationMode;
         private bool _useLeastStableWebView2Version;
         private bool _useMockPrincipalSystem;
-        private MockPrincipalSystemTypeDisplay _mockPrincipalSystemType = MockPrincipalSystemTypeDisplay.GetInstanceFor(PrincipalSystemType.Adastra);
+        private MockPrincipalSystemTypeDisplay _mockPrincipalSystemType = MockPrincipalSystemTypeDisplay.GetInstanceFor(PrincipalSystemType.Altatec);
         private ImmutableArray<MockPrincipalSystemTypeDisplay> _mockPrincipalSystemTypeOptions = MockPrincipalSystemTypeDisplay.All;
         private int? _requestDelayMs;
         private int? _schedulerDelayMs;
@@ -94,7 +94,7 @@ namespace valviRel.UI.Settings
             // this app lifetime.
             RestartChain = new ButtonViewModel(new RelayCommand(() => 
                 fnRestartChain(RestartMode.RestartNormal)
-            ), false, "Restart valviRel Desktop", visible: false);
+            ), false, "Restart valviRel Desktop");
 
             SwitchEnvironmentCommand = new ButtonViewModel(new RelayCommand(() => 
                 fnSwitchEnvironment()), "Switch Environment", visible: true);

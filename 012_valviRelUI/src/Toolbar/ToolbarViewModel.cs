@@ -224,7 +224,7 @@ namespace valviRel.UI.Toolbar
                 .ObserveOn(_schedulerProvider.Dispatcher)
                 .Subscribe(settingsUrlProvider =>
                 {
-                    windowFactory.OpenAmbientScribe(urlProvider: null, settingsUrlProvider);
+                    windowFactory.OpenAmbientScribe(scribeUrlProvider: null, settingsUrlProvider);
                 });
 
             var sendExternalEmailSubscription = serviceProvider
@@ -258,7 +258,7 @@ namespace valviRel.UI.Toolbar
             _hideOnDelayTimer.Tick += _OnHideOnDelayTimerTick;
 
             IDisposable subscriptionGlobalDictateHotkeyPressed = serviceProvider.GlobalHotkeyService.GetHotkeyPressedObservable()
-                .Where(x => x == HotkeyCommand.ToggleDictation)
+                .Where(x => x == HotkeyCommand.StartStopDictation)
                 .ObserveOn(_schedulerProvider.Dispatcher)
                 .Subscribe(_ => windowFactory.OpenDictation(
                                    serviceProvider.WebViewUrlProviderFactory.GetDictationUrlProvider()));
@@ -285,7 +285,7 @@ namespace valviRel.UI.Toolbar
                 {
                     Log.Information("24 hours elapsed, showing browser update notification");
                     windowFactory.ShowBrowserUpdateNotificationWindow(
-                        onUpdateClick: () =>
+                        fnRestart: () =>
                         {
                             _fnRestartApp.Invoke(RestartMode.RestartNormal);
                         });
@@ -675,7 +675,7 @@ namespace valviRel.UI.Toolbar
         public Task OpenMessagePatientWindow()
         {
             _RaiseToolBarClicked("PatientMessaging");
-            return _OpenMessagePatientWindow(ActiveWorkflow.SendSMS);
+            return _OpenMessagePatientWindow(ActiveWorkflow.SMS);
         }
 
         public Task OpenVoipWindow()
@@ -687,7 +687,7 @@ namespace valviRel.UI.Toolbar
         public Task OpenVideoConsultWindow()
         {
             _RaiseToolBarClicked("VideoConsultation");
-            return _OpenMessagePatientWindow(ActiveWorkflow.VideoCall);
+            return _OpenMessagePatientWindow(ActiveWorkflow.VideoConsult);
         }
 
         public void OnInitialsClicked()
@@ -882,7 +882,7 @@ namespace valviRel.UI.Toolbar
             PatientIdentity patient)
         {
             var newAuthStatus = userState.AuthorisedStatus;
-            IsLoggedIn = newAuthStatus == AuthorisedStatus.Authorised;
+            IsLoggedIn = newAuthStatus == AuthorisedStatus.AuthorisedIdentity;
 
             _OnLoggedInOrSettingsChange(userState, appSettings, approval);
 
@@ -896,7 +896,7 @@ namespace valviRel.UI.Toolbar
 
         private IDisposable _OnAuthorisedCreateServiceObservables(AuthorisedStatus authorisedStatus)
         {
-            if (authorisedStatus == AuthorisedStatus.Authorised)
+            if (authorisedStatus == AuthorisedStatus.AuthorisedIdentity)
             {
                 IDisposable changeDisposable = _serviceProvider.ClinicalSystemService.GetObservableStateChanges().ObserveOn(_schedulerProvider.Dispatcher)
                     .Subscribe(_OnClinicalSystemStateChange);
@@ -1036,7 +1036,7 @@ namespace valviRel.UI.Toolbar
 
             var authState = _toolbarState.UserState;
             var authorisedStatus = authState.AuthorisedStatus;
-            IsLoggedIn = authorisedStatus == AuthorisedStatus.Authorised;
+            IsLoggedIn = authorisedStatus == AuthorisedStatus.AuthorisedIdentity;
 
             // The user or workspace counts as loading until both the user Id and the workspace id
             // are present.
@@ -1054,17 +1054,17 @@ namespace valviRel.UI.Toolbar
             _SetIconsState(changeData.Validity, approval, _ShowUnapprovedBadge(authState));
             _SetPropertiesForRedesign(appSettings, changeData, authState, approval);
 
-            if (authorisedStatus == AuthorisedStatus.Authorised)
+            if (authorisedStatus == AuthorisedStatus.AuthorisedIdentity)
             {
-                ReviewContentCommand = appSettings.IsFeatureEnabled(FeatureName.ReviewContent)
-                    ? new RelayCommand(() => _windowFactory.CreateReceptionStreamContentReview())
+                ReviewContentCommand = appSettings.IsFeatureEnabled(FeatureName.ReceptionContentReview)
+                    ? new RelayCommand(() => _windowFactory.CreateReceptionStreamContentReview(false))
                     : null;
 
                 ImportContentCommand = appSettings.ValviRelInternalToolsEnabled
                     ? new RelayCommand(() => _windowFactory.CreateReceptionStreamContentLoaderWindow())
                     : null;
 
-                ManageContentUsersCommand = appSettings.IsFeatureEnabled(FeatureName.ManageContentUsers)
+                ManageContentUsersCommand = appSettings.IsFeatureEnabled(FeatureName.ContentEntityManagement)
                     ? new RelayCommand(_windowFactory.CreateReceptionStreamManageEntities)
                     : null;
 
@@ -1139,7 +1139,7 @@ namespace valviRel.UI.Toolbar
 
             ShowDeveloperSettingOptions = appSettings?.CanChangeInternalToolsEnabled ?? false;
             ShowOrganisationSwitcher = _ShowOrgSelector(appSettings, authState, changeData);
-            ShowPendingApprovalBadge = authState.OrganisationUserState?.Status == Shared.DTO.OrganisationUserApprovalStatus.Unapproved ? "Y" : null;
+            ShowPendingApprovalBadge = authState.OrganisationUserState?.Status == valviRel.Shared.DTO.OrganisationUserApprovalStatus.Unapproved ? "Y" : null;
             PrimaryText = authState.OrganisationIdentity?.Name ?? authState.UserIdentity?.FullName;
             SecondaryText = authState.OrganisationIdentity?.Name is not null
                 ? authState.UserIdentity?.FullName
@@ -1196,13 +1196,10 @@ namespace valviRel.UI.Toolbar
             var authorisedState = _toolbarState.UserState;
             switch (authorisedState.AuthorisedStatus)
             {
-                case AuthorisedStatus.Unauthorised:
+                case AuthorisedStatus.UnAuthorised:
                     SetIcons(Brushes.Transparent, Brushes.Transparent, null, _menuIconResourceWarning);
                     break;
-                case AuthorisedStatus.Inactive:
-                    SetIcons(Brushes.Transparent, Brushes.Transparent, null, _menuIconResourceError);
-                    break;
-                case AuthorisedStatus.Authorised:
+                case AuthorisedStatus.AuthorisedIdentity:
                     string initials = PersonNameParser.SplitToFirstLastInitials(authorisedState.UserIdentity?.FullName);
                     string resource = _menuIconResourceEmpty;
                     switch (validity)
@@ -1273,7 +1270,7 @@ namespace valviRel.UI.Toolbar
             // workspace while the connection is in warning or error, so they can pick one.
             if (appSettings.IsOrgSelectorEnabled == false)
             {
-                if (authorisedState.AuthorisedStatus == AuthorisedStatus.Authorised &&
+                if (authorisedState.AuthorisedStatus == AuthorisedStatus.AuthorisedIdentity &&
                     authorisedState.OrganisationIdentity?.ValviRelId == null)
                 {
                     return _IsErrorOrWarning(changeData.Validity);
@@ -1328,7 +1325,7 @@ namespace valviRel.UI.Toolbar
 
         private static bool _IsUserResident(AuthorisedUserState authorisedState)
         {
-            return authorisedState.OrganisationUserState?.Role is OrganisationUserRole.ClinicalSupervisor or OrganisationUserRole.Trainee;
+            return authorisedState.OrganisationUserState?.Role is OrganisationUserRole.Member or OrganisationUserRole.Admin;
         }
 
         private Task _OpenHelpPage(ConnectionMessageState state)
@@ -1340,7 +1337,7 @@ namespace valviRel.UI.Toolbar
         private void _OpenHelpPage(HelpAction helpAction)
         {
             var handler = new HelpActionHandler(_windowFactory, _serviceProvider.UriOpenerService);
-            handler.Handle(helpAction, forceDisplayEvenIfDuplicate: true);
+            handler.Handle(helpAction, true);
         }
 
         private Task _TryBringOpenWindowsIntoFocus()
@@ -1440,7 +1437,7 @@ namespace valviRel.UI.Toolbar
                     Actions.Empty,
                     selection?.NoneSelectedReason,
                     selection?.ResolveAction,
-                    action: "Send SMS message");
+                    titlePrefix: "Send SMS message");
             }
 
             removeSpinner.Action();
@@ -1470,7 +1467,7 @@ namespace valviRel.UI.Toolbar
                 () =>
                 {
                     _RaiseToolBarDropdownClicked(@"Message professional");
-                    if (_toolbarState.AppSettings.IsFeatureEnabled(FeatureName.HcpCompose))
+                    if (_toolbarState.AppSettings.IsFeatureEnabled(FeatureName.ValvirelDesktopEmbeddedHcpComposeParallelMode))
                     {
                         _windowFactory.OpenHcpCompose(urlProvider: _serviceProvider.WebViewUrlProviderFactory.GetHcpComposeUrlProvider());
                     }
@@ -1499,7 +1496,8 @@ namespace valviRel.UI.Toolbar
                             },
                             () => taskCompletionSource.SetResult(null),
                             NoneSelectedReason.NoPatientSelected,
-                            action: "Create patient triage"
+                            null,
+                            titlePrefix: "Create patient triage"
                         );
 
                         return await taskCompletionSource.Task;
@@ -1523,7 +1521,7 @@ namespace valviRel.UI.Toolbar
                 async () =>
                 {
                     _RaiseToolBarDropdownClicked(@"Video call patient");
-                    await _OpenMessagePatientWindow(ActiveWorkflow.VideoCall);
+                    await _OpenMessagePatientWindow(ActiveWorkflow.VideoConsult);
                 },
                 () => _videoCallPatientEnabled);
 
@@ -1584,7 +1582,7 @@ namespace valviRel.UI.Toolbar
                     _RaiseToolBarDropdownClicked(@"About");
 
                     _windowFactory.CreateAboutWindow(
-                        onUpdateClick: () => { _UpgradeChain(_fnCloseApp); });
+                        upgradeChain: () => { _UpgradeChain(_fnCloseApp); });
                 });
 
             OpenSwitchWorkspace = new RelayCommand(
@@ -1674,7 +1672,7 @@ namespace valviRel.UI.Toolbar
                 fnShowEmptyIcon: () => false,
                 command: new RelayCommand(() =>
                 {
-                    DesktopAnalytics.Tracker.UnifiedCompose().TrackClickedToolbarButton(_isSystemPatientSelected, IsLoggedIn);
+                    DesktopAnalytics.Tracker.UnifiedCompose().TrackClickedToolbarButton(_isSystemPatientSelected, IsLoggedIn, _toolbarState.AppSettings.IsFeatureEnabled(FeatureName.NavigationDesktopRedesign));
                     IWebviewUrlProvider urlProvider = _serviceProvider.WebViewUrlProviderFactory.GetUnifiedComposeUrlProvider();
                     _windowFactory.OpenUnifiedCompose(urlProvider);
                 }),
@@ -1690,7 +1688,7 @@ namespace valviRel.UI.Toolbar
                 fnShowEmptyIcon: () => ToolbarButtonHelper.ShowAmbientScribeButton(appSettings.EnabledFeatures) is false,
                 command: new RelayCommand(() =>
                 {
-                    DesktopAnalytics.Tracker.AmbientScribe().TrackClickedToolbarButton(_isSystemPatientSelected, IsLoggedIn);
+                    DesktopAnalytics.Tracker.AmbientScribe().TrackClickedToolbarButton(_isSystemPatientSelected, IsLoggedIn, appSettings.IsFeatureEnabled(FeatureName.NavigationDesktopRedesign));
                     IWebviewUrlProvider urlProvider = _serviceProvider.WebViewUrlProviderFactory.GetAmbientScribeUrlProvider();
                     _windowFactory.OpenAmbientScribe(urlProvider, null);
                 }),
@@ -1705,7 +1703,7 @@ namespace valviRel.UI.Toolbar
                 fnShowEmptyIcon: () => ToolbarButtonHelper.ShowSyneNorButton(appSettings.EnabledFeatures, _anyReceptionContent) is false,
                 command: new RelayCommand(() =>
                 {
-                    DesktopAnalytics.Tracker.Content().TrackClickedSyneNorToolbarButton(_isSystemPatientSelected, IsLoggedIn);
+                    DesktopAnalytics.Tracker.Content().TrackClickedSyneNorToolbarButton(_isSystemPatientSelected, IsLoggedIn, appSettings.IsFeatureEnabled(FeatureName.NavigationDesktopRedesign));
                     _windowFactory.OpenSyneNor(
                         _GetSyneNorItems,
                         _SyneNorOnPressEnter,
@@ -1726,7 +1724,7 @@ namespace valviRel.UI.Toolbar
                 fnShowEmptyIcon: () => false,
                 command: new RelayCommand(() =>
                 {
-                    DesktopAnalytics.Tracker.UnifiedInbox().TrackClickedToolbarButton(_isSystemPatientSelected, IsLoggedIn);
+                    DesktopAnalytics.Tracker.UnifiedInbox().TrackClickedToolbarButton(_isSystemPatientSelected, IsLoggedIn, _toolbarState.AppSettings.IsFeatureEnabled(FeatureName.NavigationDesktopRedesign));
                     _windowFactory.OpenUnifiedInbox();
                 }),
                 icon: new System.Windows.Media.Imaging.BitmapImage(new Uri(_patientThreadIconResource, UriKind.Relative)),
@@ -1822,12 +1820,12 @@ namespace valviRel.UI.Toolbar
             return _CreateButtonWithChecks(
                 authorisedState,
                 state,
-                fnShowEmptyIcon: () => appSettings.IsFeatureEnabled(FeatureName.UnifiedDirectory) is false || _IsUserResident(authorisedState) is false,
+                fnShowEmptyIcon: () => appSettings.IsFeatureEnabled(FeatureName.UnifiedDirectoryDesktopRollout) is false || _IsUserResident(authorisedState) is false,
                 command: new RelayCommand(() =>
                 {
                     _RaiseToolBarClicked("UnifiedDirectory");
 
-                    IWebviewUrlProvider urlProvider = _serviceProvider.WebViewUrlProviderFactory.GetDirectoryUrlProvider();
+                    IWebviewUrlProvider urlProvider = _serviceProvider.WebViewUrlProviderFactory.GetDirectoryUrlProvider(null);
                     _windowFactory.OpenUnifiedDirectory(urlProvider);
                 }),
                 icon: SvgIconsHelper.GetIcon("Line.Mention", BrushesHelper.GreyScale.White),
@@ -1947,7 +1945,7 @@ namespace valviRel.UI.Toolbar
             // Search and add-content are created only when reasons have loaded and the feature is
             // on. Otherwise all of them are null, and the toolbar shows no search.
             if (anyLoadedContent &&
-                appSettings.IsFeatureEnabled(FeatureName.AddUserContent))
+                appSettings.IsFeatureEnabled(FeatureName.ContentEditor))
             {
                 var syneNorViewModel = _CreateSyneNorViewModel();
                 var addContentButton = ToolbarButtonViewModel.CreateEmpty();
@@ -1969,7 +1967,7 @@ namespace valviRel.UI.Toolbar
                 ? ReasonForCalling.CreateEmptyFromButton()
                 : ReasonForCalling.CreateEmptyFromSearch(search);
 
-            _windowFactory.CreateReasonWindow(reason, canEdit: true);
+            _windowFactory.CreateReasonWindow(reason, isUserCreated: true);
         }
 
         private SyneNorViewModel _CreateSyneNorViewModel()
