@@ -52,7 +52,7 @@ namespace valviRel.UI.ReceptionStream
     public ReasonSectionViewModel(ReasonSectionInfo section)
     {
       // Text sections have no heading, so whatever heading they carry is dropped.
-      _heading = section.Type == ReasonInfoType.Text ? null : section.Heading;
+      _heading = section.Type == ReasonInfoType.Comment ? null : section.Heading;
       // Each detail line is joined into one segment list with a "\n" text segment between lines.
       // Aggregate without a seed throws when Details is empty, so at least one line is needed.
       Details = section.Details.Select(x => x.AsEnumerable()).Aggregate((x, y) => x.ConcatItems(TextSegment.CreateTextOnly("\n")).Concat(y)).ToImmutableArray(TextSegmentViewModel.FromTextSegment);

@@ -1,5 +1,6 @@
 namespace valviRel.UI.ReceptionStreamManagement
 {
+    using System.Collections.Immutable;
     using System.Linq;
 
     using Valvirel.Library.Extensions;

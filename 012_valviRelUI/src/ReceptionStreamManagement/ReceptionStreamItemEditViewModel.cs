@@ -150,7 +150,7 @@ namespace valviRel.UI.ReceptionStreamManagement
             // The comment starts as null when no comment section was loaded.
             _comment = TextFromLines(commentInfo?.DisplayDetails);
             
-            EntitiesEnabled = settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.ShowReasonForCallingOrder);
+            EntitiesEnabled = settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.ContentEntityManagement);
             
             // The manager asks for used entities through a callback, so it sees both selection
             // lists as they change.

@@ -95,7 +95,7 @@ namespace valviRel.UI.ReceptionStreamManagement
             // Editing rights follow the feature flag live. The create toggle is shown and enabled
             // only for editors.
             var subEdit = settingsService.GetObservableAppSettings()
-                .Select(x => x.IsFeatureEnabled(FeatureName.CardManagementEditor))
+                .Select(x => x.IsFeatureEnabled(FeatureName.ContentEditor))
                 .ObserveOn(dispatcher)
                 .Subscribe(canEdit =>
                 {

@@ -19,7 +19,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Serilog;
-using DisposeSafeExtensions = valviRel.Desktop.Shared.Extensions.DisposableExtensions;
 
 namespace valviRel.UI.WebViews
 {

@@ -12,6 +12,7 @@ namespace Valvirel.Desktop.PublicDto
         Role = 2,
         [EnumDescription("Slot Type")]
         SlotType = 3,
-        Other = 4
+        Other = 4,
+        Appointment = 5
     }
 }
