@@ -1679,8 +1679,12 @@ namespace valviRel.Shared.Constants
         IncludeSystmOneGetOrganisationResponseInAudit = 270,
 
         [Category.Configuration]
+        [FeatureCapability.Integrations]
+        [EnumDescription("Region settings shown for ALTATEC Web")]
+        ALTATEC_WEB_REGIONS = 271,
+
         [FeatureCapability.Appointments]
         [EnumDescription("Appointments")]
-        Appointments = 271,
+        Appointments = 272,
     }
 }
