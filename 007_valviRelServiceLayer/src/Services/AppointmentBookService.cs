@@ -9,9 +9,6 @@ namespace valviRel.ServiceLayer.Services
     using valviRel.Appointment.PublicDto;
     using Valvirel.Library.Extensions;
     using Desktop.Shared.Extensions;
-    using Desktop.Shared.Infrastructure;
-    using Desktop.Shared.Observability;
-    using Desktop.Shared.Result;
     using Domain;
     using HubClients;
     using Interfaces;
@@ -92,7 +89,8 @@ namespace valviRel.ServiceLayer.Services
             }
 
             var duration = x.Duration?.ToTimeSpan();
-            return new BookableAppointmentSlot(x.Id, x.AltatecSessionId, x.StartTime.Value.DateTime, x.SlotType, x.SiteName, duration, x.Clinicians);
+            return new BookableAppointmentSlot(x.Id, x.AltatecSessionId, x.StartTime.Value.DateTime, x.SlotType, x.SiteName, duration, x.Clinicians,
+                x.StructuredClinicians?.ToImmutableArray(c => new valviRel.Domain.Clinician(c.UserId, c.DisplayName)));
         }
 
         private static bool _IsValid(SelfBookPatientBookingWork dto)

@@ -136,7 +136,7 @@ namespace valviRel.ServiceLayer.Services
                 SlotType = x.SlotType,
                 SiteName = x.SiteName,
                 StartTime = new DateTimeOffset(x.Time),
-                BookedPatientDemographics = x.Patient.TryUpcastToFullDemographics().MapDemographicsDto(),
+                BookedPatientDemographics = PatientDemographicMapper.MapDemographicsDto<PatientDemographicDetails>(x.Patient.TryUpcastToFullDemographics()),
                 StructuredClinicians = x.Clinicians.Select(clinician => new Clinician
                 {
                     UserId = clinician.UserId,

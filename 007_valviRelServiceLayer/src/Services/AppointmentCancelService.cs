@@ -80,7 +80,7 @@ public class AppointmentCancelService : SyncWorkServiceBase<AppointmentCancelWor
         return await _TryProcessWork(
             orgData,
             workToDo.Value,
-            batchSequentially: true);
+            canProcessInParallel: false);
     }
 
     /// <summary>
