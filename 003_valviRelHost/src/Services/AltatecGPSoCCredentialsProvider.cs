@@ -17,6 +17,7 @@ namespace valviRel.Host.Services
     using valviRel.SystemProvider.ALTATEC.GPSoC;
 
     using HttpResponseMessage = System.Net.Http.HttpResponseMessage;
+    using LocationType = valviRel.Domain.LocationType;
 
     using GPSoCAPI = valviRel.SystemProvider.ALTATEC.GPSoC.ApiType;
     using TransactionResult = valviRel.SystemProvider.ALTATEC.GPSoC.TransactionResult;
