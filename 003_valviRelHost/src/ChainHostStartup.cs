@@ -78,16 +78,16 @@ namespace valviRel.Host
 		{
 			switch (_appStartHelper.RestartMode)
 			{
-				case RestartMode.Normal:
+				case RestartMode.NoAction:
 					_PerformAppStartAndCompositeRootDispose();
 					break;
-				case RestartMode.Personalised:
+				case RestartMode.RestartNormal:
 					// The new process is started before this one's objects are disposed.
 					_StartNewChain();
 					_PerformAppStartAndCompositeRootDispose();
 					break;
-				case RestartMode.ForceLogOut:
-				case RestartMode.UserChange:
+				case RestartMode.ForceLogoutThenRestart:
+				case RestartMode.LogoutThenRestart:
 				{
 					// Cookies are snapshotted before they are cleared, because the logout below
 					// still needs them to authenticate.

@@ -10,6 +10,7 @@ using valviRel.ServiceLayer.Entities;
 using LocationType = valviRel.Domain.LocationType;
 using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 using VisionRegion = valviRel.Domain.VisionRegion;
+using UserPreferences = valviRel.ServiceLayer.Entities.UserPreferences;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Classes;
