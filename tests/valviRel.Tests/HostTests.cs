@@ -1,8 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Collections.Immutable;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using valviRel.Domain;
+using valviRel.GpClinicalSystem.PublicDto;
 using valviRel.Host;
 using valviRel.Host.Services;
 using valviRel.UI;
@@ -123,6 +131,56 @@ namespace valviRel.Tests
             {
                 localPersistence.SetMockPrincipalSystemType(stored);
             }
+        }
+
+        /// <summary>An interface whose calls the test answers.</summary>
+        private class Answering<T> : RealProxy where T : class
+        {
+            private readonly Func<MethodInfo, object[], object> _fnAnswer;
+            private Answering(Func<MethodInfo, object[], object> fnAnswer) : base(typeof(T)) => _fnAnswer = fnAnswer;
+            public static T Create(Func<MethodInfo, object[], object> fnAnswer) => (T)new Answering<T>(fnAnswer).GetTransparentProxy();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(_fnAnswer((MethodInfo)call.MethodBase, call.Args), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private class ChainContext : IApplicationContextProvider
+        {
+            public IApplicationContext GetContext() => ApplicationContext.CreateChain(new Version(2, 4), null, "machine");
+        }
+
+        [Fact]
+        public void AuditEventsLeftAtShutdownAreSentWithWriteToRecordAloneAndARejectedBatchItemByItem()
+        {
+            var sent = new ConcurrentQueue<string[]>();
+            // The server rejects (400) a batch that holds an event it cannot take, and takes the rest.
+            var apiClient = Answering<IApiClient>.Create((method, args) =>
+            {
+                var items = ((BatchClientAuditData)args[0]).Items.Select(x => x.OperationDetails).ToArray();
+                sent.Enqueue(items);
+                var rejected = items.Length > 1 && items.Contains("bad");
+                return Task.FromResult(new WrappedResult<HttpResponseMessage>(!rejected, rejected ? "rejected" : null, null,
+                    new HttpResponseMessage(rejected ? HttpStatusCode.BadRequest : HttpStatusCode.OK)));
+            });
+            var identity = Answering<IIdentityProvider>.Create((method, _) =>
+                method.Name == nameof(IIdentityProvider.GetUser) ? UserIdentity.FromValviRelId("u1") : OrganisationIdentity.FromId(7));
+            var auditor = new ClientAuditor(new SchedulerProvider(new NoDelaySimulator()), apiClient, identity, new SystemCalls(), new ChainContext());
+
+            // Nine events stay queued (a tenth would send at once) until the orderly shutdown flushes them.
+            auditor.SendPartnerApiAuditEvent(1, "user", "GetPatient", ImmutableArray<ClientAuditData.NameValuePair>.Empty, false, "bad", TimeSpan.Zero);
+            for (var i = 0; i < 6; i++)
+                auditor.SendGpSocAuditEvent("Altatec", "A1", "user", "GetPatient", ImmutableArray<ClientAuditData.NameValuePair>.Empty, true, $"e{i}", TimeSpan.Zero);
+            auditor.SendPatientSyncAuditEvent("Altatec", "A1", "Dr A", "user", "WriteToRecord", true, "w1");
+            auditor.SendPatientSyncAuditEvent("Altatec", "A1", "Dr A", "user", "WriteToRecord", true, "w2");
+            Assert.Empty(sent);
+            new OrderlyShutDownService(auditor).Shutdown();
+
+            // One batch, rejected and so sent again item by item; each write to record on its own.
+            Assert.Equal(new[] { "bad e0 e1 e2 e3 e4 e5", "bad", "e0", "e1", "e2", "e3", "e4", "e5", "w1", "w2" }, sent.Select(batch => string.Join(" ", batch)));
+            auditor.Dispose();
         }
 
         /// <summary>SystemCalls whose clock the test sets.</summary>
