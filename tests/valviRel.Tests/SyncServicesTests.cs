@@ -128,7 +128,18 @@ namespace valviRel.Tests
             Assert.Equal("A12345", practice.NationalCode);
         }
 
-        private static (PrincipalSystemSyncService, IdentityService, ClinicalSystemProvider) _Sync(Func<UpdateOrganisationRequest, ValviRelOrganisationWrapper> fnServer, Action<RegistryPersistence> fnStored = null)
+        /// <summary>Records the waits asked for instead of waiting.</summary>
+        private class RecordedDelays : SystemCalls, ISystemCalls
+        {
+            public readonly System.Collections.Generic.List<TimeSpan> Delays = new();
+            public new Task TaskDelay(TimeSpan sleepSpan)
+            {
+                Delays.Add(sleepSpan);
+                return Task.Delay(1);
+            }
+        }
+
+        private static (PrincipalSystemSyncService, IdentityService, ClinicalSystemProvider) _Sync(Func<UpdateOrganisationRequest, ValviRelOrganisationWrapper> fnServer, Action<RegistryPersistence> fnStored = null, ISystemCalls syncCalls = null)
         {
             var systemCalls = new TestSystemCalls();
             var (identity, apiClient, web, constants) = _Offline();
@@ -137,7 +148,7 @@ namespace valviRel.Tests
             var persistence = new RegistryPersistence();
             fnStored?.Invoke(persistence);
             var (provider, _) = _InitialisedClinicalSystem(systemCalls);
-            var sync = new PrincipalSystemSyncService(new SchedulerProvider(new NoDelaySimulator()), identity, provider, _Settings(), persistence, apiClient, systemCalls, new SmartcardService());
+            var sync = new PrincipalSystemSyncService(new SchedulerProvider(new NoDelaySimulator()), identity, provider, _Settings(), persistence, apiClient, syncCalls ?? systemCalls, new SmartcardService());
             return (sync, identity, provider);
         }
 
@@ -187,6 +198,29 @@ namespace valviRel.Tests
 
             Assert.Equal(practice.Name, organisation.OrganisationName);
             Assert.Equal(7, identity.GetOrganisation().ValviRelId);
+        }
+
+        // With no stored workspace for this practice, a server outage leaves no organisation and
+        // the sync is retried after a wait until the server answers.
+        [Fact]
+        public async Task AServerOutageIsRetriedUntilTheServerAnswers()
+        {
+            var delays = new RecordedDelays();
+            var (sync, identity, provider) = _Sync(req => delays.Delays.Count == 0
+                    ? throw new Exception("server down")
+                    : ValviRelOrganisationWrapper.Create(new ValviRelOrganisation { Id = 42, Name = "Mockford Surgery", NationalCode = req.NationalCode }, false),
+                p => p.SetValviRelOrgDetails(7, "Z99999"), delays);
+            var connected = sync.GetObservableOrganisationConnection().FirstAsync().Timeout(TimeSpan.FromSeconds(20)).ToTask();
+
+            sync.BeginSync();
+            _SignIn(identity);
+            var organisation = await connected;
+            sync.Dispose();
+            _Dispose(provider);
+
+            Assert.Equal(new[] { TimeSpan.FromSeconds(1) }, delays.Delays);
+            Assert.Equal("Mockford Surgery", organisation.OrganisationName);
+            Assert.Equal(42, identity.GetOrganisation().ValviRelId);
         }
 
         // Job 4: the organisation selector lists only the workspaces the user is approved in,
