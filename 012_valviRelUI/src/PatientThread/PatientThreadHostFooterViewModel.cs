@@ -54,7 +54,7 @@ namespace valviRel.UI.PatientThread
                             ConnectionStatus = showConnectionStatus && lst
                                 .Select(x => x.Item1.ConnectionState)
                                 .DistinctUntilChanged((a, b) => a.Equals(b))
-                                .Count(x => x == HubConnectionState.Disconnected) >= 2
+                                .Count(x => x == HubConnectionState.Closed) >= 2
                                 ? TextBrush.Create(connectionStatus.ConnectionState)
                                 : TextBrush.CreateEmpty();
                             
@@ -132,7 +132,7 @@ namespace valviRel.UI.PatientThread
         )
         {
             // Nothing is logged when no status arrived or the connection never left Connected.
-            if (snap == null || snap.All(x => x.Item1.ConnectionState == HubConnectionState.Connected))
+            if (snap == null || snap.All(x => x.Item1.ConnectionState == HubConnectionState.Open))
             {
                 return;
             }
@@ -155,7 +155,7 @@ namespace valviRel.UI.PatientThread
             // Total connected time sums every Connected interval, so it is at most the window open
             // time.
             var durationConnected =
-                TimeSpan.FromTicks(con.Where(x => x.Item1 == HubConnectionState.Connected).Sum(x => x.Item2.Ticks));
+                TimeSpan.FromTicks(con.Where(x => x.Item1 == HubConnectionState.Open).Sum(x => x.Item2.Ticks));
             var states = con.ToArray(x => $"{x.Item1}: {x.Item2.TotalSeconds} (s)");
             
             Serilog.Log.Information(

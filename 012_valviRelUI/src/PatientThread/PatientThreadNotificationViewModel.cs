@@ -137,22 +137,22 @@ namespace valviRel.UI.PatientThread
             var note = single.Note;
             switch (note.Type)
             {
-                case PatientThreadContentType.Text:
+                case PatientThreadContentType.Note:
                     var sender = note.GetSenderDisplay();
                     // Messages under one minute old read as "just messaged", and older ones as
                     // "has messaged".
                     var timeSince = DateTime.Now - single.Time < TimeSpan.FromMinutes(1) ? "just" : "has";
                     // Duplicate folder descriptions are merged, so several shared folders produce
                     // a single "you".
-                    var ctx = single.UnreadFolderContexts.Select(DescribeContext).DistinctSafe().ToSeperatedStringDifferentFinal();
+                    var ctx = single.UnreadFolderContexts.Select(DescribeContext).DistinctSafe().ToSeperatedStringDifferentFinal(", ", " and ");
                     return $"{sender} {timeSince} messaged {ctx}";
-                case PatientThreadContentType.QuestionnaireResponseLink:
+                case PatientThreadContentType.MessageNoteLink:
                     return (note as PatientThreadMessageNoteLink)?.GetNotificationDisplay();
-                case PatientThreadContentType.NhsAppInformation:
+                case PatientThreadContentType.Florey:
                     return (note as PatientThreadFlorey)?.GetNotificationDisplay();
-                case PatientThreadContentType.PatientStatusChanged:
+                case PatientThreadContentType.TicketEvent:
                     return (note as PatientThreadStateChange)?.GetNotificationDisplay();
-                case PatientThreadContentType.PatientInitiatedConversation:
+                case PatientThreadContentType.PatientInitiated:
                     return (note as PatientThreadPatientInitiated)?.GetNotificationDisplay();
                 default:
                     Log.Error("Unexpected note type for notification: {type} {Id}", note.Type, note.ServerId);
@@ -167,8 +167,7 @@ namespace valviRel.UI.PatientThread
         {
             switch (f.ViewType)
             {
-                case FolderViewType.MyPatients:
-                case FolderViewType.MyInbox:
+                case FolderViewType.UserGroupInbox:
                     return f.EntityName ?? string.Empty;
                 default:
                     return "you";

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using valviRel.ServiceLayer.Entities;
 using valviRel.UI.Shared;
+using Valvirel.Library.Extensions;
 
 namespace valviRel.UI.PatientThread
 {
@@ -14,7 +15,7 @@ namespace valviRel.UI.PatientThread
         {
             // A null note, or a message without segments, gives an empty array rather than an
             // exception.
-            return note?.Message.Segments.HasValue ?? false ? ToSections(note.Message.Segments.Value) : ImmutableArray<ISection>.Empty;
+            return note?.Message.Segments is { IsDefault: false } segments ? ToSections(segments) : ImmutableArray<ISection>.Empty;
         }
         
         public static ImmutableArray<ISection> ToSections(this ImmutableArray<NoteSegment> segments)
@@ -22,9 +23,9 @@ namespace valviRel.UI.PatientThread
             // An unknown segment type throws, so adding a new type here needs a matching section.
             return segments.ToImmutableArray(seg => seg.Type switch
             {
-                NoteSegment.SegmentType.Text => seg.Map(((NoteTextSegment x) => new TextSection(x.Text, TextSection.StyleFlags.None))),
-                NoteSegment.SegmentType.Tag => seg.Map(((NoteTagSegment x) => new TagSection(TagItem.FromUserForReplyTags(x.User)))),
-                NoteSegment.SegmentType.UserGroupTag => seg.Map((NoteUserGroupTagSegment x) => new TagSection(TagItem.FromUserForReplyTags(x.UserGroup))),
+                NoteSegment.SegmentType.Text => Mapper<NoteTextSegment>.Map<NoteSegment, ISection>(seg, x => new TextSection(x.Text, TextSection.StyleFlags.None)),
+                NoteSegment.SegmentType.Tag => Mapper<NoteTagSegment>.Map<NoteSegment, ISection>(seg, x => new TagSection(TagItem.FromUserForReplyTags(x.User))),
+                NoteSegment.SegmentType.UserGroupTag => Mapper<NoteUserGroupTagSegment>.Map<NoteSegment, ISection>(seg, x => new TagSection(TagItem.FromUserForReplyTags(x.UserGroup))),
                 _ => throw new ArgumentOutOfRangeException()
             });
         }

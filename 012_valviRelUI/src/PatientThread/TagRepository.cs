@@ -26,7 +26,7 @@ namespace valviRel.UI.PatientThread
         public ImmutableArray<TagItem> GetTagsForFloreyResponses(TagItem defaultAssignee)
         {
             return _userGroupTags
-                .Where(x => x.Item1.GroupType != PatientThreadUserGroup.UserGroupType.Demo && x.Item1.CanBeAssignedTickets() || x.Item2.Id.EqualsSafe(defaultAssignee?.Id))
+                .Where(x => x.Item1.CanBeAssignedTickets() || x.Item2.Id.EqualsSafe(defaultAssignee?.Id))
                 .ToImmutableArray(x=>x.Item2);
         }
 

@@ -23,7 +23,7 @@ namespace valviRel.UI.PatientThread;
 public partial class ThreadItemViewModel : ViewModelBase
 {
     private readonly ImmutableArray<PatientThreadContentMessage.MessageDeliveryStatus> _thinPaddingDeliveryStatuses = 
-        ImmutableArray.Create(PatientThreadContentMessage.MessageDeliveryStatus.ReadByRecipient,
+        ImmutableArray.Create(PatientThreadContentMessage.MessageDeliveryStatus.Delivered,
         PatientThreadContentMessage.MessageDeliveryStatus.Unknown,
         PatientThreadContentMessage.MessageDeliveryStatus.Cancelled,
         PatientThreadContentMessage.MessageDeliveryStatus.Failed);
@@ -181,7 +181,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             showDateLine,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             false,
@@ -232,7 +232,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             false,
@@ -270,7 +270,7 @@ public partial class ThreadItemViewModel : ViewModelBase
 
         // A null body produces no inner message rather than an empty text block.
         var innerMessage = smsMessage.MessageBody is not null 
-            ? TaggingViewModel.CreateReadonly([new TextSection(smsMessage.MessageBody, TextSection.StyleFlags.None)]) 
+            ? TaggingViewModel.CreateReadonly(new TextSection(smsMessage.MessageBody, TextSection.StyleFlags.None)) 
             : null;
 
         // Text, status and colour are all taken from the same delivery status, so the label, the
@@ -336,9 +336,9 @@ public partial class ThreadItemViewModel : ViewModelBase
         var noteModel = sections.Any() ? TaggingViewModel.CreateReadonly(sections) : null;
         var readReceipts = _CreateReadReceiptsModel(null, note.Message.NoteUserStates);
 
-        // Here the SMS link type is what marks a note as a video consultation note. Every other
+        // Here the video consult link type is what marks a note as a video consultation note. Every other
         // link type is shown as a failed delivery receipt.
-        var isVideoConsultationMessage = note.LinkType == PatientThreadMessageNoteLink.MessageLinkType.SMS;
+        var isVideoConsultationMessage = note.LinkType == PatientThreadMessageNoteLink.MessageLinkType.VideoConsult;
         // A video note is hidden only when its message is actually present and the note reports it
         // should be hidden. An orphaned link is always shown.
         if (linkedSms is not null &&
@@ -364,7 +364,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             isVideoConsultationMessage,
@@ -399,7 +399,7 @@ public partial class ThreadItemViewModel : ViewModelBase
         var timeDisplay = hasLinkedVideoNote ? string.Empty : DateTimeHelpers.ToTimeDisplay(email.CreatedAt);
 
         var innerMessage = message.MessageBody is not null
-            ? TaggingViewModel.CreateReadonly([new TextSection(message.MessageBody, TextSection.StyleFlags.None)])
+            ? TaggingViewModel.CreateReadonly(new TextSection(message.MessageBody, TextSection.StyleFlags.None))
             : null;
 
         var messageDeliveryStatusMessage = (
@@ -457,7 +457,7 @@ public partial class ThreadItemViewModel : ViewModelBase
 
         // This uses the same SMS link-type test as the SMS variant, so an email-linked note is
         // treated as a video note only when its link type is SMS.
-        var isVideoConsultationMessage = note.LinkType == PatientThreadMessageNoteLink.MessageLinkType.SMS;
+        var isVideoConsultationMessage = note.LinkType == PatientThreadMessageNoteLink.MessageLinkType.VideoConsult;
         // As with SMS, a null result means the caller should skip the item entirely.
         if (linkedEmail is not null &&
             isVideoConsultationMessage &&
@@ -483,7 +483,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             isVideoConsultationMessage,
@@ -519,7 +519,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             : DateTimeHelpers.ToTimeDisplay(nhsAppMessage.CreatedAt);//Don't show time display if there is a linked video note. We will show the join button as the time display instead.
 
         var innerMessage = message.MessageBody is not null
-            ? TaggingViewModel.CreateReadonly([new TextSection(message.MessageBody, TextSection.StyleFlags.None)])
+            ? TaggingViewModel.CreateReadonly(new TextSection(message.MessageBody, TextSection.StyleFlags.None))
             : null;
 
         var messageDeliveryStatusMessage = (
@@ -577,7 +577,7 @@ public partial class ThreadItemViewModel : ViewModelBase
         var noteModel = sections.Any() ? TaggingViewModel.CreateReadonly(sections) : null;
         var readReceipts = _CreateReadReceiptsModel(null, note.Message.NoteUserStates);
 
-        var isVideoConsultationMessage = note.LinkType == PatientThreadMessageNoteLink.MessageLinkType.SMS;
+        var isVideoConsultationMessage = note.LinkType == PatientThreadMessageNoteLink.MessageLinkType.VideoConsult;
         if (linkedNhsAppMessage is not null &&
             isVideoConsultationMessage &&
             note.ShouldHideVideoConsultationNote()) return null;
@@ -604,7 +604,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             isVideoConsultationMessage,
@@ -854,7 +854,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             false,
@@ -899,7 +899,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             false,
@@ -941,7 +941,7 @@ public partial class ThreadItemViewModel : ViewModelBase
 
         // Label changes take a separate path with their own save button and menu. Every other
         // event becomes a plain state-change row.
-        if (note.Message.Event == PatientThreadContentStateChange.EventType.ConversationLabelChanged)
+        if (note.Message.Event == PatientThreadContentStateChange.EventType.OutcomeSelected)
         {
             return _CreateConversationLabelChange(
                 note,
@@ -1050,7 +1050,7 @@ public partial class ThreadItemViewModel : ViewModelBase
             false,
             false,
             _ => Task.CompletedTask,
-            WriteToRecordState.NoAction,
+            WriteToRecordState.None,
             null,
             null,
             false,
@@ -1101,12 +1101,9 @@ public partial class ThreadItemViewModel : ViewModelBase
     {
         return
         [
-            ..new ISection[]
-            {
-                new TextSection(note.Message.RequestType, TextSection.StyleFlags.None),
-                .._MapTranslationLanguage(note.Message.TranslationLanguage),
-                .._MapSubmissionNote(note.Message.SubmissionNote)
-            },
+            new TextSection(note.Message.RequestType, TextSection.StyleFlags.None),
+            .._MapTranslationLanguage(note.Message.TranslationLanguage),
+            .._MapSubmissionNote(note.Message.SubmissionNote),
             TextSection.Newline,
             .._MapFloreyResponses(note.Message.Responses)
         ];
@@ -1125,9 +1122,9 @@ public partial class ThreadItemViewModel : ViewModelBase
         {
             // Scheduled without a send time shows just "Scheduled". With a time, the formatted
             // time is added in brackets.
-            case PatientThreadContentMessage.MessageDeliveryStatus.NotYetSent when deliveryScheduledFor is null:
+            case PatientThreadContentMessage.MessageDeliveryStatus.Scheduled when deliveryScheduledFor is null:
                 return "Scheduled";
-            case PatientThreadContentMessage.MessageDeliveryStatus.NotYetSent when deliveryScheduledFor is not null:
+            case PatientThreadContentMessage.MessageDeliveryStatus.Scheduled when deliveryScheduledFor is not null:
                 return $"Scheduled to send on ({DateTimeHelpers.ToDisplayDateAndTime(deliveryScheduledFor)})";
             case PatientThreadContentMessage.MessageDeliveryStatus.Sent when deliveryStatusUpdatedAt is null:
                 return "Sent";
@@ -1137,9 +1134,8 @@ public partial class ThreadItemViewModel : ViewModelBase
             case PatientThreadContentMessage.MessageDeliveryStatus.Cancelled:
                 return "Scheduled message cancelled";
             case PatientThreadContentMessage.MessageDeliveryStatus.Unknown:
-            case PatientThreadContentMessage.MessageDeliveryStatus.ReadByRecipient:
+            case PatientThreadContentMessage.MessageDeliveryStatus.Delivered:
             case PatientThreadContentMessage.MessageDeliveryStatus.Failed:
-            case PatientThreadContentMessage.MessageDeliveryStatus.AppUninstalled:
                 return updatedDisplay;
             // An unexpected status is logged but still rendered as its enum name, so new server
             // values do not break the thread.
@@ -1154,7 +1150,7 @@ public partial class ThreadItemViewModel : ViewModelBase
     /// </summary>
     private static Brush? _MapDeliveryStatusToColour(PatientThreadContentMessage.MessageDeliveryStatus deliveryStatus) => deliveryStatus switch
     {
-        PatientThreadContentMessage.MessageDeliveryStatus.AppUninstalled or PatientThreadContentMessage.MessageDeliveryStatus.ReadByRecipient => BrushesHelper.Green.Intensity100,
+        PatientThreadContentMessage.MessageDeliveryStatus.Delivered => BrushesHelper.Green.Intensity100,
         PatientThreadContentMessage.MessageDeliveryStatus.Failed => BrushesHelper.Red.Intensity130,
         _ => BrushesHelper.GreyScale.Metal,
     };
@@ -1168,12 +1164,12 @@ public partial class ThreadItemViewModel : ViewModelBase
         // Video links contribute no text, so their notes show only the join buttons.
         return note.LinkType switch
         {
-            PatientThreadMessageNoteLink.MessageLinkType.Failed => 
+            PatientThreadMessageNoteLink.MessageLinkType.FailedDeliveryReceipt => 
             [
                 .._BuildFailedSections(note, linkedSms?.Message, linkedEmail?.Message, linkedNhsAppMessage?.Message)
             ],
-            PatientThreadMessageNoteLink.MessageLinkType.SmsFailedFallback => [.._BuildSmsFallbackFailedSections(note)],
-            PatientThreadMessageNoteLink.MessageLinkType.SMS => [],
+            PatientThreadMessageNoteLink.MessageLinkType.FallbackFailed => [.._BuildSmsFallbackFailedSections(note)],
+            PatientThreadMessageNoteLink.MessageLinkType.VideoConsult => [],
             _ => []
         };
     }
@@ -1219,8 +1215,8 @@ public partial class ThreadItemViewModel : ViewModelBase
         // always SMS.
         var messageType = note.Message.LinkedMessageType switch
         {
-            PatientThreadContentMessageNoteLink.MessageType.ShortMessageService => "via SMS",
-            PatientThreadContentMessageNoteLink.MessageType.Email => "via Email",
+            PatientThreadContentMessageNoteLink.MessageType.Sms => "via SMS",
+            PatientThreadContentMessageNoteLink.MessageType.PatientEmail => "via Email",
             PatientThreadContentMessageNoteLink.MessageType.NhsAppMessage => "to NHS App",
             _ => "Unknown"
         };
@@ -1239,8 +1235,8 @@ public partial class ThreadItemViewModel : ViewModelBase
     {
         return messageType switch
         {
-            PatientThreadContentMessageNoteLink.MessageType.ShortMessageService => "SMS",
-            PatientThreadContentMessageNoteLink.MessageType.Email => "Email",
+            PatientThreadContentMessageNoteLink.MessageType.Sms => "SMS",
+            PatientThreadContentMessageNoteLink.MessageType.PatientEmail => "Email",
             PatientThreadContentMessageNoteLink.MessageType.NhsAppMessage => "NHS App message",
             _ => "Unknown"
         };
@@ -1373,7 +1369,7 @@ public partial class ThreadItemViewModel : ViewModelBase
         var message = note.Message;
         switch (message.Event)
         {
-            case PatientThreadContentStateChange.EventType.Assigned:
+            case PatientThreadContentStateChange.EventType.Assignment:
                 return 
                 [
                     UserTagIfNotNull(message.CreatedBy),  
@@ -1381,19 +1377,19 @@ public partial class ThreadItemViewModel : ViewModelBase
                     GetAssignee(message.Assignee),
                     new TextSection($" at {eventDisplayTime}.", TextSection.StyleFlags.None)
                 ];
-            case PatientThreadContentStateChange.EventType.Closed:
+            case PatientThreadContentStateChange.EventType.TicketDone:
                 return
                 [
                     UserTagIfNotNull(message.CreatedBy),  
                     new TextSection(" marked the conversation done at " + eventDisplayTime + ".", TextSection.StyleFlags.None)
                 ];
-            case PatientThreadContentStateChange.EventType.Opened:
+            case PatientThreadContentStateChange.EventType.TicketReOpened:
                 return
                 [
                     UserTagIfNotNull(message.CreatedBy),  
                     new TextSection(" re-opened the conversation at " + eventDisplayTime + ".", TextSection.StyleFlags.None)
                 ];
-            case PatientThreadContentStateChange.EventType.Matched:
+            case PatientThreadContentStateChange.EventType.MatchPatient:
                 return
                 [
                     UserTagIfNotNull(message.CreatedBy),  
@@ -1401,7 +1397,7 @@ public partial class ThreadItemViewModel : ViewModelBase
                     GetMatchedPatient(),
                     new TextSection(" at " + eventDisplayTime + ".", TextSection.StyleFlags.None)
                 ];
-            case PatientThreadContentStateChange.EventType.UnMatched:
+            case PatientThreadContentStateChange.EventType.UnmatchPatient:
                 var noteModels = ImmutableArray.Create<ISection>(
                     UserTagIfNotNull(message.CreatedBy),  
                     new TextSection(" unmatched the conversation from the patient at " + eventDisplayTime + ".", TextSection.StyleFlags.None));
@@ -1415,19 +1411,19 @@ public partial class ThreadItemViewModel : ViewModelBase
                         new TextSection(" at "  + DateTimeHelpers.ToTimeDisplay(writeToRecord.WrittenAt) + ", you will need to rectify this according to your organisation's policies and procedures.", TextSection.StyleFlags.None)
                     });
                 
-            case PatientThreadContentStateChange.EventType.Urgent:
+            case PatientThreadContentStateChange.EventType.TicketUrgent:
                 return 
                 [
                     UserTagIfNotNull(message.CreatedBy),  
                     new TextSection(" marked the conversation as urgent at " + eventDisplayTime + ".", TextSection.StyleFlags.None)
                 ];
-            case PatientThreadContentStateChange.EventType.NotUrgent:
+            case PatientThreadContentStateChange.EventType.TicketNonUrgent:
                 return
                 [
                     UserTagIfNotNull(message.CreatedBy),  
                     new TextSection(" marked the conversation as not urgent at " + eventDisplayTime + ".", TextSection.StyleFlags.None)
                 ];
-            case PatientThreadContentStateChange.EventType.ConversationLabelChanged:
+            case PatientThreadContentStateChange.EventType.OutcomeSelected:
             {
                 return
                 [
@@ -1446,7 +1442,7 @@ public partial class ThreadItemViewModel : ViewModelBase
         ISection UserTagIfNotNull(PatientThreadUser? user) => user == null ? new TextSection(_valviRelBot, TextSection.StyleFlags.None) : new TagSection(TagItem.FromUserForReplyTags(user));
         var eventDisplayTime = DateTimeHelpers.ToTimeDisplay(note.CreatedAt);
         var message = note.Message;
-        if (message.Event == PatientThreadContentStateChange.EventType.ConversationLabelChanged)
+        if (message.Event == PatientThreadContentStateChange.EventType.OutcomeSelected)
         {
             // The earliest label is worded as "recorded", and later ones as "edited".
             var conversationLabelText = isFirstConversationOutcomeLabel
@@ -1622,25 +1618,23 @@ public partial class ThreadItemViewModel : ViewModelBase
         : BrushesHelper.GreyScale.Silver;
     
     /// <summary>
-    /// Only Failed, Cancelled and AppUninstalled get their own icon. Every other status, including
+    /// Only Failed and Cancelled get their own icon. Every other status, including
     /// Unknown, falls back to the sent icon, and ShowMessageDeliveryStatusIcon hides that icon for
     /// those statuses anyway.
     /// </summary>
     public IconKind MessageDeliveryStatusIconKind => PatientMessageDeliveryStatus switch
     {
-        PatientThreadContentMessage.MessageDeliveryStatus.Failed => IconKind.MessageFailed,
-        PatientThreadContentMessage.MessageDeliveryStatus.Cancelled => IconKind.MessageCancelled,
-        PatientThreadContentMessage.MessageDeliveryStatus.AppUninstalled => IconKind.MessageAppUninstalled,
-        _ => IconKind.MessageSent
+        PatientThreadContentMessage.MessageDeliveryStatus.Failed => IconKind.Error,
+        PatientThreadContentMessage.MessageDeliveryStatus.Cancelled => IconKind.Cross,
+        _ => IconKind.Tick
     };
 
     public bool ShowMessageDeliveryStatusIcon => PatientMessageDeliveryStatus is
         PatientThreadContentMessage.MessageDeliveryStatus.Failed or
-        PatientThreadContentMessage.MessageDeliveryStatus.Cancelled or 
-        PatientThreadContentMessage.MessageDeliveryStatus.AppUninstalled;
+        PatientThreadContentMessage.MessageDeliveryStatus.Cancelled;
 
-    public Brush MessageDeliveryStatusBackgroundBrush => _MapDeliveryStatusBrush(PatientMessageDeliveryStatus, BrushesHelper.Intensity.Fifteen);
-    public Brush MessageDeliveryStatusBorderBrush => _MapDeliveryStatusBrush(PatientMessageDeliveryStatus, BrushesHelper.Intensity.Thirty);
+    public Brush MessageDeliveryStatusBackgroundBrush => _MapDeliveryStatusBrush(PatientMessageDeliveryStatus, BrushesHelper.Intensity.Intensity10);
+    public Brush MessageDeliveryStatusBorderBrush => _MapDeliveryStatusBrush(PatientMessageDeliveryStatus, BrushesHelper.Intensity.Intensity25);
 
     public Brush PatientMessageBackground => Type is ThreadItemType.PatientTriageMatched || Type is ThreadItemType.PatientResponseAnswered || Type is ThreadItemType.PatientAppointmentRequest ? BrushesHelper.Blue.Intensity5 : BrushesHelper.Yellow.Intensity5;
     public Brush PatientMessageBorder => Type is ThreadItemType.PatientTriageMatched || Type is ThreadItemType.PatientResponseAnswered || Type is ThreadItemType.PatientAppointmentRequest ? BrushesHelper.Blue.Intensity25 : BrushesHelper.Yellow.Intensity25;
@@ -1664,7 +1658,7 @@ public partial class ThreadItemViewModel : ViewModelBase
     public bool IsFailedDeliveryReceipt => Type == ThreadItemType.FailedDeliveryReceipt;
     public bool IsGenericNote => Type == ThreadItemType.GenericNote;
     public string? NoteTheme { get; }
-    public CornerRadius NoteThemeCornerRadius => NoteTheme == Valvirel.Ticket.PublicDto.PatientThreadGenericNoteContent.GenericNoteTheme.Default.ToString()
+    public CornerRadius NoteThemeCornerRadius => NoteTheme == PatientThreadContentGenericNote.GenericNoteTheme.Information.ToString()
         ? new CornerRadius(4) 
         : new CornerRadius(50);
     public bool IsFromPatient =>
@@ -1736,10 +1730,10 @@ public partial class ThreadItemViewModel : ViewModelBase
     public Brush? PatientMessageDeliveryStatusForeground { get; }
 
     public string? PatientMessageSubject { get; }
-    public bool ShowScheduledMessagesLink => PatientMessageDeliveryStatus == PatientThreadContentMessage.MessageDeliveryStatus.NotYetSent;
+    public bool ShowScheduledMessagesLink => PatientMessageDeliveryStatus == PatientThreadContentMessage.MessageDeliveryStatus.Scheduled;
     public ICommand OpenScheduledMessagesLink { get; }
     private PatientThreadContentMessage.MessageDeliveryStatus PatientMessageDeliveryStatus { get; }
-    public bool ShowContactAddress => ContactAddress is not null && PatientMessageDeliveryStatus != PatientThreadContentMessage.MessageDeliveryStatus.NotYetSent;
+    public bool ShowContactAddress => ContactAddress is not null && PatientMessageDeliveryStatus != PatientThreadContentMessage.MessageDeliveryStatus.Scheduled;
     public string? ContactAddress { get; }
     public bool ShowNewMessageLine { get; }
     public string? DateDisplay { get; }
@@ -1794,18 +1788,15 @@ public partial class ThreadItemViewModel : ViewModelBase
     {
         switch (deliveryStatus)
         {
-            case PatientThreadContentMessage.MessageDeliveryStatus.AppUninstalled:
-                return BrushesHelper.Green.GetIntensity(intensity);
-            
             case PatientThreadContentMessage.MessageDeliveryStatus.Sent:
                 return BrushesHelper.Blue.GetIntensity(intensity);
             
-            case PatientThreadContentMessage.MessageDeliveryStatus.NotYetSent:
+            case PatientThreadContentMessage.MessageDeliveryStatus.Scheduled:
                 return BrushesHelper.Yellow.GetIntensity(intensity);
             
             case PatientThreadContentMessage.MessageDeliveryStatus.Cancelled:
             case PatientThreadContentMessage.MessageDeliveryStatus.Unknown:
-            case PatientThreadContentMessage.MessageDeliveryStatus.ReadByRecipient:
+            case PatientThreadContentMessage.MessageDeliveryStatus.Delivered:
             case PatientThreadContentMessage.MessageDeliveryStatus.Failed:
                 return Brushes.Transparent;
             default:
@@ -1818,7 +1809,7 @@ public partial class ThreadItemViewModel : ViewModelBase
     /// The display name and its initials both come from the same name; a null user yields no tuple.
     /// </summary>
     private static (string Item1, string Item2)? _MapUser(PatientThreadUser? user) => 
-        user is null ? null : new((user.Name, PersonNameParser.SplitToFirstLastInitials(user.Name))!);
+        user is null ? null : (user.Name, PersonNameParser.SplitToFirstLastInitials(user.Name));
 
     private static ReadReceiptViewModel _MapReadReceipt(NoteUserState state)
     {
@@ -1840,8 +1831,8 @@ public partial class ThreadItemViewModel : ViewModelBase
             case WriteToRecordState.InProgress:
                 // A save in progress reuses the "sent" icon, shows no text and keeps the button,
                 // which stays disabled through IsSavingToRecord.
-                return new(true, null, BrushesHelper.GreyScale.Metal, true, IconKind.MessageSent);
-            case WriteToRecordState.WrittenToRecord:
+                return new(true, null, BrushesHelper.GreyScale.Metal, true, IconKind.Tick);
+            case WriteToRecordState.Success:
                 // The author form starts with a line break, so the name appears on a second line.
                 // Without an author, it falls back to the time alone, and without a time, to no
                 // suffix at all.
@@ -1852,13 +1843,13 @@ public partial class ThreadItemViewModel : ViewModelBase
                     ? $" ({DateTimeHelpers.ToDisplayDateAndTime(lastWrittenAt.Value)})"
                     : string.Empty;
                 var writtenDisplay = writtenByDisplay != string.Empty ? writtenByDisplay : writtenAtDisplay;
-                return new(false, "Saved to Record" + writtenDisplay, BrushesHelper.Green.Intensity130, false, IconKind.MessageAppUninstalled);
-            case WriteToRecordState.Failed:
+                return new(false, "Saved to Record" + writtenDisplay, BrushesHelper.Green.Intensity130, false, IconKind.Success);
+            case WriteToRecordState.Failure:
                 // A failed save keeps the button visible, so the user can try again.
-                return new(false, "Failed to save to record", BrushesHelper.Red.Intensity130, true, IconKind.MessageFailed);
+                return new(false, "Failed to save to record", BrushesHelper.Red.Intensity130, true, IconKind.Error);
             default:
                 // NoAction and any unknown state show the button with no status text.
-                return new(false, null, BrushesHelper.GreyScale.Metal, true, IconKind.MessageSent);
+                return new(false, null, BrushesHelper.GreyScale.Metal, true, IconKind.Tick);
         }
     }
 
