@@ -74,7 +74,7 @@ namespace valviRel.UI.DesignerViewModels
             // Jones" as selected.
             var selected = summaryViewModels[1];
             SelectedSummary = selected;
-            selected.MarkSelected(fireNextEvent: false);
+            selected.MarkSelected(fromUserClick: false);
         }
 
         private ImmutableArray<NoteSegment> _CreateSegments(params NoteSegment[] segments)
@@ -104,46 +104,42 @@ namespace valviRel.UI.DesignerViewModels
             bool isUrgent = false)
         {
             // The Done button is visible but has no command, so clicking it does nothing.
-            var doneButtonViewModel = new ButtonSpinnerViewModel(null, isVisible: true, text: "Done", toolTip: "");
+            var doneButtonViewModel = new ButtonSpinnerViewModel(null, visible: true, text: "Done", tooltip: "");
 
             var contentNote = new PatientThreadContentNote(new PatientThreadUser("5", sender, sender), 
-                wasSentByCurrentUser: false, segments, 
-                hasMarkdown: false, lastViewedBy: ImmutableArray<NoteUserState>.Empty, lastViewedByGroups: ImmutableArray<NoteUserGroupState>.Empty);
+                isFromCurrentUser: false, segments, 
+                currentUserIsDirectlyNoteTagged: false, noteUserStates: ImmutableArray<NoteUserState>.Empty, noteUserGroupStates: ImmutableArray<NoteUserGroupState>.Empty);
 
             // A new GUID on every call, so note ids differ between rows and between designer
             // loads.
             string threadId = Guid.NewGuid().ToString();
             var lastNote = date.HasValue
-                ? new PatientThreadNote(id: threadId, createdAt: date.Value, content: contentNote)  
+                ? new PatientThreadNote(serverId: threadId, createdAt: date.Value, message: contentNote)  
                 : null;
             
             var patient = PatientThreadMockHelpers.CreateMockPatientThreadPatient();
 
             var result = ThreadSummaryViewModel.Create(
-                "ALTATEC",
                 patient,
                 PatientTicketIdentity.LocalEmptyForPatient(patient.Key),
                 patientName,
                 unread,
                 lastNote?.CreatedAt,
-                null, 
-                lastNote, 
+                lastNote,
                 PatientThreadFolder.TicketCurrentUserOpen(_currentUser),
-                false, 
+                isPrivacyModeEnabled: false,
                 doneButtonViewModel,
-                Actions.Empty<ThreadSummaryViewModel, bool>(),
+                Actions.Empty<ThreadSummaryViewModel, bool>,
                 isCurrent,
                 hasDraft,
-                false,
+                isSelected: false,
                 isDone,
-                isUrgent,
-                null,
-                null
+                isUrgent
             );
 
             // Watermark and spinner are turned on for every row so those states appear in the
             // preview.
-            result.UpdateVisibility(needsWatermark: true, needsSpinner: true);
+            result.UpdateVisibility(isContextOverTile: true, isMouseOverButton: true);
 
             return result;
         }

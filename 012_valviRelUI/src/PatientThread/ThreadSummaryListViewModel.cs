@@ -109,7 +109,7 @@ namespace valviRel.UI.PatientThread
             GetMoreTickets.Visible = canRequestMoreNotes;
 
             var clearTicketsState = _GetClearTicketsButtonState(selectedFolder);
-            ClearTickets.Visible = clearTicketsState.visible;
+            ClearTickets.Visible = clearTicketsState.permitted;
             ClearTickets.Text = clearTicketsState.text;
         }
 
