@@ -99,7 +99,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 advice.ScheduledMessages.ToImmutableArray(x => x.Message.DocumentTracker.Documents.Any()),
                 !ticketIdentity.IsLocal,
                 state.PatientAdviceStatus.AdviceMessages.ScheduledMessages.Length,
-                ticketIdentity?.ToTicketIdentityDto().GetConversationId(),
+                ticketIdentity?.ToTicketIdentityDto()?.GetConversationId(),
                 state.PatientAdviceStatus.SaveToRecordOnSend,
                 advice.ScheduledMessages.ToImmutableArray(x => x.Message.MessageEditState != MessageEditState.UnmodifiedByUser),
                 _HasUserChangedPatientContactDetails(state.PatientAdviceStatus),
@@ -240,7 +240,7 @@ using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
                 floreyMessageTemplate.FloreyAvailability.GetDescription(),
                 _HasUserChangedPatientContactDetails(patientAdviceStatus),
                 _HasUserChangedDefaultAssignee(assignee, floreyMessageTemplate),
-                ticketIdentity?.ToTicketIdentityDto().GetConversationId());
+                ticketIdentity?.ToTicketIdentityDto()?.GetConversationId());
 
             // The generated text is sanitised to GSM first, so the fragment count and the unicode
             // flag describe the text as it would be encoded.

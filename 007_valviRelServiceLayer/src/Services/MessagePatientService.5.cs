@@ -135,6 +135,28 @@ namespace valviRel.ServiceLayer.Services
                 .DistinctUntilChangedStruct(x => (x.Item1, x.Item2.CanEnrol, x.Item2.EnrolmentSchedules ?? ImmutableArray<EnrolmentSchedule>.Empty, x.Item2.EnrolmentDuration ?? TimeSpan.Zero));
         }
 
+        /// <summary>
+        /// The service's workflow names stand for the domain's advice types one to one; Unknown has
+        /// no advice type and maps to None.
+        /// </summary>
+        private static AdviceType _MapActiveWorkflow(ActiveWorkflow workflow) => workflow switch
+        {
+            ActiveWorkflow.SMS => AdviceType.AdviceMessage,
+            ActiveWorkflow.Florey => AdviceType.FloreyEnrolment,
+            ActiveWorkflow.VideoConsult => AdviceType.VideoConsult,
+            ActiveWorkflow.SelfBook => AdviceType.BookingLink,
+            _ => AdviceType.None
+        };
+
+        private static ActiveWorkflow _MapActiveWorkflow(AdviceType adviceType) => adviceType switch
+        {
+            AdviceType.AdviceMessage => ActiveWorkflow.SMS,
+            AdviceType.FloreyEnrolment => ActiveWorkflow.Florey,
+            AdviceType.VideoConsult => ActiveWorkflow.VideoConsult,
+            AdviceType.BookingLink => ActiveWorkflow.SelfBook,
+            _ => ActiveWorkflow.None
+        };
+
         private static AdviceButtonStatus _GetInvalidEmailOrMobileWarning(string smsNumber, string emailAddress, PatientAdviceMessageDelivery messageDelivery)
         {
             switch (messageDelivery)
@@ -387,7 +409,7 @@ namespace valviRel.ServiceLayer.Services
             // Converts directly to the service enum, so the two enums are expected to keep
             // matching members.
             var domainMessageDelivery = messageDelivery.CastEnumDirect<Entities.PatientAdviceMessageDelivery>();
-            var workFlow = adviceStatus.ActiveWorkflow.CastEnumDirect<ActiveWorkflow>();
+            var workFlow = _MapActiveWorkflow(adviceStatus.ActiveWorkflow);
             var delayState = _MapDelayState(adviceStatus);
             var oohResult = _MapDelayResult(adviceStatus);
 

@@ -110,7 +110,7 @@ namespace valviRel.ServiceLayer.Services
             // Evaluating the Lazy first ensures the server load is subscribed before callers
             // observe the state. Otherwise the state would stay at its Empty value.
             _lazyNotifyFeatures.Evaluate();
-            return _onboardingNotificationState.GetObservable().Select(x => x.NotifyFeatures);
+            return _onboardingNotificationState.GetObservable(true).Select(x => x.NotifyFeatures);
         }
 
         private const string _doNotReply = "Please DO NOT reply to this email address as it will NOT be delivered to your healthcare provider.";
@@ -131,7 +131,7 @@ namespace valviRel.ServiceLayer.Services
             // Every call pushes a Unit, which acts as a refresh request for the limits, not just
             // the first call.
             _subjectGetNotifyFeatureLimits.SafeOnNext(Unit.Instance);
-            return _featureLimitsState.GetObservable().Select(x => x.Limit);
+            return _featureLimitsState.GetObservable(true).Select(x => x.Limit);
         }
 
         public IObservable<ImmutableArray<PatientInformationLink>> GetObservableAllPatientInformationLinks()
@@ -219,9 +219,7 @@ namespace valviRel.ServiceLayer.Services
             _PerformOnConsultationState(sessionKey, ConsultationStateCommandType.UpdateAdviceType, state =>
                 {
                     var adviceStatus = state.PatientAdviceStatus;
-                    var workflow = type.CastEnumDirect<AdviceType>();
-                    // The workflow is cast to AdviceType by direct enum conversion, so the two
-                    // enums must keep matching underlying values.
+                    var workflow = _MapActiveWorkflow(type);
                     if (adviceStatus.ActiveWorkflow == workflow)
                         return false;
 

@@ -104,7 +104,7 @@ namespace valviRel.ServiceLayer.Services
         public IObservable<ImmutableArray<CustomMessageTemplate>> GetObservableCustomMessageTemplates()
         {
             // Distinct until changed based on the Domain models and not based on the Cache object.
-            return _messageTemplateCache.GetObservable()
+            return _messageTemplateCache.GetObservable(true)
                 .SelectAsync((x, nx) => _OnCacheChangeRefreshMessageTemplates(x, nx > 0), _schedulerProvider.ThreadPool)
                 .WithInitialValue(() => _messageTemplateCache.LatestValue, nameof(GetObservableCustomMessageTemplates))
                 .Select(x => x.Templates)
@@ -123,7 +123,7 @@ namespace valviRel.ServiceLayer.Services
 
         public IObservable<ImmutableArray<FloreyMessageTemplate>> GetObservableFloreyMessageTemplates()
         {
-            return _floreyTemplateCache.GetObservable()
+            return _floreyTemplateCache.GetObservable(true)
                 .SelectAsync((x, nx) => _OnCacheChangeRefreshFlorey(x, nx > 0), _schedulerProvider.ThreadPool)
                 .WithInitialValue(() => _floreyTemplateCache.LatestValue, nameof(GetObservableFloreyMessageTemplates))
                 .Select(x => x.Templates)
@@ -137,7 +137,7 @@ namespace valviRel.ServiceLayer.Services
 
         public IObservable<ImmutableArray<MultiMessageTemplate>> GetObservablePathwayTemplates()
         {
-            return _multiMessageTemplatesCache.GetObservable()
+            return _multiMessageTemplatesCache.GetObservable(true)
                 .DistinctUntilChangedStruct()
                 .Select(_FilterPathwaysByFeature);
         }
