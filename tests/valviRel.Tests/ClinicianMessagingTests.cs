@@ -20,6 +20,7 @@ using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.Analytics;
@@ -60,6 +61,41 @@ namespace valviRel.Tests
             Assert.True(validator.IsBlockedEmailAddress(" NoReply@Surgery.example"));
             Assert.False(validator.IsBlockedEmailAddress("gp@ward.surgery.example"));
             validator.Dispose();
+        }
+
+        // Job 7: a search for a misspelt name goes to the server, whose corrected term and
+        // matches come back; a blank term lists every contact alphabetically instead, and a
+        // failed search gives no contacts under the caller's own term.
+        [Fact]
+        public async Task ContactSearchTakesTheServersCorrectedTermAndListsAllForABlankOne()
+        {
+            var smith = new EmailContact("c-1", "smith@surgery.example", "Dr Smith");
+            var calls = new List<string>();
+            var email = Fake<IExternalEmailService>.Create((method, args) =>
+            {
+                calls.Add(method.Name + ":" + args[0]);
+                return method.Name switch
+                {
+                    nameof(IExternalEmailService.SearchContacts) => Task.FromResult((string)args[0] == "Smyth"
+                        ? WrappedResult.Create(new ContactSearchResults(40, ImmutableArray.Create(smith), "Smith"))
+                        : WrappedResult.Fail<ContactSearchResults>("Server error")),
+                    nameof(IExternalEmailService.GetContacts) => Task.FromResult(WrappedResult.Create(new ContactSearchResults(40, ImmutableArray.Create(smith)))),
+                    _ => null,
+                };
+            });
+            var search = new valviRel.ServiceLayer.Services.ClinicianMessaging.ContactSearchService(email, _AppSettings());
+
+            var misspelt = await search.SearchContacts("Smyth", null);
+            var blank = await search.SearchContacts("  ", null);
+            var failed = await search.SearchContacts("Jones", null);
+
+            Assert.Equal("Smith", misspelt.AppliedSearchTerm);
+            Assert.Equal(new[] { smith }, misspelt.MatchingContacts);
+            Assert.Equal(new[] { smith }, blank.MatchingContacts);
+            Assert.Equal(40, blank.TotalOrganisationContacts);
+            Assert.Equal(new[] { "SearchContacts:Smyth", "GetContacts:Alphabetical", "SearchContacts:Jones" }, calls);
+            Assert.Equal("Jones", failed.AppliedSearchTerm);
+            Assert.Empty(failed.MatchingContacts);
         }
 
         // Job 14: a tracker event reaches RudderStack through RudderStackAnalyticsService and the
