@@ -11,6 +11,7 @@ using valviRel.Shared.DTO.ExternalEmail;
 using valviRel.Shared.MedicalRecord;
 using valviRel.ServiceLayer.Entities;
 using Assignee = valviRel.Shared.DTO.ExternalEmail.Assignee;
+using AssignedEvent = valviRel.ServiceLayer.Entities.AssignedEvent;
 
 namespace valviRel.ServiceLayer.Services.ClinicianMessaging {
     /// <summary>
@@ -27,7 +28,7 @@ case AssigneeType.User:
 return new UserAssignee(assignee.AssignedUser.Map());
 case AssigneeType.UserGroup:
               return new UserGroupAssignee(assignee.AssignedUserGroup.Map());
-case AssigneeType.Unknown:
+case AssigneeType.None:
 default:
             Log.Error("Could not map ExternalEmail.AssigneeType: {AssigneeType}", assignee.AssigneeType);
               return new UnknownAssignee();
@@ -96,11 +97,11 @@ default:
                     : item.Incoming.Sender.DisplayName,
                   item.Incoming.MessageBody.Map(),
                   item.Incoming.Id,
-                  item.Incoming.ReceivedTime,
+                  item.Incoming.ReceivedTime.GetValueOrDefault(),
                   item.Incoming.WriteToRecordState?.HasWrittenToRecord,
                   item.Incoming.WriteToRecordState?.WriteTime,
                   item.Incoming.WriteToRecordState?.WrittenByUserName,
-                  item.Incoming.ExternalUserState.Any(x => x.UserId == userId && x.HasRead),
+                  item.Incoming.UserStates?.Any(x => x.UserId == userId && x.HasRead) ?? false,
                   EmailMessageType.Incoming,
                   item.Incoming.Attachments._MapEmailAttachments(),
                   item.Incoming.Recipient?.ValviRelId,
@@ -114,11 +115,11 @@ default:
                  item.Outgoing.Sender.Name,
                   item.Outgoing.MessageBody.Map(),
                   item.Outgoing.Id,
-                  item.Outgoing.SentTime,
+                  item.Outgoing.SentTime.GetValueOrDefault(),
                   item.Outgoing.WriteToRecordState?.HasWrittenToRecord,
                   item.Outgoing.WriteToRecordState?.WriteTime,
                   item.Outgoing.WriteToRecordState?.WrittenByUserName,
-                  item.Outgoing.ExternalUserState.Any(x => x.UserId == userId && x.HasRead),
+                  item.Outgoing.UserStates?.Any(x => x.UserId == userId && x.HasRead) ?? false,
                   EmailMessageType.Outgoing,
                   item.Outgoing.Attachments._MapEmailAttachments(),
                   item.Outgoing.Sender.ValviRelId,
@@ -126,7 +127,7 @@ default:
                   item.Outgoing.Sender.Email
                 );
 
-              case ExternalEmailMessageType.Unknown:
+              case ExternalEmailMessageType.None:
               default:
                 Log.Warning("Dropping email of unknown type {type}", item.Type);
                 return null;
@@ -157,11 +158,10 @@ default:
                       conversationEvent.Notes
                     );
                   
-                  // Shared events are not modelled yet. Like unknown types, they keep only id,
+                  // Archive events are not modelled yet. Like unknown types, they keep only id,
                   // time and notification state.
-                  case EventType.SharedWithUserGroups:
-                  case EventType.SharedWithUsers:
-                  case EventType.UnknownEvent:
+                  case EventType.Archived:
+                  case EventType.Unarchived:
                   default:
                     return new UnknownEvent(conversationEvent.Id, conversationEvent.RaisedAt, eventHasBeenReadByUser);
                 }
@@ -189,7 +189,7 @@ default:
             if (snomedCodes == null) {
                 return ImmutableArray<MedicalCodeIdentity>.Empty;
             }
-            return snomedCodes.GetValueOrDefault().ToImmutableArray(x => new MedicalCodeIdentity(x.ConceptId, Scheme.Snomed));
+            return snomedCodes.GetValueOrDefault().ToImmutableArray(x => new MedicalCodeIdentity(x.ConceptId, Scheme.SNOMED));
         }
 
         /// <summary>
