@@ -87,5 +87,6 @@ namespace valviRel.ServiceLayer.Entities
         public string WebsiteUrl { get; }
 
         public string DisplayServiceName => Service?.Name ?? string.Empty;
+        public string DisplayOrganisationName => Institution?.Name ?? OrganisationName ?? string.Empty;
     }
 }

@@ -147,5 +147,24 @@ namespace valviRel.ServiceLayer.Entities
 
         public PatientThreadPatient Patient { get; }
         public EmailConversation Conversation { get; }
+
+        public string Id => Conversation.Id;
+        public string EmailConversationId => Conversation.EmailConversationId;
+        public string CaseReference => Conversation.CaseReference;
+        public string Subject => Conversation.Subject;
+        public ImmutableArray<EmailMessage> Emails => Conversation.Emails;
+        public ImmutableArray<ConversationEvent> Events => Conversation.Events;
+        public AssigneeBase Assignee => Conversation.Assignee;
+        public bool IsArchived => Conversation.IsArchived;
+        public string RowVersion => Conversation.RowVersion;
+        public int UnreadCount => Conversation.UnreadCount;
+
+        /// <summary>The newest email of either kind, incoming or outgoing; null with none.</summary>
+        public DateTimeOffset? MostRecentTime => _Latest(Emails.Select(x => x.SentTime));
+        public DateTimeOffset? MostRecentIncomingTime => _Latest(Emails.Where(x => x.EmailMessageType == EmailMessageType.Incoming).Select(x => x.SentTime));
+        public DateTimeOffset? MostRecentOutgoingTime => _Latest(Emails.Where(x => x.EmailMessageType == EmailMessageType.Outgoing).Select(x => x.SentTime));
+        public DateTimeOffset? MostRecentAssignedTime => _Latest(Events.OfType<AssignedEvent>().Select(x => x.RaisedAt));
+
+        private static DateTimeOffset? _Latest(IEnumerable<DateTimeOffset> times) => times.Select(x => (DateTimeOffset?)x).Max();
     }
 }

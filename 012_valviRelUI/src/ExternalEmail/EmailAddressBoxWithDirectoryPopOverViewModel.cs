@@ -200,7 +200,7 @@ namespace valviRel.UI.ExternalEmail
             if (_getHasScannedContacts())
                 PopOver.Close();
             else
-                PopOver.Open(reset: true);
+                PopOver.Open();
         }
 
         private void _EditContact(EmailContact contact)
@@ -227,7 +227,7 @@ namespace valviRel.UI.ExternalEmail
 
             // Keeps the pop-over open behind the modal dialog without resetting it, so the user
             // returns to the same view.
-            PopOver.Open(reset: false);
+            PopOver.Open(animate: false);
         }
 
         private void _OnContactsUpdated(ImmutableArray<EmailContact> contacts)
@@ -276,7 +276,7 @@ namespace valviRel.UI.ExternalEmail
             PopOver.ContentViewModel = _contactCardViewModel;
 
             if (!PopOver.IsOpen)
-                PopOver.Open(reset: false);
+                PopOver.Open(animate: false);
         }
 
         private void _SelectContact(EmailContact contact)
@@ -361,14 +361,14 @@ namespace valviRel.UI.ExternalEmail
             }
             else
             {
-                PopOver.Open(reset: true);
+                PopOver.Open();
             }
 
             var contacts = _GetContacts();
             var contactsWithoutService = contacts.Count(c => c.Service == null);
             // The subscription count excludes one directory, presumably the organisation's own; it
             // gives -1 when none are subscribed.
-            _tracker.TrackViewedDirectory(numContacts: contacts.Length, contactsWithoutService: contactsWithoutService, numSubscriptions: _subscribedDirectories.Length - 1);
+            _tracker.TrackViewedDirectory(totalNumberOfContacts: contacts.Length, contactsWithNoService: contactsWithoutService, sharedDirectoriesCount: _subscribedDirectories.Length - 1);
         }
 
         private void _OnTextBoxKeyDown(Key key, ModifierKeys modifierKeys)

@@ -33,8 +33,8 @@ namespace valviRel.UI.ExternalEmail
             PatientName = emailConversation.Patient.PatientInfo.DisplayName;
             // From and To come from the last email in stored order, while the preview below orders
             // by sent time, so the two can describe different emails.
-            From = lastEmailMessage?.FromDisplayName ?? String.Empty;
-            To = lastEmailMessage?.ToDisplayName ?? String.Empty;
+            From = lastEmailMessage?.SenderName ?? String.Empty;
+            To = lastEmailMessage?.RecipientName ?? String.Empty;
             EmailPreview = _GenerateEmailPreview(emailConversation);
             LastActivity = lastActivity;
             // Converted to local time before formatting; a null lastActivity stays null.

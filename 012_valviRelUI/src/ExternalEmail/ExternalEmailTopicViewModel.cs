@@ -346,8 +346,8 @@ namespace valviRel.UI.ExternalEmail
             Emails = conversation.Emails.ToImmutableArray(
                 email => new EmailViewModel(
                     email.UniqueId,
-                    email.ToDisplayName,
-                    email.FromDisplayName,
+                    email.RecipientName,
+                    email.SenderName,
                     email.SentTime,
                     email.Attachments.ToImmutableArray(a => new EmailAttachmentViewModel(chainWebAppService, a.Id, a.FileName)),
                     conversation.Emails.IndexOf(email) == conversation.Emails.Length - 1,

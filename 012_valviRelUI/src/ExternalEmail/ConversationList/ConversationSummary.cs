@@ -177,8 +177,8 @@ namespace valviRel.UI.ExternalEmail.ConversationList
             // AssignedGroupId is non-null.
             AssignedUserId = (conversation.Assignee as UserAssignee)?.User.Id;
             AssignedGroupId = (conversation.Assignee as UserGroupAssignee)?.UserGroup.Id;
-            From = latestEmail.FromDisplayName;
-            To = latestEmail.ToDisplayName;
+            From = latestEmail.SenderName;
+            To = latestEmail.RecipientName;
             // Line breaks are flattened to single spaces and blank lines dropped, so
             // "Hi\r\n\r\nThanks" previews as "Hi Thanks".
             Preview = latestEmail.MessageBody.MainMessage.Split(new[] { "\r\n", "\r", "\n" }, System.StringSplitOptions.RemoveEmptyEntries).ToJoinedString(" ");
