@@ -21,6 +21,7 @@ using Valvirel.Library.Extensions.Analytics;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
+using valviRel.UI.ExternalEmail.ConversationList;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.Analytics;
@@ -96,6 +97,29 @@ namespace valviRel.Tests
             Assert.Equal(new[] { "SearchContacts:Smyth", "GetContacts:Alphabetical", "SearchContacts:Jones" }, calls);
             Assert.Equal("Jones", failed.AppliedSearchTerm);
             Assert.Empty(failed.MatchingContacts);
+        }
+
+        // Job 7 (conversation list): an open conversation has an unanswered incoming email and is
+        // not archived, done is archived, sent has an outgoing email; a conversation sorts by the
+        // later of its newest email and its last assignment.
+        [Fact]
+        public void ConversationSummariesFallIntoTheirSubfoldersAndSortByLatestActivity()
+        {
+            var t0 = new DateTimeOffset(2026, 1, 5, 9, 0, 0, TimeSpan.Zero);
+            EmailMessage Email(EmailMessageType type, DateTimeOffset at) => new EmailMessage("Dr Jones", "Pharmacy", new MessageBody(null, "Hi\nThanks", null),
+                "e-" + at.Ticks, at, null, null, null, false, type, ImmutableArray<EmailAttachment>.Empty, null, null, null);
+            var assigned = new AssignedEvent("a-1", new UnknownAssignee(), t0.AddHours(3), true, null, null);
+            var open = new valviRel.UI.ExternalEmail.ConversationList.ConversationSummary(new PatientEmailConversation(null, new EmailConversation("c-1", "ec-1", "CR1", "Referral",
+                ImmutableArray.Create(Email(EmailMessageType.Incoming, t0)), ImmutableArray.Create<ConversationEvent>(assigned), new UnknownAssignee(), false, "rv")));
+            var done = new valviRel.UI.ExternalEmail.ConversationList.ConversationSummary(new PatientEmailConversation(null, new EmailConversation("c-2", "ec-2", "CR2", "Reply",
+                ImmutableArray.Create(Email(EmailMessageType.Outgoing, t0), Email(EmailMessageType.Incoming, t0.AddHours(1))), ImmutableArray<ConversationEvent>.Empty, new UnknownAssignee(), true, "rv")));
+
+            Assert.Equal(new[] { true, false, false }, new[] { Subfolder.Open, Subfolder.Done, Subfolder.Sent }.Select(x => x.IncludesConversation(open)));
+            Assert.Equal(new[] { false, true, true }, new[] { Subfolder.Open, Subfolder.Done, Subfolder.Sent }.Select(x => x.IncludesConversation(done)));
+            Assert.Equal(t0.AddHours(3), open.LastUpdated);
+            Assert.Equal(t0.AddHours(1), done.LastUpdated);
+            Assert.Equal("Hi Thanks", done.Preview);
+            Assert.Equal(2, open.UnreadCount);
         }
 
         // Job 14: a tracker event reaches RudderStack through RudderStackAnalyticsService and the
