@@ -17,6 +17,7 @@ using System.Windows.Input;
 using DisposeSafeExtensions = Valvirel.Library.Extensions.DisposableExtensions;
 using valviRel.Shared.Classes;
 using Valvirel.Library.Extensions.Analytics;
+using valviRel.ServiceLayer.Services;
 using System.Text.RegularExpressions;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession;
 using valviRel.ServiceLayer.Services.Messaging.Inbox;
@@ -99,8 +100,7 @@ namespace valviRel.UI.WebViews
                 };
                 ErrorPageCloseCommand = new RelayCommand(() =>
                 {
-                    AnalyticsTrackerExtensions.WebView2(Tracker)
-                        .TrackErrorPageCloseClick(ComponentName, SessionId);
+                    DesktopAnalytics.Tracker.WebView2().TrackErrorPageCloseClick(ComponentName, SessionId);
                     Close();
                 });
 

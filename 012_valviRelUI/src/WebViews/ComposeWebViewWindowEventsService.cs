@@ -44,7 +44,7 @@ namespace valviRel.UI.WebViews
         {
             _windowEventService.RegisterWindowLifecycleEvents();
 
-            var button = _window.FindChild<Button>("PART_Close");
+            var button = _window.FindFirstChild<Button>(x => x.Name == "PART_Close");
             // When a close command arrives on the dispatcher, the interception flag is cleared so
             // the following Close is not swallowed. If hiding applies, the window is minimised and
             // the close is then cancelled in OnClosing.
@@ -125,7 +125,7 @@ namespace valviRel.UI.WebViews
 
         private void _LogWithEnrichers(string message)
         {
-            using (LogContext.Push(_window.FindChild<WebviewView>()?.GetWebviewInstanceInformation().CreateLogEventEnrichers() ?? Array.Empty<Serilog.Core.ILogEventEnricher>()))
+            using (LogContext.Push(_window.FindFirstChild<WebviewView>()?.GetWebviewInstanceInformation().CreateLogEventEnrichers() ?? Array.Empty<Serilog.Core.ILogEventEnricher>()))
                 Log.Information(message);
         }
     }

@@ -80,7 +80,7 @@ namespace valviRel.UI.Webviews
 
                 ErrorPageCloseCommand = new RelayCommand(() =>
                 {
-                    AnalyticsTracker.WebView2().TrackErrorPageCloseClick(ComponentName, SessionId);
+                    DesktopAnalytics.Tracker.WebView2().TrackErrorPageCloseClick(ComponentName, SessionId);
                     Close();
                 });
 
@@ -124,17 +124,17 @@ namespace valviRel.UI.Webviews
 
                 // Both hotkeys are turned on for as long as this view model lives. Each press goes
                 // to the message processor on the thread pool.
-                _globalHotkeyService.ActivateHotkey(HotkeyCommand.DictationTransferResults);
-                _globalHotkeyService.ActivateHotkey(HotkeyCommand.DictationToggleRecording);
+                _globalHotkeyService.ActivateHotkey(HotkeyCommand.TransferDictationContent);
+                _globalHotkeyService.ActivateHotkey(HotkeyCommand.StartStopDictation);
 
                 var g = _globalHotkeyService.GetHotkeyPressedObservable()
-                    .Where(x => x == HotkeyCommand.DictationTransferResults)
+                    .Where(x => x == HotkeyCommand.TransferDictationContent)
                     .ObserveOn(_schedulerProvider.ThreadPool)
                     .Subscribe(_ => messageProcessor.OnTransferRequested());
                 _disposable.Add(g);
                 
                 var h = _globalHotkeyService.GetHotkeyPressedObservable()
-                    .Where(x => x == HotkeyCommand.DictationToggleRecording)
+                    .Where(x => x == HotkeyCommand.StartStopDictation)
                     .ObserveOn(_schedulerProvider.ThreadPool)
                     .Subscribe(_ => messageProcessor.OnToggleRecordingRequested());
                 _disposable.Add(h);
@@ -234,7 +234,7 @@ namespace valviRel.UI.Webviews
         {
             // Only the transfer hotkey is turned off here; nothing deactivates the
             // toggle-recording hotkey.
-            _globalHotkeyService.DeactivateHotkey(HotkeyCommand.DictationTransferResults);
+            _globalHotkeyService.DeactivateHotkey(HotkeyCommand.TransferDictationContent);
             _disposable.Dispose();
             // Close runs before base.Dispose, and any exception it throws is logged instead of
             // escaping.

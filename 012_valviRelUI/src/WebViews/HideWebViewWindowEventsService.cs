@@ -34,7 +34,7 @@ namespace valviRel.UI.WebViews
 
             // Only the MahApps close button part is hooked. Other close paths go only through
             // OnClosing.
-            var button = _window.FindChild<Button>("PART_Close");
+            var button = _window.FindFirstChild<Button>(x => x.Name == "PART_Close");
             if (button != null)
                 button.Click += OnCloseClick;
 
@@ -81,7 +81,7 @@ namespace valviRel.UI.WebViews
 
         private void _LogWithEnrichers(string message)
         {
-            using (LogContext.Push(_window.FindChild<WebviewView>()?.GetWebviewInstanceInformation().CreateLogEventEnrichers() ?? Array.Empty<Serilog.Core.ILogEventEnricher>()))
+            using (LogContext.Push(_window.FindFirstChild<WebviewView>()?.GetWebviewInstanceInformation().CreateLogEventEnrichers() ?? Array.Empty<Serilog.Core.ILogEventEnricher>()))
                 Log.Information(message);
         }
     }

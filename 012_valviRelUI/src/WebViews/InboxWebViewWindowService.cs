@@ -46,7 +46,7 @@ namespace valviRel.UI.WebViews
 
         private void _LogWithEnrichers(string message)
         {
-            using (LogContext.Push(_window.FindChild<WebviewView>()?.GetWebviewInstanceInformation().CreateLogEventEnrichers() ?? Array.Empty<Serilog.Core.ILogEventEnricher>()))
+            using (LogContext.Push(_window.FindFirstChild<WebviewView>()?.GetWebviewInstanceInformation().CreateLogEventEnrichers() ?? Array.Empty<Serilog.Core.ILogEventEnricher>()))
                 Log.Information(message);
         }
     }

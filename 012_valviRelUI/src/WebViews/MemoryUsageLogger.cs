@@ -75,8 +75,8 @@ namespace valviRel.UI.Webviews
 
         private async Task _LogAllWebViewsMemoryUsage(int index)
         {
-            var webViewMemoryUsage = await _webviewMemoryCalculator.GetWebViewMemoryUsage();
-            var report = _systemCalls.GetProcessInformation();
+            var webViewMemoryUsage = await _webviewMemoryCalculator.GetWebviewEnvironmentMemoryUsageInMb();
+            var report = _systemCalls.GetMachineAndProcessResourceReportSafe();
             var memoryReport = new MemoryReport
             {
                 WebviewInstanceInformation = _webviewViews.Select(x => x.Value).ToArray(),

@@ -20,12 +20,12 @@ namespace valviRel.UI.Webviews
             // Handlers run on the dispatcher that is current when this is called, so it should be
             // called on the UI thread.
             tracked.SubscribeAsyncAndRegister<DependencyPropertyChangedEventHandler, DependencyPropertyChangedEventArgs>(
-                register: e =>
+                addHandler: e =>
                 {
                     element.DataContextChanged += e;
                 },
-                unregister: e => element.DataContextChanged -= e,
-                onNext: async _ => await onDataContextChanged(),
+                removeHandler: e => element.DataContextChanged -= e,
+                fnSubscribeAsync: async _ => await onDataContextChanged(),
                 scheduler: DispatcherScheduler.Current);
         }
 
@@ -36,9 +36,9 @@ namespace valviRel.UI.Webviews
             // helper uses by default.
             tracked.SubscribeAndRegister<EventHandler<CoreWebView2InitializationCompletedEventArgs>,
                 CoreWebView2InitializationCompletedEventArgs>(
-                register: e => webView.CoreWebView2InitializationCompleted += e,
-                unregister: e => webView.CoreWebView2InitializationCompleted -= e,
-                onNext: eventPattern => onInitializationCompleted(eventPattern.Sender, eventPattern.EventArgs)
+                addHandler: e => webView.CoreWebView2InitializationCompleted += e,
+                removeHandler: e => webView.CoreWebView2InitializationCompleted -= e,
+                fnSubscribe: eventPattern => onInitializationCompleted(eventPattern.Sender, eventPattern.EventArgs)
             );
         }
 
@@ -47,9 +47,9 @@ namespace valviRel.UI.Webviews
         {
             tracked.SubscribeAndRegister<EventHandler<CoreWebView2NavigationCompletedEventArgs>,
                 CoreWebView2NavigationCompletedEventArgs>(
-                register: e => webView.NavigationCompleted += e,
-                unregister: e => webView.NavigationCompleted -= e,
-                onNext: eventPattern => onNavigationCompleted(eventPattern.Sender, eventPattern.EventArgs)
+                addHandler: e => webView.NavigationCompleted += e,
+                removeHandler: e => webView.NavigationCompleted -= e,
+                fnSubscribe: eventPattern => onNavigationCompleted(eventPattern.Sender, eventPattern.EventArgs)
             );
         }
 
@@ -63,9 +63,9 @@ namespace valviRel.UI.Webviews
         {
             tracked.SubscribeAsyncAndRegister<EventHandler<CoreWebView2NavigationStartingEventArgs>,
                 CoreWebView2NavigationStartingEventArgs>(
-                register: e => webView.NavigationStarting += e,
-                unregister: e => webView.NavigationStarting -= e,
-                onNext: async eventPattern => await onNavigationStarting(eventPattern.Sender, eventPattern.EventArgs),
+                addHandler: e => webView.NavigationStarting += e,
+                removeHandler: e => webView.NavigationStarting -= e,
+                fnSubscribeAsync: async eventPattern => await onNavigationStarting(eventPattern.Sender, eventPattern.EventArgs),
                 scheduler: scheduler
             );
         }
@@ -75,9 +75,9 @@ namespace valviRel.UI.Webviews
         {
             tracked.SubscribeAndRegister<EventHandler<CoreWebView2ContentLoadingEventArgs>,
                 CoreWebView2ContentLoadingEventArgs>(
-                register: e => webView.ContentLoading += e,
-                unregister: e => webView.ContentLoading -= e,
-                onNext: eventPattern => onContentLoading()
+                addHandler: e => webView.ContentLoading += e,
+                removeHandler: e => webView.ContentLoading -= e,
+                fnSubscribe: eventPattern => onContentLoading()
             );
         }
     }

@@ -3,6 +3,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
 using valviRel.ServiceLayer.Interfaces.Webview;
+using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession;
 using valviRel.ServiceLayer.Services.Telemetry.Messaging;
 using valviRel.Shared.Classes;
@@ -38,6 +39,36 @@ namespace valviRel.UI.WebViews
 
         private readonly DisposeSafeSubject<string> _messageReceiverSubject = DisposeSafe.CreateSubject<string>();
         private readonly DisposeSafeSubject<string> _messageSenderSubject = DisposeSafe.CreateSubject<string>();
+
+        public UnifiedDirectoryWebviewViewModel(ICookieStore cookieStore, IWebView2InstallationVersion webViewInstallationVersion, IApiConstants apiConstants,
+            IWebviewUrlProvider webviewUrlProvider, Action closeWindow, IDesktopSchedulerProvider schedulerProvider, IMessageProcessor messageProcessor,
+            IPatientWorkflowWindowTracker patientWorkflowWindowTracker, ISystemCalls systemCalls, IUriOpenerService uriOpenerService,
+            IChainWebAppService chainWebAppService, ISettingsService settingsService, ImmutableHashSet<FeatureName> relatedFeatureFlags,
+            Action refreshPopOutWindow, IMemoryUsageLogger memoryUsageLogger, IWebview2EnvironmentHandler webview2EnvironmentHandler)
+            : base(cookieStore, webViewInstallationVersion, apiConstants, patientWorkflowWindowTracker, webviewUrlProvider, systemCalls, schedulerProvider, memoryUsageLogger, webview2EnvironmentHandler)
+        {
+            _messageProcessor = messageProcessor;
+            _uriOpenerService = uriOpenerService;
+            _chainWebAppService = chainWebAppService;
+            ComponentName = "Directory";
+            Close = closeWindow;
+            OnHide = () => { };
+            CloseAndReopenWindow = () =>
+            {
+                Close();
+                refreshPopOutWindow();
+            };
+            ErrorPageCloseCommand = new RelayCommand(() =>
+            {
+                DesktopAnalytics.Tracker.WebView2().TrackErrorPageCloseClick(ComponentName, SessionId);
+                Close();
+            });
+            // Page messages go to the processor, and its replies back to the page, off the UI thread.
+            _disposable = new CompositeDisposable(
+                _messageReceiverSubject.SafeObservable().ObserveOn(schedulerProvider.ThreadPool).Subscribe(x => messageProcessor.OnReceivedMessageFromWeb(x)),
+                messageProcessor.GetObservableMessagesForWeb().ObserveOn(schedulerProvider.ThreadPool).Subscribe(_messageSenderSubject.SafeOnNext),
+                _SubCloseOnFeatureFlagChange(settingsService, relatedFeatureFlags, true, false));
+        }
 
         // --- Abstract members
 

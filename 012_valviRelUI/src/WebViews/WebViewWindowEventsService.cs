@@ -45,7 +45,7 @@ namespace valviRel.UI.WebViews
             System.Windows.Window window = (System.Windows.Window)sender;
             
             // Find the *first* WebView encountered, it assumes this is the inbox WebView window.
-            WebviewView webview = window.FindChild<WebviewView>();
+            WebviewView webview = window.FindFirstChild<WebviewView>();
 
             webview.Visibility = window.WindowState == System.Windows.WindowState.Minimized? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
         }
@@ -62,7 +62,7 @@ namespace valviRel.UI.WebViews
             if (WindowTopMostAndFocusedHelper.IsWindowTopMostAndFocusedSafe(window) == true
                 && window.IsKeyboardFocusWithin)
             {
-                var webview = window.FindChild<WebView2>();
+                var webview = window.FindFirstChild<WebView2>();
                 webview?.Dispatcher.BeginInvoke(new Action(() => webview.Focus()));
             }
         }

@@ -17,7 +17,7 @@ namespace valviRel.UI.Webviews
     public static class WebviewLogger
     {
         [MessageTemplateFormatMethod("messageTemplate")]
-        public static void LogWithContext(WebviewInstanceInformation instanceInformation, string messageTemplate, LogEventLevel logLevel,
+        public static void LogWithContext(WebviewInstanceInformation instanceInformation, string messageTemplate, LogEventLevel logLevel = LogEventLevel.Information,
             Exception exception = null, params object[] properties)
         {
             // Enrichers stay pushed only for the duration of this write; disposing pops them so

@@ -62,7 +62,7 @@ namespace valviRel.UI.Webviews
         }
 
         private double? _GetWebviewMemoryUsageInMb(IEnumerable<int> processIds) =>
-            PerformSafe.Perform(() =>
+            PerformSafe.Perform<double>(() =>
                     processIds.Aggregate(0.0, _AggregateProcessMemories),
                 "Failed to get webview process memory usage",
                 LogEventLevel.Error);

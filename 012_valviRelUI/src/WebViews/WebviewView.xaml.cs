@@ -165,7 +165,7 @@ namespace valviRel.UI.WebViews
                 // record.
                 if (model.DoesWebviewPollMedicalRecord)
                 {
-                    this.RegisterAnyOtherWindowFullyCoversThis(model, _trackedObservables);
+                    PatientInteractionViewHelpers.RegisterAnyOtherWindowFullyCoversThis(this, model, _trackedObservables);
                 }
 
                 // Setup webview event listening

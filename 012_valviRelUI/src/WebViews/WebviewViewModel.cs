@@ -22,6 +22,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession;
 using Valvirel.Library.Extensions.Analytics;
 using valviRel.Desktop.Shared.Extensions;
@@ -47,6 +48,68 @@ namespace valviRel.UI.WebViews
         private readonly DisposeSafeSubject<string> _messageReceiverSubject = DisposeSafe.CreateSubject<string>();
         private readonly DisposeSafeSubject<string> _messageSenderSubject = DisposeSafe.CreateSubject<string>();
         private bool _isNavigationCompletedSuccess;
+        /// <summary>
+        /// Compose windows: closed when the last of the related feature flags is turned off.
+        /// </summary>
+        public WebviewViewModel(ICookieStore cookieStore, IWebView2InstallationVersion webViewInstallationVersion, IApiConstants apiConstants,
+            IWebviewUrlProvider webviewUrlProvider, Action closeWindow, IDesktopSchedulerProvider schedulerProvider, IMessageProcessor messageProcessor,
+            IPatientWorkflowWindowTracker patientWorkflowWindowTracker, ISystemCalls systemCalls, IUriOpenerService uriOpenerService,
+            IChainWebAppService chainWebAppService, ISettingsService settingsService, ImmutableHashSet<FeatureName> relatedFeatureFlags,
+            Action refreshPopOutWindow, IMemoryUsageLogger memoryUsageLogger, IWebview2EnvironmentHandler webview2EnvironmentHandler)
+            : this(cookieStore, webViewInstallationVersion, apiConstants, webviewUrlProvider, closeWindow, schedulerProvider, messageProcessor,
+                "Compose", patientWorkflowWindowTracker, systemCalls, uriOpenerService, chainWebAppService, refreshPopOutWindow, memoryUsageLogger, webview2EnvironmentHandler)
+        {
+            _disposable = new CompositeDisposable(_disposable, _SubCloseOnFeatureFlagChange(settingsService, relatedFeatureFlags, true, false));
+        }
+
+        /// <summary>
+        /// The inbox: keeps the practice hub connection restarting for as long as it is open.
+        /// </summary>
+        public WebviewViewModel(ICookieStore cookieStore, IWebView2InstallationVersion webViewInstallationVersion, IApiConstants apiConstants,
+            IWebviewUrlProvider webviewUrlProvider, Action closeWindow, IDesktopSchedulerProvider schedulerProvider, IMessageProcessor messageProcessor,
+            Func<IDisposable> fnCreateHubRoutine, IPatientWorkflowWindowTracker patientWorkflowWindowTracker, ISystemCalls systemCalls,
+            IUriOpenerService uriOpenerService, IChainWebAppService chainWebAppService, ISettingsService settingsService,
+            Action refreshPopOutWindow, IMemoryUsageLogger memoryUsageLogger, IWebview2EnvironmentHandler webview2EnvironmentHandler)
+            : this(cookieStore, webViewInstallationVersion, apiConstants, webviewUrlProvider, closeWindow, schedulerProvider, messageProcessor,
+                "Inbox", patientWorkflowWindowTracker, systemCalls, uriOpenerService, chainWebAppService, refreshPopOutWindow, memoryUsageLogger, webview2EnvironmentHandler)
+        {
+            _disposable = new CompositeDisposable(_disposable, fnCreateHubRoutine());
+        }
+
+        private WebviewViewModel(ICookieStore cookieStore, IWebView2InstallationVersion webViewInstallationVersion, IApiConstants apiConstants,
+            IWebviewUrlProvider webviewUrlProvider, Action closeWindow, IDesktopSchedulerProvider schedulerProvider, IMessageProcessor messageProcessor,
+            string componentName, IPatientWorkflowWindowTracker patientWorkflowWindowTracker, ISystemCalls systemCalls, IUriOpenerService uriOpenerService,
+            IChainWebAppService chainWebAppService, Action refreshPopOutWindow, IMemoryUsageLogger memoryUsageLogger, IWebview2EnvironmentHandler webview2EnvironmentHandler)
+            : base(cookieStore, webViewInstallationVersion, apiConstants, patientWorkflowWindowTracker, webviewUrlProvider, systemCalls, schedulerProvider, memoryUsageLogger, webview2EnvironmentHandler)
+        {
+            _messageProcessor = messageProcessor;
+            _uriOpenerService = uriOpenerService;
+            _chainWebAppService = chainWebAppService;
+            ComponentName = componentName;
+            DoesWebviewPollMedicalRecord = true;
+            // Setting the flag first makes HideOnClose false, so an explicit close really closes.
+            Close = () =>
+            {
+                _skipHideOnClose = true;
+                closeWindow();
+            };
+            OnHide = () => { };
+            CloseAndReopenWindow = () =>
+            {
+                Close();
+                refreshPopOutWindow();
+            };
+            ErrorPageCloseCommand = new RelayCommand(() =>
+            {
+                DesktopAnalytics.Tracker.WebView2().TrackErrorPageCloseClick(ComponentName, SessionId);
+                Close();
+            });
+            // Page messages go to the processor, and its replies back to the page, off the UI thread.
+            _disposable = new CompositeDisposable(
+                _messageReceiverSubject.SafeObservable().ObserveOn(schedulerProvider.ThreadPool).Subscribe(x => messageProcessor.OnReceivedMessageFromWeb(x)),
+                messageProcessor.GetObservableMessagesForWeb().ObserveOn(schedulerProvider.ThreadPool).Subscribe(_messageSenderSubject.SafeOnNext));
+        }
+
         public override string ComponentName { get; }
         public override Action Close { get; }
         public override Action OnHide { get; }
