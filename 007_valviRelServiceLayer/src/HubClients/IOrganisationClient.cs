@@ -7,7 +7,7 @@ namespace valviRel.ServiceLayer
     /// The organisation hub client: the server's pushes, and the methods the client calls on the
     /// hub while connected.
     /// </summary>
-    public interface IOrganisationClient : IOrganisationClientPush, IPatientThreadMethodsConnected
+    public interface IOrganisationClient : IOrganisationClientPush, IPatientThreadMethodsConnected, IWebViewSignalRProxy
     {
     }
 }

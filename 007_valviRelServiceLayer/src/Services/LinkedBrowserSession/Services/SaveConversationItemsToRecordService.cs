@@ -15,6 +15,7 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Validation;
 using Serilog;
 using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
 {
@@ -180,14 +181,14 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
         }
 
         /// <summary>
-        /// Only MedicalRecordNotSupported is reported as a medical-record error; every other write
-        /// failure becomes RequestFailed.
+        /// Only a failed write to the medical record is reported as a medical-record error; every
+        /// other failure becomes RequestFailed.
         /// </summary>
         private static ErrorType _MapWriteToRecordError(WriteToRecordError err)
         {
             switch (err)
             {
-                case WriteToRecordError.MedicalRecordNotSupported:
+                case WriteToRecordError.WriteFailed:
                     return ErrorType.MedicalRecordError;
                 default:
                     return ErrorType.RequestFailed;

@@ -47,7 +47,7 @@ public class MutateAcknowledgeMedicalRecordUserChangeHandler : IRequestHandler
     private NativeToWebMessage _HandleChangeLogin()
     {
         // Mark the login as seen, so we only prompt the user once
-        _principalSystemSyncService.MarkUserObservedLoginChange(currentLogin: null, _request.Logout);
+        _principalSystemSyncService.MarkUserObservedLoginChange(context: null, _request.Logout);
 
         // Logout is triggered only when the request asks for it; otherwise only the
         // acknowledgement is recorded.

@@ -75,9 +75,9 @@ public class MutateChangeWorkspaceHandler : IRequestHandler
         // The Starting status is sent before connecting, so the page hears only that the switch
         // began, not whether it finished.
         var response = new WorkspaceChangeResponse(
-            previousOrgId: _fromWorkspaceId,
-            currentOrgId: organisation.Id,
-            status: WorkspaceChangeStatus.Starting);
+            fromWorkspaceId: _fromWorkspaceId,
+            toWorkspaceId: organisation.Id,
+            changeStatus: WorkspaceChangeStatus.Starting);
         obs.OnNext(_nativeToWebMessageFactory.CreateSuccessMessage(response));
 
         // The connection is awaited with a 20 second limit after the reply has already been sent;

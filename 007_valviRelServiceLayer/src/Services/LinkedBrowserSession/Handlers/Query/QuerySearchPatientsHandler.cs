@@ -74,7 +74,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Query {
             !result.Success
                 ? _nativeToWebMessageFactory.CreateMedicalRecordError(result.Error)
                 : _nativeToWebMessageFactory.CreateSuccessMessage(null, null, null, null, new SearchPatientResponse
-                    (result.Result.ToImmutableArray(PatientDemographics.MapSharedToDto)));
+                    (result.Result.ToImmutableArray(Dto.Outbound.PatientDemographics.MapSharedToDto)));
 
         public WebToNativeMessageType MessageType { get => WebToNativeMessageType.QuerySearchPatients; }
     }

@@ -52,11 +52,11 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
             // are sent as a null reason inside a success reply, not as an error.
             var mapped = message.HasValue ?
                 message.Value == NoneSelectedReason.AltatecNotResponding ? CurrentPatientFailureReason.AltatecNotResponding :
-                message.Value == NoneSelectedReason.AltatecNotOpen ? CurrentPatientFailureReason.AltatecNotOpen :
-                message.Value == NoneSelectedReason.MultipleAltatecInstances ? CurrentPatientFailureReason.MultipleAltatecInstances :
+                message.Value == NoneSelectedReason.AltatecNotRunning ? CurrentPatientFailureReason.AltatecNotOpen :
+                message.Value == NoneSelectedReason.MultipleALTATECWindows ? CurrentPatientFailureReason.MultipleAltatecInstances :
                 (CurrentPatientFailureReason?)null :
                 null;
-            return _nativeToWebMessageFactory.CreateSuccessMessage(syncCurrentPatientFailureReasonResponse: new CurrentPatientFailureReasonResponse(mapped));
+            return _nativeToWebMessageFactory.CreateSuccessMessage(subscribeCurrentPatientFailureReason: new CurrentPatientFailureReasonResponse(mapped));
         }
     }
 }

@@ -56,7 +56,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
                 : null;
 
             return _nativeToWebMessageFactory.CreateSuccessMessage(
-                currentPatientResponse: new PatientResponse(patientResult));
+                patientResponse: new PatientResponse(patientResult));
         }
 
         private readonly ISchedulerProvider _schedulerProvider;

@@ -52,7 +52,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
             var patientIdentity = message.Item.PatientIdentity?.ToPatientExternalIdentityDto();
 
             return _nativeToWebMessageFactory.CreateSuccessMessage(
-                currentPatientIdentityResponse: new PatientIdentityResponse(patientIdentity));
+                subscribeCurrentPatientIdentity: new PatientIdentityResponse(patientIdentity));
         }
 
         private readonly ISchedulerProvider _schedulerProvider;

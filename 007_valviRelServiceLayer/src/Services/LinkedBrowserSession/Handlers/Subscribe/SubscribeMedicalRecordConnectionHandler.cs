@@ -6,6 +6,8 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using Valvirel.Library.Extensions;
 using System;
 using System.Reactive.Linq;
+using ConnectionType = valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound.ConnectionType;
+using PrincipalSystemType = valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
 {
@@ -53,7 +55,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
                     WebToNativeMessageType.SubscribeMedicalRecordConnection,
                     _requestId,
                     _workspaceId,
-                    medicalRecordConnectionResponse: _CreateMedicalRecordConnectionResponse(x)));
+                    subscribeMedicalRecordConnection: _CreateMedicalRecordConnectionResponse(x)));
 
         private MedicalRecordConnectionResponse _CreateMedicalRecordConnectionResponse((ProviderConnectionChange connectionChange, (bool attachmentSupportChanged, LoggedInUserContext loggedInUserContext) userChange) x)
         {
