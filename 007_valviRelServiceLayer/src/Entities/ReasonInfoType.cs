@@ -13,6 +13,10 @@ namespace valviRel.ServiceLayer.Entities
         [EnumDescription("Appropriate staff or service")]
         Appropriate,
         [EnumDescription("Not appropriate")]
-        NotAppropriate
+        NotAppropriate,
+        /// <summary>
+        /// A section of plain text, shown without a heading.
+        /// </summary>
+        Text
     }
 }
