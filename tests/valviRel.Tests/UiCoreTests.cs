@@ -4,6 +4,16 @@ using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
+using valviRel.Shared.Constants;
+using valviRel.UI.Settings;
+using ApplicationContext = valviRel.ServiceLayer.Entities.ApplicationContext;
+using Feature = valviRel.Shared.Classes.Feature;
 using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.DTO;
 using valviRel.UI.OrganisationSelection;
@@ -52,6 +62,36 @@ namespace valviRel.Tests
             Assert.Null(selection.CurrentOrganisation);
         }
 
+        // Settings (job 15): ticking "Detailed Logging" in the settings window turns verbose
+        // logging on (the host's log level follows LogVerbose). Without internal tools a feature
+        // is listed only while it is on, and cannot be edited there.
+        [Fact]
+        public void SettingsWindowTurnsDetailedLoggingOnAndOff()
+        {
+            var appSettings = new MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England, false, null, false, false,
+                ImmutableArray<Feature>.Empty, false, null, false, false, false, false, false, null, null, valviRel.Domain.PrincipalSystemType.Altatec, false, false);
+            var settingsService = new SettingsService(new ImmediateSchedulers(), Fake<IOrganisationWebChangeService>.Create(), appSettings, Fake<ILocalPersistence>.Create(),
+                Fake<IMutableIdentityProvider>.Create(), null, new SystemCalls(),
+                Fake<IApplicationContextProvider>.Create((m, a) => ApplicationContext.CreateChain(new Version(2, 4), null, "machine")), null, null);
+            var settings = new SettingsViewModel(new ImmediateSchedulers(), settingsService, () => { }, _ => { });
+            var detailedLogging = settings.FeatureModels.Single(x => x.FeatureName == FeatureName.EnableVerboseLogs);
+            Assert.False(detailedLogging.IsVisible);
+
+            detailedLogging.IsChecked = true;
+            Assert.True(appSettings.LogVerbose);
+            Assert.True(detailedLogging.IsVisible);
+            Assert.False(detailedLogging.IsEditable);
+            Assert.True(settings.RestartChain.Visible);
+
+            settings.FeatureModelsSearchText = "detailed logging";
+            Assert.Same(detailedLogging, settings.FeatureModels.Single());
+            detailedLogging.IsChecked = false;
+            Assert.False(appSettings.LogVerbose);
+            Assert.False(detailedLogging.IsVisible);
+            settings.Dispose();
+            settingsService.Dispose();
+        }
+
         private static UserOrganisationMembership _Membership(int currentId, params (int id, bool inPracticeGroup)[] organisations) =>
             new UserOrganisationMembership(
                 organisations.ToImmutableArray(x => new UserOrganisationMembership.MemberOrganisation(
@@ -61,6 +101,32 @@ namespace valviRel.Tests
                     x.id == currentId,
                     x.inPracticeGroup ? ImmutableArray.Create(new ValvirelPracticeGroupLink { PracticeGroupId = 9 }) : ImmutableArray<ValvirelPracticeGroupLink>.Empty)),
                 ImmutableArray<UserOrganisationMembership.PracticeGroup>.Empty);
+
+        /// <summary>
+        /// An interface whose calls go to a function; otherwise the return type's default (an
+        /// observable that never emits for IObservable).
+        /// </summary>
+        private class Fake<T> : RealProxy where T : class
+        {
+            private readonly Func<MethodInfo, object[], object> _fnCall;
+
+            private Fake(Func<MethodInfo, object[], object> fnCall) : base(typeof(T)) => _fnCall = fnCall;
+
+            public static T Create(Func<MethodInfo, object[], object> fnCall = null) => (T)new Fake<T>(fnCall).GetTransparentProxy();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var method = (MethodInfo)call.MethodBase;
+                var type = method.ReturnType;
+                var result = _fnCall?.Invoke(method, call.Args)
+                             ?? (type == typeof(void) ? null
+                                 : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>)
+                                     ? typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null)
+                                 : type.IsValueType ? Activator.CreateInstance(type) : null);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
 
         private class ImmediateSchedulers : IDesktopSchedulerProvider
         {
