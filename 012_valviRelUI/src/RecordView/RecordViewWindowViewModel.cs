@@ -19,30 +19,19 @@ namespace valviRel.UI.RecordView
     public class RecordViewWindowViewModel : EnableRecordViewViewModelBase, IDisposable
     {
         public RecordViewWindowViewModel(
-            AppConstantsService appConstants,
-            IDesktopAppService desktopAppService,
-            IChainAuthService chainAuthService,
-            IChainWebAppService chainWebAppService) : base(
-            appConstants,
-            desktopAppService,
-            chainAuthService,
-            chainWebAppService)
+            IRecordViewService recordViewService,
+            ISettingsService settingsService,
+            IChainWebAppService chainWebAppService) : base(recordViewService, RecordViewEnableSource.DesktopWindow)
         {
-            // Reuses the app service's command, so its enabled state and behaviour come from there
-            // rather than this window.
-            OpenTestPatientCommand = desktopAppService.OpenTestPatientWebViewCommand;
+            OpenTestPatientCommand = new RelayCommand(() => chainWebAppService.OpenRecordViewTestPatient());
 
-            OpenRecordViewOptInCommand = RelayCommand(
+            OpenRecordViewOptInCommand = new RelayCommand(
                 () => chainWebAppService.OpenRecordViewOptIn("desktopWindow"),
-                // IsIdentityServerUser check is needed to ensure that we know for sure that auth has loaded and the correct
-                // LocalAppUserId is in place. Otherwise, it's plausible for this command to be used in a way that makes cross user
-                // data access possible (e.g. if the appsettings are not loaded for the previous user)
-                () => !IsGpOptedInToRecordView && chainAuthService.IsIdentityServerUser,
-                chainAuthService.UserDetailsChanges);
+                () => !IsGpOptedInToRecordView);
 
             // We're only interested in observing the opt-in status.
-            _disposable = desktopAppService.GetAppSettingsObservable().Subscribe(
-                settingsData => { IsGpOptedInToRecordView = settingsData.IsFeatureEnabled(Constants.FeatureName.RecordView); });
+            _disposable = settingsService.GetObservableAppSettings().Subscribe(
+                settingsData => { IsGpOptedInToRecordView = settingsData.IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.RecordViewGpOptIn); });
         }
 
 
