@@ -23,6 +23,7 @@ using valviRel.ServiceLayer.Services;
 using valviRel.UI.PopoutWindow;
 using valviRel.UI.Toolbar;
 using Serilog;
+using VersionPath = valviRel.ServiceLayer.Services.VersionPath;
 
 namespace valviRel.UI
 {
@@ -86,7 +87,7 @@ namespace valviRel.UI
             // Deregister.
             _disposables.Add(_serviceProvider.SettingsService.GetObservableAppSettings()
                                  .ObserveOn(_schedulerProvider.ThreadPool)
-                                 .Select(settings => settings.IsFeatureEnabled(FeatureName.RudderstackUse))
+                                 .Select(settings => settings.IsFeatureEnabled(FeatureName.DesktopRudderStackAnalytics))
                                  .SkipWhile(isEnabled => !isEnabled)
                                  .DistinctUntilChanged()
                                  .Subscribe(isEnabled =>
@@ -156,7 +157,7 @@ namespace valviRel.UI
             // logouts, still pass through.
             var cleanUpDisposable = idService.GetObservableUserState()
                                              .ObserveOn(threadPool)
-                                             .SkipWhile(x => x.AuthorisedStatus != AuthorisedStatus.Authorised)
+                                             .SkipWhile(x => x.AuthorisedStatus != AuthorisedStatus.AuthorisedIdentity)
                                              .SelectMany(x => x.OrganisationIdentity != null ? Observable.Return(0L) : Observable.Timer(TimeSpan.FromMinutes(1), threadPool))
                                              .Select(_ =>
                                                      {
@@ -349,8 +350,8 @@ namespace valviRel.UI
                                                      .ObserveOn(ui)
                                                      .Subscribe(x =>
                                                                 {
-                                                                    windowFactory.HandleUserNotActiveInOrganisationWindow(x.Status == OrganisationUserApprovalStatus.Inactive ||
-                                                                                                                          x.Status == OrganisationUserApprovalStatus.PendingApproval,
+                                                                    windowFactory.HandleUserNotActiveInOrganisationWindow(x.Status == OrganisationUserApprovalStatus.Archived ||
+                                                                                                                          x.Status == OrganisationUserApprovalStatus.Unapproved,
                                                                                                                           identityService.GetUser(), identityService.GetOrganisation());
                                                                 });
 
@@ -408,7 +409,7 @@ namespace valviRel.UI
                                                                                                        // check in future settings calls.
                                                                                                        if (x.Success)
                                                                                                        {
-                                                                                                           return x.Result.Validity == VersionValidityResponse.VersionValidity.VersionValid;
+                                                                                                           return x.Result.Validity == VersionValidityResponse.VersionValidity.Valid;
                                                                                                        }
 
                                                                                                        // A failed request counts as valid, so a network
@@ -436,7 +437,7 @@ namespace valviRel.UI
                                                  .ObserveOn(_schedulerProvider.ThreadPool)
                                                  .Where(x => x.IsFeatureEnabled(FeatureName.UnifiedInboxMultipleInstances))
                                                  .CombineLatest(identityService.GetObservableOrganisationStatus(), (_, orgStatus) => orgStatus)
-                                                 .Where(x => x.OrgId.HasValue && x.Status == OrganisationUserApprovalStatus.Active)
+                                                 .Where(x => x.OrgId.HasValue && x.Status == OrganisationUserApprovalStatus.Approved)
                                                  .Take(1)
                                                  .Where(_ => !_serviceProvider.SettingsService.GetUnifiedInboxPlaywrightEnvSettings().Enabled)
                                                  .ObserveOn(ui)
@@ -485,11 +486,11 @@ namespace valviRel.UI
 
             _serviceProvider.PatientThreadService.Initialise();
 
-            // Reception stream starts once when either Pharmacy First phase flag is first seen
+            // Reception stream starts once when either community pharmacy experiment flag is first seen
             // enabled. Turning the flag off later does not stop it.
             var deliveryServicesDisposable = _InitialiseServiceOnceOnFeatureEnabled(
-                x => x.IsFeatureEnabled(FeatureName.PharmacyFirstPhase2Enabled) ||
-                     x.IsFeatureEnabled(FeatureName.PharmacyFirstPhase3Enabled),
+                x => x.IsFeatureEnabled(FeatureName.CommunityPharmacyExperiment1) ||
+                     x.IsFeatureEnabled(FeatureName.CommunityPharmacyExperiment2),
                 () => { _serviceProvider.ReceptionStreamService.InitialiseSystem(); });
 
             _disposables.Add(deliveryServicesDisposable);
@@ -509,7 +510,7 @@ namespace valviRel.UI
 
             // initial check it to check orgId if logged in, and then regular polling isn't dependent on logged in state
             var initialInterval = identityService.GetObservableUserState()
-                                                 .Where(x => x.AuthorisedStatus == AuthorisedStatus.Authorised)
+                                                 .Where(x => x.AuthorisedStatus == AuthorisedStatus.AuthorisedIdentity)
                                                  .Select(x => x.OrganisationIdentity?.ValviRelId)
                                                  .Where(x => x.HasValue)
                                                  .Merge(Observable.Timer(TimeSpan.FromSeconds(15), threadPool).Select(_ => identityService.GetOrganisation().ValviRelId))
@@ -526,7 +527,7 @@ namespace valviRel.UI
                                                                                      ? apiClient.GetIsChainVersionUnsupportedForOrganisationObservable(threadPool,
                                                                                                                                                        orgId.Value,
                                                                                                                                                        version)
-                                                                                                : apiClient.GetIsChainVersionUnsupportedUnauthedObservable(threadPool, version);
+                                                                                                : apiClient.GetIsChainVersionUnsupportedUnauthedObservable(threadPool, version, ClientVersions.IsNotLocalBuildVersion);
                                                                       })
                                                           .Select(_ => UnsuportedVersionType.InvalidChainVersion);
 
@@ -605,7 +606,7 @@ namespace valviRel.UI
 
             var subStatus = authSubject.Subscribe(status =>
                                                   {
-                                                      if (status == AuthorisedStatus.NotAuthorised)
+                                                      if (status == AuthorisedStatus.UnAuthorised)
                                                       {
                                                           windowFactory.CloseAllWindows();
                                                           windowFactory.CreateLoginOrRegisterWindow();
@@ -618,7 +619,7 @@ namespace valviRel.UI
                                                           // The first Authorised result ends the feed through
                                                           // TakeWhile.
                                                           var logoutSubject = _serviceProvider.IdentityService.PollAuthStatus()
-                                                                                              .Where(x => x == AuthorisedStatus.Authorised)
+                                                                                              .Where(x => x == AuthorisedStatus.AuthorisedIdentity)
                                                                                               .Take(1)
                                                                                               .StartWith(default(AuthorisedStatus));
 
@@ -631,7 +632,7 @@ namespace valviRel.UI
                                                                                                  .StartWith(default(MagicLinkStatus?));
 
                                                           subLoggedIn = logoutSubject.CombineLatest(magicLinkSubject, (a, b) => (authStatus: a, msg: b))
-                                                                                     .TakeWhile(x => x.authStatus != AuthorisedStatus.Authorised)
+                                                                                     .TakeWhile(x => x.authStatus != AuthorisedStatus.AuthorisedIdentity)
                                                                                      .Select(x => x.msg)
                                                                                      .WhereHasValue()
                                                                                      .ObserveOn(_schedulerProvider.Dispatcher)
@@ -641,7 +642,7 @@ namespace valviRel.UI
 
             // Take(1) limits first-time initialisation to the first Authorised status. Later
             // Authorised statuses after a logout only reach the status handler above.
-            var subSingleInitialise = authSubject.Where(x => x == AuthorisedStatus.Authorised)
+            var subSingleInitialise = authSubject.Where(x => x == AuthorisedStatus.AuthorisedIdentity)
                                                  .Take(1)
                                                  .Subscribe(_ =>
                                                             {
@@ -705,7 +706,7 @@ namespace valviRel.UI
                                               })
                              .Where(x => x.Success)
                              .CombineLatest(_serviceProvider.IdentityService.GetObservableOrganisationStatus(), (_, orgStatus) => orgStatus)
-                             .Where(x => x.OrgId.HasValue && x.Status == OrganisationUserApprovalStatus.Active)
+                             .Where(x => x.OrgId.HasValue && x.Status == OrganisationUserApprovalStatus.Approved)
                              .Take(1)
                              .ObserveOn(_schedulerProvider.Dispatcher)
                              .Subscribe(_ => { windowFactory.OpenUnifiedInbox(true, false); });
