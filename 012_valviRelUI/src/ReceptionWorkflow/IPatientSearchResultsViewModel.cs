@@ -21,7 +21,7 @@ namespace valviRel.UI.ReceptionWorkflow
         /// ShowResults takes the text, an ImmutableList of results and the patient to select, but
         /// SearchResults is exposed only as an IEnumerable.
         /// </summary>
-        void ShowResults(string text, ImmutableList<IPatientDetailsViewModel> viewModels, IPatientDetailsViewModel selectedPatient);
+        void ShowResults(string text, ImmutableList<IPatientDetailsViewModel> viewModels, IPatientDetailsViewModel selectedPatient = null);
         void ClearAndHideResults();
     }
 }

@@ -96,12 +96,12 @@ namespace valviRel.UI.ReceptionWorkflow
       }), true, "Search");
 
 
-      UseStructuredSearch = searchType == SearchType.SearchForName;
-      UseQuerySearch = searchType == SearchType.GenericSearch;
-      UsePdsSearch = searchType == SearchType.SearchForPatient;
+      UseStructuredSearch = searchType == SearchType.Structured;
+      UseQuerySearch = searchType == SearchType.QueryString;
+      UsePdsSearch = searchType == SearchType.Pds;
       // The explanation starts expanded whenever the local clinical system is missing or cannot be
       // searched. A reason for no patient being selected alone does not expand it.
-      InitiallyExpandExplanation = !hasLocalClinicalConnection || searchType == SearchType.NoClinicalConnection || searchType == SearchType.SearchNotSupported;
+      InitiallyExpandExplanation = !hasLocalClinicalConnection || searchType == SearchType.UnknownClinicalSystem || searchType == SearchType.NoSearchSupported;
 
       IsProgressIndicatorVisible = false;
       SearchResultsViewModel = new PatientSearchResultsViewModel(
@@ -268,18 +268,18 @@ namespace valviRel.UI.ReceptionWorkflow
 
       switch (searchType)
       {
-        case SearchType.SearchNotSupported:
-          return noneSelectedReason == NoneSelectedReason.MultipleOpenPatients
+        case SearchType.NoSearchSupported:
+          return noneSelectedReason == NoneSelectedReason.NoPatientSelected
             ? $"There is no patient selected in {_principalSystem}. Please select one."
             : $"`Search for Patient` is not supported in {_principalSystem}.";
 
-        case SearchType.NoClinicalConnection:
+        case SearchType.UnknownClinicalSystem:
           return
             "There is no connection to a Clinical System currently so `Search for Patient` is not supported.";
 
-        case SearchType.GenericSearch:
-        case SearchType.SearchForName:
-        case SearchType.SearchForPatient:
+        case SearchType.QueryString:
+        case SearchType.Structured:
+        case SearchType.Pds:
         // Unknown search types fall through to the reason-based messages. Returns null when there
         // is no reason, which hides the explanation.
         default:
@@ -288,10 +288,10 @@ namespace valviRel.UI.ReceptionWorkflow
           {
             switch (noneSelectedReason.Value)
             {
-              case NoneSelectedReason.MultipleOpenPatients:
+              case NoneSelectedReason.NoPatientSelected:
                 return $"There is no patient selected in {_principalSystem}. Please select one in {_principalSystem} or search above.";
 
-              case NoneSelectedReason.MultipleAltatecWindows:
+              case NoneSelectedReason.MultipleALTATECWindows:
                 return
                   "It looks like more than one ALTATEC Web window is open, or one has crashed in the background.\n\n" +
                   "To continue you can either search for a patient above, or follow the link below for more information.";
@@ -299,7 +299,7 @@ namespace valviRel.UI.ReceptionWorkflow
               case NoneSelectedReason.AltatecNotRunning:
                 return "ALTATEC Web is not running. Please open ALTATEC Web and select a Patient or search above.";
 
-              case NoneSelectedReason.NotResponding:
+              case NoneSelectedReason.AltatecNotResponding:
                 return "ALTATEC Web is not responding. Please restart ALTATEC Web and select a Patient or search above.";
             }
           }
@@ -388,22 +388,22 @@ namespace valviRel.UI.ReceptionWorkflow
       switch (resultSearch?.Type)
       {
         case null:
-        case SearchType.NoClinicalConnection:
-        case SearchType.SearchNotSupported:
+        case SearchType.UnknownClinicalSystem:
+        case SearchType.NoSearchSupported:
           return string.Empty;
 
-        case SearchType.GenericSearch:
+        case SearchType.QueryString:
           var querySearch = (SearchParamsQuery)resultSearch;
           return querySearch.Query.IsNullOrEmpty() ? "" : $"Search Results: '{querySearch.Query}'";
 
-        case SearchType.SearchForName:
+        case SearchType.Structured:
           var structuredSearch = (SearchParamsStructured)resultSearch;
           // Blank parts are skipped. For example, first name "Ann", no last name and NHS number
           // "123" gives "Search Results: 'Ann 123'".
           var seperated = new[] { structuredSearch.FirstName, structuredSearch.LastName, structuredSearch.NhsNumber }.Where(x => !x.IsNullEmptyOrWhiteSpace()).ToSeperatedString(" ");
           return $"Search Results: '{seperated}'";
         
-        case SearchType.SearchForPatient:
+        case SearchType.Pds:
           var pdsResultSearch = (SearchParamsPds)resultSearch;
           return $"{_searchResults}: '{pdsResultSearch.NhsNumber} ({pdsResultSearch.DateOfBirth:yyyy-MM-dd})'";
 
