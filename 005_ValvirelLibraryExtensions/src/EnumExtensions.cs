@@ -13,7 +13,7 @@ namespace Valvirel.Library.Extensions
         public static TEnum? TryParse<TEnum>(string value, bool ignoreCase = true) where TEnum : struct => 
             Enum.TryParse<TEnum>(value, ignoreCase, out var outValue) ? outValue : (TEnum?) null;
         
-        public static TEnum TryParseWithDefault<TEnum>(string value, TEnum defaultValue) where TEnum : struct => 
+        public static TEnum TryParseWithDefault<TEnum>(this string value, TEnum defaultValue) where TEnum : struct => 
             Enum.TryParse<TEnum>(value, out var outValue) ? outValue : defaultValue;
         
         public static TEnum TryParseWithDefault<TEnum>(string value, bool ignoreCase, TEnum defaultValue) where TEnum : struct => 

@@ -32,6 +32,9 @@ namespace valviRel.ServiceLayer.Entities
         public ActiveThread WithUserActiveInTicket(TicketIdentity ticket, PatientThreadUser user, DateTime now)
             => Equals(Identity, ticket) ? new ActiveThread(Identity, ActiveTimes.SetItem(user, now)) : WithRemovedUser(user);
 
+        public ActiveThread FilterToAfterDatum(DateTime datum)
+            => new ActiveThread(Identity, ActiveTimes.Where(x => x.Value > datum).ToImmutableDictionary());
+
         public string GetEqualityKey()
             => $"{Identity}|{string.Join(";", ActiveTimes.OrderBy(x => x.Key.Id).Select(x => $"{x.Key.Id}={x.Value.Ticks}"))}";
     }

@@ -7,7 +7,7 @@ namespace valviRel.ServiceLayer.Entities
     /// Keys a patient's thread. The identity and server id can be updated as more is learnt about
     /// the patient, so equality rests on the local id given at creation.
     /// </summary>
-    public sealed class PatientKey
+    public sealed class PatientKey : System.IEquatable<PatientKey>
     {
         private static int _lastLocalId;
 
@@ -38,7 +38,9 @@ namespace valviRel.ServiceLayer.Entities
 
         public string GetLogId() => $"{LocalId}:{ServerId}";
 
-        public override bool Equals(object obj) => obj is PatientKey other && other.LocalId == LocalId;
+        public bool Equals(PatientKey other) => other != null && other.LocalId == LocalId;
+
+        public override bool Equals(object obj) => obj is PatientKey other && Equals(other);
 
         public override int GetHashCode() => LocalId;
 

@@ -13,12 +13,13 @@ namespace valviRel.ServiceLayer.Entities
     public sealed class PatientThreadPatient
     {
         private PatientThreadPatient(PatientKey key, PatientInfo patientInfo, DateTimeOffset? serverDemographicsLastRefreshed,
-            IPatientDemographicsBasic sourceDemographics)
+            IPatientDemographicsBasic sourceDemographics, bool havePushedDemographics = false)
         {
             Key = key;
             PatientInfo = patientInfo;
             ServerDemographicsLastRefreshed = serverDemographicsLastRefreshed;
             SourceDemographics = sourceDemographics;
+            HavePushedDemographics = havePushedDemographics;
         }
 
         public static PatientThreadPatient CreateEmptyFromKey(PatientKey key) => new PatientThreadPatient(key, null, null, null);
@@ -39,6 +40,24 @@ namespace valviRel.ServiceLayer.Entities
         public DateTimeOffset? DemographicsLastRefreshed => ServerDemographicsLastRefreshed;
         public IPatientDemographicsBasic SourceDemographics { get; }
         public bool HavePushedDemographics { get; }
+
+        /// <summary>
+        /// The server holds the pushed demographics from pushedAt on.
+        /// </summary>
+        public PatientThreadPatient WithPushedDemographics(DateTimeOffset pushedAt)
+            => new PatientThreadPatient(Key, PatientInfo, pushedAt, SourceDemographics, true);
+
+        /// <summary>
+        /// Demographics read from the principal system.
+        /// </summary>
+        public PatientThreadPatient WithUpdatedDemographics(IPatientDemographicsBasic demographics)
+            => new PatientThreadPatient(Key, DomainMapper.MapPatientWithoutContactDetails(demographics), ServerDemographicsLastRefreshed, demographics, HavePushedDemographics);
+
+        /// <summary>
+        /// The key already carries the combined identifiers; the new instance marks the change.
+        /// </summary>
+        public PatientThreadPatient WithCombinedIdentitifiers(PatientIdentity combined)
+            => new PatientThreadPatient(Key, PatientInfo, ServerDemographicsLastRefreshed, SourceDemographics, HavePushedDemographics);
 
         public bool IsUnmatched() => PatientIdentity == null;
 

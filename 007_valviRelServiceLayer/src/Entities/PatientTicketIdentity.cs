@@ -7,5 +7,9 @@ namespace valviRel.ServiceLayer.Entities
             => new PatientTicketIdentity(patientKey, TicketIdentity.LocalEmptyForPatient);
 
         public bool IsLocal => TicketIdentity?.IsLocal ?? false;
+
+        public valviRel.Shared.Patient.PatientIdentity PatientIdentity => PatientKey?.PatientIdentity;
+
+        public string GetLogId() => $"{PatientKey?.GetLogId()}|{TicketIdentity?.GetLogDisplay()}";
     }
 }

@@ -14,6 +14,11 @@ namespace valviRel.ServiceLayer.Entities
         }
 
         public Guid Id { get; }
+
+        /// <summary>
+        /// The workflow keeps its state under the domain's key for the same id.
+        /// </summary>
+        public static implicit operator valviRel.Domain.SessionKey(SessionKey key) => key == null ? null : new valviRel.Domain.SessionKey(key.Id);
     }
 
     /// <summary>

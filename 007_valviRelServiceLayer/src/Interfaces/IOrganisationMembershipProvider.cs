@@ -21,5 +21,6 @@ namespace valviRel.ServiceLayer.Interfaces
         IObservable<ImmutableHashSet<OrgId>> GetObservableOrganisationsRemovedFromAnyPracticeGroup();
         bool IsOrganisationInAnyPracticeGroup(OrgId orgId);
         void RefetchUserOrganisationMemberships();
+        void SetIsOnline(bool isOnline);
     }
 }

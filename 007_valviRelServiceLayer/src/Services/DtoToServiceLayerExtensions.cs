@@ -59,7 +59,7 @@ namespace valviRel.ServiceLayer.Services
             // created empty.
             var patientDemographicsBasic = PatientThreadService.PatientThreadService.TryGetDemographicsFromServerData(patientIdentity, patient);
 
-            return patientDemographicsBasic is not null ? PatientThreadPatient.CreateFull(key, patient.DemographicsLastRefreshed, patientDemographicsBasic) : PatientThreadPatient.CreateEmptyFromKey(key);
+            return patientDemographicsBasic is not null ? PatientThreadPatient.CreateFull(key, patient.DemographicsLastRefreshed ?? default, patientDemographicsBasic) : PatientThreadPatient.CreateEmptyFromKey(key);
         }
 
         /// <summary>

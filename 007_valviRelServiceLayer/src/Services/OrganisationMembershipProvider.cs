@@ -161,6 +161,15 @@ namespace valviRel.ServiceLayer.Services
             _refetchMemberships.TickUnit();
         }
 
+        /// <summary>
+        /// Memberships may have changed while the hub was offline, so they are fetched again
+        /// each time it comes online.
+        /// </summary>
+        public void SetIsOnline(bool isOnline)
+        {
+            if (isOnline) RefetchUserOrganisationMemberships();
+        }
+
         private static ImmutableArray<UserOrganisationMembership.MemberOrganisation> _SelectMemberOrganisations(
             ImmutableArray<Valvirel.Desktop.PublicDto.UserOrganisationMembership.MemberOrganisation> orgMembershipOrganisations,
             OrganisationIdentity current)

@@ -1687,5 +1687,13 @@ namespace valviRel.Shared.Constants
         [FeatureCapability.Appointments]
         [EnumDescription("Appointments")]
         Appointments = 272,
+
+        [Category.Configuration]
+        [EnumDescription("Behaviour change springboard")]
+        BehaviourChangeSpringBoard = 283,
+
+        [Category.Configuration]
+        [EnumDescription("Control user group")]
+        ControlUserGroup = 284,
     }
 }

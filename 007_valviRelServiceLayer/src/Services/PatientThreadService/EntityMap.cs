@@ -10,7 +10,7 @@ using valviRel.Shared.Patient;
 using Dto = valviRel.Shared.DTO;
 using PatientThreadUser = valviRel.ServiceLayer.Entities.PatientThreadUser;
 using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserGroup;
-using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {

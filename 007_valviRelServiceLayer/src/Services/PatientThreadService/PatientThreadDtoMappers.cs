@@ -14,7 +14,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
     public static partial class PatientThreadDtoMappers
     {
-        public static PatientThreadNote MapNote(Valvirel.Ticket.PublicDto.PatientThreadNote note,
+        public static PatientThreadNote MapNote(this Valvirel.Ticket.PublicDto.PatientThreadNote note,
             EntityMap entityMap,
             PatientThreadUser currentUser)
         {
@@ -81,7 +81,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             return mappedSegments;
         }
 
-        public static PatientThreadSMS MapSms(Valvirel.Ticket.PublicDto.PatientThreadSMS sms,
+        public static PatientThreadSMS MapSms(this Valvirel.Ticket.PublicDto.PatientThreadSMS sms,
             EntityMap entityMap, bool isFromScribeConsultation = false)
         {
             if (sms is null)
@@ -111,7 +111,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 dtoMsg.DeliveryStatusUpdatedAt, dtoMsg.DeliveryScheduledAt, dtoMsg.MobileNumber, medicalRecordWriteStatus);
         }
 
-        public static PatientThreadEmail MapPatientEmail(Valvirel.Ticket.PublicDto.PatientThreadEmail email,
+        public static PatientThreadEmail MapPatientEmail(this Valvirel.Ticket.PublicDto.PatientThreadEmail email,
             EntityMap entityMap, bool isFromScribeConsultation = false)
         {
             if (email is null)
@@ -138,7 +138,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadNhsAppMessage MapNhsAppMessage(
-            Valvirel.Ticket.PublicDto.PatientThreadNhsAppMessage nhsAppMessage,
+            this Valvirel.Ticket.PublicDto.PatientThreadNhsAppMessage nhsAppMessage,
             EntityMap entityMap, bool isFromScribeConsultation = false)
         {
             if (nhsAppMessage is null)
@@ -209,7 +209,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadMessageNoteLink MapSmsLinkNote(
-            Valvirel.Ticket.PublicDto.PatientThreadSmsLinkNote note,
+            this Valvirel.Ticket.PublicDto.PatientThreadSmsLinkNote note,
             EntityMap entityMap,
             PatientThreadUser currentUser)
         {
@@ -228,7 +228,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadMessageNoteLink MapEmailLinkNote(
-            Valvirel.Ticket.PublicDto.PatientThreadEmailLinkNote note,
+            this Valvirel.Ticket.PublicDto.PatientThreadEmailLinkNote note,
             EntityMap entityMap,
             PatientThreadUser currentUser)
         {
@@ -244,7 +244,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadMessageNoteLink MapNhsAppMessageLinkNote(
-            Valvirel.Ticket.PublicDto.PatientThreadNhsAppMessageLinkNote note,
+            this Valvirel.Ticket.PublicDto.PatientThreadNhsAppMessageLinkNote note,
             EntityMap entityMap,
             PatientThreadUser currentUser)
         {
@@ -272,9 +272,9 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // accept a null result even when the input note is not null.
             switch (dtoMsg.LinkType)
             {
-                case PatientThreadContentLinkNote.NoteLinkType.Receipt:
+                case PatientThreadContentLinkNote.NoteLinkType.FailedDeliveryReceipt:
                     return PatientThreadMessageNoteLink.CreateFailedDeliveryReceipt(note.Id, note.CreatedAt, message);
-                case PatientThreadContentLinkNote.NoteLinkType.ReceiptPdf:
+                case PatientThreadContentLinkNote.NoteLinkType.FallbackFailed:
                     return PatientThreadMessageNoteLink.CreateFallbackFailed(note.Id, note.CreatedAt, message);
                 case PatientThreadContentLinkNote.NoteLinkType.VideoConsult:
                 {
@@ -295,7 +295,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadPatientInitiated MapPatientAppointmentRequest(
-            Valvirel.Ticket.PublicDto.PatientThreadPatientAppointmentRequestNote note,
+            this Valvirel.Ticket.PublicDto.PatientThreadPatientAppointmentRequestNote note,
             EntityMap entityMap, PatientThreadUser currentUser)
         {
             if (note == null)
@@ -333,7 +333,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadPatientInitiated MapPatientTriage(
-            Valvirel.Ticket.PublicDto.PatientThreadTriageRequestNote note,
+            this Valvirel.Ticket.PublicDto.PatientThreadTriageRequestNote note,
             EntityMap entityMap, PatientThreadUser currentUser = null)
         {
             if (note == null)
@@ -446,7 +446,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             // A suggested match whose external identity cannot be turned into a patient id gives
             // no demographics at all, even when names and a date of birth are present.
-            var identity = suggestedMatch.PatientExternalIdentity.MapToPatientId();
+            var identity = PatientIdentityMapper.MapToPatientId(suggestedMatch.PatientExternalIdentity);
             if (identity == null)
             {
                 return null;
@@ -456,7 +456,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             var dob = suggestedMatch.DateOfBirth?.DateTime;
             // An unparseable or missing gender becomes Unspecified instead of failing the whole
             // match.
-            var gender = suggestedMatch.Gender.TryParseWithDefault(Gender.Unspecified);
+            var gender = suggestedMatch.Gender.TryParseWithDefault(Gender.Unknown);
 
             return PatientDemographicsBasic.FromServerSuggestedMatchDemographics(identity, namedata, dob, gender,
                 suggestedMatch.PostCode);
@@ -501,7 +501,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             return new PatientThreadWriteEvent(user, writeTime, patient, writeEvent.WriteSuccess);
         }
 
-        public static PatientThreadFlorey MapFlorey(Valvirel.Ticket.PublicDto.PatientThreadFloreyResponseNote note,
+        public static PatientThreadFlorey MapFlorey(this Valvirel.Ticket.PublicDto.PatientThreadFloreyResponseNote note,
             EntityMap entityMap, PatientThreadUser currentUser = null)
         {
             if (note == null)
@@ -635,7 +635,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             }).FilterNotNullImmutableArray();
         }
 
-        public static PatientThreadGenericNote MapGenericNote(Valvirel.Ticket.PublicDto.PatientThreadGenericNote genericNote)
+        public static PatientThreadGenericNote MapGenericNote(this Valvirel.Ticket.PublicDto.PatientThreadGenericNote genericNote)
         {
             if (genericNote is null)
             {
@@ -676,7 +676,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadStateChange MapStateChange(
-            Valvirel.Ticket.PublicDto.PatientThreadTicketStateChangeNote note,
+            this Valvirel.Ticket.PublicDto.PatientThreadTicketStateChangeNote note,
             EntityMap entityMap,
             PatientThreadUser currentUser)
         {
@@ -718,7 +718,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         /// The caller's member name is filled in automatically and appears only in error logs. It
         /// identifies which mapper met an assignee missing from the map.
         /// </summary>
-        public static TicketAssignee MapTicketAssignee(PatientThreadAssignee assignee, EntityMap entityMap, [System.Runtime.CompilerServices.CallerMemberName] string caller = default)
+        public static TicketAssignee MapTicketAssignee(this PatientThreadAssignee assignee, EntityMap entityMap, [System.Runtime.CompilerServices.CallerMemberName] string caller = default)
         {
             var assigneeType = assignee?.Type;
 
@@ -757,20 +757,20 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         {
             switch (state)
             {
-                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.Assigned:
+                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.Assignment:
                     return PatientThreadContentStateChange.EventType.Assignment;
-                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.ReviewInBulk:
+                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.Done:
                     // Bulk review is shown as the ticket being done.
                     return PatientThreadContentStateChange.EventType.TicketDone;
                 case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.ReOpened:
                     return PatientThreadContentStateChange.EventType.TicketReOpened;
-                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.MarkedUrgent:
+                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.Urgent:
                     return PatientThreadContentStateChange.EventType.TicketUrgent;
-                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.MarkedNonUrgent:
+                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.NonUrgent:
                     return PatientThreadContentStateChange.EventType.TicketNonUrgent;
-                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.PatientMatchUpdate:
+                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.PatientMatch:
                     return PatientThreadContentStateChange.EventType.MatchPatient;
-                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.PatientUnlinked:
+                case Valvirel.Ticket.PublicDto.PatientThreadContentTicketStateChangeNote.TicketState.UnmatchPatient:
                     return PatientThreadContentStateChange.EventType.UnmatchPatient;
             }
 
@@ -779,7 +779,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         public static PatientThreadStateChange MapLabel(
-            Valvirel.Ticket.PublicDto.PatientThreadLabel note,
+            this Valvirel.Ticket.PublicDto.PatientThreadLabel note,
             EntityMap entityMap,
             PatientThreadUser currentUser)
         {

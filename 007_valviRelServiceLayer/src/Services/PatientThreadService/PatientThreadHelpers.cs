@@ -93,6 +93,12 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         /// Returns null when the ticket type has no shared equivalent, so callers must handle a
         /// null result.
         /// </summary>
+        /// <summary>
+        /// The conversation id analytics report, "type : id", as for the server's identity.
+        /// </summary>
+        public static string GetConversationId(this valviRel.ServiceLayer.Entities.TicketIdentity ticketIdentity)
+            => ticketIdentity.ToString();
+
         public static TicketIdentity ToTicketIdentityDto(
             this valviRel.ServiceLayer.Entities.TicketIdentity ticketIdentity,
             bool logForLocalTicketType = true)

@@ -24,7 +24,7 @@ using valviRel.Shared.Extensions;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         /// <summary>
         /// Removes the user from every active thread, then drops threads left with no active times.
@@ -91,7 +91,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         /// </summary>
         private void _HandleRaiseNotification(OrgId orgId, PatientIdentity? patientId, PatientThreadTicketItem item)
         {
-            if (_dataModel.CurrentUserOrganisationApprovalStatus != OrganisationUserApprovalStatus.Active) return;
+            if (_dataModel.CurrentUserOrganisationApprovalStatus != OrganisationUserApprovalStatus.Approved) return;
             if (orgId.Id != _identityProvider.GetOrganisation().ValviRelId) return;
             var folders = _dataModel.GetSummaryModel(orgId).GetFoldersItemIsUnreadFor(item);
             if (folders.IsEmpty) return;
@@ -117,7 +117,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             // A stale model is accepted, so typing indicators still work while a refresh is under
             // way.
-            var orgModel = _dataModel.GetModelForCurrentOrg(preferStale: true, callingContext: nameof(_OnPushPatientThreadTyping));
+            var orgModel = _dataModel.GetModelForCurrentOrg(true, nameof(_OnPushPatientThreadTyping));
             if (orgModel is null || dto.OrganisationId != orgModel.OrgId.Id) return;
             
             var sender = dto.Sender.Map();
@@ -149,7 +149,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 return;
             }
 
-            var orgModel = _dataModel.GetModelForCurrentOrg(preferStale: true, callingContext: nameof(_OnPushThreadActive));
+            var orgModel = _dataModel.GetModelForCurrentOrg(true, nameof(_OnPushThreadActive));
             if (orgModel is null || dto.OrganisationId != orgModel.OrgId.Id) return;
 
             var user = dto.Sender.Map();
@@ -217,9 +217,9 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 () => model.TicketsModel.GetUnreadNoteServerIds(model.SummaryModel.GetFolders())
             );
 
-            if (threadFetch.ReFetch)
+            if (threadFetch.shouldRefetch)
             {
-                await _LoadInitialSummaryAndInitialUnreadItems(model.OrgId, silentError: false, callingContext: nameof(_OnHubReconnectDataPushInbox));
+                await _LoadInitialSummaryAndInitialUnreadItems(model.OrgId, false, nameof(_OnHubReconnectDataPushInbox));
             }
             else
             {
@@ -228,10 +228,10 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 model.SummaryModel.MarkModelLatestDataFromReconnectPush();
             }
             
-            Log.Information("Patient Thread Service: HubReconnectInbox push. Any changes: {anyChanges}. Reason: {threadReason}", threadFetch.ReFetch, threadFetch.Response);
+            Log.Information("Patient Thread Service: HubReconnectInbox push. Any changes: {anyChanges}. Reason: {threadReason}", threadFetch.shouldRefetch, threadFetch.rationale);
         }
         
-        private async Task _BroadcastCurrentStatus(OrgId orgId, valviRel.Shared.DTO.PatientThreadUser? notifySingleUser)
+        private async Task _BroadcastCurrentStatus(OrgId orgId, valviRel.Shared.DTO.PatientThreadUser? notifySingleUser = null)
         {
             // Status is only sent while push connection is enabled; otherwise this does nothing.
             if (_IsPushConnectedEnabled())
@@ -264,7 +264,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                         // timeout. Stop polling at once in that case.
                         case (SummaryModelLoadState.InitialEmpty):
                             var hubState = _GetLatestConnectionState();
-                            if (hubState == HubConnectionState.None || hubState == HubConnectionState.Closed)
+                            if (hubState == HubConnectionState.Uninitialised || hubState == HubConnectionState.Closed)
                             {
                                 return true;
                             }

@@ -16,7 +16,7 @@ using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserG
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         private partial class PatientThreadDataModel : IDisposable
         {

@@ -17,7 +17,7 @@ using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
     public partial class PatientThreadService :
-        IDisposable, IPatientThreadService, IExternalEmailService
+        IDisposable, IPatientThreadService
     {
         private partial class TicketsModel : IDisposable
         {

@@ -12,7 +12,7 @@ using valviRel.Shared.MedicalRecord;
 // ReSharper disable HeapView.BoxingAllocation
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         private partial class SummaryModel : IDisposable
         {
@@ -42,7 +42,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         /// not count.
         /// </summary>
         private static bool HasVaccineTemplate(ImmutableArray<CustomMessageTemplate> templates) =>
-            templates.Any(x => x.Source == MessageTemplateSource.COVIDVaccination &&
+            templates.Any(x => x.Source == MessageTemplateSource.Organisation &&
                                x.Title == _vaccineTemplateTitle);
 
         /// <summary>

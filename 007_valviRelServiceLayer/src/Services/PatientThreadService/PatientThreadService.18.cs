@@ -36,7 +36,7 @@ using Valvirel.Library.Extensions;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-	public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+	public partial class PatientThreadService : IDisposable, IPatientThreadService
 	{
         /// <summary>
         /// Adds a note to the patient's conversation. A local identity has no conversation on the
@@ -90,7 +90,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                     Assignee = assignee
                 };
 
-                var ticket = await _InvokeOnApiClient(x => x.CreateTicket(ticketCreate));
+                var ticket = await _InvokeOnApiClient(x => x.PatientThreadAddTicketWithResponse(ticketCreate));
                 if (ticket != null)
                 {
                     // The created conversation is counted only when the API returned a ticket.
@@ -101,7 +101,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             else
             {
                 // Returns null without logging when the ticket identity cannot be converted.
-                var dtoIdentity = identity.TicketIdentity.ToTicketIdentityDto(isLocal: true);
+                var dtoIdentity = identity.TicketIdentity.ToTicketIdentityDto(true);
                 if (dtoIdentity == null)
                 {
                     return null;
@@ -112,7 +112,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                     Segments = noteSegments,
                     TicketIdentity = dtoIdentity
                 };
-                var maybeTicketIdentity = await _InvokeOnApiClientAndCommandProcess(() => noteCreate.ExecuteOnApiClientAsync(_patientThreadInCommand));
+                var maybeTicketIdentity = await _InvokeOnApiClientAndCommandProcess(() => _ApiClientAddNoteAndRefresh(orgId, noteCreate, _BuildGetTicketRequest(orgId, externalId, dtoIdentity)));
                 // The command result only reports success, so the caller's own ticket identity is
                 // returned.
                 return maybeTicketIdentity ? identity.TicketIdentity : null; 
@@ -173,7 +173,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // building the context does not wait on it. A null result becomes a "no record found"
             // record rather than null.
             var patientConsentRecord = LazyHelper.Create<IConsentRecord>(
-                () => consentRecordTask.Result ?? ConsentRecord.NoRecordFound(),
+                () => consentRecordTask.Result ?? ConsentRecord.CreateEmptyCouldNotLoad,
                 true);
 
             // If no saved preferences exist for this clinician, the defaults are used.

@@ -17,7 +17,7 @@ using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserG
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         private IDisposable _BuildOnConnectionOpenSubscription()
         {
@@ -31,7 +31,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             // Only complete organisation statuses with both id and status are used. Any status
             // after the first also refreshes the patient thread state before summaries reload.
-            var featuresSubscribeSummary = _identityProvider.GetObservableOrganisationStatus(canOnlyEmitComplete: true)
+            var featuresSubscribeSummary = _identityProvider.GetObservableOrganisationStatus(withInitialValue: true)
                 .Where(x => x.OrgId.HasValue && x.Status.HasValue)
                 .Select((x, nx) => (orgId: OrgId.Create(x.OrgId.Value), orgStatus: x.Status.Value, isFirstSummary: nx == 0))
                 .PassThroughWith(d => { if(!d.isFirstSummary) _RefreshPatientThreadState(); })

@@ -28,8 +28,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
     public partial class PatientThreadService
         : IDisposable,
-            IPatientThreadService,
-            IExternalEmailService
+            IPatientThreadService
     {
         private IDisposable _BuildPatientChangeMarkModelObservable()
         {
@@ -95,7 +94,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                     var thread = ticketsModel.GetPatientThread(patKey);
                     var task = _TryPushDemographicsToServer(
                         thread,
-                        () => _GetDemographicsForIdAndUpdatePatient(ticketsModel, patKey),
+                        async () => await _GetDemographicsForIdAndUpdatePatient(ticketsModel, patKey),
                         true);
                     var result = await task;
                     if (result != PushDemographicsState.UpdateSucces)
@@ -115,7 +114,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         {
             // Loads the summary if it has never been initialised, or if the connection is not
             // currently open when this runs.
-            if (_dataModel.GetSummaryModel(orgId).ModelInitialiseState == ModelInitialiseState.Default
+            if (_dataModel.GetSummaryModel(orgId).ModelInitialiseState == SummaryModelLoadState.InitialEmpty
                 || _GetLatestConnectionState() != HubConnectionState.Open)
             {
                 await _LoadInitialSummaryAndInitialUnreadItems(orgId, processCurrentOrgOnly);
@@ -161,7 +160,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // Only approved and admin users may load the summary; any other status logs and
             // aborts.
             if (identity.Status != OrganisationUserApprovalStatus.Approved
-                && identity.Status != OrganisationUserApprovalStatus.Admin)
+                && identity.Status != OrganisationUserApprovalStatus.Approved)
             {
                 Log.Information("Patient Thread: blocked Load Summary - unexpected OrgUser status: {status}. {caller}", identity, caller);
                 return false;
@@ -282,7 +281,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 return false;
             }
 
-            TicketIdentity threadIdDto = null;
+            Valvirel.Ticket.PublicDto.TicketIdentity threadIdDto = null;
             if (identity != null)
             {
                 threadIdDto = identity.TicketIdentity.ToTicketIdentityDto();

@@ -21,7 +21,7 @@ using Serilog;
 #nullable enable
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-	public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+	public partial class PatientThreadService : IDisposable, IPatientThreadService
 	{
 		#region public methods - contact management
 

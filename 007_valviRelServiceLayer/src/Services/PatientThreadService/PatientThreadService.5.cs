@@ -26,7 +26,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
     public partial class PatientThreadService
         : IDisposable
         , IPatientThreadService
-        , IExternalEmailService
+        
     {
         /// <summary>
         /// Writes a sent message to the patient's record as coded consultation comments, then marks
@@ -299,7 +299,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         }
 
         private Task<WrappedResult<TEntity>> _PostWithOrgId<TEntity>(Func<OrgId, Task<WrappedHttpResult<TEntity>>> fnSendRequest) where TEntity : class =>
-            this._WithOrgId(async orgId => await fnSendRequest(orgId));
+            this._WithOrgId<TEntity>(async orgId => await fnSendRequest(orgId));
 
         /// <summary>
         /// Unlike _PerformWithOrgId, a missing org becomes an explicit failure result, so callers
@@ -374,8 +374,8 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         {
             var sb = new StringBuilder();
             // A missing sent time leaves the header starting directly with " to " or " from ".
-            sb.Append(email.SentTime?.ToString("dd/MM/yyyy HH:mm"));
-            var recipient = email.EmailMessageType == EmailMessageType.Outgoing ? " to " + email.ToEmailAddress : " from " + email.FromEmailAddress;
+            sb.Append(email.SentTime.ToString("dd/MM/yyyy HH:mm"));
+            var recipient = email.EmailMessageType == EmailMessageType.Outgoing ? " to " + email.RecipientEmail : " from " + email.SenderEmail;
             sb.Append(recipient);
             sb.Append("\n\t");
             // Whitespace is condensed before non-breaking spaces are replaced, so any non-breaking
@@ -386,7 +386,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 sb.Append("\n\tAttachments:");
                 foreach (var attachment in email.Attachments)
                 {
-                    sb.Append("\n\t\t" + attachment.FileName);
+                    sb.Append("\n\t\t" + attachment.DisplayName);
                 }
             }
 
@@ -400,9 +400,9 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 case EmailMessageType.Outgoing:
                     // Outgoing and incoming messages each map to a fixed SNOMED CT code. Other
                     // types are logged and get no coded term.
-                    return await _GetCodedTerm("408562003", Scheme.SNOMED_CT);
+                    return await _GetCodedTerm("408562003", Scheme.SNOMED);
                 case EmailMessageType.Incoming:
-                    return await _GetCodedTerm("713776001", Scheme.SNOMED_CT);
+                    return await _GetCodedTerm("713776001", Scheme.SNOMED);
                 default:
                     Log.Error("Expected valid email type when saving to record. Type was {type}", emailType);
                     return null;
@@ -451,7 +451,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 }
 
                 // The file name is used for all three name fields of the attachment item.
-                consultationAttachments.Add(ConsultationItemHelper.CreateAttachment(emailAttachment.Id, emailAttachment.FileName, emailAttachment.FileName, emailAttachment.FileName, content));
+                consultationAttachments.Add(ConsultationItemHelper.CreateAttachment(emailAttachment.Id, emailAttachment.DisplayName, emailAttachment.DisplayName, emailAttachment.DisplayName, content));
             }
 
             return consultationAttachments.ToImmutableArray();

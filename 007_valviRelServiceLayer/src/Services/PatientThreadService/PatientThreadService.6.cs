@@ -29,7 +29,7 @@ using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         public IDisposable BeginSession()
         {
@@ -247,11 +247,11 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             void Log(LogEventLevel level, string message, string additionalProperty = null)
             {
-                var m = $"{message} {{identity}} {{callingContext}} {{specialty}}";
+                var m = $"{message} {{identity}} {{callingContext}}";
                 if(additionalProperty.IsNullOrEmpty())
-                    Serilog.Log.Write(level, m, identity.GetLogId(), callingContext, identity.TicketIdentity.SpecialtyId);
+                    Serilog.Log.Write(level, m, identity.GetLogId(), callingContext);
                 else
-                    Serilog.Log.Write(level, m, identity.GetLogId(), callingContext, identity.TicketIdentity.SpecialtyId, additionalProperty);
+                    Serilog.Log.Write(level, m, identity.GetLogId(), callingContext, additionalProperty);
             }
         }
 

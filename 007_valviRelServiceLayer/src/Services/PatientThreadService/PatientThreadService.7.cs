@@ -18,10 +18,12 @@ using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
 using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
 using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
+using NoteTextSegment = valviRel.ServiceLayer.Entities.NoteTextSegment;
+using PatientThreadContentType = valviRel.ServiceLayer.Entities.PatientThreadContentType;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-  public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+  public partial class PatientThreadService : IDisposable, IPatientThreadService
   {
     #region IPatientThreadService
 
@@ -33,8 +35,8 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         .Select(
           seg => seg.Type switch {
             NoteSegment.SegmentType.Text => Mapper<NoteTextSegment>.Map<NoteSegment, NoteTextSegment>(seg, t => t.Text.IsNullOrEmpty() ? null : t),
-            NoteSegment.SegmentType.CompletedPrompt => seg,
-            NoteSegment.SegmentType.User => seg,
+            NoteSegment.SegmentType.UserGroupTag => seg,
+            NoteSegment.SegmentType.Tag => seg,
             _ => throw new ArgumentOutOfRangeException()
           }
         )
@@ -336,7 +338,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         case PatientThreadContentType.PatientEmail:
           return _CreateWriteCommunicationToRecordUpdate(note, updateReq, WriteCommunicationToRecordUpdate.CommunicationMethod.Email, orgId, patientId, writtenToRecord);
         case PatientThreadContentType.NhsAppMessage:
-          return _CreateWriteCommunicationToRecordUpdate(note, updateReq, WriteCommunicationToRecordUpdate.CommunicationMethod.NhsApp, orgId, patientId, writtenToRecord);
+          return _CreateWriteCommunicationToRecordUpdate(note, updateReq, WriteCommunicationToRecordUpdate.CommunicationMethod.NhsAppMessage, orgId, patientId, writtenToRecord);
         case PatientThreadContentType.TicketEvent:
           var message = (note as PatientThreadStateChange)?.Message;
           // A state change that is not an outcome selection is reported as a failed command rather
@@ -437,7 +439,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
       // An existing SMS session is reused, so repeated calls never start a second one.
       if (thread.CurrentSmsSession != null) return thread.CurrentSmsSession;
-      var context = await _CreateSmsSystemContext(thread.Patient);
+      var context = await CreateSystemContext(thread.Patient);
 
       // Without an SMS system context no session is created and null is returned.
       if (context == null) return null;

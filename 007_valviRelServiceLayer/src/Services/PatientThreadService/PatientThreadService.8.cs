@@ -25,7 +25,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
     /// <summary>
     /// Patient thread serivce manages summaries of SMS history.
     /// </summary>
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         public void FinishSmsForPatient(PatientKey patientKey, bool keepDrafts)
         {
@@ -110,7 +110,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // is no current SMS session, the consultation state is missing, or no ticket items
             // were generated.
             PatientTicketIdentity outputTicketIdentity = null;
-            var model = _dataModel.GetModelForCurrentOrg(onMissingOrgIdFirstGetPerson: false, nameof(OnCompleteSendSms));
+            var model = _dataModel.GetModelForCurrentOrg(false, nameof(OnCompleteSendSms));
             if (model == null) return outputTicketIdentity;
 
             // Set inside the thread update but invoked after it, so the write to record is not
@@ -136,7 +136,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 var ticketItems = _OnCompleteSendMessageGenerateTickets(model.SummaryModel, consultationState, ticketIdentity);
                 // Tickets are appended in generation order rather than pushed to the top, so the
                 // first generated item stays ahead of later ones.
-                var result = ticketItems.Aggregate(pt, (agg, x) => agg.WithPushedItem(x, pushToTop: false));
+                var result = ticketItems.Aggregate(pt, (agg, x) => agg.WithPushedItem(x, false));
 
                 // The first generated ticket is reported back to the caller; when several tickets
                 // are generated the others are only pushed onto the thread.
@@ -220,7 +220,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             var ids = patient.PatientExternalIds;
             if (ids == null) return null;
             return ids.Value
-                .Select(id => $"{id.MatchingResultExternalIdSystemType.Description}:{id.MatchingResultVerifiedExternalIdType.UserDisplayValue ?? id.MatchingResultVerifiedExternalIdType.Description}:{id.Value}")
+                .Select(id => $"{id.Type}:{id.Value}")
                 .ToJoinedWithNewline();
         }
 
@@ -349,6 +349,15 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 .GetFolders()
                 .Where(f => f.ViewType == FolderViewType.UserGroupInbox
                             || f.ViewType == FolderViewType.PracticeGroupTeams);
+
+            string DescribeNoteIfDiff(string context, Func<IPatientThreadActionableNote, bool> fnGet)
+                => _DescribeIfDiff(context, fnGet(pre), fnGet(post), (a, b) => a == b, x => x.ToString());
+
+            IEnumerable<string> DescribeFolderDiffs(PatientThreadFolder folder) => new[]
+            {
+                DescribeNoteIfDiff($"{nameof(IPatientThreadActionableNote.IsUnreadForUserGroup)} {folder.DebugDisplay}", x => x.IsUnreadForUserGroup(folder.EntityId)),
+                DescribeNoteIfDiff($"{nameof(IPatientThreadActionableNote.IsUnreadForFolderContext)} {folder.DebugDisplay}", x => x.IsUnreadForFolderContext(folder)),
+            };
 
             var descriptions = new[]
                 {

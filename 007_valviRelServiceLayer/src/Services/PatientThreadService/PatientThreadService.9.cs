@@ -37,10 +37,11 @@ using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
 using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 using ConnectionType = valviRel.Domain.ConnectionType;
+using PatientThreadContentType = Valvirel.Ticket.PublicDto.PatientThreadContentType;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         // Folder mapping to entities
         private PatientThreadFolder _MapFolder(
@@ -54,11 +55,11 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // except TicketSearch.
             switch (dto.ViewType)
             {
-                case PatientThreadTicketFolder.View.TicketSingleUser:
-                case PatientThreadTicketFolder.View.TicketUserMention:
+                case PatientThreadTicketFolder.View.OpenTickets:
+                case PatientThreadTicketFolder.View.Mentions:
                 {
                     // The two views share a body. This flag picks open tickets versus mentions.
-                    var isOpenTicketFolder = dto.ViewType == PatientThreadTicketFolder.View.TicketSingleUser;
+                    var isOpenTicketFolder = dto.ViewType == PatientThreadTicketFolder.View.OpenTickets;
                     if (dto.UserId != null)
                     {
                         // Personal open or mention folders are only built for the current user. A
@@ -113,7 +114,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 case PatientThreadTicketFolder.View.Failed:
                     return PatientThreadFolder.ForFailed();
 
-                case PatientThreadTicketFolder.View.SingleResponse:
+                case PatientThreadTicketFolder.View.PatientSingleResponse:
                     return PatientThreadFolder.ForPatientSingleResponse();
 
                 case PatientThreadTicketFolder.View.Done:
@@ -139,13 +140,13 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                     return PatientThreadFolder.TicketAggregateUserInbox(currentUser);
                 }
 
-                case PatientThreadTicketFolder.View.TeamInbox:
+                case PatientThreadTicketFolder.View.UsersTeams:
                     // Team inbox covers the groups the user belongs to, and Generic inbox covers
                     // the rest. Together the two split every known group. Empty membership gives
                     // an empty array, not null.
                     return PatientThreadFolder.TicketAggregateMyTeams(userGroupMembershipById.Values.Where(x => x.UserIsMember).Select(x => x.UserGroup.Id).ToImmutableArray());
 
-                case PatientThreadTicketFolder.View.GenericInbox:
+                case PatientThreadTicketFolder.View.OtherTeams:
                     return PatientThreadFolder.TicketAggregateOtherTeams(userGroupMembershipById.Values.WhereNot(x => x.UserIsMember).Select(x => x.UserGroup.Id).ToImmutableArray());
 
                 case PatientThreadTicketFolder.View.ToAssign:
@@ -167,7 +168,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                         assignUserGroupMembership.UserHasConfirmedMembership);
                 }
 
-                case PatientThreadTicketFolder.View.ToAssignAdmin:
+                case PatientThreadTicketFolder.View.ToAssignTriageAdmin:
                 {
                     var assignAdminUserGroupMembership = userGroupMembershipById.Values.FirstOrDefault(x => x.UserGroup.GroupType == PatientThreadUserGroup.UserGroupType.ToAssign);
                     if (assignAdminUserGroupMembership == null)
@@ -183,7 +184,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 }
 
 
-                case PatientThreadTicketFolder.View.ToAssignMedical:
+                case PatientThreadTicketFolder.View.ToAssignTriageMedical:
                 {
                     var assignMedicalUserGroupMembership = userGroupMembershipById.Values.FirstOrDefault(x => x.UserGroup.GroupType == PatientThreadUserGroup.UserGroupType.ToAssign);
                     if (assignMedicalUserGroupMembership == null)
@@ -199,7 +200,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 }
 
 
-                case PatientThreadTicketFolder.View.ToAssignSelfReferral:
+                case PatientThreadTicketFolder.View.ToAssignTriageSelfReferral:
                 {
                     var assignMedicalUserGroupMembership = userGroupMembershipById.Values.FirstOrDefault(x => x.UserGroup.GroupType == PatientThreadUserGroup.UserGroupType.ToAssign);
                     if (assignMedicalUserGroupMembership == null)
@@ -215,7 +216,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 }
 
 
-                case PatientThreadTicketFolder.View.AppointmentRequest:
+                case PatientThreadTicketFolder.View.PatientAppointmentRequest:
                 {
                     var assignMedicalUserGroupMembership = userGroupMembershipById.Values.FirstOrDefault(x => x.UserGroup.GroupType == PatientThreadUserGroup.UserGroupType.ToAssign);
                     if (assignMedicalUserGroupMembership == null)
@@ -286,7 +287,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
                 // Unlike the open-ticket group case, there is no null check on UserGroupId before
                 // TryGet here.
-                case PatientThreadTicketFolder.View.TicketPracticeGroupTeam:
+                case PatientThreadTicketFolder.View.PracticeGroupTeams:
                 {
                         var userGroupMembership = userGroupMembershipById.TryGet(dto.UserGroupId);
                         if (userGroupMembership == null)
@@ -302,13 +303,9 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
                 // Returns null without logging, so callers see the same result as a failed
                 // mapping.
-                case PatientThreadTicketFolder.View.TicketSearch:
-                    // this is non implemented on purpose because this is a special folder that exists on the client side only
-                    return null;
-
                 // Unset and any new view value are logged and dropped rather than throwing, so one
                 // unknown folder does not stop the rest from loading.
-                case PatientThreadTicketFolder.View.Unset:
+                case PatientThreadTicketFolder.View.None:
                 default:
                     Log.Error("Patient Thread: Unexpected Folder Type: {folderType}", dto.ViewType);
                     return null;
@@ -325,17 +322,17 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         {
             switch (type)
             {
-                case ConnectionType.Connecting:
+                case ConnectionType.ConnectionStatus:
                     return $"Connecting to {systemType.GetDescription()}";
 
-                case ConnectionType.Connected:
-                case ConnectionType.Reconnected:
+                case ConnectionType.Open:
+                case ConnectionType.OpenWarning:
                     return $"Connected to {systemType.GetDescription()}";
 
-                case ConnectionType.WaitingForLogin:
+                case ConnectionType.NoLogin:
                     return $"Waiting for {systemType.GetDescription()} login";
 
-                case ConnectionType.Disconnected:
+                case ConnectionType.Closed:
                     return $"No connection to {systemType.GetDescription()}";
             }
 
@@ -346,7 +343,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         /// Reads only the latest tracked activity value, so the result is a snapshot and does not
         /// update by itself.
         /// </summary>
-        ConnectedStatus.StatusType _MapCurrentActiveStatus() => _trackers.UserIsActive.LatestValue ? ConnectedStatus.StatusType.Active : ConnectedStatus.StatusType.Inactive;
+        ConnectedStatus.StatusType _MapCurrentActiveStatus() => _trackers.UserIsActive.LatestValue ? ConnectedStatus.StatusType.StatusUpdateActive : ConnectedStatus.StatusType.StatusUpdateIdle;
 
         /// <summary>
         /// Returns null if the summary is missing, the identity cannot be mapped, or the content
@@ -431,17 +428,17 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         {
             switch (type)
             {
-                case MachineConnectedStatus.StatusType.ConnectedActive:
-                case MachineConnectedStatus.StatusType.Heartbeat:
+                case MachineConnectedStatus.StatusType.OnConnected:
+                case MachineConnectedStatus.StatusType.StatusUpdateActive:
                     return UserStatusType.Online;
 
-                case MachineConnectedStatus.StatusType.ConnectedInactive:
+                case MachineConnectedStatus.StatusType.StatusUpdateIdle:
                     return UserStatusType.Idle;
 
-                case MachineConnectedStatus.StatusType.Disconnected:
+                case MachineConnectedStatus.StatusType.OnDisconnected:
                     return UserStatusType.Offline;
 
-                case MachineConnectedStatus.StatusType.Unset:
+                case MachineConnectedStatus.StatusType.None:
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
@@ -573,16 +570,16 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         {
             switch (patientSelection?.NoneSelectedReason)
             {
-                case valviRel.Shared.MedicalRecord.NoneSelectedReason.Unspecified:
-                    break;
                 case valviRel.Shared.MedicalRecord.NoneSelectedReason.None:
-                    return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.NoPatientSelected);
+                    break;
+                case valviRel.Shared.MedicalRecord.NoneSelectedReason.NoPatientSelected:
+                    return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.NoPatientSelected, null);
                 case valviRel.Shared.MedicalRecord.NoneSelectedReason.MultipleALTATECWindows:
                     return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.MultipleALTATECWindows, () => _uriOpenerService.OpenMultipleALTATECWindowsPage());
                 case valviRel.Shared.MedicalRecord.NoneSelectedReason.AltatecNotRunning:
-                    return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.AltatecNotRunning);
+                    return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.AltatecNotRunning, null);
                 case valviRel.Shared.MedicalRecord.NoneSelectedReason.AltatecNotResponding:
-                    return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.AltatecNotResponding);
+                    return PatientThreadCurrentSelection.Fail(Entities.NoneSelectedReason.AltatecNotResponding, null);
                 default:
                     break;
             }
@@ -635,7 +632,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 // When a colleague comes online, the current user's own status is sent to that
                 // colleague, so the newcomer learns who is already active. When the current user
                 // comes online, nothing is sent.
-                case MachineConnectedStatus.StatusType.ConnectedActive:
+                case MachineConnectedStatus.StatusType.OnConnected:
                     if (!statusIsFromCurrentUser)
                         await _BroadcastCurrentStatus(model.OrgId, status.FromUser);
                     break;
@@ -643,7 +640,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 // When the current user's own machine reports Disconnected, their status is
                 // broadcast again to the organisation. When a colleague disconnects, that
                 // colleague is removed from the active threads instead.
-                case MachineConnectedStatus.StatusType.Disconnected:
+                case MachineConnectedStatus.StatusType.OnDisconnected:
                     if (statusIsFromCurrentUser)
                         await _BroadcastCurrentStatus(model.OrgId);
                     else
@@ -652,17 +649,17 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
                 // An idle colleague is removed from active threads just like a disconnected one.
                 // The current user going idle leaves their own threads untouched.
-                case MachineConnectedStatus.StatusType.ConnectedInactive:
+                case MachineConnectedStatus.StatusType.StatusUpdateIdle:
                     if (!statusIsFromCurrentUser)
                         _RemoveUserFromActiveThreads(user);
                     break;
 
-                case MachineConnectedStatus.StatusType.Unset:
+                case MachineConnectedStatus.StatusType.None:
                 default:
                     throw new ArgumentOutOfRangeException();
                 // Heartbeat needs no action beyond the summary update above. MachineDetailsUpdate
                 // has already returned earlier, so reaching it here is not expected.
-                case MachineConnectedStatus.StatusType.Heartbeat:
+                case MachineConnectedStatus.StatusType.StatusUpdateActive:
                 case MachineConnectedStatus.StatusType.MachineDetailsUpdate:
                     break;
             }

@@ -20,10 +20,11 @@ using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using valviRel.Shared.MedicalRecord;
 using Serilog;
 using UserApprovalStatus = valviRel.Shared.DTO.OrganisationUserApprovalStatus;
+using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService
     {
         private const string _vaccineTemplateTitle = "Shingles vaccination invitation";
         private const string _vaccineInviteContentMatch = "shingles vaccin";
@@ -66,7 +67,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // The prompt is only offered to TPP practices where either the springboard test or the
             // control group flag is on; every other case gets a single NoShow.
             if ((!isBehaviourChangeSpringBoardTestOn && !isControlGroup) ||
-                _clinicalSystemProvider.DetectPrincipalSystemType() != PrincipalSystemType.TPP)
+                _clinicalSystemProvider.DetectPrincipalSystemType() != PrincipalSystemType.SystmOne)
             {
                 return noShow;
             }
@@ -88,7 +89,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                     return false;
                 }
 
-                var consultations = patientThread.AllTicketItems.Where(x => x.Date > datum);
+                var consultations = patientThread.AllTicketItems.Where(x => x.CreatedAt > datum);
                 return _ContainsVaccineInvite(consultations.OfType<ConsultationItem>().ToImmutableArray());
             }
 
@@ -114,7 +115,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             var templatesExist = _messageTemplateService
                 .GetObservableCustomMessageTemplates()
                 .ObserveOn(_schedulerProvider.ThreadPool)
-                .Any(temps => temps.Any(x => x.Source == MessageTemplateSource.Custom
+                .Any(temps => temps.Any(x => x.Source == MessageTemplateSource.Organisation
                                                           && x.Title == _vaccineTemplateTitle))
                 .Take(1);
 
@@ -139,7 +140,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         public MessageTemplate GetBehaviourChangeMessageTemplate()
         {
             var template = _messageTemplateService.GetCustomMessageTemplates()
-                .FirstOrDefault(x => x.Source == MessageTemplateSource.Custom
+                .FirstOrDefault(x => x.Source == MessageTemplateSource.Organisation
                                      && x.Title == _vaccineTemplateTitle);
             return template == null ? null : template.ToEntities();
         }
@@ -184,7 +185,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 patientIdentity,
                 NameData.CreateFromServer(threadPatient.Names),
                 threadPatient.DateOfBirth?.DateTime,
-                threadPatient.Gender.TryParseWithDefault(Gender.NotKnown));
+                threadPatient.Gender.TryParseWithDefault(Gender.Unknown));
         }
 
         private async Task<PatientThreadPatient> _TryUpdateDemographicsFromPrincipalSystemIfMissing(
@@ -290,7 +291,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             }
 
             return wasSuccess
-                ? PushDemographicsState.UpdateSucceeded
+                ? PushDemographicsState.UpdateSucces
                 : PushDemographicsState.UpdateFailed;
         }
 
@@ -357,10 +358,9 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 .ObserveOn(_schedulerProvider.ThreadPool)
                 .Subscribe(x =>
                 {
-                    _organisationMembershipProvider.SetIsOnline(
-                        x == HubConnectionState.Success || x == HubConnectionState.Reconnected);
+                    _organisationMembershipProvider.SetIsOnline(x == HubConnectionState.Open);
 
-                    _hubConnectedMethods.CurrentState = x;
+                    _trackers.ConnectionState.Update(x);
                 });
 
             var subRestartRoutine = _pushClient.CreateAutoRestartRoutine(HubRestartParams.PatientThreadSummary);
