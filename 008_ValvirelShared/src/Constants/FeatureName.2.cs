@@ -1727,5 +1727,13 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [FeatureCapability.Conversation]
         SolvelinUnmatchKillSwitch = 282,
+
+        [Category.Configuration]
+        [EnumDescription("Behaviour change springboard")]
+        BehaviourChangeSpringBoard = 283,
+
+        [Category.Configuration]
+        [EnumDescription("Control user group")]
+        ControlUserGroup = 284,
     }
 }
