@@ -13,6 +13,8 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using valviRel.Shared.MedicalRecord;
+using valviRel.Shared.DTO.ClinicianMessaging;
+using MedicalCode = valviRel.Shared.MedicalRecord.MedicalCode;
 
 namespace valviRel.UI.DesignerViewModels
 {
@@ -31,7 +33,7 @@ namespace valviRel.UI.DesignerViewModels
             throw new NotImplementedException();
         }
 
-        public IObservable<(bool isLoaded, PatientThreadPatient patient)> GetObservablePatientState()
+        public IObservable<(bool, PatientThreadPatient)> GetObservablePatientState()
         {
             throw new NotImplementedException();
         }
@@ -51,7 +53,7 @@ namespace valviRel.UI.DesignerViewModels
             throw new NotImplementedException();
         }
 
-        public IObservable<(ImmutableArray<Directory> Directories, string subscribedDirectory)> GetObservableSubscribedDirectories()
+        public IObservable<(ImmutableArray<Directory> subscribed, string full)> GetObservableSubscribedDirectories()
         {
             throw new NotImplementedException();
         }
@@ -238,7 +240,7 @@ namespace valviRel.UI.DesignerViewModels
             throw new NotImplementedException();
         }
 
-        public IObservable<(string folder, int count)> GetObservableClinicianMessagingFolderNotifications()
+        public IObservable<(string FolderName, int NotificationCount)> GetObservableClinicianMessagingFolderNotifications()
         {
             throw new NotImplementedException();
         }

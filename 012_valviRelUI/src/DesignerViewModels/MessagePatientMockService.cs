@@ -10,6 +10,8 @@ using System.Collections.Immutable;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Result = Valvirel.Library.Extensions.Result;
+using SessionKey = valviRel.Domain.SessionKey;
+using MessageTemplate = valviRel.ServiceLayer.Entities.MessageTemplate;
 
 namespace valviRel.UI.DesignerViewModels
 {
@@ -308,7 +310,7 @@ namespace valviRel.UI.DesignerViewModels
         /// Reports no change of principal system instance; the system type is only there to fill
         /// the tuple.
         /// </summary>
-        public (bool, PrincipalSystemType) GetPrincipalSystemInstanceChangeInfo(SessionKey sessionKey) => (false, PrincipalSystemType.AltatecWeb);
+        public (bool, PrincipalSystemType) GetPrincipalSystemInstanceChangeInfo(SessionKey sessionKey) => (false, PrincipalSystemType.Altatec);
         /// <summary>
         /// Always true, so any screen that gates on edits behaves as if the message was changed.
         /// </summary>
