@@ -9,6 +9,7 @@ using valviRel.ServiceLayer.Interfaces.ClinicianMessaging;
 using valviRel.Shared.Email;
 using valviRel.Shared.Patient;
 using valviRel.UI.ExternalEmail;
+using valviRel.UI.PatientThread;
 using valviRel.UI.Shared;
 using valviRel.UI.Shared.Attachments;
 using valviRel.UI.Shared.ClinicianMessaging;
