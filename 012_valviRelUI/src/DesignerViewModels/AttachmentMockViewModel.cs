@@ -17,10 +17,11 @@ namespace valviRel.UI.DesignerViewModels
         /// The content is a few UTF-8 bytes, so the stated size "2.5MB" is just a display string.
         /// </summary>
         public Attachment Attachment { get; } = Attachment.CreateWithLoadedAttachments(
-            sourceType: AttachmentSourceType.LocalPc,
-            fileBrowsedFrom: "C:\\Pictures\\test.docx",
-            name: "test.docx",
-            content: Encoding.UTF8.GetBytes("Content")
+            type: AttachmentSourceType.LocalFile,
+            id: "C:\\Pictures\\test.docx",
+            fileName: "test.docx",
+            contents: Encoding.UTF8.GetBytes("Content"),
+            fileCreatedAt: null
         );
 
         public AttachmentViewModel.AttachmentLoadingState LoadingState => AttachmentViewModel.AttachmentLoadingState.Successful;

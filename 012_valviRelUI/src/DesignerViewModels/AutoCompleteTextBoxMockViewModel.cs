@@ -27,7 +27,7 @@ namespace valviRel.UI.DesignerViewModels
 		public T SelectedItem { get; set; }
 		public bool IsPopupOpen { get; set; }
 		public ImmutableArray<T> FixedItems { get; } = ImmutableArray<T>.Empty;
-		public RelayCommand EnterCommand { get; } = new RelayCommand();
+		public RelayCommand EnterCommand { get; } = new RelayCommand(() => { });
 		public ImmutableArray<T> PossibleItems { get; }
 		/// <summary>
 		/// NaN leaves the popup width unset, so the layout sizes it.

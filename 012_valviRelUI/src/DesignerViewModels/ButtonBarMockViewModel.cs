@@ -18,7 +18,7 @@ namespace valviRel.UI.DesignerViewModels
         /// </summary>
         static ImmutableArray<ButtonBarItem> _CreateItems()
         {
-            return ImmutableArray.Create(new ButtonBarItem("Open"), new ButtonBarItem("Done"), new ButtonBarItem("Sent"), new ButtonBarItem("Scheduled"));
+            return ImmutableArray.Create(new ButtonBarItem("Open", null), new ButtonBarItem("Done", null), new ButtonBarItem("Sent", null), new ButtonBarItem("Scheduled", null));
         }
     }
 }

@@ -1,3 +1,4 @@
+using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Entities;
 using valviRel.UI.ExternalEmail.ContactCard;
 using valviRel.UI.Shared.Components.Buttons;

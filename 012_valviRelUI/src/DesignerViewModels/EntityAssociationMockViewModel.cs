@@ -44,17 +44,17 @@ namespace valviRel.UI.DesignerViewModels
         public ImmutableArray<ReasonEntityRow> Rows { get; }
 
         private static EntityCheckBox _Create(string name, bool? isChecked)
-            => new EntityCheckBox(name, name, _ToType(isChecked));
+            => new EntityCheckBox(name, name, _ToType(isChecked), _ => { });
 
         private static CheckedType _ToType(bool? isChecked)
         {
             if (isChecked == true)
             {
-                return CheckedType.Checked;
+                return CheckedType.On;
             }
 
-            // Null means Disabled, not Unchecked; only an explicit false yields Unchecked.
-            return isChecked == false ? CheckedType.Unchecked : CheckedType.Disabled;
+            // Null means Off, not None; only an explicit false yields None.
+            return isChecked == false ? CheckedType.None : CheckedType.Off;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace valviRel.UI.DesignerViewModels
 		/// <summary>
 		/// The checkbox items followed by one Create button, always last.
 		/// </summary>
-		public ImmutableArray<IDropDownMultiSelectMenuItem> AllMenuItems => ImmutableArray.ToImmutableArray(Enumerable.Concat<IDropDownMultiSelectMenuItem>(MenuItems, new[] { ButtonDropDownMultiSelectMenuItem.Create(text: "Create") }));
+		public ImmutableArray<IDropDownMultiSelectMenuItem> AllMenuItems => ImmutableArray.ToImmutableArray(Enumerable.Concat<IDropDownMultiSelectMenuItem>(MenuItems, new[] { ButtonDropDownMultiSelectMenuItem.Create(text: "Create", onSubmitAction: () => Task.CompletedTask) }));
 
 		public string ButtonImageUrl => "../Resources/icons8-Clipboard Filled-50.png";
 		public bool IsButtonImageVisible => true;

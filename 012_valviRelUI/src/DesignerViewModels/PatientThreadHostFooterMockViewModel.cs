@@ -9,8 +9,8 @@ namespace valviRel.UI.DesignerViewModels
     /// </summary>
     public class PatientThreadHostFooterMockViewModel : IPatientThreadHostFooterViewModel
     {
-        public ThreadContextViewModel Context { get; } = new ThreadContextViewModel("Dr Devy McDevlin", null, true);
-        public TextBrush ConnectionStatus { get; } = TextBrush.Create(HubConnectionState.Connected);
+        public ThreadContextViewModel Context { get; } = new ThreadContextViewModel("Dr Devy McDevlin", null, true, null);
+        public TextBrush ConnectionStatus { get; } = TextBrush.Create(HubConnectionState.Open);
         public bool ShowSystemLoading { get; set; } = true;
         public bool IsSystemLoaded { get; set; } = true;
     }

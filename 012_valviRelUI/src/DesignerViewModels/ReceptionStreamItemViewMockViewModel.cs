@@ -36,7 +36,7 @@ namespace valviRel.UI.DesignerViewModels
                     ReasonInfoSummaryViewModel.Create(
                         new ReasonSectionInfo(
                         "2",
-                        ReasonInfoType.StaffAndService,
+                        ReasonInfoType.Appropriate,
                         "Appropriate Staff or Service",
                         ImmutableArray<ReasonEntityData>.Empty,
                         new[]

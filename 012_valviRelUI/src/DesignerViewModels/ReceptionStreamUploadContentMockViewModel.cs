@@ -1,4 +1,5 @@
 using System.Collections.Immutable;
+using valviRel.ServiceLayer.Entities;
 using System.Reactive.Linq;
 using System.Windows.Media;
 using valviRel.UI.ReceptionStream;
@@ -30,7 +31,10 @@ namespace valviRel.UI.DesignerViewModels
             CommitsModel = new ContentCommitsViewModel(
                 ImmutableArray.Create(ContentCommitsMockViewModel.CreateServerCommits())
                     .ToObservable(),
-                ImmutableArray.Create(ContentCommitsMockViewModel.CreateLocalCommands()).ToObservable());
+                ImmutableArray.Create(ContentCommitsMockViewModel.CreateLocalCommands()).ToObservable(),
+                _ => ImmutableArray<ContentCommandDisplay>.Empty,
+                () => Task.CompletedTask,
+                _ => Task.FromResult(Valvirel.Library.Extensions.Result.Succeed()));
         }
 
         public bool IsLoading { get; }

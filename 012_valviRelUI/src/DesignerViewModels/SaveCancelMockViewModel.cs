@@ -13,7 +13,7 @@ namespace valviRel.UI.DesignerViewModels
     {
         public SaveCancelMockViewModel()
         {
-            SaveButton = new ButtonSpinnerViewModel(default(ICommand), true)
+            SaveButton = new ButtonSpinnerViewModel(default(ICommand), true, "Save")
             {
                 IsSpinnerActive = true,
             };

@@ -23,7 +23,9 @@ namespace valviRel.UI.DesignerViewModels
             new AutoCompleteTextBoxViewModel<SearchableMenuItemViewModel>(
             DesignTimeScheduler.Instance,
             null, null, () => true, null, null, null, null,
-            null, null, () => { }, (key, modifierKeys) => { }, (text) => { }, null, null);
+            null, null, () => { }, (key, modifierKeys) => { }, (text) => { }, null, null,
+            false, () => false, false, 0, true, false, TimeSpan.Zero,
+            ImmutableArray<SearchableMenuItemViewModel>.Empty, double.PositiveInfinity, false);
         public bool DisplayNewBadgeForItem { get; set; } = true;
 
 

@@ -1,3 +1,4 @@
+using Valvirel.Library.Extensions;
 using System.Collections.Immutable;
 using valviRel.ServiceLayer.Entities;
 using valviRel.UI.Commands;

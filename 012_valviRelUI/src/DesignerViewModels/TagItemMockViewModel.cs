@@ -23,7 +23,7 @@ namespace valviRel.UI.DesignerViewModels
             "Test Name", "hello@now.example", "The Office",
             _showIcon ? "../Resources/multiple-users-silhouette.png" : null,
             IconKind.People, 
-            UserStatusType.Available, false, false)
+            UserStatusType.Online, false, false)
         {
         }
     }
