@@ -11,9 +11,13 @@ using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Constants;
+using valviRel.UI.About;
 using valviRel.UI.Settings;
+using System.Threading.Tasks;
 using ApplicationContext = valviRel.ServiceLayer.Entities.ApplicationContext;
 using Feature = valviRel.Shared.Classes.Feature;
+using MachineDetails = valviRel.ServiceLayer.Entities.MachineDetails;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.DTO;
 using valviRel.UI.OrganisationSelection;
@@ -68,11 +72,7 @@ namespace valviRel.Tests
         [Fact]
         public void SettingsWindowTurnsDetailedLoggingOnAndOff()
         {
-            var appSettings = new MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England, false, null, false, false,
-                ImmutableArray<Feature>.Empty, false, null, false, false, false, false, false, null, null, valviRel.Domain.PrincipalSystemType.Altatec, false, false);
-            var settingsService = new SettingsService(new ImmediateSchedulers(), Fake<IOrganisationWebChangeService>.Create(), appSettings, Fake<ILocalPersistence>.Create(),
-                Fake<IMutableIdentityProvider>.Create(), null, new SystemCalls(),
-                Fake<IApplicationContextProvider>.Create((m, a) => ApplicationContext.CreateChain(new Version(2, 4), null, "machine")), null, null);
+            var (appSettings, settingsService) = _SettingsService();
             var settings = new SettingsViewModel(new ImmediateSchedulers(), settingsService, () => { }, _ => { });
             var detailedLogging = settings.FeatureModels.Single(x => x.FeatureName == FeatureName.EnableVerboseLogs);
             Assert.False(detailedLogging.IsVisible);
@@ -90,6 +90,43 @@ namespace valviRel.Tests
             Assert.False(detailedLogging.IsVisible);
             settings.Dispose();
             settingsService.Dispose();
+        }
+
+        // Region settings (job 15): a chosen location is saved through the settings service,
+        // regions show only for ALTATEC Web with their feature on, and editing this computer's
+        // details starts from the details read from the server.
+        [Fact]
+        public void RegionSettingsSaveTheLocationAndShowRegionsOnlyForAltatecWeb()
+        {
+            var (appSettings, service) = _SettingsService();
+            var settingsService = Fake<ISettingsService>.Create((method, args) => method.Name == nameof(ISettingsService.GetMachineDetails)
+                ? Task.FromResult(WrappedResult.Create(new MachineDetails("Reception 2", "204")))
+                : method.Invoke(service, args));
+            MachineDetails edited = null;
+            var region = new RegionSettingsViewModel(settingsService, new ImmediateSchedulers(), PrincipalSystemType.Altatec, false, details => edited = details);
+
+            Assert.Equal(LocationType.EnglandAndNI, region.OrganisationLocation.Type);
+            Assert.False(region.ShowRegions);
+            service.UpdateFeatureEnabled(FeatureName.ALTATEC_WEB_REGIONS, true);
+            Assert.True(region.ShowRegions);
+
+            region.OrganisationLocation = region.OrganisationLocationOptions.Single(x => x.Type == LocationType.Wales);
+            Assert.Equal(valviRel.Domain.LocationType.Wales, appSettings.LocationType);
+
+            Assert.Equal("Reception 2", region.ComputerLocation);
+            region.EditMachineDetails.Execute(null);
+            Assert.Equal(("Reception 2", "204"), (edited.ComputerLocation, edited.TelephoneExtension));
+            region.Dispose();
+            service.Dispose();
+        }
+
+        private static (MutableAppSettings, SettingsService) _SettingsService()
+        {
+            var appSettings = new MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England, false, null, false, false,
+                ImmutableArray<Feature>.Empty, false, null, false, false, false, false, false, null, null, valviRel.Domain.PrincipalSystemType.Altatec, false, false);
+            return (appSettings, new SettingsService(new ImmediateSchedulers(), Fake<IOrganisationWebChangeService>.Create(), appSettings, Fake<ILocalPersistence>.Create(),
+                Fake<IMutableIdentityProvider>.Create(), null, new SystemCalls(),
+                Fake<IApplicationContextProvider>.Create((m, a) => ApplicationContext.CreateChain(new Version(2, 4), null, "machine")), null, null));
         }
 
         private static UserOrganisationMembership _Membership(int currentId, params (int id, bool inPracticeGroup)[] organisations) =>
