@@ -115,19 +115,19 @@ namespace valviRel.UI.PopoutWindow
                 name: "Valvirel Scribe",
                 fnCreateViewModel: _ => new AmbientScribeWebviewViewModel(
                     cookieStore: _serviceProvider.CookieStore,
-                    webViewInstallationVersion: _serviceProvider.WebView2InstallationVersion,
+                    webView2InstallationVersion: _serviceProvider.WebView2InstallationVersion,
                     apiConstants: _serviceProvider.ApiConstants,
-                    patientWorkflowWindowTracker: _serviceProvider.PatientWorkflowWindowTracker,
-                    settingsUrlProvider: settingsUrlProvider ?? scribeUrlProvider,
+                    workflowWindowTracker: _serviceProvider.PatientWorkflowWindowTracker,
+                    webviewUrlProvider: settingsUrlProvider ?? scribeUrlProvider,
                     systemCalls: _serviceProvider.SystemCalls,
                     schedulerProvider: _serviceProvider.DesktopSchedulerProvider,
                     uriOpenerService: _serviceProvider.UriOpenerService,
-                    identityService: _serviceProvider.IdentityService,
+                    identityProvider: _serviceProvider.IdentityService,
                     messageProcessor: _serviceProvider.MessageProcessorFactory.CreateForAmbientScribe(),
                     memoryUsageLogger: _serviceProvider.MemoryUsageLogger,
-                    wrappedSystemAudioRecorder: _serviceProvider.WrappedSystemAudioRecorder,
-                    closeWindow: () => _TryCloseWindow(windowType),
-                    goHome: () => OpenAmbientScribe(scribeUrlProvider, settingsUrlProvider),
+                    systemAudioRecorder: _serviceProvider.WrappedSystemAudioRecorder,
+                    fnClose: () => _TryCloseWindow(windowType),
+                    openWebView: () => OpenAmbientScribe(scribeUrlProvider, settingsUrlProvider),
                     webview2EnvironmentHandler: _serviceProvider.Webview2EnvironmentHandler),
                 width: _ambientScribeWindowWidth,
                 height: _ambientScribeWindowHeight,
@@ -292,19 +292,19 @@ namespace valviRel.UI.PopoutWindow
                 name: "Valvirel Dictation",
                 fnCreateViewModel: _ => new DictationWebviewViewModel(
                     cookieStore: _serviceProvider.CookieStore,
-                    webViewInstallationVersion: _serviceProvider.WebView2InstallationVersion,
+                    webView2InstallationVersion: _serviceProvider.WebView2InstallationVersion,
                     apiConstants: _serviceProvider.ApiConstants,
-                    patientWorkflowWindowTracker: _serviceProvider.PatientWorkflowWindowTracker,
-                    directoryUrlProvider: directoryUrlProvider,
+                    workflowWindowTracker: _serviceProvider.PatientWorkflowWindowTracker,
+                    webviewUrlProvider: directoryUrlProvider,
                     systemCalls: _serviceProvider.SystemCalls,
                     schedulerProvider: _serviceProvider.DesktopSchedulerProvider,
                     memoryUsageLogger: _serviceProvider.MemoryUsageLogger,
                     uriOpenerService: _serviceProvider.UriOpenerService,
                     messageProcessor: _serviceProvider.MessageProcessorFactory.CreateForDictation(),
                     globalHotkeyService: _serviceProvider.GlobalHotkeyService,
-                    closeWindow: () => _TryCloseWindow(WindowType.Dictation),
-                    hideWindow: () => _serviceProvider.WindowHideService.HideWindow(windowType: WindowType.Dictation),
-                    refreshWindow: () => OpenDictation(directoryUrlProvider),
+                    fnClose: () => _TryCloseWindow(WindowType.Dictation),
+                    fnHide: () => _serviceProvider.WindowHideService.HideWindow(windowType: WindowType.Dictation),
+                    openWebView: () => OpenDictation(directoryUrlProvider),
                     webview2EnvironmentHandler: _serviceProvider.Webview2EnvironmentHandler),
                 width: _dictationWidth,
                 height: 82,
@@ -724,7 +724,7 @@ namespace valviRel.UI.PopoutWindow
                 // The list fills in asynchronously. This retries every 3 seconds, up to 10 times
                 // (about 30 seconds), until the card appears and can be selected.
                 await _serviceProvider.SystemCalls.TryPerformOnLoopFor(
-                    performCheck: async () =>
+                    fnIsComplete: async () =>
                     {
                         var item = model.Items.FirstOrDefault(x => x.Key == reasonForCalling.Id);
 
@@ -737,8 +737,8 @@ namespace valviRel.UI.PopoutWindow
 
                         return true;
                     },
-                    timeToSleep: TimeSpan.FromSeconds(3),
-                    maxCount: 10);
+                    totalWait: TimeSpan.FromSeconds(30),
+                    loops: 10);
             }
         }
 
@@ -1166,7 +1166,7 @@ namespace valviRel.UI.PopoutWindow
             // comes first, and detection runs only when none is set.
             var lazySuggestedOrgCdb =
                 LazyHelper.Create(
-                    valueFactory: () =>
+                    fnCreate: () =>
                         settingsService.GetAppSettings().OrganisationCDB ??
                         _altatecCdbDetector.TryDetectAltatecCdbFromProcessWindowOrConfig(),
                     isThreadSafe: true);
@@ -1260,7 +1260,7 @@ namespace valviRel.UI.PopoutWindow
                 fnCreateViewModel: _ => new SettingsViewModel(
                     _schedulerProvider,
                     settingsService: _serviceProvider.SettingsService,
-                    goToLauncher: () => _serviceProvider.SystemCalls.StartValvirelLauncherProcessSafe("valviRel.Launcher.exe"),
+                    goToLauncher: () => _serviceProvider.SystemCalls.StartValvirelLauncherProcessSafe("valviRel.Launcher.exe", null),
                     fnRestartChain: fnRestartChain),
                 width: 350,
                 height: 500,
@@ -2685,7 +2685,7 @@ namespace valviRel.UI.PopoutWindow
                 fnOnWindowCreated?.Invoke(popoutWindow, viewModel);
             }
 
-            PerformSafe.Action(Code, selector: $"Failed Attempt to Create Window or bring into view: {windowType}: {name}", Serilog.Events.LogEventLevel.Information);
+            PerformSafe.Action(Code, message: $"Failed Attempt to Create Window or bring into view: {windowType}: {name}", Serilog.Events.LogEventLevel.Information);
         }
 
         private T _GetModelFromWindow<T>(WindowType windowType, bool logIfNotFound)
