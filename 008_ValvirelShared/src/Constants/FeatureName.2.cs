@@ -1735,5 +1735,9 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [EnumDescription("Control user group")]
         ControlUserGroup = 284,
+
+        [Category.Configuration]
+        [EnumDescription("Show the free limits exceeded message when composing")]
+        ShowMessageDestructionWarning = 288,
     }
 }

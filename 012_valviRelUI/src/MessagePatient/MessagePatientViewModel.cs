@@ -55,6 +55,7 @@ namespace valviRel.UI.MessagePatient
         private IContactSelectorViewModel _contactSelector;
         private bool _isEnabled;
         private readonly IDialogService _dialogService;
+        private OutOfHoursDelayResult _outOfHoursDelayResult;
 
         public MessagePatientViewModel(
             IServiceProvider serviceProvider, 
@@ -92,12 +93,16 @@ namespace valviRel.UI.MessagePatient
             var settingsService = _serviceProvider.SettingsService;
             var chainWebAppService = _serviceProvider.ChainWebAppService;
             
-            var trackedMessagePatientState = LatestValueObservable.Create<MessagePatientState>();
+            var trackedMessagePatientState = LatestValueObservable.Create<MessagePatientState>(null);
             // State is moved to the dispatcher before it is stored, so every subscriber built on
             // OBS runs on the UI thread.
             var sub0 = _messagePatientService.GetObservableMessagePatientState(sessionKey)
                 .ObserveOn(schedulerProvider.Dispatcher)
-                .Subscribe(x => trackedMessagePatientState.Update(x));
+                .Subscribe(x =>
+                {
+                    _outOfHoursDelayResult = x?.MessagesState?.OutOfHoursDelayResult;
+                    trackedMessagePatientState.Update(x);
+                });
             
             // Consumers only see state once it has loaded, because null values are filtered out
             // before projection.
@@ -332,7 +337,7 @@ namespace valviRel.UI.MessagePatient
                     _messagePatientService.ActivateSelfBook(
                         _sessionKey,
                         result.LinkExpiryInDays ?? selfBookConfigurationService.GetLinkExpiryInDays(),
-                        result.AppointmentType == PatientSelfBookRequest.SelfBookRequestType.Physical,
+                        result.AppointmentType == PatientSelfBookRequest.SelfBookRequestType.Telephone,
                         result.ChosenSlotType,
                         result.IsSpecificClinicianPatientChoiceEnabled,
                         result.ClinicianGroupIds,
@@ -504,7 +509,7 @@ namespace valviRel.UI.MessagePatient
             // The browser selection is matched to the template first, so the browser and the
             // applied template agree.
             TemplateSelector.SelectItemMatching(x => x.Id == template.Id);
-            _messagePatientService.ApplyPatientMessageTemplate(_sessionKey, template);
+            _messagePatientService.ApplyPatientMessageTemplate(_sessionKey, template, _outOfHoursDelayResult);
         }
 
         private async Task _ShowFreeLimitExceededDialog(Action fnClose)
@@ -538,8 +543,8 @@ namespace valviRel.UI.MessagePatient
             // switched to Mobile both locally and in the service.
             if (type == ActiveWorkflow.SelfBook)
             {
-                _messageDeliveryType = PatientAdviceMessageDelivery.Mobile;
-                _messagePatientService.UpdateMessageDeliveryType(_sessionKey, PatientAdviceMessageDelivery.Mobile);
+                _messageDeliveryType = PatientAdviceMessageDelivery.Sms;
+                _messagePatientService.UpdateMessageDeliveryType(_sessionKey, PatientAdviceMessageDelivery.Sms);
             }
 
             _messagePatientType = type;

@@ -13,9 +13,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.UI.PatientThread.AssignTicket;
 using valviRel.UI.Shared;
 using valviRel.UI.Shared.LLM;
-using static valviRel.UI.AsyncPropagation;
 using TagIdentity = valviRel.UI.Shared.TagIdentity;
-using Models_TagIdentity = valviRel.UI.Shared.Models.TagIdentity;
 
 namespace valviRel.UI.PatientThread
 {
@@ -52,7 +50,7 @@ namespace valviRel.UI.PatientThread
             // CreatedAt; its conversation label is passed to analytics below.
             var latestStateChange = _latestTicket?.Items
                 .OfType<PatientThreadStateChange>()
-                .Where(x => x.Type == PatientThreadContentType.StateChange && x.Message.Event == PatientThreadContentStateChange.EventType.TicketOpen)
+                .Where(x => x.Type == PatientThreadContentType.TicketEvent && x.Message.Event == PatientThreadContentStateChange.EventType.TicketReOpened)
                 .OrderBy(x => x.CreatedAt)
                 .LastOrDefault();
             var labelDescription = (string)null;

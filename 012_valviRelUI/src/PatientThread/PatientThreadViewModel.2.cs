@@ -148,7 +148,6 @@ namespace valviRel.UI.PatientThread
 			private set => SetProperty(ref _activeUsersTooltipText, value);
 		}
 
-		IMessagePatientViewModel _messagePatientViewModel = null;
 
 		public IMessagePatientViewModel MessagePatientViewModel => _messagePatientViewModel;
 		public bool HasMessagePatientViewModelLoaded => _messagePatientViewModel != null;
@@ -376,28 +375,13 @@ namespace valviRel.UI.PatientThread
 		{
 			return ButtonFactory.CreateSpinnerWithDisabledWhilePerform
 			(
-				async () =>
-				{
-					var taggingViewModel = getTaggingViewModel();
-					// Do not gather the TextLength at the time of pre-screening as they may have paused whilst typing and triggered a refresh.
-					var textLength = _GetLengthOfTextInNoteSegments(taggingViewModel.GetAllSegments());
-					subjectAnalyticsEvent.OnNext(new DeferredAnalyticEvent(p => p.TrackPatientThreadAction(PatientThreadAnalytics.TrackPatientThreadActions.InitAddInternalNote, context)));
-					var result = await fnSendNote(taggingViewModel.GetAllSegments());
-					// The editor is cleared only after a successful send; on failure the typed
-					// note stays so it can be sent again.
-					if (result)
-					{
-						setTaggingViewModel(_CreateTaggingModelEmpty());
-					}
-
-					return result;
-				},
+				() => HandleTextBoxInputAction(fnSendNote, context, getTaggingViewModel, setTaggingViewModel),
 				true,
 				text,
 				"",
 				true,
 				text,
-				(b) => subjectAnalyticsEvent.OnNext(new DeferredAnalyticEvent(p => p.TrackPatientThreadAction(b ? PatientThreadAnalytics.TrackPatientThreadActions.AddInternalNoteSuccess : PatientThreadAnalytics.TrackPatientThreadActions.AddInternalNoteFail, context))),
+				null,
 				() => getTaggingViewModel().HasAnyContent()
 			);
 		}
@@ -427,7 +411,7 @@ namespace valviRel.UI.PatientThread
 		/// </summary>
 		private void _PerformRedraw(PatientThreadNote shadowItem = null)
 		{
-			_OnNextNotes(_BuildDisplayItems(shadowItem));
+			_OnNextNotes(_BuildDisplayItems(shadowItem, false));
 		}
 
 		private void _EvaluateNewMessageLine(ImmutableArray<PatientThreadItem> allItems, bool isFirstYield)
@@ -459,7 +443,7 @@ namespace valviRel.UI.PatientThread
 			}
 			// Walks back from the newest item and stops at the user's latest note; the last item
 			// taken is the oldest item after that note.
-			var itemsSince = allItems.Reverse().TakeWhile(x => x.Id != currentUserLatestNote.Id); //When following the rule set for Drawing notes, it's possible that the most recent is not messed.
+			var itemsSince = allItems.Reverse().TakeWhile(x => x.UniqueId != currentUserLatestNote.UniqueId); //When following the rule set for Drawing notes, it's possible that the most recent is not messed.
 			var lastItemIsActionable = itemsSince.LastOrDefault();
 			if (lastItemIsActionable != null)
 			{
@@ -476,7 +460,7 @@ namespace valviRel.UI.PatientThread
 			var mapNameCounts = userStatuses.Select(x => x.User.Name).Concat(userGroups.Select(x => x.Name)).GroupBy(x => x).ToImmutableDictionary(x => x.Key, x => x.Count());
 			// Users are ordered by status and then by tag name; names used more than once are
 			// flagged when the tag item is built.
-			var twoBindableTags = userStatuses.Select(us => (us, us.User, ti: TagItem.FromPatientThreadUserStatus(us, mapNameCounts.TryGetStruct(us.User.Name, 0) > 1))).OrderBySafe(x => x.us.Status).ThenBySafe(x => x.ti.Name).Select(x => (u: x.User, t: x.ti)).ToImmutableArray();
+			var twoBindableTags = userStatuses.Select(us => (us, us.User, ti: GetUserStatusTagItem(us, mapNameCounts.TryGetStruct(us.User.Name, 0) > 1))).OrderBySafe(x => x.us.Status).ThenBySafe(x => x.ti.Name).Select(x => (u: x.User, t: x.ti)).ToImmutableArray();
 			var twoBindableGroups = userGroups.Select(ug => (us: ug, TagItem.FromUserGroupFull(ug, mapNameCounts.TryGetStruct(ug.Name, 0) > 1))).OrderBySafe(x => x.Item2.Name).ToImmutableArray();
 			return (twoBindableTags, twoBindableGroups);
 		}
@@ -497,7 +481,7 @@ namespace valviRel.UI.PatientThread
 					if (type == TaggingViewModel.StateChangeSource.UserTyping)
 						_onTyping();
 				},
-				(search) => _tagRepo.GetTagsForManualNote().RankSearch(x => x.GetSearchTerms(), search)
+				(search) => _tagRepo.GetTagsForManualNote().FilterWithSearches(x => x.GetSearchTerms(), search)
 			);
 		
 		private IDisposable _CreateTypingObservable(IDesktopSchedulerProvider schedulerProvider, IObservable<PatientThreadUser> obsTyping)

@@ -3,7 +3,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Repository;
 using valviRel.UI.Shared;
 using valviRel.Shared.Patient;
-using valviRel.Library.Extensions;
+using Valvirel.Library.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -93,11 +93,10 @@ namespace valviRel.UI.PatientThread
             // Created lazily and synchronously. The done-event scan runs only when the outcome
             // check below reaches it, or when _BuildMessagesToDraw asks for the value.
             var finishedStateChanges = LazyHelper.Create(() =>
-                actualItems.Where(x => x.Type == PatientThreadContentType.StateChange)
+                actualItems.Where(x => x.Type == PatientThreadContentType.TicketEvent)
                     .OfType<PatientThreadStateChange>()
-                    .Where(x => x.Message.Event == PatientThreadContentStateChange.EventType.TicketDone)
-                    .FilterToImmutableArray(),
-                sync: true);
+                    .FilterToImmutableArray(x => x.Message.Event == PatientThreadContentStateChange.EventType.TicketDone),
+                isThreadSafe: true);
 
             var messagesToDrawAsThreadItemViewModel = _BuildMessagesToDraw(messagesToDraw, _mapPreviousDisplayItems,
                 finishedStateChanges);
@@ -150,28 +149,31 @@ namespace valviRel.UI.PatientThread
             }
 
             var matchableMobileNumberByPractice = _latestTicket?.GetSuggestedMatch();
-            MobileNumberIsNotVerified = matchableMobileNumberByPractice?.MobileNumberIsNotVerified ?? false;
+            // A suggested (not yet verified) match comes from the patient's mobile number.
+            MobileNumberIsNotVerified = matchableMobileNumberByPractice?.Matched ?? false;
             
             if (!_unconfirmedMatchPatientDetailsInitialised && 
                 PatientIdentity.IsUnmatched() && 
                 matchableMobileNumberByPractice != null)
             {
                 UnconfirmedMatchPatientDetails = new PatientDetailsViewModel(
-                    matchableMobileNumberByPractice.Value.matchedPatientInfo,
+                    matchableMobileNumberByPractice.Value.Patient,
                     true, true);
             }
            
             _SetMarkUrgentButtonStateOnChange(ticketActions);
             var actions = _latestTicket?.TicketMatchingActions(PatientIdentity)
-                              ?? (canLink: false, canUnlink: false);
-            UnmatchPatientFromTicketButton.Visible = (EnableTicketActionsInCurrentView && (actions.canUnlink || actions.canLink));
-            UnmatchPatientFromTicketButton.Enabled = (EnableTicketActionsInCurrentView && (actions.canUnlink));
+                              ?? (addPatient: false, changePatient: false);
+            UnmatchPatientFromTicketButton.Visible = (EnableTicketActionsInCurrentView && (actions.changePatient || actions.addPatient));
+            UnmatchPatientFromTicketButton.Enabled = (EnableTicketActionsInCurrentView && (actions.changePatient));
 
             // With no ticket, only adding a note is allowed, and only when team messaging is
             // enabled in this view.
-            var conversationActions = _latestTicket?.ConversationActions(PatientIdentity) ??
-                      (canReplyToPatient: false, canAddNote: _isTeamMessagingEnabledInCurrentView,
-                          canChangeAssignment: false);
+            var conversationActions = _latestTicket?.ConversationActions(PatientIdentity) is { } ticketActionsForPatient
+                ? (canReplyToPatient: ticketActionsForPatient.reactionsEnabled, canAddNote: ticketActionsForPatient.preTagUrgentNormalEnabled,
+                    canChangeAssignment: ticketActionsForPatient.preTagSpecialtiesEnabled)
+                : (canReplyToPatient: false, canAddNote: _isTeamMessagingEnabledInCurrentView,
+                    canChangeAssignment: false);
             _replyToPatientButton.Enabled = conversationActions.canReplyToPatient;
             _addNoteButton.Enabled = conversationActions.canAddNote;
             _assignButton.Enabled = conversationActions.canChangeAssignment;
@@ -229,10 +231,11 @@ namespace valviRel.UI.PatientThread
 
         private void _SelectAssignee(TagItem assignee, bool sendToServer)
         {
-            _latestAssignees.UpdateFromExisting(existing =>
-            (existing.assignees, assignee, assignee.Id != LoadTagsHelper.Placeholder_PreTag_Unknown.Id && sendToServer ?
-                MakeReassignmentCall(assignee) :
-                existing.disabledTags));
+            _latestAssignees.UpdateFromExisting(existing => (existing.tagItems, assignee, existing.floreyAssignees));
+            if (sendToServer && assignee != null)
+            {
+                _fnOnChangeAssigneeWithNote(assignee, null);
+            }
         }
         #endregion
 

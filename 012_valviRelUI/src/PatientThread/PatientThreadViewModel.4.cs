@@ -44,9 +44,9 @@ namespace valviRel.UI.PatientThread
             // enumerate it safely.
             ImmutableArray<PatientThreadWriteEvent> prevWriteOrSendEvents = drawMsgs
                     .Select(
-                        msg => msg is PatientThreadWithEvents itemWithWriteOrSendEvents
-                            ? itemWithWriteOrSendEvents.WriteOrSendEvents
-                            : null)
+                        msg => msg is PatientThreadPatientInitiated itemWithWriteOrSendEvents
+                            ? itemWithWriteOrSendEvents.Message.WriteEvents
+                            : (ImmutableArray<PatientThreadWriteEvent>?)null)
                     .WhereNotNull()
                     .FirstOrDefaultStruct()
                 ?? ImmutableArray<PatientThreadWriteEvent>.Empty;
@@ -111,7 +111,7 @@ namespace valviRel.UI.PatientThread
 
                             // Single throws if there is no matching link, or if there is more than
                             // one. The ?. after it only covers a null element, not a missing one.
-                            var videoConferenceLink = isPatientAwaitingReply ? linkedIdsForVideoNotes.Value.Single(x => x.LinkedMessageId == sms.ServerId)?.ClinicianUrl?.ToString() : null;
+                            var videoConferenceLink = isPatientAwaitingReply ? linkedIdsForVideoNotes.Value.Single(x => x.Message.LinkedMessageId == sms.ServerId)?.ClinicianUrl?.ToString() : null;
 
                             {
                                 items.Add(ThreadItemViewModel.CreateSms(
@@ -143,7 +143,7 @@ namespace valviRel.UI.PatientThread
                                     var sms = _latestTicket?.TryGetSmsByServerId(messageNoteLink.Message.LinkedMessageId);
                                     itemVm = ThreadItemViewModel.CreateSmsNoteLink(messageNoteLink, sms, _fnOpenScheduledMessages);
                                     break;
-                                case PatientThreadContentMessageNoteLink.MessageType.Email:
+                                case PatientThreadContentMessageNoteLink.MessageType.PatientEmail:
                                     var email = _latestTicket?.TryGetPatientEmailByServerId(messageNoteLink.Message.LinkedMessageId);
                                     itemVm = ThreadItemViewModel.CreatePatientEmailNoteLink(messageNoteLink, email, _fnOpenScheduledMessages);
                                     break;
@@ -169,7 +169,7 @@ namespace valviRel.UI.PatientThread
                         }
 
                         break;
-                    case PatientThreadContentType.Email:
+                    case PatientThreadContentType.PatientEmail:
                         {
                             _AddPendingNoteGroup();
 
@@ -179,7 +179,7 @@ namespace valviRel.UI.PatientThread
                             bool isPatientAwaitingReply = emailIdsWithAdditionalMessages.Value.Contains(email.ServerId);
 
                             var videoConferenceLink = isPatientAwaitingReply
-                                ? linkedIdsForVideoNotes.Value.Single(x => x.LinkedMessageId == email.ServerId)?.ClinicianUrl?.ToString()
+                                ? linkedIdsForVideoNotes.Value.Single(x => x.Message.LinkedMessageId == email.ServerId)?.ClinicianUrl?.ToString()
                                 : null;
 
                             {
@@ -205,7 +205,7 @@ namespace valviRel.UI.PatientThread
                             bool isPatientAwaitingReply = envelopeIdsWithAdditionalMessages.Value.Contains(nhsAppMessage.ServerId);
 
                             var videoConferenceLink = isPatientAwaitingReply
-                                ? linkedIdsForVideoNotes.Value.Single(x => x.LinkedMessageId == nhsAppMessage.ServerId)?.ClinicianUrl?.ToString()
+                                ? linkedIdsForVideoNotes.Value.Single(x => x.Message.LinkedMessageId == nhsAppMessage.ServerId)?.ClinicianUrl?.ToString()
                                 : null;
 
                             {
@@ -232,7 +232,7 @@ namespace valviRel.UI.PatientThread
                             var msgRecordWriteState = florey.Message.IsWrittenToRecord
                                 ? WriteToRecordState.Success
                                 : florey.Message.HasWrittenToRecordAttempt
-                                    ? WriteToRecordState.Failed
+                                    ? WriteToRecordState.Failure
                                     : _writeToRecordTracker.GetStatus(uniqueId);
 
                             items.Add(
@@ -243,11 +243,7 @@ namespace valviRel.UI.PatientThread
                                     _CreateFnWriteToRecord(uniqueId),
                                     msgRecordWriteState,
                                     _fnOpenPatientAttachment,
-                                    async (fileName, url) =>
-                                    {
-                                        var resp = await _downloadFloreyAttachment(fileName, url);
-                                        return resp.Success;
-                                    },
+                                    (fileName, url) => _fnSoftDeleteAttachment(florey, fileName, url),
                                     _fnOpenScheduledMessages,
                                     _canWriteToRecord));
                         }
@@ -265,15 +261,8 @@ namespace valviRel.UI.PatientThread
                                 items.Add(
                                     ThreadItemViewModel.CreateUnmatchedTriage(
                                         triage,
-                                        async x => await _launcherService.LaunchRegistrationWithMergeFlow(x, _datadog),
-                                        async (givenName, familyName) =>
-                                        {
-                                            var response = await _fnCreatePatientFullDetails(givenName, familyName);
-                                            // AssumeSuccess is applied to the response before the
-                                            // identifier check. The delegate returns true when the
-                                            // new patient has no GmcCardIdentifier.
-                                            return response.AssumeSuccess().PatientInfo.GmcCardIdentifier.IsNull();
-                                        }));
+                                        x => _fnOpenTriageAttachment(triage, x),
+                                        (fileName, url) => _fnSoftDeleteTriageAttachment(triage, fileName, url)));
                             }
                             else
                             {
@@ -283,7 +272,7 @@ namespace valviRel.UI.PatientThread
                                 // in-session tracker state is used.
                                 var msgRecordWriteState = writeEvents.Any(x => x.WriteSuccess)
                                     ? WriteToRecordState.Success
-                                    : (writeEvents.Any() ? WriteToRecordState.Failed : _writeToRecordTracker.GetStatus(uniqueId));
+                                    : (writeEvents.Any() ? WriteToRecordState.Failure : _writeToRecordTracker.GetStatus(uniqueId));
 
                                 // Every request type other than Triage is drawn as an appointment
                                 // request.
@@ -294,12 +283,8 @@ namespace valviRel.UI.PatientThread
                                         _CreateFnWriteToRecord(uniqueId),
                                         msgRecordWriteState,
                                         _allowCreateAttachments,
-                                        async x => await _launcherService.LaunchRegistrationWithMergeFlow(x, _datadog),
-                                        async (givenName, familyName) =>
-                                        {
-                                            var response = await _fnCreatePatientFullDetails(givenName, familyName);
-                                            return response.AssumeSuccess().PatientInfo.GmcCardIdentifier.IsNull();
-                                        },
+                                        x => _fnOpenTriageAttachment(triage, x),
+                                        (fileName, url) => _fnSoftDeleteTriageAttachment(triage, fileName, url),
                                         _canWriteToRecord,
                                         _dialogService)
                                     : ThreadItemViewModel.CreateAppointmentRequest(
@@ -308,12 +293,8 @@ namespace valviRel.UI.PatientThread
                                         _CreateFnWriteToRecord(uniqueId),
                                         msgRecordWriteState,
                                         _allowCreateAttachments,
-                                        async x => await _launcherService.LaunchRegistrationWithMergeFlow(x, _datadog),
-                                        async (givenName, familyName) =>
-                                        {
-                                            var response = await _fnCreatePatientFullDetails(givenName, familyName);
-                                            return response.AssumeSuccess().PatientInfo.GmcCardIdentifier.IsNull();
-                                        },
+                                        x => _fnOpenTriageAttachment(triage, x),
+                                        (fileName, url) => _fnSoftDeleteTriageAttachment(triage, fileName, url),
                                         _canWriteToRecord);
 
                                 items.Add(itemVm);
@@ -321,7 +302,7 @@ namespace valviRel.UI.PatientThread
                         }
 
                         break;
-                    case PatientThreadContentType.StateChange:
+                    case PatientThreadContentType.TicketEvent:
                         {
                             _AddPendingNoteGroup();
 
@@ -329,7 +310,7 @@ namespace valviRel.UI.PatientThread
                             var writeEvents = stateChange.Message.WriteEventsForPatient(PatientIdentity);
                             var msgRecordWriteState = writeEvents.Any(x => x.WriteSuccess)
                                 ? WriteToRecordState.Success
-                                : (writeEvents.Any() ? WriteToRecordState.Failed : _writeToRecordTracker.GetStatus(uniqueId));
+                                : (writeEvents.Any() ? WriteToRecordState.Failure : _writeToRecordTracker.GetStatus(uniqueId));
 
                             // allConversationLabels is only evaluated when a state change is
                             // drawn, so threads without one never load the labels.
@@ -338,7 +319,7 @@ namespace valviRel.UI.PatientThread
                                     stateChange,
                                     prevWriteOrSendEvents,
                                     ConversationOutcomeLabels,
-                                    _EditTicketOutcome,
+                                    item => TryAddTicketLabel(item, _dialogService, _fnAddTicketLabel),
                                     _canWriteToRecord,
                                     _CreateFnWriteToRecord(uniqueId),
                                     msgRecordWriteState,
@@ -348,7 +329,7 @@ namespace valviRel.UI.PatientThread
                         }
 
                         break;
-                    case PatientThreadContentType.GenericInternalNote:
+                    case PatientThreadContentType.GenericNote:
                         _AddPendingNoteGroup();
 
                         items.Add(ThreadItemViewModel.CreateGenericNote((PatientThreadGenericNote)nextItem));
@@ -369,6 +350,18 @@ namespace valviRel.UI.PatientThread
             _AddPendingNoteGroup();
 
             return items.ToImmutableArray();
+
+            // Emits the held-back notes as one group: the first shows its sender, the rest are
+            // drawn as part of the group. Nothing happens when no note is pending.
+            void _AddPendingNoteGroup()
+            {
+                for (var i = 0; i < listPendingNotesGroup.Count; i++)
+                {
+                    items.Add(ThreadItemViewModel.CreateNote(listPendingNotesGroup[i], showNoteInGroup: i > 0));
+                }
+
+                listPendingNotesGroup.Clear();
+            }
 
             // Dates are compared on CreatedAt.Date, which is the offset's own date, while the date
             // lines above use the local date. A group can therefore differ from the day boundaries
@@ -394,9 +387,9 @@ namespace valviRel.UI.PatientThread
         {
             var currentState = _writeToRecordTracker.GetStatus(uniqueId);
 
-            if (currentState == WriteToRecordState.Attempting)
+            if (currentState == WriteToRecordState.InProgress)
             {
-                return WriteToRecordState.Attempting;
+                return WriteToRecordState.InProgress;
             }
 
             switch (medicalRecordWriteStatus)
@@ -404,87 +397,20 @@ namespace valviRel.UI.PatientThread
                 case PatientThreadContentMessage.MedicalRecordWriteStatus.Success:
                     return WriteToRecordState.Success;
                 case PatientThreadContentMessage.MedicalRecordWriteStatus.Failed:
-                    return WriteToRecordState.Failed;
-                case PatientThreadContentMessage.MedicalRecordWriteStatus.Attempting:
+                    return WriteToRecordState.Failure;
+                case PatientThreadContentMessage.MedicalRecordWriteStatus.Unknown:
                     switch (currentState)
                     {
                         case WriteToRecordState.Success:
                             return WriteToRecordState.Success;
-                        case WriteToRecordState.Failed:
-                            return WriteToRecordState.Failed;
+                        case WriteToRecordState.Failure:
+                            return WriteToRecordState.Failure;
                         default:
-                            return WriteToRecordState.RequestReady;
+                            return WriteToRecordState.None;
                     }
                 default:
-                    return WriteToRecordState.RequestReady;
+                    return WriteToRecordState.None;
             }
-        }
-
-        /// <summary>
-        /// The old label is removed before the user picks a new one. So cancelling or failing
-        /// leaves the conversation with no label. Categorise labels are only logged, not removed.
-        /// The result is null when nothing was chosen, true when the label was added and false
-        /// after showing the failure dialog.
-        /// </summary>
-        async Task<bool?> _EditTicketLabel(PatientThreadLabelViewModel item, Func<string, string, Task<bool>> fnAddTicketLabel, IDialogService dialogService)
-        {
-            Log.Verbose("Ticket Label Edit requested for {id}", item.Label.Id);
-
-            if (item is CategoriseLabelViewModel)
-            {
-                Log.Information("PatientThread: RoutingLabels is deprecated");
-            }
-            else
-            {
-                Log.Information("PatientThread: Removing label {id}", item.Label.Id);
-                // A failed removal is only logged, and the edit goes on.
-                var result = await _fnEndTicketLabel(item.Label.Id);
-                result.OnFailureLog("PatientThread: Failed removing label {id}", item.Label.Id);
-            }
-
-            var conversationLabel = await dialogService.ShowChoiceDialog(_UiCultureState.Strings.ConversationLabelDialog_Edit_Message);
-
-            if (conversationLabel.None())
-            {
-                Log.Information("PatientThread: Edit ended but no label selected " +
-                                "Former labelHrsId={id}", item.Label.Id);
-                return null;
-            }
-
-            var response = await fnAddTicketLabel(conversationLabel, item.Label.Id);
-            if (response)
-            {
-                Log.Information("PatientThread: Edit complete. labelHrsId={id} text={text}",
-                    item.Label.Id, conversationLabel);
-
-                return true;
-            }
-
-            Log.Error("PatientThread: Edit failed. Former labelHrsId={id}", item.Label.Id);
-
-            await _confirmationDialogService.ShowMessageAsync(_UiCultureState.Strings.General_SomethingWhenWrong, _UiCultureState.Strings.ConversationLabelDialog_EditFailed_Message);
-
-            return false;
-        }
-
-        /// <summary>
-        /// Each item gets its own delegate bound to its unique id, so the tracker keys state per
-        /// item. A redraw runs only when the tracker reports no earlier attempt, so repeat clicks
-        /// do not redraw again.
-        /// </summary>
-        Func<bool, Task> _CreateFnWriteToRecord(string uniqueId)
-        {
-            return async (createAttachments) =>
-            {
-                var wasPreviousWriteToRecordAttempted = await _writeToRecordTracker.TrackedWriteToRecord(
-                    uniqueId,
-                    createAttachments,
-                    _fnWriteToRecord);
-                if (!wasPreviousWriteToRecordAttempted)
-                {
-                    _PerformRedraw(null);
-                }
-            };
         }
 
         /// <summary>
@@ -562,9 +488,9 @@ namespace valviRel.UI.PatientThread
             var m = ti != null ? _mapAllNoteSegments.TryGet(ti.Id) : null;
             switch (m?.Type)
             {
-                case NoteSegment.SegmentType.User:
+                case NoteSegment.SegmentType.Tag:
                     return TicketAssignee.FromUser(((NoteTagSegment)m).User);
-                case NoteSegment.SegmentType.UserGroup:
+                case NoteSegment.SegmentType.UserGroupTag:
                     return TicketAssignee.FromUserGroup(((NoteUserGroupTagSegment)m).UserGroup);
                 default:
                     return null;

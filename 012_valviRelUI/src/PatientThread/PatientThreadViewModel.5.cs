@@ -20,6 +20,7 @@ using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.ServiceLayer.Entities.Communication;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
+using valviRel.ServiceLayer.Services.PatientThreadService;
 using valviRel.SharedView;
 using valviRel.UI.MessagePatient;
 using valviRel.UI.MessagePatient.Compose;
@@ -49,7 +50,7 @@ namespace valviRel.UI.PatientThread
 
             // Whole view re-checks the latest ticket and read state because some paths into this
             // view skip the usual ticket handling.
-            if (_viewType == ViewType.Whole)
+            if (_viewType == ViewType.TicketHistory)
             {
                 // Some situations (e.g. switching back from search view) may skip _TakeActionOnLatestTicket, so we should
                 // double-check here to be sure that the latest ticket will be set and that messages marked as read.
@@ -322,12 +323,12 @@ namespace valviRel.UI.PatientThread
             return _dialogService.CreateMessageDialog(
                 title,
                 "Please try again in a few minutes.",
-                numberOfDialogButtonsOverride: MessageDialogStyle.Affirmative,
-                exceptionHandler: (ex) =>
+                style: MessageDialogStyle.Affirmative,
+                onExceptionDefaultResult: (ex) =>
                 {
                     return MessageDialogResult.Canceled;
                 },
-                settings: new MahApps.Metro.Controls.Dialogs.MetroDialogSettings
+                dialogSettings: new MahApps.Metro.Controls.Dialogs.MetroDialogSettings
                 {
                     DialogMessageFontSize = 12,
                 });

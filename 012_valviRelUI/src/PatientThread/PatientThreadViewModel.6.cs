@@ -25,7 +25,6 @@ using Valvirel.Library.Extensions;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Extensions.Logging;
 using Sentry;
-using static valviRel.UI.Chain.Utilities.LogAndSentryExtensions;
 
 namespace valviRel.UI.PatientThread
 {
@@ -33,21 +32,21 @@ namespace valviRel.UI.PatientThread
 	{
 		internal static (Brush icon, Brush text) GetUserStatusColours(UserStatusType type)
 		{
-			// Any status other than Viewing, Writing or Sending throws, so a new UserStatusType
+			// Any status other than Online, Idle or Offline throws, so a new UserStatusType
 			// value needs a colour pair here before its tag can be built.
 			return type switch
 			{
-				UserStatusType.Viewing => (BrushesHelper.AccentColourBrush, BrushesHelper.AccentColourBrush),
-				UserStatusType.Writing => (BrushesHelper.Yellow130, BrushesHelper.Yellow130),
-				UserStatusType.Sending => (BrushesHelper.GreyScale.Metal, BrushesHelper.GreyScale.Stone),
+				UserStatusType.Online => (BrushesHelper.AccentColourBrush, BrushesHelper.AccentColourBrush),
+				UserStatusType.Idle => (BrushesHelper.Yellow130, BrushesHelper.Yellow130),
+				UserStatusType.Offline => (BrushesHelper.GreyScale.Metal, BrushesHelper.GreyScale.Stone),
 				_ => throw new ArgumentOutOfRangeException(nameof(type), type, message: null)
 			};
 		}
 
 		internal static string? GetUserStatusApplicationText(PatientThreadUserStatus status)
 		{
-			// Sending tags never carry an application label; every other status gets one.
-			if (status.Status == UserStatusType.Sending)
+			// Offline tags never carry an application label; every other status gets one.
+			if (status.Status == UserStatusType.Offline)
 			{
 				return null;
 			}
@@ -72,7 +71,7 @@ namespace valviRel.UI.PatientThread
 
 			string? userStatusApplicationText = GetUserStatusApplicationText(status);
 
-			// Only Sending uses different brushes for icon and text.
+			// Only Offline uses different brushes for icon and text.
 			var colours = GetUserStatusColours(status.Status);
 
 			TagItem tagItem = TagItem.FromUserFull(patientThreadUser, hasDuplicateName, colours.icon, colours.text, userStatusApplicationText, status.Status);

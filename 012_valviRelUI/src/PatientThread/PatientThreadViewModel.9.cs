@@ -41,7 +41,8 @@ namespace valviRel.UI.PatientThread
             var description = _latestTicket?.GetDescription();
             var createdAt = _latestTicket?.GetCreatedDateTime();
             var countItemsInConversation = _latestTicket?.Items.Length;
-            var hasEverBeenShared = _latestTicket?.Items.Any(x => x.GetType() == typeof(PatientThreadInternalMessageShared));
+            // No item of this version's threads records an internal share: a loaded ticket was never shared.
+            bool? hasEverBeenShared = _latestTicket != null ? false : (bool?)null;
             var conversationRequestType =
                 (_latestTicket?.Items
                     .OfType<PatientThreadPatientInitiated>()
@@ -91,7 +92,7 @@ namespace valviRel.UI.PatientThread
             // A blank or whitespace-only pane text is sent as a null note, so no empty note is
             // added.
             var note = StringExtensions.IsNullEmptyOrWhiteSpace(ConversationPaneAssignText) ? null : ConversationPaneAssignText;
-            var numberOfAssignments = _latestTicket?.Items.Count(y => y.GetType() == typeof(PatientThreadAssignment));
+            var numberOfAssignments = _latestTicket?.Items.OfType<PatientThreadStateChange>().Count(y => y.Message.Event == PatientThreadContentStateChange.EventType.Assignment);
             var conversationRequestType = _GetConversationRequestType();
             var countPatientMessageOutbound = _GetCountOutboundMessages();
             var countPatientMessageInbound = _GetCountPatientInboundMessages();
@@ -106,11 +107,10 @@ namespace valviRel.UI.PatientThread
 
             result = await _fnOnChangeAssigneeWithNote(assignee, note);
 
-            var analyticEvent = DeferredAnalyticEvent.Create(x => _TrackAssigneeButtonResponse(
-                countItemsInConversation,
-                countPatientMessageOutbound, countPatientMessageInbound,
-                conversationIdentity, description, conversationRequestType, numberOfAssignments, createdAt,
-                result, note, x, ticketAssignee, startedActionAt, isReceptionFlow));
+            var analyticEvent = DeferredAnalyticEvent.Create(x => _TrackAssignButtonResponse(
+                result, conversationIdentity, description, conversationRequestType, ticketAssignee, note,
+                countItemsInConversation, numberOfAssignments, countPatientMessageOutbound, countPatientMessageInbound,
+                startedActionAt, createdAt, x, isReceptionFlow));
 
             // Failure and a failed note are published at once through subjectAnalyticsEvent and
             // Empty is returned, so the caller never tracks the same response twice. Success, or a
@@ -167,11 +167,11 @@ namespace valviRel.UI.PatientThread
             if (!isDisposing.Item && result != null)
             {
                 UnconfirmedMatchPatientDetails =
-                    new PatientDetailsViewModel(result.PatientInfo, isEditable: true, showHeader: true);
+                    new PatientDetailsViewModel(result.PatientInfo, true, true);
             }
         }
 
-        public async Task<bool> ConfirmMatchPatient()
+        private async Task<bool> _ConfirmMatchPatient()
         {
             _tracker.TrackPatientMatchConfirm(identity.TicketIdentity.GetConversationIdentity());
 
@@ -245,62 +245,5 @@ namespace valviRel.UI.PatientThread
             Toast.Dispose();
         }
 
-        #region Assignee
-
-        public Func<ITagPickerViewModel> CreateTagViewModel(AssigneeType assigneeType, string defaultAssigneeId,
-            Action<Assignee> fnApplyAssignee)
-        {
-            return () =>
-            {
-                var tagIds = _tagRepo
-                    .GetAllUsersAssigneesAndFlorey(isAssigneingPatient: assigneeType == AssigneeType.PatientResponse);
-
-                var tagPickerViewModel = new TagPickerViewModel(tagIds: tagIds,
-                    defaultTagId: _tagRepo.GetDefaultTagId(defaultAssigneeId,
-                        isAssigneingPatient: assigneeType == AssigneeType.PatientResponse),
-                        x => assigneeType == default(AssigneeType)
-                            ? _GetFloreyAssignees(x.Item3, defaultAssigneeId)
-                            : x.Item1,
-                    useMonochromeIcon: false);
-
-                void ApplyAssignee(TagItem assignee)
-                {
-                    var result = _BuildAssigneeFromTagItem(assignee)?.Map(x => Assignee.FromUser(x.Id),
-                        x => Assignee.FromUserGroup(x.Id));
-                    fnApplyAssignee(result);
-                    // Patient-response assignees apply to every scheduled message with a response
-                    // checkbox, so the user is told when more than one message has changed.
-                    if (assigneeType == AssigneeType.PatientResponse)
-                    {
-                        if (_messagePatientViewModel?.PatientSenderViewModel is PatientMessagesViewModel patientMessageViewModel && result != null)
-                        {
-                            if(patientMessageViewModel
-                                .ScheduledMessages
-                                .Count(x => x.AdviceMessage.PatientResponseCheckboxAvailable) > 1)
-                            {
-                                Toast.Display("The assignee has been updated for all messages", "Responses to multiple messages can only be assigned to one person.", ToastTheme.Info);
-                            }
-                        }
-                    }
-                }
-
-                System.Action<TagItem> fnOnAssigneeApplied = ApplyAssignee;
-                tagPickerViewModel.SubscribeItemApplied(fnOnAssigneeApplied);
-
-                return tagPickerViewModel;
-            };
-        }
-
-        private TagItem _FindAssigneeTag(Assignee assignee, string defaultAssigneeId)
-        {
-            var tagIdentity = assignee != null ? TagIdentity.Assignee(assignee) : null;
-            var tagItem = tagIdentity != null ? _tagRepo.TryFind(tagIdentity) : null;
-
-            // Returns null when there is no assignee or no matching tag. A tag whose id equals
-            // defaultAssigneeId is returned as a default copy.
-            return tagItem != null ? tagItem.Id.Id != defaultAssigneeId ? tagItem : tagItem.CopyAsDefault() : null;
-        }
-
-        #endregion Assignee
     }
 }

@@ -14,6 +14,7 @@ using valviRel.Shared.Patient;
 using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.ServiceLayer.Services;
+using valviRel.ServiceLayer.Services.PatientThreadService;
 using valviRel.UI.MessagePatient;
 using valviRel.UI.MessagePatient.Compose;
 using valviRel.UI.Pharmacy;
@@ -23,6 +24,9 @@ using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using Valvirel.Ticket.PublicDto;
 using MahApps.Metro.Controls.Dialogs;
+using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
+using PatientThreadTicket = valviRel.ServiceLayer.Entities.PatientThreadTicket;
+using PatientThreadContentType = valviRel.ServiceLayer.Entities.PatientThreadContentType;
 
 namespace valviRel.UI.PatientThread
 {
@@ -248,13 +252,11 @@ namespace valviRel.UI.PatientThread
         }
 
         /// <summary>
-        /// Counts items whose actor's runtime type derives directly from PatientThreadPatient. Only
-        /// the immediate base type is checked, so an actor of exactly PatientThreadPatient, or of a
-        /// class two levels down, is not counted. Returns null, not zero, when no ticket has
-        /// loaded.
+        /// Counts the items the patient sent in (patient-initiated requests). Returns null, not
+        /// zero, when no ticket has loaded.
         /// </summary>
         private int? _GetCountPatientInboundMessages() => _latestTicket?.Items
-            .Where(x => x.Actor.GetType().BaseType == typeof(PatientThreadPatient))
+            .Where(x => x.Type == PatientThreadContentType.PatientInitiated)
             .Count();
 
         /// <summary>
@@ -417,39 +419,13 @@ namespace valviRel.UI.PatientThread
 
         public ToastViewModel Toast { get; }
 
-        private ImmutableArray<ThreadItemViewModel> _items;
-
         private int _msgDrwCount;
 
         private readonly List<Action> _preMessageUpdate;
 
         private readonly List<PostUpdateAction> _postMessageUpdate;
 
-        private string? _threadSelectDisplay;
-
         private readonly Lazy<IDisposable?> _lazySubThreadSelectDisplay;
-
-        private bool _areItemsLoading;
-
-        private bool _isScrollAtBottom;
-
-        private bool _isScrollAtTop;
-
-        private bool? _windowIsTopMostAndFocused;
-
-        private bool _showGetMoreNotes;
-
-        private string _conversationTypingText;
-
-        private ImmutableArray<PatientThreadUser> _conversationActiveUsers;
-
-        private string _activeUsersText;
-
-        private string _activeUsersTooltipText;
-
-        private TaggingViewModel? _currentTextForInternalNotes;
-
-        private bool _showNoNotesWatermark;
 
         private string? _justSentLastNoteId;
 
@@ -465,35 +441,21 @@ namespace valviRel.UI.PatientThread
 
         private PatientThreadViewModel.ViewType _viewType;
 
-        private bool _showViewSwitcherPatientMessagingOpen;
-
         private MessagePatientViewModel? _messagePatientViewModel;
 
         private readonly Func<TagItem, string, Task<AssignWithNoteState>> _fnOnChangeAssigneeWithNote;
 
         private bool _addNoteToggledOpen;
 
-        private bool _canUseTeamMessaging;
-
-        private bool _canChangeAssignment;
-
-        private bool _isUrgent;
-
-        private bool _isDone;
-
         private readonly bool _isOutcomeRecordingEnabled;
 
         private bool _unconfirmedMatchPatientDetailsInitialised;
-
-        private bool _canAutoRequestMoreNotes;
 
         private PatientDetailsViewModel? _unconfirmedMatchPatientDetails;
 
         private bool _mobileNumberIsNotVerified;
 
         private readonly LatestValueObservable<(ImmutableArray<TagItem> tagItems, TagItem defaultItem, ImmutableArray<TagItem> floreyAssignees)> _latestAssignees;
-
-        private string? _conversationPaneAssignText;
 
         private PatientThreadViewModel.ConversationActionType _conversationViewToDisplay;
 
