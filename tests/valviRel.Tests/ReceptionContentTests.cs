@@ -10,9 +10,11 @@ using System.Reactive.Threading.Tasks;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
+using valviRel.Appointment.PublicDto;
 using valviRel.Domain;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Content;
@@ -120,6 +122,67 @@ namespace valviRel.Tests
             }
         }
 
+        // Job 13: once the clinical system is connected, booking work for this organisation is
+        // fetched, each request is booked into the first slot the clinical system accepts, and
+        // every outcome is reported with the slot booked or the kind of failure.
+        [Fact]
+        public async Task PatientBookingWorkIsBookedInTheClinicalSystemAndReported()
+        {
+            var identity = _Identity(77);
+            var (_, web, api) = _Offline(identity);
+            var settings = _Settings(mockPrincipalSystem: false);
+            var work = ImmutableArray.Create(_BookingWork("req-1", "slot-1", "slot-2"), _BookingWork("req-2", "slot-3"));
+            var fetches = 0;
+            web.RegisterRequestHandler<Unit, ImmutableArray<SelfBookPatientBookingWork>>(new Regex(Regex.Escape(api.SelfBookPatientBookingWork) + "\\?"),
+                (url, match, req) => Task.FromResult(Interlocked.Increment(ref fetches) == 1 ? work : ImmutableArray<SelfBookPatientBookingWork>.Empty), null);
+            var reports = new System.Collections.Concurrent.ConcurrentQueue<SelfBookPatientBookingWorkResult>();
+            var bothReported = new TaskCompletionSource<bool>();
+            web.RegisterRequestHandler<SelfBookPatientBookingWorkResult, Unit>(new Regex(Regex.Escape(api.SelfBookPatientBookingWork) + "/77/"),
+                (url, match, req) => { reports.Enqueue(req); if (reports.Count == 2) bothReported.TrySetResult(true); return Task.FromResult(Unit.Instance); }, null);
+            var tried = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var patients = Fake<IPatientProvider>.Create((name, args) => name != nameof(IPatientProvider.BookAppointment) ? null
+                : ((BookableAppointmentSlot)args[2]).AppointmentId switch
+                {
+                    var id when _Enqueue(tried, id) == "slot-1" => Result.Fail("Slot already booked"),
+                    "slot-3" => Result.Fail("Could not find patient in Altatec"),
+                    _ => Result.Succeed()
+                });
+            var connectedOrganisation = Fake<IPrincipalSystemOrganisation>.Create((name, _) => name == "get_HasLocalSystemConnection" ? true : null);
+            var clinicalSystem = Fake<IClinicalSystemProvider>.Create((name, _) => name switch
+            {
+                nameof(IClinicalSystemProvider.ObserveExistingInitialise) => Observable.Return(valviRel.Domain.InitialisationStage.CompletedSuccess),
+                nameof(IClinicalSystemProvider.GetOrganisation) => WrappedResult.Create(connectedOrganisation),
+                nameof(IClinicalSystemProvider.GetUser) => WrappedResult.Fail<IPrincipalSystemUser>("No user in this test"),
+                _ => null
+            });
+
+            using var service = new AppointmentBookService(Fake<IOrganisationClient>.Create(), _ApiClient(web, api), patients, clinicalSystem,
+                new SchedulerProvider(settings), identity, new SystemCalls(), settings, Fake<IPatientSyncAuditor>.Create());
+            service.StartListeningForWorkToDo();
+            settings.UpdateFeatures(ImmutableArray<Feature>.Empty);
+
+            Assert.True(await Task.WhenAny(bothReported.Task, Task.Delay(TimeSpan.FromSeconds(10))) == bothReported.Task);
+            Assert.Equal(new[] { "slot-1", "slot-2", "slot-3" }, tried);
+            var booked = Assert.Single(reports, x => x.RequestId == "req-1");
+            Assert.Equal(("slot-2", SelfBookPatientBookingWorkResult.BookingErrorType.None, false), (booked.AppointmentId, booked.Error.Value, booked.IsTerminalFailure.Value));
+            var refused = Assert.Single(reports, x => x.RequestId == "req-2");
+            Assert.Equal((null, SelfBookPatientBookingWorkResult.BookingErrorType.PatientError), (refused.AppointmentId, refused.Error.Value));
+        }
+
+        private static string _Enqueue(System.Collections.Concurrent.ConcurrentQueue<string> queue, string item)
+        {
+            queue.Enqueue(item);
+            return item;
+        }
+
+        private static SelfBookPatientBookingWork _BookingWork(string requestId, params string[] slots) => new SelfBookPatientBookingWork
+        {
+            OrganisationId = 77,
+            RequestId = requestId,
+            Patient = PatientExternalIdentityDto.FromSingleId(new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.NhsNumber, Value = "9434765919" }),
+            Appointments = slots.ToImmutableArray(id => new BookableAppointment { Id = id, StartTime = DateTimeOffset.Now.AddDays(1), SlotType = "Routine" }),
+        };
+
         [Fact]
         public async Task SelfBookAvailabilityIsEmptyWhenTheServerRefuses()
         {
@@ -157,8 +220,8 @@ namespace valviRel.Tests
                 Enumerable.Empty<IHeaderMutator>());
         }
 
-        private static MutableAppSettings _Settings() => new MutableAppSettings(
-            LocationType.Development, VisionRegion.None, useMockPrincipalSystem: true, organisationAltatecCDB: null,
+        private static MutableAppSettings _Settings(bool mockPrincipalSystem = true) => new MutableAppSettings(
+            LocationType.Development, VisionRegion.None, useMockPrincipalSystem: mockPrincipalSystem, organisationAltatecCDB: null,
             isValidationMode: false, defaultEnableInternalValviRelUserTool: false, ImmutableArray<Feature>.Empty,
             isOrgSelectorEnabled: false, artificialRequestDelay: null, useRealChainServer: false, installUpdater: false,
             blockMultipleChainInstances: false, isPracticeGroupsEnabled: false, isPracticeGroupOrgSelectorEnabled: false,
@@ -194,6 +257,27 @@ namespace valviRel.Tests
                     "</sheetData></worksheet>");
             }
             return path;
+        }
+
+        /// <summary>An interface whose members answer from the given function, else with nothing.</summary>
+        private class Fake<T> : System.Runtime.Remoting.Proxies.RealProxy where T : class
+        {
+            private readonly Func<string, object[], object> _fnCall;
+
+            private Fake(Func<string, object[], object> fnCall) : base(typeof(T)) => _fnCall = fnCall;
+
+            public static T Create(Func<string, object[], object> fnCall = null) => (T)new Fake<T>(fnCall).GetTransparentProxy();
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                var type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                var result = _fnCall?.Invoke(call.MethodName, call.Args)
+                    ?? (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>)
+                        ? typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null)
+                        : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
         }
 
         private class ChainContext : IApplicationContextProvider
