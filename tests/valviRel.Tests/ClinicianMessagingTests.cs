@@ -20,6 +20,8 @@ using Valvirel.Library.Extensions;
 using Valvirel.Library.Extensions.Analytics;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.Entities.ClinicianMessaging;
+using valviRel.UI.ExternalEmail.ConversationList;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.Analytics;
@@ -60,6 +62,64 @@ namespace valviRel.Tests
             Assert.True(validator.IsBlockedEmailAddress(" NoReply@Surgery.example"));
             Assert.False(validator.IsBlockedEmailAddress("gp@ward.surgery.example"));
             validator.Dispose();
+        }
+
+        // Job 7: a search for a misspelt name goes to the server, whose corrected term and
+        // matches come back; a blank term lists every contact alphabetically instead, and a
+        // failed search gives no contacts under the caller's own term.
+        [Fact]
+        public async Task ContactSearchTakesTheServersCorrectedTermAndListsAllForABlankOne()
+        {
+            var smith = new EmailContact("c-1", "smith@surgery.example", "Dr Smith");
+            var calls = new List<string>();
+            var email = Fake<IExternalEmailService>.Create((method, args) =>
+            {
+                calls.Add(method.Name + ":" + args[0]);
+                return method.Name switch
+                {
+                    nameof(IExternalEmailService.SearchContacts) => Task.FromResult((string)args[0] == "Smyth"
+                        ? WrappedResult.Create(new ContactSearchResults(40, ImmutableArray.Create(smith), "Smith"))
+                        : WrappedResult.Fail<ContactSearchResults>("Server error")),
+                    nameof(IExternalEmailService.GetContacts) => Task.FromResult(WrappedResult.Create(new ContactSearchResults(40, ImmutableArray.Create(smith)))),
+                    _ => null,
+                };
+            });
+            var search = new valviRel.ServiceLayer.Services.ClinicianMessaging.ContactSearchService(email, _AppSettings());
+
+            var misspelt = await search.SearchContacts("Smyth", null);
+            var blank = await search.SearchContacts("  ", null);
+            var failed = await search.SearchContacts("Jones", null);
+
+            Assert.Equal("Smith", misspelt.AppliedSearchTerm);
+            Assert.Equal(new[] { smith }, misspelt.MatchingContacts);
+            Assert.Equal(new[] { smith }, blank.MatchingContacts);
+            Assert.Equal(40, blank.TotalOrganisationContacts);
+            Assert.Equal(new[] { "SearchContacts:Smyth", "GetContacts:Alphabetical", "SearchContacts:Jones" }, calls);
+            Assert.Equal("Jones", failed.AppliedSearchTerm);
+            Assert.Empty(failed.MatchingContacts);
+        }
+
+        // Job 7 (conversation list): an open conversation has an unanswered incoming email and is
+        // not archived, done is archived, sent has an outgoing email; a conversation sorts by the
+        // later of its newest email and its last assignment.
+        [Fact]
+        public void ConversationSummariesFallIntoTheirSubfoldersAndSortByLatestActivity()
+        {
+            var t0 = new DateTimeOffset(2026, 1, 5, 9, 0, 0, TimeSpan.Zero);
+            EmailMessage Email(EmailMessageType type, DateTimeOffset at) => new EmailMessage("Dr Jones", "Pharmacy", new MessageBody(null, "Hi\nThanks", null),
+                "e-" + at.Ticks, at, null, null, null, false, type, ImmutableArray<EmailAttachment>.Empty, null, null, null);
+            var assigned = new AssignedEvent("a-1", new UnknownAssignee(), t0.AddHours(3), true, null, null);
+            var open = new valviRel.UI.ExternalEmail.ConversationList.ConversationSummary(new PatientEmailConversation(null, new EmailConversation("c-1", "ec-1", "CR1", "Referral",
+                ImmutableArray.Create(Email(EmailMessageType.Incoming, t0)), ImmutableArray.Create<ConversationEvent>(assigned), new UnknownAssignee(), false, "rv")));
+            var done = new valviRel.UI.ExternalEmail.ConversationList.ConversationSummary(new PatientEmailConversation(null, new EmailConversation("c-2", "ec-2", "CR2", "Reply",
+                ImmutableArray.Create(Email(EmailMessageType.Outgoing, t0), Email(EmailMessageType.Incoming, t0.AddHours(1))), ImmutableArray<ConversationEvent>.Empty, new UnknownAssignee(), true, "rv")));
+
+            Assert.Equal(new[] { true, false, false }, new[] { Subfolder.Open, Subfolder.Done, Subfolder.Sent }.Select(x => x.IncludesConversation(open)));
+            Assert.Equal(new[] { false, true, true }, new[] { Subfolder.Open, Subfolder.Done, Subfolder.Sent }.Select(x => x.IncludesConversation(done)));
+            Assert.Equal(t0.AddHours(3), open.LastUpdated);
+            Assert.Equal(t0.AddHours(1), done.LastUpdated);
+            Assert.Equal("Hi Thanks", done.Preview);
+            Assert.Equal(2, open.UnreadCount);
         }
 
         // Job 14: a tracker event reaches RudderStack through RudderStackAnalyticsService and the
