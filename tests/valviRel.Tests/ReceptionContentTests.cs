@@ -40,18 +40,21 @@ namespace valviRel.Tests
     {
         // Job 8: a content workbook loaded by the user shows its visible reasons, searchable by
         // alternative term, with the mapped clinician listed as appropriate; committing pushes the
-        // loaded commands for the organisation and clears the local edits.
+        // loaded commands for the organisation and clears the local edits; another desktop of the
+        // organisation, told of the change, downloads the commit and shows the same card.
         [Fact]
         public async Task LoadedContentFileIsShownAndCommittedToTheServer()
         {
-            var (service, web, api) = _Offline(_Identity(71));
+            var identity = _Identity(71);
+            var (service, web, api) = _Offline(identity);
+            var title = "Repeat prescription " + Guid.NewGuid().ToString("N").Substring(0, 6);
             var path = _Workbook(
                 ("EntityMapping", new[] { new object[] { "Type", "Name", "External Id", "External Name" }, new object[] { "User", "Dr Smith", "S1", "SystmOne" } }),
                 ("Data", new[]
                 {
                     new object[] { "Reason", "Hide", "Alternative Terms", "Comment", "Dr Smith" },
                     new object[] { "(how to fill in)", "", "", "", "" },
-                    new object[] { "Repeat prescription", "", "meds, tablets", "Check the template", "1\nmornings only" },
+                    new object[] { title, "", "meds, tablets", "Check the template", "1\nmornings only" },
                     new object[] { "Internal reason", "Y", "", "Staff only", "" },
                 }));
             var shown = service.GetObservableAllReasonsForCalling().FirstAsync(x => x.Reasons.Any()).Timeout(TimeSpan.FromSeconds(10)).ToTask();
@@ -60,8 +63,8 @@ namespace valviRel.Tests
             await shown;
 
             var reason = Assert.Single(service.GetReasonsForCalling("tablets"));
-            Assert.Equal("Repeat prescription", reason.Reason);
-            Assert.Equal(new[] { "Repeat prescription" }, service.GetReasonsForCalling("").Select(x => x.Reason));
+            Assert.Equal(title, reason.Reason);
+            Assert.Equal(new[] { title }, service.GetReasonsForCalling("").Select(x => x.Reason));
             var appropriate = Assert.Single(reason.Sections, x => x.Type == ReasonInfoType.Appropriate);
             Assert.Equal("Dr Smith (mornings only)", string.Concat(appropriate.Details.Single().Select(x => x.Text)));
 
@@ -74,6 +77,21 @@ namespace valviRel.Tests
             Assert.Equal("First import", received.CommitDetails);
             Assert.NotEmpty(received.Commands);
             Assert.False(service.UserHasLocalEdits());
+
+            web.RegisterRequestHandler<Unit, string>(new Regex(Regex.Escape(api.ContentVersion)), (url, match, req) => Task.FromResult("v-" + title), null);
+            web.RegisterRequestHandler<Unit, ContentGetObject>(new Regex(Regex.Escape(api.ContentData)), (url, match, req) => Task.FromResult(new ContentGetObject
+            {
+                OrganisationId = 71, Version = "v-" + title,
+                Commits = ImmutableArray.Create(new ContentCommit { Identity = new CommitIdentity("c1", new ContentUser("u1", "Dr Jones"), DateTimeOffset.Now, received.CommitDetails), Commands = received.Commands })
+            }), null);
+            var pushed = Fake<IOrganisationClient>.Create((name, _) => name == nameof(IOrganisationClient.GetObservableOrganisationChanges)
+                ? Observable.Return(new OrganisationChange { OrganisationId = 71, Type = OrganisationChangeType.Content }) : null);
+            var other = _Service(identity, web, api, pushed);
+            var downloaded = other.GetObservableAllReasonsForCalling().FirstAsync(x => x.Reasons.Any(r => r.Reason == title)).Timeout(TimeSpan.FromSeconds(10)).ToTask();
+            other.InitialiseSystem();
+            await downloaded;
+            Assert.Equal(title, Assert.Single(other.GetReasonsForCalling("tablets")).Reason);
+            other.Dispose();
         }
 
         // What the content jobs rest on: a bad path or a file with no usable sheets is refused,
@@ -199,16 +217,21 @@ namespace valviRel.Tests
 
         private static (ReceptionStreamService, MockWebSystemCalls, ApiConstants) _Offline(TestIdentity identity)
         {
+            var settings = _Settings();
+            var api = new ApiConstants();
+            var web = new MockWebSystemCalls(new SystemCalls(), settings);
+            return (_Service(identity, web, api, Fake<IOrganisationClient>.Create()), web, api);
+        }
+
+        private static ReceptionStreamService _Service(TestIdentity identity, MockWebSystemCalls web, ApiConstants api, IOrganisationClient hub)
+        {
             var systemCalls = new SystemCalls();
             var settings = _Settings();
             var schedulers = new SchedulerProvider(settings);
-            var api = new ApiConstants();
-            var web = new MockWebSystemCalls(systemCalls, settings);
-            // The organisation change service only drives the server poll, which these tests do not start.
-            var contentManager = new ReceptionContentManager(schedulers, null, systemCalls, _ApiClient(web, api),
+            var contentManager = new ReceptionContentManager(schedulers, new OrganisationWebChangeService(schedulers, hub, identity), systemCalls, _ApiClient(web, api),
                 new FileContentManagerFactory(systemCalls), new ReceptionContentDefintion(new RegistryPersistence(), identity));
             var stateManager = new ContentStateManager(schedulers, new ContentModelConverter(systemCalls));
-            return (new ReceptionStreamService(schedulers, systemCalls, contentManager, stateManager, new ContentExcelFileParser(), settings, identity), web, api);
+            return new ReceptionStreamService(schedulers, systemCalls, contentManager, stateManager, new ContentExcelFileParser(), settings, identity);
         }
 
         private static ApiClient _ApiClient(MockWebSystemCalls web, ApiConstants api)
