@@ -165,16 +165,7 @@ namespace valviRel.Tests
                     "slot-3" => Result.Fail("Could not find patient in Altatec"),
                     _ => Result.Succeed()
                 });
-            var connectedOrganisation = Fake<IPrincipalSystemOrganisation>.Create((name, _) => name == "get_HasLocalSystemConnection" ? true : null);
-            var clinicalSystem = Fake<IClinicalSystemProvider>.Create((name, _) => name switch
-            {
-                nameof(IClinicalSystemProvider.ObserveExistingInitialise) => Observable.Return(valviRel.Domain.InitialisationStage.CompletedSuccess),
-                nameof(IClinicalSystemProvider.GetOrganisation) => WrappedResult.Create(connectedOrganisation),
-                nameof(IClinicalSystemProvider.GetUser) => WrappedResult.Fail<IPrincipalSystemUser>("No user in this test"),
-                _ => null
-            });
-
-            using var service = new AppointmentBookService(Fake<IOrganisationClient>.Create(), _ApiClient(web, api), patients, clinicalSystem,
+            using var service = new AppointmentBookService(Fake<IOrganisationClient>.Create(), _ApiClient(web, api), patients, _ConnectedClinicalSystem(),
                 new SchedulerProvider(settings), identity, new SystemCalls(), settings, Fake<IPatientSyncAuditor>.Create());
             service.StartListeningForWorkToDo();
             settings.UpdateFeatures(ImmutableArray<Feature>.Empty);
@@ -187,7 +178,67 @@ namespace valviRel.Tests
             Assert.Equal((null, SelfBookPatientBookingWorkResult.BookingErrorType.PatientError), (refused.AppointmentId, refused.Error.Value));
         }
 
-        private static string _Enqueue(System.Collections.Concurrent.ConcurrentQueue<string> queue, string item)
+        // Job 13: the appointment book sync reads the booked appointments of the requested range
+        // from the clinical system, from now on when the range starts in the past, and reports
+        // them with the patient's details; a request whose server clock is 30 minutes or more
+        // apart is answered empty and unsuccessful without reading the clinical system.
+        [Fact]
+        public async Task AppointmentBookSyncReportsTheBookedAppointmentsOfTheRequestedRange()
+        {
+            var identity = _Identity(78);
+            var (_, web, api) = _Offline(identity);
+            var settings = _Settings(mockPrincipalSystem: false);
+            var now = DateTimeOffset.Now;
+            var work = ImmutableArray.Create(
+                new AppointmentBookWork { RequestId = "req-1", From = now.AddHours(-2), To = now.AddDays(1), Now = now },
+                new AppointmentBookWork { RequestId = "req-2", From = now, To = now.AddDays(1), Now = now.AddHours(-1) });
+            var fetches = 0;
+            web.RegisterRequestHandler<Unit, ImmutableArray<AppointmentBookWork>>(new Regex(Regex.Escape(api.AppointmentBookWork) + "\\?"),
+                (url, match, req) => Task.FromResult(Interlocked.Increment(ref fetches) == 1 ? work : ImmutableArray<AppointmentBookWork>.Empty), null);
+            var reports = new System.Collections.Concurrent.ConcurrentQueue<AppointmentBookWorkResult>();
+            var bothReported = new TaskCompletionSource<bool>();
+            web.RegisterRequestHandler<AppointmentBookWorkResult, Unit>(new Regex(Regex.Escape(api.AppointmentBookWork) + "/78/"),
+                (url, match, req) => { reports.Enqueue(req); if (reports.Count == 2) bothReported.TrySetResult(true); return Task.FromResult(Unit.Instance); }, null);
+            var patient = new valviRel.Shared.MedicalRecord.PatientDemographics(PatientIdentityMapper.MapToPatientId(_NhsPatient()),
+                valviRel.Shared.MedicalRecord.NameData.CreateFromPrincipalSystem("Mr", "John", "Smith", null), new DateTime(1970, 1, 2), valviRel.Shared.MedicalRecord.Gender.Male, null, true);
+            var readFrom = new System.Collections.Concurrent.ConcurrentQueue<DateTime>();
+            var clinicalSystem = _ConnectedClinicalSystem((name, args) => name != nameof(IClinicalSystemProvider.GetBookedAppointments) ? null
+                : WrappedResult.Create(new AppointmentSlotsResult<BookedAppointmentSlot>(ImmutableList.Create(new BookedAppointmentSlot("a1", null, _Enqueue(readFrom, (DateTime)args[1]).AddHours(3),
+                    "Routine", "Main site", patient, ImmutableArray<valviRel.Domain.Clinician>.Empty)), valviRel.Domain.PrincipalSystemType.Altatec)));
+
+            using var service = new AppointmentBookSyncService(Fake<IOrganisationClient>.Create(), _ApiClient(web, api), clinicalSystem,
+                new SchedulerProvider(settings), identity, new SystemCalls(), settings, Fake<IPatientSyncAuditor>.Create());
+            service.StartListeningForWorkToDo();
+            settings.UpdateFeatures(ImmutableArray<Feature>.Empty);
+
+            Assert.True(await Task.WhenAny(bothReported.Task, Task.Delay(TimeSpan.FromSeconds(10))) == bothReported.Task);
+            Assert.InRange(Assert.Single(readFrom), now.LocalDateTime, DateTime.Now);
+            var read = Assert.Single(reports, x => x.RequestId == "req-1");
+            Assert.True(read.Success);
+            Assert.InRange(read.From.Value, now, DateTimeOffset.Now);
+            var appointment = Assert.Single(read.Appointments.Value);
+            Assert.Equal(("a1", new DateTime(1970, 1, 2)), (appointment.Id, appointment.BookedPatientDemographics.DateOfBirth.Value));
+            var skewed = Assert.Single(reports, x => x.RequestId == "req-2");
+            Assert.False(skewed.Success);
+            Assert.Empty(skewed.Appointments.Value);
+        }
+
+        private static IClinicalSystemProvider _ConnectedClinicalSystem(Func<string, object[], object> fnOther = null)
+        {
+            var connectedOrganisation = Fake<IPrincipalSystemOrganisation>.Create((name, _) => name == "get_HasLocalSystemConnection" ? true : null);
+            return Fake<IClinicalSystemProvider>.Create((name, args) => name switch
+            {
+                nameof(IClinicalSystemProvider.ObserveExistingInitialise) => Observable.Return(valviRel.Domain.InitialisationStage.CompletedSuccess),
+                nameof(IClinicalSystemProvider.GetOrganisation) => WrappedResult.Create(connectedOrganisation),
+                nameof(IClinicalSystemProvider.GetUser) => WrappedResult.Fail<IPrincipalSystemUser>("No user in this test"),
+                _ => fnOther?.Invoke(name, args)
+            });
+        }
+
+        private static PatientExternalIdentityDto _NhsPatient() =>
+            PatientExternalIdentityDto.FromSingleId(new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.NhsNumber, Value = "9434765919" });
+
+        private static T _Enqueue<T>(System.Collections.Concurrent.ConcurrentQueue<T> queue, T item)
         {
             queue.Enqueue(item);
             return item;
@@ -197,7 +248,7 @@ namespace valviRel.Tests
         {
             OrganisationId = 77,
             RequestId = requestId,
-            Patient = PatientExternalIdentityDto.FromSingleId(new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.NhsNumber, Value = "9434765919" }),
+            Patient = _NhsPatient(),
             Appointments = slots.ToImmutableArray(id => new BookableAppointment { Id = id, StartTime = DateTimeOffset.Now.AddDays(1), SlotType = "Routine" }),
         };
 
