@@ -6,7 +6,7 @@ using System.Windows.Input;
 using valviRel.Desktop.Shared.Chain.Extensions;
 using valviRel.Desktop.Shared.Chain.Interfaces;
 using Serilog;
-using static valviRel.UI.SmsMessageBoxCodeBehindBehaviour;
+using static valviRel.UI.MessagePatient.SmsMessageBoxCodeBehindBehaviour;
 
 namespace valviRel.UI.MessagePatient
 {

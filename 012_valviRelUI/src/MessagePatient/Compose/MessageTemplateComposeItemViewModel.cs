@@ -23,7 +23,7 @@ namespace valviRel.UI.MessagePatient.Compose
 
         /// <summary>
         /// Section titles, headers and placeholders pass no source, so they take the default
-        /// NhsCovid source. If their icon or background is read, they get the yellow template look.
+        /// ValviRel source. If their icon or background is read, they get the yellow template look.
         /// </summary>
         public static MessageTemplateComposeItemViewModel CreateSectionTitle(string text)
         {
@@ -72,10 +72,10 @@ namespace valviRel.UI.MessagePatient.Compose
         private readonly MessageTemplate.MessageTemplateSource _templateSource;
         private readonly ItemType _itemType;
         /// <summary>
-        /// The source defaults to NhsCovid unless the caller passes one; only the Pathway and
+        /// The source defaults to ValviRel unless the caller passes one; only the Pathway and
         /// Florey factories do.
         /// </summary>
-        protected MessageTemplateComposeItemViewModel(string text, bool enabled, ICommand command, ItemType itemType, bool appearsDisabled = false, string itemId = null, Action<string> previewCommand = null, MessageTemplate.MessageTemplateSource source = MessageTemplate.MessageTemplateSource.NhsCovid)
+        protected MessageTemplateComposeItemViewModel(string text, bool enabled, ICommand command, ItemType itemType, bool appearsDisabled = false, string itemId = null, Action<string> previewCommand = null, MessageTemplate.MessageTemplateSource source = MessageTemplate.MessageTemplateSource.ValviRel)
         {
             Description = text;
             IsEnabled = enabled;
@@ -115,9 +115,9 @@ namespace valviRel.UI.MessagePatient.Compose
         {
             switch (_templateSource)
             {
-                case MessageTemplate.MessageTemplateSource.NhsCovid:
-                case MessageTemplate.MessageTemplateSource.Team:
-                case MessageTemplate.MessageTemplateSource.Practice:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
+                case MessageTemplate.MessageTemplateSource.User:
+                case MessageTemplate.MessageTemplateSource.Organisation:
                     return BrushesHelper.Yellow.Intensity5;
                 case MessageTemplate.MessageTemplateSource.Pathway:
                     return BrushesHelper.Green.Intensity5;
@@ -138,9 +138,9 @@ namespace valviRel.UI.MessagePatient.Compose
         {
             switch (_templateSource)
             {
-                case MessageTemplate.MessageTemplateSource.NhsCovid:
-                case MessageTemplate.MessageTemplateSource.Team:
-                case MessageTemplate.MessageTemplateSource.Practice:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
+                case MessageTemplate.MessageTemplateSource.User:
+                case MessageTemplate.MessageTemplateSource.Organisation:
                     return ComposeConstants.Icons.Template(BrushesHelper.Yellow.Intensity100);
                 case MessageTemplate.MessageTemplateSource.Pathway:
                     return ComposeConstants.Icons.Pathway(BrushesHelper.Green.Intensity100);

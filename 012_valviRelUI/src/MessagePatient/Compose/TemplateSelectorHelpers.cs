@@ -36,10 +36,9 @@ namespace valviRel.UI.MessagePatient.Compose
         {
             switch (selectedTemplateSource)
             {
-                case MessageTemplate.MessageTemplateSource.NhsCovid:
-                case MessageTemplate.MessageTemplateSource.NhsGpTemplate:
-                case MessageTemplate.MessageTemplateSource.Practice:
-                case MessageTemplate.MessageTemplateSource.Team:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
+                case MessageTemplate.MessageTemplateSource.Organisation:
+                case MessageTemplate.MessageTemplateSource.User:
                     return "Template";
                 case MessageTemplate.MessageTemplateSource.Pathway:
                     return "Pathway";
