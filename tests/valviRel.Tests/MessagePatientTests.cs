@@ -14,6 +14,7 @@ using valviRel.ServiceLayer.HubClients;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Classes;
+using valviRel.Shared.Constants;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
@@ -69,6 +70,39 @@ namespace valviRel.Tests
             Assert.Equal("Bloods", state.MessagesState.SelectedMessageTemplate.Title);
         }
 
+        // A Florey questionnaire chosen from the server's list enrols the patient: the enrolment
+        // request names the questionnaire's condition and the patient's number.
+        [Fact]
+        public async Task ChosenFloreyQuestionnaireEnrolsThePatient()
+        {
+            using var o = await new Offline().Start();
+            o.Settings.UpdateFeatures(ImmutableArray.Create(new Feature(FeatureName.Florey, true)));
+            var conditionId = Guid.NewGuid();
+            o.Web.RegisterRequestHandler<Unit, FloreyTemplatesResponse>(new Regex(Regex.Escape(o.Api.FloreyTemplatesController)),
+                (url, match, req) => Task.FromResult(new FloreyTemplatesResponse
+                {
+                    Groups = ImmutableArray.Create(FloreyMessageGroup.Create(ImmutableArray.Create(new Valvirel.PatientMessaging.PublicDto.FloreyMessageTemplate
+                    {
+                        Id = conditionId, Title = "Asthma review", TemplateBody = "Please tell us how your asthma has been.",
+                        Availability = FloreyAvailabilityState.Available, Type = FloreyProductType.Standard
+                    }), "Long term conditions"))
+                }), null);
+            var posted = o.Web.GetObservablePost(o.Url(o.Api.FloreyEnrolmentController)).Replay();
+            posted.Connect();
+            await o.ComposeSms("Hello");
+
+            var florey = (await o.Service.GetObservableFloreyTemplates().FirstAsync(x => x.Length > 0).Timeout(TimeSpan.FromSeconds(20))).Single();
+            o.Service.SelectFloreyTemplate(o.Session, florey);
+            await o.State(x => x.FloreyState.SelectedFloreyTemplate?.Id == florey.Id);
+            var result = await o.Service.SendFloreyMessage(o.Session, TicketIdentity.LocalEmptyForPatient, AnalyticPropertyValue.AppOrigin.Desktop, null);
+
+            Assert.True(result.Success, result.Error);
+            var request = JSONHelpers.DeserializeSafeIgnoreCase<valviRel.Shared.DTO.FloreyEnrolmentRequest>(await posted.FirstAsync().ToTask(), "request", null);
+            Assert.Equal(conditionId, request.ConditionId);
+            Assert.Equal("07700900123", request.MobileNumber);
+            Assert.Contains("Please tell us how your asthma has been.", request.TextMessageBody);
+        }
+
         // An empty message is refused before anything reaches the server, and a server error comes
         // back as a failed send.
         [Fact]
@@ -96,6 +130,7 @@ namespace valviRel.Tests
         private sealed class Offline : IDisposable
         {
             public readonly MockWebSystemCalls Web;
+            public readonly MutableAppSettings Settings;
             public readonly ApiConstants Api = new ApiConstants();
             public readonly MessagePatientService Service;
             public readonly SessionKey Session = new SessionKey(Guid.NewGuid());
@@ -110,7 +145,7 @@ namespace valviRel.Tests
 
             public Offline(bool failingServer = false)
             {
-                var settings = new MutableAppSettings(
+                var settings = Settings = new MutableAppSettings(
                     LocationType.Development, VisionRegion.None, useMockPrincipalSystem: true, organisationAltatecCDB: null,
                     isValidationMode: false, defaultEnableInternalValviRelUserTool: false, ImmutableArray<Feature>.Empty,
                     isOrgSelectorEnabled: false, artificialRequestDelay: null, useRealChainServer: false, installUpdater: false,
