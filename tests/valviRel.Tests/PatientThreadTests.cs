@@ -17,6 +17,10 @@ using valviRel.ServiceLayer.Interfaces;
 using valviRel.ServiceLayer.Interfaces.WriteToRecord;
 using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.Services.WriteToRecord;
+using valviRel.ServiceLayer.Services.PatientThreadService;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using Entities = valviRel.ServiceLayer.Entities;
 using valviRel.Shared.MedicalCodes;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
@@ -81,6 +85,32 @@ namespace valviRel.Tests
             }
         }
 
+        // Job 6: a note added to a conversation the server holds for the patient reaches the
+        // (stub) server, and the service loads the conversation with both notes into the
+        // patient's thread.
+        [Fact]
+        public async Task AddingANoteSendsItAndLoadsThePatientsConversationWithIt()
+        {
+            var (service, web, api, factory) = _Service();
+            using (factory)
+            {
+                var hub = factory.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.PatientThreadAddNote) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
+                var pushed = new List<PatientThreadItemUpdate>();
+                hub.On<PatientThreadItemUpdate>(nameof(IPracticeHubDesktopClient.OnPatientThreadItemChanged), pushed.Add);
+                var summary = await _AddNoteTicket(web, api, "Call back after bloods");
+                var patient = await service.GetCreatePatientThreadPatient(PatientIdentityMapper.MapToPatientId(_patient));
+                var identity = new Entities.PatientTicketIdentity(patient.Key, new Entities.TicketIdentity(Entities.TicketIdentity.IdentityType.Note, summary.Identity.Id));
+
+                var added = await service.AddNote(identity, ImmutableArray.Create<Entities.NoteSegment>(new Entities.NoteTextSegment("Bloods fine")));
+
+                Assert.Equal(identity.TicketIdentity, added);
+                Assert.Contains(pushed, x => x.TicketSummary.Identity.Id == summary.Identity.Id && x.Note?.Message.Segments.Texts.Value.Single().Text == "Bloods fine");
+                var loaded = await service.GetObservableTicket(identity).FirstAsync().ToTask();
+                Assert.Equal(new[] { "Call back after bloods", "Bloods fine" },
+                    loaded.Ticket.Items.OfType<Entities.PatientThreadNote>().Select(x => x.Message.Segments.OfType<Entities.NoteTextSegment>().Single().Text));
+            }
+        }
+
         private static async Task<TicketSummary> _AddNoteTicket(MockWebSystemCalls web, IApiConstants api, string text)
         {
             await _Post(web, api, api.PatientThreadUpdatePatient, new UpdatePatientsRequest
@@ -100,18 +130,58 @@ namespace valviRel.Tests
             return segments;
         }
 
-        private static (MockWebSystemCalls, IApiConstants, StubHubConnectionFactory) _Offline()
-        {
-            var settings = new MutableAppSettings(
+        private static MutableAppSettings _OfflineSettings() => new MutableAppSettings(
                 LocationType.Development, VisionRegion.None, useMockPrincipalSystem: true, organisationAltatecCDB: null,
                 isValidationMode: false, defaultEnableInternalValviRelUserTool: false, ImmutableArray<Feature>.Empty,
                 isOrgSelectorEnabled: false, artificialRequestDelay: null, useRealChainServer: false, installUpdater: false,
                 blockMultipleChainInstances: false, isPracticeGroupsEnabled: false, isPracticeGroupOrgSelectorEnabled: false,
                 unifiedInboxUrl: null, valvirelPrNumber: null, mockPrincipalSystem: PrincipalSystemType.Altatec,
                 enableTandemLocalTestingMode: false, useLeastStableWebView2Version: false);
+
+        private static (MockWebSystemCalls, IApiConstants, StubHubConnectionFactory) _Offline()
+        {
+            var settings = _OfflineSettings();
             var web = new MockWebSystemCalls(new SystemCalls(), settings);
             var api = new ApiConstants();
             return (web, api, new StubHubConnectionFactory(new SchedulerProvider(settings), null, null, null, web, api, settings));
+        }
+
+        /// <summary>
+        /// The patient thread service over the offline web API and stub hubs, with the signed-in
+        /// user and the organisation (1, approved) that the organisation sync would set, and the
+        /// mock ALTATEC system that SyncServicesTests initialises. The services the load and
+        /// add-note paths reach are the program's own; those only the hub start uses (workflow,
+        /// templates, record-write trackers) are left out.
+        /// </summary>
+        private static (PatientThreadService, MockWebSystemCalls, IApiConstants, StubHubConnectionFactory) _Service()
+        {
+            const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            var settings = _OfflineSettings();
+            var systemCalls = new SystemCalls();
+            var schedulers = new SchedulerProvider(new NoDelaySimulator());
+            var web = new MockWebSystemCalls(systemCalls, settings);
+            var api = new ApiConstants();
+            var cookies = new RegistryCookieStore(new AuthHelper(), api);
+            var apiClient = new ApiClient(schedulers, new ChainContext(), api, systemCalls, web, cookies,
+                new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
+                Enumerable.Empty<IHeaderMutator>());
+            var identity = new IdentityService(schedulers, apiClient, new InterChainProcessService(systemCalls), new RegistryPersistence(), systemCalls);
+            web.RegisterRequestHandler<Valvirel.Account.PublicDto.LoginWithPasswordlessRequest, Valvirel.Account.PublicDto.LoginResult>(
+                new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(api.AccountApiLoginWithPasswordless) + "$"),
+                (url, match, req) => Task.FromResult(new Valvirel.Account.PublicDto.LoginResult { ValviRelUserId = "u-7", FullName = "Dr Jones", Email = req.Email }), null);
+            Assert.True(identity.LoginWithPasswordless("jones@example.org", "token", PasswordlessType.MagicLink).Result);
+            identity.UpdateOrganisationDefinition(OrganisationIdentity.FromId(1));
+            identity.UpdateOrganisationUserStatus(1, OrganisationUserApprovalStatus.Approved, OrganisationUserRole.Member, true);
+            var clinical = (dynamic)typeof(SyncServicesTests).GetMethod("_InitialisedClinicalSystem", hidden).Invoke(null,
+                new[] { Activator.CreateInstance(typeof(SyncServicesTests).GetNestedType("TestSystemCalls", System.Reflection.BindingFlags.NonPublic)) });
+            ClinicalSystemProvider clinicalSystem = clinical.Item1;
+            PatientProvider patients = clinical.Item2;
+            var hubs = new StubHubConnectionFactory(schedulers, identity, clinicalSystem, patients, web, api, settings);
+            var hub = new OrganisationClient(schedulers, systemCalls, cookies, api, hubs, identity, new RegistryPersistence(), settings);
+            var service = new PatientThreadService(schedulers, hub, identity, clinicalSystem, patients, systemCalls, apiClient, settings, null,
+                new MedicalCodeProvider(null), new RegistryPersistence(), null, null, null,
+                new OrganisationMembershipProvider(apiClient, schedulers, identity), new WriteToRecordOrchestrator(patients), null, null, null);
+            return (service, web, api, hubs);
         }
 
         private static Task<HttpResponseMessage> _Post<T>(MockWebSystemCalls web, IApiConstants api, string route, T body) =>
