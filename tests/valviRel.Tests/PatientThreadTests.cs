@@ -111,6 +111,28 @@ namespace valviRel.Tests
             }
         }
 
+        // A new conversation needs a matched patient (and a user to assign it to): for the
+        // unmatched patient nothing is created. A note the server refuses (its conversation is
+        // done) gives no identity.
+        [Fact]
+        public async Task AddingANoteFailsForAnUnmatchedNewConversationOrADoneOne()
+        {
+            var (service, web, api, factory) = _Service();
+            using (factory)
+            {
+                factory.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.PatientThreadAddNote) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
+                var segments = ImmutableArray.Create<Entities.NoteSegment>(new Entities.NoteTextSegment("Too late"));
+                Assert.Null(await service.AddNote(Entities.PatientTicketIdentity.LocalEmptyForPatient(PatientKey.UnmatchedPatientKey), segments));
+
+                var summary = await _AddNoteTicket(web, api, "First note");
+                await _Post(web, api, api.PatientThreadMarkTicketDone, new PatientTicketMarkDone { OrganisationId = 1, TicketIdentity = summary.Identity });
+                var patient = await service.GetCreatePatientThreadPatient(PatientIdentityMapper.MapToPatientId(_patient));
+                var identity = new Entities.PatientTicketIdentity(patient.Key, new Entities.TicketIdentity(Entities.TicketIdentity.IdentityType.Note, summary.Identity.Id));
+
+                Assert.Null(await service.AddNote(identity, segments));
+            }
+        }
+
         private static async Task<TicketSummary> _AddNoteTicket(MockWebSystemCalls web, IApiConstants api, string text)
         {
             await _Post(web, api, api.PatientThreadUpdatePatient, new UpdatePatientsRequest
