@@ -34,13 +34,13 @@ namespace valviRel.UI.DesignerViewModels
 
     public double PopupMinWidth { get; } = 650;
 
-    public RelayCommand EnterCommand { get; } = new RelayCommand();
+    public RelayCommand EnterCommand { get; } = new RelayCommand(() => { });
 
-    public RelayCommand DeleteCommand { get; } = new RelayCommand();
+    public RelayCommand DeleteCommand { get; } = new RelayCommand(() => { });
 
-    public RelayCommand MoveUpCommand { get; } = new RelayCommand();
+    public RelayCommand MoveUpCommand { get; } = new RelayCommand(() => { });
 
-    public RelayCommand MoveDownCommand { get; } = new RelayCommand();
+    public RelayCommand MoveDownCommand { get; } = new RelayCommand(() => { });
     public bool ClosePopupOnEnter { get; } = true;
 
     public void TriggerTextChange() { }
@@ -84,6 +84,6 @@ namespace valviRel.UI.DesignerViewModels
 
     public ICommand AddItemCommand { get; }
 
-    private static ReasonListItem _ReasonItem(string description) => new ReasonListItem(ReasonListItemType.ReasonForCalling, description);
+    private static ReasonListItem _ReasonItem(string description) => new ReasonListItem(ReasonListItemType.ReasonForCalling, description, null);
   }
 }
