@@ -1,5 +1,6 @@
-// Namespaces that the PatientThreadViewModel pieces name in a using directive but take nothing from.
+// Namespaces that the PatientThread view models name in a using directive but take nothing from.
 namespace valviRel.Desktop.Extensions { }
+namespace valviRel.Desktop.Shared.ActionArgsSelector { }
 namespace valviRel.Desktop.Shared.Analytics { }
 namespace valviRel.Desktop.Shared.Methods { }
 namespace valviRel.Desktop.UI.Shared { }
@@ -10,9 +11,14 @@ namespace valviRel.Infrastructure.Threading.Tasks { }
 namespace valviRel.Infrastructure.Threading.Tasks.Messaging { }
 namespace valviRel.ServiceLayer.Abstractions.Model.NetFx { }
 namespace valviRel.ServiceLayer.Chain.Entities { }
+namespace valviRel.ServiceLayer.Chain.MessagePatient { }
+namespace valviRel.ServiceLayer.Chain.Models { }
+namespace valviRel.ServiceLayer.Chain.PatientTicketList { }
 namespace valviRel.ServiceLayer.Controllers { }
 namespace valviRel.ServiceLayer.ConversationPatient { }
+namespace valviRel.ServiceLayer.Entities.ClinicianMessaging.GenericNote { }
 namespace valviRel.ServiceLayer.Entities.Communication { }
+namespace valviRel.ServiceLayer.Entities.PhotoAttachments { }
 namespace valviRel.ServiceLayer.Repository { }
 namespace valviRel.Shared.Communications { }
 namespace valviRel.Shared.Helpers { }
@@ -35,6 +41,7 @@ namespace valviRel.UI.Pharmacy.Controls.PharmacySearch { }
 namespace valviRel.UI.Pharmacy.Providers { }
 namespace valviRel.UI.Pharmacy.Views { }
 namespace valviRel.UI.Security { }
+namespace valviRel.UI.SelfBook { }
 namespace valviRel.UI.Shared.Factories { }
 namespace valviRel.UI.Shared.LLM { }
 namespace valviRel.UI.Shared.Utilities { }

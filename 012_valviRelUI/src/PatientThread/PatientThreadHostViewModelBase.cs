@@ -7,6 +7,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.ServiceLayer.Entities.PhotoAttachments;
 using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Patient;
 using valviRel.UI.MessagePatient;
 using valviRel.UI.MessagePatient.Compose;
@@ -18,6 +19,7 @@ using valviRel.UI.PopoutWindow;
 using valviRel.UI.SelfBook;
 using valviRel.UI.Shared;
 using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using System;
 using System.Collections.Generic;
@@ -474,11 +476,11 @@ namespace valviRel.UI.PatientThread
                 _fnGetDialogService(),
                 sessionKey,
                 ticketIdentity,
-                fnCompleteWorkflow: async (willPerformWriteToRecord, preCompleteWork) =>
+                fnCompleteWithSendAndWriteToRecord: async (willPerformWriteToRecord, preCompleteWork) =>
                 {
                     if (willPerformWriteToRecord)
                     {
-                        var currentSystemPatient = await _patientThreadService.GetCurrentSystemPatient();
+                        var currentSystemPatient = await _patientThreadService.GetCurrentSystemPatient(true);
                         if (!await SummaryViewModelHelper.PerformPatientCheck(
                             _principalSystem.GetDescription(),
                             sessionKey.PatientIdentity,
@@ -590,7 +592,7 @@ namespace valviRel.UI.PatientThread
                 case ServiceLayer.Entities.PatientThreadContentPatientInitiated.PatientInitiatedContentRequestType.Triage:
                     return await _HandleOpenTriageAttachment(attachmentId);
 
-                case ServiceLayer.Entities.PatientThreadContentPatientInitiated.PatientInitiatedContentRequestType.AppointmentRequest:
+                case ServiceLayer.Entities.PatientThreadContentPatientInitiated.PatientInitiatedContentRequestType.Appointment:
                     var serverId = patientKey.ServerId;
 
                     if (serverId.IsNullOrEmpty())

@@ -360,8 +360,8 @@ namespace valviRel.UI.PatientThread
             return dialog.CreateMessageDialog(
                 title: title,
                 message: questionText,
-                dialogStyle: MessageDialogStyle.AffirmativeAndNegative,
-                fnOnErrorReturnResult: _ => MessageDialogResult.Affirmative,
+                style: MessageDialogStyle.AffirmativeAndNegative,
+                onExceptionDefaultResult: _ => MessageDialogResult.Affirmative,
                 new MetroDialogSettings
                 {
                     AffirmativeButtonText = affirmButtonText,
