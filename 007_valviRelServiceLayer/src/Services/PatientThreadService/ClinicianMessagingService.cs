@@ -39,7 +39,7 @@ namespace valviRel.ServiceLayer.Services.ClinicianMessaging
         private readonly LatestValueObservable<bool> _hasOpenedSolvelin;
         private readonly LatestValueObservable<bool> _hasOpenedDirectory;
         private readonly DisposeSafeSubject<PatientEmailConversation> _conversationUpdates = DisposeSafe.CreateSubject<PatientEmailConversation>();
-        private Summary _summary;
+        private readonly LatestValueObservable<Summary> _summary = LatestValueObservable.CreateObjectEquality<Summary>(null);
 
         public ClinicianMessagingService(OrgId orgId, IApiClient apiClient, IIdentityProvider identityProvider, IOrganisationClientPush pushClient, ILocalPersistence localPersistence)
         {
@@ -54,6 +54,16 @@ namespace valviRel.ServiceLayer.Services.ClinicianMessaging
         public ImmutableArray<EmailContact> Contacts => _contacts.LatestValue;
         public ImmutableArray<Directory> SubscribedDirectories => _subscribedDirectories.LatestValue.Directories;
         public string OrganisationDirectoryId => _subscribedDirectories.LatestValue.OrganisationDirectoryId;
+
+        public IObservable<ImmutableArray<EmailContact>> GetObservableContacts() => _contacts.GetObservable(true);
+
+        public IObservable<(ImmutableArray<Directory> subscribed, string full)> GetObservableSubscribedDirectories()
+            => _subscribedDirectories.GetObservable(true).Select(x => (x.Directories, x.OrganisationDirectoryId));
+
+        /// <summary>
+        /// The org's email summary (notification states and user groups); null until loaded.
+        /// </summary>
+        public IObservable<Summary> GetObservableSummary() => _summary.GetObservable(true);
 
         public void SetContacts(ImmutableArray<EmailContact> contacts) => _contacts.Update(contacts);
 
@@ -129,7 +139,7 @@ namespace valviRel.ServiceLayer.Services.ClinicianMessaging
         }
 
         public UserGroupSummary GetToAssignUserGroup()
-            => _summary?.UserGroups.FirstOrDefault(x => x.UserGroupType == valviRel.Shared.DTO.PatientThreadUserGroup.UserGroupType.ToAssign);
+            => _summary.LatestValue?.UserGroups.FirstOrDefault(x => x.UserGroupType == valviRel.Shared.DTO.PatientThreadUserGroup.UserGroupType.ToAssign);
 
         public async Task<GetConversationResult> GetConversation(string caseReference, CancellationToken cancellationToken)
         {
@@ -209,9 +219,16 @@ namespace valviRel.ServiceLayer.Services.ClinicianMessaging
 
         private async Task _LoadSummaryIfMissing()
         {
-            if (_summary != null) return;
+            if (_summary.LatestValue == null) await LoadSummary();
+        }
+
+        /// <summary>
+        /// Fetches the summary again; a failed fetch keeps the last one.
+        /// </summary>
+        public async Task LoadSummary()
+        {
             var response = await _apiClient.ClinicianMessagingSummaryWithResponse(_orgId.Id);
-            if (response.Success) _summary = response.Result;
+            if (response.Success && response.Result != null) _summary.Update(response.Result);
         }
     }
 }

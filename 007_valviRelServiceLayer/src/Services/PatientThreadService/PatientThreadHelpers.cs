@@ -99,6 +99,18 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
         public static string GetConversationId(this valviRel.ServiceLayer.Entities.TicketIdentity ticketIdentity)
             => ticketIdentity.ToString();
 
+        /// <summary>
+        /// The server's name for a contact list order.
+        /// </summary>
+        public static Valvirel.ClinicianMessaging.PublicDto.ContactSortParam ToDto(this valviRel.ServiceLayer.Entities.ClinicianMessaging.ContactSortDirection direction)
+            => direction switch
+            {
+                valviRel.ServiceLayer.Entities.ClinicianMessaging.ContactSortDirection.MessageFrequency => Valvirel.ClinicianMessaging.PublicDto.ContactSortParam.MessageFrequency,
+                valviRel.ServiceLayer.Entities.ClinicianMessaging.ContactSortDirection.Distance => Valvirel.ClinicianMessaging.PublicDto.ContactSortParam.Distance,
+                valviRel.ServiceLayer.Entities.ClinicianMessaging.ContactSortDirection.RecentlyContacted => Valvirel.ClinicianMessaging.PublicDto.ContactSortParam.RecentlyContacted,
+                _ => Valvirel.ClinicianMessaging.PublicDto.ContactSortParam.Alphabetical
+            };
+
         public static TicketIdentity ToTicketIdentityDto(
             this valviRel.ServiceLayer.Entities.TicketIdentity ticketIdentity,
             bool logForLocalTicketType = true)

@@ -24,7 +24,7 @@ using valviRel.Shared.Extensions;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         /// <summary>
         /// Removes the user from every active thread, then drops threads left with no active times.

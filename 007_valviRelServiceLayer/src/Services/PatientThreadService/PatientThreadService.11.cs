@@ -23,7 +23,7 @@ using Serilog;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService: IDisposable, IPatientThreadService
+    public partial class PatientThreadService: IDisposable, IPatientThreadService, IExternalEmailService
     {
         private async Task<PatientThreadServiceResult> _AddTicketLabel(PatientThreadPatientTicket patientTicket, OrgId orgId, string labelCode, string otherDescription)
         {

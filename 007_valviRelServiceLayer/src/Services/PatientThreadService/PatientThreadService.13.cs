@@ -17,7 +17,7 @@ using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
     public partial class PatientThreadService :
-        IDisposable, IPatientThreadService
+        IDisposable, IPatientThreadService, IExternalEmailService
     {
         private partial class TicketsModel : IDisposable
         {

@@ -19,7 +19,7 @@ using PatientThreadFolder = valviRel.ServiceLayer.Entities.PatientThreadFolder;
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
     // ReSharper disable once ClassNeverInstantiated.Global - Used through Foundation Bootstrapper
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         private partial class SummaryModel : IDisposable
         {

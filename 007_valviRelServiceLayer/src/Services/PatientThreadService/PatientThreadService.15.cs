@@ -12,7 +12,7 @@ using valviRel.Shared.MedicalRecord;
 // ReSharper disable HeapView.BoxingAllocation
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         private partial class SummaryModel : IDisposable
         {

@@ -36,7 +36,7 @@ using Valvirel.Library.Extensions;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-	public partial class PatientThreadService : IDisposable, IPatientThreadService
+	public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
 	{
         /// <summary>
         /// Adds a note to the patient's conversation. A local identity has no conversation on the

@@ -16,7 +16,7 @@ using Serilog;
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
     [DesktopSentryRoute(DesktopSentryAlertRoute.PatientThread)]
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         /// <summary>
         /// Only some of these categories are referenced; the suppression keeps the spare ones

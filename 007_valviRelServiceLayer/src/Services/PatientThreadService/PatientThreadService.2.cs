@@ -17,7 +17,7 @@ using PatientThreadUserGroup = valviRel.ServiceLayer.Entities.PatientThreadUserG
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         private IDisposable _BuildOnConnectionOpenSubscription()
         {

@@ -28,7 +28,8 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
     public partial class PatientThreadService
         : IDisposable,
-            IPatientThreadService
+            IPatientThreadService,
+            IExternalEmailService
     {
         private IDisposable _BuildPatientChangeMarkModelObservable()
         {

@@ -21,7 +21,7 @@ using Serilog;
 #nullable enable
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-	public partial class PatientThreadService : IDisposable, IPatientThreadService
+	public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
 	{
 		#region public methods - contact management
 
@@ -103,13 +103,13 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 					return Result.Fail(result.Error);
 				}
 
-				EmailContact updatedEmailContact = new EmailContact(id: contact.ExternalEmailContactId,
+				EmailContact updatedEmailContact = new EmailContact(contactIdentity: contact.ExternalEmailContactId,
 					emailAddress: contact.EmailAddress,
 					displayName: contact.DisplayName,
 					organisationName: contact.OrganisationName,
 					service: contact.Service,
 					institution: contact.Institution,
-					contactSourceType: contact.ContactSourceType,
+					sourceType: contact.ContactSourceType,
 					hidden: true,
 					notes: contact.Notes,
 					rowVersionBase64: contact.RowVersionBase64,
@@ -165,8 +165,8 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
 					WrappedHttpResult<GetContactsResponse> result =
 						await _apiClient.ExternalEmailSearchContactsWithResponse(orgId.Id,
-							ContactSortParam.ByLastContactThenDisplayName, searchTerm,
-							take: null,
+							ContactSortParam.RecentlyContacted, searchTerm,
+							limit: null,
 							cancellationToken);
 
 					// The same timing goes to a different tracker depending on whether the search
@@ -229,7 +229,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 					WrappedHttpResult<GetContactsResponse> result =
 						await _apiClient.ExternalEmailSearchContactsWithResponse(orgId.Id,
 							sortBy.ToDto(),
-							searchTerm: null, take: limit, cancellationToken);
+							searchTerm: null, limit: limit, cancellationToken);
 
 					_externalEmailTracker.TrackClinicianContactGetAllLoaded(
 						result.Success, contactSearchResponseWatch.Elapsed.TotalMilliseconds, true, sortBy.ToString());

@@ -26,7 +26,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
     public partial class PatientThreadService
         : IDisposable
         , IPatientThreadService
-        
+        , IExternalEmailService
     {
         /// <summary>
         /// Writes a sent message to the patient's record as coded consultation comments, then marks

@@ -29,7 +29,7 @@ using NoteSegment = valviRel.ServiceLayer.Entities.NoteSegment;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         public IDisposable BeginSession()
         {

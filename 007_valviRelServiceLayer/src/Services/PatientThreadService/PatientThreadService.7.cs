@@ -23,7 +23,7 @@ using PatientThreadContentType = valviRel.ServiceLayer.Entities.PatientThreadCon
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-  public partial class PatientThreadService : IDisposable, IPatientThreadService
+  public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
   {
     #region IPatientThreadService
 

@@ -25,7 +25,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
     /// <summary>
     /// Patient thread serivce manages summaries of SMS history.
     /// </summary>
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         public void FinishSmsForPatient(PatientKey patientKey, bool keepDrafts)
         {

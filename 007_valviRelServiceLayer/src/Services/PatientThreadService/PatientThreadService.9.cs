@@ -41,7 +41,7 @@ using PatientThreadContentType = Valvirel.Ticket.PublicDto.PatientThreadContentT
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         // Folder mapping to entities
         private PatientThreadFolder _MapFolder(

@@ -24,7 +24,7 @@ using PrincipalSystemType = valviRel.Domain.PrincipalSystemType;
 
 namespace valviRel.ServiceLayer.Services.PatientThreadService
 {
-    public partial class PatientThreadService : IDisposable, IPatientThreadService
+    public partial class PatientThreadService : IDisposable, IPatientThreadService, IExternalEmailService
     {
         private const string _vaccineTemplateTitle = "Shingles vaccination invitation";
         private const string _vaccineInviteContentMatch = "shingles vaccin";

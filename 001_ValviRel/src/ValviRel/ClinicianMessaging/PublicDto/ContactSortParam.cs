@@ -11,6 +11,7 @@ namespace Valvirel.ClinicianMessaging.PublicDto
     {
         MessageFrequency,
         Distance,
-        RecentlyContacted
+        RecentlyContacted,
+        Alphabetical
     }
 }
