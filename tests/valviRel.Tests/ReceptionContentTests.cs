@@ -10,9 +10,11 @@ using System.Reactive.Threading.Tasks;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Valvirel.Desktop.PublicDto;
 using Valvirel.Library.Extensions;
+using valviRel.Appointment.PublicDto;
 using valviRel.Domain;
 using valviRel.ServiceLayer;
 using valviRel.ServiceLayer.Content;
@@ -38,18 +40,21 @@ namespace valviRel.Tests
     {
         // Job 8: a content workbook loaded by the user shows its visible reasons, searchable by
         // alternative term, with the mapped clinician listed as appropriate; committing pushes the
-        // loaded commands for the organisation and clears the local edits.
+        // loaded commands for the organisation and clears the local edits; another desktop of the
+        // organisation, told of the change, downloads the commit and shows the same card.
         [Fact]
         public async Task LoadedContentFileIsShownAndCommittedToTheServer()
         {
-            var (service, web, api) = _Offline(_Identity(71));
+            var identity = _Identity(71);
+            var (service, web, api) = _Offline(identity);
+            var title = "Repeat prescription " + Guid.NewGuid().ToString("N").Substring(0, 6);
             var path = _Workbook(
                 ("EntityMapping", new[] { new object[] { "Type", "Name", "External Id", "External Name" }, new object[] { "User", "Dr Smith", "S1", "SystmOne" } }),
                 ("Data", new[]
                 {
                     new object[] { "Reason", "Hide", "Alternative Terms", "Comment", "Dr Smith" },
                     new object[] { "(how to fill in)", "", "", "", "" },
-                    new object[] { "Repeat prescription", "", "meds, tablets", "Check the template", "1\nmornings only" },
+                    new object[] { title, "", "meds, tablets", "Check the template", "1\nmornings only" },
                     new object[] { "Internal reason", "Y", "", "Staff only", "" },
                 }));
             var shown = service.GetObservableAllReasonsForCalling().FirstAsync(x => x.Reasons.Any()).Timeout(TimeSpan.FromSeconds(10)).ToTask();
@@ -58,8 +63,8 @@ namespace valviRel.Tests
             await shown;
 
             var reason = Assert.Single(service.GetReasonsForCalling("tablets"));
-            Assert.Equal("Repeat prescription", reason.Reason);
-            Assert.Equal(new[] { "Repeat prescription" }, service.GetReasonsForCalling("").Select(x => x.Reason));
+            Assert.Equal(title, reason.Reason);
+            Assert.Equal(new[] { title }, service.GetReasonsForCalling("").Select(x => x.Reason));
             var appropriate = Assert.Single(reason.Sections, x => x.Type == ReasonInfoType.Appropriate);
             Assert.Equal("Dr Smith (mornings only)", string.Concat(appropriate.Details.Single().Select(x => x.Text)));
 
@@ -72,6 +77,21 @@ namespace valviRel.Tests
             Assert.Equal("First import", received.CommitDetails);
             Assert.NotEmpty(received.Commands);
             Assert.False(service.UserHasLocalEdits());
+
+            web.RegisterRequestHandler<Unit, string>(new Regex(Regex.Escape(api.ContentVersion)), (url, match, req) => Task.FromResult("v-" + title), null);
+            web.RegisterRequestHandler<Unit, ContentGetObject>(new Regex(Regex.Escape(api.ContentData)), (url, match, req) => Task.FromResult(new ContentGetObject
+            {
+                OrganisationId = 71, Version = "v-" + title,
+                Commits = ImmutableArray.Create(new ContentCommit { Identity = new CommitIdentity("c1", new ContentUser("u1", "Dr Jones"), DateTimeOffset.Now, received.CommitDetails), Commands = received.Commands })
+            }), null);
+            var pushed = Fake<IOrganisationClient>.Create((name, _) => name == nameof(IOrganisationClient.GetObservableOrganisationChanges)
+                ? Observable.Return(new OrganisationChange { OrganisationId = 71, Type = OrganisationChangeType.Content }) : null);
+            var other = _Service(identity, web, api, pushed);
+            var downloaded = other.GetObservableAllReasonsForCalling().FirstAsync(x => x.Reasons.Any(r => r.Reason == title)).Timeout(TimeSpan.FromSeconds(10)).ToTask();
+            other.InitialiseSystem();
+            await downloaded;
+            Assert.Equal(title, Assert.Single(other.GetReasonsForCalling("tablets")).Reason);
+            other.Dispose();
         }
 
         // What the content jobs rest on: a bad path or a file with no usable sheets is refused,
@@ -120,6 +140,118 @@ namespace valviRel.Tests
             }
         }
 
+        // Job 13: once the clinical system is connected, booking work for this organisation is
+        // fetched, each request is booked into the first slot the clinical system accepts, and
+        // every outcome is reported with the slot booked or the kind of failure.
+        [Fact]
+        public async Task PatientBookingWorkIsBookedInTheClinicalSystemAndReported()
+        {
+            var identity = _Identity(77);
+            var (_, web, api) = _Offline(identity);
+            var settings = _Settings(mockPrincipalSystem: false);
+            var work = ImmutableArray.Create(_BookingWork("req-1", "slot-1", "slot-2"), _BookingWork("req-2", "slot-3"));
+            var fetches = 0;
+            web.RegisterRequestHandler<Unit, ImmutableArray<SelfBookPatientBookingWork>>(new Regex(Regex.Escape(api.SelfBookPatientBookingWork) + "\\?"),
+                (url, match, req) => Task.FromResult(Interlocked.Increment(ref fetches) == 1 ? work : ImmutableArray<SelfBookPatientBookingWork>.Empty), null);
+            var reports = new System.Collections.Concurrent.ConcurrentQueue<SelfBookPatientBookingWorkResult>();
+            var bothReported = new TaskCompletionSource<bool>();
+            web.RegisterRequestHandler<SelfBookPatientBookingWorkResult, Unit>(new Regex(Regex.Escape(api.SelfBookPatientBookingWork) + "/77/"),
+                (url, match, req) => { reports.Enqueue(req); if (reports.Count == 2) bothReported.TrySetResult(true); return Task.FromResult(Unit.Instance); }, null);
+            var tried = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var patients = Fake<IPatientProvider>.Create((name, args) => name != nameof(IPatientProvider.BookAppointment) ? null
+                : ((BookableAppointmentSlot)args[2]).AppointmentId switch
+                {
+                    var id when _Enqueue(tried, id) == "slot-1" => Result.Fail("Slot already booked"),
+                    "slot-3" => Result.Fail("Could not find patient in Altatec"),
+                    _ => Result.Succeed()
+                });
+            using var service = new AppointmentBookService(Fake<IOrganisationClient>.Create(), _ApiClient(web, api), patients, _ConnectedClinicalSystem(),
+                new SchedulerProvider(settings), identity, new SystemCalls(), settings, Fake<IPatientSyncAuditor>.Create());
+            service.StartListeningForWorkToDo();
+            settings.UpdateFeatures(ImmutableArray<Feature>.Empty);
+
+            Assert.True(await Task.WhenAny(bothReported.Task, Task.Delay(TimeSpan.FromSeconds(10))) == bothReported.Task);
+            Assert.Equal(new[] { "slot-1", "slot-2", "slot-3" }, tried);
+            var booked = Assert.Single(reports, x => x.RequestId == "req-1");
+            Assert.Equal(("slot-2", SelfBookPatientBookingWorkResult.BookingErrorType.None, false), (booked.AppointmentId, booked.Error.Value, booked.IsTerminalFailure.Value));
+            var refused = Assert.Single(reports, x => x.RequestId == "req-2");
+            Assert.Equal((null, SelfBookPatientBookingWorkResult.BookingErrorType.PatientError), (refused.AppointmentId, refused.Error.Value));
+        }
+
+        // Job 13: the appointment book sync reads the booked appointments of the requested range
+        // from the clinical system, from now on when the range starts in the past, and reports
+        // them with the patient's details; a request whose server clock is 30 minutes or more
+        // apart is answered empty and unsuccessful without reading the clinical system.
+        [Fact]
+        public async Task AppointmentBookSyncReportsTheBookedAppointmentsOfTheRequestedRange()
+        {
+            var identity = _Identity(78);
+            var (_, web, api) = _Offline(identity);
+            var settings = _Settings(mockPrincipalSystem: false);
+            var now = DateTimeOffset.Now;
+            var work = ImmutableArray.Create(
+                new AppointmentBookWork { RequestId = "req-1", From = now.AddHours(-2), To = now.AddDays(1), Now = now },
+                new AppointmentBookWork { RequestId = "req-2", From = now, To = now.AddDays(1), Now = now.AddHours(-1) });
+            var fetches = 0;
+            web.RegisterRequestHandler<Unit, ImmutableArray<AppointmentBookWork>>(new Regex(Regex.Escape(api.AppointmentBookWork) + "\\?"),
+                (url, match, req) => Task.FromResult(Interlocked.Increment(ref fetches) == 1 ? work : ImmutableArray<AppointmentBookWork>.Empty), null);
+            var reports = new System.Collections.Concurrent.ConcurrentQueue<AppointmentBookWorkResult>();
+            var bothReported = new TaskCompletionSource<bool>();
+            web.RegisterRequestHandler<AppointmentBookWorkResult, Unit>(new Regex(Regex.Escape(api.AppointmentBookWork) + "/78/"),
+                (url, match, req) => { reports.Enqueue(req); if (reports.Count == 2) bothReported.TrySetResult(true); return Task.FromResult(Unit.Instance); }, null);
+            var patient = new valviRel.Shared.MedicalRecord.PatientDemographics(PatientIdentityMapper.MapToPatientId(_NhsPatient()),
+                valviRel.Shared.MedicalRecord.NameData.CreateFromPrincipalSystem("Mr", "John", "Smith", null), new DateTime(1970, 1, 2), valviRel.Shared.MedicalRecord.Gender.Male, null, true);
+            var readFrom = new System.Collections.Concurrent.ConcurrentQueue<DateTime>();
+            var clinicalSystem = _ConnectedClinicalSystem((name, args) => name != nameof(IClinicalSystemProvider.GetBookedAppointments) ? null
+                : WrappedResult.Create(new AppointmentSlotsResult<BookedAppointmentSlot>(ImmutableList.Create(new BookedAppointmentSlot("a1", null, _Enqueue(readFrom, (DateTime)args[1]).AddHours(3),
+                    "Routine", "Main site", patient, ImmutableArray<valviRel.Domain.Clinician>.Empty)), valviRel.Domain.PrincipalSystemType.Altatec)));
+
+            using var service = new AppointmentBookSyncService(Fake<IOrganisationClient>.Create(), _ApiClient(web, api), clinicalSystem,
+                new SchedulerProvider(settings), identity, new SystemCalls(), settings, Fake<IPatientSyncAuditor>.Create());
+            service.StartListeningForWorkToDo();
+            settings.UpdateFeatures(ImmutableArray<Feature>.Empty);
+
+            Assert.True(await Task.WhenAny(bothReported.Task, Task.Delay(TimeSpan.FromSeconds(10))) == bothReported.Task);
+            Assert.InRange(Assert.Single(readFrom), now.LocalDateTime, DateTime.Now);
+            var read = Assert.Single(reports, x => x.RequestId == "req-1");
+            Assert.True(read.Success);
+            Assert.InRange(read.From.Value, now, DateTimeOffset.Now);
+            var appointment = Assert.Single(read.Appointments.Value);
+            Assert.Equal(("a1", new DateTime(1970, 1, 2)), (appointment.Id, appointment.BookedPatientDemographics.DateOfBirth.Value));
+            var skewed = Assert.Single(reports, x => x.RequestId == "req-2");
+            Assert.False(skewed.Success);
+            Assert.Empty(skewed.Appointments.Value);
+        }
+
+        private static IClinicalSystemProvider _ConnectedClinicalSystem(Func<string, object[], object> fnOther = null)
+        {
+            var connectedOrganisation = Fake<IPrincipalSystemOrganisation>.Create((name, _) => name == "get_HasLocalSystemConnection" ? true : null);
+            return Fake<IClinicalSystemProvider>.Create((name, args) => name switch
+            {
+                nameof(IClinicalSystemProvider.ObserveExistingInitialise) => Observable.Return(valviRel.Domain.InitialisationStage.CompletedSuccess),
+                nameof(IClinicalSystemProvider.GetOrganisation) => WrappedResult.Create(connectedOrganisation),
+                nameof(IClinicalSystemProvider.GetUser) => WrappedResult.Fail<IPrincipalSystemUser>("No user in this test"),
+                _ => fnOther?.Invoke(name, args)
+            });
+        }
+
+        private static PatientExternalIdentityDto _NhsPatient() =>
+            PatientExternalIdentityDto.FromSingleId(new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.NhsNumber, Value = "9434765919" });
+
+        private static T _Enqueue<T>(System.Collections.Concurrent.ConcurrentQueue<T> queue, T item)
+        {
+            queue.Enqueue(item);
+            return item;
+        }
+
+        private static SelfBookPatientBookingWork _BookingWork(string requestId, params string[] slots) => new SelfBookPatientBookingWork
+        {
+            OrganisationId = 77,
+            RequestId = requestId,
+            Patient = _NhsPatient(),
+            Appointments = slots.ToImmutableArray(id => new BookableAppointment { Id = id, StartTime = DateTimeOffset.Now.AddDays(1), SlotType = "Routine" }),
+        };
+
         [Fact]
         public async Task SelfBookAvailabilityIsEmptyWhenTheServerRefuses()
         {
@@ -136,16 +268,21 @@ namespace valviRel.Tests
 
         private static (ReceptionStreamService, MockWebSystemCalls, ApiConstants) _Offline(TestIdentity identity)
         {
+            var settings = _Settings();
+            var api = new ApiConstants();
+            var web = new MockWebSystemCalls(new SystemCalls(), settings);
+            return (_Service(identity, web, api, Fake<IOrganisationClient>.Create()), web, api);
+        }
+
+        private static ReceptionStreamService _Service(TestIdentity identity, MockWebSystemCalls web, ApiConstants api, IOrganisationClient hub)
+        {
             var systemCalls = new SystemCalls();
             var settings = _Settings();
             var schedulers = new SchedulerProvider(settings);
-            var api = new ApiConstants();
-            var web = new MockWebSystemCalls(systemCalls, settings);
-            // The organisation change service only drives the server poll, which these tests do not start.
-            var contentManager = new ReceptionContentManager(schedulers, null, systemCalls, _ApiClient(web, api),
+            var contentManager = new ReceptionContentManager(schedulers, new OrganisationWebChangeService(schedulers, hub, identity), systemCalls, _ApiClient(web, api),
                 new FileContentManagerFactory(systemCalls), new ReceptionContentDefintion(new RegistryPersistence(), identity));
             var stateManager = new ContentStateManager(schedulers, new ContentModelConverter(systemCalls));
-            return (new ReceptionStreamService(schedulers, systemCalls, contentManager, stateManager, new ContentExcelFileParser(), settings, identity), web, api);
+            return new ReceptionStreamService(schedulers, systemCalls, contentManager, stateManager, new ContentExcelFileParser(), settings, identity);
         }
 
         private static ApiClient _ApiClient(MockWebSystemCalls web, ApiConstants api)
@@ -157,8 +294,8 @@ namespace valviRel.Tests
                 Enumerable.Empty<IHeaderMutator>());
         }
 
-        private static MutableAppSettings _Settings() => new MutableAppSettings(
-            LocationType.Development, VisionRegion.None, useMockPrincipalSystem: true, organisationAltatecCDB: null,
+        private static MutableAppSettings _Settings(bool mockPrincipalSystem = true) => new MutableAppSettings(
+            LocationType.Development, VisionRegion.None, useMockPrincipalSystem: mockPrincipalSystem, organisationAltatecCDB: null,
             isValidationMode: false, defaultEnableInternalValviRelUserTool: false, ImmutableArray<Feature>.Empty,
             isOrgSelectorEnabled: false, artificialRequestDelay: null, useRealChainServer: false, installUpdater: false,
             blockMultipleChainInstances: false, isPracticeGroupsEnabled: false, isPracticeGroupOrgSelectorEnabled: false,
@@ -194,6 +331,27 @@ namespace valviRel.Tests
                     "</sheetData></worksheet>");
             }
             return path;
+        }
+
+        /// <summary>An interface whose members answer from the given function, else with nothing.</summary>
+        private class Fake<T> : System.Runtime.Remoting.Proxies.RealProxy where T : class
+        {
+            private readonly Func<string, object[], object> _fnCall;
+
+            private Fake(Func<string, object[], object> fnCall) : base(typeof(T)) => _fnCall = fnCall;
+
+            public static T Create(Func<string, object[], object> fnCall = null) => (T)new Fake<T>(fnCall).GetTransparentProxy();
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                var type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                var result = _fnCall?.Invoke(call.MethodName, call.Args)
+                    ?? (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>)
+                        ? typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null)
+                        : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
         }
 
         private class ChainContext : IApplicationContextProvider
