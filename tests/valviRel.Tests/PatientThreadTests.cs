@@ -91,7 +91,7 @@ namespace valviRel.Tests
         [Fact]
         public async Task AddingANoteSendsItAndLoadsThePatientsConversationWithIt()
         {
-            var (service, web, api, factory) = _Service();
+            var (service, web, api, factory, _) = _Service();
             using (factory)
             {
                 var hub = factory.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.PatientThreadAddNote) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
@@ -111,13 +111,38 @@ namespace valviRel.Tests
             }
         }
 
+        // Once started, the service takes the signed-in user from the identity; a note for a
+        // patient with no conversation yet then opens one on the server, assigned to that user.
+        [Fact]
+        public async Task AStartedServiceOpensANewConversationAssignedToTheSignedInUser()
+        {
+            var (service, web, api, factory, identity) = _Service();
+            using (factory)
+            {
+                factory.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.PatientThreadAddNote) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
+                await _AddNoteTicket(web, api, "First note");
+                service.Initialise();
+                identity.UpdateOrganisationUserStatus(1, OrganisationUserApprovalStatus.Approved, OrganisationUserRole.Member, true);
+                await Observable.Interval(TimeSpan.FromMilliseconds(50)).Select(_ => service.GetCurrentUser()).FirstAsync(x => x != null).Timeout(TimeSpan.FromSeconds(10));
+                var created = new List<PatientTicketCreate>();
+                web.GetObservablePost(api.GetServerUrlFromRoute(api.PatientThreadAddTicket) + "/api/" + api.PatientThreadAddTicket)
+                    .Subscribe(x => created.Add(x.DeserializeSafe<PatientTicketCreate>("ticket create")));
+
+                var added = await service.AddNote(Entities.PatientTicketIdentity.LocalEmptyForPatient(PatientKey.Create(PatientIdentityMapper.MapToPatientId(_patient))),
+                    ImmutableArray.Create<Entities.NoteSegment>(new Entities.NoteTextSegment("New query")));
+
+                Assert.Equal(Entities.TicketIdentity.IdentityType.Note, added.Type);
+                Assert.Equal("u-7", Assert.Single(created).Assignee.UserId);
+            }
+        }
+
         // A new conversation needs a matched patient (and a user to assign it to): for the
         // unmatched patient nothing is created. A note the server refuses (its conversation is
         // done) gives no identity.
         [Fact]
         public async Task AddingANoteFailsForAnUnmatchedNewConversationOrADoneOne()
         {
-            var (service, web, api, factory) = _Service();
+            var (service, web, api, factory, _) = _Service();
             using (factory)
             {
                 factory.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.PatientThreadAddNote) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
@@ -170,12 +195,12 @@ namespace valviRel.Tests
 
         /// <summary>
         /// The patient thread service over the offline web API and stub hubs, with the signed-in
-        /// user and the organisation (1, approved) that the organisation sync would set, and the
-        /// mock ALTATEC system that SyncServicesTests initialises. The services the load and
-        /// add-note paths reach are the program's own; those only the hub start uses (workflow,
-        /// templates, record-write trackers) are left out.
+        /// user and the organisation (1) that the organisation sync would set, and the
+        /// mock ALTATEC system that SyncServicesTests initialises. The services the load, add-note
+        /// and start paths reach are the program's own; the others (workflow, templates,
+        /// record-write trackers, push log) are left out.
         /// </summary>
-        private static (PatientThreadService, MockWebSystemCalls, IApiConstants, StubHubConnectionFactory) _Service()
+        private static (PatientThreadService, MockWebSystemCalls, IApiConstants, StubHubConnectionFactory, IdentityService) _Service()
         {
             const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             var settings = _OfflineSettings();
@@ -193,7 +218,6 @@ namespace valviRel.Tests
                 (url, match, req) => Task.FromResult(new Valvirel.Account.PublicDto.LoginResult { ValviRelUserId = "u-7", FullName = "Dr Jones", Email = req.Email }), null);
             Assert.True(identity.LoginWithPasswordless("jones@example.org", "token", PasswordlessType.MagicLink).Result);
             identity.UpdateOrganisationDefinition(OrganisationIdentity.FromId(1));
-            identity.UpdateOrganisationUserStatus(1, OrganisationUserApprovalStatus.Approved, OrganisationUserRole.Member, true);
             var clinical = (dynamic)typeof(SyncServicesTests).GetMethod("_InitialisedClinicalSystem", hidden).Invoke(null,
                 new[] { Activator.CreateInstance(typeof(SyncServicesTests).GetNestedType("TestSystemCalls", System.Reflection.BindingFlags.NonPublic)) });
             ClinicalSystemProvider clinicalSystem = clinical.Item1;
@@ -202,8 +226,9 @@ namespace valviRel.Tests
             var hub = new OrganisationClient(schedulers, systemCalls, cookies, api, hubs, identity, new RegistryPersistence(), settings);
             var service = new PatientThreadService(schedulers, hub, identity, clinicalSystem, patients, systemCalls, apiClient, settings, null,
                 new MedicalCodeProvider(null), new RegistryPersistence(), null, null, null,
-                new OrganisationMembershipProvider(apiClient, schedulers, identity), new WriteToRecordOrchestrator(patients), null, null, null);
-            return (service, web, api, hubs);
+                new OrganisationMembershipProvider(apiClient, schedulers, identity), new WriteToRecordOrchestrator(patients), null, null,
+                new UserActivityService(schedulers, new valviRel.ServiceLayer.Services.UserActivityDectector(), systemCalls));
+            return (service, web, api, hubs, identity);
         }
 
         private static Task<HttpResponseMessage> _Post<T>(MockWebSystemCalls web, IApiConstants api, string route, T body) =>
