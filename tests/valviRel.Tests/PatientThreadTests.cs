@@ -111,6 +111,27 @@ namespace valviRel.Tests
             }
         }
 
+        // Changing the done state closes an open conversation and reopens a closed one, on the
+        // server and in the loaded conversation.
+        [Fact]
+        public async Task ChangingTheDoneStateClosesAnOpenConversationAndReopensAClosedOne()
+        {
+            var (service, web, api, factory, _) = _Service();
+            using (factory)
+            {
+                factory.BuildConnection(new Uri(api.GetServerUrlFromRoute(api.PatientThreadAddNote) + "/practicehub"), Enumerable.Empty<Cookie>(), false);
+                var summary = await _AddNoteTicket(web, api, "Call back after bloods");
+                var patient = await service.GetCreatePatientThreadPatient(PatientIdentityMapper.MapToPatientId(_patient));
+                var identity = new Entities.PatientTicketIdentity(patient.Key, new Entities.TicketIdentity(Entities.TicketIdentity.IdentityType.Note, summary.Identity.Id));
+                await service.AddNote(identity, ImmutableArray.Create<Entities.NoteSegment>(new Entities.NoteTextSegment("Bloods fine")));
+
+                Assert.True((await service.ChangeTicketDoneState(identity, _ => { })).ServerSuccess);
+                Assert.True((await service.GetObservableTicket(identity).FirstAsync()).Ticket.IsTicketDone);
+                Assert.True((await service.ChangeTicketDoneState(identity, _ => { })).ServerSuccess);
+                Assert.False((await service.GetObservableTicket(identity).FirstAsync()).Ticket.IsTicketDone);
+            }
+        }
+
         // Once started, the service takes the signed-in user from the identity; a note for a
         // patient with no conversation yet then opens one on the server, assigned to that user.
         [Fact]
