@@ -23,19 +23,19 @@ namespace valviRel.UI.MessagePatient.Compose
                 return Result.Fail("Self-Book not available for emails");
             }
 
-            if (state.ActiveWorkflow == ActiveWorkflow.Questionnaire)
+            if (state.ActiveWorkflow == ActiveWorkflow.Florey)
             {
                 return Result.Fail("Self-Book not available for Florey Questionnaires");
             }
 
-            if (state.ActiveWorkflow == ActiveWorkflow.VideoConsultation)
+            if (state.ActiveWorkflow == ActiveWorkflow.VideoConsult)
             {
                 return Result.Fail("Self-Book not available for Video Consultations");
             }
 
-            // Any workflow beyond those rejected above, other than Default and RequestForm, is
-            // logged and refused, so a new workflow stays blocked until it is listed here.
-            if (state.ActiveWorkflow != ActiveWorkflow.Default && state.ActiveWorkflow != ActiveWorkflow.RequestForm)
+            // Any workflow beyond those rejected above, other than None and SMS, is logged and
+            // refused, so a new workflow stays blocked until it is listed here.
+            if (state.ActiveWorkflow != ActiveWorkflow.None && state.ActiveWorkflow != ActiveWorkflow.SMS)
             {
                 Log.Warning("Unexpected workflow {Workflow}", state.ActiveWorkflow);
                 return Result.Fail("Self-Book not available");
@@ -55,20 +55,18 @@ namespace valviRel.UI.MessagePatient.Compose
                 return Result.Fail("Self-Book not available for allow response");
             }
 
-            // Only Now, ThisWeek, or a Custom send time under weeks*7 days ahead qualifies. With 2
+            // Only Now, NextWorkingMorning, or a Custom send time under weeks*7 days ahead qualifies. With 2
             // weeks, a Custom send 13.5 days out passes and one 14 days out fails. With 0 weeks,
             // no Custom schedule passes.
             if (!(firstScheduled.SelectedSchedule == SelectedSchedule.Now ||
-                  firstScheduled.SelectedSchedule == SelectedSchedule.ThisWeek ||
+                  firstScheduled.SelectedSchedule == SelectedSchedule.NextWorkingMorning ||
                   (firstScheduled.SelectedSchedule == SelectedSchedule.Custom && firstScheduled.SendDateTime != null && firstScheduled.SendDateTime.Value.Subtract(DateTime.Now).TotalDays < (selfBookScheduleAllowedWeeksIntoFuture * 7))))
             {
                 return Result.Fail(selfBookScheduleAllowedWeeksIntoFuture == 0 ? "Self-Book not available for scheduled messages" : $"Self-Book only available for scheduled messages within {selfBookScheduleAllowedWeeksIntoFuture} weeks");
             }
 	        
-            // A Code352 validation, any attachment or an existing link all give the same
-            // attachment message.
-            if (state.MessagesState.Validations.Validations.Any(x => x.Validity == MessagesValidityType.Code352) ||
-                firstScheduled.Attachments.Length > 0 ||
+            // Any attachment or an existing link gives the same attachment message.
+            if (firstScheduled.Attachments.Length > 0 ||
                 firstScheduled.Link != null)
             {
                 return Result.Fail("Self-Book not available for attachments");

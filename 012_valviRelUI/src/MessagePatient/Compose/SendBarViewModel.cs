@@ -111,18 +111,18 @@ namespace valviRel.UI.MessagePatient.Compose
                     // applied first.
                     SendButton.IsEnabled = SendMessage.Enabled;
 
-                    EnableAddMessage = _activeWorkFlow == ActiveWorkflow.PatientMessages;
+                    EnableAddMessage = _activeWorkFlow == ActiveWorkflow.SMS;
                     // Self-book allows scheduling only when its eligibility rule passes for the
                     // configured weeks; any workflow not listed cannot schedule.
                     EnableScheduleMessage = _activeWorkFlow switch
                     {
-                        ActiveWorkflow.PatientMessages => true,
-                        ActiveWorkflow.FloreyQuestionnaires => true,
+                        ActiveWorkflow.SMS => true,
+                        ActiveWorkflow.Florey => true,
                         ActiveWorkflow.SelfBook => SelfBookEligibility.SelfBookMessageIsEligibleForScheduling(selfBookScheduleAllowedWeeksIntoFuture),
                         _ => false
                     };
 
-                    SendButtonTooltip = advice.Validations.Validations.Any(x => x.Validity.Equals(MessagesValidityType.EmptyMessage)) ? "Type or attach something to send" : null;
+                    SendButtonTooltip = advice.ScheduledMessages.Any(m => m.Validations.Validations.Any(x => x.Validity.Equals(MessageValidityType.NoContent))) ? "Type or attach something to send" : null;
 
                     // SelfBook button is disabled for multiple messages and if unavailable for another reason
                     ShowSelfBookButton = hasSelfBookFeatureFlag;
@@ -148,12 +148,12 @@ namespace valviRel.UI.MessagePatient.Compose
                     // The schedule shown comes from the active workflow's own state; for patient
                     // messages only the first message counts, and with no messages nothing is
                     // selected.
-                    var selectedSchedule = state.ActiveWorkflow == ActiveWorkflow.FloreyQuestionnaires ? state.FloreyState.SelectedSchedule
+                    var selectedSchedule = state.ActiveWorkflow == ActiveWorkflow.Florey ? state.FloreyState.SelectedSchedule
                         : state.ActiveWorkflow == ActiveWorkflow.SelfBook ? state.BookingLinkState.SelectedSchedule
                         : advice.ScheduledMessages.FirstOrDefault()?.SelectedSchedule;
                     _SetSelectedMenuItemFromAdviceMessage(selectedSchedule);
 
-                    if (state.ActiveWorkflow == ActiveWorkflow.FloreyQuestionnaires)
+                    if (state.ActiveWorkflow == ActiveWorkflow.Florey)
                     {
                         // Outside Florey this flag is left to the scheduled messages change
                         // handler, which sets it when there is more than one message.
@@ -431,9 +431,9 @@ namespace valviRel.UI.MessagePatient.Compose
         private static string _GetWorkflowText(ActiveWorkflow activeWorkFlow) => activeWorkFlow switch
         {
             ActiveWorkflow.None => "Patient Messages",
-            ActiveWorkflow.PatientMessages => "Patient Messages",
-            ActiveWorkflow.FloreyQuestionnaires => "Florey Questionnaires",
-            ActiveWorkflow.VideoCalls => "Video Consultations",
+            ActiveWorkflow.SMS => "Patient Messages",
+            ActiveWorkflow.Florey => "Florey Questionnaires",
+            ActiveWorkflow.VideoConsult => "Video Consultations",
             ActiveWorkflow.SelfBook => "Self-Book",
             _ => Unknown(activeWorkFlow)
         };
