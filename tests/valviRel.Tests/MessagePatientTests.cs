@@ -103,6 +103,28 @@ namespace valviRel.Tests
             Assert.Contains("Please tell us how your asthma has been.", request.TextMessageBody);
         }
 
+        // A video consultation invite is sent through the one-way send: the server gets the text,
+        // and the summary then tells the clinician the link went to the patient.
+        [Fact]
+        public async Task VideoConsultInviteIsSentAndSummarised()
+        {
+            using var o = await new Offline().Start();
+            var posted = o.Web.GetObservablePost(o.Url(o.Api.PatientVideoConsultController)).Replay();
+            posted.Connect();
+            await o.ComposeSms("Hello");
+
+            o.Service.UpdateVideoConsultTextMessageBody(o.Session, "Please join the video call at 3pm.");
+            o.Service.UpdateVideoConsultIsDesktopConsultation(o.Session, true);
+            await o.State(x => x.VideoConsultState.MessageBody == "Please join the video call at 3pm.");
+            var result = await o.Service.SendVideoConsultMessage(o.Session, TicketIdentity.LocalEmptyForPatient);
+
+            Assert.True(result.Success, result.Error);
+            var request = JSONHelpers.DeserializeSafeIgnoreCase<PatientVideoConsultRequest>(await posted.FirstAsync().ToTask(), "request", null);
+            Assert.Equal("Please join the video call at 3pm.", request.MessageBody);
+            Assert.Null(request.ClinicianMobileNumber);
+            Assert.StartsWith("Video link sent to Ann", o.Service.GetSummaryText(o.Session).Title);
+        }
+
         // An empty message is refused before anything reaches the server, and a server error comes
         // back as a failed send.
         [Fact]
