@@ -36,7 +36,8 @@ namespace valviRel.UI.DesignerViewModels
         public ScheduleDateViewModel ScheduleDateViewModel { get; set; } = new ScheduleDateViewModel(
             new SimpleScheduleDateDropdownMenu(),
             DateTime.Now,
-            DateTime.Now.AddDays(1));
+            DateTime.Now.AddDays(1),
+            true);
         public IAttachFileControlButtonsViewModel AttachButton { get; set; } = new AttachFileControlButtonsMockViewModel();
         public bool ShowSendAndScheduleAllButton => true;
         public ImmutableArray<IScheduledMessageEditorViewModel> ScheduledMessages { get; set; } = ImmutableArray<IScheduledMessageEditorViewModel>.Empty;
