@@ -4,6 +4,20 @@ using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.ServiceLayer.Services;
+using valviRel.Shared.Constants;
+using valviRel.UI.About;
+using valviRel.UI.Settings;
+using System.Threading.Tasks;
+using ApplicationContext = valviRel.ServiceLayer.Entities.ApplicationContext;
+using Feature = valviRel.Shared.Classes.Feature;
+using MachineDetails = valviRel.ServiceLayer.Entities.MachineDetails;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 using valviRel.ServiceLayer.Entities;
 using valviRel.Shared.DTO;
 using valviRel.UI.OrganisationSelection;
@@ -52,6 +66,69 @@ namespace valviRel.Tests
             Assert.Null(selection.CurrentOrganisation);
         }
 
+        // Settings (job 15): ticking "Detailed Logging" in the settings window turns verbose
+        // logging on (the host's log level follows LogVerbose). Without internal tools a feature
+        // is listed only while it is on, and cannot be edited there.
+        [Fact]
+        public void SettingsWindowTurnsDetailedLoggingOnAndOff()
+        {
+            var (appSettings, settingsService) = _SettingsService();
+            var settings = new SettingsViewModel(new ImmediateSchedulers(), settingsService, () => { }, _ => { });
+            var detailedLogging = settings.FeatureModels.Single(x => x.FeatureName == FeatureName.EnableVerboseLogs);
+            Assert.False(detailedLogging.IsVisible);
+
+            detailedLogging.IsChecked = true;
+            Assert.True(appSettings.LogVerbose);
+            Assert.True(detailedLogging.IsVisible);
+            Assert.False(detailedLogging.IsEditable);
+            Assert.True(settings.RestartChain.Visible);
+
+            settings.FeatureModelsSearchText = "detailed logging";
+            Assert.Same(detailedLogging, settings.FeatureModels.Single());
+            detailedLogging.IsChecked = false;
+            Assert.False(appSettings.LogVerbose);
+            Assert.False(detailedLogging.IsVisible);
+            settings.Dispose();
+            settingsService.Dispose();
+        }
+
+        // Region settings (job 15): a chosen location is saved through the settings service,
+        // regions show only for ALTATEC Web with their feature on, and editing this computer's
+        // details starts from the details read from the server.
+        [Fact]
+        public void RegionSettingsSaveTheLocationAndShowRegionsOnlyForAltatecWeb()
+        {
+            var (appSettings, service) = _SettingsService();
+            var settingsService = Fake<ISettingsService>.Create((method, args) => method.Name == nameof(ISettingsService.GetMachineDetails)
+                ? Task.FromResult(WrappedResult.Create(new MachineDetails("Reception 2", "204")))
+                : method.Invoke(service, args));
+            MachineDetails edited = null;
+            var region = new RegionSettingsViewModel(settingsService, new ImmediateSchedulers(), PrincipalSystemType.Altatec, false, details => edited = details);
+
+            Assert.Equal(LocationType.EnglandAndNI, region.OrganisationLocation.Type);
+            Assert.False(region.ShowRegions);
+            service.UpdateFeatureEnabled(FeatureName.ALTATEC_WEB_REGIONS, true);
+            Assert.True(region.ShowRegions);
+
+            region.OrganisationLocation = region.OrganisationLocationOptions.Single(x => x.Type == LocationType.Wales);
+            Assert.Equal(valviRel.Domain.LocationType.Wales, appSettings.LocationType);
+
+            Assert.Equal("Reception 2", region.ComputerLocation);
+            region.EditMachineDetails.Execute(null);
+            Assert.Equal(("Reception 2", "204"), (edited.ComputerLocation, edited.TelephoneExtension));
+            region.Dispose();
+            service.Dispose();
+        }
+
+        private static (MutableAppSettings, SettingsService) _SettingsService()
+        {
+            var appSettings = new MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England, false, null, false, false,
+                ImmutableArray<Feature>.Empty, false, null, false, false, false, false, false, null, null, valviRel.Domain.PrincipalSystemType.Altatec, false, false);
+            return (appSettings, new SettingsService(new ImmediateSchedulers(), Fake<IOrganisationWebChangeService>.Create(), appSettings, Fake<ILocalPersistence>.Create(),
+                Fake<IMutableIdentityProvider>.Create(), null, new SystemCalls(),
+                Fake<IApplicationContextProvider>.Create((m, a) => ApplicationContext.CreateChain(new Version(2, 4), null, "machine")), null, null));
+        }
+
         private static UserOrganisationMembership _Membership(int currentId, params (int id, bool inPracticeGroup)[] organisations) =>
             new UserOrganisationMembership(
                 organisations.ToImmutableArray(x => new UserOrganisationMembership.MemberOrganisation(
@@ -61,6 +138,32 @@ namespace valviRel.Tests
                     x.id == currentId,
                     x.inPracticeGroup ? ImmutableArray.Create(new ValvirelPracticeGroupLink { PracticeGroupId = 9 }) : ImmutableArray<ValvirelPracticeGroupLink>.Empty)),
                 ImmutableArray<UserOrganisationMembership.PracticeGroup>.Empty);
+
+        /// <summary>
+        /// An interface whose calls go to a function; otherwise the return type's default (an
+        /// observable that never emits for IObservable).
+        /// </summary>
+        private class Fake<T> : RealProxy where T : class
+        {
+            private readonly Func<MethodInfo, object[], object> _fnCall;
+
+            private Fake(Func<MethodInfo, object[], object> fnCall) : base(typeof(T)) => _fnCall = fnCall;
+
+            public static T Create(Func<MethodInfo, object[], object> fnCall = null) => (T)new Fake<T>(fnCall).GetTransparentProxy();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var method = (MethodInfo)call.MethodBase;
+                var type = method.ReturnType;
+                var result = _fnCall?.Invoke(method, call.Args)
+                             ?? (type == typeof(void) ? null
+                                 : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>)
+                                     ? typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null)
+                                 : type.IsValueType ? Activator.CreateInstance(type) : null);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
 
         private class ImmediateSchedulers : IDesktopSchedulerProvider
         {
