@@ -18,7 +18,7 @@ namespace valviRel.UI.DesignerViewModels
             PopOver = new PopOverViewModel(null);
         } 
 
-        public ITextBoxViewModel TextBox { get; } = new TextBoxViewModel("watermark", null, false, null, null, null, null, null, null, null, null);
+        public ITextBoxViewModel TextBox { get; } = new TextBoxViewModel("watermark", null, false, null, null, null, null, null, null, null);
 
         public IPopOverViewModel PopOver { get; }
 
