@@ -102,14 +102,14 @@ namespace valviRel.UI.DesignerViewModels
 
         private static ImmutableArray<AttachmentViewModel> _CreateMockAttachmentList()
         {
-            // One document entry. Its parentId is an empty string, not null.
+            // One document entry. Its time added is an empty string, not null.
             return ImmutableArray.Create(new AttachmentViewModel(
                 id: "id",
-                displayText: "test.docx",
-                iconData: null,
-                true,
-                parentId: string.Empty,
-                actionText: "Message patient",
+                attachmentName: "test.docx",
+                fnRemoveLink: null,
+                isRemoveEnabled: true,
+                timeAddedDisplay: string.Empty,
+                context: "Message patient",
                 linkType: LinkType.Document));
         }
 
