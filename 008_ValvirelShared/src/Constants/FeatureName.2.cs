@@ -1735,5 +1735,19 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [EnumDescription("Control user group")]
         ControlUserGroup = 284,
+
+        [Category.Configuration]
+        [FeatureCapability.Inbox]
+        [EnumDescription("Unified inbox window: closing it hides it, it keeps running")]
+        UnifiedInbox = 285,
+
+        [Category.Configuration]
+        [FeatureCapability.Inbox]
+        [EnumDescription("Unified inbox opened hidden at start")]
+        UnifiedInboxMultipleInstances = 286,
+
+        [Category.Operational]
+        [EnumDescription("Log memory around the periodic large object heap compaction")]
+        LohLoggingInDesktopApp = 287,
     }
 }

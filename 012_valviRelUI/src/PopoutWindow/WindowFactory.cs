@@ -70,6 +70,7 @@ namespace valviRel.UI.PopoutWindow
     using MachineDetails = valviRel.ServiceLayer.Entities.MachineDetails;
     using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
     using ToolTip = valviRel.ServiceLayer.Entities.ToolTip;
+    using AnalyticsTracker = Valvirel.Library.Extensions.Analytics.AnalyticsTrackerExtensions;
 
     public partial class WindowFactory : IWindowFactory
     {
@@ -370,7 +371,7 @@ namespace valviRel.UI.PopoutWindow
         public void OpenHcpCompose(IWebviewUrlProvider webviewUrlProvider)
         {
             const WindowType windowType = WindowType.HcpCompose;
-            var relatedFeatureFlags = ImmutableHashSet.Create(FeatureName.AccuroProt);
+            var relatedFeatureFlags = ImmutableHashSet.Create(FeatureName.ValvirelDesktopEmbeddedHcpComposeParallelMode);
 
             _serviceProvider.SystemCalls.TaskRun(() => _serviceProvider.ClinicalSystemService.FetchCurrentPatientDemographicsIfNotCached());
 
@@ -501,7 +502,7 @@ namespace valviRel.UI.PopoutWindow
                         systemCalls: _serviceProvider.SystemCalls,
                         receptionStreamService: receptionStreamServices,
                         settingsService: _serviceProvider.SettingsService,
-                        onGoToReason: r =>
+                        onSelectReason: r =>
                         {
                             var result = receptionStreamServices.GetReasonForCalling(r);
 
@@ -545,7 +546,7 @@ namespace valviRel.UI.PopoutWindow
 
         public async Task UserSuggestedEdit(ReasonForCalling reasonForCalling, bool isUserCreated)
         {
-            if (_serviceProvider.SettingsService.GetAppSettings().IsFeatureEnabled(FeatureName.CaltetoAdmin))
+            if (_serviceProvider.SettingsService.GetAppSettings().IsFeatureEnabled(FeatureName.ContentEditor))
             {
                 await _UserSuggestedEdit(reasonForCalling, isUserCreated);
             }
@@ -558,6 +559,13 @@ namespace valviRel.UI.PopoutWindow
                 _CreateReasonFeedbackWindow(reasonForCalling?.Reason ?? string.Empty, context);
             }
         }
+
+        private WindowCloseOptions _CreateContentDiscardOptions() =>
+            WindowCloseOptions.CreateDouble(
+                shouldConfirmClose: () => _serviceProvider.ReceptionStreamService.UserHasLocalEdits(),
+                title: "Unsaved changes",
+                message: "Your changes to the content are not saved. Close and discard them?",
+                affirmativeButtonText: "Discard changes");
 
         private void _CreateContentReviewWindow<T>(
             Constants.WindowType windowType,
@@ -763,21 +771,21 @@ namespace valviRel.UI.PopoutWindow
             const Constants.WindowType windowType = Constants.WindowType.ExternalEmail;
 
             var appSettings = _serviceProvider.SettingsService.GetAppSettings();
-            // IsSolvelinV2 wins over Solvelin. With neither flag set the window allows full
+            // Read-only wins over read-and-reply. With neither flag set the window allows full
             // editing.
-            var interactionMode = appSettings.IsFeatureEnabled(FeatureName.IsSolvelinV2)
-                ? ExternalEmailHostViewModel.SolvelinInteractionMode.Disallowed
-                : appSettings.IsFeatureEnabled(FeatureName.Solvelin)
-                    ? ExternalEmailHostViewModel.SolvelinInteractionMode.ReadOnly
-                    : ExternalEmailHostViewModel.SolvelinInteractionMode.FullEdit;
+            var interactionMode = appSettings.IsFeatureEnabled(FeatureName.SolvelinDesktopReadOnly)
+                ? ExternalEmailHostViewModel.SolvelinInteractionMode.ReadOnly
+                : appSettings.IsFeatureEnabled(FeatureName.SolvelinDesktopReadAndReplyOnly)
+                    ? ExternalEmailHostViewModel.SolvelinInteractionMode.ReadAndReplyOnly
+                    : ExternalEmailHostViewModel.SolvelinInteractionMode.Normal;
 
             var identityProvider = _serviceProvider.IdentityService;
 
-            string windowTitle = $"Solvelin{(interactionMode != ExternalEmailHostViewModel.SolvelinInteractionMode.FullEdit ? " (read-only)" : "")}";
+            string windowTitle = $"Solvelin{(interactionMode != ExternalEmailHostViewModel.SolvelinInteractionMode.Normal ? " (read-only)" : "")}";
 
-            // Read-only and disallowed modes never get a pre-filled recipient, and the cleared
+            // Read-only modes never get a pre-filled recipient, and the cleared
             // value also reaches the brought-into-view reset below.
-            if (interactionMode != ExternalEmailHostViewModel.SolvelinInteractionMode.FullEdit)
+            if (interactionMode != ExternalEmailHostViewModel.SolvelinInteractionMode.Normal)
             {
                 initialRecipient = null;
             }
@@ -785,31 +793,40 @@ namespace valviRel.UI.PopoutWindow
             _CreateWindowOrBringIntoView(
                     windowType: windowType,
                     name: windowTitle,
-                    fnCreateViewModel: tracker => new ExternalEmailHostViewModel(_serviceProvider.WebViewUrlProviderFactory,
-                                                                 _serviceProvider.CookieStore,
-                                                                 _serviceProvider.WebView2InstallationVersion,
-                                                                 _serviceProvider.ApiConstants,
-                                                                 identityProvider,
-                                                                 () => _CreateDialogServiceForWindowType(tracker, windowType),
-                                                                 _schedulerProvider,
-                                                                 _serviceProvider.SettingsService,
-                                                                 _serviceProvider.SystemCalls,
-                                                                 resetComposeEmailWindow: () => _TryCloseWindow(windowType),
-                                                                 _serviceProvider.ExternalEmailService,
-                                                                 emailDraftRepository: new EmailDraftRepository(_serviceProvider.JsonSerializer, _serviceProvider.SystemCalls),
-                                                                 onViewInboxForSelectedPatient: async (onSelect) =>
-                                                                          await _SelectPatientThreadPatient(Constants.WindowType.ExternalEmailPatientSelector,
-                                                                          "Solvelin - Patient Finder",
-                                                                          string.Empty,
-                                                                          (_, selectedSuggestedPatient) => onSelect(selectedSuggestedPatient)),
-                                                                 openReceptionStreamCards: () => OpenUnifiedDirectory(_serviceProvider.WebViewUrlProviderFactory.GetDirectoryUrlProvider()),
-                                                                 onForwarding: _serviceProvider.ExternalEmailForwardingListener,
-                                                                 interactionMode,
-                                                                 triageAnswers,
-                                                                 _serviceProvider.ExternalEmailDraftListener,
-                                                                 _serviceProvider.ExternalEmailTicketService,
-                                                                 _serviceProvider.WindowManager,
-                                                                 _serviceProvider.SolvelinReplyDataGenerator),
+                    fnCreateViewModel: tracker => new ExternalEmailHostViewModel(
+                        _schedulerProvider,
+                        _GetPrincipalSystemType(),
+                        _serviceProvider.ExternalEmailService,
+                        _serviceProvider.ClinicalSystemService,
+                        _serviceProvider.ChainWebAppService,
+                        _serviceProvider.SystemCalls,
+                        _serviceProvider.UriOpenerService,
+                        _serviceProvider.SettingsService,
+                        _serviceProvider.AttachmentService,
+                        _serviceProvider.RecordViewService,
+                        _serviceProvider.SecureEmailAddressValidator,
+                        _serviceProvider.ClinicianMessagingDomainValidator,
+                        _serviceProvider.PatientWorkflowWindowTracker,
+                        _serviceProvider.SubjectParser,
+                        _serviceProvider.FuzzySearchService,
+                        _serviceProvider.LocalPersistence,
+                        _serviceProvider.ContactSearchService,
+                        fnGetDialogService: () => _CreateDialogServiceForWindowType(tracker, windowType),
+                        fnSearchForPatient: async (onSelect) =>
+                            await _SelectPatientThreadPatient(Constants.WindowType.ExternalEmailPatientSelector,
+                                "Solvelin - Patient Finder",
+                                string.Empty,
+                                (_, selectedSuggestedPatient) => onSelect(selectedSuggestedPatient)),
+                        fnOpenInPrincipalSystem: _PerformOpenInPrincipalSystem,
+                        fnOpenDirectory: () => OpenUnifiedDirectory(_serviceProvider.WebViewUrlProviderFactory.GetDirectoryUrlProvider()),
+                        openFeedbackWindow: CreateFeedbackWindow,
+                        userIdentity: identityProvider.GetUser(),
+                        initialRecipient: initialRecipient,
+                        initialUseCase: initialUseCase,
+                        triageAnswers: triageAnswers,
+                        workspaceName: identityProvider.GetOrganisation()?.Name,
+                        fnOpenReadOnlyInfoWindow: _serviceProvider.UriOpenerService.OpenSolvelinReadOnlyInformationPage,
+                        interactionMode: interactionMode),
                     width: 1000,
                     height: 800,
                     canMinimise: true,
@@ -1202,23 +1219,32 @@ namespace valviRel.UI.PopoutWindow
             _CreateWindowOrBringIntoView(
                 windowType: WindowType.About,
                 name: "About",
-                _ => new AboutViewModel(
-                    _appInfo,
-                    url => _serviceProvider.UriOpenerService.Open(url),
-                    upgradeChain,
-                    dto =>
-                    {
-                        CreateMachineDetailsWindow(dto);
-                        _TryCloseWindow(WindowType.About);
-                    },
-                    () => _PerformCloseWithIgnoredDialogs(x => x != WindowType.About),
-                    () => _serviceProvider.IdentityService.GetUser().Id != null,
-                    () => OpenDictation(_serviceProvider.WebViewUrlProviderFactory.GetDictationUrlProvider()),
-                    () =>
-                    {
-                        var type = _GetPrincipalSystemType();
-                        return type == PrincipalSystemType.ALTATEC || type == PrincipalSystemType.Mock;
-                    }),
+                _ =>
+                {
+                    var updaters = UpdaterInstallLocationHelper.GetValviRelUpdaterFilePathData(_serviceProvider.SystemCalls);
+                    return new AboutViewModel(
+                        _schedulerProvider,
+                        _serviceProvider.StartupUpdater,
+                        _serviceProvider.SettingsService,
+                        _serviceProvider.ClinicalSystemService,
+                        _appInfo,
+                        _serviceProvider.ApiConstants.WebServerUrl,
+                        updaters.GetVersionForLocation(InstallLocation.UserLocal)?.Version?.ToString(),
+                        updaters.GetVersionForLocation(InstallLocation.Machine)?.Version?.ToString(),
+                        _GetPrincipalSystemType() == PrincipalSystemType.Altatec,
+                        url => _serviceProvider.UriOpenerService.Open(url),
+                        upgradeChain,
+                        _serviceProvider.DiagnosticService.SendDiagnosticData,
+                        _CreateDisclaimerWindow,
+                        dto =>
+                        {
+                            CreateMachineDetailsWindow(dto);
+                            _TryCloseWindow(WindowType.About);
+                        },
+                        () => _PerformCloseWithIgnoredDialogs(x => x != WindowType.About),
+                        () => _serviceProvider.IdentityService.GetUser().Id != null,
+                        () => OpenDictation(_serviceProvider.WebViewUrlProviderFactory.GetDictationUrlProvider()));
+                },
                 width: 525,
                 height: 500,
                 canMinimise: false,
@@ -1461,7 +1487,7 @@ namespace valviRel.UI.PopoutWindow
                             webviewUrlProvider,
                             () => _TryCloseWindow(windowType),
                             _serviceProvider.DesktopSchedulerProvider,
-                            _serviceProvider.MessageProcessorFactory.CreateForInbox(webviewUrlProvider),
+                            _serviceProvider.MessageProcessorFactory.CreateForInbox(),
                             () => _serviceProvider.OrganisationClient.CreateAutoRestartRoutine(HubRestartParams.PatientThreadOpen),
                             _serviceProvider.PatientWorkflowWindowTracker,
                             _serviceProvider.SystemCalls,
@@ -1914,10 +1940,13 @@ namespace valviRel.UI.PopoutWindow
                 windowType: windowType,
                 name: "Feedback",
                 fnCreateViewModel: _ => new FeedbackViewModel(
-                    _serviceProvider.HelpLinkService,
-                    _serviceProvider.UriOpenerService,
-                    async a => await _SubmitFeedback(a, FeedbackType.ProductFeedback, feedbackSource),
                     initialFeedbackText,
+                    "Tell us what works well, what doesn't, or what you would like to see.",
+                    "Type your feedback here",
+                    "Thank you, your feedback has been sent.",
+                    _serviceProvider.UriOpenerService.OpenSupportHomePage,
+                    _serviceProvider.UriOpenerService.OpenSNOMEDRequestPage,
+                    async a => await _SubmitFeedback(a, FeedbackType.ProductFeedback, feedbackSource),
                     () => _GetWindow(windowType)?.Close()),
                 windowHelper,
                 canMinimise: false,

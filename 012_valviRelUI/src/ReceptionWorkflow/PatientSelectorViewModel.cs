@@ -3,9 +3,12 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.ServiceLayer.Entities;
+using valviRel.ServiceLayer.Interfaces;
+using valviRel.Shared.Constants;
 using valviRel.ServiceLayer.Services;
 using valviRel.Shared.Patient;
 using valviRel.UI.Shared;
@@ -28,6 +31,51 @@ namespace valviRel.UI.ReceptionWorkflow
     private bool _isProgressRingVisible;
     private string _errorMessage;
     private bool _explanationVisible;
+
+    /// <summary>
+    /// Finds one patient in the clinical system: each search runs off the dispatcher and its
+    /// result is shown when it ends. Patients read off the screen are offered as suggestions
+    /// while screen search is on.
+    /// </summary>
+    public static PatientSelectorViewModel CreateForSingleSelect(
+      IDesktopSchedulerProvider schedulerProvider,
+      IClinicalSystemService clinicalSystemService,
+      ISystemCalls systemCalls,
+      IPatientWorkflowWindowTracker patientWorkflowWindowTracker,
+      IScreenSearchService screenSearchService,
+      Func<PatientInfo, bool, Task> fnSelectPatient,
+      NoneSelectedReason? noneSelectedReason,
+      Action fnResolveAction,
+      string initialQuery,
+      AppSettings appSettings)
+    {
+      var searchData = new Subject<PatientSearchData>();
+      SearchParams currentQuery = null;
+
+      return new PatientSelectorViewModel(
+        schedulerProvider,
+        patientWorkflowWindowTracker,
+        clinicalSystemService.DetectPrincipalSystemType().GetDescription(),
+        clinicalSystemService.HasActiveLocalClinicalSystemConnection(),
+        clinicalSystemService.GetSupportedSearchType(),
+        searchData,
+        false,
+        "On screen",
+        appSettings.IsFeatureEnabled(FeatureName.DesktopScreenSearchPds)
+          ? screenSearchService.GetObservableScreenSearchResults()
+          : Observable.Return(ImmutableArray<PatientInfo>.Empty),
+        query => currentQuery = query,
+        async query =>
+        {
+          var results = await systemCalls.TaskRun(() => clinicalSystemService.SearchPatients(query));
+          searchData.OnNext(new PatientSearchData(currentQuery ?? query, results, query, null));
+        },
+        fnSelectPatient,
+        noneSelectedReason,
+        fnResolveAction,
+        searchData.Dispose,
+        initialQuery);
+    }
 
     private PatientSelectorViewModel(
       IDesktopSchedulerProvider schedulerProvider,
