@@ -1749,5 +1749,9 @@ namespace valviRel.Shared.Constants
         [Category.Operational]
         [EnumDescription("Log memory around the periodic large object heap compaction")]
         LohLoggingInDesktopApp = 287,
+
+        [Category.Configuration]
+        [EnumDescription("Show the free limits exceeded message when composing")]
+        ShowMessageDestructionWarning = 288,
     }
 }
