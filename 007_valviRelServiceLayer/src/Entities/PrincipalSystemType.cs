@@ -12,6 +12,7 @@ namespace valviRel.ServiceLayer.Entities
         Altatec,
         SystmOne,
         Vision,
-        Server
+        Server,
+        Autocomplete
     }
 }

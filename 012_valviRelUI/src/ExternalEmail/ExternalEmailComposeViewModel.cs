@@ -132,7 +132,7 @@ namespace valviRel.UI.ExternalEmail
             _attachmentService = attachmentService;
             _fnOnSendComplete = fnOnSendComplete;
             _conversation = conversation;
-            _latestSelectedTemplate = LatestValueObservable.CreateObjectEquality<Template>();
+            _latestSelectedTemplate = LatestValueObservable.CreateObjectEquality<Template>(null);
             _saveIncomingAttachmentsToRecord = saveIncomingAttachmentsToRecord;
             _userEmailAddress = userEmailAddress;
             _secureEmailAddressValidator = secureEmailAddressValidator;
@@ -150,8 +150,8 @@ namespace valviRel.UI.ExternalEmail
             InitialTemplate = initialTemplate;
             SnomedCodeTexts = _GenerateSnomedTexts(initialTemplate);
             
-            var lastReceivedEmailMessage = conversation?.Emails.LastOrDefault(x => x.EmailMessageType == EmailMessageType.Inbound);
-            var lastEmailMessage = conversation?.Emails.LastOrDefault(x => x.EmailMessageType == EmailMessageType.Outbound);
+            var lastReceivedEmailMessage = conversation?.Emails.LastOrDefault(x => x.EmailMessageType == EmailMessageType.Incoming);
+            var lastEmailMessage = conversation?.Emails.LastOrDefault(x => x.EmailMessageType == EmailMessageType.Outgoing);
             // A null flag from the binding is treated as not using the keyboard shortcut.
             SendCommand = new AsyncRelayCommand<bool?>(usedKeyboardShortcut => _SendAndSaveEmail(usedKeyboardShortcut: usedKeyboardShortcut ?? false), _CanSendAndSaveEmail);
             ClearTemplateCommand = new RelayCommand(() => _SelectTemplate(null, header, signature, patientContactDetails, organisationIdentity));
@@ -180,9 +180,9 @@ namespace valviRel.UI.ExternalEmail
                 uriOpenerService,
                 fuzzySearchService,
                 initialRecipient as EmailContact,
-                lastReceivedEmailMessage?.FromEmailAddress ?? lastEmailMessage?.ToEmailAddress ?? initialRecipient?.EmailAddress,
-                markedUrgent: lastEmailMessage == null && lastReceivedEmailMessage == null,
-                initialUseCaseIsReferral: initialTemplate?.UseCase == UseCase.Referral,
+                lastReceivedEmailMessage?.SenderEmail ?? lastEmailMessage?.RecipientEmail ?? initialRecipient?.EmailAddress,
+                isInitialEmail: lastEmailMessage == null && lastReceivedEmailMessage == null,
+                canShowEmailInDocumentMessage: initialTemplate?.UseCase == UseCase.Referral,
                 _OnEditEmailAddress,
                 () => _body,
                 _dialogService,
@@ -192,7 +192,7 @@ namespace valviRel.UI.ExternalEmail
             SendTo = sendToViewModel;
             
             var settings = settingsService.GetAppSettings();
-            _isAttachFirstFeatureEnabled = settings.IsFeatureEnabled(Constants.FeatureName.AttachFirstClinicianMessage);
+            _isAttachFirstFeatureEnabled = settings.IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.AttachFirstClinicianMessage);
             var attachFile = new AttachFileControlViewModel(
                 schedulerProvider,
                 clinicalSystemService,
@@ -203,15 +203,14 @@ namespace valviRel.UI.ExternalEmail
                 systemCalls,
                 uriOpenerService,
                 patientIdentity: identity,
-                maxFiles: 20,
-                maxByteSize: 20 * 1024L *1024L,
-                previewAfterDownload: true,
-                previewTempFolderName: "solveLin",
-                allowedFilterTypes: ImmutableArray<DialogFilter>.Empty,
-                attachmentStateUpdated: null,
-                onAttachmentDownloadCompleted: _OnAttachmentDownloadCompleted,
-                onAttachmentDownloadStarted: null,
-                preUploadAttachmentClick: async attachment =>
+                maximumAttachmentCount: 20,
+                maximumAttachmentFileSizeBytes: 20 * 1024L *1024L,
+                includePatientRecordSummaryButton: true,
+                context: "ClinicianMessage",
+                supportedAttachmentTypes: ImmutableArray<DialogFilter>.Empty,
+                postAttach: _OnAttachmentDownloadCompleted,
+                preAttach: null,
+                fnPreviewAttachment: async attachment =>
                     {
                         _tracker.TrackClickedPreviewAttachment(attachment.Checksum);
                         
@@ -239,23 +238,17 @@ namespace valviRel.UI.ExternalEmail
 
                         await _CreateMessageDialog("Preview failed", "Failed to open the file preview, please check you have a program installed for this file type: " + attachment.FileExtension);
                     },
-                patientRecordSummaryPreviewGenerationCompleted: (success, sectionsIncluded) =>
+                onAttachPatientRecordSummary: (success, sectionsIncluded) =>
                     _tracker.TrackPatientRecordPdfCreated(success, sectionsIncluded),
-                patientRecordSummaryPreviewClicked: () => _tracker.TrackPatientRecordPdfPreviewed(),
-                browserHelper: new DefaultBrowserHelper(),
-                attachClicked: () => _tracker.TrackExternalEmailClickedAttach(),
-                attachAddClickedFromDesktop: () => _tracker.TrackExternalEmailClickedAttachFromDesktop(),
-                attachAddClickedFromDocman: () => _tracker.TrackExternalEmailClickedAttachFromClinicalRecord(),
+                onPreviewPatientRecordSummary: () => _tracker.TrackPatientRecordPdfPreviewed(),
+                defaultBrowserHelper: new DefaultBrowserHelper(),
+                onAttachButtonClick: () => _tracker.TrackExternalEmailClickedAttach(),
+                onAttachFromDesktopButtonClick: () => _tracker.TrackExternalEmailClickedAttachFromDesktop(),
+                onAttachFromClinicalRecordButtonClick: () => _tracker.TrackExternalEmailClickedAttachFromClinicalRecord(),
                 onAttachmentDownloadsFromClinicalRecordStarted: _OnAttachmentDownloadsFromClinicalRecordStarted,
-                allowPatientRecordSummary: true,
-                includePatientRecordSummaryByDefault: initialTemplate?.UseCase == UseCase.Referral && !_isAttachFirstFeatureEnabled,
-                selectedConsultations: null,
-                trackAttachFile: false,
                 patient: Patient,
                 recordViewService: recordViewService,
-                generateHcpPdfAndPreview: null,
-                markConsultationsPreviewedInVision: null,
-                updateWarnings: includesConsultations => DisplayConsultationsWarning = includesConsultations
+                setDisplayLatestConsultationsWarning: includesConsultations => DisplayConsultationsWarning = includesConsultations
             );
             AttachFile = attachFile;
 
@@ -277,7 +270,7 @@ namespace valviRel.UI.ExternalEmail
                 _SelectTemplate(initialTemplate, header, signature, patientContactDetails, organisationIdentity);
             }
 
-            var subSettings = settingsService.GetObservableAppSettings(true).Subscribe(data => GenerateReplyLinkFeatureIsEnabled = data.IsFeatureEnabled(Constants.FeatureName.GenerateLinkToReplyFromWebEmail));
+            var subSettings = settingsService.GetObservableAppSettings(true).Subscribe(data => GenerateReplyLinkFeatureIsEnabled = data.IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.GenerateLinkToReplyFromWebEmail));
             // This tears down the subscriptions and the child view models created in the
             // constructor, and runs once via Dispose.
             _disposable = Disposable.Create(() =>
@@ -562,7 +555,7 @@ namespace valviRel.UI.ExternalEmail
                 // The buttons are swapped on purpose. Affirmative is "Cancel" and Negative is
                 // "Send anyway", and focus starts on "Send anyway". Dismissing the dialog yields
                 // Affirmative, which means do not send.
-                var choice = await _dialogService.CreateMessageDialog("Check attachments", $"{(multipleAttachmentsFailed ? "Some" : "A")} document{(multipleAttachmentsFailed ? "s" : "")} failed to attach so this email will be sent without {(multipleAttachmentsFailed ? "them" : "it")}. Do you want to continue sending?", MessageDialogStyle.AffirmativeAndNegative, negativeFallback: _ => MessageDialogResult.Negative, settings: new MetroDialogSettings
+                var choice = await _dialogService.CreateMessageDialog("Check attachments", $"{(multipleAttachmentsFailed ? "Some" : "A")} document{(multipleAttachmentsFailed ? "s" : "")} failed to attach so this email will be sent without {(multipleAttachmentsFailed ? "them" : "it")}. Do you want to continue sending?", MessageDialogStyle.AffirmativeAndNegative, onExceptionDefaultResult: _ => MessageDialogResult.Negative, dialogSettings: new MetroDialogSettings
                 {
                     AffirmativeButtonText = "Cancel",
                     NegativeButtonText = "Send anyway",
@@ -604,7 +597,7 @@ namespace valviRel.UI.ExternalEmail
             // This warns only when saving to the record and an earlier outbound message in this
             // conversation has not been written to the record. Saving writes the whole
             // conversation, so those messages are saved too.
-            if (SaveToRecord && _conversation?.Emails.Any(e => e.EmailMessageType == EmailMessageType.Outbound && e.HasWrittenToRecord == false) == true)
+            if (SaveToRecord && _conversation?.Emails.Any(e => e.EmailMessageType == EmailMessageType.Outgoing && e.HasWrittenToRecord == false) == true)
             {
                 var choice = await _CreateMessageDialog("Save warning",
                     "By saving this message to the record, you will also save the full conversation. This includes any unsaved messages.", "Send and save to record");
@@ -744,16 +737,16 @@ namespace valviRel.UI.ExternalEmail
                 SendTo.PickedContactFromDirectory,
                 SendTo.AllContactsCount,
                 SendTo.FilteredContactsCountWhenContactSelected,
-                urgentTickboxEnabled: _referralPattern.IsMatch(Body),
-                isTestByClinicianEnabled: _secureEmailAddressValidator.IsValidSecureEmailAddress(SendTo.EmailAddress),
-                attachFirst: _attachFirst,
-                scannedAttachmentsCount: _scannedAttachmentEmailAddresses.Count,
-                scannedAttachmentEmailAddressClicked: SendTo.ScannedEmailAddressClicked,
-                urgentWasAutomaticallyMarked: _scannedAttachmentEmailAddresses.Contains(SendTo.EmailAddress),
-                isSingleChoiceEnabled: SendTo.MarkedUrgent,
-                onOpenedFromRecord: !patient.IsUnmatched(),
-                generateReplyLinkFromWebEmailEnabled: WillGenerateReplyFromWebEmail,
-                hasNdrWarning: SendTo.NdrReceivedWarning != null,
+                isLikelyReferral: _referralPattern.IsMatch(Body),
+                isToAddressOnAllowList: _secureEmailAddressValidator.IsValidSecureEmailAddress(SendTo.EmailAddress),
+                isAttachFirst: _attachFirst,
+                scannedEmailAddressCount: _scannedAttachmentEmailAddresses.Count,
+                clickedScannedEmailAddress: SendTo.ScannedEmailAddressClicked,
+                sentToScannedEmailAddress: _scannedAttachmentEmailAddresses.Contains(SendTo.EmailAddress),
+                isUrgent: SendTo.MarkedUrgent,
+                isMatchedToPatient: !patient.IsUnmatched(),
+                canReplyFromWeb: WillGenerateReplyFromWebEmail,
+                ndrWarningVisible: SendTo.NdrReceivedWarning != null,
                 _userEmailAddress,
                 _latestSelectedTemplate.LatestValue?.MedicalCodes.Length ?? 0,
                 _latestSelectedTemplate.LatestValue?.Type.ToString() ?? _noTemplate,
@@ -821,7 +814,7 @@ namespace valviRel.UI.ExternalEmail
             return _dialogService.CreateMessageDialog(title, message,
                 MessageDialogStyle.Affirmative,
                 _ => MessageDialogResult.Canceled,
-                settings: new MetroDialogSettings
+                dialogSettings: new MetroDialogSettings
                     { DialogMessageFontSize = 12d, AffirmativeButtonText = affirmativeButtonText }
             );
         }

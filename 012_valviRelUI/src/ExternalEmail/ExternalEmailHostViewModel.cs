@@ -279,7 +279,7 @@ namespace valviRel.UI.ExternalEmail
             _showUnassignedNotificationsBanner = false;
 
             _latestSelectedSubfolder =
-                new LatestValueObservable<Subfolder>(Subfolder.Active, (first, second) => first == second);
+                new LatestValueObservable<Subfolder>(Subfolder.Open, (first, second) => first == second, null);
 
             // The comparer decides when the selection counts as changed: same subfolder, same case
             // reference, same right-hand display and same patient LocalId count as equal even if
@@ -287,7 +287,7 @@ namespace valviRel.UI.ExternalEmail
             // so that counts as a change, while reloading the same conversation does not. Each
             // accepted change refreshes CurrentRhsDisplay, IsComposeButtonEnabled and Subject.
             _latestSelectedSubfolderAndConversation = new(
-                (Subfolder.Active, null, RhsDisplay.Empty),
+                (Subfolder.Open, null, RhsDisplay.Empty),
                 (first,second)=>
                     first.Subfolder == second.Subfolder
                     && first.SelectedEmailConversation?.CaseReference == second.SelectedEmailConversation?.CaseReference
@@ -307,7 +307,7 @@ namespace valviRel.UI.ExternalEmail
                 new EmailFolderViewModel(
                     "Assigned to you",
                     "Assigned to you",
-                    IconKind.PersonOutline,
+                    IconKind.Person,
                     topicSummary => {
                         var assignee = topicSummary.EmailConversation.Assignee.Accept(_userAssigneeMatcher);
                         return userIdentity?.Id != null && assignee == userIdentity.Id;
@@ -316,14 +316,14 @@ namespace valviRel.UI.ExternalEmail
                 new EmailFolderViewModel(
                     "Unassigned",
                     "Unassigned",
-                    IconKind.AccountQuestion,
+                    IconKind.Question,
                     topicSummary => topicSummary.EmailConversation.Assignee.Accept(unassignedMatcher)
                 ),
 
                 new EmailFolderViewModel(
                     "All",
                     "All",
-                    IconKind.EmailOpenOutline,
+                    IconKind.Mailbox,
                     topicSummary => true));
 
             // The latest contact details are kept here and handed to each compose view when it is
@@ -388,7 +388,7 @@ namespace valviRel.UI.ExternalEmail
 
             ComposeButton = _CreateComposeButtonViewModel();
 
-            ClinicalSystem = clinicalSystemService.DetectPrincipalSystemType().GetSystemName();
+            ClinicalSystem = clinicalSystemService.DetectPrincipalSystemType().GetDescription();
 
             SubfolderBar = new ButtonBarViewModel(EnumExtensions.GetValues<Subfolder>().ToImmutableArray(
                 folder => new ButtonBarItem(folder.ToString(), new RelayCommand(() =>
@@ -432,8 +432,8 @@ namespace valviRel.UI.ExternalEmail
                 .CombineLatest(_latestSelectedSubfolderAndConversation.GetObservable(),
                     (patientState, conversation) => new
                     {
-                        patientState.InitialCurrentPatientStateTicked,
-                        patientState.SystemPatient,
+                        InitialCurrentPatientStateTicked = patientState.Item1,
+                        SystemPatient = patientState.Item2,
                         conversation.SelectedEmailConversation,
                         SelectedSubfolder = conversation.Subfolder,
                         conversation.RhsDisplay
@@ -509,7 +509,7 @@ namespace valviRel.UI.ExternalEmail
             // conversation pushed again with the same content does not call MarkRead a second
             // time. A new email or event in it does. The ids form a set, so their order does not
             // matter.
-            var markAsReadSub = _subjectMarkAsRead.SafeObservable().WhereNotNull()
+            var markAsReadSub = ObservableHelpers.WhereNotNull(_subjectMarkAsRead.SafeObservable())
                 .DistinctUntilChangedSafe(conv =>
                     (conv.CaseReference, conv.Emails.Select(e => e.UniqueId)
                         .Concat(conv.Events.Select(e => e.Id)).ToImmutableHashSet()))
@@ -695,7 +695,7 @@ namespace valviRel.UI.ExternalEmail
                 "Pharmacy - refer to Community Pharmacy Consultation Scheme (CPCS)",
                 body,
                 TemplateType.PharmacyFirst,
-                ImmutableArray.Create(new MedicalCodeIdentity("1362511000000107", Scheme.SnomedCt)));
+                ImmutableArray.Create(new MedicalCodeIdentity("1362511000000107", Scheme.SNOMED)));
         }
         
         /// <summary>
@@ -815,8 +815,8 @@ namespace valviRel.UI.ExternalEmail
         private void _SelectTopic(PatientEmailConversation conversation, Subfolder subfolder)
         {
             _ClearRightHandSide();
-            // Scroll target: in Active, the last email of type FromGp; in Sent, the last of type
-            // FromPatient; in All, the last email. It is null when none match. Any other Subfolder
+            // Scroll target: in Open, the last incoming email; in Sent, the last outgoing one; in
+            // Done, the last email. It is null when none match. Any other Subfolder
             // value throws.
             var emailToScrollTo = conversation.Emails.LastOrDefault(x => _FilterEmailToScrollToForSubfolder(x, subfolder));
             SelectedTopic = _CreateExternalEmailTopicViewModel(conversation, conversation.Patient.PatientIdentity,
@@ -826,9 +826,9 @@ namespace valviRel.UI.ExternalEmail
         private static bool _FilterEmailToScrollToForSubfolder(EmailMessage email, Subfolder subfolder) =>
             subfolder switch
             {
-                Subfolder.Active => email.EmailMessageType == EmailMessageType.FromGp,
-                Subfolder.Sent => email.EmailMessageType == EmailMessageType.FromPatient,
-                Subfolder.All => true,
+                Subfolder.Open => email.EmailMessageType == EmailMessageType.Incoming,
+                Subfolder.Sent => email.EmailMessageType == EmailMessageType.Outgoing,
+                Subfolder.Done => true,
                 _ => throw new ArgumentOutOfRangeException(nameof(subfolder), subfolder, null)
             };
 
@@ -1072,7 +1072,7 @@ namespace valviRel.UI.ExternalEmail
                 // is matched.
                 var canUnmatchThisConversation = selectedEmailConversation != null
                                                  && selectedEmailConversation.Emails.FirstOrDefault()
-                                                     ?.EmailMessageType == EmailMessageType.FromGp;
+                                                     ?.EmailMessageType == EmailMessageType.Incoming;
 
                 var isVisibleFlag = isConversationViewWithKnownPatient && canUnmatchThisConversation;
 
@@ -1378,7 +1378,7 @@ namespace valviRel.UI.ExternalEmail
                 patientIdentity,
                 emailToScrollTo,
                 isInSentFolder,
-                inboxName: SelectedInbox.FolderName,
+                selectedFolderName: SelectedInbox.FolderName,
                 selectedSubfolder: _latestSelectedSubfolder.LatestValue,
                 _clinicianMessagingService,
                 _interactionMode);
@@ -1393,7 +1393,7 @@ namespace valviRel.UI.ExternalEmail
                 ConversationList.SelectedConversation = null;
                 _UpdateRhsDisplay(RhsDisplay.UseCases);
                 _tracker.TrackClickedComposeEmail(isReply: false);
-            }), "New message", "", isEnabled: true, isVisible: _interactionMode == SolvelinInteractionMode.Normal);
+            }), "New message", "", visible: _interactionMode == SolvelinInteractionMode.Normal, enabled: true);
 
         private UseCasesViewModel _CreateUseCasesViewModel(
             Func<Task<PatientThreadPatient>> fnSearchForPatient)
@@ -1405,8 +1405,8 @@ namespace valviRel.UI.ExternalEmail
             
             var principalSystemType = _clinicalSystemService.DetectPrincipalSystemType();
             var isFirstReplyForTppOrAltatec =
-                isFirstReplyEnabled && (principalSystemType == PrincipalSystemType.TPP ||
-                                       principalSystemType == PrincipalSystemType.ALTATEC);
+                isFirstReplyEnabled && (principalSystemType == PrincipalSystemType.SystmOne ||
+                                       principalSystemType == PrincipalSystemType.Altatec);
 
             return new UseCasesViewModel(
                 _uriOpenerService,

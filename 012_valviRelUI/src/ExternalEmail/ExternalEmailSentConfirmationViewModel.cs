@@ -8,7 +8,7 @@ namespace valviRel.UI.ExternalEmail
     /// Shown once an email is sent. When the recipient's contact has no service or organisation,
     /// the form to complete it is shown below the message until it is saved or skipped.
     /// </summary>
-    public class ExternalEmailSentConfirmationViewModel : ViewModelBase, IExternalEmailSentConfirmationViewModel
+    public class ExternalEmailSentConfirmationViewModel : ViewModelBase, IExternalEmailSentConfirmationViewModel, System.IDisposable
     {
         private object _currentDisplay;
 
@@ -23,6 +23,8 @@ namespace valviRel.UI.ExternalEmail
             bool firstMessageInConversation,
             bool isTestFlow)
         {
+            Patient = patient;
+            CaseReference = caseReference;
             var about = patient?.Name.IsNullEmptyOrWhiteSpace() == false ? $" about {patient.Name}" : string.Empty;
             // A failed save to the record is said here; not saving at all (null) is not.
             SuccessMessage = $"Great! Your email to {emailAddress}{about} has been sent!"
@@ -37,6 +39,8 @@ namespace valviRel.UI.ExternalEmail
             }
         }
 
+        public PatientThreadPatient Patient { get; }
+        public string CaseReference { get; }
         public string SuccessMessage { get; }
 
         public bool DisplayAssignMessage { get; }
@@ -48,5 +52,7 @@ namespace valviRel.UI.ExternalEmail
         }
 
         public bool DisplayTestFlowBanner { get; }
+
+        public void Dispose() => (CurrentDisplay as System.IDisposable)?.Dispose();
     }
 }

@@ -349,13 +349,13 @@ namespace valviRel.UI.ExternalEmail
                     email.RecipientName,
                     email.SenderName,
                     email.SentTime,
-                    email.Attachments.ToImmutableArray(a => new EmailAttachmentViewModel(chainWebAppService, a.Id, a.FileName)),
+                    email.Attachments.ToImmutableArray(a => new EmailAttachmentViewModel(chainWebAppService, a.Id, a.DisplayName)),
                     conversation.Emails.IndexOf(email) == conversation.Emails.Length - 1,
                     email.MessageBody.MainMessage,
                     email.MessageBody.PreviousMessages,
                     email.MessageBody.MessagePrefix,
                     email.HasWrittenToRecord,
-                    email.WrittenToRecordAtTime,
+                    email.WrittenToRecordTime,
                     email.WrittenToRecordBy));
 
             // Emails and events are merged into one list ordered by HappenedAt. OrderBy is stable,
@@ -498,7 +498,7 @@ namespace valviRel.UI.ExternalEmail
 
             // The warning is shown only when an outbound email is unsaved, because saving always
             // writes the whole conversation.
-            if (_conversation.Emails.Any(e => e.EmailMessageType == EmailMessageType.Outbound && e.HasWrittenToRecord == false))
+            if (_conversation.Emails.Any(e => e.EmailMessageType == EmailMessageType.Outgoing && e.HasWrittenToRecord == false))
             {
                 var dialogResult = await _CreateMessageDialog(
                                            "Save warning",

@@ -6,6 +6,7 @@ using valviRel.ServiceLayer.Entities;
 using valviRel.ServiceLayer.Entities.ClinicianMessaging;
 using valviRel.ServiceLayer.Interfaces;
 using Valvirel.Library.Extensions;
+using Valvirel.Library.Extensions.Analytics;
 using Valvirel.Library.Extensions.Analytics.Trackers;
 using valviRel.ServiceLayer.Services;
 
@@ -54,17 +55,17 @@ namespace valviRel.UI.ExternalEmail
             // record option leaves no gap; otherwise the order here is the order shown.
             Items = new UseCaseOptionViewModel[]
             {
-                _CreateUseCaseOption($"Attach document{clinicalSystemTypeText} for community referral", UseCase.DocumentDictation, ExternalEmailHostViewModel.InitialAttachments.Files,
+                _CreateUseCaseOption($"Attach document{clinicalSystemTypeText} for community referral", UseCase.Referral, ExternalEmailHostViewModel.InitialAttachments.Files,
                     "Line.Paperclip", BrushesHelper.Blue.Intensity25),
-                _CreateUseCaseOption($"Attach document{clinicalSystemTypeText} for imaging referral", UseCase.DocumentDictation, ExternalEmailHostViewModel.InitialAttachments.Files,
+                _CreateUseCaseOption($"Attach document{clinicalSystemTypeText} for imaging referral", UseCase.Referral, ExternalEmailHostViewModel.InitialAttachments.Files,
                     "Line.Paperclip", BrushesHelper.Blue.Intensity25),
                 shouldIncludePatientRecordButton ?
                     _CreateUseCaseOption("Create and attach patient record summary", UseCase.PatientRecordSummary, ExternalEmailHostViewModel.InitialAttachments.PatientRecordSummary,
                         "Line.Record", BrushesHelper.Blue.Intensity25)
                     : null,
-                _CreateUseCaseOption("Pharmacy First Service", UseCase.UrinaryTractInfection, ExternalEmailHostViewModel.InitialAttachments.None, "Line.Medication",
+                _CreateUseCaseOption("Pharmacy First Service", UseCase.PharmacyFirst, ExternalEmailHostViewModel.InitialAttachments.None, "Line.Medication",
                     BrushesHelper.Blue.Intensity25),
-                _CreateUseCaseOption("Try with a test patient", UseCase.TestMessage, ExternalEmailHostViewModel.InitialAttachments.None, "Line.Info", BrushesHelper.Purple.Intensity25),
+                _CreateUseCaseOption("Try with a test patient", UseCase.Test, ExternalEmailHostViewModel.InitialAttachments.None, "Line.Info", BrushesHelper.Purple.Intensity25),
             }.FilterNotNullImmutableArray();
 
             OpenFeedbackLinkOrWindow = new RelayCommand(() =>

@@ -136,12 +136,12 @@ namespace valviRel.UI.Shared.Attachments
             // null-conditional access.
             var dropDownButtonMultiSelectViewModel = includePatientRecordSummaryButton
                 ? new DropDownButtonMultiSelectViewModel(
-                    PatientRecordSectionHelper.GetPatientRecordSectionList(clinicalSystemType, settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.FSBecocNoHospitalLettersInClinicalRecordSummaryEnabled)),
-                    obsInitiallySelected: true,
-                    tooltipText: $"Create patient record summary",
-                    attachButtonText: "Create",
-                    fnAttachButtonButtonClick: async () => await _CreatePatientRecordSummaryFromDropDown(),
-                    iconImageSource: "../Resources/icons8-Clipboard Filled-50.png")
+                    PatientRecordSectionHelper.GetPatientRecordSectionList(clinicalSystemType, settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.RecordViewLatestConsultations)),
+                    includeSelectAll: true,
+                    title: $"Create patient record summary",
+                    submitText: "Create",
+                    onSubmitAction: async () => await _CreatePatientRecordSummaryFromDropDown(),
+                    buttonImageUrl: "../Resources/icons8-Clipboard Filled-50.png")
                 : null;
 
             _systemProviderName = clinicalSystemType.GetDescription();
@@ -215,7 +215,7 @@ namespace valviRel.UI.Shared.Attachments
             // view option is shown instead. The handler is observed on the dispatcher because it
             // sets UI-bound properties.
             var obsAttachmentSettings = settingsService.GetObservableAppSettings()
-                .Select(settings => settings.AreFeaturesEnabled(FeatureName.FSBecocRecordSelectionV2, FeatureName.FSFrictionlessSendingAttachPatientRecordSummary))
+                .Select(settings => settings.IsFeatureEnabled(FeatureName.AttachPatientRecord))
                 .DistinctUntilChangedSafe()
                 .ObserveOn(schedulerProvider.Dispatcher)
                 .Subscribe(attachPatientRecord =>
@@ -270,7 +270,7 @@ namespace valviRel.UI.Shared.Attachments
         public bool HasUsedPatientRecordPreview => Buttons.HasUsedPatientRecordPreview;
 
         public bool AttachmentsContainsPatientRecord =>
-            SuccessfulAttachments.Any(x => (x as IAttachmentViewModel)?.Attachment?.Type == AttachmentSourceType.PatientRecordSummary);
+            SuccessfulAttachments.Any(x => (x as IAttachmentViewModel)?.Attachment?.Type == AttachmentSourceType.PatientRecordPdf);
 
         public bool ShowSelfBookButton
         {
@@ -395,8 +395,8 @@ namespace valviRel.UI.Shared.Attachments
                 dialog =>
                     new RecordSectionsViewModel(
                     clinicalSystemType: _clinicalSystemService.DetectPrincipalSystemType(),
-                    shouldDisplayHospitalLetterSections: _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.FSBecocNoHospitalLettersInClinicalRecordSummaryEnabled),
-                    onClose: dialog.Close,
+                    includeLatestConsultations: _settingsService.GetAppSettings().IsFeatureEnabled(FeatureName.RecordViewLatestConsultations),
+                    onActionComplete: dialog.Close,
                     _CreatePatientRecordSummary));
         }
 
@@ -441,8 +441,8 @@ namespace valviRel.UI.Shared.Attachments
                         providerAttachment.ProviderAttachmentDocumentId,
                         providerAttachment.ProviderAttachmentDisplayName,
                         _RemoveLink,
-                        isRemoveDisplayed: true,
-                        providerAttachment.ProviderAttachmentAddedAt,
+                        isRemoveEnabled: true,
+                        providerAttachment.ProviderAttachmentAddedAt?.ToString("yyyy-MM-dd HH:mm") ?? string.Empty,
                         _context,
                         LinkType.Document))
                     .OrderByDescendingSafe(x => x.TimeAddedDisplay)
@@ -478,7 +478,7 @@ namespace valviRel.UI.Shared.Attachments
                             // On Altatec, a patient without an NHS identifier gets a dedicated
                             // dialog. Every other failure gets the dialog with the help link.
                             if (_clinicalSystemService.DetectPrincipalSystemType() != PrincipalSystemType.Altatec ||
-                                _patientIdentity.Identifers.Any(x => x.Type == PatientIdentifierType.Nhs))
+                                _patientIdentity.Identifers.Any(x => x.Type == PatientIdentifierType.NhsNumber))
                             {
                                 var dialog = _CreateMessageDialogWithAttachmentSupportLink(
                                     "We couldn't attach that file",
@@ -493,7 +493,7 @@ namespace valviRel.UI.Shared.Attachments
                                     $"We've had some problems attaching the file called {attachment.ProviderAttachmentDescriptiveText} with the filename {attachment.ProviderAttachmentFileName}.\nPlease ensure the patient has an NHS number set.");
                                 // Tracked here because the other branch tracks inside
                                 // _HandleFailedAttachmentDialogResult.
-                                _tracker.TrackFailedToAttach(attachmentResult.Error, _context);
+                                _tracker.TrackFailedToAttach(attachmentResult.Error, _context, null);
                             }
                             // The failed row stays in the list in error state and still counts
                             // towards the attachment limit.
@@ -514,7 +514,7 @@ namespace valviRel.UI.Shared.Attachments
 
                     // The Provider type is what the duplicate check in
                     // _UpdateAttachmentToLoadedOrErrorState matches on.
-                    var loadedResult = attachmentResult.Result.WithTypeAndName(AttachmentSourceType.Provider, mappedFileName);
+                    var loadedResult = attachmentResult.Result.WithTypeAndName(AttachmentSourceType.MedicalRecord, mappedFileName);
                     await _UpdateAttachmentToLoadedOrErrorState(loadedResult);
                 }
 
@@ -523,9 +523,9 @@ namespace valviRel.UI.Shared.Attachments
             });
         }
 
-        public Task AttachFromDesktop() => AttachFromDesktopCommand.ExecuteAsync();
+        public Task AttachFromDesktop() => AttachFromDesktopCommand.ExecuteAsync(null);
 
-        public Task AttachFromProvider() => AttachFromProviderCommand.ExecuteAsync();
+        public Task AttachFromProvider() => AttachFromProviderCommand.ExecuteAsync(null);
 
         public void AddAttachment(AttachmentViewModel attachment)
         {
@@ -597,7 +597,7 @@ namespace valviRel.UI.Shared.Attachments
             }
             // Only rows that already hold an attachment of Provider type with this Id count as
             // duplicates.
-            if (AttachmentListItems.Select(x => x.Attachment).Any(x => x != null && x.Type == AttachmentSourceType.Provider && x.Id == attachment.Id))
+            if (AttachmentListItems.Select(x => x.Attachment).Any(x => x != null && x.Type == AttachmentSourceType.MedicalRecord && x.Id == attachment.Id))
             {
                 await _CreateFileAlreadyAttachedDialog(attachment.FileName);
                 return;
@@ -618,7 +618,7 @@ namespace valviRel.UI.Shared.Attachments
             _UpdateAddAttachmentButtonState();
             AttachmentListItems
                 .Where(x => x.Id == attachment.Id)
-                .ForEach(att => att.DisplayInLoadedState(attachment, _PreviewAttachment, isRemoveDisplayed: true));
+                .ForEach(att => att.DisplayInLoadedState(attachment, _PreviewAttachment, isPreviewEnabled: true));
         }
 
         private async Task _AddAttachmentsFromDesktop()
@@ -669,7 +669,7 @@ namespace valviRel.UI.Shared.Attachments
                     }
                     // Desktop duplicates are matched on the full file path, which serves as the Id
                     // of FromDisk attachments.
-                    if (AttachmentListItems.Select(x => x.Attachment).Any(x => x != null && x.Type == AttachmentSourceType.FromDisk && x.Id == filePath))
+                    if (AttachmentListItems.Select(x => x.Attachment).Any(x => x != null && x.Type == AttachmentSourceType.LocalFile && x.Id == filePath))
                     {
                         await _CreateFileAlreadyAttachedDialog(filePath);
                         continue;
@@ -699,11 +699,11 @@ namespace valviRel.UI.Shared.Attachments
                             attachment.Id,
                             attachment.FileName,
                             removeAndCancelUpload,
-                            isRemoveDisplayed: true,
+                            isRemoveEnabled: true,
                             timeAddedDisplay: string.Empty,
-                            linkedTo: _context,
+                            context: _context,
                             LinkType.Document,
-                            size: attachment.Size.ConvertToReadableFormat()));
+                            attachmentSize: attachment.Size.ConvertToReadableFormat()));
 
                         // Repeats the size checks of _UpdateAttachmentToLoadedOrErrorState. A
                         // failing row stays in error state and is not uploaded.
@@ -737,7 +737,7 @@ namespace valviRel.UI.Shared.Attachments
                             _UpdateAddAttachmentButtonState();
                             AttachmentListItems
                                 .Where(x => x.Id == attachment.Id)
-                                .ForEach(att => att.DisplayInLoadedState(attachment, _PreviewAttachment, isRemoveDisplayed: true));
+                                .ForEach(att => att.DisplayInLoadedState(attachment, _PreviewAttachment, isPreviewEnabled: true));
                         }
 
                         uploadNoLongerCancellable = true;
@@ -871,16 +871,16 @@ namespace valviRel.UI.Shared.Attachments
             }
         }
 
-        private bool _HasAttachedPatientRecord() => AttachmentListItems.Any(x => x.Attachment?.Type == AttachmentSourceType.PatientRecordSummary);
+        private bool _HasAttachedPatientRecord() => AttachmentListItems.Any(x => x.Attachment?.Type == AttachmentSourceType.PatientRecordPdf);
 
         private Task _CreateDocmanFileAttachedDialog() =>
             _CreateMessageDialog("Docman file attached", "You have selected one or more Docman files,\nthey will be attached as images with no annotations");
 
         private Task _CreateTooManyAttachmentsDialog() =>
-            _CreateMessageDialog("Too many attachments", "You can only add a maximum number of {0} attachments".FormatWith(_maximumAttachmentCount));
+            _CreateMessageDialog("Too many attachments", $"You can only add a maximum number of {_maximumAttachmentCount} attachments");
 
         private Task _CreateFileAlreadyAttachedDialog(string filename) =>
-            _CreateMessageDialog("File already attached", "The file {0} has already been attached to this message".FormatWith(filename));
+            _CreateMessageDialog("File already attached", $"The file {filename} has already been attached to this message");
         private Task _CreateCumulativeAttachmentSizeReachedDialog() =>
             _CreateMessageDialog("Total attachment size limit reached", $"You can only add up to {_maximumAttachmentFileSizeBytes.ConvertToReadableFormat()} of attachments");
 
@@ -927,13 +927,13 @@ namespace valviRel.UI.Shared.Attachments
                     "",
                     patientRecordResponse.Result.FileName,
                     _RemovePatientRecordSummaryLink,
-                    isRemoveDisplayed: true,
+                    isRemoveEnabled: true,
                     "",
                     _context,
                     LinkType.Document);
                 // Put in the loaded state before it is added, so the row never shows a loading
                 // state.
-                attachment.DisplayInLoadedState(patientRecordResponse.Result,  _ViewPatientRecordAttachment, isRemoveDisplayed: true);
+                attachment.DisplayInLoadedState(patientRecordResponse.Result,  _ViewPatientRecordAttachment, isPreviewEnabled: true);
 
                 AddAttachment(attachment);
                 // The warning is raised only when LatestConsultations is among the sections;
@@ -1072,15 +1072,15 @@ namespace valviRel.UI.Shared.Attachments
                     attachment.Id,
                     attachment.FileName,
                     _RemoveLink,
-                    isRemoveDisplayed: true,
+                    isRemoveEnabled: true,
                     timeAddedDisplay: string.Empty,
-                    linkedTo: _context,
+                    context: _context,
                     LinkType.Document,
-                    size: attachment.Size.ConvertToReadableFormat()));
+                    attachmentSize: attachment.Size.ConvertToReadableFormat()));
 
             AttachmentListItems
                 .Where(x => x.Id == attachment.Id)
-                .ForEach(att => att.DisplayInLoadedState(attachment, _PreviewAttachment, isRemoveDisplayed: true));
+                .ForEach(att => att.DisplayInLoadedState(attachment, _PreviewAttachment, isPreviewEnabled: true));
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace valviRel.UI.Shared.Attachments
                         }
 
                         var getAttachments = await attachmentService.GetAttachmentsFromProvider(patient);
-                        return new AttachmentResult(providerAttachments, getAttachments.ToNullable());
+                        return new AttachmentResult(providerAttachments, getAttachments.ToNullable().Result);
                     }, schedulerProvider.ThreadPool)
                     .Subscribe(x => _latestValue.Update(x));
             }
