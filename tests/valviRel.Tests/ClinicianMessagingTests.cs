@@ -239,6 +239,48 @@ namespace valviRel.Tests
             return (apiClient, web, constants);
         }
 
+        // Job 7: attaching from the clinical record while composing (AttachmentsFromProvider over
+        // the AttachmentService and the patient provider): while the system has documents turned
+        // off it is never asked for its list and only the reason comes through; once on, the
+        // patient's documents do, and a refetch that finds the same documents is not published
+        // again.
+        [Fact]
+        public async Task AttachFromRecordListsDocumentsOnlyWhenTheSystemAllowsIt()
+        {
+            var enabled = false;
+            var listed = 0;
+            var document = new valviRel.Shared.Attachments.ProviderAttachmentMetadata("d-1", "letter.pdf", "Discharge letter", new DateTime(2026, 1, 2));
+            var provider = Fake<valviRel.Domain.IPatientProvider>.Create((method, args) =>
+            {
+                if (method.Name == "CanGetAttachments")
+                    return enabled ? valviRel.Shared.MedicalRecord.PrincipalSystemFeatureState.Enabled
+                        : valviRel.Shared.MedicalRecord.PrincipalSystemFeatureState.Disabled("Documents are turned off");
+                if (method.Name != "GetAttachments") return null;
+                Interlocked.Increment(ref listed);
+                return WrappedResult.Create(ImmutableArray.Create(document));
+            });
+            var service = new AttachmentService(provider, new SystemCalls(), null, null, Fake<valviRel.Domain.IReadAppSettings>.Create(), Fake<ILocalPersistence>.Create());
+            var patient = new valviRel.Shared.Patient.PatientIdentity(valviRel.Shared.Patient.NhsNumber.CreateIfSetOrNull("9434765870"));
+            var results = new List<valviRel.UI.Shared.Attachments.AttachmentResult>();
+            using var fromProvider = new valviRel.UI.Shared.Attachments.AttachmentsFromProvider(service, new SchedulerProvider(new NoDelaySimulator()), patient);
+            using var subscription = fromProvider.GetObservable().Subscribe(x => { lock (results) results.Add(x); });
+
+            await _WaitFor(() => results.Count == 1);
+            Assert.Equal("Documents are turned off", results[0].FeatureState.DisabledMessage);
+            Assert.Null(results[0].Attachments);
+            Assert.Equal(0, listed);
+
+            enabled = true;
+            fromProvider.GetObservable();
+            await _WaitFor(() => results.Count == 2);
+            Assert.Equal("d-1", results[1].Attachments.Value.Single().DocumentId);
+
+            fromProvider.GetObservable();
+            await _WaitFor(() => listed == 2);
+            await Task.Delay(200);
+            Assert.Equal(2, results.Count);
+        }
+
         private static async Task _WaitFor(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
