@@ -9,6 +9,7 @@ namespace valviRel.ServiceLayer.Entities.ClinicianMessaging
         PatientRecordSummary,
         CpcsReferral,
         Test,
-        PharmacyFirst
+        PharmacyFirst,
+        LaunchFromMessaging
     }
 }
