@@ -202,7 +202,7 @@ namespace valviRel.UI.MessagePatient
                 _serviceProvider.AttachmentService,
                 chainWebAppService,
                 () => OBS(x => x), fnCreateAssigneeViewModel, obsTicket,
-                x => _OnAddSelfBookLink(schedulerProvider, dialogService, selfBookConfigurationService, x.OrganisationId, x.OpenWhatIsSelfBookPage, x.OpenSelfBookTelephoneIntroductionPage, x.OpenSelfBookFaceToFaceIntroductionPage, x.OpenSelfBookHavingProblemsPage, appOrigin),
+                origin => _OnAddSelfBookLink(schedulerProvider, dialogService, selfBookConfigurationService, _serviceProvider.IdentityService.GetOrganisationStatus()?.OrgId, uriOpenerService.OpenWhatIsSelfBookPage, uriOpenerService.OpenSelfBookTelephoneIntroductionPage, uriOpenerService.OpenSelfBookFaceToFaceIntroductionPage, uriOpenerService.OpenSelfBookHavingProblemsPage, origin),
                 selfBookConfigurationService,
                 fnCompleteWithSendAndWriteToRecord,
                 _GetPreSendParams(appOrigin), appOrigin,
@@ -368,12 +368,13 @@ namespace valviRel.UI.MessagePatient
             dialogService.CreateAndShowModalDialog<SelfBookSetupPopupViewModel>("Adding Self-Book link",
                 customDialog =>
                 {
-                    void HandleClickedConfirm(SelfBookSetupCloseResponse result)
+                    void HandleClickedConfirm(SelfBookSetupCloseResponse? result)
                     {
-                        // The dialog is closed before the session is updated.
+                        // The dialog is closed before the session is updated. No response counts
+                        // as a cancelled setup.
                         customDialog.Close();
 
-                        _UpdateMessagePatient(result);
+                        _UpdateMessagePatient(result ?? default);
                     }
 
                     return new SelfBookSetupPopupViewModel(schedulerProvider, HandleClickedConfirm,
