@@ -122,7 +122,7 @@ namespace valviRel.ServiceLayer.Services
 			var hoverText = _GetDelayReasonHoverText(delayResult.Result?.Reason);
 
 			return new valviRel.ServiceLayer.Entities.DelayState(
-				canBeDelayed: isDelayChecked,
+				canBeDelayed: domain.CanDelayMessage,
 				isDelayed: isDelayChecked,
 				delayText: text,
 				delayHoverText: hoverText
