@@ -160,7 +160,7 @@ namespace valviRel.UI.MessagePatient
                             : _fromConversation;
 
                         var source = contactItem.PatientSubmitted
-                            ? ContactMethodSource.PatientSubmitted
+                            ? ContactMethodSource.PatientSubmission
                             : ContactMethodSource.Conversation;
 
                         var isPreferred = contactItem.IsPreferred;
@@ -204,19 +204,19 @@ namespace valviRel.UI.MessagePatient
             {
                 switch (validation.Validity)
                 {
-                    case MessageValidityType.Undefined:
-                    case MessageValidityType.TextTooLong:
-                    case MessageValidityType.TextEmpty:
-                    case MessageValidityType.AttachmentsInError:
-                    case MessageValidityType.NoPatientSelected:
-                    case MessageValidityType.InvalidPrimaryContact:
+                    case MessageValidityType.NoContent:
+                    case MessageValidityType.IncompleteTemplate:
+                    case MessageValidityType.InvalidClinicianMobile:
+                    case MessageValidityType.DocumentUploadInProgress:
+                    case MessageValidityType.PatientMissingDateOfBirth:
+                    case MessageValidityType.InvalidFloreyTemplate:
                         // A null validation message becomes an empty string for the status text.
                         buttonStatuses.Add(AdviceButtonStatus.CreateError(((BaseMessageValidity)validation).Message ?? string.Empty, _appOrigin));
                         break;
-                    case MessageValidityType.UrlDetected:
+                    case MessageValidityType.FloreyWarning:
                         buttonStatuses.Add(AdviceButtonStatus.CreateVisible(((BaseMessageValidity)validation).Message ?? string.Empty, AdviceButtonStatusTextType.Info, true, _appOrigin));
                         break;
-                    case MessageValidityType.LengthExceedsThreshold:
+                    case MessageValidityType.TooManyLetters:
                         // This uses the fixed SMS-length text in place of the validation's own
                         // message.
                         buttonStatuses.Add(AdviceButtonStatus.CreateError(ReduceMessageLengthError, _appOrigin));
@@ -245,7 +245,7 @@ namespace valviRel.UI.MessagePatient
         protected static SolidColorBrush _GetTextMessageLetterInfoBrush(ImmutableArray<MessageValidity> validitations)
         {
             // The letter count turns red only when the length threshold is exceeded.
-            return validitations.Any(x => x.Validity == MessageValidityType.LengthExceedsThreshold) ? BrushesHelper.Red.Intensity100 : BrushesHelper.GreyScale.Zinc;
+            return validitations.Any(x => x.Validity == MessageValidityType.TooManyLetters) ? BrushesHelper.Red.Intensity100 : BrushesHelper.GreyScale.Zinc;
         }
 
         protected static bool _IsInvalidContactMessage(string message)
@@ -429,14 +429,14 @@ namespace valviRel.UI.MessagePatient
 
             switch (modeConsent.GetAggregate())
             {
-                case CommunicationConsent.ConsentAggregate.Declined:
+                case CommunicationConsent.ConsentAggregate.AllDeclined:
 
                     return ($"Patient may not want to receive this message",
                         $"This patient has previously declined consent to receive {messageModeString} messages.\n\nDo you still want to send this message?",
                         "Send message",
                         "Back to message");
 
-                case CommunicationConsent.ConsentAggregate.DeclinedAndConsented:
+                case CommunicationConsent.ConsentAggregate.Mixed:
 
                     return ($"Patient may not want to receive this message",
                         $"This patient has both given and declined consent to receive {messageModeString} messages.\n\nDo you still want to send this message?",
@@ -485,7 +485,7 @@ namespace valviRel.UI.MessagePatient
             // Florey templates get a "Florey - " title prefix and are only offered in quick reply.
             var floreyMessageTemplates = messageTemplates.Where(x => MessageTemplate.IsFloreyTemplate(x.Source)).Select(_AppendHeadingToTitle);
             var customMessageTemplates = messageTemplates.Where(template => MessageTemplate.IsFloreyTemplate(template.Source) == false).ToImmutableArray();
-            var customMessageTemplatesWithoutSelfBook = customMessageTemplates.Where(x => x.Source != MessageTemplate.MessageTemplateSource.SelfBookAppointment);
+            var customMessageTemplatesWithoutSelfBook = customMessageTemplates.Where(x => !x.HasSelfBookTemplateSnomed);
 
             // Outside quick reply, only custom templates are returned, and these still include
             // self-book templates.
@@ -501,7 +501,7 @@ namespace valviRel.UI.MessagePatient
             return onlyShowSelfBookCompatible
                 ? customMessageTemplatesWithoutSelfBook.ToImmutableArray()
                 : customMessageTemplates
-                    .Where(template => template.Source != MessageTemplate.MessageTemplateSource.SelfBookAppointment || template.Id == MultiMessageTemplate.CustomTemplate.Id)
+                    .Where(template => !template.HasSelfBookTemplateSnomed || template.Id == valviRel.Domain.MultiMessageTemplate.CustomTemplate.Id)
                     .Concat(floreyMessageTemplates)
                     .ToImmutableArray();
         }
