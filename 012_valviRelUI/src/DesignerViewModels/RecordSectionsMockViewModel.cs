@@ -7,6 +7,7 @@ using valviRel.ServiceLayer.Entities.Enums;
 using valviRel.Shared.DTO;
 using valviRel.Shared.Extensions;
 using valviRel.UI.ExternalEmail.RecordView;
+using PrincipalSystemType = valviRel.ServiceLayer.Entities.PrincipalSystemType;
 
 namespace valviRel.UI.DesignerViewModels
 {
