@@ -16,6 +16,26 @@ namespace valviRel.UI.ReceptionStreamManagement
     public class EntityManagementViewModel : ViewModelBase, IDisposable
     {
         private readonly IDisposable _dispose;
+
+        /// <summary>
+        /// Entity edits are local commands of the content service: Save commits them all, Cancel
+        /// drops them.
+        /// </summary>
+        public EntityManagementViewModel(IDesktopSchedulerProvider schedulerProvider, IReceptionStreamService receptionStreamService)
+        {
+            CreationModel = new EntityCreationViewModel(schedulerProvider, receptionStreamService);
+            var associationModel = new EntityAssociationViewModel(schedulerProvider, receptionStreamService);
+            AssociationModel = associationModel;
+            SaveCancel = new SaveCancelViewModel(
+                () => receptionStreamService.CommitChanges("Edited entities"),
+                () =>
+                {
+                    receptionStreamService.DiscardLocalChanges();
+                    return System.Threading.Tasks.Task.CompletedTask;
+                });
+            _dispose = associationModel;
+        }
+
         public IEntityCreationViewModel CreationModel { get; }
         public IEntityAssociationViewModel AssociationModel { get; }
         public SaveCancelViewModel SaveCancel { get; }
