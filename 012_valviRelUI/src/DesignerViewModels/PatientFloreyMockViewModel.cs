@@ -65,7 +65,7 @@ namespace valviRel.UI.DesignerViewModels
 
 		public CornerRadius MessageBoxCornerRadius => new CornerRadius(4);
 
-		public PatientFloreyMockViewModel() : base(default, default, default, default, new GetPreSendParams(() => default), AnalyticPropertyValue.AppOrigin.Desktop, Observable.Return(true))
+		public PatientFloreyMockViewModel() : base(default, default, default, default, new GetPreSendParams(() => default), AnalyticPropertyValue.AppOrigin.Desktop, Observable.Return(true), DesignTimeScheduler.Instance)
 		{
 			ShowCodesMessage = true;
 			CodeDescriptions = ImmutableArray.Create("Did not attend");

@@ -40,7 +40,7 @@ namespace valviRel.UI.DesignerViewModels
 		/// <summary>
 		/// The observable passed as the last argument always yields true.
 		/// </summary>
-		public PatientVideoConsultMockViewModel() : base(default, default, default, default, new GetPreSendParams(() => default), AnalyticPropertyValue.AppOrigin.Desktop, Observable.Return(true))
+		public PatientVideoConsultMockViewModel() : base(default, default, default, default, new GetPreSendParams(() => default), AnalyticPropertyValue.AppOrigin.Desktop, Observable.Return(true), DesignTimeScheduler.Instance)
 		{
 			ClinicianInfo = new PatientAdviceDetailsClinicianInfoMockViewModel
 			{
