@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace valviRel.UI.Voip
+{
+    public partial class VoipView : UserControl
+    {
+        public VoipView()
+        {
+            InitializeComponent();
+        }
+    }
+}
