@@ -1753,5 +1753,13 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [EnumDescription("Show the free limits exceeded message when composing")]
         ShowMessageDestructionWarning = 288,
+
+        [Category.Configuration]
+        [EnumDescription("Florey questions previewed on the web from the template browser")]
+        FloreyQuestionWebFilteringEnabled = 289,
+
+        [Category.Configuration]
+        [EnumDescription("Solvelin section in the compose contact selector")]
+        SolvelinRightRailV1 = 290,
     }
 }

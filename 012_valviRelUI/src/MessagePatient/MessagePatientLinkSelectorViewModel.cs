@@ -42,33 +42,33 @@ namespace valviRel.UI.MessagePatient
             // becomes the attached link.
             var autoComplete = new LinkSelectorAutoCompleteTextBoxViewModel(
                 schedulerProvider,
-                initalOptions: _allLinkModels,
-                searchFunction: _GetLinks,
-                fnApply: (MessageLinkComposeItemViewModel x) => SelectedLink = null,
-                fnAcceptExternalLookup: () => SelectedLink != null,
-                fnOnSelectionChanged: Actions.Empty,
-                fnOnEditItem: _OnEditItem,
-                fnOnItemFocused: Actions.Empty,
-                fnOnBackspace: Actions.Empty,
-                fnOnLookupComplete: Actions.Empty,
-                fnPerformEnter: Actions.Empty<bool>,
-                fnPerformEsc: Actions.Empty,
-                fnOnKeyDown: Actions.Empty<Key, ModifierKeys>,
-                fnOnPopupClosed: Actions.Empty<string>,
-                fnOnLinkClicked: clickPreviewLink,
-                allExpanded: "",
-                defaultText: "Type to search (e.g. knee pain)",
-                showCheckBoxInToolbar: true,
-                clientAuthorizationFunction: () => true,
-                showLoadingAnimation: false,
-                stackPanelSpacing: 1,
-                arePopupKeyboardMoveBordered: true,
-                shouldEnterSelectOption: false,
-                searchDelay: TimeSpan.FromMilliseconds(350),
-                footerItems: _allLinkModels,
-                popupMaxHeight: 200,
-                disableClosePopupOnClick: false,
-                showPopupWhenNoResults: false);
+                _allLinkModels,
+                _GetLinks,
+                (MessageLinkComposeItemViewModel x) => SelectedLink = null,
+                () => SelectedLink != null,
+                Actions.Empty,
+                _OnEditItem,
+                Actions.Empty,
+                Actions.Empty,
+                Actions.Empty,
+                Actions.Empty<bool>,
+                Actions.Empty,
+                Actions.Empty<Key, ModifierKeys>,
+                Actions.Empty<string>,
+                clickPreviewLink,
+                "",
+                "Type to search (e.g. knee pain)",
+                true,
+                () => true,
+                false,
+                1,
+                true,
+                false,
+                TimeSpan.FromMilliseconds(350),
+                _allLinkModels,
+                200,
+                false,
+                false);
 
             AutoComplete = autoComplete;
 
@@ -176,7 +176,7 @@ namespace valviRel.UI.MessagePatient
 
         private MessageLinkComposeItemViewModel _ToLinkModel(PatientInformationLink dto)
         {
-            return MessageLinkComposeItemViewModel.CreateLinkItem(dto.Name, dto.Url, _clickLink);
+            return MessageLinkComposeItemViewModel.CreateLinkItem(dto.Name, dto.Url, _clickLink, false);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace valviRel.UI.MessagePatient
                 schedulerProvider,
                 obsAllItems,
                 fnApplyItem,
-                obsMessageState.Select(x => x.GetMessageTemplate()),
+                obsMessageState.Select(x => x.MessagesState.SelectedMessageTemplate),
                 fnOpenManage,
                 placeholderText ?? "Search for a template or Florey Questionnaire",
                 "Manage templates...")
@@ -91,7 +91,7 @@ namespace valviRel.UI.MessagePatient
                             {
                                 // The custom template is shown as a plain "no template" item with
                                 // no analytics and is never disabled.
-                                if (template.Id != MultiMessageTemplate.CustomTemplate.Id)
+                                if (template.Id != valviRel.Domain.MultiMessageTemplate.CustomTemplate.Id)
                                 {
                                     // Pathway titles get a prefix so they stand apart from
                                     // Valvirel templates under the same heading.
@@ -101,14 +101,14 @@ namespace valviRel.UI.MessagePatient
 
                                     void OnClickAction()
                                     {
-                                        var templateType = template.Source.GetTemplateType();
+                                        var templateType = Compose.TemplateSelectorHelpers.GetTemplateType(template.Source);
                                         this._templateTracker.TrackSelectedTemplateOption(
                                             Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue.AppOrigin.Desktop,
                                             template.Title,
                                             template.Source.GetAnalyticsName(),
                                             templateType,
-                                            template.Source != MessageTemplate.MessageTemplateSource.Clinician &&
-                                            template.Source != MessageTemplate.MessageTemplateSource.Practice,
+                                            template.Source != MessageTemplate.MessageTemplateSource.User &&
+                                            template.Source != MessageTemplate.MessageTemplateSource.Organisation,
                                             template.Path.GetDisplay(),
                                             Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue.ProductOrigin.None,
                                             shouldIncrementUsage: false);
@@ -119,7 +119,7 @@ namespace valviRel.UI.MessagePatient
                                     var searchableMenuItemViewModel = SearchableMenuItemViewModel.CreateMessageTemplate(
                                         title,
                                         OnClickAction,
-                                        isEnabled: template.FloreyAvailabilityState?.IsAvailable() ?? true);
+                                        enabled: template.FloreyAvailabilityState?.IsAvailable() ?? true);
 
                                     return searchableMenuItemViewModel;
                                 }
@@ -149,16 +149,16 @@ namespace valviRel.UI.MessagePatient
         {
             switch (messageTemplate.Source)
             {
-                case MessageTemplate.MessageTemplateSource.Clinician:
+                case MessageTemplate.MessageTemplateSource.User:
                     return ("My templates", false);
-                case MessageTemplate.MessageTemplateSource.Practice:
-                case MessageTemplate.MessageTemplateSource.Form:
+                case MessageTemplate.MessageTemplateSource.Organisation:
+                case MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey:
                     // Practice and Form templates share the organisation heading; before any state
                     // arrives the name is null and the heading reads " templates".
                     return ($"{organisationName} templates", false);
-                case MessageTemplate.MessageTemplateSource.Valvirel:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
                 case MessageTemplate.MessageTemplateSource.Pathway:
-                    return (messageTemplate.Id == MultiMessageTemplate.CustomTemplate.Id ? "" : "valviRel templates", false);
+                    return (messageTemplate.Id == valviRel.Domain.MultiMessageTemplate.CustomTemplate.Id ? "" : "valviRel templates", false);
                 case MessageTemplate.MessageTemplateSource.Florey:
                     return ("Florey Questionnaires", false);
                 default:
@@ -174,14 +174,14 @@ namespace valviRel.UI.MessagePatient
         {
             switch (source)
             {
-                case MessageTemplate.MessageTemplateSource.Unspecified:
+                case MessageTemplate.MessageTemplateSource.None:
                     return 0;
-                case MessageTemplate.MessageTemplateSource.Clinician:
+                case MessageTemplate.MessageTemplateSource.User:
                     return 1;
-                case MessageTemplate.MessageTemplateSource.Practice:
-                case MessageTemplate.MessageTemplateSource.Form:
+                case MessageTemplate.MessageTemplateSource.Organisation:
+                case MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey:
                     return 2;
-                case MessageTemplate.MessageTemplateSource.Valvirel:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
                 case MessageTemplate.MessageTemplateSource.Pathway:
                 case MessageTemplate.MessageTemplateSource.Florey:
                     return 3;

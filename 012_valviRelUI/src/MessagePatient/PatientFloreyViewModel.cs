@@ -197,7 +197,7 @@ namespace valviRel.UI.MessagePatient
                     // When no out-of-hours result exists, the fallback is tomorrow's midnight plus
                     // ScheduleDefaultHour. For example, at 22:30 on a Tuesday with an 8-hour
                     // default hour, this gives Wednesday 08:00.
-                    var delayTime = outOfHoursDelayResult?.DelayTime ?? DateTime.Now.Date.AddDays(1).Add(SmartDelayConstants.ScheduleDefaultHour);
+                    var delayTime = outOfHoursDelayResult?.DelayTime ?? DateTime.Now.Date.AddDays(1).Add(valviRel.Domain.SmartDelayConstants.ScheduleDefaultHour);
 
                     // The field is set directly and the change raised by hand so that the setter's
                     // action does not run. Going through DelayCheckboxState would call
@@ -407,7 +407,7 @@ namespace valviRel.UI.MessagePatient
                 _messagePatientService.UpdateFloreySendDate(
                 _sessionKey,
                 shouldDelay ? _outOfHoursDelayResult.DelayTime.AsNullable() : null,
-                shouldDelay ? SelectedSchedule.Delay : SelectedSchedule.Now));
+                shouldDelay ? SelectedSchedule.NextWorkingMorning : SelectedSchedule.Now));
         }
 
         public CornerRadius MessageBoxCornerRadius
@@ -429,7 +429,7 @@ namespace valviRel.UI.MessagePatient
             // given the new contact details.
             set => SetPropertyWithAction(ref _selectedContactMethod, value, val =>
             {
-                _composeTracker.TrackSelectedContactOption(val.Type.GetAnalyticsName(), AppOrigin.MessagePatient);
+                _composeTracker.TrackSelectedContactOption(val.Type.GetAnalyticsName(), AppOrigin.Compose);
                 _smsTracker.TrackSelectedContactMethod(val.Type.ToString(), val.Source.ToString());
                 _UpdateServiceLayerContactDetails(val);
             });
@@ -514,13 +514,13 @@ namespace valviRel.UI.MessagePatient
                 else
                 {
                     listOfStatuses.Add(AdviceButtonStatus.CreateVisible(String.Empty,
-                        AdviceButtonStatusTextType.Info, hideSeverityImage: true, _appOrigin));
+                        AdviceButtonStatusTextType.Info, isEnabled: true, _appOrigin));
                 }
             }
 
             // With no questionnaire selected, or no eligible templates, an error with empty text
             // is added so that sending is blocked without an extra message.
-            if (floreyState.SelectedFloreyTemplate == null || floreyState.FloreyCanEnrolResult.CanEnrol == CanEnrolResult.NoEligibleTemplates)
+            if (floreyState.SelectedFloreyTemplate == null || floreyState.FloreyCanEnrolResult.CanEnrol == CanEnrolResult.NoTemplateSelected)
             {
                 listOfStatuses.Add(AdviceButtonStatus.CreateError(String.Empty, _appOrigin));
             }
@@ -548,7 +548,7 @@ namespace valviRel.UI.MessagePatient
                 .Where(template =>
                     (template.Source != MessageTemplate.MessageTemplateSource.Florey &&
                      !MessageTemplate.IsFloreyTemplate(template.Source)) ||
-                    template.Id == CustomTemplate.Id)
+                    template.Id == valviRel.Domain.MultiMessageTemplate.CustomTemplate.Id)
                 .Concat(floreyTemplates)
                 .ToImmutableArray();
         }

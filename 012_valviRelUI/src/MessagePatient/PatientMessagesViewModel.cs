@@ -369,8 +369,8 @@ namespace valviRel.UI.MessagePatient
         protected override async Task<Result> _Send()
         {
             _smsTracker.TrackEditedMessageBody(ScheduledMessages.Any(x => x.AdviceMessage.EditedMessageBody()));
-            ScheduledMessages.ForEach(x => x.AdviceMessage.AttachFile.SetIsPreviewEnabled(enabled: false));
-            ScheduledMessages.ForEach(x => x.AdviceMessage.AttachFile.SetIsRemoveEnabled(enabled: false));
+            ScheduledMessages.ForEach(x => x.AdviceMessage.AttachFile.SetIsPreviewEnabled(isPreviewEnabled: false));
+            ScheduledMessages.ForEach(x => x.AdviceMessage.AttachFile.SetIsRemoveEnabled(isRemoveEnabled: false));
 
             return await _messagePatientService.SendMessages(_sessionKey, _ticketIdentity, _appOrigin, PatientThreadTicket);
         }
@@ -468,23 +468,7 @@ namespace valviRel.UI.MessagePatient
 
             foreach (var validation in validations.Validations)
             {
-                if (validation.Validity == MessagesValidityType.BookingLimitReached)
-                {
-                    // A reached booking limit blocks sending with an empty error text rather than
-                    // the validation's own message.
-                    result.Add(AdviceButtonStatus.CreateError(
-                        string.Empty,
-                        _appOrigin));
-                }
-                else if (validation.Validity == MessagesValidityType.ContainsProfaneLanguage)
-                {
-                    // Profane language adds no status here.
-                    continue;
-                }
-                else
-                {
-                    result.Add(AdviceButtonStatus.CreateError(validation?.Message ?? string.Empty, _appOrigin));
-                }
+                result.Add(AdviceButtonStatus.CreateError(validation?.Message ?? string.Empty, _appOrigin));
             }
 
             if (_IsInvalidContactMessage(status.StatusText))
@@ -495,7 +479,7 @@ namespace valviRel.UI.MessagePatient
                 if (isQuickReply)
                 {
                     result.Add(SelectedContactMethod != null && SelectedContactMethod.Source != ContactMethodSource.MedicalRecord
-                        ? AdviceButtonStatus.CreateVisible(string.Empty, _appOrigin)
+                        ? AdviceButtonStatus.CreateVisible(string.Empty, AdviceButtonStatusTextType.None, true, _appOrigin)
                         : AdviceButtonStatus.CreateError("Add contact method to record", _appOrigin));
                 } else
                 {

@@ -71,7 +71,7 @@ namespace valviRel.UI.MessagePatient
                 },
                 "Please enter your mobile number",
                 true,
-                advancedInfoNeeded: true,
+                infoLinkVisible: true,
                 "Did you know you can conduct video consultations using your desktop computer?\n\nAfter the message has been sent, you'll see it appear in the patient's SMS history.\nThen just click the web link and it will open in your default web browser\n(we recommend Google Chrome, it is not supported in Internet Explorer).\n\nYou'll need a working webcam and microphone.",
                 () =>
                 {

@@ -45,8 +45,8 @@ namespace valviRel.UI.MessagePatient
             // the most recent emission.
             SearchBox = new AutoCompleteTextBoxViewModel<SearchableMenuItemViewModel>(
                 schedulerProvider: schedulerProvider,
-                searchFunction: (search) => _FilterItemsToDisplay(_allItems, search, fnApplyItem),
-                fnApply: model =>
+                fnGetFilteredItems: (search) => _FilterItemsToDisplay(_allItems, search, fnApplyItem),
+                fnSelectItem: model =>
                 {
                     // Header rows carry no command, so picking one logs an error and selects
                     // nothing.
@@ -57,29 +57,29 @@ namespace valviRel.UI.MessagePatient
                     }
                     model.Command.Execute(null);
                 },
-                fnAcceptExternalLookup: () => false,
-                fnOnSelectionChanged: Actions.Empty,
-                fnOnEditItem: Actions.Empty,
-                fnOnItemFocused: Actions.Empty,
-                fnOnBackspace: Actions.Empty,
-                fnOnLookupComplete: Actions.Empty,
-                fnPerformEnter: Actions.Empty<bool>,
-                fnPerformEsc: Actions.Empty,
-                fnOnKeyDown: Actions.Empty<Key, ModifierKeys>,
-                fnOnPopupClosed: Actions.Empty<string>,
-                defaultText: defaultNoState,
-                showCheckBoxInToolbar: false,
-                clientAuthorizationFunction: () => true,
-                showLoadingAnimation: false,
-                stackPanelSpacing: 0,
-                arePopupKeyboardMoveBordered: true,
-                shouldEnterSelectOption: closePopupOnEnter,
-                searchDelay: TimeSpan.FromMilliseconds(25),
-                footerItems: performFooter != null ?
+                fnHasSelectedItem: () => false,
+                fnAddItem: Actions.Empty,
+                fnEditItem: Actions.Empty,
+                fnDeleteCode: Actions.Empty,
+                fnMoveUp: Actions.Empty,
+                fnMoveDown: Actions.Empty,
+                fnSetSpinnerVisibility: Actions.Empty<bool>,
+                onSearchBoxMouseDown: Actions.Empty,
+                onSearchBoxKeyDown: Actions.Empty<Key, ModifierKeys>,
+                onItemMouseDown: Actions.Empty<string>, freeText: null,
+                watermark: defaultNoState,
+                isFocused: false,
+                fnDeleteItem: () => true,
+                shouldShowClear: false,
+                minimumSearchLength: 0,
+                enableResizePopupWidth: false,
+                closePopupOnEnter: closePopupOnEnter,
+                debounceSpan: TimeSpan.FromMilliseconds(25),
+                fixedItems: performFooter != null ?
                     ImmutableArray.Create(SearchableMenuItemViewModel.CreateFooter(footerText, performFooter)) :
                     ImmutableArray<SearchableMenuItemViewModel>.Empty,
                 popupMaxHeight: 600,
-                disableClosePopupOnClick: true,
+                clearTextOnPopupClose: true,
                 showPopupWhenNoResults: showPopupWhenNoResults, 
                 popupMinWidth: popupMinWidth);
 

@@ -550,15 +550,16 @@ namespace valviRel.UI.MessagePatient
             // successful close with the box ticked.
             var specificClinicianEnabled = _showSpecificClinicianCheckbox ? returnSuccess && _isSpecificClinicianEnabled : (bool?)default;
             _onCloseCallback(new SelfBookSetupCloseResponse(
-                isSuccess: returnSuccess,
-                selfBookRequestType: returnSuccess ? _selfBookType : default,
-                slotType: returnSuccess ? SelectedSlotType : default,
-                isSpecificClinicianEnabled: specificClinicianEnabled,
-                availableWeeks: default,
-                slotTypes: default,
-                odsCode: _selectedTargetOdsCode == _odsKeyForDefaultOrg ? null : _selectedTargetOdsCode,
-                odsName: _selectedTargetOdsCode == _odsKeyForDefaultOrg ? null : odsName,
-                defaultAvailabilityPeriod: AppointmentAvailabilityPeriod.Default
+                succeed: returnSuccess,
+                appointmentType: returnSuccess ? _selfBookType : default,
+                chosenSlotType: returnSuccess ? SelectedSlotType : default,
+                isSpecificClinicianPatientChoiceEnabled: specificClinicianEnabled,
+                clinicianGroupIds: default,
+                clinicianNames: default,
+                targetOdsCode: _selectedTargetOdsCode == _odsKeyForDefaultOrg ? null : _selectedTargetOdsCode,
+                targetOdsName: _selectedTargetOdsCode == _odsKeyForDefaultOrg ? null : odsName,
+                availabilityPeriod: AppointmentAvailabilityPeriod.Default,
+                linkExpiryInDays: null
                 ));
         }
     

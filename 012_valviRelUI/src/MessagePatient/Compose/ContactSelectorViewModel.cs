@@ -121,9 +121,9 @@ namespace valviRel.UI.MessagePatient.Compose
             get => _selectedItem;
             // A selection from the UI is pushed to the service layer. Updates driven by state go
             // through _UpdateSelectedItem with false, which stops a feedback loop.
-            set => SetProperty(
+            set => SetPropertyWithAction(
                 ref _selectedItem,
-                value: value,
+                val: value,
                 action: v => _OnSelectedItemChanged(v, true));
         }
 
@@ -142,18 +142,18 @@ namespace valviRel.UI.MessagePatient.Compose
         public string ContactValue
         {
             get => _contactValue;
-            set => SetProperty(
+            set => SetPropertyWithAction(
                 ref _contactValue,
-                value: value,
+                val: value,
                 action: v => _OnContactValueChanged(v, true));
         }
 
         public string ValidationError
         {
             get => _validationError;
-            private set => SetProperty(
+            private set => SetPropertyWithAction(
                 ref _validationError,
-                value: value,
+                val: value,
                 action: val => HasValidationError = !val.IsNullEmptyOrWhiteSpace());
         }
 
@@ -162,7 +162,7 @@ namespace valviRel.UI.MessagePatient.Compose
             get => _hasValidationError;
             // The warning is hidden while a validation error is shown, so it is re-raised whenever
             // the error flag flips.
-            private set => SetProperty(ref _hasValidationError, value, _ => OnPropertyChangedExplicit(nameof(HasLikelyToFailWarning)));
+            private set => SetPropertyWithAction(ref _hasValidationError, value, _ => OnPropertyChangedExplicit(nameof(HasLikelyToFailWarning)));
         }
 
         public bool HasLikelyToFailWarning => !HasValidationError && _hasLikelyToFailWarning;
@@ -230,7 +230,7 @@ namespace valviRel.UI.MessagePatient.Compose
             _sessionKey = sessionKey;
             _appOrigin = appOrigin;
 
-            var isSolvelinSectionDisplayed = settingsService.GetAppSettings().IsFeatureEnabled(Constants.FeatureName.SolvelinRightRailV1);
+            var isSolvelinSectionDisplayed = settingsService.GetAppSettings().IsFeatureEnabled(valviRel.Shared.Constants.FeatureName.SolvelinRightRailV1);
 
             _editableSms = new ContactSelectorItem(PatientAdviceMessageDelivery.Sms, string.Empty,
                 ModeConsent.ModeNotLoaded, principalSystemType)
@@ -316,7 +316,7 @@ namespace valviRel.UI.MessagePatient.Compose
                 .Switch()
                 .Select(x => (x.IsMessageLikelyToFail, x.SMSNumber))
                 .WithLatestFrom(state, (x, y) => (x.IsMessageLikelyToFail, x.SMSNumber, y.SMSNumber))
-                .Where(x => MobileNumberHelper.ConsiderEqual(x.SMSNumber, x.Item3))
+                .Where(x => MobileNumberHelper.ConsiderEqual(x.Item2, x.Item3))
                 .ObserveOn(schedulerProvider.Dispatcher)
                 .Subscribe(x => _SetHasLikelyToFailWarning(x.IsMessageLikelyToFail ?? false));
 
@@ -333,7 +333,7 @@ namespace valviRel.UI.MessagePatient.Compose
         }
 
         private void _SetHasLikelyToFailWarning(bool val) =>
-            SetProperty(ref _hasLikelyToFailWarning, val, _ => OnPropertyChangedExplicit(nameof(HasLikelyToFailWarning)));
+            SetPropertyWithAction(ref _hasLikelyToFailWarning, val, _ => OnPropertyChangedExplicit(nameof(HasLikelyToFailWarning)));
 
         private string _GetKey(string contactValue, PatientAdviceMessageDelivery type) =>
             $"{type}_{contactValue.ToLowerInvariant()}";
@@ -349,7 +349,6 @@ namespace valviRel.UI.MessagePatient.Compose
                 case PrincipalSystemType.Vision:
                     return "Patient messaging (Vision Directory)";
                 case PrincipalSystemType.Unknown:
-                case PrincipalSystemType.Adastra:
                 default:
                     return "Patient messaging (System Directory)";
             }
@@ -404,7 +403,7 @@ namespace valviRel.UI.MessagePatient.Compose
             switch (messageDelivery)
             {
                 case PatientAdviceMessageDelivery.Sms:
-                    ValidationError = state.SMSNumber.GetUkMobileNumberValidity().Success
+                    ValidationError = MobileNumberHelper.GetUkMobileNumberValidity(state.SMSNumber).Success
                         ? string.Empty
                         : "Please enter a valid UK mobile number";
                     break;
@@ -511,13 +510,13 @@ namespace valviRel.UI.MessagePatient.Compose
         }
 
         private void _UpdateSelectedItem(ContactSelectorItem update, bool updateServiceLayer) =>
-            SetProperty(
+            SetPropertyWithAction(
                 ref _selectedItem,
-                value: update,
+                val: update,
                 action: u => _OnSelectedItemChanged(u, updateServiceLayer));
 
         private void _UpdateContactValue(string update, bool updateServiceLayer) =>
-            SetProperty(ref _contactValue, value: update, action: c => _OnContactValueChanged(c, updateServiceLayer));
+            SetPropertyWithAction(ref _contactValue, val: update, action: c => _OnContactValueChanged(c, updateServiceLayer));
 
         public void Dispose()
         {

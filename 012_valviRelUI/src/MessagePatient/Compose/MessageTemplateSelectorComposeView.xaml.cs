@@ -295,7 +295,7 @@ namespace valviRel.UI.MessagePatient.Compose
             {
                 if (_ViewModel != null)
                 {
-                    _templateTracker.TrackOpenedTemplateSelector();
+                    _templateTracker.TrackOpenedTemplateSelector(AnalyticPropertyValue.ProductOrigin.Chain);
                     _ViewModel.OpenPopupAndSetText(String.Empty);
                     _ViewModel.IsPopupOpenWithoutBrowser = true;
                 }

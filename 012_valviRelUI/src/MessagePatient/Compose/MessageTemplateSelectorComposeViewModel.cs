@@ -62,6 +62,77 @@ namespace valviRel.UI.MessagePatient.Compose
         private ButtonViewModel _selectTemplateButton;
         private readonly AnalyticsTemplateTracker _templateTracker;
 
+        public MessageTemplateSelectorComposeViewModel(
+            IDesktopSchedulerProvider schedulerProvider,
+            IChainWebAppService chainWebAppService,
+            IMessagePatientService messagePatientService,
+            IUriOpenerService uriOpenerService,
+            ISettingsService settingsService,
+            SessionKey sessionKey,
+            IObservable<MessagePatientState> obsMessagePatientState,
+            Action fnCloseTemplateBrowser,
+            Action fnOpenTemplateBrowser,
+            IDialogService dialogService)
+            : base(schedulerProvider, _ => Enumerable.Empty<MessageTemplateComposeItemViewModel>(),
+                item => item.Command?.Execute(null), () => false, Actions.Empty, "Search templates")
+        {
+            _messagePatientService = messagePatientService;
+            _uriOpenerService = uriOpenerService;
+            _settingsService = settingsService;
+            _sessionKey = sessionKey;
+            _fnCloseTemplateBrowser = fnCloseTemplateBrowser;
+            _fnOpenTemplateBrowser = fnOpenTemplateBrowser;
+            _dialogService = dialogService;
+            _templateTracker = DesktopAnalytics.Tracker.Templates();
+            _removeIcon = SvgIconsHelper.GetIcon("Line.Cross", BrushesHelper.GreyScale.Metal);
+            _backIcon = SvgIconsHelper.GetIcon("Line.Arrow.Left", BrushesHelper.GreyScale.Metal);
+            _previewIcon = SvgIconsHelper.GetIcon("Line.Open-window", BrushesHelper.GreyScale.Metal);
+            // The plan is the organisation's: the upgrade opens the organisation's management page.
+            _upgradeToPlus = new AsyncRelayCommand(() => PerformSafe.PerformTask(chainWebAppService.OpenManagePractice,
+                "Failed to open manage practice", LogEventLevel.Error));
+
+            (_allButton, _floreysButton, _pathwaysButton) = _CreateFilterButtons();
+            FilterButtons = ImmutableArray.Create(_allButton, _floreysButton, _pathwaysButton);
+            RemoveTemplateButton = new ButtonDrawingImageViewModel(null, false, null, _removeIcon, "Clear selected template");
+            BrowseButton = new ButtonViewModel(new RelayCommand(() =>
+            {
+                _templateTracker.TrackOpenedTemplateBrowser(AnalyticPropertyValue.AppOrigin.MessageTemplateSelectorBrowseIcon);
+                _fnOpenTemplateBrowser();
+                OpenBrowser();
+            }), "Browse");
+            CloseBrowserButton = new ButtonDrawingImageViewModel(new RelayCommand(() =>
+            {
+                _templateTracker.TrackClosedTemplateBrowser();
+                _CloseBrowser();
+            }), true, null, _backIcon, "Back to message");
+            CreateTemplateCommand = _GetCreateTemplateCommand(chainWebAppService, false);
+            CreateTemplateButton = new ButtonDrawingImageViewModel(_GetCreateTemplateCommand(chainWebAppService, true), true,
+                "Create template", null);
+            UpgradeToPlusButton = new ButtonViewModel(_upgradeToPlus, "Upgrade");
+
+            // The templates and the message state both rerun the search; the applied template
+            // follows the state, so a template applied elsewhere shows here too.
+            var sub1 = messagePatientService.GetObservableMessagePatientTemplates()
+                .ObserveOn(schedulerProvider.Dispatcher)
+                .Subscribe(templates =>
+                {
+                    _allItems = templates;
+                    RefreshSearch();
+                });
+            var sub2 = obsMessagePatientState
+                .ObserveOn(schedulerProvider.Dispatcher)
+                .Subscribe(state =>
+                {
+                    _outOfHoursDelayResult = state.MessagesState.OutOfHoursDelayResult;
+                    var appliedId = state.MessagesState.SelectedMessageTemplate?.Id;
+                    if (appliedId != _selectedItemId)
+                    {
+                        _SelectItem(_allItems.FirstOrDefault(x => x.Id == appliedId));
+                    }
+                });
+            _disposable = new CompositeDisposable(sub1, sub2);
+        }
+
 
         /// <summary>
         /// Builds the create-template command, which tracks the click with an origin that depends
@@ -159,7 +230,7 @@ namespace valviRel.UI.MessagePatient.Compose
                     _templateTracker.TrackSelectedTemplateOption(AnalyticPropertyValue.AppOrigin.MessageTemplateSelector,
                         selectedTemplate.Title, selectedTemplate.Source.GetAnalyticsName(), templateType,
                         selectedTemplate.Source != MessageTemplate.MessageTemplateSource.User,
-                        selectedTemplate.Path.GetDisplay(), AnalyticPropertyValue.ProductOrigin.Chain);
+                        selectedTemplate.Path.GetDisplay(), AnalyticPropertyValue.ProductOrigin.Chain, withMergeField: false);
                     
                     _messagePatientService.ApplyPatientMessageTemplate(_sessionKey, selectedTemplate, _outOfHoursDelayResult);
                 }, _filterType, _PreviewIconCommand, !_isBrowserOpen);
@@ -370,8 +441,8 @@ namespace valviRel.UI.MessagePatient.Compose
                 if (await ShouldApplyTemplate())
                 {
                     _templateTracker.TrackSelectedTemplate(_GetOrigin(), selectedTemplate.Title,
-                        selectedTemplate.Source.GetAnalyticsName(), userTemplate: selectedTemplate.Source != MessageTemplate.MessageTemplateSource.User && selectedTemplate.Source != MessageTemplate.MessageTemplateSource.Organisation,
-                        folders: selectedTemplate.Path.GetDisplay());
+                        selectedTemplate.Source.GetAnalyticsName(), isPresetTemplate: selectedTemplate.Source != MessageTemplate.MessageTemplateSource.User && selectedTemplate.Source != MessageTemplate.MessageTemplateSource.Organisation,
+                        templateGroup: selectedTemplate.Path.GetDisplay());
                     _messagePatientService.ApplyPatientMessageTemplate(_sessionKey, selectedTemplate, _outOfHoursDelayResult);
                     // This must run before _CloseBrowser. _CloseBrowser restores Text from
                     // _startingText, and _SelectItem is what sets _startingText to the new title.
@@ -495,7 +566,7 @@ namespace valviRel.UI.MessagePatient.Compose
                                 {
                                     // The custom multi-message template is never listed. Returning
                                     // null drops it through FilterNotNullImmutableArray.
-                                    if (template.Id == MultiMessageTemplate.CustomTemplate.Id)
+                                    if (template.Id == valviRel.Domain.MultiMessageTemplate.CustomTemplate.Id)
                                     {
                                         return null;
                                     }
@@ -535,7 +606,7 @@ namespace valviRel.UI.MessagePatient.Compose
             {
                 FilterType.None => allItems,
                 FilterType.Pathways => allItems.FilterToImmutableArray(template =>
-                    template.Source == MessageTemplate.MessageTemplateSource.MultiMessage),
+                    template.Source == MessageTemplate.MessageTemplateSource.Pathway),
                 FilterType.Floreys => allItems.FilterToImmutableArray(template =>
                     MessageTemplate.IsFloreyTemplate(template.Source)),
                 _ => throw new ArgumentOutOfRangeException()
@@ -551,16 +622,16 @@ namespace valviRel.UI.MessagePatient.Compose
             {
                 case MessageTemplate.MessageTemplateSource.User:
                 case MessageTemplate.MessageTemplateSource.Organisation:
-                case MessageTemplate.MessageTemplateSource.Leaflet:
                     return MessageTemplateComposeItemViewModel.CreateSingleMessageTemplate(
                         template.Title, template.Id, () => fnSelectTemplate?.Invoke(template), previewIconCommand);
                 
-                case MessageTemplate.MessageTemplateSource.MultiMessage:
+                case MessageTemplate.MessageTemplateSource.Pathway:
                     return MessageTemplateComposeItemViewModel.CreateMultiMessageTemplate(
                         template.Title, template.Id, () => fnSelectTemplate?.Invoke(template), previewIconCommand);
                 
                 case MessageTemplate.MessageTemplateSource.Florey:
-                case MessageTemplate.MessageTemplateSource.Valvirel:
+                case MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
                     if (!isSelector)
                     {
                         return MessageTemplateComposeItemViewModel.CreateFloreyMessageTemplate(template.Title, template.Id, 
@@ -574,7 +645,7 @@ namespace valviRel.UI.MessagePatient.Compose
                     return !available ? MessageTemplateComposeItemViewModel.CreateDisabledFloreyMessageTemplate(template.Title, template.Id, () =>
                             fnSelectTemplate?.Invoke(template), previewIconCommand) :
                         MessageTemplateComposeItemViewModel.CreateFloreyMessageTemplate(template.Title, template.Id, () => fnSelectTemplate?.Invoke(template),
-                            previewIconCommand);
+                            previewIconCommand, false);
 
                 default:
                     // Sources not listed here, including None, throw. Any new source must be added
@@ -596,11 +667,11 @@ namespace valviRel.UI.MessagePatient.Compose
 
                 case MessageTemplate.MessageTemplateSource.Organisation:
                 case MessageTemplate.MessageTemplateSource.Florey:
+                case MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey:
                     return "Created by your organisation";
                 
-                case MessageTemplate.MessageTemplateSource.Valvirel:
-                case MessageTemplate.MessageTemplateSource.MultiMessage:
-                case MessageTemplate.MessageTemplateSource.Leaflet:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
+                case MessageTemplate.MessageTemplateSource.Pathway:
                     return "Created by valviRel";
 
                 default:
@@ -623,10 +694,10 @@ namespace valviRel.UI.MessagePatient.Compose
                     return 1;
                 case MessageTemplate.MessageTemplateSource.Organisation:
                 case MessageTemplate.MessageTemplateSource.Florey:
+                case MessageTemplate.MessageTemplateSource.CustomOrganisationFlorey:
                     return 2;
-                case MessageTemplate.MessageTemplateSource.Valvirel:
-                case MessageTemplate.MessageTemplateSource.Leaflet:
-                case MessageTemplate.MessageTemplateSource.MultiMessage:
+                case MessageTemplate.MessageTemplateSource.ValviRel:
+                case MessageTemplate.MessageTemplateSource.Pathway:
                     return 3;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(source), source, null);
@@ -640,7 +711,7 @@ namespace valviRel.UI.MessagePatient.Compose
                 new ButtonBrushDrawingImageViewModel(new RelayCommand(() =>
                 {
                     _SetSelectedFilter(FilterType.None, true);
-                }), true, "All Templates");
+                }), true, "All Templates", null);
 
             var floreysButton =
                 new ButtonBrushDrawingImageViewModel(new RelayCommand(() =>

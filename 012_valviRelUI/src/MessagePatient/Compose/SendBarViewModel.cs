@@ -90,7 +90,7 @@ namespace valviRel.UI.MessagePatient.Compose
             // below runs until the self-book weeks task completes and the feature flag arrives.
             var workflowDisposable = fnGetObsPatientState()
                 .CombineLatest(
-                    settingsService.GetObservableAppSettings().Select(x => x.IsFeatureEnabled(FeatureName.SelfBookV1)).DistinctUntilChangedSafe(),
+                    settingsService.GetObservableAppSettings().Select(x => x.IsFeatureEnabled(FeatureName.SelfBookFromComposeSendLink)).DistinctUntilChangedSafe(),
                     selfBookConfigurationService.GetSelfBookScheduleAllowedWeeksIntoFuture().ToObservable(),
                     (state, hasSelfBookFeatureFlag, selfBookScheduleAllowedWeeksIntoFuture) => (state, hasSelfBookFeatureFlag, selfBookScheduleAllowedWeeksIntoFuture))
                 .ObserveOn(scheduleProvider.Dispatcher)
@@ -369,7 +369,7 @@ namespace valviRel.UI.MessagePatient.Compose
                     case SelectedSchedule.Now:
                         _UpdateSelectedSendButtonItem(_now?.Id);
                         break;
-                    case SelectedSchedule.NextWorkingDay:
+                    case SelectedSchedule.NextWorkingMorning:
                         _UpdateSelectedSendButtonItem(_nextWorkingDay?.Id);
                         break;
                     case SelectedSchedule.Custom:

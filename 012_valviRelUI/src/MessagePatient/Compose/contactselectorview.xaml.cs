@@ -66,7 +66,7 @@ namespace valviRel.UI.MessagePatient.Compose
                     // Marking the click handled stops it bubbling further, and only when a view
                     // model is present.
                     e.Handled = true;
-                }, logEmptyDataContext:false); 
+                }, logIfFails:false); 
         }
     }
 }
