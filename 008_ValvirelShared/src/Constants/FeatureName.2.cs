@@ -1761,5 +1761,17 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [EnumDescription("Solvelin section in the compose contact selector")]
         SolvelinRightRailV1 = 290,
+
+        [Category.Configuration]
+        [EnumDescription("Patient response to an SMS")]
+        PatientResponse = 291,
+
+        [Category.Configuration]
+        [EnumDescription("Document attachments on patient messages")]
+        AllowDocumentAttachments = 292,
+
+        [Category.Configuration]
+        [EnumDescription("SMS limits on attachments and patient responses")]
+        SmsLimitsOnAttachmentsAndPatientResponse = 293,
     }
 }

@@ -37,13 +37,13 @@ namespace valviRel.UI.MessagePatient
         /// at the bottom of the body moves to the sign-off.
         /// </summary>
         private void MessageTextBox_OnPreviewKeyDown(object sender, KeyEventArgs e)
-            => OnPreviewPressDownShouldMoveDownIfAtBottom(this, e, MessageTextBox, EditableSignoffTextBox);
+            => this.OnPreviewPressDownShouldMoveDownIfAtBottom(e, MessageTextBox, EditableSignoffTextBox);
 
         /// <summary>
         /// Mirror of the body handler: Up at the top of the sign-off returns to the body.
         /// </summary>
         private void EditableSignoffTextBox_OnPreviewKeyDown(object sender, KeyEventArgs e)
-            => OnPreviewPressUpShouldMoveUpIfAtTop(this, e, EditableSignoffTextBox, MessageTextBox);
+            => this.OnPreviewPressUpShouldMoveUpIfAtTop(e, EditableSignoffTextBox, MessageTextBox);
         
         /// <summary>
         /// TextChanged also fires for programmatic text changes, not only typing.

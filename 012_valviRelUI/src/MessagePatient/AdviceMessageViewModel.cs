@@ -170,7 +170,7 @@ namespace valviRel.UI.MessagePatient
                     _analyticsSmsTracker.TrackClickedPreviewAttachment(att.Checksum, "Document");
                     // Template attachments open through the web app and must carry both ids;
                     // .Value throws if either is null.
-                    if (att.Type == AttachmentSourceType.Template)
+                    if (att.Type == AttachmentSourceType.TemplateAttachment)
                     {
                         await chainWebAppService.OpenTemplateAttachment(att.TemplateId.Value, att.TemplateAttachmentId.Value);
                         return;
@@ -224,7 +224,7 @@ namespace valviRel.UI.MessagePatient
                 null,
                 () => settingsService
                     .GetObservableAppSettings(true)
-                    .Select(settings => settings.IsFeatureEnabled(FeatureName.SelfBookForPatient))
+                    .Select(settings => settings.IsFeatureEnabled(FeatureName.SelfBookFromComposeSendLink))
                     .CombineLatest(
                         fnGetObsPatientState(),
                         selfBookConfigurationService.GetSelfBookScheduleAllowedWeeksIntoFuture().ToObservable(),
@@ -379,7 +379,7 @@ namespace valviRel.UI.MessagePatient
 
         private static DateTime _GetDefaultNextMorningSendTime(DateTime today, AdviceMessage adviceMessage) =>
             adviceMessage.SmartDelaySendTime ??
-            today.Date.AddDays(1).Add(SmartDelayConstants.ScheduleDefaultHour);
+            today.Date.AddDays(1).Add(valviRel.Domain.SmartDelayConstants.ScheduleDefaultHour);
 
         public ScheduleDateViewModel ScheduleDateViewModel { get; }
 
@@ -540,7 +540,7 @@ namespace valviRel.UI.MessagePatient
         {
             // Red only when a validation reports more than two SMS messages; otherwise neutral
             // grey.
-            return validations.Validations.Any(x => x.Validity == MessageValidityType.MoreThan2SmsMessages)
+            return validations.Validations.Any(x => x.Validity == MessageValidityType.TooManyLetters)
                 ? BrushesHelper.Red.Intensity100
                 : BrushesHelper.GreyScale.Zinc;
         }
@@ -581,10 +581,10 @@ namespace valviRel.UI.MessagePatient
             _messagePatientService.GetResultsForSearch(String.Empty)
                 .Select(x =>
                     MessageLinkComposeItemViewModel.CreateLinkItem(
-                        linkName: x.Name,
-                        websiteLink: x.Url,
-                        fnOnClickLink: _ClickLink,
-                        hasChanged: false)
+                        text: x.Name,
+                        itemUrl: x.Url,
+                        previewIconCommand: _ClickLink,
+                        isSelected: false)
                 ).ToImmutableArray();
 
         /// <summary>

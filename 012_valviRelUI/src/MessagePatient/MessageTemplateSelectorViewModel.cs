@@ -111,7 +111,7 @@ namespace valviRel.UI.MessagePatient
                                             template.Source != MessageTemplate.MessageTemplateSource.Organisation,
                                             template.Path.GetDisplay(),
                                             Valvirel.Library.Extensions.Analytics.AnalyticPropertyValue.ProductOrigin.None,
-                                            shouldIncrementUsage: false);
+                                            withMergeField: false);
 
                                         fnSelectTemplate?.Invoke(template);
                                     }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Immutable;
 using System.Linq;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -83,7 +85,7 @@ namespace valviRel.UI.MessagePatient.Compose
             _fnCloseTemplateBrowser = fnCloseTemplateBrowser;
             _fnOpenTemplateBrowser = fnOpenTemplateBrowser;
             _dialogService = dialogService;
-            _templateTracker = DesktopAnalytics.Tracker.Templates();
+            _templateTracker = valviRel.ServiceLayer.Services.DesktopAnalytics.Tracker.Templates();
             _removeIcon = SvgIconsHelper.GetIcon("Line.Cross", BrushesHelper.GreyScale.Metal);
             _backIcon = SvgIconsHelper.GetIcon("Line.Arrow.Left", BrushesHelper.GreyScale.Metal);
             _previewIcon = SvgIconsHelper.GetIcon("Line.Open-window", BrushesHelper.GreyScale.Metal);
