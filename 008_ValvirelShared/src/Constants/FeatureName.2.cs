@@ -1753,5 +1753,25 @@ namespace valviRel.Shared.Constants
         [Category.Configuration]
         [EnumDescription("Show the free limits exceeded message when composing")]
         ShowMessageDestructionWarning = 288,
+
+        [Category.Configuration]
+        [EnumDescription("Florey questions previewed on the web from the template browser")]
+        FloreyQuestionWebFilteringEnabled = 289,
+
+        [Category.Configuration]
+        [EnumDescription("Solvelin section in the compose contact selector")]
+        SolvelinRightRailV1 = 290,
+
+        [Category.Configuration]
+        [EnumDescription("Patient response to an SMS")]
+        PatientResponse = 291,
+
+        [Category.Configuration]
+        [EnumDescription("Document attachments on patient messages")]
+        AllowDocumentAttachments = 292,
+
+        [Category.Configuration]
+        [EnumDescription("SMS limits on attachments and patient responses")]
+        SmsLimitsOnAttachmentsAndPatientResponse = 293,
     }
 }
