@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.Linq;
 using System.Reactive.Concurrency;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Valvirel.Library.Extensions;
 using valviRel.Domain;
 using valviRel.ServiceLayer.Interfaces.LinkedBrowserSession;
@@ -13,12 +16,20 @@ using valviRel.ServiceLayer.Services.LinkedBrowserSession.Dto.Outbound;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Query;
 using valviRel.ServiceLayer.Services.LinkedBrowserSession.RequestCaches;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services;
+using valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Validation;
+using valviRel.ServiceLayer.Services.WriteToRecord;
+using valviRel.ServiceLayer;
+using valviRel.ServiceLayer.Services;
+using Valvirel.Ticket.PublicDto;
+using Valvirel.Ticket.PublicDto.Conversations;
 using valviRel.ServiceLayer.Services.Webview;
 using valviRel.ServiceLayer.Interfaces;
 using valviRel.Shared.Attachments;
 using valviRel.Shared.DTO;
 using valviRel.Shared.MedicalRecord;
 using valviRel.Shared.Patient;
+using valviRel.SystemProvider.Mock;
 using Xunit;
 
 namespace valviRel.Tests
@@ -95,6 +106,70 @@ namespace valviRel.Tests
             Assert.True(nothing.IsNotInstalledOrSupported);
             Assert.True(tooOld.IsNotInstalledOrSupported);
         }
+
+        // Job 10: the page asks to save a clinician's message of a conversation to the record: the
+        // ticket is fetched from the (offline) server, matched to the patient, and the message
+        // reaches the mock principal system's record.
+        [Fact]
+        public async Task SavingAConversationItemFromThePageFetchesItsTicketAndWritesItToTheRecord()
+        {
+            FileRecordParams written = null;
+            var result = await _SaveToRecord(_Message("Bloods normal"), x => written = x);
+
+            Assert.True(result.Success);
+            Assert.Contains("Bloods normal", written.XML);
+        }
+
+        // A message that was sent to the patient is not saved to the record; nothing is written.
+        [Fact]
+        public async Task SavingAMessageSentToThePatientIsRefused()
+        {
+            FileRecordParams written = null;
+            var toPatient = _Message("Your results are normal") with
+            {
+                Notifications = new[] { new Notification { Recipient = new PatientRecipient { Id = "p1", PatientNotificationChannel = new SmsPatientNotificationChannel { MobileNumber = "07700900123" } }, Status = new NotificationStatus { DeliveryStatus = DeliveryStatus.Delivered } } }
+            };
+
+            var result = await _SaveToRecord(toPatient, x => written = x);
+
+            Assert.Equal(ErrorType.InvalidInput, result.Error);
+            Assert.Equal("Cannot save patient messages to record", result.HelperText);
+            Assert.Null(written);
+        }
+
+        private static MessageConversationItem _Message(string text) =>
+            (MessageConversationItem)typeof(PatientThreadTests).GetMethod("_Message", _hidden).Invoke(null, new object[] { text, null });
+
+        /// <summary>
+        /// SaveConversationItemsToRecordService as CompositionRoot joins it: the ticket validator
+        /// over the API client and the offline web API, whose ticket route answers with a ticket of
+        /// patient p1 (the mock ALTATEC patient) holding the message; the conversation writer over
+        /// the mock principal system that PatientThreadTests builds.
+        /// </summary>
+        private static Task<Result<ErrorType>> _SaveToRecord(MessageConversationItem message, Action<FileRecordParams> fnOnWrite)
+        {
+            var systemCalls = new SystemCalls();
+            var constants = new ApiConstants();
+            var web = new MockWebSystemCalls(systemCalls, FixedWebSystemCallsSettings.Instance);
+            web.RegisterRequestHandler<GetTicketRequest, PatientThreadTicket>(new Regex(Regex.Escape(constants.PatientThreadTicket) + "$"),
+                (url, match, request) => Task.FromResult(new PatientThreadTicket
+                {
+                    TicketSummary = new TicketSummary { Identity = request.TicketIdentity, PatientId = "p1" },
+                    ReferencedPatients = ImmutableArray.Create(new PatientThreadPatientDetails { ValviRelId = "p1", PatientExternalIdentity = PatientExternalIdentityDto.FromSingleId(new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.Altatec, Value = "54321,10179" }) }),
+                    Items = ImmutableArray.Create(new PatientThreadItemTransport { Type = PatientThreadContentType.Message, ConversationItem = message })
+                }), null);
+            var apiClient = new ApiClient(new SchedulerProvider(new NoDelaySimulator()),
+                (IApplicationContextProvider)Activator.CreateInstance(typeof(PatientThreadTests).GetNestedType("ChainContext", System.Reflection.BindingFlags.NonPublic)),
+                constants, systemCalls, web, new RegistryCookieStore(new AuthHelper(), constants),
+                new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
+                Enumerable.Empty<IHeaderMutator>());
+            var writer = (ConversationItemWriteToRecordOrchestrator)typeof(PatientThreadTests).GetMethod("_ConversationWriter", _hidden).Invoke(null, new object[] { fnOnWrite, 2 });
+
+            return new SaveConversationItemsToRecordService(null, writer, new TicketValidator(apiClient)).FetchTicketAndWriteCategorisedItemsToRecord(54321,
+                new TicketIdentity { Id = "t1" }, "p1", new[] { (ConversationItemContentType.ConversationItem, message.Id, false) }, false, Array.Empty<string>());
+        }
+
+        private const System.Reflection.BindingFlags _hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 
         private static List<NativeToWebMessage> _Run(IRequestHandler handler, Guid requestId)
         {

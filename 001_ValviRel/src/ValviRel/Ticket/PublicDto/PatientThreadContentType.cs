@@ -26,6 +26,7 @@ namespace Valvirel.Ticket.PublicDto
         ConversationLabel,
         GenericHealthcareEmail,
         UnstructuredQuestionnaire,
-        ValvirelWebRequestHelpBecausePatientInitiated
+        ValvirelWebRequestHelpBecausePatientInitiated,
+        Message
     }
 }

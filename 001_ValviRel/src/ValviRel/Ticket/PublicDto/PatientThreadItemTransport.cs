@@ -48,6 +48,9 @@ namespace Valvirel.Ticket.PublicDto
         [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
         public PatientThreadLabel ConversationLabel { get; set; }
 
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public Conversations.ConversationItem ConversationItem { get; set; }
+
         protected void CopyItemFrom(PatientThreadItemTransport other)
         {
             Type = other.Type;
@@ -64,6 +67,7 @@ namespace Valvirel.Ticket.PublicDto
             PatientThreadPatientAppointmentRequestNote = other.PatientThreadPatientAppointmentRequestNote;
             GenericNote = other.GenericNote;
             ConversationLabel = other.ConversationLabel;
+            ConversationItem = other.ConversationItem;
         }
     }
 

@@ -14,6 +14,10 @@ using TicketIdentity = Valvirel.Ticket.PublicDto.TicketIdentity;
 using PatientThreadItem = valviRel.ServiceLayer.Entities.PatientThreadItem;
 using PatientThreadContentType = Valvirel.Ticket.PublicDto.PatientThreadContentType;
 using PatientThreadTicket = Valvirel.Ticket.PublicDto.PatientThreadTicket;
+using PatientThreadSMS = Valvirel.Ticket.PublicDto.PatientThreadSMS;
+using PatientThreadEmail = Valvirel.Ticket.PublicDto.PatientThreadEmail;
+using PatientThreadNhsAppMessage = Valvirel.Ticket.PublicDto.PatientThreadNhsAppMessage;
+using PatientThreadItemDto = Valvirel.Ticket.PublicDto.PatientThreadItem;
 
 namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services.Retrieval;
 
@@ -21,7 +25,7 @@ public static class TicketItemRetriever
 {
     public static WrappedResult<IReadOnlyCollection<PatientThreadItem>, ErrorType> GetPatientThreadItemsFromTicket(TicketIdentity ticketIdentity, string patientId, IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, bool Hide)> items, PatientThreadTicket ticket)
     {
-        WrappedResult<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, IPatientThreadTransportItem? ConversationItem, bool Hide)>, ErrorType> itemsResult = _GetItemsFromTicket(ticketIdentity, patientId, items, ticket);
+        WrappedResult<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, PatientThreadItemDto? ConversationItem, bool Hide)>, ErrorType> itemsResult = _GetItemsFromTicket(ticketIdentity, patientId, items, ticket);
 
         if (!itemsResult.Success)
         {
@@ -78,13 +82,13 @@ public static class TicketItemRetriever
         return WrappedResult.Create<MessageConversationItem, ErrorType>(messageConversationItem);
     }
 
-    private static WrappedResult<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, IPatientThreadTransportItem? ConversationItem, bool Hide)>, ErrorType> _GetItemsFromTicket(TicketIdentity ticketIdentity, string patientId, IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, bool Hide)> items, PatientThreadTicket ticket)
+    private static WrappedResult<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, PatientThreadItemDto? ConversationItem, bool Hide)>, ErrorType> _GetItemsFromTicket(TicketIdentity ticketIdentity, string patientId, IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, bool Hide)> items, PatientThreadTicket ticket)
     {
         // Ticket entries that GetPatientThreadItemFromType does not convert are dropped. A
         // requested id that refers to one of them is reported as not found.
-        ImmutableArray<IPatientThreadTransportItem> threadItemDtos = ticket.Items.Value
+        ImmutableArray<PatientThreadItemDto> threadItemDtos = ticket.Items.Value
             .Select(x => PatientThreadHelpers.GetPatientThreadItemFromType(x))
-            .WhereNotNull().ToImmutableArray();
+            .OfType<PatientThreadItemDto>().ToImmutableArray();
         // Items are matched on content type first and then on id, so an id only has to be unique
         // within its type. SingleOrDefault throws if two entries of the same type share an id. A
         // content type not listed in _MapContentType throws here rather than being reported as a
@@ -102,7 +106,7 @@ public static class TicketItemRetriever
             IEnumerable<string> missingItems = mappedItems.Where(x => x.ConversationItem == null)
                 .Select(x => x.ConversationItemId);
             Log.Warning("TicketItemRetriever: Could not find thread items {threadItemId} in ticket {@ticketIdentity}", missingItems, ticketIdentity);
-            return WrappedResult.Fail<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, IPatientThreadTransportItem? ConversationItem, bool Hide)>, ErrorType>(ErrorType.InvalidInput, "Item could not be found");
+            return WrappedResult.Fail<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, PatientThreadItemDto? ConversationItem, bool Hide)>, ErrorType>(ErrorType.InvalidInput, "Item could not be found");
         }
 
         // ConversationItem is non-null for every entry here because of the check above. Each item
@@ -112,10 +116,10 @@ public static class TicketItemRetriever
             IEnumerable<string> incorrectPatientItem = mappedItems.Where(x => x.ConversationItem!.PatientValviRelId != patientId)
                 .Select(x => x.ConversationItemId);
             Log.Warning("TicketItemRetriever: Thread items {ticketItemId} not for patient {patientValvirelId}", incorrectPatientItem, patientId);
-            return WrappedResult.Fail<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, IPatientThreadTransportItem? ConversationItem, bool Hide)>, ErrorType>(ErrorType.InvalidInput, "Conversation item not matched to patient");
+            return WrappedResult.Fail<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, PatientThreadItemDto? ConversationItem, bool Hide)>, ErrorType>(ErrorType.InvalidInput, "Conversation item not matched to patient");
         }
 
-        return WrappedResult.Create<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, IPatientThreadTransportItem? ConversationItem, bool Hide)>, ErrorType>(mappedItems);
+        return WrappedResult.Create<IReadOnlyCollection<(ConversationItemContentType ContentType, string ConversationItemId, PatientThreadItemDto? ConversationItem, bool Hide)>, ErrorType>(mappedItems);
     }
 
     private static WrappedResult<MessageConversationItem, ErrorType> _GetMessageConversationItem(TicketIdentity ticketIdentity, string itemId, PatientThreadTicket ticket)
@@ -139,20 +143,20 @@ public static class TicketItemRetriever
     }
 
     /// <summary>
-    /// PatientSingleResponse and FloreyResponseNote both map to SingleResponse. A requested item of
+    /// PatientSingleResponse and FloreyResponseNote both map to FloreyResponseNote. A requested item of
     /// either kind can therefore match any single-response entry with the same id.
     /// </summary>
     private static PatientThreadContentType _MapContentType(ConversationItemContentType contentType) =>
         contentType switch
         {
-            ConversationItemContentType.PatientSms => PatientThreadContentType.SMS,
+            ConversationItemContentType.PatientSms => PatientThreadContentType.Sms,
             ConversationItemContentType.PatientEmail => PatientThreadContentType.PatientEmail,
-            ConversationItemContentType.NhsAppMessage => PatientThreadContentType.NHSApp,
-            ConversationItemContentType.PatientSingleResponse => PatientThreadContentType.SingleResponse,
-            ConversationItemContentType.FloreyResponseNote => PatientThreadContentType.SingleResponse,
-            ConversationItemContentType.PatientTriageRequestNote => PatientThreadContentType.TriageRequestNote,
-            ConversationItemContentType.PatientAppointmentRequestNote => PatientThreadContentType.AppointmentRequestNote,
-            ConversationItemContentType.LabelTag => PatientThreadContentType.Label,
+            ConversationItemContentType.NhsAppMessage => PatientThreadContentType.NhsAppMessage,
+            ConversationItemContentType.PatientSingleResponse => PatientThreadContentType.FloreyResponseNote,
+            ConversationItemContentType.FloreyResponseNote => PatientThreadContentType.FloreyResponseNote,
+            ConversationItemContentType.PatientTriageRequestNote => PatientThreadContentType.PatientThreadTriageRequestNote,
+            ConversationItemContentType.PatientAppointmentRequestNote => PatientThreadContentType.PatientThreadPatientAppointmentRequestNote,
+            ConversationItemContentType.LabelTag => PatientThreadContentType.ConversationLabel,
             _ => throw new ArgumentOutOfRangeException(nameof(contentType), contentType, "Invalid content type")
         };
 
@@ -176,7 +180,7 @@ public static class TicketItemRetriever
                 PatientThreadNhsAppMessage nhsAppMessage => PatientThreadDtoMappers.MapNhsAppMessage(nhsAppMessage, entityMap, isFromScribeConsultation),
                 PatientThreadFloreyResponseNote floreyResponse => PatientThreadDtoMappers.MapFlorey(floreyResponse, entityMap),
                 PatientThreadTriageRequestNote triageResponse => PatientThreadDtoMappers.MapPatientTriage(triageResponse, entityMap),
-                PatientThreadPatientAppointmentRequestNote appointmentResponse => PatientThreadDtoMappers.MapPatientAppointmentRequest(appointmentResponse, entityMap),
+                PatientThreadPatientAppointmentRequestNote appointmentResponse => PatientThreadDtoMappers.MapPatientAppointmentRequest(appointmentResponse, entityMap, null),
                 PatientThreadLabel labelResponse => PatientThreadDtoMappers.MapLabel(labelResponse, entityMap,
                     entityMap.TryGetUser(labelResponse.Message?.CreatedByUserId)),
                 _ => null
