@@ -36,16 +36,16 @@ namespace valviRel.UI.MessagePatient.Compose
             base.OnApplyTemplate();
             // These handlers are added on template application, before Loaded, so keys and clicks
             // on this view and the list are handled as soon as the template exists.
-            _trackedObservables.SubscribeAndRegister(
-                register: h => PreviewKeyDown += h,
-                unregister: h => PreviewKeyDown -= h,
-                observer: e => _OnPreviewKeyDown(e.EventArgs) 
+            _trackedObservables.SubscribeAndRegister<KeyEventHandler, KeyEventArgs>(
+                addHandler: h => PreviewKeyDown += h,
+                removeHandler: h => PreviewKeyDown -= h,
+                fnSubscribe: e => _OnPreviewKeyDown(e.EventArgs) 
             );
 
-            _trackedObservables.SubscribeAndRegister(
-                register: h => AssigneeList.PreviewMouseDown += h,
-                unregister: h => AssigneeList.PreviewMouseDown -= h,
-                observer: e => ItemList_MouseDown(e.EventArgs, AssigneeList)
+            _trackedObservables.SubscribeAndRegister<MouseButtonEventHandler, MouseButtonEventArgs>(
+                addHandler: h => AssigneeList.PreviewMouseDown += h,
+                removeHandler: h => AssigneeList.PreviewMouseDown -= h,
+                fnSubscribe: e => ItemList_MouseDown(e.EventArgs, AssigneeList)
             );
         }
 
@@ -55,21 +55,21 @@ namespace valviRel.UI.MessagePatient.Compose
             // the surrounding area also reaches this view.
             var contentControl = this.FindParent<ContentControl>();
 
-            _trackedObservables.SubscribeAndRegister(
-                register: h => contentControl.PreviewKeyDown += h,
-                unregister: h => contentControl.PreviewKeyDown -= h,
-                observer: e => _OnPreviewKeyDown(e.EventArgs)
+            _trackedObservables.SubscribeAndRegister<KeyEventHandler, KeyEventArgs>(
+                addHandler: h => contentControl.PreviewKeyDown += h,
+                removeHandler: h => contentControl.PreviewKeyDown -= h,
+                fnSubscribe: e => _OnPreviewKeyDown(e.EventArgs)
             );
-            _trackedObservables.SubscribeAndRegister(
-                register: h => contentControl.PreviewMouseDown += h,
-                unregister: h => contentControl.PreviewMouseDown -= h,
-                observer: e => _OpenMessageTemplateSelector()
+            _trackedObservables.SubscribeAndRegister<MouseButtonEventHandler, MouseButtonEventArgs>(
+                addHandler: h => contentControl.PreviewMouseDown += h,
+                removeHandler: h => contentControl.PreviewMouseDown -= h,
+                fnSubscribe: e => _OpenMessageTemplateSelector()
             );
             // Each resize of the list scrolls back to the first item, when there is one.
-            _trackedObservables.SubscribeAndRegister(
-                register: h => AssigneeList.SizeChanged += h,
-                unregister: h => AssigneeList.SizeChanged -= h,
-                observer: e =>
+            _trackedObservables.SubscribeAndRegister<SizeChangedEventHandler, SizeChangedEventArgs>(
+                addHandler: h => AssigneeList.SizeChanged += h,
+                removeHandler: h => AssigneeList.SizeChanged -= h,
+                fnSubscribe: e =>
                 {
                     if (AssigneeList.Items.Count > 0)
                     {
@@ -85,10 +85,10 @@ namespace valviRel.UI.MessagePatient.Compose
                 return;
             }
 
-            _trackedObservables.SubscribeAndRegister(
-                register: h => window.PreviewMouseDown += h,
-                unregister: h => window.PreviewMouseDown -= h,
-                observer: e =>
+            _trackedObservables.SubscribeAndRegister<MouseButtonEventHandler, MouseButtonEventArgs>(
+                addHandler: h => window.PreviewMouseDown += h,
+                removeHandler: h => window.PreviewMouseDown -= h,
+                fnSubscribe: e =>
                 {
                     // A press anywhere in the window that is not over the search box hides the
                     // search box.
@@ -100,10 +100,10 @@ namespace valviRel.UI.MessagePatient.Compose
             );
             ViewHelpers.DockPopupToWindow(SearchBox, _trackedObservables);
 
-            _trackedObservables.SubscribeAndRegister(
-                register: h => LayoutUpdated += h,
-                unregister: h => LayoutUpdated -= h,
-                observer: _ =>
+            _trackedObservables.SubscribeAndRegister<EventHandler, EventArgs>(
+                addHandler: h => LayoutUpdated += h,
+                removeHandler: h => LayoutUpdated -= h,
+                fnSubscribe: _ =>
                 {
                     var viewModel = _GetViewModel();
                     if (viewModel != null)
@@ -125,17 +125,17 @@ namespace valviRel.UI.MessagePatient.Compose
             );
             
             ViewHelpers.ParentWindowPopupHandler(
-                view: this,
+                target: this,
                 trackedObservables: _trackedObservables,
                 popup: SearchBox,
-                popupIsOpen: () => SearchBox.IsMouseOver || TextBox.IsMouseOver,
-                closePopup: _ClosePopup,
-                handleEvents: (wind, pop) =>
+                fnIsMouseOverTargetArea: () => SearchBox.IsMouseOver || TextBox.IsMouseOver,
+                fnClosePopup: _ClosePopup,
+                fnCustomWindowHandling: (wind, pop) =>
                 {
-                    _trackedObservables.SubscribeAndRegister(
-                        register: h => wind.PreviewMouseWheel += h,
-                        unregister: h => wind.PreviewMouseWheel -= h,
-                        observer: e =>
+                    _trackedObservables.SubscribeAndRegister<MouseWheelEventHandler, MouseWheelEventArgs>(
+                        addHandler: h => wind.PreviewMouseWheel += h,
+                        removeHandler: h => wind.PreviewMouseWheel -= h,
+                        fnSubscribe: e =>
                         {
                             // While the popup is open, wheel events outside it are marked handled
                             // so the rest of the window does not scroll under it.
@@ -145,10 +145,10 @@ namespace valviRel.UI.MessagePatient.Compose
                             }
                         }
                     );
-                    _trackedObservables.SubscribeAndRegister(
-                        register: h => wind.PreviewKeyDown += h,
-                        unregister: h => wind.PreviewKeyDown -= h,
-                        observer: e =>
+                    _trackedObservables.SubscribeAndRegister<KeyEventHandler, KeyEventArgs>(
+                        addHandler: h => wind.PreviewKeyDown += h,
+                        removeHandler: h => wind.PreviewKeyDown -= h,
+                        fnSubscribe: e =>
                         {
                             // Window-level key presses are only acted on while the popup is open,
                             // so Return, Tab and Escape elsewhere in the window are left alone.
