@@ -112,13 +112,14 @@ namespace valviRel.UI.MessagePatient.Compose
                 "Create template", null);
             UpgradeToPlusButton = new ButtonViewModel(_upgradeToPlus, "Upgrade");
 
-            // The templates and the message state both rerun the search; the applied template
-            // follows the state, so a template applied elsewhere shows here too.
+            // New templates rerun the search; the applied template follows the message state, so a
+            // template applied elsewhere shows here too.
             var sub1 = messagePatientService.GetObservableMessagePatientTemplates()
                 .ObserveOn(schedulerProvider.Dispatcher)
                 .Subscribe(templates =>
                 {
                     _allItems = templates;
+                    _SelectAppliedTemplate();
                     RefreshSearch();
                 });
             var sub2 = obsMessagePatientState
@@ -126,13 +127,25 @@ namespace valviRel.UI.MessagePatient.Compose
                 .Subscribe(state =>
                 {
                     _outOfHoursDelayResult = state.MessagesState.OutOfHoursDelayResult;
-                    var appliedId = state.MessagesState.SelectedMessageTemplate?.Id;
-                    if (appliedId != _selectedItemId)
-                    {
-                        _SelectItem(_allItems.FirstOrDefault(x => x.Id == appliedId));
-                    }
+                    _appliedTemplateId = state.MessagesState.SelectedMessageTemplate?.Id;
+                    _SelectAppliedTemplate();
                 });
             _disposable = new CompositeDisposable(sub1, sub2);
+        }
+
+        private string _appliedTemplateId;
+
+        /// <summary>
+        /// Shows the template the message state has applied, once the listed templates hold it;
+        /// a template not listed (such as the custom one) shows as none.
+        /// </summary>
+        private void _SelectAppliedTemplate()
+        {
+            var applied = _allItems.FirstOrDefault(x => x.Id == _appliedTemplateId);
+            if (applied?.Id != _selectedItemId)
+            {
+                _SelectItem(applied);
+            }
         }
 
 
