@@ -176,7 +176,7 @@ namespace valviRel.UI.MessagePatient
 
         private MessageLinkComposeItemViewModel _ToLinkModel(PatientInformationLink dto)
         {
-            return MessageLinkComposeItemViewModel.CreateLinkItem(dto.Name, dto.Url, _clickLink, false);
+            return MessageLinkComposeItemViewModel.CreateLinkItem(dto.Name, dto.Url, _clickLink, isSelected: false);
         }
 
         /// <summary>
