@@ -39,7 +39,7 @@ namespace valviRel.UI.DesignerViewModels
             var patientConversation = new PatientEmailConversation(SystemPatient,
                 new valviRel.ServiceLayer.Entities.EmailConversation("123", "123", "caseref", "subject",
                     ImmutableArray<valviRel.ServiceLayer.Entities.EmailMessage>.Empty,
-                    ImmutableArray<AssignedEvent>.Empty,
+                    ImmutableArray<ConversationEvent>.Empty,
                     new UserAssignee(new PatientThreadUser("1", "Name", "email@clinic.example")),
                     false,
                     _GenId));
@@ -139,7 +139,7 @@ dr valvirel"
         public ExternalEmailSentConfirmationViewModel SentConfirmation { get; }
         public AssignedConfirmationViewModel AssignedConfirmation { get; }
         public ImmutableArray<EmailFolderViewModel> LeftPaneFolders { get; } =
-            ImmutableArray.Create(new EmailFolderViewModel("1", "Practice inbox", IconKind.Inbox, _ => true){UnreadCount = 2});
+            ImmutableArray.Create(new EmailFolderViewModel("1", "Practice inbox", IconKind.Mailbox, _ => true){UnreadCount = 2});
 
         public ButtonViewModel ComposeButton { get; } = new ButtonViewModel((ICommand) null, "New Message", "");
         public UseCasesViewModel UseCasesViewModel => null;
