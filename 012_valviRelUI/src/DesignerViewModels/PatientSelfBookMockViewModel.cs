@@ -5,6 +5,7 @@ using Valvirel.Library.Extensions.Analytics;
 using valviRel.UI.Shared.Attachments;
 using System.Collections.Immutable;
 using System;
+using valviRel.UI.MessagePatient;
 using valviRel.UI.MessagePatient.Compose;
 using valviRel.Desktop.Shared.Extensions;
 
