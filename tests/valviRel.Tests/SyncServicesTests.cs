@@ -166,8 +166,8 @@ namespace valviRel.Tests
             });
             var connected = sync.GetObservableOrganisationConnection().FirstAsync().Timeout(TimeSpan.FromSeconds(20)).ToTask();
 
-            sync.BeginSync();
             _SignIn(identity);
+            sync.BeginSync();
             var organisation = await connected;
             var user = provider.GetUser().Result;
             sync.Dispose();

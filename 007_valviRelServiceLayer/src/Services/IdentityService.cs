@@ -92,7 +92,7 @@ namespace valviRel.ServiceLayer.Services
 
         public IObservable<AuthorisedUserState> GetObservableUserState()
         {
-            return _latestIdentityState.GetObservable(false)
+            return _latestIdentityState.GetObservable(true)
                 .DistinctUntilChangedByDeepPropertyWiseComparison();
         }
 
