@@ -1,3 +1,5 @@
+using System.Windows.Input;
+
 namespace valviRel.UI.Shared.Components.Forms
 {
     /// <summary>
@@ -10,5 +12,16 @@ namespace valviRel.UI.Shared.Components.Forms
         {
             InitializeComponent();
         }
+
+        // The view model hears of keys, clicks and focus through these (its owner's callbacks).
+        private TextBoxViewModel _ViewModel => DataContext as TextBoxViewModel;
+
+        private void TextBoxControl_KeyDown(object sender, KeyEventArgs e) => _ViewModel?.OnKeyDown(e.Key, Keyboard.Modifiers);
+
+        private void TextBoxControl_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) => _ViewModel?.OnGotKeyboardFocus();
+
+        private void TextBoxControl_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) => _ViewModel?.OnLostKeyboardFocus();
+
+        private void TextBoxControl_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) => _ViewModel?.OnMouseLeftButtonDown();
     }
 }
