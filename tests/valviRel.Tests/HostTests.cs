@@ -89,6 +89,30 @@ namespace valviRel.Tests
             public IObservable<AuthorisedUserState> PerformLoginWithObservableUserState() => throw new NotSupportedException();
         }
 
+        private static readonly string[] _wpfAssemblies = { "PresentationCore", "PresentationFramework", "WindowsBase" };
+
+        /// <summary>A failure that only the WPF assemblies, which Mono lacks, cause.</summary>
+        private static bool _IsMissingWpf(Exception ex, Type mappedTo) =>
+            ex is TypeLoadException or BadImageFormatException or System.IO.FileNotFoundException
+            && (_wpfAssemblies.Any(ex.Message.Contains) || mappedTo.Assembly.GetReferencedAssemblies().Any(x => _wpfAssemblies.Contains(x.Name)));
+
+        // Jobs 1 and 19: the root the program builds at start (ChainStartupClasses.Create), offline
+        // with the mock ALTATEC system, resolves every registration; only what loads WPF may fail.
+        [Fact]
+        public void TheOfflineCompositionRootResolvesEveryRegistration()
+        {
+            var root = CompositionRoot.Buildup(_OfflineSettings(), ApplicationInfo.Empty);
+            var container = (IUnityContainer)typeof(CompositionRoot).GetField("_container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(root);
+            var failures = new List<string>();
+            foreach (var registration in container.Registrations.ToArray())
+            {
+                try { container.Resolve(registration.RegisteredType, registration.Name); }
+                catch (Exception ex) { if (!_IsMissingWpf(ex, registration.MappedToType)) failures.Add($"{registration.RegisteredType.Name}: {ex}"); }
+            }
+            Assert.Empty(failures);
+            root.Dispose();
+        }
+
         [Fact]
         public void StartArgumentsContinueOrShutDownAndTheirOneOffJobsRun()
         {

@@ -318,23 +318,53 @@ namespace valviRel.Tests
         /// <summary>
         /// The write-to-record classes as CompositionRoot joins them, over the patient provider and
         /// the mock principal system that SystemProviderTests builds (its draw decides whether the
-        /// mock confirms the write), with the web API offline. The code lookup needs no web loader
-        /// for the built-in codes.
+        /// mock confirms the write), with the web API offline; the code lookup asks that web API
+        /// for the codes that are not built in.
         /// </summary>
         private static ConversationItemWriteToRecordOrchestrator _ConversationWriter(Action<FileRecordParams> fnOnWrite, int draw = 2)
+        {
+            var (patients, systemCalls, apiClient, _, codes) = _RecordWriters(fnOnWrite, draw);
+            return new ConversationItemWriteToRecordOrchestrator(new WriteToRecordOrchestrator(patients),
+                systemCalls, new AttachmentConsultationItemFactory(apiClient, new ImageResizerService(systemCalls)), codes);
+        }
+
+        private static (PatientProvider patients, SystemCalls systemCalls, ApiClient apiClient, MockWebSystemCalls web, MedicalCodeProvider codes) _RecordWriters(Action<FileRecordParams> fnOnWrite, int draw)
         {
             const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             var systemCalls = (SystemCalls)Activator.CreateInstance(typeof(SystemProviderTests).GetNestedType("TestOutputSystemCalls", System.Reflection.BindingFlags.NonPublic));
             systemCalls.GetType().GetProperty("Draw").SetValue(systemCalls, draw);
-            var apis = (PrincipalSystemApiProvider)typeof(SystemProviderTests).GetMethod("_PrincipalSystemApis", hidden).Invoke(null, new object[] { null, fnOnWrite, systemCalls });
             var constants = new ApiConstants();
             var web = new MockWebSystemCalls(systemCalls, FixedWebSystemCallsSettings.Instance);
             var apiClient = new ApiClient(new SchedulerProvider(new NoDelaySimulator()), new ChainContext(), constants, systemCalls, web,
                 new RegistryCookieStore(new AuthHelper(), constants),
                 new valviRel.ServiceLayer.FileDownloader.FileDownloader(systemCalls, new valviRel.ServiceLayer.FileDownloader.ChunkedDownloader(web, systemCalls)),
                 Enumerable.Empty<IHeaderMutator>());
-            return new ConversationItemWriteToRecordOrchestrator(new WriteToRecordOrchestrator(new PatientProvider(apis, new PatientDemographicsCache(systemCalls))),
-                systemCalls, new AttachmentConsultationItemFactory(apiClient, new ImageResizerService(systemCalls)), new MedicalCodeProvider(null));
+            var codes = new MedicalCodeProvider(new CachedWebSnomedCodeLoader(apiClient));
+            var apis = (PrincipalSystemApiProvider)typeof(SystemProviderTests).GetMethod("_PrincipalSystemApis", hidden).Invoke(null, new object[] { null, fnOnWrite, systemCalls, codes });
+            return (new PatientProvider(apis, new PatientDemographicsCache(systemCalls)), systemCalls, apiClient, web, codes);
+        }
+
+        // Job 10: the outcome chosen for a conversation is saved to the record as a comment coded
+        // with the outcome's SNOMED concept, which is looked up on the server.
+        [Fact]
+        public async Task SavingAConversationOutcomeFilesItsSnomedCodedCommentInTheRecord()
+        {
+            FileRecordParams written = null;
+            var (patients, systemCalls, apiClient, web, codes) = _RecordWriters(x => written = x, 2);
+            var lookedUp = new List<string>();
+            web.RegisterRequestHandler<System.Reactive.Unit, SnomedCodeFull>(new System.Text.RegularExpressions.Regex(new ApiConstants().GetSnomedCodeByConceptId + "/(\\d+)$"),
+                (_, match, _) => { lookedUp.Add(match.Groups[1].Value); return Task.FromResult(new SnomedCodeFull { ConceptId = match.Groups[1].Value, Term = "Home visit", DescriptionId = "d1" }); }, null);
+            var writer = new PatientThreadWriteToRecordOrchestrator(new WriteToRecordOrchestrator(patients), systemCalls,
+                new PatientThreadConsultationItemMapper(codes, systemCalls, new AttachmentConsultationItemFactory(apiClient, new ImageResizerService(systemCalls))), codes);
+            var outcome = new Entities.PatientThreadStateChange("s1", new DateTimeOffset(2026, 3, 2, 9, 0, 0, TimeSpan.Zero), new Entities.PatientThreadContentStateChange(false,
+                default, default, Entities.PatientThreadContentStateChange.EventType.OutcomeSelected, null, null, "Home visit:Follow up"));
+
+            var result = await writer.WriteItemsToRecord(OrgId.Create(54321), _RecordPatient(), new[] { outcome }, false, Array.Empty<string>(), null);
+
+            Assert.True(result.Success);
+            Assert.Equal(new[] { SnomedCodes.Procedure.HomeVisit }, lookedUp);
+            Assert.Contains("Patient Outcome Home visit saved on 02/03/2026", written.XML);
+            Assert.Contains("439708006", written.XML);
         }
     }
 }

@@ -111,7 +111,7 @@ namespace valviRel.Tests
         /// The principal systems over the mock ALTATEC system, joined as CompositionRoot joins them
         /// in mock mode. Only the partner API is reached with the mock set to ALTATEC; the other
         /// principal systems (and the decompiled client) are not, and are left null, as is the code
-        /// lookup's web loader (uncoded items only).
+        /// lookup's web loader unless a test hands in its own lookup.
         /// </summary>
         private static ClinicalSystemProvider _ClinicalSystemProvider(IConfigurationManagerHelper mockSettings = null) =>
             new ClinicalSystemProvider(new SchedulerProvider(_Settings()), _Settings(), valviRel.Host.SystemProviderPollSettings.CreateDefault(),
@@ -122,7 +122,7 @@ namespace valviRel.Tests
                 true, 54321, false, false, ImmutableArray<valviRel.Shared.Classes.Feature>.Empty, false, null, false, false, false, false, false, null, null,
                 mock, false, false);
 
-        private static PrincipalSystemApiProvider _PrincipalSystemApis(IConfigurationManagerHelper mockSettings, Action<FileRecordParams> fnOnWrite, TestOutputSystemCalls systemCalls = null)
+        private static PrincipalSystemApiProvider _PrincipalSystemApis(IConfigurationManagerHelper mockSettings, Action<FileRecordParams> fnOnWrite, TestOutputSystemCalls systemCalls = null, IMedicalCodeProvider codes = null)
         {
             var settings = _Settings();
             systemCalls ??= new TestOutputSystemCalls();
@@ -130,7 +130,7 @@ namespace valviRel.Tests
             var host = new NoAudit();
             var accessSet = new PatientAccessSet(new PatientAccessCOMFactory(systemCalls), null,
                 MockPatientAccessFactory.CreateTest(mockSettings ?? new NoAppSettings(), systemCalls, null, false, fnOnWrite), settings);
-            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, new EmptyDrugProvider(), settings, new MedicalCodeProvider(null), systemCalls, host, host), systemCalls);
+            var pools = new ApiProviderPoolSet(new ApiWrapperFactory(accessSet, new EmptyDrugProvider(), settings, codes ?? new MedicalCodeProvider(null), systemCalls, host, host), systemCalls);
             var partnerApi = new PartnerApiPrincipleSystem(schedulers, settings, valviRel.Host.AltatecPollSettings.CreateDefault(), pools, systemCalls, host, host);
             return new PrincipalSystemApiProvider(partnerApi, null, null, null, null, settings, systemCalls, null, null);
         }
