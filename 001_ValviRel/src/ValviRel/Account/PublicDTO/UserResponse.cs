@@ -48,7 +48,7 @@ namespace Valvirel.Account.PublicDto
         public string UserSelectedHealthcareRoleOtherDetail { get; set; }
 
         [JsonPropertyName("isSetupFor2Fa")]
-        [JsonIgnore(Condition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull)]
+        [JsonIgnore(Condition = System.Text.Json.Serialization.JsonIgnoreCondition.Never)]
         public bool IsSetupFor2Fa { get; set; }
 
         [JsonPropertyName("onboarding")]
