@@ -44,7 +44,7 @@ namespace Valvirel.Library.Extensions
 			}
 
 			// A null result from a failed parse is logged and reported below.
-			var cacheState = PerformSafe.PerformNoLog(() => CacheJsonHelpers.Deserialize<CacheState>(loadedFile.Content));
+			var cacheState = PerformSafe.PerformNoLog(() => JsonConvert.DeserializeObject<CacheState>(loadedFile.Content, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None }));
 
 			if (cacheState == null)
 			{
