@@ -205,16 +205,16 @@ namespace Valvirel.Library.Extensions
 								}
 								catch (Exception ex)
 								{
-									// Failures are only logged, tagged with the caller name. The
-									// subscriber gets no OnError, and with autoRaiseComplete false
-									// it gets no completion either.
+									// Failures are logged, tagged with the caller name, and then
+									// passed to the subscriber as OnError.
 									Log.Error(ex,
 										$"ObservableWithInitial fnPerformOnNexts failed: {caller}");
+									obs.OnError(ex);
 								}
 								finally
 								{
 									// This runs in finally, so completion is raised even when
-									// fnPerformOnNexts threw.
+									// fnPerformOnNexts threw; after that OnError it is ignored.
 									if (autoRaiseComplete)
 									{
 										obs.OnCompleted();
