@@ -327,9 +327,9 @@ namespace Valvirel.Library.Extensions
 			TypeMetadata		typeMetadata,
 			IEnumerable<ITypeSignature>	children)
 		{
-			// Every stored full name passes through RemoveVersionInfo, both for type nodes and for
+			// Every non-null full name passes through RemoveVersionInfo, both for type nodes and for
 			// constructor nodes.
-			var			cleanType								= RemoveVersionInfo(fullName);
+			var			cleanType								= fullName == null ? null : RemoveVersionInfo(fullName);
 			var			retVal = new TypeSignature(
 				heldAs,
 				heldAsName,
