@@ -46,10 +46,10 @@ namespace valviRel.Shared.Classes
             // This is the position within this array, not the command's original Index.
             var nxFromDeleteOn = matchedCommandIndexes.IndexOf(delete);
 
-            var containsCreateBeforeDelete = matchedCommandIndexes.TakeWhile(x => x != delete).Any(x => x.Item is TCreate);
+            var containsCreateBeforeDelete = matchedCommandIndexes.TakeWhile(x => x != delete).FirstOrDefault(x => x.Item is TCreate || x.Item is TDelete)?.Item is TCreate;
 
-            // If the items in this segment contain a Create action, then because of ordering it must
-            // occur before the delete and will cancel out - so will be taken no...
+            // If the first Create or Delete in this segment is a Create, then the item did not exist
+            // before it and everything up to the last delete will cancel out - so will be taken no...
             var nxFrom = containsCreateBeforeDelete
                ? nxFromDeleteOn + 1
                : nxFromDeleteOn;
