@@ -76,6 +76,7 @@ namespace valviRel.Host.Services
 			return Valvirel.Library.Extensions.PerformSafe.PerformTask(
 				async () =>
 				{
+					using (bitmap)
 					using (var stream = new InMemoryRandomAccessStream())
 					{
 						// The bitmap goes through PNG because BitmapDecoder only reads encoded
