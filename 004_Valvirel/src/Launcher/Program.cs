@@ -143,6 +143,7 @@ namespace valviRel.Launcher
                     key =>
                     {
                         var msiProductId = key.Replace("MsiExec.exe ", "");
+                        if (msiProductId.StartsWith("/I", StringComparison.OrdinalIgnoreCase)) msiProductId = "/X" + msiProductId.Substring(2);
                         if (msiProductId.IndexOfAny(new[] { '&', '|', '<', '>', '^', '"' }) >= 0) return;
                         _CommandLineWithArg($"/c start /wait msiexec {msiProductId} /quiet /qn");
                     }
