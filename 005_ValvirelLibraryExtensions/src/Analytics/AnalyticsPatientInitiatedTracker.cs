@@ -43,7 +43,7 @@ public class AnalyticsPatientInitiatedTracker : AnalyticsTrackerWithContextBase
             PatientAnalyticsEvent.CreateForServer(EventObjectName.TriageRequest, EventAction.Create),
             AnalyticsProperties.Empty
                 .AddContextlessProperty("eventVersion", 1)
-                .AddContextlessProperty("eventUserType", isReceptionFlow ? EventUserType.Patient : EventUserType.HealthcareProfessional)
+                .AddContextlessProperty("eventUserType", isReceptionFlow ? EventUserType.HealthcareProfessional : EventUserType.Patient)
                 .AddContextlessProperty("userIsLoggedIn", false)
                 .AddProperty(Properties.HasError, false)
                 .AddContextlessProperty("patientAge", patientAge)
@@ -98,7 +98,7 @@ public class AnalyticsPatientInitiatedTracker : AnalyticsTrackerWithContextBase
             PatientAnalyticsEvent.CreateForServer(EventObjectName.TempTriageRequest, EventAction.Create),
             AnalyticsProperties.Empty
                 .AddContextlessProperty("eventVersion", 1)
-                .AddContextlessProperty("eventUserType", isReceptionFlow ? EventUserType.Patient : EventUserType.HealthcareProfessional)
+                .AddContextlessProperty("eventUserType", isReceptionFlow ? EventUserType.HealthcareProfessional : EventUserType.Patient)
                 .AddContextlessProperty("userIsLoggedIn", false)
                 .AddProperty(Properties.HasError, false)
                 .AddContextlessProperty("patientAge", patientAge)
