@@ -130,7 +130,7 @@ namespace Valvirel.Library.Extensions {
 
             public int GetHashCode(T obj)
             {
-                return obj.GetHashCode();
+                return obj == null ? 0 : obj.GetHashCode();
             }
         }
 
