@@ -43,12 +43,12 @@ namespace Valvirel.Library.Extensions
                 //Start new range if current == null or if range does not overlap existing range
                 if (current == null ||  range.Start.Date > current.End.Date.AddDays(1))
                 {
-                    current = range;
+                    current = new DateTimeOffsetRange(range.Start, range.End);
                     result.Add(current);
                 }
                 else if (range.End > current.End)
                 {
-                    // Changes the End of an input range object in place.
+                    // Extends the End of the current merged range.
                     current.End = range.End;
                 }
             }
