@@ -470,14 +470,17 @@ namespace Valvirel.Library.Extensions
 		/// </summary>
 		public static IEnumerable<T> TakeUntil<T>( this IEnumerable<T> items, Func<T, bool> fnStopAt )
 		{
-			// This flag is captured per call, so the stop state belongs to the sequence this call
-			// returns.
+			// This flag is captured per call and reset when an enumeration starts, so each pass
+			// over the returned sequence stops on its own.
 			var		bShouldStop = false;
 
 			return
 				items
-					.TakeWhile( x =>
+					.TakeWhile( ( x, nx ) =>
 					{
+						if( nx == 0 )
+							bShouldStop = false;
+
 						if( bShouldStop )
 							return false;
 
