@@ -17,7 +17,7 @@ namespace Valvirel.Library.Extensions
         /// </summary>
         [Obsolete(_obsolete)]
         static public IDisposable Subscribe<T>(this IObservable<T> obs, Func<T, Task> onNext, Action? onCompleted = null)
-            => ObservableExtensions.Subscribe<T>(obs, async t => await onNext(t), onCompleted);
+            => ObservableExtensions.Subscribe<T>(obs, async t => await onNext(t), onCompleted ?? (() => { }));
 
         [Obsolete(_obsolete)]
         static public IDisposable Subscribe<T, TRet>(this IObservable<T> obs, Func<T, Task<TRet>> onNext) 
