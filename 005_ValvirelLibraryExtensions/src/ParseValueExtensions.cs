@@ -21,12 +21,12 @@ namespace Valvirel.Library.Extensions
 
 		public static string ToUKDate(this DateTime date)
 		{
-			return date.ToString(_ukDateFormat);
+			return date.ToString(_ukDateFormat, CultureInfo.InvariantCulture);
 		}
 
 		public static string ToUKDateTime(this DateTime date)
 		{
-			return date.ToString(_ukDateTimeFormat);
+			return date.ToString(_ukDateTimeFormat, CultureInfo.InvariantCulture);
 		}
 
 		public static DateTime TryParseUKDate(this string text, DateTime defaultValue)
