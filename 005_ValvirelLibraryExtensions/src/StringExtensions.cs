@@ -415,13 +415,19 @@ namespace Valvirel.Library.Extensions
             {
                 if (uri.IsAbsoluteUri)
                 {
-                    return uri.PathAndQuery;
+                    return _LocalPathOrNull(uri.PathAndQuery);
                 }
 
-                return uri.OriginalString;
+                return _LocalPathOrNull(uri.OriginalString);
             }
 
             return null;
+        }
+
+        private static string? _LocalPathOrNull(string path)
+        {
+            var start = new string(path.Where(c => !char.IsWhiteSpace(c) && !char.IsControl(c)).Take(2).ToArray()).Replace('\\', '/');
+            return start == "//" ? null : path;
         }
 
         /// <summary>
