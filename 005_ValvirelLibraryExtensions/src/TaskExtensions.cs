@@ -89,10 +89,12 @@ namespace Valvirel.Library.Extensions
 		public static async Task<T> TimeoutWithToken<T>(this Task<T> task, T timeoutValue, CancellationToken token)
 		{
 			var cs = new TaskCompletionSource<object>();
-			// The registration is never disposed, so the callback stays attached to the token
-			// after this method returns.
-			token.Register(() => cs.TrySetCanceled());
-			await Task.WhenAny(task, cs.Task);
+			// The registration is disposed once the wait ends, so the callback does not stay
+			// attached to the token after this method returns.
+			using (token.Register(() => cs.TrySetCanceled()))
+			{
+				await Task.WhenAny(task, cs.Task);
+			}
 			var ex = task.Exception;
 			if (ex != null)
 			{
