@@ -55,7 +55,7 @@ namespace Valvirel.Library.Extensions
         public static int GetHashCodeSafe<T>(this T item)
             where T : class, IEquatable<T>
         {
-            return item.GetHashCode();
+            return item is null ? 0 : item.GetHashCode();
         }
 
         public static int Abs(this int val)
