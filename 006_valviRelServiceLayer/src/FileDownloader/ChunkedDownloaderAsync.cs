@@ -129,6 +129,7 @@ namespace valviRel.ServiceLayer.FileDownloader
                 }
 
                 _trackedChunks.Clear();
+                _canUsePartialDownload = false;
             }
 
             var bytesRange = new ByteRange(0, _fileLength);
@@ -287,6 +288,12 @@ namespace valviRel.ServiceLayer.FileDownloader
             {
                 using (var response = await _webSystemCalls.DownloadContent(_url, _cancellationToken))
                 {
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        Log.Information("Error downloading file - {StatusCode}", response.StatusCode);
+                        return ChunkStatus.FailedGeneral;
+                    }
+
                     using (var webStream = await response.Content.ReadAsStreamAsync())
                     {
                         long totalBytesRead = 0;
