@@ -65,13 +65,14 @@ namespace valviRel.ServiceLayer.FileDownloader
 
         /// <summary>
         /// Returns true on the first attempt that succeeds. Returns false after 3 counted attempts,
-        /// whichever failure status each one ended with.
+        /// whichever failure status each one ended with, or once CancelDownloads has cancelled it.
         /// </summary>
         private async Task<bool> _BeginRetryRoutine(ChunkedDownloadOptions chunkedOptions, Action<FileProgress> onProgressChanged)
         {
             int outerRetry = 0;
+            var cancellationToken = _cancellationTokenSource.Token;
 
-            while (outerRetry < _completeDownloadRetryLimit)
+            while (outerRetry < _completeDownloadRetryLimit && !cancellationToken.IsCancellationRequested)
             {
                 // Each attempt starts from an empty destination, so a restart never builds on
                 // bytes left by an earlier attempt.
@@ -83,7 +84,7 @@ namespace valviRel.ServiceLayer.FileDownloader
                 (
                     async () =>
                         {
-                            RetryableChunkedDownload chunkedDownload = await _chunkedDownloader.DownloadChunked(chunkedOptions, onProgressChanged, _cancellationTokenSource.Token);
+                            RetryableChunkedDownload chunkedDownload = await _chunkedDownloader.DownloadChunked(chunkedOptions, onProgressChanged, cancellationToken);
                             return await _BeginInnerRetryRoutine(chunkedDownload);
                         },
                     RetryStatus.Fail,
