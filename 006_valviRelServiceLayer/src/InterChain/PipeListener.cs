@@ -66,6 +66,7 @@ namespace valviRel.ServiceLayer.InterChain
                         catch (Exception ex)
                         {
                             Log.Error(ex, $"Server {pipeName} exception");
+                            PerformSafe.ActionNoLog(() => _server?.Dispose());
                             _server = null;
                         }
                     }
