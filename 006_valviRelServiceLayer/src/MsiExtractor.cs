@@ -105,18 +105,19 @@ namespace valviRel.ServiceLayer
 
                 // Move manual extract destination to an empty directory, then move extract into it. If that fails, then move the existing destination back if possible
                 string destinationTemporaryDestination = $"{manualCopyTargetDirectory}_{systemCalls.DateTimeNow.ToFileTime()}";
+                bool keepTemporary = false;
                 try
                 {
                     // The file list is taken before the rename so the restore can later be checked
                     // against it.
-                    var sourceFiles = systemCalls.DirectoryGetFilesDeep(manualCopyTargetDirectory);
+                    var sourceFiles = systemCalls.DirectoryGetFilesDeep(manualCopyTargetDirectory) ?? new string[0];
                     if (!_MoveDirectoryWithValidate(systemCalls, manualCopyTargetDirectory, destinationTemporaryDestination))
                     {
                         logInfo($"MSI Extract: Existing target. Could not rename {manualCopyTargetDirectory} to {destinationTemporaryDestination}");
                         // The failed rename may have left some files under the temporary name.
                         // This moves them back one by one.
                         _MoveFileByFile(systemCalls, destinationTemporaryDestination, manualCopyTargetDirectory);
-                        var newSourceFiles = systemCalls.DirectoryGetFilesDeep(manualCopyTargetDirectory);
+                        var newSourceFiles = systemCalls.DirectoryGetFilesDeep(manualCopyTargetDirectory) ?? new string[0];
 
                         // Check that the recovery worked as expected
                         if (!sourceFiles.OrderBy(x => x).SequenceEqual(newSourceFiles.OrderBy(x => x)))
@@ -134,6 +135,7 @@ namespace valviRel.ServiceLayer
                     if (!success)
                     {
                         // This means the target directory still exists as destinationTemporaryDestination, and will require manual intervention at the users end.
+                        keepTemporary = true;
                         logError($"MSI Extract: Existing target broken. Could not move {extractSubDirectoryToMove} to {manualCopyTargetDirectory}");
                     }
                     return success;
@@ -141,7 +143,10 @@ namespace valviRel.ServiceLayer
                 finally
                 {
                     // This runs on success too, so once the swap completes the old copy is gone.
-                    systemCalls.DirectoryDeleteSafe(destinationTemporaryDestination);
+                    if (!keepTemporary)
+                    {
+                        systemCalls.DirectoryDeleteSafe(destinationTemporaryDestination);
+                    }
                 }
             }
             finally
