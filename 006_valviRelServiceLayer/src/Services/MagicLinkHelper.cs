@@ -73,7 +73,7 @@ namespace valviRel.ServiceLayer.Services
                 return;
             }
 
-            string logArgsInfo = $"Args: {string.Join(", ", args)}";
+            string logArgsInfo = $"Args count: {args.Length}";
             // Expects exactly the executable path and one link argument. Anything else is logged
             // and dropped.
             if (args.Length != 2) {
