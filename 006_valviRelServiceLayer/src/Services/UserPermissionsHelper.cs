@@ -190,19 +190,19 @@ namespace valviRel.ServiceLayer.Services
                 GetTokenInformation(hToken, 2, ptr, tokenInfLength, ref tokenInfLength);
 
                 // The buffer starts with a 32-bit group count followed by SID/attribute pairs. The
-                // offset is cut to 32 bits, so it assumes the buffer address fits in a uint.
+                // pairs are pointer-aligned, so they begin one pointer size into the buffer.
                 int groupCount = Marshal.ReadInt32(ptr);
-                uint offset = (uint)ptr + (uint)4;  // Marshal.SizeOf(typeof(int))
+                IntPtr offset = IntPtr.Add(ptr, IntPtr.Size);
                 // The pair is 8 bytes in a 32-bit process and 16 in a 64-bit one, because of the
                 // pointer and padding.
                 int saaSize = Marshal.SizeOf(typeof(_SID_AND_ATTRIBUTES));
 
                 for (int i = 0; i < groupCount; i++)
                 {
-                    var saa = (_SID_AND_ATTRIBUTES) Marshal.PtrToStructure((IntPtr)offset, typeof(_SID_AND_ATTRIBUTES));
+                    var saa = (_SID_AND_ATTRIBUTES) Marshal.PtrToStructure(offset, typeof(_SID_AND_ATTRIBUTES));
                     if (_adminWellKnownSidTypes.Any(adminType => IsWellKnownSid(saa.Sid, (int)adminType)))
                         return true;
-                    offset += (uint)saaSize;
+                    offset = IntPtr.Add(offset, saaSize);
                 }
 
                 return false;
