@@ -18,7 +18,7 @@ namespace valviRel.ServiceLayer.Content {
             bool filterIfEmpty = true
         ) {
             var firstRow = rows.FirstOrDefault();
-            if (firstRow.IsEmpty) { return ImmutableArray<ContentEntry>.Empty; }
+            if (firstRow.IsDefaultOrEmpty) { return ImmutableArray<ContentEntry>.Empty; }
 
             // Columns stop at the first blank header or at "valviRel Internal", so anything to the
             // right is ignored.
