@@ -33,12 +33,11 @@ namespace valviRel.ServiceLayer.Entities
         }
 
         /// <summary>
-        /// Returns a new item with updated content. The scribe-consultation flag falls back to its
-        /// default.
+        /// Returns a new item with updated content. The scribe-consultation flag is carried over.
         /// </summary>
         public PatientThreadEmail WithWriteToRecordStatus(PatientThreadContentMessage.MedicalRecordWriteStatus status)
         {
-            return new PatientThreadEmail(ServerId, CreatedAt, Message.WithWriteToRecordStatus(status));
+            return new PatientThreadEmail(ServerId, CreatedAt, Message.WithWriteToRecordStatus(status), IsFromScribeConsultation);
         }
     }
 }
