@@ -38,11 +38,11 @@ namespace valviRel.ServiceLayer.Entities
 
         /// <summary>
         /// Returns a new item, because the item and its content are immutable. The
-        /// scribe-consultation flag falls back to the constructor default.
+        /// scribe-consultation flag is carried over from this item.
         /// </summary>
         public PatientThreadNhsAppMessage WithWriteToRecordStatus(PatientThreadContentMessage.MedicalRecordWriteStatus status)
         {
-            return new PatientThreadNhsAppMessage(ServerId, CreatedAt, Message.WithWriteToRecordStatus(status));
+            return new PatientThreadNhsAppMessage(ServerId, CreatedAt, Message.WithWriteToRecordStatus(status), IsFromScribeConsultation);
         }
     }
 }
