@@ -541,17 +541,16 @@ namespace valviRel.ServiceLayer.Entities
             // next.
             TicketSummaryItem _CompareAndCreateSummaryItem(PatientThreadItem item1, PatientThreadItem item2, PatientThreadItem item3, bool isScheduled, PatientThreadPatient patient)
             {
-                // The comparisons are lifted over nullable dates. Any comparison with a null
-                // operand is false.
+                // A null item is left out of the comparison, so it neither wins nor blocks.
                 Func<PatientThreadItem, PatientThreadItem, PatientThreadItem, bool> dateIsFirstOrLastFn = FuncCreator<PatientThreadItem, PatientThreadItem, PatientThreadItem>.Build<bool>((PatientThreadItem a, PatientThreadItem b, PatientThreadItem c) =>
                 {
                     // Work out if the date for the item to display is first or last. The folder will need to change this logic to reflect how it wants the dates to work
                     if (isScheduled)
                     {
-                        return a.DisplayOrderDate <= b?.DisplayOrderDate && a.DisplayOrderDate <= c?.DisplayOrderDate;
+                        return (b == null || a.DisplayOrderDate <= b.DisplayOrderDate) && (c == null || a.DisplayOrderDate <= c.DisplayOrderDate);
                     }
 
-                    return a.DisplayOrderDate >= b?.DisplayOrderDate && a.DisplayOrderDate >= c?.DisplayOrderDate;
+                    return (b == null || a.DisplayOrderDate >= b.DisplayOrderDate) && (c == null || a.DisplayOrderDate >= c.DisplayOrderDate);
                     
                 });
 
