@@ -300,7 +300,7 @@ namespace valviRel.ServiceLayer.HubClients
                         Log.Error("Patients found for: {externalIds}", ids);
                     }
 
-                    return patients[0];
+                    return patients.FirstOrDefault();
                 }
             }
 
