@@ -36,10 +36,12 @@ namespace valviRel.ServiceLayer.HubClients
 
             var patientId       = _MapPatientId(ticketModel);
             var patientExternalIdentity = ticketModel.Patient.PatientExternalIdentity;
-            // Clones the existing summary so the update does not share the stored instance; the
-            // note is sent with no users or groups.
+            // Clones the existing summary so the update does not share the stored instance; a
+            // ticket with no stored details yet gets a fresh summary. The note is sent with no
+            // users or groups.
             var currentSummary = _Clone(
-                _TryGetExistingTicketDetails(patientExternalIdentity, ticketIdentity).TicketSummary
+                _TryGetExistingTicketDetails(patientExternalIdentity, ticketIdentity)?.TicketSummary
+                    ?? _CreateTicketSummary(ticketIdentity)
             );
 
             _OnNextThreadItem(patientId, ticketIdentity, patientThreadItem.ToUpdate(
