@@ -113,14 +113,13 @@ namespace valviRel.ServiceLayer.HubClients
                 ? _GetTicketIdentity(requestData.TicketIdentity, sms)
                 : _GetTicketIdentity(requestData.TicketIdentity, email);
 
-            // ImmutableArray.Create with a null argument yields a one-element array holding null,
-            // so one of these two arrays always carries a null entry.
+            // Nulls are dropped, so the array for the channel not used is empty.
             return new SendAdviceResult
             {
                 Patient = ticketModel.Patient,
                 TicketIdentity = ticketId,
-                Messages = ImmutableArray.Create(sms),
-                EmailMessages = ImmutableArray.Create(email)
+                Messages = new[] {sms}.WhereNotNull().ToImmutableArray(),
+                EmailMessages = new[] {email}.WhereNotNull().ToImmutableArray()
             };
         }
 
