@@ -156,7 +156,12 @@ namespace valviRel.ServiceLayer.HubClients
                     Array.Empty<ConversationEvent>(),
                     new[] { outgoingEmail }));
 
-            _OnNextConversationUpdate(outgoingEmail, conversation);
+            var updatedConversation = _storePatientTickets
+                .GetAllModels()
+                .SelectMany(x => x.EmailConversations.Conversations.Value)
+                .FirstOrDefault(x => x.CaseReference == caseRef);
+
+            _OnNextConversationUpdate(outgoingEmail, updatedConversation);
 
             return new ExternalEmailSentResponse
             {
@@ -375,7 +380,7 @@ namespace valviRel.ServiceLayer.HubClients
 
             // The response time comes from its own draw, separate from the message count. A draw
             // of 0 leaves both of its values null.
-            var (averageResponseTime, responseTimeText) = _GetDirectoryResponseTime(rand.Next(0, 5));
+            var (responseTimeText, averageResponseTime) = _GetDirectoryResponseTime(rand.Next(0, 5));
 
             if (randomNumberOfMessagesSent == 0)
             {
