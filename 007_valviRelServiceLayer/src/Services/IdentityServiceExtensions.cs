@@ -43,7 +43,7 @@ namespace valviRel.ServiceLayer.Services
             bool withInitialValue = true)
         {
             // Organisations without a ValviRelId are skipped rather than emitted as null.
-            return provider.GetObservableOrganisation(true)
+            return provider.GetObservableOrganisation(withInitialValue)
                 .Select(x => x.ValviRelId)
                 .WhereHasValue()
                 .DistinctUntilChangedStruct();
