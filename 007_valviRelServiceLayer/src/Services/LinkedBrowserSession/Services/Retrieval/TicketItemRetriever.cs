@@ -55,14 +55,14 @@ public static class TicketItemRetriever
     public static WrappedResult<MessageConversationItem, ErrorType> ValidateAndGetConversationItem(TicketIdentity ticketIdentity, IReadOnlyCollection<string> conversationItemIds, PatientThreadTicket ticket)
     {
         // Only one message may be written to the record per call.
-        if (conversationItemIds.Count > 1)
+        if (conversationItemIds.Count != 1)
         {
             Log.Warning("WriteToRecordDataMapper: Cannot save more than one conversation item to record {@ticketIdentity}. {count} conversation items were provided", ticketIdentity, conversationItemIds.Count);
             return WrappedResult.Fail<MessageConversationItem, ErrorType>(ErrorType.InvalidInput, "Only one conversation item can be saved to record at a time");
         }
 
-        // Counts above one were rejected just above, so Single() only ever sees a list with at
-        // most one id.
+        // Counts other than one were rejected just above, so Single() only ever sees a list with
+        // exactly one id.
         WrappedResult<MessageConversationItem, ErrorType> itemResult = _GetMessageConversationItem(ticketIdentity, conversationItemIds.Single(), ticket);
 
         if (!itemResult.Success)
