@@ -79,7 +79,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession
                 .Select(x => (message: x, utcDateTime: systemCalls.DateTimeNow)) //Immediately on receiving message record the time so that if delayed by sequential successful messages we know initial receival time
                 .CombineLatest(selectedOrganisation,
                     (inboundMessage, organisation) => (inboundMessage, organisation))
-                .Where(x => x.organisation.ValviRelId.HasValue)
+                .Where(x => x.organisation?.ValviRelId != null)
                 .DistinctUntilChangedStruct(x => (x.inboundMessage.message, x.inboundMessage.utcDateTime)) //Required just before sequential processing to filter out duplicate messages received too close together (specifically adding a patient without dx code - react causes duplcate re-renders of native messages)
                 .Subscribe(x => PerformSafe.Action(() => _ProcessMessage(x.inboundMessage.message, x.organisation.ValviRelId.Value),
                     "Failed to process message", Serilog.Events.LogEventLevel.Error));
