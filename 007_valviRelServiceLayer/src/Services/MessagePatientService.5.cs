@@ -117,20 +117,20 @@ namespace valviRel.ServiceLayer.Services
             return state.GetObservablePatientAdviceStatus(true)
                 .Select(x => x.AdviceFlorey?.SelectedTemplate)
                 .DistinctUntilChangedSafe(x => x?.Id)
-                .SelectMany(template =>
+                .Select(template =>
                 {
                     if (template == null)
                     {
                         return Observable.Return(noneSelected);
                     }
 
-                    // Unknown is shown while the check runs; SelectMany does not cancel an earlier
-                    // check, so a slow result for a previous template can still arrive after a
-                    // newer one.
+                    // Unknown is shown while the check runs; Switch drops an earlier check once a
+                    // newer template is selected, so only the latest template's result is shown.
                     return Observable.FromAsync(() => _floreyEnrolmentService.CanPatientBeEnrolledForCondition(sessionKey, template), _schedulerProvider.ThreadPool)
                             .Select(x => (true, x))
                             .StartWith((true, new FloreyCanEnrolResult(CanEnrolResult.Unknown)));
                 })
+                .Switch()
                 .StartWith(noneSelected)
                 .DistinctUntilChangedStruct(x => (x.Item1, x.Item2.CanEnrol, x.Item2.EnrolmentSchedules ?? ImmutableArray<EnrolmentSchedule>.Empty, x.Item2.EnrolmentDuration ?? TimeSpan.Zero));
         }
