@@ -381,7 +381,7 @@ namespace valviRel.ServiceLayer.Services
 			// send times appears once per overlap.
 			return (dates.IsEmpty ? ImmutableArray.Create(DateTime.Now) : dates).Aggregate(ImmutableArray<EnrolmentSchedule>.Empty, (agg, send) =>
 			{
-				return agg.Concat(_GetOverlappingSchedules(enrolmentSchedules, send, agg, enrolmentLength)).ToImmutableArray();
+				return _GetOverlappingSchedules(enrolmentSchedules, send, agg, enrolmentLength);
 			});
 		}
 
@@ -393,10 +393,10 @@ namespace valviRel.ServiceLayer.Services
 		{
 			// An enrolment counts as overlapping if the send time falls inside it (inclusive at
 			// both ends), or if the new enrolment's end (send plus enrolmentLength) falls after
-			// its start while it ends later still. For example, with a send on the 1st and a 10
+			// its start while it ends after the send time. For example, with a send on the 1st and a 10
 			// day length, an enrolment from the 5th to the 20th matches through the second test.
 			return previouslyEnrolled.Where(enrolmentSchedule => enrolmentSchedule.StartDate <= dateTime && enrolmentSchedule.EndDate >= dateTime
-			                                                     || (dateTime.Add(enrolmentLength) > enrolmentSchedule.StartDate && enrolmentSchedule.EndDate > dateTime.Add(enrolmentLength)))
+			                                                     || (dateTime.Add(enrolmentLength) > enrolmentSchedule.StartDate && enrolmentSchedule.EndDate > dateTime))
 				.Aggregate(overlapping, (current, enrolmentSchedule) => current.Add(enrolmentSchedule));
 		}
 
