@@ -415,8 +415,7 @@ namespace valviRel.ServiceLayer.Services
                 ThreadTicketIdentifier = new ThreadTicketIdentifier(ticketIdentity.SurgeryId, ticket.EncounterId),
                 AppOrigin = AnalyticPropertyValue.AppOrigin.Desktop.ToString(),
             };
-            ApiClientResponseHandler.SendPatientMessageWithResponse(_apiClient, request);
-            return Task.CompletedTask;
+            return ApiClientResponseHandler.SendPatientMessageWithResponse(_apiClient, request);
         }
 
         private MessagePatientState _CreateSelectedFloreyState(
