@@ -265,8 +265,10 @@ namespace valviRel.ServiceLayer.Services
             var data = _PerformMapOnConsultationState(sessionKey, state =>
             {
                 var existing = state.PatientAdviceStatus;
+                if (existing == null)
+                    return null;
                 var newAdviceDetails = fnCreatePatientAdviceDetails(existing);
-                if (existing == null || newAdviceDetails == null)
+                if (newAdviceDetails == null)
                     return null;
 
                 var @new = _MapDomainStatus(state, newAdviceDetails);
