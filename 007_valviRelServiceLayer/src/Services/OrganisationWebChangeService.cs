@@ -66,9 +66,10 @@ public class OrganisationWebChangeService : IDisposable, IOrganisationWebChangeS
                     x is { OrganisationId: { } } &&
                     x.Type == type &&
                     x.OrganisationId == _GetCurrentOrganisationId())
-                .ToObsUnit();
+                .ToObsUnit()
+                .StartWith(Unit.Instance);
 
-        // CombineLatest waits for both an organisation id and a matching change push, then
+        // CombineLatest emits once an organisation id is known, then
         // re-emits on every later value from either source.
         var obsToEmitOnChanges = obsOrgHubConnectAndOrgId.CombineLatest(
             obsChangesDuringCurrentOrg,
