@@ -170,7 +170,10 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                 var pc = fnCreatePatientThread(pkey);
 
                 // Tickets are moved into the new thread before it is added to the map.
-                _TryMoveTicketsFromUnmatchedToMatchedAndMatchedToUnmatched(pc, map, ticketIdentitiesToMoveToThisThread, ticketToPatientMapObs);
+                if (pc != null)
+                {
+                    _TryMoveTicketsFromUnmatchedToMatchedAndMatchedToUnmatched(pc, map, ticketIdentitiesToMoveToThisThread, ticketToPatientMapObs);
+                }
 
                 // A null from fnCreatePatientThread adds no entry and leaves the map unchanged.
                 return pc == null ? map : map.Add(pkey, pc);
