@@ -90,8 +90,8 @@ namespace valviRel.ServiceLayer.Services
             => _subjectLoggedInContext
                 .GetObservable()
                 .DistinctUntilChangedStruct(
-                    (UserChanged) => (UserChanged.UserWithChainChanged, UserChanged.Context.ValviRelId, UserChanged.Context.ValviRelUser,
-                            UserChanged.Context.PrincipalSystemId, UserChanged.Context.PrincipalSystemUser)
+                    (UserChanged) => (UserChanged.UserWithChainChanged, UserChanged.Context?.ValviRelId, UserChanged.Context?.ValviRelUser,
+                            UserChanged.Context?.PrincipalSystemId, UserChanged.Context?.PrincipalSystemUser)
                 );
 
         public void MarkUserObservedLoginChange(LoggedInUserContext context, bool isLoggingOut)
