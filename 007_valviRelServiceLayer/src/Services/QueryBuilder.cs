@@ -55,7 +55,7 @@ namespace valviRel.ServiceLayer.Services
         {
             // A name added more than once yields one entry whose value is the comma-joined list,
             // e.g. a=1 and a=2 give "1,2".
-            return _collection.AllKeys.ToImmutableDictionary(
+            return _collection.AllKeys.Where(x => x != null).ToImmutableDictionary(
                 x => x,
                 x => _collection[x]);
         }
@@ -70,7 +70,8 @@ namespace valviRel.ServiceLayer.Services
         {
             return String.Join(
                 "&",
-                collection.AllKeys.Select(x => x + "=" + HttpUtility.UrlEncode(collection[x])));
+                collection.AllKeys.SelectMany(x => (collection.GetValues(x) ?? new string[] { null })
+                    .Select(v => x + "=" + HttpUtility.UrlEncode(v))));
         }
 
         public Uri BuildWithUri(Uri uri)
