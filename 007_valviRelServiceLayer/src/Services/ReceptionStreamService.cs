@@ -246,7 +246,7 @@ namespace valviRel.ServiceLayer.Services
                                                                              sec => new
                                                                              {
                                                                                  Heading = sec.Heading,
-                                                                                 Content = sec.Details.Aggregate(
+                                                                                 Content = sec.Details.DefaultIfEmpty(ImmutableArray<TextSegment>.Empty).Aggregate(
                                                                                          (x, y) => x.ConcatItems(TextSegment.CreateTextOnly("\n")).Concat(y)
                                                                                                  .ToImmutableArray()).ToImmutableArray(z => z.OriginalText),
                                                                                  EntityData = sec.EntityData
