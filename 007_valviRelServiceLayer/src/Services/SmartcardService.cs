@@ -74,16 +74,16 @@ namespace valviRel.ServiceLayer.Services
 			public const int SCARD_SCOPE_SYSTEM = 0x0002;	// The context is that of the current terminal, and any database operations are performed within the domain of that terminal. (The calling application must have appropriate access permissions for any database actions.)
 
 			[DllImport(DLL, EntryPoint = "SCardEstablishContext")]
-			internal static extern int EstablishContext(uint dwScope, int nNotUsed1, int nNotUsed2, ref int phContext);
+			internal static extern int EstablishContext(uint dwScope, int nNotUsed1, int nNotUsed2, ref IntPtr phContext);
 
 			[DllImport(DLL, EntryPoint = "SCardReleaseContext")]
-			internal static extern int ReleaseContext(int phContext);
+			internal static extern int ReleaseContext(IntPtr phContext);
 
 			[DllImport(DLL, EntryPoint = "SCardGetStatusChange", CharSet = CharSet.Auto)]
 			internal static extern uint GetStatusChange(IntPtr hContext, uint iTimeOut, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex=3)] ScardReaderState[] rgReaderState, uint cReaders);
 
 			[DllImport(DLL, EntryPoint = "SCardListReaders")]
-			internal static extern int ListReaders(int hContext, string cGroups, byte[] cReaderLists, ref int nReaderCount);
+			internal static extern int ListReaders(IntPtr hContext, string cGroups, byte[] cReaderLists, ref int nReaderCount);
 		}
 
         public void LogSmartCardInfo()
@@ -91,7 +91,7 @@ namespace valviRel.ServiceLayer.Services
 	        PerformSafe.Action
 	        (() =>
 	        {
-		        int context = 0;
+		        IntPtr context = IntPtr.Zero;
 		        try
 		        {
 			        // Any non-zero return is a failure, and the context is left unset.
@@ -108,7 +108,7 @@ namespace valviRel.ServiceLayer.Services
 				        return;
 			        }
 
-			        _GetCardReaderInfo((IntPtr)context, cardReaders);
+			        _GetCardReaderInfo(context, cardReaders);
 		        } 
 		        finally
 		        {
@@ -119,7 +119,7 @@ namespace valviRel.ServiceLayer.Services
 	        }, "Error getting SmartCard context", LogEventLevel.Verbose);
         }
 
-        private static ScardReaderState[] _GetCardReaders(int context)
+        private static ScardReaderState[] _GetCardReaders(IntPtr context)
         {
 	        int pcchReaders = 0;
 	        // The first call passes a null buffer to get the needed length. A length of 0 means no
