@@ -224,10 +224,8 @@ public class PatientThreadConsultationItemMapper : IPatientThreadConsultationIte
         // to the thread's creation time.
         var actualSentTime = scheduledFor ?? createdAt;
 
-        // The date comes from the offset's own clock time but the hour and minute from the
-        // machine's local time, so the two parts can disagree for offsets other than the local
-        // one.
-        return $"Sent on {actualSentTime.DateTime.ToUKDate()} at {actualSentTime.LocalDateTime:HH:mm}";
+        // The date and the hour and minute both come from the machine's local time.
+        return $"Sent on {actualSentTime.LocalDateTime.ToUKDate()} at {actualSentTime.LocalDateTime:HH:mm}";
     }
 
     /// <summary>
