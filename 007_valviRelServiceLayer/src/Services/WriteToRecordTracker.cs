@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading.Tasks;
@@ -63,30 +64,59 @@ namespace valviRel.ServiceLayer.Services
 
         /// <summary>
         /// Every id is registered before the handler runs, so a concurrent call for the same id
-        /// sees InProgress and backs off. Select is fully enumerated by Any only until the first
-        /// true, so later ids may stay unregistered when an earlier one already exists.
+        /// sees InProgress and backs off. Select is fully enumerated, so every id is registered;
+        /// ids newly registered by a call that then backs off are removed again.
         /// </summary>
         private async Task<bool> _TrackedWriteToRecord(
             ImmutableArray<string> uniqueIds,
             Func<Task<bool>> fnWriteToRecord,
             bool shouldWriteDuplicates)
         {
-            var attemptingForExistingUniqueId = uniqueIds
+            var entryAlreadyExistsFlags = uniqueIds
                 .Select(_CreateAndAddEntry)
+                .ToList();
+            var attemptingForExistingUniqueId = entryAlreadyExistsFlags
                 .Any(entryAlreadyExists => entryAlreadyExists);
 
             // Returning false here does not call the handler and leaves existing states untouched.
             if (attemptingForExistingUniqueId && !shouldWriteDuplicates)
             {
+                for (var i = 0; i < uniqueIds.Length; i++)
+                {
+                    if (!entryAlreadyExistsFlags[i])
+                    {
+                        _RemoveInProgressEntry(uniqueIds[i]);
+                    }
+                }
+
                 return false;
             }
 
-            var result = await fnWriteToRecord();
+            bool result;
+            try
+            {
+                result = await fnWriteToRecord();
+            }
+            catch
+            {
+                uniqueIds.ForEach(uniqueId => _UpdateStatus(uniqueId, false));
+                throw;
+            }
 
             // Each id's final state is recorded only after the handler completes. If the handler
-            // throws, ids stay InProgress and later single writes for them are refused.
+            // throws, ids are marked Failure so the write can be retried.
             uniqueIds.ForEach(uniqueId => _UpdateStatus(uniqueId, result));
             return result;
+        }
+
+        private void _RemoveInProgressEntry(string uniqueId)
+        {
+            if (_notesToWriteState.TryGetValue(uniqueId, out var entry)
+                && entry.Status == WriteToRecordState.InProgress)
+            {
+                ((ICollection<KeyValuePair<string, (WriteToRecordState Status, Guid Id)>>)_notesToWriteState)
+                    .Remove(new KeyValuePair<string, (WriteToRecordState Status, Guid Id)>(uniqueId, entry));
+            }
         }
 
         private void _UpdateStatus(string uniqueId, bool success)
