@@ -138,7 +138,7 @@ namespace valviRel.Shared.Classes
 
             if (id == null)
             {
-                return (null, null);
+                return null;
             }
 
             return SplitToSystmOneComponents(id.Value);
