@@ -237,7 +237,7 @@ namespace valviRel.Shared.Constants
 
 		public static string BuildBeginVoipCallRoute(int? workspaceId, string number)
 		{
-			return workspaceId == null ? $"/Practices" : $"/Practices/{workspaceId}/Voip?number={number}";
+			return workspaceId == null ? $"/Practices" : $"/Practices/{workspaceId}/Voip?number={HttpUtility.UrlEncode(number)}";
 		}
 
 		public static string BuildLoginWithPasswordless(string baseUrl, string userId, string passwordlessToken, string returnUrl)
