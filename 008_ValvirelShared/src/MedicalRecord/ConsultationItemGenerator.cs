@@ -38,9 +38,9 @@ namespace valviRel.Shared.MedicalRecord
 			// Keeps items with a non-blank answer, and also uncoded items even if blank, so an
 			// uncoded question is still recorded.
 			var writeToRecordItemsWithAnyAnswer = floreyWriteToRecordItems.Where(y => !y.Answer.IsNullEmptyOrWhiteSpace() || y.Code == null).ToImmutableArray();
-			// Combined with the list above, a coded item with a non-blank answer is mapped twice.
-			// It gives two entries, one from each list.
-			var writeToRecordItemsWithCode = floreyWriteToRecordItems.Where(y => y.Code != null).ToImmutableArray();
+			// Coded items with a blank answer, so that each item falls into exactly one list.
+			// It gives one entry per item.
+			var writeToRecordItemsWithCode = floreyWriteToRecordItems.Where(y => y.Code != null && y.Answer.IsNullEmptyOrWhiteSpace()).ToImmutableArray();
 
 			//Generate items
 			var written = await (generalCodes
