@@ -78,7 +78,7 @@ namespace valviRel.Shared.MedicalRecord
 			if (assertExists)
 				Log.Information( "Could not load code: {scheme}, {code}", code.CodeScheme, code.Code );
 
-			return _CreateUnknownTerm(code);
+			return assertExists ? _CreateUnknownTerm(code) : null;
 		}
 		
 		private static async System.Threading.Tasks.Task<MedicalCode> _GetSnomedCodeTerm(MedicalCodeIdentity code, bool assertExists, System.Func<MedicalCodeIdentity, System.Threading.Tasks.Task<WrappedResult<MedicalCode>>> fnFallback)
@@ -94,8 +94,8 @@ namespace valviRel.Shared.MedicalRecord
 			if (!wrapper.Success && assertExists) 
 				Log.Information( "Could not load code: {scheme}, {code}", Scheme.SNOMED, code.Code );
 
-			// A failed or empty fallback gives a placeholder term rather than null.
-			return wrapper.Result ?? _CreateUnknownTerm(code);
+			// A failed or empty fallback gives a placeholder term when existence is asserted, else null.
+			return wrapper.Result ?? (assertExists ? _CreateUnknownTerm(code) : null);
 		}
 
 		/// <summary>
