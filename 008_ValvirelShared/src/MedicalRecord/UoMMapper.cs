@@ -12,6 +12,9 @@ namespace valviRel.Shared.MedicalRecord
             if (string.IsNullOrEmpty(code))
                 return null;
 
+            if (code == "degrees C")
+                return UoM.Celsius;
+
             // Known symbols return the shared instance. Any other non-empty code becomes a new UoM
             // with that symbol.
             return UoM.GetAll().FirstOrDefault(x => x.Symbol == code) ?? UoM.CreateFromAltatec(code);
