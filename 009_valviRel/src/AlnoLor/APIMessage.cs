@@ -19,7 +19,8 @@ namespace AlnoLor
       {
          xml = inputString;
          PopulateMessageType();
-         PopulateMessageType();
+         if (IsPatientAPIMessage)
+            PopulateMessageType();
          populateDictionary();
       }
 
@@ -71,6 +72,8 @@ namespace AlnoLor
          int index = -1;
          while (xml.Length != 0)
          {
+            if (index == -1 && xml.StartsWith("</", StringComparison.Ordinal))
+               break;
             index++;
             if (!((xml[index].ToString() == "<" && value != null) && index > 0) &&
                 (xml[index].ToString() != ">") &&
