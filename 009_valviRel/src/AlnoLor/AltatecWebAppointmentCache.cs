@@ -185,7 +185,7 @@ namespace AlnoLor
                 
             }
 
-            foreach (XPathNavigator xPath in xpNavigator.Select("/BookedPatients/SessionHolderList/SessionHolder"))
+            foreach (XPathNavigator xPath in xpNavigator.Select("//BookedPatients/SessionHolderList/SessionHolder"))
             {
                 int sessionId = xPath.SelectSingleNode("DBID").ValueAsInt;
                 if (!SessionHolders.ContainsKey(sessionId))
