@@ -177,10 +177,10 @@ namespace AlnoLor
                patientHasWarnings = slotNode["Patient"].Attributes["HasWarnings"].Value == "1";
             }
          }
-         // The Name, Reason and BookingNotes elements are required when decoding, and a missing
-         // one throws.
+         // The Name and BookingNotes elements are required when decoding, and a missing one
+         // throws. A missing Reason element yields an empty string.
          patientName = slotNode["Patient"]["Name"].InnerText;
-         reason = slotNode["Reason"].InnerText;
+         reason = slotNode["Reason"] != null ? slotNode["Reason"].InnerText : string.Empty;
          bookingNotes = slotNode["BookingNotes"].InnerText;
 
          // A missing LED attribute yields an empty string rather than null.
