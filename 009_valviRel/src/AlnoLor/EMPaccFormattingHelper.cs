@@ -25,15 +25,15 @@ namespace AlnoLor
             sb.Append("<RequestHeader>");
             // IMPORTant CDB here
             sb.AppendFormat("<CDB>{0}</CDB>", CDB);
-            sb.AppendFormat("<ExternalUserName>{0}</ExternalUserName>", externalUserName);
+            sb.AppendFormat("<ExternalUserName>{0}</ExternalUserName>", System.Security.SecurityElement.Escape(externalUserName));
             sb.AppendFormat("<ExternalPartyKey>{0}</ExternalPartyKey>", MD5Helper.InsecureHash(ProductId.ToString().ToLower()));
             sb.AppendFormat("<APIVersion>{0}</APIVersion>", FileVersion ?? "UnKnown");
             sb.AppendFormat("<MachineName>{0}</MachineName>", MachineName ?? "UnKnown");
             if (username != string.Empty && password != string.Empty)
             {
                 sb.Append("<Credentials>");
-                sb.AppendFormat("<UserName>{0}</UserName>", username);
-                sb.AppendFormat("<Password>{0}</Password>", password);
+                sb.AppendFormat("<UserName>{0}</UserName>", System.Security.SecurityElement.Escape(username));
+                sb.AppendFormat("<Password>{0}</Password>", System.Security.SecurityElement.Escape(password));
                 sb.Append("</Credentials>");
             }
             sb.AppendFormat("<Service>{0}</Service>", "altatec:interop:partnerapi");
