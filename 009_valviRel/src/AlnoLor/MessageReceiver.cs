@@ -34,7 +34,7 @@ namespace AlnoLor
 		bool stopped;
 		int port;
 		System.Threading.Timer t;
-		static SynchronizationContext uiContext;
+		SynchronizationContext uiContext;
 		bool ignoreAppServerChecks;
 		
 		/// <summary>
@@ -121,12 +121,18 @@ namespace AlnoLor
 				string s = Encoding.UTF8.GetString(data, 0, bytesRead);
 				if (s.StartsWith("<ALTATECMsg Info=\"")) {
 					XmlDocument doc = new XmlDocument();
+					try {
 							doc.LoadXml(s);
 					if (!ignoreAppServerChecks) {
 						if (doc["ALTATECMsg"].Attributes["Info"].Value != GetSenderInfo())
 							return;
 					}
 					s = doc["ALTATECMsg"]["Msg"].InnerText;
+					} catch (XmlException) {
+						return;
+					} catch (NullReferenceException) {
+						return;
+					}
 
 					lock (door) {
 					    if (messagesReceived.ContainsKey(s)) {
