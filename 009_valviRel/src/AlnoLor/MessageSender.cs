@@ -72,6 +72,7 @@ namespace AlnoLor
 					s.Connect(IPAddress.Broadcast, port);
 					s.Send(sendbuf, sendbuf.Length, SocketFlags.None);
 				} catch(SocketException) {	
+					return false;
 				}
 				return true;
 			} finally
