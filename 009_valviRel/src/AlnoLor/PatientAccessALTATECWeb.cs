@@ -807,7 +807,7 @@ namespace AlnoLor
                 {
                     if (node.ParentNode.Name == "Attachment")
                     {
-                        using (var fs = new FileStream(GetAttachmentFilePath(attachmentPath, node.InnerText), FileMode.Open))
+                        using (var fs = new FileStream(GetAttachmentFilePath(attachmentPath, node.InnerText), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             var bytes = new byte[fs.Length];
                             fs.Read(bytes, 0, bytes.Length);
