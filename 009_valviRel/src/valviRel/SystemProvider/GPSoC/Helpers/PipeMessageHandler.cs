@@ -180,7 +180,9 @@ public class PipeMessageHandler : IPipeMessageHandler
         // Take(1) completes the sequence after the first outcome, so awaiting it finishes there.
         var shared = m1
             .Merge(m2)
-            .Take(1);
+            .Take(1)
+            .Replay(1);
+        using var connection = shared.Connect();
 
         var req = XmlHelper.SerializeObjectToXmlString(request);
         var sentRes = _pipeclient.SendMessage(req, request.MessageType);
