@@ -11,7 +11,7 @@ namespace valviRel.SystemProvider.GPSoC.Helpers
         /// The lazy .*? with Singleline stops at the first closing tag, even across line breaks. A
         /// nested element with the same name therefore cuts the match short.
         /// </summary>
-        private const string _elementWithValueFormattedRegexPattern = "<{0}[^>]*>.*?</{0}>";
+        private const string _elementWithValueFormattedRegexPattern = "<{0}(?![\\w.:-])[^>]*>.*?</{0}>";
 
         /// <summary>
         /// Matches the self-closing form, e.g. "&lt;Name/&gt;" or "&lt;Name  /&gt;", but not one
