@@ -71,8 +71,10 @@ namespace valviRel.SystemProvider.GPSoC.TransactionEntry
                         case AltatecGPSoCWebCallResult.FailType.ListPractitionersFailedInvalidUsername: break;
                         case AltatecGPSoCWebCallResult.FailType.ListPractitionersFailedUnsupportedNationalCode: break;
                         case AltatecGPSoCWebCallResult.FailType.FailedServerError: break;
-                        case AltatecGPSoCWebCallResult.FailType.FailedGetCurrentPatientMultipleInstances: break;
-                        case AltatecGPSoCWebCallResult.FailType.FailedGetCurrentPatientNoSelectedPatient: break;
+                        case AltatecGPSoCWebCallResult.FailType.FailedGetCurrentPatientMultipleInstances:
+                            return GetCurrentPatientResult.FromType(GetCurrentPatientResult.Type.RespondedMultipleInstances);
+                        case AltatecGPSoCWebCallResult.FailType.FailedGetCurrentPatientNoSelectedPatient:
+                            return GetCurrentPatientResult.FromType(GetCurrentPatientResult.Type.RespondedNoSelectedPatient);
                         case AltatecGPSoCWebCallResult.FailType.FailedPracticeAccessDenied: 
                             return GetCurrentPatientResult.FromType(GetCurrentPatientResult.Type.FailedPracticeAccessDenied);
                         case AltatecGPSoCWebCallResult.FailType.FailedUserAccessDenied: 
