@@ -89,15 +89,15 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
                                 }
                                 catch (Exception ex)
                                 {
-                                    // Marks the item completed before rethrowing, so a caller
-                                    // polling for it is not left waiting after the worker dies.
+                                    // Marks the item completed before moving on, so a caller
+                                    // polling for it is not left waiting after it fails.
                                     if (alternativeGuid != null)
                                         setCompletedActions.Add(alternativeGuid.Value);
 
                                     this._logger.LogOnce(ex, "UnhandledException: when trying to dequeue work");
-                                    // Rethrowing ends the loop, so one failing action stops the
-                                    // worker for all later items.
-                                    throw;
+                                    // The loop carries on, so one failing action does not stop
+                                    // the worker for later items.
+                                    continue;
                                 }
 
                                 if (alternativeGuid != null)
