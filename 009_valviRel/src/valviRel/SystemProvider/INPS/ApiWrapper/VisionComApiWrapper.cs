@@ -609,8 +609,8 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
             var attributes = new []{ dateAttribute, snomedAttribute, freeTextAttribute}.WhereNotNull().ToArray();
 
             // One attribute means only the date survived, with no text and no unmapped SNOMED
-            // term. Such an item is skipped rather than filed as an empty entry.
-            if (attributes.Length <= 1)
+            // term. Such an item without a Read code is skipped rather than filed as an empty entry.
+            if (attributes.Length <= 1 && code == null)
             {
                 return null;
             }
