@@ -37,7 +37,10 @@ public class Ctv3MappingCache
             var timeout = TimeSpan.FromSeconds(20);
             // Blocks the caller for up to 20 seconds; on timeout the fetch keeps running and may
             // fill the cache later.
-            if (!FetchMappings().Wait(timeout))
+            bool loaded;
+            try { loaded = FetchMappings().Wait(timeout); }
+            catch (AggregateException) { loaded = false; }
+            if (!loaded)
             {
                 Log.Warning("Failed to load CTV3 mappings, cannot check if remapping exists for {snomedCode}", snomed);
                 return null;
