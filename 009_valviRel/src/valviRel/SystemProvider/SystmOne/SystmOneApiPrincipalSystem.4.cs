@@ -143,7 +143,7 @@ namespace valviRel.SystemProvider.SystmOne
                 return _PerformRegisteredWithData<GetPatientRecordRequest, GetPatientRecordResponse, ImmutableArray<ProviderAttachmentMetadata>>(
                     request,
                     (x, nationalCode) => {
-                        ClientIntegrationRequestFunctionParametersClinicalEvent[] clinical = x.Response.Clinical.Event;
+                        ClientIntegrationRequestFunctionParametersClinicalEvent[] clinical = x.Response.Clinical?.Event;
                         // An event array that is absent yields an empty list rather than a
                         // failure.
                         if (clinical == null) { return ImmutableArray<ProviderAttachmentMetadata>.Empty; }
