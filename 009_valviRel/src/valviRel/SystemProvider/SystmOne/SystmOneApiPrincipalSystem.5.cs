@@ -86,6 +86,7 @@ namespace valviRel.SystemProvider.SystmOne
 
             ClientIntegrationRequestFunctionParametersClinicalEventAttachment[] attachments = null;
             var attachmentItems = domainConsultation.Items.OfType<AttachmentItem>().ToImmutableList();
+            var usedTempFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             try
             {
                 // The temp directory is resolved only when there are attachments. A failure here
@@ -123,8 +124,20 @@ namespace valviRel.SystemProvider.SystmOne
                                 return Result.Fail("Could not create temporary filename for attachment upload");
                             }
 
-                            // Two attachments whose names clean to the same string write to the
-                            // same temp file, and the later one overwrites the earlier.
+                            for (var suffix = 1; usedTempFiles.Contains(tempFile); suffix++)
+                            {
+                                var uniqueFileName = $"{suffix}_{fileName}";
+                                tempFile = PerformSafe.Perform(() => _systemCalls.PathCombine(tempFileDirectory, uniqueFileName), "PathCombine failed: Could not create filename for SystmOne Attachment upload");
+                                if (tempFile == null)
+                                {
+                                    return Result.Fail("Could not create temporary filename for attachment upload");
+                                }
+                            }
+
+                            usedTempFiles.Add(tempFile);
+
+                            // Two attachments whose names clean to the same string get distinct
+                            // temp files, the later one with a numeric prefix.
                             var writeResult = PerformSafe.Action(() => _systemCalls.FileWriteAllBytes(tempFile, attachment.Content), "FileWriteAllBytes failed: Could not write content for SystmOne Attachment upload");
                             if (!writeResult)
                             {
@@ -221,7 +234,7 @@ namespace valviRel.SystemProvider.SystmOne
             }
             finally
             {
-                // Deletion is keyed on the cleaned file name rather than the paths written above,
+                // Deletion is keyed on the cleaned file name as well as the paths written above,
                 // so it also reaches items whose content was null or that failed before writing.
                 // Deleting a file that was never created is swallowed by PerformSafe and logged at
                 // Information.
@@ -240,6 +253,12 @@ namespace valviRel.SystemProvider.SystmOne
                     // were written.
                     PerformSafe.Action(() => _systemCalls.FileDelete(_systemCalls.PathCombine(_systemCalls.PathGetTempPath(), fileName)),
                         $"PatientThread: Failed to delete downloaded attachment: {fileName}", LogEventLevel.Information);
+                }
+
+                foreach (var usedTempFile in usedTempFiles)
+                {
+                    PerformSafe.Action(() => _systemCalls.FileDelete(usedTempFile),
+                        $"PatientThread: Failed to delete downloaded attachment: {usedTempFile}", LogEventLevel.Information);
                 }
             }
         }
