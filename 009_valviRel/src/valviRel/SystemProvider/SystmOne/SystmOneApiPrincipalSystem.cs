@@ -300,7 +300,7 @@ namespace valviRel.SystemProvider.SystmOne
             return _PerformLogged(() => orgData == null || orgData.NationalCode != null ? _PerformWithIdentity<RawMedicalRecord>(
                     patientIdentifier,
                     identity => _MapToRawRecord(_GetMedicalRecordRawResponse(patientIdentifier, identity, orgData?.NationalCode)),
-                    (identity, nationalCode) => _MapToRawRecord(_GetMedicalRecordRawResponse(patientIdentifier, identity, orgData?.NationalCode)),
+                    (identity, nationalCode) => _MapToRawRecord(_GetMedicalRecordRawResponse(patientIdentifier, identity, orgData?.NationalCode ?? nationalCode)),
                     orgData?.NationalCode) :
                     SystemProviderResult.Error<RawMedicalRecord>("National code not provided", MessageType.Unknown),
                 nameof(GetMedicalRecordRaw));
