@@ -10,6 +10,12 @@ namespace valviRel.UI.Behaviours
     /// </summary>
     public class SearchableComboBoxBehaviour : BehaviourBase<ComboBox>
     {
+        private TextBox _textBox;
+        private ComboBox _comboBox;
+        private RoutedEventHandler _gotFocusHandler;
+        private TextChangedEventHandler _textChangedHandler;
+        private SelectionChangedEventHandler _selectionChangedHandler;
+
         protected override void OnSetup()
         {
             var targetComboBox = AssociatedObject;
@@ -23,13 +29,27 @@ namespace valviRel.UI.Behaviours
             targetComboBox.IsEditable = true;
             targetComboBox.IsTextSearchEnabled = false;
             
-            // Lambdas are added on each setup and never removed, so repeated loads stack extra
-            // handlers.
-            targetTextBox.GotFocus += (o, args) => OnGotFocus(targetComboBox); 
-            
-            targetTextBox.TextChanged += (o, args) => OnTextChanged(o, targetComboBox, targetTextBox);
+            // Handlers from an earlier setup are removed first, so repeated loads do not stack
+            // them.
+            if (_textBox != null)
+            {
+                _textBox.GotFocus -= _gotFocusHandler;
+                _textBox.TextChanged -= _textChangedHandler;
+            }
+            if (_comboBox != null)
+                _comboBox.SelectionChanged -= _selectionChangedHandler;
 
-            targetComboBox.SelectionChanged += (o, args) => OnSelectionChanged(o);
+            _textBox = targetTextBox;
+            _comboBox = targetComboBox;
+            _gotFocusHandler = (o, args) => OnGotFocus(targetComboBox);
+            _textChangedHandler = (o, args) => OnTextChanged(o, targetComboBox, targetTextBox);
+            _selectionChangedHandler = (o, args) => OnSelectionChanged(o);
+
+            targetTextBox.GotFocus += _gotFocusHandler; 
+            
+            targetTextBox.TextChanged += _textChangedHandler;
+
+            targetComboBox.SelectionChanged += _selectionChangedHandler;
         }
         
         #region OnSetup Events
