@@ -137,7 +137,7 @@ namespace valviRel.UI
 
         public void Execute(object parameter)
         {
-            _executeMethod?.Invoke((T)parameter);
+            PerformSafe.PerformTask(() => ExecuteAsync(parameter), $"Failed to execute AsyncRelayCommand<T>", LogEventLevel.Error);
         }
 
         public virtual Task ExecuteAsync(object parameter) => _executeMethod?.Invoke((T)parameter);
