@@ -42,6 +42,8 @@ namespace valviRel.UI
                     "GetRoutedEventHandlers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
                 .Invoke(eventHandlersStore, new object[] {routedEvent});
 
+            if (invocationResult == null) return;
+
             foreach (var routedEventHandler in invocationResult)
             {
                 element.RemoveHandler(routedEvent, routedEventHandler.Handler);
@@ -249,9 +251,10 @@ namespace valviRel.UI
         /// </summary>
         public static T FindFirstChild<T>(this DependencyObject parent, Func<T, bool> fnFilter = null) where T : DependencyObject
         {
-            // Returns the first match in depth-first order, or null. Because every T stops its
-            // level, the descendants of a T child are not searched here.
-            return FindChildren(parent, fnFilter ?? (x => true), _ => true).FirstOrDefault();
+            // Returns the first match in depth-first order, or null. Only a T that passes the
+            // filter stops its level, so later siblings and descendants of other T are still searched.
+            var filter = fnFilter ?? (x => true);
+            return FindChildren(parent, filter, filter).FirstOrDefault();
         }
         
         /// <summary>
