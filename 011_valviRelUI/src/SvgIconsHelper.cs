@@ -62,8 +62,8 @@ namespace valviRel.UI
                     }
                     else
                     {
-                        // Non-path geometries take the brush as passed, even null.
-                        newDrawingCollection.Add(new GeometryDrawing(brush, null, drawing.Geometry));
+                        // Non-path geometries take the brush when given, else keep their own fill.
+                        newDrawingCollection.Add(new GeometryDrawing(brush ?? drawing.Brush, null, drawing.Geometry));
                     }
                 }
 
