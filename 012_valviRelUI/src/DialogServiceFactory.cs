@@ -119,9 +119,8 @@ namespace valviRel.UI
             {
                 var completionSource = new TaskCompletionSource<TResult>();
 
-                // The name passed here is used only in the failure log text; the name parameter is
-                // not used.
-                CreateAndShowModalDialog<TViewModel>("Forgot self-book check", customDialog =>
+                // The name passed here is used only in the failure log text.
+                CreateAndShowModalDialog<TViewModel>(name, customDialog =>
                                                                                    fnCreateViewModel(result =>
                                                                                                      {
                                                                                                          // SetResult throws if the callback is invoked a
@@ -130,7 +129,7 @@ namespace valviRel.UI
                                                                                                          completionSource.SetResult(result);
                                                                                                          customDialog.Close();
                                                                                                      }),
-                                                     null, true);
+                                                     onClose, topmost);
 
                 return await completionSource.Task;
             }
