@@ -19,8 +19,7 @@ namespace valviRel.UI.Events
 
             IDisposable dispose = null;
 
-            DataContextChanged += (sender, args) =>
-                this.WithDataContextOf<EventsBrowserViewModel>(model =>
+            Action<EventsBrowserViewModel> attach = model =>
                     {
                         Scroll.ScrollToBottom();
 
@@ -32,8 +31,13 @@ namespace valviRel.UI.Events
                             .Subscribe(_ =>
                                 Scroll.ScrollToBottom()
                             );
-                    }
-                );
+                    };
+
+            DataContextChanged += (sender, args) =>
+                this.WithDataContextOf<EventsBrowserViewModel>(attach);
+
+            Loaded += (sender, args) =>
+                this.WithDataContextOf<EventsBrowserViewModel>(attach);
 
             Unloaded += (sender, args) => dispose?.Dispose();
 
