@@ -51,9 +51,10 @@ namespace valviRel.UI.ExternalEmail.AddContact
             private set
             {
                 // Replacing the page disposes the outgoing one, except the same instance being set
-                // again.
+                // again or the kept email page.
                 if (_currentPage != null
                     && _currentPage != value
+                    && _currentPage != _emailPage
                     && _currentPage is IDisposable disposableCurrentPage)
                     disposableCurrentPage.Dispose();
                 SetProperty(ref _currentPage, value);
@@ -107,7 +108,7 @@ namespace valviRel.UI.ExternalEmail.AddContact
 
         /// <summary>
         /// Clearing CurrentPage disposes whichever page is active; the email page is then disposed
-        /// explicitly, because the setter skips it when it is not the current page.
+        /// explicitly, because the setter never disposes it.
         /// </summary>
         public void Dispose()
         {
