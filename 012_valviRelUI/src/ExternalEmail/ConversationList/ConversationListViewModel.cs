@@ -104,9 +104,16 @@ namespace valviRel.UI.ExternalEmail.ConversationList
                 .DisposeWith(_compositeDisposable);
             // Each time the hub reports Connected, all request states are cleared. Filter
             // predicates then hide every conversation until a load for the current filter rebuilds
-            // its state.
-            clinicianMessagingService.HubConnectionStatus.Where(x => x == HubConnectionState.Open)
-                .Subscribe(_ => _requestStates.Clear())
+            // its state, so a reconnect reloads it; the initial value (index 0) needs no reload, as
+            // the initial load is already running.
+            clinicianMessagingService.HubConnectionStatus.Select((status, index) => (status, index))
+                .Where(x => x.status == HubConnectionState.Open)
+                .Subscribe(x =>
+                {
+                    _requestStates.Clear();
+                    if (x.index > 0)
+                        ((ICommand)LoadWhenEmptyCommand).Execute(CurrentFilter);
+                })
                 .DisposeWith(_compositeDisposable);
         }
 
