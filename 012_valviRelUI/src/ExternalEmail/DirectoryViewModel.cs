@@ -47,6 +47,7 @@ namespace valviRel.UI.ExternalEmail
         /// </summary>
         private readonly DisposeSafeSubject<string> _typingSubject           = DisposeSafe.CreateSubject<string>();
         private readonly DisposeSafeSubject<string> _searchScoresUpdatedSubject = DisposeSafe.CreateSubject<string>(); 
+        private readonly object                     _scoresLock                 = new object();
 
         private DateTimeOffset _startTyping;
         private DateTimeOffset _uiRendersAfterTyping;
@@ -103,7 +104,10 @@ namespace valviRel.UI.ExternalEmail
                                      {
                                          // Scores must be fully written before the UI refresh
                                          // below, because the filter and sort read them.
-                                         contactsWithSearchScores.ForEach(x => _UpdateScores(x, SearchTerm)); //Update Scores First, and we then wait for update to be rendered. 
+                                         lock (_scoresLock)
+                                         {
+                                             contactsWithSearchScores.ForEach(x => _UpdateScores(x, SearchTerm)); //Update Scores First, and we then wait for update to be rendered. 
+                                         }
                                          _searchScoresUpdatedSubject.SafeOnNext(search); //Emit anything to watch for when UI desires filter
 
                                      });
@@ -114,7 +118,10 @@ namespace valviRel.UI.ExternalEmail
                                        .Subscribe(search =>
                                                   {
                                                       ShowSpinner = false;
-                                                      ContactsListView.Refresh(); //Should be done on the Dispatcher thread! Blocks UI in case of no item in view, treated by ShowSelectEmailButton
+                                                      lock (_scoresLock)
+                                                      {
+                                                          ContactsListView.Refresh(); //Should be done on the Dispatcher thread! Blocks UI in case of no item in view, treated by ShowSelectEmailButton
+                                                      }
                                                       // An empty term never produces a "no results"
                                                       // message, even if the filter hides everything.
                                                       var displaySelectEmailNoResults = !string.IsNullOrEmpty(SearchTerm) && ContactsListView.Count == 0;
