@@ -130,7 +130,7 @@ namespace valviRel.UI.ExternalEmail
             _externalEmailService.TriggerSubscribedDirectoriesUpdate();
 
             // _directory is the field's value at dispose time, which is the latest one built by
-            // _RefreshDirectory. Earlier instances it replaced are not disposed here.
+            // _RefreshDirectory. Earlier instances were disposed there as they were replaced.
             _disposable = Disposable.Create(() =>
             {
                 subContactChanges.Dispose();
@@ -260,8 +260,10 @@ namespace valviRel.UI.ExternalEmail
 
             // Builds a new view model rather than updating the old one, carrying over the current
             // text so the filter survives the rebuild.
+            var previousDirectory = _directory;
             _directory = new DirectoryViewModel(_schedulerProvider, _externalEmailService, _dialogService, _fuzzySearchService, IsSecureEmailFn, contacts, Text, directoryIndicator, _SelectContact, _OnSelectNonContact, _isSearchTermValid, IsUrlValidSecureFn);
             PopOver.ContentViewModel = _directory;
+            previousDirectory?.Dispose();
         }
 
         private void _OnSelectNonContact()
