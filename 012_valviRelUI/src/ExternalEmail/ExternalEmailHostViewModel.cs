@@ -202,8 +202,8 @@ namespace valviRel.UI.ExternalEmail
             get => _systemPatient;
             set => SetPropertyWithActionNewAndPrevious(ref _systemPatient, value, pair =>
             {
-                if (IsFilteredToCurrentPatient && pair.Previous?.Key != null) 
-                    _SetFilter(ConversationList?.CurrentFilter.WithPatient(pair.Previous?.Key));
+                if (IsFilteredToCurrentPatient) 
+                    _SetFilter(ConversationList?.CurrentFilter.WithPatient(pair.New?.Key));
                 
                 _attachmentProviderCache.HandleCachedAttachmentsForProvider(pair.Previous?.PatientIdentity, pair.New?.PatientIdentity);
             });
