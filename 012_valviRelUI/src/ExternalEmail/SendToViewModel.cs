@@ -305,11 +305,11 @@ namespace valviRel.UI.ExternalEmail
                 .ObserveOn(schedulerProvider.Dispatcher)
                 .Subscribe(_OnContactsUpdated);
 
-            // The box created here is the one disposed, even if _ClearContact has since swapped in
+            // The current box is the one disposed, even if _ClearContact has since swapped in
             // a new box.
             _disposable = Disposable.Create(() =>
             {
-                emailAddressBoxWithDirectory.Dispose();
+                EmailAddressBoxWithDirectory.Dispose();
                 ndrDetailsSubscription.Dispose();
                 _latestNdrCheckAddress.Dispose();
                 subContactChanges.Dispose();
@@ -639,9 +639,11 @@ namespace valviRel.UI.ExternalEmail
 
             EmailAddress = "";
 
-            // A new box is created so no earlier directory choice carries over; the old box is not
+            // A new box is created so no earlier directory choice carries over; the old box is
             // disposed here.
+            var oldEmailAddressBoxWithDirectory = EmailAddressBoxWithDirectory;
             EmailAddressBoxWithDirectory = _CreateEmailAddressBoxWithDirectory("");
+            oldEmailAddressBoxWithDirectory.Dispose();
 
             _HideEmailAddressScanningMessage();
 
