@@ -256,14 +256,14 @@ namespace valviRel.UI.ExternalEmail
         {
             // In order that we don't create a local contact if the name has changed, and then not be able to join
             // this contact with other users, we check whether the name has changed first and update
-            // the organisation table if it has
-            if (existingContact.DisplayName != Contact.DisplayName)
+            // the organisation table if it has; phone and website are organisation data too
+            if (existingContact.DisplayName != Contact.DisplayName
+                || existingContact.PhoneNumber != Contact.PhoneNumber || existingContact.WebsiteUrl != Contact.WebsiteUrl)
             {
                 await _externalEmailService.UpdateOrganisationContactData(editedContact);
             }
 
-            // The global contact is updated only when service or organisation changed; a phone or
-            // website change alone triggers no service call here.
+            // The global contact is updated only when service or organisation changed.
             if (!Equals(existingContact.Service, Contact.Service) || !Equals(existingContact.Institution, Contact.Organisation))
             {
                 await _externalEmailService.UpdateGlobalContact(editedContact);
