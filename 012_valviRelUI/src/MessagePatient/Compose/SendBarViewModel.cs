@@ -340,7 +340,7 @@ namespace valviRel.UI.MessagePatient.Compose
             // The new view model carries over the previous send time and enabled state, so
             // rebuilding the menu does not reset a chosen schedule. Assigning it disposes the old
             // one and re-syncs the split button items.
-            ScheduleDateViewModel = new ScheduleDateViewModel(scheduleMenu, DateTime.Now, ScheduleDateViewModel.SendDateTime, ScheduleDateViewModel.IsEnabled, null);
+            ScheduleDateViewModel = new ScheduleDateViewModel(scheduleMenu, DateTime.Now, ScheduleDateViewModel?.SendDateTime, ScheduleDateViewModel?.IsEnabled ?? EnableScheduleMessage, null);
         }
 
         /// <summary>
