@@ -26,7 +26,7 @@ namespace valviRel.UI.MessagePatient
             {
                 dialogService.CreateAndShowModalDialog<ScheduleDateSelectorViewModel>("Attaching ScheduleDateSelectorViewModel", _ => new ScheduleDateSelectorViewModel(
                     today,
-                    sendDateTime,
+                    SendDate,
                     dt =>
                     {
                         // The new date is stored before the refresh callback runs, so recomputed
