@@ -58,8 +58,7 @@ namespace valviRel.UI.MessagePatient
             // Observing on the dispatcher keeps writes to _canWriteToRecord on the UI thread, the
             // same thread the command reads it from. Until the first value arrives, the flag stays
             // false.
-            _disposable = obsCanWriteToRecord
-              .ObserveOn(schedulerProvider.Dispatcher)
+            _disposable = (schedulerProvider == null ? obsCanWriteToRecord : obsCanWriteToRecord.ObserveOn(schedulerProvider.Dispatcher))
               .Subscribe(canWriteToRecord =>
               {
                   _canWriteToRecord = canWriteToRecord;
