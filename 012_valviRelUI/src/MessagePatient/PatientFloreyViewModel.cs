@@ -157,14 +157,18 @@ namespace valviRel.UI.MessagePatient
                     IsTemplateEmpty = floreyState.SelectedFloreyTemplate == null;
                     if (!IsTemplateEmpty)
                     {
-                        // The assignee view model is recreated after each state that has a
-                        // template, so it receives that template's default assignee id.
+                        // The assignee view model is recreated when the template's default
+                        // assignee id changes, so it receives that template's default assignee id.
                         // _CreateSelectAssigneeViewModel reads this field, so the field must be
                         // set first.
-                        _selectedFloreyTemplateDefaultId = floreyState.SelectedFloreyTemplate?.DefaultAssigneeId;
-                        var assigneeViewModel2 =
-                            _CreateSelectAssigneeViewModel(fnGetObservableMessagePatientState, fnCreateAssigneeViewModel);
-                        AssignTo = assigneeViewModel2;
+                        if (_selectedFloreyTemplateDefaultId != floreyState.SelectedFloreyTemplate?.DefaultAssigneeId)
+                        {
+                            _selectedFloreyTemplateDefaultId = floreyState.SelectedFloreyTemplate?.DefaultAssigneeId;
+                            (AssignTo as IDisposable)?.Dispose();
+                            var assigneeViewModel2 =
+                                _CreateSelectAssigneeViewModel(fnGetObservableMessagePatientState, fnCreateAssigneeViewModel);
+                            AssignTo = assigneeViewModel2;
+                        }
                     }
 
                     _outOfHoursDelayResult = state.MessagesState.OutOfHoursDelayResult;
@@ -259,9 +263,11 @@ namespace valviRel.UI.MessagePatient
 
             SendBar = sendBarViewModel;
             // This view model owns everything created in the constructor, and it releases the
-            // typing updaters, the selector, both subscriptions and the send bar together.
+            // typing updaters, the selector, both subscriptions, the send bar and the assignee
+            // view model together.
             _disposable = System.Reactive.Disposables.Disposable.Create(() =>
             {
+                (AssignTo as IDisposable)?.Dispose();
                 _textBoxTypingUpdater.Dispose();
                 _textSignoffBoxTypingUpdater.Dispose();
                 _messageTemplateSelectorModel.Dispose();
