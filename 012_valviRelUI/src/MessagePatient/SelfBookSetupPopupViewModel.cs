@@ -280,6 +280,8 @@ namespace valviRel.UI.MessagePatient
                .SubscribeAsync(schedulerProvider.Dispatcher, async data =>
                {
                    ShowLoadingOverlay = true;
+                   try
+                   {
                    // The default organisation's entry is never fetched here; it is filled by the
                    // step-entry load, so any other code is fetched once and then served from the
                    // cache until that load clears it.
@@ -319,7 +321,15 @@ namespace valviRel.UI.MessagePatient
                        selectedSlotTypeSubject.SafeOnNext(SelectedSlotType);
                    }
 
-                   ShowLoadingOverlay = false;
+                   }
+                   catch (Exception ex)
+                   {
+                       Log.Error(ex, "Failed to load slot types for the selected organisation");
+                   }
+                   finally
+                   {
+                       ShowLoadingOverlay = false;
+                   }
                });
             _disposables.Add(availabilitySubscription);
 
