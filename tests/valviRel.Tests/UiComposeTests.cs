@@ -38,7 +38,7 @@ namespace valviRel.Tests
             details.UpdateDeliveryMethod(PatientAdviceMessageDelivery.Email);
             Assert.True(details.EmailAddressVisible);
             Assert.Equal("Jane's email", details.Title);
-            Assert.Equal("Please enter a valid email address", errors[nameof(details.MobileNumber)]);
+            Assert.Equal("Please enter a valid email address", errors[nameof(details.EmailAddress)]);
         }
     }
 }

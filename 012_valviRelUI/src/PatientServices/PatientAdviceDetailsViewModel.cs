@@ -189,14 +189,14 @@ namespace valviRel.UI.PatientServices
         public ScrollManager ScrollManager { get; }
 
         /// <summary>
-        /// The order of cases matters: the first match wins. In email mode the MobileNumber column
+        /// The order of cases matters: the first match wins. In email mode the EmailAddress column
         /// is validated as an email address. "N/A" is accepted only when allowed, and only in SMS
         /// mode. Unknown columns return null, meaning no error.
         /// </summary>
         string IDataErrorInfo.this[string columnName] =>
             columnName switch
             {
-                nameof(MobileNumber) when EmailAddressVisible && !EmailHelper.IsValidEmailAddress(MobileNumber) =>
+                nameof(EmailAddress) when EmailAddressVisible && !EmailHelper.IsValidEmailAddress(EmailAddress) =>
                     "Please enter a valid email address",
                 nameof(MobileNumber) when EmailAddressVisible =>
                     string.Empty,
