@@ -529,7 +529,7 @@ namespace valviRel.UI.PatientThread
 			var itemsWithExpanderOpen = items.ToImmutableArray(item => {
 				var folder = item.Folder;
 
-				var isExpanderOpenLastSelection = keepCurrentExpanderState || folder.HasSubfolder(selectedFolder);
+				var isExpanderOpenLastSelection = keepCurrentExpanderState;
 				var isExpanderOpen = isExpanderOpenLastSelection
 					? mapCurrentExpanderOpen.TryGetStruct(folder.Identity) ?? false
 					: folder.EqualsByIdentity(selectedFolder) || selectedFolder.HasParentOf(folder) ||
@@ -1344,8 +1344,7 @@ namespace valviRel.UI.PatientThread
 					_ClearTicket();
 					
 					// The note is shown in the confirmation only if it was actually added.
-					note = addNoteResult != null ? note : null;
-					AssignmentConfirmationViewModel = new AssignmentConfirmationViewModel(assignee, note);
+					AssignmentConfirmationViewModel = new AssignmentConfirmationViewModel(assignee, addNoteResult != null ? note : null);
 				}
 			} else {
 				await _SelectTicket(
@@ -1357,10 +1356,10 @@ namespace valviRel.UI.PatientThread
 					PatientThreadViewModel.ConversationActionType.Assign);
 			}
 
-			if (assignResult.ServerSuccess && addNoteResult != null) return AssignWithNoteState.Success;
+			if (assignResult.ServerSuccess && (note == null || addNoteResult != null)) return AssignWithNoteState.Success;
 
-			// If the assign succeeded without a note, this returns TagSendFail, because
-			// addNoteResult stays null whenever no note was given.
+			// If the assign succeeded but the given note could not be added, this returns
+			// TagSendFail.
 			return assignResult.ServerSuccess ? AssignWithNoteState.TagSendFail : AssignWithNoteState.TicketActionFail;
 		}
 		
