@@ -96,7 +96,7 @@ namespace valviRel.UI.PatientThread
 
             // Analytics are logged only after a successful save; cancelled or failed attempts are
             // never logged.
-            _TrackEditTicketLabelButtonClick(_latestTicket, labelName, labelDescription, latestStateChange.Message.ConversationLabel);
+            _TrackEditTicketLabelButtonClick(_latestTicket, labelName, labelDescription, latestStateChange?.Message.ConversationLabel);
 
             return added;
         }
