@@ -169,14 +169,13 @@ namespace valviRel.UI.PatientThread
 
         private void _OpenSolvelinWindow()
         {
-            // The tracking call tolerates a null latest ticket, but the triage lookup below
-            // dereferences _latestTicket directly.
+            // The tracking call and the triage lookup below both tolerate a null latest ticket.
             _tracker.TrackClickedReferToPharmacyButton(_latestTicket?.Identity.GetConversationIdentity());
 
             // Only the first patient-initiated item of the latest ticket is used, and only when
             // its request type starts with "Medical"; its responses are filtered to section 0.
             var triageDetails = _FilterAndMapTriageDetails(
-                _latestTicket.Items.OfType<PatientThreadPatientInitiated>().FirstOrDefault()
+                _latestTicket?.Items.OfType<PatientThreadPatientInitiated>().FirstOrDefault()
                 ?.Message,
                 "Medical",
                 0);
