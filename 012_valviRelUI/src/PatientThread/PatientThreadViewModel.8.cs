@@ -239,7 +239,7 @@ namespace valviRel.UI.PatientThread
                             var (_, operationStatus, isTimeout) = result.ToResultData(startedActionAt);
                             _tracker.TrackTicketSetUrgent(
                                 conversationIdentity,
-                                !actions.CanMarkUrgent,
+                                actions.CanMarkUrgent,
                                 operationStatus,
                                 description,
                                 conversationRequestType,
