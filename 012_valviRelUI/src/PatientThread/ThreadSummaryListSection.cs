@@ -118,6 +118,10 @@ namespace valviRel.UI.PatientThread
                 {
                     collection[nx] = updated;
                 }
+                else
+                {
+                    updated.Dispose();
+                }
                 return true;
             }
 
