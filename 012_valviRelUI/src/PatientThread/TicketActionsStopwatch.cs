@@ -37,6 +37,7 @@ namespace valviRel.UI.PatientThread
                 _actionTimer.Reset();
                 _actionType = actionType;
             }
+            _actionType = actionType;
             _actionTimer.Start();
         }
 
