@@ -1876,6 +1876,10 @@ namespace valviRel.UI.PopoutWindow
             // onClose. The flag keeps onCloseNoSelection from firing after a real selection.
             bool patientSelected = false;
 
+            // An open finder of this type would be reused with its earlier callbacks, so it is
+            // closed first (its caller gets no selection) and a new one is created with these.
+            _TryCloseWindow(windowType);
+
             _CreateWindowOrBringIntoView(
                 windowType: windowType,
                 name: title,
@@ -1910,6 +1914,12 @@ namespace valviRel.UI.PopoutWindow
                         onCloseNoSelection();
                     }
                 });
+
+            // No tracked window means creation failed, so no close will ever report it.
+            if (_GetWindow(windowType) == null)
+            {
+                onCloseNoSelection();
+            }
         }
 
         private static void _TrackSelectedPatient(WindowType windowType)
