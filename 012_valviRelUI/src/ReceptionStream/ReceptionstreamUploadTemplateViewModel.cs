@@ -109,10 +109,10 @@ namespace valviRel.UI.ReceptionStream
                 return;
             }
 
-            // Codes are split on commas only, so "A1, B2" yields " B2" with its space kept;
+            // Codes are split on commas and trimmed, so "A1, B2" yields "B2" without its space;
             // Distinct removes exact duplicates only, and an empty entry from a trailing comma is
             // kept.
-            var nationalCodes = _nationalCodes.Split(',').Distinct().ToImmutableArray();
+            var nationalCodes = _nationalCodes.Split(',').Select(c => c.Trim()).Distinct().ToImmutableArray();
             var invalidCodes = nationalCodes.FilterToImmutableArray(x => !NationalCodeHelper.IsLikelyGpPracticeFromNationalCode(x));
 
             // Nothing is uploaded if any single code fails the format check, and all failing codes
