@@ -61,6 +61,7 @@ namespace valviRel.UI.ReceptionStreamManagement
             _fnCanDeleteItem = fnCanDeleteItem;
             _fnCloseOpenReasonWindows = fnCloseOpenReasonWindows;
             _fnConfirmMoveAway = fnConfirmMoveAway;
+            _subjectFocus = new DisposeSafeSubject<ReceptionStreamListItem>();
             // When opened with a card already selected, the list starts collapsed. The list button
             // and image direction use the same flag, so they start in step with it.
             CardListWidth = hasCardSelected ? "0" : "20*";
