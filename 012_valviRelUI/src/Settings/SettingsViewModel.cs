@@ -294,9 +294,9 @@ namespace valviRel.UI.Settings
             // Shown as on only while internal tools are enabled, whatever the stored flag says.
             UseLeastStableWebView2Version = internalToolsEnabled && appSettings.UseLeastStableWebView2Version;
 
-            // Iterates the currently filtered list, so features hidden by the search text are not
-            // refreshed by this snapshot.
-            foreach (var featureModel in FeatureModels)
+            // Iterates the full list, so features hidden by the search text are refreshed by this
+            // snapshot as well.
+            foreach (var featureModel in _allFeatureModels)
             {
                 var isChecked = appSettings.IsFeatureEnabled(featureModel.FeatureName);
                 // Without internal tools, a feature appears only when it is both enabled and
