@@ -428,6 +428,17 @@ namespace valviRel.UI.Shared.Attachments
                     .Where(attachment => !attachment.ProviderAttachmentIsChecked && existingAttachmentIds.Contains(attachment.ProviderAttachmentDocumentId));
                 foreach (var attachment in deselectedAttachments)
                 {
+                    foreach (var existing in AttachmentListItems.Where(x => x.Id == attachment.ProviderAttachmentDocumentId).ToList())
+                    {
+                        if (existing.Attachment != null)
+                        {
+                            _onRemoveAttachment?.Invoke(existing.Attachment);
+                        }
+                        if (!existing.IsInErrorState && !existing.IsLoading)
+                        {
+                            _loadedAttachmentsTotalFileSizeBytes -= existing.Attachment?.Size ?? 0;
+                        }
+                    }
                     AttachmentListItems = AttachmentListItems
                         .RemoveAll(x => x.Id == attachment.ProviderAttachmentDocumentId);
                 }
@@ -942,9 +953,7 @@ namespace valviRel.UI.Shared.Attachments
 
                 if (_postAttach != null && !await _postAttach(patientRecordResponse.Result, null))
                 {
-                    AttachmentListItems
-                        .Where(x => x.Id == patientRecordResponse.Result.Id)
-                        .ForEach(att => att.DisplayInGenericErrorState("Upload failed"));
+                    attachment.DisplayInGenericErrorState("Upload failed");
                 }
             }, showSpinnerDuringWork: true);
         }
