@@ -177,11 +177,11 @@ namespace valviRel.UI.Shared.Attachments
                 return "any clinician";
             }
 
-            // Reads the first name of the first group, so that group needs at least one entry
-            // here.
+            // Reads the first non-empty name across the groups; one exists because the check above
+            // passed.
             if (clinicianNames.Value.Length >= 3)
             {
-                return clinicianNames.Value.FirstOrDefault()[0] + " or others to select from";
+                return clinicianNames.Value.SelectMany(innerArray => innerArray).First(name => !string.IsNullOrEmpty(name)) + " or others to select from";
             }
 
             return string.Join(" or ", clinicianNames.Value.Select(innerArray => string.Join(" and ", innerArray)));
