@@ -58,9 +58,9 @@ namespace valviRel.UI.Shared
         {
             unchecked
             {
-                // Id must not be null here, or hashing throws even though Equals accepts a null
+                // A null Id hashes as zero, in line with Equals, which accepts a null
                 // Id.
-                return (Id.GetHashCode() * 397) ^ Type.GetHashCode();
+                return ((Id?.GetHashCode() ?? 0) * 397) ^ Type.GetHashCode();
             }
         }
 
