@@ -184,7 +184,7 @@ namespace valviRel.UI.Shared
                 Name,
                 Tooltip,
                 LocationContext,
-                Icon,
+                IconVisible ? Icon : null,
                 ComposeIcon,
                 UserStatusType,
                 IsPlaceHolder,
