@@ -34,6 +34,7 @@ namespace valviRel.UI.Shared
 
         private readonly Stack<DocumentState> _documentUndoStack = new Stack<DocumentState>();
         private readonly Stack<DocumentState> _documentRedoStack = new Stack<DocumentState>();
+        private DocumentState _loadedDocumentState = DocumentState.Empty;
 
         private static readonly IUriOpenerService _uriOpenerService = new UriOpenerService(
             new SystemCalls(),
@@ -864,6 +865,7 @@ namespace valviRel.UI.Shared
             if (modelEnabled)
             {
                 _ClearStack();
+                _loadedDocumentState = new DocumentState(sections, RichTextBox.Document.ContentStart.GetOffsetToPosition(RichTextBox.CaretPosition));
             }
         }
 
@@ -1200,11 +1202,11 @@ namespace valviRel.UI.Shared
             }
 
             // The head of the undo stack is the current state. Undo pops it and restores the state
-            // beneath it, or the empty state when none remains.
+            // beneath it, or the state last loaded from the model when none remains.
             var undone = _documentUndoStack.Pop();
             var previous = _documentUndoStack.Any()
                 ? _documentUndoStack.Peek()
-                : DocumentState.Empty;
+                : _loadedDocumentState;
 
             _documentRedoStack.Push(undone);
 
