@@ -72,6 +72,7 @@ namespace valviRel.UI.SyneNor
 	            b.RemoveRoutedEventHandlers(ButtonBase.ClickEvent);
             }
 
+            if (clearButton != null)
             _trackedObservables.SubscribeAndRegister<RoutedEventHandler, RoutedEventArgs>(
 	            e => clearButton.Click += e,
 	            e => clearButton.Click -= e, ep =>
