@@ -119,11 +119,12 @@ namespace valviRel.UI.Toolbar
                 // Coordinates are taken relative to the working area of the screen holding the
                 // window, so they hold on any monitor.
                 var screenTop = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle).WorkingArea.Top;
+                var screenTopDip = screenTop * (PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice.M22 ?? 1.0);
 
                 var mousePosition = System.Windows.Forms.Control.MousePosition;
                 vm.MousePositionY = mousePosition.Y - screenTop;
 
-                var topRelativeToScreen = Top - screenTop;
+                var topRelativeToScreen = Top - screenTopDip;
                 // The window may sit at most 38 units above the screen's top.
                 if (topRelativeToScreen < -38) topRelativeToScreen = -38;
                 // A snap to exactly 0 keeps an earlier negative offset, so a toolbar partly above
@@ -134,7 +135,7 @@ namespace valviRel.UI.Toolbar
 
                 // Writing Top raises LocationChanged again; the second pass computes the same
                 // value, so it settles.
-                Top = vm.TopRelativeToScreen + screenTop;
+                Top = vm.TopRelativeToScreen + screenTopDip;
 
             });
         }
