@@ -1151,14 +1151,9 @@ namespace valviRel.UI.Toolbar
             var texts = new[] { PrimaryText, SecondaryText }.FilterNotNullImmutableArray();
             SettingsTooltipText = texts.IsNullOrEmpty() ? "Settings" : string.Join("\n", texts);
 
-            // Status text, the issue text, the help command and the show or hide logic update only
-            // when validity changes. The same validity with new header or help text is not
-            // re-rendered.
-            if (ConnectionStatus == changeData.Validity)
-            {
-                return;
-            }
-
+            // Status text, the issue text, the help command and the show or hide logic are
+            // refreshed on every state change, so login, name and issue text changes are shown
+            // even when validity stays the same.
             SetTextAndNotification(changeData.Validity);
         }
 
@@ -1191,8 +1186,8 @@ namespace valviRel.UI.Toolbar
                 MenuBadgeDisplay = null;
             }
 
-            // Unknown status hits the default arm and throws. Validity Unknown under Authorised
-            // also throws, but _ToValidity never returns Unknown.
+            // Unknown status hits the default arm and gets the logged-out look. Validity Unknown
+            // under Authorised throws, but _ToValidity never returns Unknown.
             var authorisedState = _toolbarState.UserState;
             switch (authorisedState.AuthorisedStatus)
             {
@@ -1221,7 +1216,8 @@ namespace valviRel.UI.Toolbar
                     break;
 
                 default:
-                    throw new ArgumentOutOfRangeException();
+                    SetIcons(Brushes.Transparent, Brushes.Transparent, null, _menuIconResourceEmpty);
+                    break;
             }
         }
 
