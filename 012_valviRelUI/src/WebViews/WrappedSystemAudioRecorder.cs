@@ -18,10 +18,11 @@ namespace valviRel.UI.WebViews
 
         /// <summary>
         /// A new recorder is created on every start. If a start comes in while recording, the
-        /// previous instance is replaced without being disposed.
+        /// previous instance is disposed before being replaced.
         /// </summary>
         public void StartRecording()
         {
+            StopRecording();
             var serilogLoggerFactory = new SerilogLoggerFactory(Log.Logger);
             _systemAudioRecorder = new SystemAudioRecorder(serilogLoggerFactory);
             _systemAudioRecorder.OnSendMessageToWeb += (_, message) =>
