@@ -76,13 +76,13 @@ namespace valviRel.UI
             if (newLeft + newWidth > screen.WorkingArea.Width + screen.WorkingArea.Left)
                 newLeft = screen.WorkingArea.Width + screen.WorkingArea.Left - newWidth;
 
-            // The floor is 0, not the screen's own top or left, so on a monitor placed at negative
-            // coordinates a window is moved to 0.
-            if (newTop < 0)
-                newTop = 0;
+            // The floor is the screen's own top and left, so a window stays on its monitor even
+            // when that monitor is placed at negative coordinates.
+            if (newTop < screen.WorkingArea.Top)
+                newTop = screen.WorkingArea.Top;
 
-            if (newLeft < 0)
-                newLeft = 0;
+            if (newLeft < screen.WorkingArea.Left)
+                newLeft = screen.WorkingArea.Left;
 
             return new WindowHelper(newTop, newLeft, newHeight, newWidth, systemParameters);
         }
