@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using Serilog;
 
 namespace valviRel.Updater.Services
@@ -65,7 +66,7 @@ namespace valviRel.Updater.Services
         {
             double? fnConvert(string s)
             {
-                return double.TryParse(s, out var val) ? (double?) val : null;
+                return double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val) ? (double?) val : null;
             }
             return _GetConvertConfigSetting(key, fnConvert, (double?) null);
         }
