@@ -377,8 +377,11 @@ public void StartRecording()
 
 	// Cancel any existing recording task
 	cancellationTokenSource?.Cancel();
+	cancellationTokenSource?.Dispose();
 	cancellationTokenSource = new CancellationTokenSource();
 
+	// Release any previous recorder; Dispose also stops its capture
+	soundRecorder?.Dispose();
 	soundRecorder = new LoopbackRecorder(this.DataReady, loggerFactory?.CreateLogger<LoopbackRecorder>());
 	logger?.LogInformation("Starting recording");
 	soundRecorder.StartRecording();
