@@ -119,5 +119,23 @@ namespace valviRel.Tests
             Assert.Equal("Asthma clinic", state.ServerModel.Entries.Single().Title);
             Assert.Equal("Asthma annual review", Title(state));
         }
+
+        // Job 8: a card's linked entity removed, added again and removed again leaves the removal to send, so the
+        // entity linked on the server goes.
+        [Fact]
+        public void EntityRemovedAddedAndRemovedAgainIsSentAsOneRemoval()
+        {
+            var server = ImmutableArray.Create(new ContentCommitStructured(new CommitIdentity("c1", new ContentUser("u1", "Dr Jones"), System.DateTimeOffset.Now, null),
+                ImmutableArray.Create<ContentCommandData>(new CreateItemContentCommand("card-1", "Asthma", true),
+                    new CreateEntityDetailContentCommand("card-1", "S1", true, ImmutableArray<string>.Empty))));
+
+            var state = ContentCommandStackState.Empty.WithServerUpdate(server)
+                .AddLocalCommands(new DeleteEntityDetailContentCommand("card-1", "S1"))
+                .AddLocalCommands(new CreateEntityDetailContentCommand("card-1", "S1", true, ImmutableArray<string>.Empty))
+                .AddLocalCommands(new DeleteEntityDetailContentCommand("card-1", "S1"));
+
+            Assert.IsType<DeleteEntityDetailContentCommand>(Assert.Single(state.NetLocalCommands));
+            Assert.Empty(state.LatestModel.Entries.Single().EntityDetails.Entities);
+        }
     }
 }
