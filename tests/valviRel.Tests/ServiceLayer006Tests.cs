@@ -173,6 +173,36 @@ namespace valviRel.Tests
             }
         }
 
+        // Jobs 16/18: a whole-file download that the server answers with an error is kept for a
+        // retry, not saved as the file.
+        [Fact]
+        public async Task ChunkedDownload_WholeFileErrorStatusIsRetried()
+        {
+            var content = _Content(3000);
+            using (var server = new RangeServer(content, _Md5(content), failFirstRequestFrom: 0, acceptRanges: false))
+            {
+                var target = Path.GetTempFileName();
+                var download = await _StartDownload(server.Url, target);
+
+                Assert.Equal(ChunkedDownloadResult.PartialDownload, download.Result);
+                Assert.Equal(ChunkedDownloadResult.Success, (await download.RetryableDownloader.Retry()).Result);
+                Assert.Equal(content, File.ReadAllBytes(target));
+                File.Delete(target);
+            }
+        }
+
+        // Jobs 17/18: when the new files cannot be moved into place, the old copy set aside for
+        // the swap stays for recovery.
+        [Fact]
+        public void MsiExtract_WhenTheNewFilesCannotMoveIn_KeepsTheOldCopy()
+        {
+            var calls = new MsiFiles { FailMoveFrom = "C:\\dl\\Extract_" };
+            calls.Files.Add("C:\\app\\Chain\\old.exe");
+
+            Assert.False(MsiExtractor.ExtractMsiToDirectory(calls, "C:\\dl\\setup.msi", "C:\\app\\Chain", "Chain", _ => { }, _ => { }));
+            Assert.Contains(calls.Files, f => f.StartsWith("C:\\app\\Chain_") && f.EndsWith("\\old.exe"));
+        }
+
         private static Task<RetryableChunkedDownload> _StartDownload(string url, string target)
         {
             var downloader = new ChunkedDownloader(
@@ -193,6 +223,39 @@ namespace valviRel.Tests
             using (var md5 = MD5.Create())
             {
                 return Convert.ToBase64String(md5.ComputeHash(bytes));
+            }
+        }
+
+        /// <summary>Files held by full path; a directory is any prefix that ends at a separator.</summary>
+        private class MsiFiles : IMsiExtractorSystemCalls
+        {
+            public readonly System.Collections.Generic.HashSet<string> Files = new System.Collections.Generic.HashSet<string>();
+            public string FailMoveFrom;
+
+            public bool DirectoryExists(string directoryPath) => DirectoryGetFilesDeep(directoryPath).Length > 0;
+            public string DirectoryFromFilePath(string filePath) => filePath.Substring(0, filePath.LastIndexOf('\\'));
+            public string PathCombine(params string[] paths) => string.Join("\\", paths);
+            public bool FileMoveSafe(string source, string target) => Files.Remove(source) && Files.Add(target);
+            public string[] DirectoryGetDirectoriesDeep(string path) => DirectoryGetFilesDeep(path).Select(DirectoryFromFilePath).Distinct().ToArray();
+            public string[] DirectoryGetFilesDeep(string directory) => Files.Where(f => f.StartsWith(directory + "\\")).ToArray();
+            public bool DirectoryDeleteSafe(string directory) => Files.RemoveWhere(f => f.StartsWith(directory + "\\")) >= 0;
+            public DateTime DateTimeNow => new DateTime(2024, 1, 1);
+            public string[] GetFilePathsFromMsi(string msiPath) => new[] { "Chain\\app.exe" };
+            public bool ExtractFromMsi(string sourceMsiPath, string targetDirectory) => Files.Add(targetDirectory + "\\Chain\\app.exe");
+
+            public bool DirectoryMoveSafe(string existingPath, string updatedPath)
+            {
+                if (existingPath.StartsWith(FailMoveFrom) || DirectoryExists(updatedPath))
+                {
+                    return false;
+                }
+
+                foreach (var file in DirectoryGetFilesDeep(existingPath))
+                {
+                    FileMoveSafe(file, updatedPath + file.Substring(existingPath.Length));
+                }
+
+                return true;
             }
         }
 
@@ -245,11 +308,13 @@ namespace valviRel.Tests
             private readonly HttpListener _listener = new HttpListener();
             private readonly byte[] _content;
             private readonly string _md5;
+            private readonly bool _acceptRanges;
             private long _failFrom;
             private int _rangeRequests;
 
-            public RangeServer(byte[] content, string md5, long failFirstRequestFrom)
+            public RangeServer(byte[] content, string md5, long failFirstRequestFrom, bool acceptRanges = true)
             {
+                _acceptRanges = acceptRanges;
                 _content = content;
                 _md5 = md5;
                 _failFrom = failFirstRequestFrom;
@@ -284,7 +349,19 @@ namespace valviRel.Tests
                     var range = context.Request.Headers["Range"];
                     if (range == null)
                     {
-                        response.AddHeader("Accept-Ranges", "bytes");
+                        // A whole-file GET counts as a request from byte 0.
+                        if (context.Request.HttpMethod != "HEAD" && Interlocked.CompareExchange(ref _failFrom, -1, 0) == 0)
+                        {
+                            response.StatusCode = 500;
+                            response.Close();
+                            continue;
+                        }
+
+                        if (_acceptRanges)
+                        {
+                            response.AddHeader("Accept-Ranges", "bytes");
+                        }
+
                         response.AddHeader("Content-MD5", _md5);
                         response.ContentLength64 = _content.Length;
                         if (context.Request.HttpMethod != "HEAD")
