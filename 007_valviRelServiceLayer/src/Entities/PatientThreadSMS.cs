@@ -23,8 +23,7 @@ namespace valviRel.ServiceLayer.Entities
         public override ImmutableArray<NoteSegment> GetSegmentsForTextSummary() => ImmutableArray.Create<NoteSegment>(new NoteTextSegment(Message.MessageBody));
 
         /// <summary>
-        /// The scribe-consultation flag is always reset to false on the copy, whatever the original
-        /// held.
+        /// The scribe-consultation flag is carried over to the copy.
         /// </summary>
         public PatientThreadSMS WithWriteToRecordStatus(PatientThreadContentMessage.MedicalRecordWriteStatus status)
         {
@@ -32,7 +31,7 @@ namespace valviRel.ServiceLayer.Entities
                 ServerId,
                 CreatedAt,
                 Message.WithWriteToRecordStatus(status),
-                isFromScribeConsultation: false
+                isFromScribeConsultation: IsFromScribeConsultation
             );
         }
     }
