@@ -71,7 +71,7 @@ public class MessageProcessor : IMessageProcessor
             .Select(x => (message: x, receivedAt: _systemCalls.DateTimeNow))
             .CombineLatest(organisationIdentityObservable,
                 (inboundMessage, organisation) => (inboundMessage, organisation))
-            .Where(x => x.organisation.ValviRelId.HasValue)
+            .Where(x => x.organisation?.ValviRelId != null)
             .DistinctUntilChangedStruct(x => (x.inboundMessage.message, x.inboundMessage.receivedAt))
             .Subscribe(x =>
                 PerformSafe.Action(() => _ProcessMessage(x.inboundMessage.message, x.organisation.ValviRelId.Value),
