@@ -366,5 +366,26 @@ namespace valviRel.Tests
             Assert.Contains("Patient Outcome Home visit saved on 02/03/2026", written.XML);
             Assert.Contains("439708006", written.XML);
         }
+
+        // Job 6: in the Sent folder a conversation holding an app message and a later email shows
+        // the email, the latest message sent.
+        [Fact]
+        public void SentFolderShowsTheLatestOfAnAppMessageAndAnEmail()
+        {
+            var sent = Entities.PatientThreadContentMessage.MessageDeliveryStatus.Sent;
+            var unwritten = Entities.PatientThreadContentMessage.MedicalRecordWriteStatus.Unknown;
+            var app = new Entities.PatientThreadNhsAppMessage("a1", new DateTimeOffset(2026, 3, 2, 9, 0, 0, TimeSpan.Zero),
+                new Entities.PatientThreadContentNhsAppMessage(null, "Your results are ready.", sent, null, null, unwritten));
+            var email = new Entities.PatientThreadEmail("e1", new DateTimeOffset(2026, 3, 2, 11, 0, 0, TimeSpan.Zero),
+                new Entities.PatientThreadContentEmail(null, "Please book a review.", sent, null, null, "ann@example.org", unwritten));
+            var identity = new Entities.TicketIdentity(Entities.TicketIdentity.IdentityType.NhsAppMessage, "a1");
+            var ticket = Entities.PatientThreadTicket.CreateDistinctAndOrdered(identity, null, null, null, null, null,
+                ImmutableArray.Create(Entities.PatientThreadTicketItem.CreateNhsAppMessage(identity, app), Entities.PatientThreadTicketItem.CreatePatientEmail(identity, email)), true);
+
+            var summary = ticket.GetCachedSummary(new Entities.PatientThreadFolderIdentity(null, ImmutableArray<string>.Empty, Entities.FolderViewType.Sent),
+                Entities.PatientThreadPatient.CreateEmptyFromKey(null), null);
+
+            Assert.Same(email, summary.DisplayItem);
+        }
     }
 }
