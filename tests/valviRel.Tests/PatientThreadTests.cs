@@ -387,5 +387,23 @@ namespace valviRel.Tests
 
             Assert.Same(email, summary.DisplayItem);
         }
+
+        // Job 10: a message from a scribe consultation keeps that mark when its record write status
+        // is updated after a save, so a later save still files it as from the scribe consultation.
+        [Fact]
+        public void UpdatingTheRecordWriteStatusKeepsTheScribeConsultationMark()
+        {
+            var at = new DateTimeOffset(2026, 3, 2, 9, 0, 0, TimeSpan.Zero);
+            var sent = Entities.PatientThreadContentMessage.MessageDeliveryStatus.Sent;
+            var unwritten = Entities.PatientThreadContentMessage.MedicalRecordWriteStatus.Unknown;
+            var written = Entities.PatientThreadContentMessage.MedicalRecordWriteStatus.Success;
+
+            var sms = new Entities.PatientThreadSMS("s1", at, new Entities.PatientThreadContentSMS(null, "Hello", sent, null, null, "07700900123", unwritten), true).WithWriteToRecordStatus(written);
+            var email = new Entities.PatientThreadEmail("e1", at, new Entities.PatientThreadContentEmail(null, "Hello", sent, null, null, "ann@example.org", unwritten), true).WithWriteToRecordStatus(written);
+            var app = new Entities.PatientThreadNhsAppMessage("a1", at, new Entities.PatientThreadContentNhsAppMessage(null, "Hello", sent, null, null, unwritten), true).WithWriteToRecordStatus(written);
+
+            Assert.True(sms.IsFromScribeConsultation && email.IsFromScribeConsultation && app.IsFromScribeConsultation);
+            Assert.Equal(written, email.Message.WriteStatus);
+        }
     }
 }
