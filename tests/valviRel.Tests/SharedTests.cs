@@ -246,6 +246,21 @@ namespace valviRel.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task AnAltatecEventTakesItsFirstKnownCodeOverAnUnknownOne()
+        {
+            // "000" sorts first but is known nowhere; "111" comes from the server.
+            var consultation = new CreateConsultation(System.Guid.NewGuid(), new System.DateTime(2026, 3, 2, 9, 30, 0), ImmutableArray.Create<ConsultationItem>(
+                ConsultationItemHelper.CreateComment("Feeling better", "Patient says", new CodedTerm(ImmutableArray.Create(
+                    new MedicalCode("000", Scheme.SNOMED, "x"), new MedicalCode("111", Scheme.SNOMED, "y"))))));
+
+            var record = await MedicalRecordCreator.GetNewConsultation(new TestCodeProvider(), "42", new MedicalRecordPushData("G1", "GG", "L1", "LG", "Clinic"), consultation);
+
+            var comment = Assert.IsType<EventType>(record.ConsultationList.Single().ElementList[0].Item);
+            Assert.Equal("From server", comment.DisplayTerm);
+            Assert.Equal("111", comment.Code.Value);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task FloreyAnswersBecomeConsultationItemsWithTheirCodesAndAttachmentCounts()
         {
             var attachments = ImmutableArray.Create(
