@@ -298,5 +298,24 @@ namespace valviRel.Tests
             Assert.Contains(items, x => x.FreeText == "Anything else?: No answer");
             Assert.StartsWith("Received on: ", items.Last().FreeText);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ACodedFloreyAnswerIsWrittenToTheRecordOnce()
+        {
+            var writeItems = FloreyMappingHelpers.BuildFloreyWriteToRecordItems(ImmutableArray.Create(
+                new FloreyResponse
+                {
+                    Question = "Smoker?",
+                    Answer = FloreyAnswer.CreateComplete("Yes",
+                        ImmutableArray.Create(FloreyWriteToRecordData.Create("Yes", valviRel.Shared.DTO.SnomedCode.Create("111"), null,
+                            FloreyResponseCodeWriteToRecordType.History)),
+                        null)
+                }));
+
+            var items = await new ConsultationItemGenerator(new TestCodeProvider()).GenerateInitialConsultationItems(
+                new System.DateTimeOffset(2026, 3, 2, 9, 30, 0, System.TimeSpan.Zero), true, writeItems, ImmutableArray<FloreyCode>.Empty);
+
+            Assert.Equal("Smoker?: Yes", Assert.Single(items, x => x.Type == ConsultationItemType.History).FreeText);
+        }
     }
 }
