@@ -99,6 +99,31 @@ namespace valviRel.Tests
             Assert.Empty(failed.MatchingContacts);
         }
 
+        // Job 7 (edit contact): a contact whose only change is a new phone number is saved
+        // through the organisation's contact data, the request that carries phone and website.
+        [Fact]
+        public async Task EditingOnlyAContactsPhoneNumberSavesIt()
+        {
+            _ = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            var saved = new List<EmailContact>();
+            var email = Fake<IExternalEmailService>.Create((method, args) =>
+            {
+                if (method.Name == nameof(IExternalEmailService.UpdateOrganisationContactData))
+                    saved.Add((EmailContact)args[0]);
+                return method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            });
+            var afterSave = 0;
+            var edit = new valviRel.UI.ExternalEmail.UpdateContactDetailsViewModel(email, new valviRel.UI.DesktopSchedulerProvider(NoDelaySimulator.Instance),
+                new EmailContact("c-1", "smith@surgery.example", "Dr Smith"), () => afterSave++, () => { });
+
+            edit.Contact.PhoneNumber = "0161 496 0000";
+            await edit.SaveCommand.ExecuteAsync(null);
+
+            Assert.Equal("0161 496 0000", Assert.Single(saved).PhoneNumber);
+            Assert.Equal(1, afterSave);
+            edit.Dispose();
+        }
+
         // Job 7 (conversation list): an open conversation has an unanswered incoming email and is
         // not archived, done is archived, sent has an outgoing email; a conversation sorts by the
         // later of its newest email and its last assignment.
