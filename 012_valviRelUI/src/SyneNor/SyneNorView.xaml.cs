@@ -60,6 +60,7 @@ namespace valviRel.UI.SyneNor
                 UIHelpers.RemoveRoutedEventHandlers(clearButton, ButtonBase.ClickEvent);
             }
 
+            if (clearButton != null)
             _trackedObservables.SubscribeAndRegister<RoutedEventHandler, RoutedEventArgs>(
                 e => clearButton.Click += e,
                 e => clearButton.Click -= e,
