@@ -52,8 +52,8 @@ namespace valviRel.UI.Shared
 		    // The template's own click handlers are removed so the clear button deletes through
 		    // the view model instead.
 		    clearButton?.RemoveRoutedEventHandlers(ButtonBase.ClickEvent);
-		    // clearButton is used without a null check here, so the template must contain a
-		    // Button.
+		    // Without a Button in the template there is no clear button to hook up.
+		    if (clearButton != null)
 		    _trackedObservables.SubscribeAndRegister<RoutedEventHandler, RoutedEventArgs>(
 			    e => clearButton.Click += e,
 			    e => clearButton.Click -= e,
