@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Security;
@@ -25,6 +26,7 @@ using valviRel.ServiceLayer.Services;
 using valviRel.ServiceLayer.WebContentManager;
 using valviRel.Shared.Classes;
 using valviRel.Shared.DTO;
+using valviRel.UI.ReceptionStreamManagement;
 using Feature = valviRel.Shared.Classes.Feature;
 using LocationType = valviRel.Domain.LocationType;
 using VisionRegion = valviRel.Domain.VisionRegion;
@@ -294,6 +296,22 @@ namespace valviRel.Tests
 
             Assert.Empty(availability.CrossOrgAvailableOdsAndNames);
             Assert.Equal(0, availability.WeeksAvailable);
+        }
+
+        // Job 8: the card manager's view follows the focus stream from the moment it loads, and
+        // closing the card manager ends that stream.
+        [Fact]
+        public void CardManagerFocusStreamOpensAndEndsWithTheScreen()
+        {
+            var schedulers = Fake<IDesktopSchedulerProvider>.Create((name, _) => name.StartsWith("get_") ? ImmediateScheduler.Instance : null);
+            var model = new ReceptionStreamManagementViewModel(schedulers, new SystemCalls(), Fake<IReceptionStreamService>.Create(), Fake<ISettingsService>.Create(),
+                _ => { }, _ => { }, _ => Task.FromResult(true), () => { }, _ => Task.FromResult(MoveAwayResult.Cancel), false);
+            var ended = false;
+            using (model.GetObservableFocus().Subscribe(_ => { }, () => ended = true))
+            {
+                model.Dispose();
+            }
+            Assert.True(ended);
         }
 
         private static (ReceptionStreamService, MockWebSystemCalls, ApiConstants) _Offline(TestIdentity identity)
