@@ -195,10 +195,6 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
                         "Add Ticket Label",
                         async (orgId, patientTicket) =>
                         {
-                            var ticket = patientTicket.Ticket;
-
-                            var currentUser = GetCurrentUser();
-
                             return await _AddTicketLabel(patientTicket, orgId, labelCode, otherDescription);
                         }
                         )).Item2 ?? PatientThreadServiceResult.NoneChanged;
