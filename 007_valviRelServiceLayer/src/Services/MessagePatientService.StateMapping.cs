@@ -116,7 +116,7 @@ namespace valviRel.ServiceLayer.Services
 			var isDelayChecked = delayResult.Success;
 
 			var text = delayResult.Success
-				? _GetDelayMessageCheckboxText((DateTimeOffset)comparisonTime, (DateTimeOffset)delayResult.Result!.Value.DelayTime)
+				? _GetDelayMessageCheckboxText(comparisonTime, delayResult.Result!.Value.DelayTime)
 				: null;
 
 			var hoverText = _GetDelayReasonHoverText(delayResult.Result?.Reason);

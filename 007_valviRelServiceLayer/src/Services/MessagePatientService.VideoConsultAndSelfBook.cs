@@ -186,7 +186,7 @@ namespace valviRel.ServiceLayer.Services
 					// When a template is chosen or the text was edited, the link resets to the
 					// message's current text. Its first clinical-scheme code, if any, is taken; a
 					// null template gives a null code.
-					var template = (MessageTemplateBase)state.PatientAdviceStatus.AdviceMessages.SelectedMessageTemplate;
+					var template = state.PatientAdviceStatus.AdviceMessages.SelectedMessageTemplate;
 					var clinicalCode = template?.Codes.FirstOrDefault(x => x.CodeScheme == Scheme.SNOMED)?.Code;
 					return existing.WithReset(
 						patientMessage.Message.MessageBody, 
