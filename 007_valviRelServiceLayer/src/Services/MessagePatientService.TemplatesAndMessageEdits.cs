@@ -406,8 +406,8 @@ namespace valviRel.ServiceLayer.Services
                         cur => _ShouldUpdateMessageInMessages(cur, messageId, m => m.Id == messageId),
                         (_, existing) => _UpdateMessageInMessages(existing, messageId, msg =>
                         {
-                            var _new = _GetDocumentTracker(attachment, msg.Message, response, documentId, fileLink);
-                            return msg.WithNewDoc(_new);
+                            var documentTracker = _GetDocumentTracker(attachment, msg.Message, response, documentId, fileLink);
+                            return msg.WithNewDoc(documentTracker);
                         }));
                 });
 

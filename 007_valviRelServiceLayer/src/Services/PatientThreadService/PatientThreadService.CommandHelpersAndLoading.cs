@@ -153,10 +153,10 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             // If can't load server, it MAY be because the thread DOES exist but the detailed info (demographics, participant, or
             // tickets themselves) are not sync'd. The patient may be completely unknown to the backend, ie: a NEW patient
-            var tt = await _CreatePatientThreadPatientFromPrincipalSystemWithoutServerId(model.TicketsModel, patientId, k => Log.Error("Patient Thread: Creating Empty Model without ServerId: Types: {logPatientTypes}", _LogDescribeTypes(k.PatientIdentity)));
+            var thread = await _CreatePatientThreadPatientFromPrincipalSystemWithoutServerId(model.TicketsModel, patientId, k => Log.Error("Patient Thread: Creating Empty Model without ServerId: Types: {logPatientTypes}", _LogDescribeTypes(k.PatientIdentity)));
             // The new local thread has no tickets, so this can still be null when the thread was
             // only just created.
-            return tt?.GetPatientTicket(ticketIdentity);
+            return thread?.GetPatientTicket(ticketIdentity);
         }
 
         private async Task<PatientThread> _CreatePatientThreadPatientFromPrincipalSystemWithoutServerId(TicketsModel ticketsModel, PatientIdentity patientId, Action<PatientKey> fnLogPatientThreadCreation)
