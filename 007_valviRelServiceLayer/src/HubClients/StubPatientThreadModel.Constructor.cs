@@ -86,7 +86,7 @@ namespace valviRel.ServiceLayer.HubClients
             }.ToImmutableArray();
 
             // The to-assign group has no members, so nobody can be assigned through it.
-            var notAssignableUserGroupIUsers = ImmutableArray<PatientThreadUser>.Empty;
+            var notAssignableUserGroupUsers = ImmutableArray<PatientThreadUser>.Empty;
             // Groups are keyed by the group Id, so each created group must get a distinct Id or
             // building the dictionary fails. _ImmutableTake(_allUsers, 5, 2) picks the sixth and
             // seventh users, leaving the current user out of Doctors.
@@ -95,7 +95,7 @@ namespace valviRel.ServiceLayer.HubClients
                 (_CreateUserGroup("Reception", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 0, 4)),
                 (_CreateUserGroup("Nursing", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 0, 2)),
                 (_CreateUserGroup("Doctors", PatientThreadUserGroup.UserGroupType.Team), _ImmutableTake(_allUsers, 5, 2)),
-                (_CreateUserGroup(_toAssignGroupName, PatientThreadUserGroup.UserGroupType.ToAssign), notAssignableUserGroupIUsers),
+                (_CreateUserGroup(_toAssignGroupName, PatientThreadUserGroup.UserGroupType.ToAssign), notAssignableUserGroupUsers),
                 (_CreateUserGroup(_floreyGroupName, PatientThreadUserGroup.UserGroupType.Florey), _allUsers)
             }.ToImmutableDictionaryOnKey(x => x.Item1.Id);
 

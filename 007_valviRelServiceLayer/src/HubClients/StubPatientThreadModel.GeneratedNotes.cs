@@ -92,13 +92,13 @@ namespace valviRel.ServiceLayer.HubClients
                     : _CreateEmptyNoteUserGroupState(userGroup.Id)
             );
 
-            var currentStuff = _TryGetExistingTicketDetails(patientExternalIdentity, ticketIdentity);
+            var existingTicketDetails = _TryGetExistingTicketDetails(patientExternalIdentity, ticketIdentity);
             TicketSummary ticketSummary;
 
             // With no assignee in the history this ticket is treated as new: a fresh summary is
             // built, assigned to the current user for a photo response or to the chosen group
             // otherwise.
-            if (currentStuff?.TicketSummary?.Assignee == null)
+            if (existingTicketDetails?.TicketSummary?.Assignee == null)
             {
                 ticketSummary = new TicketSummary()
                 {
@@ -116,7 +116,7 @@ namespace valviRel.ServiceLayer.HubClients
             {
                 // An existing ticket keeps its assignee but is reopened, because a new patient
                 // reply always sets IsDone to false on the cloned summary.
-                ticketSummary = _Clone(currentStuff.TicketSummary);
+                ticketSummary = _Clone(existingTicketDetails.TicketSummary);
                 ticketSummary.IsDone = false;
 
                 var usersAndUserGroups = _GetReferenceUsersAndUserGroups(ticketSummary);
@@ -153,14 +153,14 @@ namespace valviRel.ServiceLayer.HubClients
                 ? _BuildMarkdownFromAnswers(conditionAnswers)
                 : null;
 
-            var attachmentAnswerId = ImmutableExtensions.FilterNotNullImmutableArray(
+            var attachmentAnswers = ImmutableExtensions.FilterNotNullImmutableArray(
                 new PatientThreadFloreyResponses.FloreyResponse[]
                 {
                     CreateFloreyQuestionAnswerPair("DoB", "01-Jan-2000", false),
                     CreateFloreyQuestionAnswerPair("", "Sure thing doc. Here's that image.", true),
                 });
 
-            var photoFlorey = new PatientThreadFloreyResponseNote()
+            var floreyResponseNote = new PatientThreadFloreyResponseNote()
             {
                 Id              = noteId,
                 OrganisationId  = _organisationId,
@@ -176,7 +176,7 @@ namespace valviRel.ServiceLayer.HubClients
                     Codes                  = ImmutableArray.Create(PatientThreadFloreyResponses.PatientThreadFloreyCode.CreateComment("161527007")),
                     Responses              = isEmpty
                         ? ImmutableArray<PatientThreadFloreyResponses.FloreyResponse>.Empty
-                        : isPatientResponseWithPhoto ? attachmentAnswerId : conditionAnswers,
+                        : isPatientResponseWithPhoto ? attachmentAnswers : conditionAnswers,
                     PatientThreadMarkdown  = answerMarkdown,
                     UserStates             = users.ToImmutableArray(u => new NoteUserState()
                     {
@@ -187,7 +187,7 @@ namespace valviRel.ServiceLayer.HubClients
                 }
             };
 
-            _OnNextThreadItem(patientId, ticketIdentity, photoFlorey.ToUpdate(
+            _OnNextThreadItem(patientId, ticketIdentity, floreyResponseNote.ToUpdate(
                 ticketModel.Patient,
                 users,
                 userGroups,

@@ -131,7 +131,7 @@ namespace valviRel.ServiceLayer.HubClients
                 // For a null identity both sides are null, so the unmatched model carries no
                 // patient details.
                 var patient = existingPatient ?? _CreateMinimalPatientRecord(externalId);
-                var rand = _RandomUser(false);
+                var sender = _RandomUser(false);
                 ImmutableArray<TicketState> ticketState;
                 // A null identity is the bucket for unmatched items, so it is seeded with a triage
                 // note rather than an SMS, which would need a patient record to address.
@@ -155,7 +155,7 @@ namespace valviRel.ServiceLayer.HubClients
                 }
                 else
                 {
-                    var sms = _GenerateSms(patient, rand, "This is the initial message\nHorrah!");
+                    var sms = _GenerateSms(patient, sender, "This is the initial message\nHorrah!");
                     ticketState = _enableGenerateThreadItems
                         ? new[]
                         {

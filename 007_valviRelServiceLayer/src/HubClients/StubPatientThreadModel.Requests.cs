@@ -304,7 +304,7 @@ namespace valviRel.ServiceLayer.HubClients
         /// </summary>
         public PatientThreadTicketCommandResult MarkCommunicationWrittenToRecordCommand(WriteCommunicationToRecordUpdate writeCommunicationToRecordUpdate)
         {
-            var changResults = writeCommunicationToRecordUpdate
+            var changeResults = writeCommunicationToRecordUpdate
                 .CommunicationItemServerIds.Value
                 .Select(itemId => _PerformChangeOnItem(
                     itemId,
@@ -340,8 +340,8 @@ namespace valviRel.ServiceLayer.HubClients
                         }
                     }))
                 .FilterNotNullImmutableArray();
-            return changResults.Any()
-                       ? PatientThreadTicketCommandResult.Success(changResults)
+            return changeResults.Any()
+                       ? PatientThreadTicketCommandResult.Success(changeResults)
                        : PatientThreadTicketCommandResult.Failed();
         }
 

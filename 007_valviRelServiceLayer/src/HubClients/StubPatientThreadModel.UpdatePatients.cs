@@ -11,15 +11,15 @@ namespace valviRel.ServiceLayer.HubClients
         /// Generates sample thread items for each patient in the request and always reports
         /// success; when both generation flags are off it only ensures a thread exists per patient.
         /// </summary>
-        bool _UpdatePatients(UpdatePatientsRequest x)
+        bool _UpdatePatients(UpdatePatientsRequest request)
         {
             // One generator is shared across all patients so rapid successive seeds do not repeat
             // the same user picks.
             var rand = new Random();
             // The organisation is taken from the request, as the other requests that name it do.
-            _organisationId = x.OrganisationId;
+            _organisationId = request.OrganisationId;
 
-            foreach (var p in x.Patients)
+            foreach (var p in request.Patients)
             {
                 var identity = p.PatientExternalIdentity;
 
@@ -48,14 +48,14 @@ namespace valviRel.ServiceLayer.HubClients
                         // Even indices 0, 2 and 4 get the external user as assignee, so three of
                         // the five notes are assigned and two are not.
                         var cycle = nx % 2;
-                        var status = cycle == 0 ?
+                        var assignee = cycle == 0 ?
                             _CreateUserAssignee(userExternal) :
                             null;
 
                         _OnNextThreadItem(id, ticket,
                             note.ToUpdate(patient,
                                 _MatchingUsers(note), _MatchingUserGroups(note),
-                                _CreateTicketSummary(ticket, status)
+                                _CreateTicketSummary(ticket, assignee)
                             ),
                             notify: false);
                     });
