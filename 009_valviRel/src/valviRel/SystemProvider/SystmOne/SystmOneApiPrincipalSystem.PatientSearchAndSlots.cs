@@ -24,7 +24,7 @@ namespace valviRel.SystemProvider.SystmOne
                 switch (searchParams.Type)
                 {
                     case SearchType.Structured:
-                        WrappedResult<ImmutableList<MatchedPatientDemographics>> firstName_LastName_SearchResult = null;
+                        WrappedResult<ImmutableList<MatchedPatientDemographics>> nhsNumberSearchFailure = null;
                         var structuredParams = (SearchParamsStructured)searchParams;
 
 
@@ -46,7 +46,7 @@ namespace valviRel.SystemProvider.SystmOne
                             // A failed NHS number lookup is kept so that, if the name search also
                             // fails, the caller sees the NHS number failure rather than the name
                             // error.
-                            firstName_LastName_SearchResult = nhsNumberResult.MapFail<ImmutableList<MatchedPatientDemographics>>();
+                            nhsNumberSearchFailure = nhsNumberResult.MapFail<ImmutableList<MatchedPatientDemographics>>();
                         }
 
 
@@ -59,7 +59,7 @@ namespace valviRel.SystemProvider.SystmOne
                         // The name search runs even after an NHS number miss; its success wins,
                         // and otherwise the earlier NHS number failure is preferred when there was
                         // one.
-                        return firstName_LastName_SearchResult ?? firstnameLastnameResult;
+                        return nhsNumberSearchFailure ?? firstnameLastnameResult;
 
 
                     // Only structured searches are handled; other types are logged and answered
