@@ -28,8 +28,8 @@ namespace valviRel.ServiceLayer.HubClients
             var sender = _RandomUser(rand, true);
 
             // Emits false 24 times, one per interval tick of a quarter second, which is about six
-            // seconds of not-typing signals, then a single true. Every emission is sent with the
-            // current user's name.
+            // seconds of not-typing signals, then a single true. Only the true is sent, naming a
+            // random user other than the current one as sender.
             return Observable.Concat(
 
                 _IntervalIfEnabled(TimeSpan.FromSeconds(0.25))
@@ -342,8 +342,8 @@ namespace valviRel.ServiceLayer.HubClients
                     };
             }).FilterNotNullImmutableList();
 
-            // Folders without a UserId or UserGroupId are not scoped to a user or group. The last
-            // four apply to the current user.
+            // Folders without a UserId or UserGroupId are not scoped to a user or group. The three
+            // before the last apply to the current user.
             var userFolders = new[]
             {
                 // Sent by you

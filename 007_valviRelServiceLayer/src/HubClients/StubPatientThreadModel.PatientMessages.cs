@@ -74,7 +74,7 @@ namespace valviRel.ServiceLayer.HubClients
                 };
 
                 // The ticket for a new assignment is keyed on the new text's own id, typed
-                // PatientThreadItem, so it matches what _ToTicketIdentity would build for the same
+                // Sms, so it matches what _ToTicketIdentity would build for the same
                 // text.
                 var isUrgent = _GetUrgentStateOfTicket(requestData, ticketIdentityForSms);
 
@@ -107,7 +107,7 @@ namespace valviRel.ServiceLayer.HubClients
             }
 
             // A given TicketIdentity always wins. Otherwise the identity is built from whichever
-            // message exists, with type PatientThreadItem for a text and PatientThreadItemEmail
+            // message exists, with type Sms for a text and PatientEmail
             // for an e-mail.
             var ticketId = sms != null
                 ? _GetTicketIdentity(requestData.TicketIdentity, sms)
@@ -337,7 +337,7 @@ namespace valviRel.ServiceLayer.HubClients
 
         /// <summary>
         /// Works like the text overload, but builds the identity from the e-mail with type
-        /// PatientThreadItemEmail.
+        /// PatientEmail.
         /// </summary>
         private static TicketIdentity _GetTicketIdentity(TicketIdentity ticketIdentity, PatientThreadEmail email)
         {
