@@ -231,7 +231,7 @@ namespace valviRel.ServiceLayer.HubClients
         {
             var (itemUpdate, ticketIdentity) = _GenerateTriageNote(patientDto, isSuggested);
 
-            // If suggested as a cycle 4 feature, it should only come down from state change
+            // If suggested, it should only come down from state change
             _OnNextThreadItem(isSuggested ? null : patient, ticketIdentity, itemUpdate, true);
 
             return itemUpdate.TicketSummary;
