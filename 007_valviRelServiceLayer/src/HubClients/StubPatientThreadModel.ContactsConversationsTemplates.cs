@@ -216,13 +216,13 @@ namespace valviRel.ServiceLayer.HubClients
         {
             // This returns the first conversation with a matching case reference across all
             // threads. Case references are not checked for uniqueness.
-            return _storePatientTickets.GetAllModels().SelectMany(x => (IEnumerable<ExternalEmailConversation>)x.EmailConversations.Conversations.Value)
+            return _storePatientTickets.GetAllModels().SelectMany(x => x.EmailConversations.Conversations.Value)
                 .FirstOrDefault(x => x.CaseReference == caseReference);
         }
 
         private ConversationUpdateCollection _MatchPatientToEmailConversation(string conversationId, PatientMatchingRequest request)
         {
-            var conversation = _storePatientTickets.GetAllModels().SelectMany(x => (IEnumerable<ExternalEmailConversation>)x.EmailConversations.Conversations.Value)
+            var conversation = _storePatientTickets.GetAllModels().SelectMany(x => x.EmailConversations.Conversations.Value)
                 .FirstOrDefault(x => x.EmailConversationId == conversationId);
 
             if (conversation == null)
@@ -355,7 +355,7 @@ namespace valviRel.ServiceLayer.HubClients
 
         private ConversationUpdateCollection _AssignConversationToUser(string conversationId, AssignConversationRequest request)
         {
-            var conversation = _storePatientTickets.GetAllModels().SelectMany(x => (IEnumerable<ExternalEmailConversation>)x.EmailConversations.Conversations.Value)
+            var conversation = _storePatientTickets.GetAllModels().SelectMany(x => x.EmailConversations.Conversations.Value)
                 .FirstOrDefault(x => x.EmailConversationId == conversationId);
 
             if (conversation == null)

@@ -157,7 +157,7 @@ namespace valviRel.ServiceLayer.HubClients
                         ? ImmutableArray.Create(new FloreyPatientAttachment { AttachmentId = "some id" }).AsNullable()
                         : null,
                     FloreyWriteToRecordItems = snomedCodes.ToImmutableArray(sc =>
-                        FloreyWriteToRecordData.Create(answer, new SnomedCode { ConceptId = sc }, (NumericDoubleItem)null,
+                        FloreyWriteToRecordData.Create(answer, new SnomedCode { ConceptId = sc }, null,
                             FloreyResponseCodeWriteToRecordType.History)),
                 },
             };
