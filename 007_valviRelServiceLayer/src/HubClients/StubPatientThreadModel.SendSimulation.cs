@@ -69,10 +69,9 @@ namespace valviRel.ServiceLayer.HubClients
 						return;
 					});
 
-			var allUsers = this._allUsers;
 			// One status stream per user. Each tick is delayed by a random 0–999 ms so users do
 			// not all change status at the same instant.
-			var statusObs = allUsers.ToImmutableArray(
+			var statusObs = this._allUsers.ToImmutableArray(
 				usr => Observable
 					.Delay(
 						_IntervalIfEnabled(_statusChangePeriod),
@@ -93,16 +92,14 @@ namespace valviRel.ServiceLayer.HubClients
 									ComputerName = "Name:" + _GenId,
 								});
 						}));
-			var identityProvider = this.identityProvider;
-			var clinicalSystemProvider = this.clinicalSystemProvider;
 			// Fires only once both an organisation id and a successfully selected patient with an
 			// identity are known. After that it fires again whenever either one changes.
-			var workRequestObs = identityProvider
+			var workRequestObs = this.identityProvider
 				.GetObservableOrganisation(true)
 				.Select(x => x.ValviRelId)
 				.WhereHasValue()
 				.CombineLatest(
-					clinicalSystemProvider
+					this.clinicalSystemProvider
 						.GetObservablePatientSelection(true)
 						.Where(x => x.Success && x.Result.PatientIdentity != null),
 					(orgId, currentPatient) => new { orgId, patient = currentPatient.Result.PatientIdentity })
