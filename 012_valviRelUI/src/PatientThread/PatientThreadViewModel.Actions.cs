@@ -44,9 +44,9 @@ namespace valviRel.UI.PatientThread
             // No item of this version's threads records an internal share: a loaded ticket was never shared.
             bool? hasEverBeenShared = _latestTicket != null ? false : (bool?)null;
             var conversationRequestType =
-                (_latestTicket?.Items
+                _latestTicket?.Items
                     .OfType<PatientThreadPatientInitiated>()
-                    .FirstOrDefault() as PatientThreadItem<PatientThreadContentPatientInitiated>)
+                    .FirstOrDefault()
                     ?.Message.RequestType;
             var countPatientMessageOutbound = _GetCountOutboundMessages();
             var countPatientMessageInbound = _GetCountPatientInboundMessages();

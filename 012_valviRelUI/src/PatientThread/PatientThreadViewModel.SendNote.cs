@@ -32,9 +32,9 @@ namespace valviRel.UI.PatientThread
             var countUserTag = segments.Count(x => x.Type == NoteSegment.SegmentType.Tag);
             // Request type comes from the first patient-initiated item of the ticket, and is null
             // when there is none.
-            var conversationRequestType = (_latestTicket?.Items
+            var conversationRequestType = _latestTicket?.Items
                 .OfType<PatientThreadPatientInitiated>()
-                .FirstOrDefault() as PatientThreadPatientInitiated)
+                .FirstOrDefault()
                 ?.Message
                 .RequestType;
             var redrawMessage = new PatientThreadContentNote(
