@@ -194,8 +194,8 @@ namespace valviRel.UI.PatientThread
 
             // Returns null when the thread was disposed during the await or no session was
             // created; callers must handle null.
-            MessagePatientViewModel messagePatientViewModel = !isDisposing.Item
-                                                              && patientSessionKey != null
+            return !isDisposing.Item
+                   && patientSessionKey != null
                 ? fnCreateMessagePatientViewModel(
                     patientSessionKey,
                     _latestTicket,
@@ -204,8 +204,6 @@ namespace valviRel.UI.PatientThread
                     _OpenTemplateBrowser,
                     _CloseTemplateBrowser)
                 : null;
-
-            return messagePatientViewModel;
         }
 
         private void _DisposeThread()

@@ -74,8 +74,7 @@ namespace valviRel.UI.PatientThread
 			// Only Offline uses different brushes for icon and text.
 			var colours = GetUserStatusColours(status.Status);
 
-			TagItem tagItem = TagItem.FromUserFull(patientThreadUser, hasDuplicateName, colours.icon, colours.text, userStatusApplicationText, status.Status);
-			return tagItem;
+			return TagItem.FromUserFull(patientThreadUser, hasDuplicateName, colours.icon, colours.text, userStatusApplicationText, status.Status);
 		}
 	}
 }
