@@ -418,12 +418,12 @@ namespace valviRel.UI.PatientThread
 		{
 			// The first note that is unread in this context wins, and the line is placed at that
 			// note.
-			var notUnread = allItems
+			var firstUnread = allItems
 				.OfType<IPatientThreadActionableNote>()
 				.FirstOrDefault(_fnIsNoteUnreadForContext);
-			if (notUnread != null)
+			if (firstUnread != null)
 			{
-				_lineLocationTimestamp(notUnread.CreatedAt, true);
+				_lineLocationTimestamp(firstUnread.CreatedAt, true);
 				return;
 			}
 			// On the first yield with nothing unread, the line goes after the newest item, or at
@@ -444,10 +444,10 @@ namespace valviRel.UI.PatientThread
 			// Walks back from the newest item and stops at the user's latest note; the last item
 			// taken is the oldest item after that note.
 			var itemsSince = allItems.Reverse().TakeWhile(x => x.UniqueId != currentUserLatestNote.UniqueId); //When following the rule set for Drawing notes, it's possible that the most recent is not messed.
-			var lastItemIsActionable = itemsSince.LastOrDefault();
-			if (lastItemIsActionable != null)
+			var firstItemAfterNote = itemsSince.LastOrDefault();
+			if (firstItemAfterNote != null)
 			{
-				_lineLocationTimestamp(lastItemIsActionable.CreatedAt, true);
+				_lineLocationTimestamp(firstItemAfterNote.CreatedAt, true);
 				return;
 			}
 			// Note is fully read by current user, therefore line should be placed after all.
@@ -460,9 +460,9 @@ namespace valviRel.UI.PatientThread
 			var mapNameCounts = userStatuses.Select(x => x.User.Name).Concat(userGroups.Select(x => x.Name)).GroupBy(x => x).ToImmutableDictionary(x => x.Key, x => x.Count());
 			// Users are ordered by status and then by tag name; names used more than once are
 			// flagged when the tag item is built.
-			var twoBindableTags = userStatuses.Select(us => (us, us.User, ti: GetUserStatusTagItem(us, mapNameCounts.TryGetStruct(us.User.Name, 0) > 1))).OrderBySafe(x => x.us.Status).ThenBySafe(x => x.ti.Name).Select(x => (u: x.User, t: x.ti)).ToImmutableArray();
-			var twoBindableGroups = userGroups.Select(ug => (us: ug, TagItem.FromUserGroupFull(ug, mapNameCounts.TryGetStruct(ug.Name, 0) > 1))).OrderBySafe(x => x.Item2.Name).ToImmutableArray();
-			return (twoBindableTags, twoBindableGroups);
+			var userTags = userStatuses.Select(us => (us, us.User, ti: GetUserStatusTagItem(us, mapNameCounts.TryGetStruct(us.User.Name, 0) > 1))).OrderBySafe(x => x.us.Status).ThenBySafe(x => x.ti.Name).Select(x => (u: x.User, t: x.ti)).ToImmutableArray();
+			var userGroupTags = userGroups.Select(ug => (us: ug, TagItem.FromUserGroupFull(ug, mapNameCounts.TryGetStruct(ug.Name, 0) > 1))).OrderBySafe(x => x.Item2.Name).ToImmutableArray();
+			return (userTags, userGroupTags);
 		}
 		
 		private TaggingViewModel _CreateTaggingModelEmpty()
