@@ -573,18 +573,18 @@ namespace valviRel.UI.PatientThread
         }
 
         private void _TrackAddTicketLabelButtonClick(
-            PatientThreadTicket? _latestTicket,
+            PatientThreadTicket? latestTicket,
             string? outcome,
             string? otherOutcomeDescription)
         {
             _tracker.TrackAddTicketLabelButtonClick(
-                _latestTicket != null
-                    ? _latestTicket.Identity.GetConversationIdentity()
+                latestTicket != null
+                    ? latestTicket.Identity.GetConversationIdentity()
                     : null,
-                _latestTicket?.GetDescription(),
-                _latestTicket?.Items.OfType<PatientThreadPatientInitiated>().FirstOrDefault()?.Message.RequestType,
-                _latestTicket?.GetCreatedDateTime(),
-                _latestTicket?.Items.Length,
+                latestTicket?.GetDescription(),
+                latestTicket?.Items.OfType<PatientThreadPatientInitiated>().FirstOrDefault()?.Message.RequestType,
+                latestTicket?.GetCreatedDateTime(),
+                latestTicket?.Items.Length,
                 _GetCountOutboundMessages(),
                 _GetCountPatientInboundMessages(),
                 _IsReceptionFlow(),
@@ -593,19 +593,19 @@ namespace valviRel.UI.PatientThread
         }
 
         private void _TrackEditTicketLabelButtonClick(
-            PatientThreadTicket? _latestTicket,
+            PatientThreadTicket? latestTicket,
             string? outcome,
             string? otherOutcomeDescription,
             string? previousOutcome)
         {
             _tracker.TrackEditTicketLabelButtonClick(
-                _latestTicket != null
-                    ? _latestTicket.Identity.GetConversationIdentity()
+                latestTicket != null
+                    ? latestTicket.Identity.GetConversationIdentity()
                     : null,
-                _latestTicket?.GetDescription(),
-                _latestTicket?.Items.OfType<PatientThreadPatientInitiated>().FirstOrDefault()?.Message.RequestType,
-                _latestTicket?.GetCreatedDateTime(),
-                _latestTicket?.Items.Length,
+                latestTicket?.GetDescription(),
+                latestTicket?.Items.OfType<PatientThreadPatientInitiated>().FirstOrDefault()?.Message.RequestType,
+                latestTicket?.GetCreatedDateTime(),
+                latestTicket?.Items.Length,
                 _GetCountOutboundMessages(),
                 _GetCountPatientInboundMessages(),
                 _IsReceptionFlow(),
