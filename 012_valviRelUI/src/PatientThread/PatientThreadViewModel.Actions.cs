@@ -66,10 +66,10 @@ namespace valviRel.UI.PatientThread
             // Only a result whose first flag is set yields an analytic event; otherwise Empty is
             // returned and no response is tracked. Failure is passed on as !result.Success and the
             // second flag as its own field.
-            return result.Result.Item1
+            return result.Result.isDone
                 ? DeferredAnalyticEvent.Create(x => _TrackDoneReopenButtonResponse(actions.CanMarkDone,
                     conversationIdentity, description, conversationRequestType,
-                    !result.Success, result.Result.Item2, createdAt, x, countItemsInConversation,
+                    !result.Success, result.Result.timestamp, createdAt, x, countItemsInConversation,
                     countPatientMessageOutbound, countPatientMessageInbound, isReceptionFlow, hasEverBeenShared))
                 : DeferredAnalyticEvent.Empty;
         }
@@ -78,7 +78,7 @@ namespace valviRel.UI.PatientThread
         {
             var startedActionAt = DateTimeOffset.UtcNow;
 
-            var assignee = _latestAssignees.LatestValue.Item2;
+            var assignee = _latestAssignees.LatestValue.defaultItem;
             var ticketAssignee = _BuildAssigneeFromTagItem(assignee);
             // Reading the stopwatch also resets it, so each assignment measures only the time
             // since the previous ticket action.

@@ -75,10 +75,10 @@ namespace valviRel.UI.PatientThread
 
                 // The description is read before the button result is checked, but it is only used
                 // when Save was pressed.
-                labelDescription = otherLabelDescription.Item2;
+                labelDescription = otherLabelDescription.otherText;
 
                 // If they click cancel, we don't continue
-                if (otherLabelDescription.Item1 != MessageDialogResult.Affirmative)
+                if (otherLabelDescription.result != MessageDialogResult.Affirmative)
                 {
                     return null;
                 }
