@@ -63,9 +63,9 @@ namespace valviRel.UI.PatientThread
             PatientThreadTicketActions newActions = _GetActionsForThreadView();
             _SetMarkUrgentButtonStateOnChange(newActions);
 
-            // Only a result whose first flag is set yields an analytic event; otherwise Empty is
+            // Only a result whose isDone flag is set yields an analytic event; otherwise Empty is
             // returned and no response is tracked. Failure is passed on as !result.Success and the
-            // second flag as its own field.
+            // result's timestamp as the action's start time.
             return result.Result.isDone
                 ? DeferredAnalyticEvent.Create(x => _TrackDoneReopenButtonResponse(actions.CanMarkDone,
                     conversationIdentity, description, conversationRequestType,

@@ -48,12 +48,12 @@ namespace valviRel.UI.PatientThread
             OnPropertyChangedExplicit(nameof(ShowTicketHistoryItems));
             OnPropertyChangedExplicit(nameof(ShowHeaderButtons));
 
-            // Whole view re-checks the latest ticket and read state because some paths into this
-            // view skip the usual ticket handling.
+            // Whole view re-checks the read state because some paths into this view skip the
+            // usual ticket handling.
             if (_viewType == ViewType.TicketHistory)
             {
-                // Some situations (e.g. switching back from search view) may skip _TakeActionOnLatestTicket, so we should
-                // double-check here to be sure that the latest ticket will be set and that messages marked as read.
+                // Some situations (e.g. switching back from search view) may skip the usual ticket handling, so we should
+                // double-check here to be sure that messages are marked as read.
                 _AnalyseMarkMessagesRead();
             }
         }

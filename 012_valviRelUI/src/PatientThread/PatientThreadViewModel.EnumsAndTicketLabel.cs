@@ -46,7 +46,7 @@ namespace valviRel.UI.PatientThread
         private async Task<bool?> TryAddTicketLabel(PatientThreadLabelViewModel item, IDialogService dialogService, Func<string, string, Task<bool>> fnAddTicketLabel)
         {
             var labelName = item.Name;
-            // Finds the most recent TicketOpen state change on the latest ticket, ordered by
+            // Finds the most recent TicketReOpened state change on the latest ticket, ordered by
             // CreatedAt; its conversation label is passed to analytics below.
             var latestStateChange = _latestTicket?.Items
                 .OfType<PatientThreadStateChange>()

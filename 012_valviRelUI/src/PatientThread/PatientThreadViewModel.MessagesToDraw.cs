@@ -379,9 +379,9 @@ namespace valviRel.UI.PatientThread
 
         /// <summary>
         /// Merges the server write status with the local tracker. A local write in progress always
-        /// shows as Attempting. A server Success or Failed then wins. When the server says
-        /// Attempting, a settled local result is used, or RequestReady if there is none. Unknown
-        /// statuses also give RequestReady so the user can try again.
+        /// shows as InProgress. A server Success or Failed then wins. When the server says
+        /// Unknown, a settled local result is used, or None if there is none. Any other status
+        /// also gives None so the user can try again.
         /// </summary>
         ServiceLayer.Services.WriteToRecordState _MapRecordWriteState(PatientThreadContentMessage.MedicalRecordWriteStatus medicalRecordWriteStatus, string uniqueId)
         {
