@@ -11,7 +11,7 @@ namespace valviRel.Tests
 {
     public class AnalyticsTests
     {
-        // Job 14: events the screens send through DesktopAnalytics.Tracker reach the RudderStack client with their
+        // Events the screens send through DesktopAnalytics.Tracker reach the RudderStack client with their
         // properties merged under the session's global ones (which win a clash) and its user id; legacy named twins
         // go to the Application Insights listener only.
         [Fact]

@@ -39,7 +39,7 @@ namespace valviRel.Tests
 {
     public class ClinicianMessagingTests
     {
-        // Job 7: the secure-address validator fetches the accredited domains and blocked contacts
+        // The secure-address validator fetches the accredited domains and blocked contacts
         // from the server (offline: MockWebSystemCalls) once signed in; an address outside them,
         // or no address at all, is rejected, and a blocked contact matches whatever its case.
         [Fact]
@@ -64,7 +64,7 @@ namespace valviRel.Tests
             validator.Dispose();
         }
 
-        // Job 7: a search for a misspelt name goes to the server, whose corrected term and
+        // A search for a misspelt name goes to the server, whose corrected term and
         // matches come back; a blank term lists every contact alphabetically instead, and a
         // failed search gives no contacts under the caller's own term.
         [Fact]
@@ -99,7 +99,7 @@ namespace valviRel.Tests
             Assert.Empty(failed.MatchingContacts);
         }
 
-        // Job 7 (edit contact): a contact whose only change is a new phone number is saved
+        // Edit contact: a contact whose only change is a new phone number is saved
         // through the organisation's contact data, the request that carries phone and website.
         [Fact]
         public async Task EditingOnlyAContactsPhoneNumberSavesIt()
@@ -124,7 +124,7 @@ namespace valviRel.Tests
             edit.Dispose();
         }
 
-        // Job 7 (conversation list): an open conversation has an unanswered incoming email and is
+        // Conversation list: an open conversation has an unanswered incoming email and is
         // not archived, done is archived, sent has an outgoing email; a conversation sorts by the
         // later of its newest email and its last assignment.
         [Fact]
@@ -147,7 +147,7 @@ namespace valviRel.Tests
             Assert.Equal(2, open.UnreadCount);
         }
 
-        // Job 14: a tracker event reaches RudderStack through RudderStackAnalyticsService and the
+        // A tracker event reaches RudderStack through RudderStackAnalyticsService and the
         // project's RudderStackClientWrapper, tagged with the signed-in user's analytics id and
         // organisation; once signed out the same events go under an anonymous id.
         [Fact]
@@ -176,7 +176,7 @@ namespace valviRel.Tests
             Assert.NotEqual("analytics-7", client.Tracked[1].UserId);
         }
 
-        // Job 15: turning verbose logs on in the settings makes the app settings log verbosely
+        // Turning verbose logs on in the settings makes the app settings log verbosely
         // (the host's level switch follows LogVerbose) and stores the feature; turning it off
         // replaces the stored entry rather than adding a second one.
         [Fact]
@@ -204,7 +204,7 @@ namespace valviRel.Tests
             settings.Dispose();
         }
 
-        // Job 16: from the About menu the chain takes the server's version only when it is newer
+        // From the About menu the chain takes the server's version only when it is newer
         // than the running one; a server that cannot be reached offers nothing, with its error.
         [Fact]
         public async Task StartupUpdaterOffersOnlyANewerServerVersion()
@@ -264,7 +264,7 @@ namespace valviRel.Tests
             return (apiClient, web, constants);
         }
 
-        // Job 7: attaching from the clinical record while composing (AttachmentsFromProvider over
+        // Attaching from the clinical record while composing (AttachmentsFromProvider over
         // the AttachmentService and the patient provider): while the system has documents turned
         // off it is never asked for its list and only the reason comes through; once on, the
         // patient's documents do, and a refetch that finds the same documents is not published

@@ -96,7 +96,7 @@ namespace valviRel.Tests
             ex is TypeLoadException or BadImageFormatException or System.IO.FileNotFoundException
             && (_wpfAssemblies.Any(ex.Message.Contains) || mappedTo.Assembly.GetReferencedAssemblies().Any(x => _wpfAssemblies.Contains(x.Name)));
 
-        // Jobs 1 and 19: the root the program builds at start (ChainStartupClasses.Create), offline
+        // The root the program builds at start (ChainStartupClasses.Create), offline
         // with the mock ALTATEC system, resolves every registration; only what loads WPF may fail.
         [Fact]
         public void TheOfflineCompositionRootResolvesEveryRegistration()

@@ -9,7 +9,7 @@ using Xunit;
 namespace valviRel.Tests
 {
     /// <summary>
-    /// Global hotkeys (job 11): bindings kept in the registry persistence, keys registered with
+    /// Global hotkeys: bindings kept in the registry persistence, keys registered with
     /// the system hotkey manager (a double here: RegisterHotKey needs Windows) and presses
     /// published as commands.
     /// </summary>

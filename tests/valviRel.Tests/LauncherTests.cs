@@ -14,7 +14,7 @@ namespace valviRel.Tests
     {
     }
 
-    // Job 17: the launcher's start arguments, through Program.ProcessStartArgs as App hands them on.
+    // The launcher's start arguments, through Program.ProcessStartArgs as App hands them on.
     [Collection("Launcher")]
     public class LauncherTests
     {

@@ -35,7 +35,7 @@ using Xunit;
 namespace valviRel.Tests
 {
     /// <summary>
-    /// Linked browser session (job 12) and dictation (job 11). A handler's replies reach the page
+    /// Linked browser session and dictation. A handler's replies reach the page
     /// the way ValvirelWebMessageProcessor joins them: through the subscription cache the
     /// SubscriptionCacheFactory builds over the outbound subject, serialised for the page.
     /// </summary>
@@ -43,7 +43,7 @@ namespace valviRel.Tests
     {
         private const int _workspaceId = 7;
 
-        // Job 12: the page asks for a patient's communication consent and gets the record's answer.
+        // The page asks for a patient's communication consent and gets the record's answer.
         [Fact]
         public void ConsentQueryAnswersThePageWithTheRecordsSmsAndEmailConsent()
         {
@@ -78,7 +78,7 @@ namespace valviRel.Tests
             Assert.Contains("QueryNoSuchThing", reply.Error.Message);
         }
 
-        // Job 11: dictation's transcript is pasted into the application in front; an empty one is not.
+        // Dictation's transcript is pasted into the application in front; an empty one is not.
         [Fact]
         public void DictationTranscriptIsPastedAndAnEmptyOneIsSkipped()
         {
@@ -107,7 +107,7 @@ namespace valviRel.Tests
             Assert.True(tooOld.IsNotInstalledOrSupported);
         }
 
-        // Job 10: the page asks to save a clinician's message of a conversation to the record: the
+        // The page asks to save a clinician's message of a conversation to the record: the
         // ticket is fetched from the (offline) server, matched to the patient, and the message
         // reaches the mock principal system's record.
         [Fact]

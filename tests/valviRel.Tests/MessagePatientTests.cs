@@ -28,7 +28,7 @@ using TicketIdentity = valviRel.ServiceLayer.Entities.TicketIdentity;
 namespace valviRel.Tests
 {
     /// <summary>
-    /// Job 5 through MessagePatientService, MessageTemplateService and the workflow state, joined
+    /// Messaging a patient through MessagePatientService, MessageTemplateService and the workflow state, joined
     /// as CompositionRoot joins them in offline mode (MockWebSystemCalls and the stub hubs).
     /// </summary>
     public class MessagePatientTests
@@ -146,7 +146,7 @@ namespace valviRel.Tests
         }
 
         /// <summary>
-        /// The services of job 5 over the offline server, with one session for a patient of
+        /// The patient messaging services over the offline server, with one session for a patient of
         /// organisation 1, begun as the patient thread begins an SMS session.
         /// </summary>
         private sealed class Offline : IDisposable

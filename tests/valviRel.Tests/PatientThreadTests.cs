@@ -42,7 +42,7 @@ namespace valviRel.Tests
         private static readonly PatientExternalIdentityDto _patient = PatientExternalIdentityDto.FromSingleId(
             new PatientExternalIdDto { Type = PatientExternalIdDto.IdType.NhsNumber, Value = "9434765919" });
 
-        // Job 19: in offline mode the stub hub answers the web API from its own thread model: a
+        // In offline mode the stub hub answers the web API from its own thread model: a
         // note added for a known patient comes back as a new ticket and is pushed to the hub's
         // listeners.
         [Fact]
@@ -85,7 +85,7 @@ namespace valviRel.Tests
             }
         }
 
-        // Job 6: a note added to a conversation the server holds for the patient reaches the
+        // A note added to a conversation the server holds for the patient reaches the
         // (stub) server, and the service loads the conversation with both notes into the
         // patient's thread.
         [Fact]
@@ -254,7 +254,7 @@ namespace valviRel.Tests
 
         private static Task<HttpResponseMessage> _Post<T>(MockWebSystemCalls web, IApiConstants api, string route, T body) =>
             web.PostAsync(api.GetServerUrlFromRoute(route) + "/api/" + route, JSONHelpers.SerializeSimpleToRequestContent(body));
-            // Job 10: a clinician's message in a conversation, saved to the record, reaches the mock
+            // A clinician's message in a conversation, saved to the record, reaches the mock
         // principal system's record with its code, the outside-agency comment and its text.
         [Fact]
         public async Task SavingAConversationItemFilesItsCodeAndTextInThePatientsRecord()
@@ -344,7 +344,7 @@ namespace valviRel.Tests
             return (new PatientProvider(apis, new PatientDemographicsCache(systemCalls)), systemCalls, apiClient, web, codes);
         }
 
-        // Job 10: the outcome chosen for a conversation is saved to the record as a comment coded
+        // The outcome chosen for a conversation is saved to the record as a comment coded
         // with the outcome's SNOMED concept, which is looked up on the server.
         [Fact]
         public async Task SavingAConversationOutcomeFilesItsSnomedCodedCommentInTheRecord()
@@ -367,7 +367,7 @@ namespace valviRel.Tests
             Assert.Contains("439708006", written.XML);
         }
 
-        // Job 6: in the Sent folder a conversation holding an app message and a later email shows
+        // In the Sent folder a conversation holding an app message and a later email shows
         // the email, the latest message sent.
         [Fact]
         public void SentFolderShowsTheLatestOfAnAppMessageAndAnEmail()
@@ -388,7 +388,7 @@ namespace valviRel.Tests
             Assert.Same(email, summary.DisplayItem);
         }
 
-        // Job 10: a message from a scribe consultation keeps that mark when its record write status
+        // A message from a scribe consultation keeps that mark when its record write status
         // is updated after a save, so a later save still files it as from the scribe consultation.
         [Fact]
         public void UpdatingTheRecordWriteStatusKeepsTheScribeConsultationMark()

@@ -17,7 +17,7 @@ namespace valviRel.Tests
     {
         private static readonly PatientThreadUser _kim = new PatientThreadUser("u2", "Kim Lee", "kim@example.org");
 
-        // Job 6 (conversation list): a newer conversation arriving keeps the rows already shown,
+        // Conversation list: a newer conversation arriving keeps the rows already shown,
         // marking one done turns its button to Re-Open, and in the failed folder the clear button
         // clears only the read conversations; a folder that cannot be cleared hides the button.
         [Fact]

@@ -74,7 +74,7 @@ namespace valviRel.Tests
             Assert.Equal("Sms : 42", identity.GetConversationId());
         }
 
-        // Job 8: the server's content snapshot, read with the JSON helpers as WebContentManager reads it, becomes
+        // The server's content snapshot, read with the JSON helpers as WebContentManager reads it, becomes
         // typed commands chosen by each blob's CommandType; a command type with no mapping is dropped.
         [Fact]
         public void ContentSnapshotCommandsAreTypedByTheirCommandTypeAndUnmappedOnesDropped()
@@ -92,7 +92,7 @@ namespace valviRel.Tests
             Assert.Equal("Asthma review", title.Title);
         }
 
-        // Job 8: local card edits sit on the server's model: a second edit of the same title replaces the first as one
+        // Local card edits sit on the server's model: a second edit of the same title replaces the first as one
         // undo step, undo/redo replay from the server model, and a server update keeps the local edit on top of it.
         [Fact]
         public void ContentStackKeepsLocalEditsOverTheServerModelThroughUndoRedoAndServerUpdates()
@@ -120,7 +120,7 @@ namespace valviRel.Tests
             Assert.Equal("Asthma annual review", Title(state));
         }
 
-        // Job 8: a card's linked entity removed, added again and removed again leaves the removal to send, so the
+        // A card's linked entity removed, added again and removed again leaves the removal to send, so the
         // entity linked on the server goes.
         [Fact]
         public void EntityRemovedAddedAndRemovedAgainIsSentAsOneRemoval()

@@ -35,12 +35,12 @@ using Xunit;
 namespace valviRel.Tests
 {
     /// <summary>
-    /// Jobs 8 (reception content) and 13 (self-book configuration), offline: the services are
+    /// Reception content and self-book configuration, offline: the services are
     /// joined as CompositionRoot joins them, with MockWebSystemCalls as the server.
     /// </summary>
     public class ReceptionContentTests
     {
-        // Job 8: a content workbook loaded by the user shows its visible reasons, searchable by
+        // A content workbook loaded by the user shows its visible reasons, searchable by
         // alternative term, with the mapped clinician listed as appropriate; committing pushes the
         // loaded commands for the organisation and clears the local edits; another desktop of the
         // organisation, told of the change, downloads the commit and shows the same card.
@@ -96,7 +96,7 @@ namespace valviRel.Tests
             other.Dispose();
         }
 
-        // Job 8: content already committed on the server is downloaded when the desktop starts,
+        // Content already committed on the server is downloaded when the desktop starts,
         // before any change is pushed.
         [Fact]
         public async Task CommittedContentIsDownloadedAtStartWithoutAPush()
@@ -126,7 +126,7 @@ namespace valviRel.Tests
             other.Dispose();
         }
 
-        // What the content jobs rest on: a bad path or a file with no usable sheets is refused,
+        // What the content services rest on: a bad path or a file with no usable sheets is refused,
         // a push the server refuses keeps the local edits for a retry, and with no organisation nothing is
         // sent.
         [Fact]
@@ -148,7 +148,7 @@ namespace valviRel.Tests
             Assert.Equal("Missing Org Id", (await noOrg.CommitChanges("Add sick note")).Error);
         }
 
-        // Job 13: in offline mode the stub server answers the self-book availability and the
+        // In offline mode the stub server answers the self-book availability and the
         // appointment configuration; this practice heads the cross-organisation list, and an
         // unapproved user gets no scheduling window without asking the server.
         [Fact]
@@ -172,7 +172,7 @@ namespace valviRel.Tests
             }
         }
 
-        // Job 13: once the clinical system is connected, booking work for this organisation is
+        // Once the clinical system is connected, booking work for this organisation is
         // fetched, each request is booked into the first slot the clinical system accepts, and
         // every outcome is reported with the slot booked or the kind of failure.
         [Fact]
@@ -210,7 +210,7 @@ namespace valviRel.Tests
             Assert.Equal((null, SelfBookPatientBookingWorkResult.BookingErrorType.PatientError), (refused.AppointmentId, refused.Error.Value));
         }
 
-        // Job 13: the appointment book sync reads the booked appointments of the requested range
+        // The appointment book sync reads the booked appointments of the requested range
         // from the clinical system, from now on when the range starts in the past, and reports
         // them with the patient's details; a request whose server clock is 30 minutes or more
         // apart is answered empty and unsuccessful without reading the clinical system.
@@ -298,7 +298,7 @@ namespace valviRel.Tests
             Assert.Equal(0, availability.WeeksAvailable);
         }
 
-        // Job 8: the card manager's view follows the focus stream from the moment it loads, and
+        // The card manager's view follows the focus stream from the moment it loads, and
         // closing the card manager ends that stream.
         [Fact]
         public void CardManagerFocusStreamOpensAndEndsWithTheScreen()

@@ -22,7 +22,7 @@ namespace valviRel.Tests
 {
     public class ServiceLayer006Tests
     {
-        // Job 1: the logger starts at Information unless verbose is asked for, and its switch
+        // The logger starts at Information unless verbose is asked for, and its switch
         // changes the level of the created logger at run time.
         [Fact]
         public void LoggingProvider_LevelSwitchControlsTheCreatedLogger()
@@ -76,7 +76,7 @@ namespace valviRel.Tests
             Assert.Equal(1, rudderStack.Count);
         }
 
-        // Job 16: a close request sent to the chain's pipe reaches the chain's close observable.
+        // A close request sent to the chain's pipe reaches the chain's close observable.
         [Fact]
         public async Task InterChain_CloseSentToChainPipe_IsObservedByThatChain()
         {
@@ -101,7 +101,7 @@ namespace valviRel.Tests
             }
         }
 
-        // Job 1: only load failures of a broken install start the launcher, and only once.
+        // Only load failures of a broken install start the launcher, and only once.
         [Fact]
         public void UnhandledException_OnlyBrokenInstallFailuresRaiseTheLauncherOnce()
         {
@@ -122,7 +122,7 @@ namespace valviRel.Tests
             Assert.True(raised);
         }
 
-        // Jobs 16/18: the ramp spreads machines over the release period in three sections.
+        // The ramp spreads machines over the release period in three sections.
         [Fact]
         public void UpgradeRamp_PlacesMachineFractionsInTheirSection()
         {
@@ -135,7 +135,7 @@ namespace valviRel.Tests
             Assert.Equal("a".GetFraction0To1FromHashCode(), "a".GetFraction0To1FromHashCode());
         }
 
-        // Jobs 16/18: a chunk that fails is fetched again on retry, and only that chunk.
+        // A chunk that fails is fetched again on retry, and only that chunk.
         [Fact]
         public async Task ChunkedDownload_FailedChunkIsResumedOnRetry()
         {
@@ -157,7 +157,7 @@ namespace valviRel.Tests
             }
         }
 
-        // Jobs 16/18: content that does not match the server's checksum fails and is not retried.
+        // Content that does not match the server's checksum fails and is not retried.
         [Fact]
         public async Task ChunkedDownload_ChecksumMismatchFailsWithoutRetry()
         {
@@ -173,7 +173,7 @@ namespace valviRel.Tests
             }
         }
 
-        // Jobs 16/18: a whole-file download that the server answers with an error is kept for a
+        // A whole-file download that the server answers with an error is kept for a
         // retry, not saved as the file.
         [Fact]
         public async Task ChunkedDownload_WholeFileErrorStatusIsRetried()
@@ -191,7 +191,7 @@ namespace valviRel.Tests
             }
         }
 
-        // Jobs 17/18: when the new files cannot be moved into place, the old copy set aside for
+        // When the new files cannot be moved into place, the old copy set aside for
         // the swap stays for recovery.
         [Fact]
         public void MsiExtract_WhenTheNewFilesCannotMoveIn_KeepsTheOldCopy()

@@ -30,7 +30,7 @@ namespace valviRel.Tests
 {
     public class ServiceLayer007Tests
     {
-        // Job 8: the reception content file is an Excel workbook with an EntityMapping sheet and a
+        // The reception content file is an Excel workbook with an EntityMapping sheet and a
         // Data sheet; the parser reads both into the content model.
         [Fact]
         public void ContentExcelFileParserReadsReasonsAndMapsEntityColumns()
@@ -75,7 +75,7 @@ namespace valviRel.Tests
             Assert.True(result.Result.Entries.IsEmpty);
         }
 
-        // Job 7: the subject of an email about a patient must carry the NHS number form.
+        // The subject of an email about a patient must carry the NHS number form.
         [Fact]
         public void SubjectParserAcceptsOnlyTheNhsNumberSubjectForms()
         {
@@ -86,7 +86,7 @@ namespace valviRel.Tests
             Assert.False(parser.IsValvirelSubject("NHS No 12345"));
         }
 
-        // Job 19: offline mode answers each request with the handler registered for its URL,
+        // Offline mode answers each request with the handler registered for its URL,
         // computed from the request, and publishes what was posted.
         [Fact]
         public async Task MockWebSystemCallsAnswersFromTheRegisteredHandlerAndPublishesPosts()
@@ -121,7 +121,7 @@ namespace valviRel.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
         }
 
-        // Job 14: a tracked event reaches the RudderStack data plane with the client's global
+        // A tracked event reaches the RudderStack data plane with the client's global
         // properties, which win over an event property of the same name.
         [Fact]
         public void RudderStackClientSendsTrackedEventsWithGlobalPropertiesToTheDataPlane()
@@ -183,7 +183,7 @@ namespace valviRel.Tests
             Assert.Equal(new[] { VisionRegion.None, VisionRegion.Fife }, validated.ToArray());
         }
 
-        // Job 3: a magic link signs in through the API client (offline, MockWebSystemCalls as the
+        // A magic link signs in through the API client (offline, MockWebSystemCalls as the
         // server) and the identity service then holds the signed-in user; a refused token
         // leaves the user signed out.
         [Fact]

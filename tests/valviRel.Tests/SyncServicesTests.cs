@@ -25,7 +25,7 @@ namespace valviRel.Tests
 {
     /// <summary>
     /// The services that keep the app in step with the clinical system and the server (start-up,
-    /// job 1; clinical-system integration, job 9; organisation selection, job 4), joined as
+    /// clinical-system integration, organisation selection), joined as
     /// CompositionRoot joins them: the mock ALTATEC principal system and the offline web API.
     /// </summary>
     public class SyncServicesTests
@@ -110,7 +110,7 @@ namespace valviRel.Tests
             public IApplicationContext GetContext() => valviRel.ServiceLayer.Entities.ApplicationContext.CreateChain(new Version(1, 2), null, "machine");
         }
 
-        // Job 9: once the clinical system has initialised (and its patient poll begun), the
+        // Once the clinical system has initialised (and its patient poll begun), the
         // clinical system service reports it connected, with the patient open in it and its
         // practice, also to a view that subscribes later.
         [Fact]
@@ -152,7 +152,7 @@ namespace valviRel.Tests
             return (sync, identity, provider);
         }
 
-        // Jobs 1 and 9: the practice open in the clinical system is sent to the server, and the
+        // The practice open in the clinical system is sent to the server, and the
         // workspace the server answers with becomes the signed-in organisation and the connected
         // organisation the start-up window announces.
         [Fact]
@@ -223,7 +223,7 @@ namespace valviRel.Tests
             Assert.Equal(42, identity.GetOrganisation().ValviRelId);
         }
 
-        // Job 4: the organisation selector lists only the workspaces the user is approved in,
+        // The organisation selector lists only the workspaces the user is approved in,
         // marks the current one and knows which are in a practice group; a later server error
         // keeps that list.
         [Fact]

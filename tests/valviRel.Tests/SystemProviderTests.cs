@@ -150,7 +150,7 @@ namespace valviRel.Tests
                 .Timeout(TimeSpan.FromSeconds(30)).Wait();
         }
 
-        // Job 9: the patient open in the (mock) principal system is found through
+        // The patient open in the (mock) principal system is found through
         // ClinicalSystemProvider once its initialisation routine has registered and fetched the
         // user and organisation.
         [Fact]
@@ -228,7 +228,7 @@ namespace valviRel.Tests
             return (patients.WriteToRecord(null, patient, CreateConsultation.Generate(ImmutableArray.Create(note)), false), written);
         }
 
-        // Job 10: a consultation written through the patient provider reaches the principal
+        // A consultation written through the patient provider reaches the principal
         // system's record as a new consultation for that patient.
         [Fact]
         public void WritingAConsultationThroughThePatientProviderFilesItInTheRecord()
@@ -323,7 +323,7 @@ namespace valviRel.Tests
             Assert.Null(unknownStatus.IsRegistered);
         }
 
-        // Job 11: the recorder's sample providers, which need no sound device.
+        // The recorder's sample providers, which need no sound device.
         private class BufferProvider : ISampleProvider
         {
             private readonly float[] _samples;
@@ -491,7 +491,7 @@ namespace valviRel.Tests
             public (string SupplierCode, string SystemCode)? GetVisionApiCodes() => ("supplier-1", "system-1");
         }
 
-        // Job 9 with the mock Vision system (mock set to Vision): its canned answers give the
+        // The mock Vision system (mock set to Vision): its canned answers give the
         // organisation, the patient open in Vision and their demographics.
         [Fact]
         public void ClinicalSystemProviderFindsThePatientOpenInTheMockVisionSystem()
@@ -583,7 +583,7 @@ namespace valviRel.Tests
 
         private static string _Payload(string xml) => $"<Response><Payload>{System.Security.SecurityElement.Escape(xml)}</Payload></Response>";
 
-        // Job 9: a GPSoC demographics transaction is built from the patient's NHS number for the
+        // A GPSoC demographics transaction is built from the patient's NHS number for the
         // practice and user the organisation lookup validated, and its answer is parsed.
         [Fact]
         public void GPSoCTransactionIsBuiltFromThePatientAndItsAnswerParsed()
@@ -622,7 +622,7 @@ namespace valviRel.Tests
             Assert.Equal(valviRel.Domain.MessageType.AccessDeniedToAPI, refused.MessageType);
         }
 
-        // Job 10 through GPSoC: the consultation goes out with the patient's NHS number as a record
+        // Through GPSoC the consultation goes out with the patient's NHS number as a record
         // XML; only an "OK" answer counts as written, and a consultation already in the record
         // counts as written too (a retried write).
         [Fact]

@@ -9,7 +9,7 @@ namespace valviRel.Tests
 {
     public class UiComposeTests
     {
-        // Message a patient (job 5): the patient's number is checked as a UK mobile for SMS, and
+        // Message a patient: the patient's number is checked as a UK mobile for SMS, and
         // as an e-mail address once the delivery switches to e-mail.
         [Fact]
         public void PatientDetailsRejectANonMobileNumberAndCheckAnEmailAddressForEmailDelivery()

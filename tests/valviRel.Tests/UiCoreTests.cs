@@ -30,7 +30,7 @@ namespace valviRel.Tests
 {
     public class UiCoreTests
     {
-        // Organisation selection (job 4): the current organisation is shown apart and the others
+        // Organisation selection: the current organisation is shown apart and the others
         // by name; choosing one locks the window while it loads (showing its progress), and an
         // organisation still a member after the switch keeps its row.
         [Fact]
@@ -66,7 +66,7 @@ namespace valviRel.Tests
             Assert.Null(selection.CurrentOrganisation);
         }
 
-        // Settings (job 15): ticking "Detailed Logging" in the settings window turns verbose
+        // Settings: ticking "Detailed Logging" in the settings window turns verbose
         // logging on (the host's log level follows LogVerbose). Without internal tools a feature
         // is listed only while it is on, and cannot be edited there.
         [Fact]
@@ -92,7 +92,7 @@ namespace valviRel.Tests
             settingsService.Dispose();
         }
 
-        // Region settings (job 15): a chosen location is saved through the settings service,
+        // Region settings: a chosen location is saved through the settings service,
         // regions show only for ALTATEC Web with their feature on, and editing this computer's
         // details starts from the details read from the server.
         [Fact]

@@ -9,7 +9,7 @@ namespace valviRel.Tests
 {
     public class UiScreensTests
     {
-        // Guides (job 15): the Altatec register step of the welcome guide.
+        // Guides: the Altatec register step of the welcome guide.
         [Fact]
         public async Task ActivationRegisterSendsAFailureToTroubleshootingAndLocksTheStepOnSuccess()
         {

@@ -22,7 +22,7 @@ using Xunit;
 
 namespace valviRel.Tests
 {
-    // Job 18: the updater's check, download and install decisions, and its first-install wizard.
+    // The updater's check, download and install decisions, and its first-install wizard.
     public class UpdaterTests
     {
         private const int _installLimit = 2;
