@@ -64,7 +64,7 @@ namespace valviRel.Domain
                 .Select(x => x.Value)
                 .OrderBySafe(x => x.Id)
                 .ToImmutableArrayMany(
-                    x => (System.Collections.Generic.IEnumerable<ConsultationItem>)x.Repository.GetAll());
+                    x => x.Repository.GetAll());
         }
 
         /// <summary>

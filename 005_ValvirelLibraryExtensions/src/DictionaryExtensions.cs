@@ -26,7 +26,7 @@ namespace Valvirel.Library.Extensions
             dicItems.TryGetValue(key, out var outValue) ? outValue : defaultValue;
 
         public static T? TryGetStruct<TKey, T>(this IDictionary<TKey, T> dicItems, TKey key, T? defaultValue = null) where T : struct =>
-            dicItems.TryGetValue(key, out var outValue) ? outValue : (T?) defaultValue;
+            dicItems.TryGetValue(key, out var outValue) ? outValue : defaultValue;
 
         public static T TryGetStruct<TKey, T>(this IDictionary<TKey, T> dicItems, TKey key, T defaultValue) where T : struct =>
             dicItems.TryGetValue(key, out var outValue) ? outValue : defaultValue;

@@ -85,7 +85,7 @@ namespace valviRel.ServiceLayer.InterChain
             // read.
             _cancellationTokenSource.CancelAndDispose();
             _server?.Dispose();
-            ((DisposeSafe<Subject<string>>) _messagesReceived).Dispose();
+            _messagesReceived.Dispose();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Valvirel.Library.Extensions
 			);
 
 			// Built once, on first use, as compact JSON.
-			_typeSignature = LazyHelper.Create(() => CacheJsonHelpers.SerializeWithReferences(((ISystemCallsUtility)systemCalls).GenerateTypeSignature<T>(), false), true);
+			_typeSignature = LazyHelper.Create(() => CacheJsonHelpers.SerializeWithReferences(systemCalls.GenerateTypeSignature<T>(), false), true);
 		}
 
 		public WrappedResult<T> LoadCacheState()
