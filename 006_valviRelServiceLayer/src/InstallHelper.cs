@@ -209,10 +209,10 @@ namespace valviRel.ServiceLayer
             switch (exitCode)
             {
                 // the user cancelled the installer, so there's no error
-                case -1002:
-                case -1001:
+                case LauncherExitCodes.ClosedWindowNoAction:
+                case LauncherExitCodes.FailedUAC:
                     return StartProcessType.FailedUAC;
-                case -1000:
+                case LauncherExitCodes.FailedInternal:
                     return StartProcessType.NotStarted;
             }
 
@@ -358,10 +358,10 @@ namespace valviRel.ServiceLayer
                 {
                     //if the user has cancelled, don't carry on - it's a return-able error and we dont want to end the program
                     //in this situation. Applies to UAC denied or we cancelled because already running.
-                    case -1003:
-                    case -1001:
+                    case LauncherExitCodes.FailedMsiExtract:
+                    case LauncherExitCodes.FailedUAC:
                         return false;
-                    case 0:
+                    case LauncherExitCodes.Success:
                         return true;
                 }
             }
