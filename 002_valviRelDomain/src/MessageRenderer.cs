@@ -116,12 +116,12 @@ namespace valviRel.Domain
             bool renderPlaceholder = true
         )
         {
-            if (age <= 7)
+            if (age <= SmsConstants.ChildGreetingThresholdAgeYears)
             {
                 return _RenderChildGreeting(firstName, renderPlaceholder);
             }
 
-            if (age < 30)
+            if (age < SmsConstants.GreetingToneThresholdAgeYears)
             {
                 return _RenderInformalGreeting(firstName, renderPlaceholder);
             }
