@@ -60,7 +60,7 @@ namespace valviRel.Tests
             public void TrackEvent(string eventName, AnalyticsProperties properties = null) => Events.Add(eventName);
         }
 
-        // Hands events to the client as RudderStackAnalyticsService (out of the build for now) does.
+        // Hands events to the client as RudderStackAnalyticsService does.
         private class RudderStackListener : IRudderStackAnalyticsService
         {
             public RudderStackListener(RudderStackClientWrapper client) => Client = client;

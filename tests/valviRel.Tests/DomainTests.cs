@@ -128,7 +128,7 @@ namespace valviRel.Tests
             Assert.Null(repository.GetCommandStack(key));
         }
 
-        // CachedWebSnomedCodeLoader (007) is out of the build: this loader answers as the server does when offline.
+        // This loader answers as the server does when offline.
         private class OfflineSnomedLoader : valviRel.Desktop.Shared.Interfaces.IWebSnomedCodeLoader
         {
             public System.Threading.Tasks.Task<WrappedResult<MedicalCode>> GetSnomedCodeByConceptId(string conceptId)
