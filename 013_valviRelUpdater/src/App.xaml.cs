@@ -54,7 +54,7 @@ namespace valviRel.Updater
 			}
 		}
 
-		// Seems that the serilog types are being inlined into OnStartup - see issue MP401-54
+		// Seems that the serilog types are being inlined into OnStartup
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void _OnStartup(StartupEventArgs e)
@@ -200,7 +200,7 @@ namespace valviRel.Updater
 				// ignored
 			}
 
-			// NIACR-480 Set a delay so this process's exception.exe is visible under exec stack top within Sysinternal ProcDump
+			// Set a delay so this process's exception.exe is visible under exec stack top within Sysinternal ProcDump
 			Thread.Sleep(3000);
 		}
 

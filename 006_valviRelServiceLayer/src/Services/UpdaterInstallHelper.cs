@@ -65,7 +65,7 @@ namespace valviRel.ServiceLayer.Services
             if(!_killUpdaterProcesses())
                 Log.Warning("Install Updater: Could not kill all running Updaters");
             
-            // UPDC-725: The apparent Windows install location of the UpdaterClient constrains the delivered installer
+            // The apparent Windows install location of the UpdaterClient constrains the delivered installer
             //   as being a new user, and installing at the Local level would lead to a duplication of Updater instances.
             var fileLocation = _GetUpdaterVersionFromLocation(installLocation)?.FilePath;
         	// Null when no updater is registered at this location; that null is what lets the
