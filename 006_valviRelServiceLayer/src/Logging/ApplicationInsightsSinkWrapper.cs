@@ -34,9 +34,9 @@ namespace valviRel.ServiceLayer.Logging
         {
             var toWrite = _GetLogEvents(logEvent, _systemCalls);
 
-            foreach(var lvl in toWrite)
+            foreach(var eventToWrite in toWrite)
             {
-                var (preparedLogEvent, _) = LogOriginDetector.WithLogOrigin(lvl);
+                var (preparedLogEvent, _) = LogOriginDetector.WithLogOrigin(eventToWrite);
 
                 _wrappedSink.Emit(preparedLogEvent);
             }
