@@ -8,7 +8,7 @@ namespace valviRel.ServiceLayer
 {
 	public class RegistryHelper : IRegistryHelper
 	{
-		private readonly ISystemCalls me;
+		private readonly ISystemCalls _systemCalls;
 
 		private const string _webView2LocalRegKey64bit = @"SOFTWARE\WOW6432Node\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}";
 		private const string _webView2GeneralRegKey = @"SOFTWARE\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}";
@@ -20,7 +20,7 @@ namespace valviRel.ServiceLayer
 
 		public RegistryHelper(ISystemCalls systemCalls)
 		{
-			me = systemCalls;
+			_systemCalls = systemCalls;
 		}
 		
 		public (string, Webview2InstallationType) GetInstalledWebView2RuntimeVersion()
@@ -29,7 +29,7 @@ namespace valviRel.ServiceLayer
 			{
 				// On a 64-bit OS the runtime writes its machine-wide version under WOW6432Node; a
 				// 32-bit OS has only the general key.
-				var machineVersion = me.Is64BitOperatingSystem() ? _Get64BitWebView2RuntimeVersion() : _Get32BitWebView2RuntimeVersion();
+				var machineVersion = _systemCalls.Is64BitOperatingSystem() ? _Get64BitWebView2RuntimeVersion() : _Get32BitWebView2RuntimeVersion();
 				if(!ExtensionsStringExtensions.IsNullEmptyOrWhiteSpace(machineVersion) && !machineVersion.Equals(_webView2InvalidVersion))
 				{
 					return (machineVersion, Webview2InstallationType.Machine);
@@ -37,7 +37,7 @@ namespace valviRel.ServiceLayer
 				
 				// The per-user install uses the same key path under HKEY_CURRENT_USER; a machine
 				// install is preferred when both exist.
-				var userVersion = me.ReadCurrentUserRegistryStringValue(_webView2GeneralRegKey, _webView2VersionString);
+				var userVersion = _systemCalls.ReadCurrentUserRegistryStringValue(_webView2GeneralRegKey, _webView2VersionString);
 				if (!ExtensionsStringExtensions.IsNullEmptyOrWhiteSpace(userVersion) && !userVersion.Equals(_webView2InvalidVersion))
 				{
 					return (userVersion, Webview2InstallationType.User);
@@ -59,7 +59,7 @@ namespace valviRel.ServiceLayer
 			{
 				// A missing value yields "Undefined", which stays distinct from the access-failure
 				// text below.
-				return me.ReadLocalMachineStringValue(_machineOsRegKey, _machineOsProductNameString) ?? "Undefined";
+				return _systemCalls.ReadLocalMachineStringValue(_machineOsRegKey, _machineOsProductNameString) ?? "Undefined";
 			}
 			catch (Exception x)
 			{
@@ -70,12 +70,12 @@ namespace valviRel.ServiceLayer
 
 		private string _Get64BitWebView2RuntimeVersion()
 		{
-			return me.ReadLocalMachineStringValue(_webView2LocalRegKey64bit, _webView2VersionString);
+			return _systemCalls.ReadLocalMachineStringValue(_webView2LocalRegKey64bit, _webView2VersionString);
 		}
 
 		private string _Get32BitWebView2RuntimeVersion()
 		{
-			return me.ReadLocalMachineStringValue(_webView2GeneralRegKey, _webView2VersionString);
+			return _systemCalls.ReadLocalMachineStringValue(_webView2GeneralRegKey, _webView2VersionString);
 		}
 	}
 }
