@@ -368,15 +368,15 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             var submissionNote = _MapSubmissionNote(entityMap, dtoMsg.PatientTriageProxyInformation,
                 dtoMsg.RequestReceptionData);
-            // The request counts as sent by a self-referring patient whenever reception data
-            // carries a non-empty user id.
-            var isSentBySelfReferringPatient = !string.IsNullOrEmpty(dtoMsg.RequestReceptionData?.UserId);
+            // The request counts as a reception-flow request (recorded by reception staff)
+            // whenever reception data carries a non-empty user id.
+            var isReceptionFlow = !string.IsNullOrEmpty(dtoMsg.RequestReceptionData?.UserId);
             
             var patientInitiatedContent = new PatientThreadContentPatientInitiated(noteStates ?? ImmutableArray<NoteUserState>.Empty,
                 noteUserGroupStates ?? ImmutableArray<NoteUserGroupState>.Empty,
                 responses, description, patientInfo, patientMatchType,
                 writeAttemptsEvents, PatientThreadContentPatientInitiated.PatientInitiatedContentRequestType.Triage,
-                isSentBySelfReferringPatient,
+                isReceptionFlow,
                 submissionNote, dtoMsg.TranslationLanguage);
 
             return patientInitiatedContent;
