@@ -57,7 +57,7 @@ namespace valviRel.UI.ReceptionStreamManagement
                     this.WithDataContextOf<ReceptionStreamManagementViewModel>(
                         model =>
                         {
-                            // If the create button is visible, the section is treated as closed
+                            // If the create button is visible, the section is open
                             // and the click hides it.
                             if (model.CreateButton.Visible)
                             {
