@@ -149,7 +149,7 @@ namespace valviRel.ServiceLayer.Services
         private IDisposable _SyncPrincipalSystemUserAndOrganisation()
         {
             var isAuthorised = _identityProvider.GetObservableAuthStatus();
-            var kaki = _mutableAppSettings.GetObservableValidatedVisionRegion(true);
+            var validatedVisionRegion = _mutableAppSettings.GetObservableValidatedVisionRegion(true);
             var principalSysOrgAndUser = _clinicalSystemProvider.ObserveExistingInitialise(true)
                 .Select(s => s is Domain.InitialisationStage.CompletedSuccess or Domain.InitialisationStage.BeginPatientPoll)
                 .DistinctUntilChanged()
@@ -161,7 +161,7 @@ namespace valviRel.ServiceLayer.Services
 
             // CombineLatest emits nothing until every source, including the region, has produced a
             // value; unauthorised or not fully identified states are filtered out.
-            return isAuthorised.CombineLatest(principalSysOrgAndUser, intervalTick, kaki, (auth, prinSys, _, region) => (auth, prinSys, region))
+            return isAuthorised.CombineLatest(principalSysOrgAndUser, intervalTick, validatedVisionRegion, (auth, prinSys, _, region) => (auth, prinSys, region))
                 .Where(x => x.auth == AuthorisedStatus.AuthorisedIdentity && x.prinSys != null)
                 .SubscribeAsync(_schedulerProvider.ThreadPool, x => _PerformResilientSyncUpdateOrganisation(x.prinSys.org, x.prinSys.user, x.region));
         }
