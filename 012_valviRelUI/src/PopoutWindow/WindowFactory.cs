@@ -1615,7 +1615,7 @@ namespace valviRel.UI.PopoutWindow
                     smsPatient,
                     fnOpenSolvelinWindow: (useCase, ptAnswers) => OpenExternalEmail(null, useCase, ptAnswers),
                     () => _TryCloseWindow(WindowType.PatientThreadSMSOnly)),
-                width: 536,
+                width: _smsComposeWindowWidth,
                 height: _ambientScribeWindowHeight,
                 canMinimise: true,
                 canMaximise: true,
@@ -1647,7 +1647,7 @@ namespace valviRel.UI.PopoutWindow
             // The minimum size equals the opening size, so the compose window cannot be shrunk
             // below 536 by 680.
             window.MinHeight = _ambientScribeWindowHeight;
-            window.MinWidth = 536;
+            window.MinWidth = _smsComposeWindowWidth;
 
             var viewModel = _GetModelFromWindow<PatientThreadMessagePatientHostViewModel>(windowType, logIfNotFound: true);
 
