@@ -1616,7 +1616,7 @@ namespace valviRel.UI.PopoutWindow
                     fnOpenSolvelinWindow: (useCase, ptAnswers) => OpenExternalEmail(null, useCase, ptAnswers),
                     () => _TryCloseWindow(WindowType.PatientThreadSMSOnly)),
                 width: _smsComposeWindowWidth,
-                height: _ambientScribeWindowHeight,
+                height: _smsComposeWindowHeight,
                 canMinimise: true,
                 canMaximise: true,
                 canResize: true,
@@ -1646,7 +1646,7 @@ namespace valviRel.UI.PopoutWindow
 
             // The minimum size equals the opening size, so the compose window cannot be shrunk
             // below 536 by 680.
-            window.MinHeight = _ambientScribeWindowHeight;
+            window.MinHeight = _smsComposeWindowHeight;
             window.MinWidth = _smsComposeWindowWidth;
 
             var viewModel = _GetModelFromWindow<PatientThreadMessagePatientHostViewModel>(windowType, logIfNotFound: true);
