@@ -58,7 +58,7 @@ namespace valviRel.ServiceLayer.Services
             UnifiedInboxUrl = unifiedInboxUrl;
             ArtificialRequestDelay = artificialRequestDelay;
             // These limits apply until the matching Update methods replace them.
-            PatientAdviceMessageLength = 612;
+            PatientAdviceMessageLength = SmsConstants.DefaultMessageLengthLimit;
             MaxPathwayMessageCount = 20;
 
             // The selector flags set above keep their constructor values until the first change
