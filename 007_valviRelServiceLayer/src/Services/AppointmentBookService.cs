@@ -52,9 +52,7 @@ namespace valviRel.ServiceLayer.Services
         /// </summary>
         protected override async Task _ProcessSyncWork(OrganisationData orgData, SelfBookPatientBookingWorkAvailable work)
         {
-            var enumerable = Enumerable.Range(0, 10);
-
-            foreach (int _ in enumerable)
+            foreach (int _ in Enumerable.Range(0, 10))
             {
                 var didGetWork = await _TryGetAndProcessAppointmentPatientBookingWork(orgData, 10);
                 if (didGetWork == false)

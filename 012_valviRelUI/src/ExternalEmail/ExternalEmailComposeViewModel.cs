@@ -640,8 +640,7 @@ namespace valviRel.UI.ExternalEmail
             bool? writeSuccess = null;
             if (SaveToRecord)
             {
-                var writeResult = await _WriteToRecord(sendResult.Result);
-                writeSuccess = writeResult;
+                writeSuccess = await _WriteToRecord(sendResult.Result);
             }
 
             _TrackClickedSendAndSaveToRecord(

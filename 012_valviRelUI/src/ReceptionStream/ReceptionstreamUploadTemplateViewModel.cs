@@ -84,8 +84,7 @@ namespace valviRel.UI.ReceptionStream
         private void _AnalyseCanSubmit()
         {
             // Submit stays disabled until both the path and the codes hold non-whitespace text.
-            var x = !FilePath.IsNullEmptyOrWhiteSpace() && !NationalCodes.IsNullEmptyOrWhiteSpace();
-            Submit.Enabled = x;
+            Submit.Enabled = !FilePath.IsNullEmptyOrWhiteSpace() && !NationalCodes.IsNullEmptyOrWhiteSpace();
         }
 
         private void _SetUploadMessage(bool isSuccess, string success, string error)
