@@ -337,7 +337,7 @@ namespace valviRel.ServiceLayer.Services
 
         public void ClearManuallySelectedOrganisation()
         {
-            _latestManuallySelectedOrganisation.Update((ValviRelOrganisation)null);
+            _latestManuallySelectedOrganisation.Update(null);
         }
 
         #region Private Methods

@@ -83,10 +83,10 @@ namespace valviRel.ServiceLayer.Services
             // Wraps the sync action so the async path can be shared; Wait blocks the calling
             // thread until the update completes, and exceptions come back wrapped in an
             // AggregateException.
-            _WithOneWayCommand(sessionKey, (Func<IOneWayUpdateConsultationState, Task<Unit>>)(s => {
+            _WithOneWayCommand(sessionKey, s => {
                 fnUpdate(s);
                 return Task.FromResult(Unit.Instance);
-            }), Unit.Instance, blockGlobalEditing).Wait();
+            }, Unit.Instance, blockGlobalEditing).Wait();
         }
 
         public Task WithOneWayCommandAsync(SessionKey sessionKey, Func<IOneWayUpdateConsultationState, Task> fnUpdate, bool blockGlobalEditing)

@@ -166,7 +166,7 @@ namespace valviRel.ServiceLayer.Services.PatientSync
                 MobileNumber = success ? patientDemographics.Contact.GetMobilePhoneNumber() : null,
                 Names = success ? PatientDemographicMapper.MapDemographicNames(patientDemographics).AsNullable() : null,
                 Gender = success ? patientDemographics.Gender.ToString() : null,
-                DateOfBirth = success ? patientDemographics.DateOfBirth : (DateTime?)null,
+                DateOfBirth = success ? patientDemographics.DateOfBirth : null,
                 HasSmsConsent = success ? hasSmsConsent : null
             };
 

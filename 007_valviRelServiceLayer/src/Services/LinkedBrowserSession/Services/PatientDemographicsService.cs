@@ -57,7 +57,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Services
             }
 
             var patientDemographicsWithCombinedIdentity = 
-                ((IPatientDemographicsBasic) patientDemographics).TryUpcastWithCombinedIdentity(
+                patientDemographics.TryUpcastWithCombinedIdentity(
                     combinedPatientIdentity);
 
             return MaterialisedPatientDemographics.Create(

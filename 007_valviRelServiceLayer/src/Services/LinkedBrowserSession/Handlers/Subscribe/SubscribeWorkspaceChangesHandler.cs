@@ -66,7 +66,7 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
                     // manual change to org 9 emits Starting from 5 to 9.
                     if (next.Item2 != null && agg.organisation != next.Item2)
                     {
-                        return (next.ValviRelId, (int?)next.Item2.Id, next.Item2, WorkspaceChangeStatus.Starting);
+                        return (next.ValviRelId, next.Item2.Id, next.Item2, WorkspaceChangeStatus.Starting);
                     }
 
                     // Completion keeps the original from-workspace recorded at Starting. For
@@ -74,12 +74,12 @@ namespace valviRel.ServiceLayer.Services.LinkedBrowserSession.Handlers.Subscribe
                     // from 5 to 9.
                     if (_HasOrgChangeCompleted(agg, (next.ValviRelId, next.Item2)))
                     {
-                        return (agg.fromWorkspaceId, (int?)next.ValviRelId, next.Item2, WorkspaceChangeStatus.Complete);
+                        return (agg.fromWorkspaceId, next.ValviRelId, next.Item2, WorkspaceChangeStatus.Complete);
                     }
 
                     // No change in progress: record the current workspace as the next from-value
                     // and clear the status, so the Where below drops this state.
-                    return ((int?)next.ValviRelId, next.Item2?.Id, next.Item2, null);
+                    return (next.ValviRelId, next.Item2?.Id, next.Item2, null);
                 })
             .Where(x => x.fromWorkspaceId != null && x.toWorkspaceId != null
                                                   && x.changeStatus != null)
