@@ -21,6 +21,6 @@ namespace valviRel.Shared.MedicalRecord
         /// </summary>
         public CancelMessagesType? GetCancelType() => _isDead.GetValueOrDefault() 
             ? CancelMessagesType.All
-            :  _isRegistered == false ? CancelMessagesType.FromPractice : (CancelMessagesType?)null;
+            :  _isRegistered == false ? CancelMessagesType.FromPractice : null;
     }
 }

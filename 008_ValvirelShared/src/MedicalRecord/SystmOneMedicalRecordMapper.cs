@@ -111,7 +111,7 @@ namespace valviRel.Shared.MedicalRecord
             var patientIdentity = MapPatientIdentity(x.Identity?.NHSNumber, nationalCode, x.Identity?.PseudoNumber);
             // Date of birth is kept only when DateOfBirthSpecified is set, otherwise the default
             // DateTime would pass as a birth date.
-            return new PatientDemographics(patientIdentity, NameData.CreateFromPrincipalSystem(null, demographics.FirstName, demographics.Surname, null), demographics.DateOfBirthSpecified ? demographics.DateOfBirth.AsNullable() : (DateTime?)null, parsedGender, contactDetails, null);
+            return new PatientDemographics(patientIdentity, NameData.CreateFromPrincipalSystem(null, demographics.FirstName, demographics.Surname, null), demographics.DateOfBirthSpecified ? demographics.DateOfBirth.AsNullable() : null, parsedGender, contactDetails, null);
         }
 
         public static IPatientDemographicsBasic MapDemographics(PatientSearchResponsResult demographics, ClientIntegrationResponseResponseIdentity identity, string nationalCode)
@@ -119,7 +119,7 @@ namespace valviRel.Shared.MedicalRecord
             Gender parsedGender = MedicalRecordParseHelpers.TryParseGender(demographics?.Sex);
             var address = _MapAddress(demographics?.Address);
             var patientIdentity = MapPatientIdentity(identity?.NHSNumber, nationalCode, identity?.PseudoNumber);
-            return new PatientDemographicsBasic(patientIdentity, NameData.CreateFromPrincipalSystem(null, demographics?.FirstName, demographics?.Surname, null), demographics?.DateOfBirthSpecified == true ? demographics.DateOfBirth.AsNullable() : (DateTime?)null, parsedGender, address);
+            return new PatientDemographicsBasic(patientIdentity, NameData.CreateFromPrincipalSystem(null, demographics?.FirstName, demographics?.Surname, null), demographics?.DateOfBirthSpecified == true ? demographics.DateOfBirth.AsNullable() : null, parsedGender, address);
         }
 
         public static (IPatientDemographics, IConsentRecord) MapDemographicsAndConsent(PatientIdentity patientIdentifier, GetPatientRecordResponse resp, string nationalCode, bool didLoadConsentCodes)
@@ -152,7 +152,7 @@ namespace valviRel.Shared.MedicalRecord
             var emailConsent = didLoadConsentCodes ? CommunicationConsent.LoadSuccess(emailCodes) : CommunicationConsent.EmptyCouldNotLoad;
 
             var patientDemographics = new PatientDemographics(pseudoNumberIdentifier, NameData.CreateFromPrincipalSystem(demographics.Title, demographics.FirstName, demographics.Surname, demographics.KnownAs),
-                demographics.DateOfBirthSpecified == true ? demographics.DateOfBirth.AsNullable() : (DateTime?)null, gender, contactDetails, default);
+                demographics.DateOfBirthSpecified == true ? demographics.DateOfBirth.AsNullable() : null, gender, contactDetails, default);
 
             return (patientDemographics, ConsentRecord.FromConsent(smsConsent, emailConsent));
         }
@@ -529,7 +529,7 @@ namespace valviRel.Shared.MedicalRecord
         {
             var description = problem.FreeText;
             var severity = _MapToSeverity(problem.ProblemSeverity);
-            var onSetAge = (System.TimeSpan?)(problem.ProblemEndDate - eventDate);
+            var onSetAge = problem.ProblemEndDate - eventDate;
             // A problem is inactive exactly when it has an end date.
             var status = problem.ProblemEndDate != null ? ProblemStatus.Past : ProblemStatus.Active;
 
