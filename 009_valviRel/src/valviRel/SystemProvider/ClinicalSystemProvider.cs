@@ -185,7 +185,7 @@ namespace valviRel.SystemProvider
         public IObservable<ProviderStateChange> GetObservableStateChanges()
         {
             return _subjectStateChange.GetObservable()
-                .ScanPairChanges(x => x.Previous?.HasChanged(x.Next) ?? true, (ProviderStateChange)null)
+                .ScanPairChanges(x => x.Previous?.HasChanged(x.Next) ?? true, null)
                 .Select(x => x.Next);
         }
 
@@ -606,7 +606,7 @@ namespace valviRel.SystemProvider
                         ? _SystemProviderSafeWithErrorHandling(principalSystem.GetPatientIdentifierPoll)
                         : SystemProviderResult.Create(PatientSelection.CreateNoneSelected(NoneSelectedReason.DowntimePeriod))
                 )
-                .Scan(initial, (agg, next) => ScanPair.Create(agg?.Next, (WrappedResult<PatientSelection>)next))
+                .Scan(initial, (agg, next) => ScanPair.Create(agg?.Next, next))
                 .Select(_GetObservablePatientChange)
                 .Where(x => x.Change != ObservablePatientChange.ChangeType.NoChange)
                 .TakeWhile(_ => !token.IsCancellationRequested);

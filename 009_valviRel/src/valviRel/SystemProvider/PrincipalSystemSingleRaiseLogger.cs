@@ -60,7 +60,7 @@ namespace valviRel.SystemProvider
         /// Each call is written at Verbose unconditionally, and also goes through LogOnce so a
         /// repeated outcome is raised only once.
         /// </summary>
-        public static void LogApiCall<T>(this IPrincipalSystemSingleRaiseLogger logger, string methodName, SystemProviderResult<T> result) => _LogOnceAndVerbose(logger, "{method} {success} {error} {details} {type}", methodName, result.Success, ((Result)result).Error, new { result.StateType, result.MessageType }, typeof(T).Name);
+        public static void LogApiCall<T>(this IPrincipalSystemSingleRaiseLogger logger, string methodName, SystemProviderResult<T> result) => _LogOnceAndVerbose(logger, "{method} {success} {error} {details} {type}", methodName, result.Success, result.Error, new { result.StateType, result.MessageType }, typeof(T).Name);
         public static void LogApiCall<T>(this IPrincipalSystemSingleRaiseLogger logger, string methodName, T result) where T : Result => _LogOnceAndVerbose(logger, "{method} {success} {error} {type}", methodName, result.Success, result.Error, typeof(T).Name);
 
         private static void _LogOnceAndVerbose(IPrincipalSystemSingleRaiseLogger logger, string template, params object[] parameters)

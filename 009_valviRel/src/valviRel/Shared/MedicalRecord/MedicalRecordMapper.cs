@@ -62,7 +62,7 @@ namespace valviRel.Shared.MedicalRecord
                 dateOfBirth.TryParseUKDate(),
                 _GetGender(sex),
                 ContactDetails.Empty,
-                currentStatus.IsNullEmptyOrWhiteSpace() ? (bool?)null : currentStatus.Trim().Equals("Registered", StringComparison.OrdinalIgnoreCase));
+                currentStatus.IsNullEmptyOrWhiteSpace() ? null : currentStatus.Trim().Equals("Registered", StringComparison.OrdinalIgnoreCase));
         }
 
         private static Gender _GetGender(string sex)

@@ -250,7 +250,7 @@ namespace valviRel.SystemProvider.ALTATEC
 			var fromProcess = PerformSafe.Perform(() =>
 			{
 				var altatecFilePath = _GetAltatecProcessFilePath();
-				if (altatecFilePath.IsNullOrEmpty()) return (int?)null;
+				if (altatecFilePath.IsNullOrEmpty()) return null;
 				var altatecDirectoryArray = _systemCalls.DirectoryFromFilePath(altatecFilePath);
 				return _TryExtractAltatecCdbFromConfig(ImmutableArray.Create(altatecDirectoryArray));
 			}, $"Error getting Altatec Org cdb. Search from ALTATEC Process");
@@ -285,7 +285,7 @@ namespace valviRel.SystemProvider.ALTATEC
 					// The CDB is taken to be the last space-separated word of the title; a title
 					// whose last word is not an integer adds nothing.
 					var lastText = title.Split(' ').LastOrDefault();
-					if (lastText == null) return (int?)null;
+					if (lastText == null) return null;
 					return lastText.TryParseInt();
 				});
 			return altatecCdbs.FilterNotNullImmutableList();
@@ -303,19 +303,19 @@ namespace valviRel.SystemProvider.ALTATEC
 						var data = _systemCalls.FileReadAllText(filePath);
 						if (data.IsNullOrEmpty())
 						{
-							return (int?)null;
+							return null;
 						}
 						// Only the text after the first "SpokeClusterReference" is searched, and
 						// its first integer is used; a file without the marker gives null.
 						var parts = Regex.Split(data, "SpokeClusterReference");
 						if (parts.Length <= 1)
 						{
-							return (int?)null;
+							return null;
 						}
 						var match = RegexHelpers.GetFirstIntegerFromString(parts[1]);
 						if (match == null)
 						{
-							return (int?)null;
+							return null;
 						}
 						return match.TryParseInt();
 					}, "Extract cdb from Altatec config file");

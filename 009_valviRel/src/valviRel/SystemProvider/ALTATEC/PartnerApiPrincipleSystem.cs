@@ -644,7 +644,7 @@ namespace valviRel.SystemProvider.ALTATEC
                     // SessionId is a long but the slot takes an int. An out-of-range value is
                     // reported as null rather than being silently truncated.
                     int? safeSessionId = (int?)appointment.SessionId;
-                    if ((long?)safeSessionId != appointment.SessionId)
+                    if (safeSessionId != appointment.SessionId)
                     {
                         Log.Warning("Session aid Long->Int overflow. {appointmentId} - {sessionId}", appointment.AppointmentId, appointment.SessionId);
                         safeSessionId = null;

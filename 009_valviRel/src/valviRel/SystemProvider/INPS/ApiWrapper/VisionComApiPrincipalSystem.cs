@@ -492,7 +492,7 @@ namespace valviRel.SystemProvider.INPS.ApiWrapper
                     // The cast to Result is how the error text is read from a failed
                     // SystemProviderResult. It is only evaluated on failure, and a success is
                     // audited with a null error.
-                    string auditError = result.Success ? null : ((Result)result).Error;
+                    string auditError = result.Success ? null : result.Error;
                     _auditor.SendGpSocAuditEvent(
                         "Vision",
                         auditParams.Organisation?.NationalCode,
