@@ -10,7 +10,7 @@ namespace valviRel.UI
     {
         // Using a DependencyProperty as the backing store for Data.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(object),
-            typeof(BindingProxy), new UIPropertyMetadata((PropertyChangedCallback)null));
+            typeof(BindingProxy), new UIPropertyMetadata(null));
 
         protected override Freezable CreateInstanceCore() => new BindingProxy();
 

@@ -79,14 +79,14 @@ namespace valviRel.UI
         /// </summary>
         public static void DispatcherInvokeScrollElementToTop(this UserControl control, FrameworkElement element, int durationMilliseconds = _defaultScrollDurationMilliSeconds)
         {
-            control?.Dispatcher.BeginInvoke((Action) (() =>
+            control?.Dispatcher.BeginInvoke(() =>
             {
                 var scrollViewer = FindParent<ScrollViewer>(element);
                 _TryScroll(scrollViewer, element, durationMilliseconds, _ => {
                     var currentOffset = scrollViewer.VerticalOffset;
                     return element.TranslatePoint(new Point(0, 0), scrollViewer).Y + currentOffset;
                 });
-            }));
+            });
         }
         
         /// <summary>
@@ -96,7 +96,7 @@ namespace valviRel.UI
         /// </summary>
         public static void DispatcherInvokeScrollElementSoBottomInView(this UserControl control, FrameworkElement element, int durationMilliseconds = _defaultScrollDurationMilliSeconds)
         {
-            control?.Dispatcher.BeginInvoke((Action) (() =>
+            control?.Dispatcher.BeginInvoke(() =>
             {
                 var scrollViewer  = FindParent<ScrollViewer>(element);
                 _TryScroll(scrollViewer, element, durationMilliseconds, _ => {
@@ -106,7 +106,7 @@ namespace valviRel.UI
                     var amountScrollViewerIsOutOfView = element.ActualHeight - scrollViewer.ActualHeight;
                     return amountScrollViewerIsOutOfView > 0 ? elementTop + amountScrollViewerIsOutOfView : elementTop;
                 });
-            }));
+            });
         }
 
         /// <summary>
@@ -115,13 +115,13 @@ namespace valviRel.UI
         /// </summary>
         public static void DispatcherInvokeScrollToBottom(this UserControl control, FrameworkElement element, int durationMilliseconds = _defaultScrollDurationMilliSeconds)
         {
-            control?.Dispatcher.BeginInvoke((Action) (() =>
+            control?.Dispatcher.BeginInvoke(() =>
             {
                 var scrollViewer = FindParent<ScrollViewer>(element);
                 if (scrollViewer == null) return;
 
                 _AnimateScroll(scrollViewer, scrollViewer.ScrollableHeight, durationMilliseconds); 
-            }));
+            });
         }
 
         /// <summary>

@@ -5,6 +5,6 @@ namespace valviRel.UI.DesignerViewModels
     public class EmailInputMockViewModel : EmailInputViewModel
     {
         public EmailInputMockViewModel()
-            : base((string)null, null) { }
+            : base(null, null) { }
     }
 }
