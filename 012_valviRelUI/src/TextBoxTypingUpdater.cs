@@ -36,7 +36,7 @@ namespace valviRel.UI
             var obsUiSl =
                 _typingSubject.SafeObservable().Select(x => (ui: x, updateEager: false))
                     .Merge(_takeEagerSubject.SafeObservable().Select(x => (ui: (string)null, updateEager: true)))
-                    .StartWith((ui: (string)null, updateEager: true));
+                    .StartWith((ui: null, updateEager: true));
             // Repeated service-layer values are dropped before combining, so an unchanged value
             // does not restart the pause timer.
             _disposable = serviceLayerObservable

@@ -17,11 +17,11 @@ namespace valviRel.UI.DesignerViewModels
     /// <summary>
     /// The buttons are built with no command, so clicking them at design time does nothing.
     /// </summary>
-    public ButtonViewModel AttachButton { get; } = new ButtonViewModel((System.Windows.Input.ICommand) null, "Attach", "", true, true);
+    public ButtonViewModel AttachButton { get; } = new ButtonViewModel(null, "Attach", "", true, true);
 
-    public ButtonViewModel CancelButton { get; } = new ButtonViewModel((System.Windows.Input.ICommand) null, "Cancel", "", true, true);
+    public ButtonViewModel CancelButton { get; } = new ButtonViewModel(null, "Cancel", "", true, true);
 
-    public ButtonViewModel GetHelpButton { get; } = new ButtonViewModel((System.Windows.Input.ICommand) null, "Get help", "", true, true);
+    public ButtonViewModel GetHelpButton { get; } = new ButtonViewModel(null, "Get help", "", true, true);
 
     public bool IsLoading { get; }
 

@@ -141,7 +141,7 @@ dr valvirel"
         public ImmutableArray<EmailFolderViewModel> LeftPaneFolders { get; } =
             ImmutableArray.Create(new EmailFolderViewModel("1", "Practice inbox", IconKind.Mailbox, _ => true){UnreadCount = 2});
 
-        public ButtonViewModel ComposeButton { get; } = new ButtonViewModel((ICommand) null, "New Message", "");
+        public ButtonViewModel ComposeButton { get; } = new ButtonViewModel(null, "New Message", "");
         public UseCasesViewModel UseCasesViewModel => null;
         public string EmptyRightPaneText { get; }
         public EmailFolderViewModel SelectedInbox { get; set; }

@@ -35,7 +35,7 @@ namespace valviRel.UI.Events
       {
         eventName,
         _Describe(properties, x => "  " + x.Key + ": " + x.Value),
-        _Describe(metrics, x => string.Format("  {0}: {1}", (object) x.Key, (object) x.Value))
+        _Describe(metrics, x => string.Format("  {0}: {1}", x.Key, x.Value))
       }.WhereNot(x => x.IsNullEmptyOrWhiteSpace()).ToJoinedWithNewline();
       // The timestamp is the moment the row is built, not when the event was raised, formatted as
       // a long time such as "14:05:09".
@@ -120,9 +120,9 @@ namespace valviRel.UI.Events
     /// Returning null while details are hidden lets the view collapse the columns without building
     /// the joined text.
     /// </summary>
-    public string DetailsKeys => _showDetails ? _detailsKeys.Value : (string) null;
+    public string DetailsKeys => _showDetails ? _detailsKeys.Value : null;
 
-    public string DetailsValues => _showDetails ? _detailsValues.Value : (string) null;
+    public string DetailsValues => _showDetails ? _detailsValues.Value : null;
 
     /// <summary>
     /// Change notifications are raised only when the flag actually flips.

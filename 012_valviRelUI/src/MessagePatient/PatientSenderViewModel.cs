@@ -211,10 +211,10 @@ namespace valviRel.UI.MessagePatient
                     case MessageValidityType.PatientMissingDateOfBirth:
                     case MessageValidityType.InvalidFloreyTemplate:
                         // A null validation message becomes an empty string for the status text.
-                        buttonStatuses.Add(AdviceButtonStatus.CreateError(((BaseMessageValidity)validation).Message ?? string.Empty, _appOrigin));
+                        buttonStatuses.Add(AdviceButtonStatus.CreateError(validation.Message ?? string.Empty, _appOrigin));
                         break;
                     case MessageValidityType.FloreyWarning:
-                        buttonStatuses.Add(AdviceButtonStatus.CreateVisible(((BaseMessageValidity)validation).Message ?? string.Empty, AdviceButtonStatusTextType.Info, true, _appOrigin));
+                        buttonStatuses.Add(AdviceButtonStatus.CreateVisible(validation.Message ?? string.Empty, AdviceButtonStatusTextType.Info, true, _appOrigin));
                         break;
                     case MessageValidityType.TooManyLetters:
                         // This uses the fixed SMS-length text in place of the validation's own

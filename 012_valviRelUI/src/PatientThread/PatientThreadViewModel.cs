@@ -333,7 +333,7 @@ namespace valviRel.UI.PatientThread
             // the comparison is null against an Id, so the result is false rather than null.
             bool? isAssignedToCurrentUser = _currentUser?.Id != null
                 ? assigneeUser?.Id == _currentUser.Id
-                : (bool?)null;
+                : null;
 
             _tracker.TrackAssignButtonClick(
                 conversationIdentity,

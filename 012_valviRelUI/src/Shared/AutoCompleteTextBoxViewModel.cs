@@ -124,7 +124,7 @@ namespace valviRel.UI.Shared
             // e.g. with 300 ms, typing "abc" quickly runs a single search for "abc".
             this._typingSubject.SafeObservable<string>()
                 .Throttle<string>(debounceSpan, schedulerProvider.ThreadPool)
-                .Select<string, ImmutableArray<T>>((Func<string, ImmutableArray<T>>) (x => ImmutableArray.ToImmutableArray<T>(this._GetFilteredItems(x.Trim()))))
+                .Select<string, ImmutableArray<T>>(x => ImmutableArray.ToImmutableArray<T>(this._GetFilteredItems(x.Trim())))
                 .ObserveOn<ImmutableArray<T>>(schedulerProvider.Dispatcher)
                 .Subscribe<ImmutableArray<T>>(new Action<ImmutableArray<T>>(this._UpdateItems));
         }
@@ -138,7 +138,7 @@ namespace valviRel.UI.Shared
         public string Text
         {
             get => this._text;
-            set => this.SetPropertyWithAction<string>(ref this._text, value, (Action<string>) (_ => this._OnEditText()), nameof (Text), false);
+            set => this.SetPropertyWithAction<string>(ref this._text, value, _ => this._OnEditText(), nameof (Text), false);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace valviRel.UI.Shared
         public void TriggerTextChange()
         {
             string text = this._text;
-            this._text = (string) null;
+            this._text = null;
             this.OnPropertyChangedExplicit(nameof (Text));
             this._text = text;
             this.OnPropertyChangedExplicit(nameof (Text));
@@ -164,7 +164,7 @@ namespace valviRel.UI.Shared
         {
             // Goes through the setter on purpose, so the edit action and search reset also run.
             if (this._clearTextOnPopupClose)
-                this.Text = (string) null;
+                this.Text = null;
             this.IsPopupOpen = false;
         }
 
@@ -196,7 +196,7 @@ namespace valviRel.UI.Shared
         public T SelectedItem
         {
             get => this._selectedItem;
-            set => this.SetPropertyWithAction<T>(ref this._selectedItem, value, (Action<T>) (_ => this._AfterSelectItem()), nameof (SelectedItem), false);
+            set => this.SetPropertyWithAction<T>(ref this._selectedItem, value, _ => this._AfterSelectItem(), nameof (SelectedItem), false);
         }
 
         public RelayCommand EnterCommand { get; }
@@ -254,8 +254,8 @@ namespace valviRel.UI.Shared
 
         public virtual void Dispose()
         {
-            ((DisposeSafe<Subject<string>>) this._typingSubject).Dispose();
-            ((DisposeSafe<Subject<Unit>>) this._itemsUpdatedSubject).Dispose();
+            this._typingSubject.Dispose();
+            this._itemsUpdatedSubject.Dispose();
         }
 
         private bool _CanUseSearch() => !this._fnHasSelectedItem();
@@ -294,7 +294,7 @@ namespace valviRel.UI.Shared
                 this._SetupPopupOpenAndSpinner(false, new bool?(false));
             // With a selected item, Enter picks it and resets the box; without one it asks to add
             // the typed text.
-            if ((object) this.SelectedItem != null)
+            if (this.SelectedItem != null)
             {
                 // Text is cleared first without triggering a new search, before the item is handed
                 // to the callback.

@@ -12,7 +12,7 @@ namespace valviRel.UI.Shared
         {
             this.Text = text;
             // A null submit becomes an already completed task, so the button can always run.
-            this.Command = (ICommand) new AsyncRelayCommand(onSubmit ?? (() => Task.CompletedTask));
+            this.Command = new AsyncRelayCommand(onSubmit ?? (() => Task.CompletedTask));
         }
 
         public string Text { get; }

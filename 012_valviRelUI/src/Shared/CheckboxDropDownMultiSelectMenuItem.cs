@@ -42,6 +42,6 @@ namespace valviRel.UI.Shared
             OnPropertyChanged(nameof(IsChecked));
         }
 
-        public ICommand Command => (ICommand) new RelayCommand(() => this.IsChecked = !this.IsChecked);
+        public ICommand Command => new RelayCommand(() => this.IsChecked = !this.IsChecked);
     }
 }

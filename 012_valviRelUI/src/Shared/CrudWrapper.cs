@@ -54,12 +54,12 @@ namespace valviRel.UI.Shared
             if (wrapAction == null)
                 return baseAction;
             // The wrap runs after the base call and sees its result, which is returned unchanged.
-            return (Func<T, bool>)(item =>
+            return item =>
             {
                 bool flag = baseAction(item);
                 wrapAction(item, flag);
                 return flag;
-            });
+            };
         }
     }
 }

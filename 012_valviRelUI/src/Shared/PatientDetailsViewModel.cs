@@ -68,7 +68,7 @@ namespace valviRel.UI.Shared
 
         public string Address { get; }
 
-        public Brush BorderBrush => (Brush)(this.ShowBorder ? BrushesHelper.AccentColourBrush : Brushes.Transparent);
+        public Brush BorderBrush => this.ShowBorder ? BrushesHelper.AccentColourBrush : Brushes.Transparent;
 
         public ButtonSpinnerViewModel UnmatchPatientButton { get; }
 

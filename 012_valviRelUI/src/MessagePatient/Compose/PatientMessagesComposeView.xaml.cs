@@ -43,10 +43,10 @@ namespace valviRel.UI.MessagePatient.Compose
                     {
                         // Queued at Input priority so layout can update ScrollableHeight for the
                         // added message before the scroll target is read.
-                        Dispatcher?.BeginInvoke(DispatcherPriority.Input, (Action) (() =>
+                        Dispatcher?.BeginInvoke(DispatcherPriority.Input, () =>
                         {
                             UIHelpers.AnimateScroll(this, ScrollViewerPathway, ScrollViewerPathway.ScrollableHeight, 300);
-                        }));
+                        });
                     });
 
                 // Tracked so the subscription is disposed when the view unloads.

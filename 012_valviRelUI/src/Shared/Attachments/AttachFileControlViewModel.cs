@@ -240,13 +240,13 @@ namespace valviRel.UI.Shared.Attachments
                     .Subscribe(selfBookEnabled => ShowSelfBookButton = selfBookEnabled)
                 : null;
 
-            _notifications = (DisposeSafeSubject<AttachmentValidationNotification>)DisposeSafe.CreateSubject<AttachmentValidationNotification>();
+            _notifications = DisposeSafe.CreateSubject<AttachmentValidationNotification>();
             // The subject is disposed first so no notification goes out during teardown. Temporary
             // summary and preview files are deleted along with the control.
             _disposable = Disposable.Create(
                 () =>
                 {
-                    ((DisposeSafe<Subject<AttachmentValidationNotification>>)_notifications).Dispose();
+                    _notifications.Dispose();
                     obsAttachmentSettings.Dispose();
                     obsSelfBookSettings?.Dispose();
                     _attachmentService.ClearPatientRecordSummaryTempFiles();
