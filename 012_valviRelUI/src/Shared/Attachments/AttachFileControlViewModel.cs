@@ -270,7 +270,7 @@ namespace valviRel.UI.Shared.Attachments
         public bool HasUsedPatientRecordPreview => Buttons.HasUsedPatientRecordPreview;
 
         public bool AttachmentsContainsPatientRecord =>
-            SuccessfulAttachments.Any(x => (x as IAttachmentViewModel)?.Attachment?.Type == AttachmentSourceType.PatientRecordPdf);
+            SuccessfulAttachments.Any(x => x?.Attachment?.Type == AttachmentSourceType.PatientRecordPdf);
 
         public bool ShowSelfBookButton
         {

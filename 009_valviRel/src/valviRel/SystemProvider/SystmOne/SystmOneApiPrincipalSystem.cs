@@ -290,7 +290,7 @@ namespace valviRel.SystemProvider.SystmOne
         {
             // Casts the medical record to ICodedRecord with "as"; if it is not coded, the cast
             // gives null and the following call throws.
-            return systemProviderResult.MapProvider(recordData => (recordData.RecordResponse.GetMedicalRecord() as ICodedRecord).GetActiveProblems());
+            return systemProviderResult.MapProvider(recordData => recordData.RecordResponse.GetMedicalRecord().GetActiveProblems());
         }
 
         public SystemProviderResult<RawMedicalRecord> GetMedicalRecordRaw(OrganisationData orgData, PatientIdentity patientIdentifier)
