@@ -34,7 +34,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             // This flag is true when the current user is tagged somewhere in the note's segments,
             // which is not the same as being its author. Both flags go to the note content
             // separately. It is false when there are no segments, no tags or no current user.
-            var isFromCurrentUser = dtoMsg.Segments?.Tags?.Any(x => x.UserId == currentUser?.Id)
+            var currentUserIsDirectlyNoteTagged = dtoMsg.Segments?.Tags?.Any(x => x.UserId == currentUser?.Id)
                                     ?? false;
 
             var noteUserStates = _MapUserStates(entityMap, dtoMsg.UserStates, currentUser);
@@ -43,7 +43,7 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
             var mappedMessage = new PatientThreadContentNote(mappedCreatedBy,
                 isFromCurrent,
                 mappedSegments,
-                isFromCurrentUser,
+                currentUserIsDirectlyNoteTagged,
                 noteUserStates,
                 noteUserGroupStates);
 
