@@ -541,17 +541,17 @@ namespace valviRel.ServiceLayer.Services.PatientThreadService
 
             // The returned pair holds the last successful write and a second value. The first item
             // being present is what sets this flag, and both items are also passed on unchanged.
-            var writeInProgress = write.Item1 != null;
+            var isWrittenToRecord = write.Item1 != null;
 
             // This is true as soon as any write-to-record attempt event exists, whether or not
             // that attempt succeeded. It is false when there is no write state or no events.
-            var isPoorOutcome = dtoMsg.WriteToRecordState?.WriteToRecordAttemptEvents?.Any() ?? false;
+            var hasWrittenToRecordAttempt = dtoMsg.WriteToRecordState?.WriteToRecordAttemptEvents?.Any() ?? false;
 
             var patientInitiatedContent = new PatientThreadContentFlorey(noteStates ?? ImmutableArray<NoteUserState>.Empty,
                 noteUserGroupStates ?? ImmutableArray<NoteUserGroupState>.Empty,
                 floreyCodes, mappedResponses,
-                isPoorOutcome,
-                writeInProgress,
+                hasWrittenToRecordAttempt,
+                isWrittenToRecord,
                 dtoMsg.LinkedSmsId,
                 dtoMsg.LinkedEmailId,
                 dtoMsg.LinkedNhsAppMessageId,
