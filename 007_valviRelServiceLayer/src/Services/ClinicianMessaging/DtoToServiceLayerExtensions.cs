@@ -143,9 +143,9 @@ default:
         public static Entities.MessageBody Map(this valviRel.Shared.DTO.ExternalEmail.MessageBody messageBody) => new(messageBody.MessagePrefix, messageBody.MainMessage, messageBody.PreviousMessages);
 
         public static Entities.ConversationEvent Map(this valviRel.Shared.DTO.ExternalEmail.ConversationEvent conversationEvent, string userId) {
-              // This is true when the user has an unread notification for the event, despite the
-              // variable's name. With no notifications it is false.
-              var eventHasBeenReadByUser = conversationEvent.EventNotifications.Any(x => !x.HasRead && x.UserId == userId);
+              // This is true when the user has an unread notification for the event. With no
+              // notifications it is false.
+              var isUnread = conversationEvent.EventNotifications.Any(x => !x.HasRead && x.UserId == userId);
               switch (conversationEvent.Type)
               {
                   case EventType.Assigned:
@@ -153,7 +153,7 @@ default:
                       conversationEvent.Id,
                       conversationEvent.Assignee.Map(),
                       conversationEvent.RaisedAt,
-                      eventHasBeenReadByUser,
+                      isUnread,
                       conversationEvent.RaisedByUser?.Map(),
                       conversationEvent.Notes
                     );
@@ -163,7 +163,7 @@ default:
                   case EventType.Archived:
                   case EventType.Unarchived:
                   default:
-                    return new UnknownEvent(conversationEvent.Id, conversationEvent.RaisedAt, eventHasBeenReadByUser);
+                    return new UnknownEvent(conversationEvent.Id, conversationEvent.RaisedAt, isUnread);
                 }
 
 
