@@ -126,10 +126,10 @@ namespace valviRel.ServiceLayer.WebContentManager
                         // The random delay applies only when the same organisation asks again. The
                         // first request, and any request after an organisation change, fetches
                         // immediately.
-                        var useCachedServerVer = lastRequestOrgId == orgId;
+                        var withRandomDelay = lastRequestOrgId == orgId;
                         lastRequestOrgId = orgId;
 
-                        return _GetVersionFromWeb(useCachedServerVer);
+                        return _GetVersionFromWeb(withRandomDelay);
                     },
                     x => x.GetObservableHubReconnectDataContentVersion(),
                     _webContentDefinition.GetVersionFromReconnect);
