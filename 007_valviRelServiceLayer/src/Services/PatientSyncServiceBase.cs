@@ -96,10 +96,10 @@ namespace valviRel.ServiceLayer.Services
             }
 
             /// <summary>
-            /// Uses the configured period despite the name; with a 15 minute period it covers only
+            /// Uses the configured period; with a 15 minute period it covers only
             /// the last 15 minutes.
             /// </summary>
-            public bool FailedOnAllPreviousAttemptsOverLast24Hours(PatientIdentity patientIdentity)
+            public bool FailedOnAllPreviousAttemptsWithinPeriod(PatientIdentity patientIdentity)
             {
                 var periodStart = _GetAttemptPeriodStart();
                 var workForPatientWithinPeriod = _tracked.FilterToImmutableArray(x =>

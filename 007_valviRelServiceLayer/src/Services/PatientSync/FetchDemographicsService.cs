@@ -117,7 +117,7 @@ namespace valviRel.ServiceLayer.Services.PatientSync
 
             // Patients that failed on every attempt in the last 24 hours get a failure result
             // without calling the clinical system, so the requester is still answered.
-            if (WorkTracker.FailedOnAllPreviousAttemptsOverLast24Hours(patientId))
+            if (WorkTracker.FailedOnAllPreviousAttemptsWithinPeriod(patientId))
             {
                 Log.Information("FetchDemographicsService: Short-circuiting EMR Get PatientDemographics call due to previous failure: {requestId} {patientIds}",
                     work.RequestId, _LogDescribeTypes(patientId));
