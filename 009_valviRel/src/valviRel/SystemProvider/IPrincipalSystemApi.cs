@@ -27,7 +27,7 @@ namespace valviRel.SystemProvider
 
         SearchType GetSupportedSearch();
 
-        // CCD-3250 The Vision System Provider require's Server to be open to work correctly. This meant
+        // The Vision System Provider require's Server to be open to work correctly. This meant
         // the original design of a single first time register call (that had The calling SP performing 
         // the additional operations) failed. 
         // In order to resolve this, the CSP 
@@ -57,7 +57,7 @@ namespace valviRel.SystemProvider
         /// </summary>
         SystemProviderResult<PatientSelection> GetPatientIdentifierPoll();
         
-        // CCD-489 As well as returning the patient guid, Get certain details about patient.
+        // As well as returning the patient guid, Get certain details about patient.
         // This definition will need to be extended for other PAS systems with different requirements. 
         SystemProviderResult<PatientSelection> GetPatientIdentifier();
         /// <summary>

@@ -26,7 +26,7 @@ namespace valviRel.SystemProvider
 
         IPrincipalSystemInstances GetPrincipalSystemInstances();
 
-        // CCD-3250 The Vision System Provider require's Server to be open to work correctly. This meant
+        // The Vision System Provider require's Server to be open to work correctly. This meant
         // the original design of a single first time register call (that had The calling SP performing 
         // the additional operations) failed. 
         // In order to resolve this, the CSP 
