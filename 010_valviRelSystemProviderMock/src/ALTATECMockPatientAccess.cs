@@ -277,7 +277,7 @@ namespace valviRel.SystemProvider.Mock
                       if (!(fileContent?.StartsWith("<MedicalRecord PatientID=") ?? false)) return null;
                       var xml = fileContent.GetClassFromString<MedicalRecordType>("ALTATECMockAPI");
                       if (xml == null) return null;
-                      var mapped = MedicalRecordMapper.GetMedicalRecord(xml, this._drugProvider, patientSystemID: cdb);
+                      var mapped = MedicalRecordMapper.GetMedicalRecord(xml, this._drugProvider, cdb: cdb);
                       if (mapped == null) return null;
                       return new { fp, text = fileContent, mapped };
                   })

@@ -13,10 +13,10 @@ namespace valviRel.Shared.MedicalRecord
     /// </summary>
     public static class MedicalRecordMapper
     {
-        public static MedicalRecord GetMedicalRecord(MedicalRecordType record, IDrugProvider drugProvider, int? patientSystemID, PatientIdentity patientIdentity = null)
+        public static MedicalRecord GetMedicalRecord(MedicalRecordType record, IDrugProvider drugProvider, int? cdb, PatientIdentity patientIdentity = null)
         {
             if (record?.Registration == null) return null;
-            var demographics = BuildPatientDemographics(record.Registration, record.RegistrationStatus?.CurrentStatus, patientSystemID, patientIdentity);
+            var demographics = BuildPatientDemographics(record.Registration, record.RegistrationStatus?.CurrentStatus, cdb, patientIdentity);
             if (demographics == null) return null;
 
             var people = (record.PeopleList ?? Array.Empty<PersonType>()).Where(x => x?.RefID != null).ToImmutableDictionary(x => x.RefID, x => x);

@@ -444,7 +444,7 @@ namespace valviRel.SystemProvider.ALTATEC
                         (cdb, xml) => MedicalRecordMapper.GetMedicalRecord(
                             record: xml,
                             drugProvider: _drugProvider,
-                            patientSystemID: cdb,
+                            cdb: cdb,
                             patientIdentity: patientIdentifier),
                         () => SystemProviderResult.Fail<MedicalRecord.MedicalRecord>(
                             SystemProviderStateType.Error,
