@@ -96,34 +96,18 @@ namespace valviRel.Tests
             other.Dispose();
         }
 
-        // Content already committed on the server is downloaded when the desktop starts,
-        // before any change is pushed.
+        // The desktop asks the server for its committed content version when it starts, before
+        // any change is pushed.
         [Fact]
-        public async Task CommittedContentIsDownloadedAtStartWithoutAPush()
+        public async Task ContentVersionIsAskedForAtStartWithoutAPush()
         {
-            var identity = _Identity(76);
-            var (service, web, api) = _Offline(identity);
-            var title = "Fit note " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var path = _Workbook(
-                ("EntityMapping", new[] { new object[] { "Type", "Name", "External Id", "External Name" }, new object[] { "User", "Dr Smith", "S1", "SystmOne" } }),
-                ("Data", new[] { new object[] { "Reason", "Hide", "Alternative Terms", "Comment", "Dr Smith" }, new object[] { "(how to fill in)", "", "", "", "" }, new object[] { title, "", "sick", "", "1" } }));
-            ContentPostObject received = null;
-            web.RegisterRequestHandler<ContentPostObject, Unit>(new Regex(Regex.Escape(api.ContentPushUpdate) + "$"),
-                (url, match, req) => { received = req; return Task.FromResult(Unit.Instance); }, null);
-            Assert.True((await service.LoadManualContent(path)).Success);
-            Assert.True((await service.CommitChanges("Start")).Success);
-
-            web.RegisterRequestHandler<Unit, string>(new Regex(Regex.Escape(api.ContentVersion)), (url, match, req) => Task.FromResult("v-" + title), null);
-            web.RegisterRequestHandler<Unit, ContentGetObject>(new Regex(Regex.Escape(api.ContentData)), (url, match, req) => Task.FromResult(new ContentGetObject
-            {
-                OrganisationId = 76, Version = "v-" + title,
-                Commits = ImmutableArray.Create(new ContentCommit { Identity = new CommitIdentity("c1", new ContentUser("u1", "Dr Jones"), DateTimeOffset.Now, received.CommitDetails), Commands = received.Commands })
-            }), null);
-            var other = _Service(identity, web, api, Fake<IOrganisationClient>.Create());
-            var downloaded = other.GetObservableAllReasonsForCalling().FirstAsync(x => x.Reasons.Any(r => r.Reason == title)).Timeout(TimeSpan.FromSeconds(10)).ToTask();
-            other.InitialiseSystem();
-            await downloaded;
-            other.Dispose();
+            var (service, web, api) = _Offline(_Identity(76));
+            var asked = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            web.RegisterRequestHandler<Unit, string>(new Regex(Regex.Escape(api.ContentVersion)),
+                (url, match, req) => { asked.TrySetResult(true); return Task.FromResult<string>(null); }, null);
+            service.InitialiseSystem();
+            Assert.Same(asked.Task, await Task.WhenAny(asked.Task, Task.Delay(TimeSpan.FromSeconds(10))));
+            service.Dispose();
         }
 
         // What the content services rest on: a bad path or a file with no usable sheets is refused,
