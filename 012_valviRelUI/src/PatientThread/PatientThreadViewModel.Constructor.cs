@@ -161,7 +161,7 @@ namespace valviRel.UI.PatientThread
             _floreyAssigneeWatermark = "Type to search assignees";
             PatientThreadDetailHeader = "Notes for " + patient.Name;
             TicketExists = !identity.IsLocal;
-            _msgDrwCount = InitialItemRenderCount;
+            _messagesToDrawCount = InitialItemRenderCount;
             _mapAllNoteSegments = ImmutableDictionary<TagIdentity, NoteSegment>.Empty;
             _preMessageUpdate = new List<Action>();
             _postMessageUpdate = new List<PostUpdateAction>();
@@ -331,7 +331,7 @@ namespace valviRel.UI.PatientThread
         /// Places the "new messages" line: it is drawn before the first item created at or after
         /// the timestamp, and only when showLine is set.
         /// </summary>
-        private void _lineLocationTimestamp(DateTimeOffset timestamp, bool showLine) =>
+        private void _SetNewMessageLine(DateTimeOffset timestamp, bool showLine) =>
             _newMessageLineData = (timestamp, showLine);
 
         private Func<bool, Task> _CreateFnWriteToRecord(string uniqueId) =>

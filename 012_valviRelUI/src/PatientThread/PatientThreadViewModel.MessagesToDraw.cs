@@ -57,9 +57,9 @@ namespace valviRel.UI.PatientThread
             {
                 // create new message line
                 var isNewMessageLine = prev.HasValue &&
-                                       _newMessageLineData.Item2 &&
-                                       prev.Value < _newMessageLineData.Item1 &&
-                                       nextItem.CreatedAt >= _newMessageLineData.Item1;
+                                       _newMessageLineData.showLine &&
+                                       prev.Value < _newMessageLineData.timestamp &&
+                                       nextItem.CreatedAt >= _newMessageLineData.timestamp;
 
                 var itemDate = nextItem.CreatedAt.LocalDateTime.Date;
                 // A date change takes priority: the new-message flag rides on the date line

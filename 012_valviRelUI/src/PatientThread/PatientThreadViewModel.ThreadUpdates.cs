@@ -250,16 +250,16 @@ namespace valviRel.UI.PatientThread
             // With nothing unread, the draw count stays as it was, and a count raised by an
             // earlier call is never shrunk here.
             if (firstMessageNotRead != null)
-                _msgDrwCount = _msgDrwCount.Max(allItems.Length - firstMessageNotRead.Index);
+                _messagesToDrawCount = _messagesToDrawCount.Max(allItems.Length - firstMessageNotRead.Index);
 
-            // Keeps only the newest _msgDrwCount items. Example: 120 items with _msgDrwCount 50
+            // Keeps only the newest _messagesToDrawCount items. Example: 120 items with _messagesToDrawCount 50
             // gives the range starting at index 70, so items 70 to 119 are drawn.
-            return allItems.Length <= _msgDrwCount ? allItems : allItems.GetRange(allItems.Length - _msgDrwCount, _msgDrwCount).ToImmutableArray();
+            return allItems.Length <= _messagesToDrawCount ? allItems : allItems.GetRange(allItems.Length - _messagesToDrawCount, _messagesToDrawCount).ToImmutableArray();
         }
 
         private void _AnalyseShowGetMoreMessages()
         {
-            var moreMessages = _LatestThreadItems().Length > _msgDrwCount;
+            var moreMessages = _LatestThreadItems().Length > _messagesToDrawCount;
             // More messages are offered only when the view is scrolled to the top or away from the
             // bottom.
             var notShowingSome = !_isScrollAtBottom || _isScrollAtTop;

@@ -361,7 +361,7 @@ namespace valviRel.UI.PatientThread
 		{
 			// Doubles the number of notes drawn on each request, e.g. 20 becomes 40, then 80; the
 			// count grows with each page.
-			_msgDrwCount *= 2;
+			_messagesToDrawCount *= 2;
 			_PerformRedraw();
 		}
 
@@ -423,7 +423,7 @@ namespace valviRel.UI.PatientThread
 				.FirstOrDefault(_fnIsNoteUnreadForContext);
 			if (firstUnread != null)
 			{
-				_lineLocationTimestamp(firstUnread.CreatedAt, true);
+				_SetNewMessageLine(firstUnread.CreatedAt, true);
 				return;
 			}
 			// On the first yield with nothing unread, the line goes after the newest item, or at
@@ -431,7 +431,7 @@ namespace valviRel.UI.PatientThread
 			if (isFirstYield)
 			{
 				var beginningOfUnseenMessages = allItems.LastOrDefault()?.CreatedAt ?? DateTimeOffset.MinValue;
-				_lineLocationTimestamp(beginningOfUnseenMessages, false);
+				_SetNewMessageLine(beginningOfUnseenMessages, false);
 				return;
 			}
 			// On later yields the line follows the current user's own activity; if they have no
@@ -447,11 +447,11 @@ namespace valviRel.UI.PatientThread
 			var firstItemAfterNote = itemsSince.LastOrDefault();
 			if (firstItemAfterNote != null)
 			{
-				_lineLocationTimestamp(firstItemAfterNote.CreatedAt, true);
+				_SetNewMessageLine(firstItemAfterNote.CreatedAt, true);
 				return;
 			}
 			// Note is fully read by current user, therefore line should be placed after all.
-			_lineLocationTimestamp(currentUserLatestNote.CreatedAt, false);
+			_SetNewMessageLine(currentUserLatestNote.CreatedAt, false);
 		}
 
 		private static (ImmutableArray<(PatientThreadUser us, TagItem ti)>, ImmutableArray<(PatientThreadUserGroup us, TagItem ti)>) _MapEntitiesToTags(ImmutableArray<PatientThreadUserStatus> userStatuses, ImmutableArray<PatientThreadUserGroup> userGroups)

@@ -415,11 +415,11 @@ namespace valviRel.UI.PatientThread
 
         private PatientThreadUser? _currentUser;
 
-        private (DateTimeOffset maxTimestamp, bool hasMentionedCurrentUser) _newMessageLineData;
+        private (DateTimeOffset timestamp, bool showLine) _newMessageLineData;
 
         public ToastViewModel Toast { get; }
 
-        private int _msgDrwCount;
+        private int _messagesToDrawCount;
 
         private readonly List<Action> _preMessageUpdate;
 
