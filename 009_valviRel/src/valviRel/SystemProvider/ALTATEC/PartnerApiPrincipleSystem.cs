@@ -1313,10 +1313,10 @@ namespace valviRel.SystemProvider.ALTATEC
                     // call is not repeated with the same Id.
                     if (!altatecIdFromSearch.EqualsSafe(altatecId))
                     {
-                        var searchedId = _StartStopwach();
+                        var searchedStopwatch = _StartStopwach();
                         var searchedResult = fnPerform(altatecIdFromSearch);
                         var searchedAuditMethod = fnGetAuditMethod(altatecIdFromSearch);
-                        _Audit(cdb, searchedAuditMethod, searchedResult, searchedId);
+                        _Audit(cdb, searchedAuditMethod, searchedResult, searchedStopwatch);
                         if (searchedResult.Success)
                         {
                             return searchedResult;
