@@ -298,6 +298,23 @@ namespace valviRel.Tests
             Assert.True(ended);
         }
 
+        // An entity renamed right after the first entity list arrives, before the screen has
+        // shown that list, keeps the row the first list gave it.
+        [Fact]
+        public void EntityRenamedRightAfterTheFirstListKeepsItsRow()
+        {
+            var dispatcher = new HistoricalScheduler();
+            var schedulers = Fake<IDesktopSchedulerProvider>.Create((name, _) => name == "get_Dispatcher" ? dispatcher : name.StartsWith("get_") ? ImmediateScheduler.Instance : null);
+            var entities = new System.Reactive.Subjects.Subject<ImmutableArray<ReasonEntity>>();
+            var model = new EntityCreationViewModel(schedulers, Fake<IReceptionStreamContentService>.Create((name, _) => name == nameof(IReceptionStreamContentService.GetObservableEntities) ? entities : null));
+
+            entities.OnNext(ImmutableArray.Create(new ReasonEntity("1", ContentEntityType.User, "Dr Adams"), new ReasonEntity("2", ContentEntityType.User, "Dr Brown")));
+            entities.OnNext(ImmutableArray.Create(new ReasonEntity("1", ContentEntityType.User, "Dr Young"), new ReasonEntity("2", ContentEntityType.User, "Dr Brown")));
+            dispatcher.Start();
+
+            Assert.Equal(new[] { "Dr Young", "Dr Brown", "" }, model.Entities.Select(x => x.Name));
+        }
+
         private static (ReceptionStreamService, MockWebSystemCalls, ApiConstants) _Offline(TestIdentity identity)
         {
             var settings = _Settings();

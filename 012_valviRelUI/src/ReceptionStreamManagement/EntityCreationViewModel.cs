@@ -21,6 +21,7 @@ namespace valviRel.UI.ReceptionStreamManagement
         {
             _service = service;
             service.GetObservableEntities()
+                .ObserveOn(schedulerProvider.Dispatcher)
                 .Select(list =>
                 {
                     // Records each entity's current position so a refresh keeps entries where the
@@ -37,7 +38,6 @@ namespace valviRel.UI.ReceptionStreamManagement
                                 CreateModel(x.EntityId, x.EntityName, x.EntityType, true, Actions.Empty))
                                 .ToImmutableList();
                 })
-                .ObserveOn(schedulerProvider.Dispatcher)
                 .Subscribe(models =>
                 {
                     // Items are treated as unchanged only when id, name, type and delete flag all
