@@ -9,12 +9,12 @@ namespace valviRel.UI.Shared
     public static class RichTextBoxExtensions
     {
         /// <summary>
-        /// True when two lies strictly later in the document than one; a zero offset (same
+        /// True when one lies strictly later in the document than two; a zero offset (same
         /// position) gives false.
         /// </summary>
         public static bool IsAfter(this TextPointer one, TextPointer two)
         {
-            return one.GetOffsetToPosition(two) > 0;
+            return one.GetOffsetToPosition(two) < 0;
         }
 
         /// <summary>
