@@ -122,8 +122,8 @@ namespace valviRel.UI.Webviews
                     });
                 _disposable.Add(f);
 
-                // Both hotkeys are turned on for as long as this view model lives. Each press goes
-                // to the message processor on the thread pool.
+                // Both hotkeys are turned on here. Each press goes to the message processor on the
+                // thread pool.
                 _globalHotkeyService.ActivateHotkey(HotkeyCommand.TransferDictationContent);
                 _globalHotkeyService.ActivateHotkey(HotkeyCommand.StartStopDictation);
 
@@ -232,8 +232,8 @@ namespace valviRel.UI.Webviews
 
         public override void Dispose()
         {
-            // Only the transfer hotkey is turned off here; nothing deactivates the
-            // toggle-recording hotkey.
+            // Only the transfer hotkey is turned off here. The toggle-recording hotkey stays on:
+            // the toolbar opens dictation with it, and DictationService decides when it is on.
             _globalHotkeyService.DeactivateHotkey(HotkeyCommand.TransferDictationContent);
             _disposable.Dispose();
             // Close runs before base.Dispose, and any exception it throws is logged instead of
