@@ -388,6 +388,24 @@ namespace valviRel.Tests
             Assert.Same(email, summary.DisplayItem);
         }
 
+        // A user's Done folder holds the done note tickets that user started, whoever is
+        // looking: the current user's own note ticket shows in their Done folder, not a colleague's.
+        [Fact]
+        public void UserDoneFolderHoldsTheNoteTicketsOfTheFoldersUserNotTheViewers()
+        {
+            var me = new Entities.PatientThreadUser("u-1", "Dr Jones", "jones@surgery.example");
+            var note = new Entities.PatientThreadNote("n1", new DateTimeOffset(2026, 3, 2, 9, 0, 0, TimeSpan.Zero), new Entities.PatientThreadContentNote(me, true,
+                ImmutableArray<Entities.NoteSegment>.Empty, false, ImmutableArray<Entities.NoteUserState>.Empty, ImmutableArray<Entities.NoteUserGroupState>.Empty));
+            var identity = new Entities.TicketIdentity(Entities.TicketIdentity.IdentityType.Note, "n1");
+            var ticket = Entities.PatientThreadTicket.CreateDistinctAndOrdered(identity, null, true, null, null, null,
+                ImmutableArray.Create(new Entities.PatientThreadTicketItem(identity, null, true, null, null, null, note)), true);
+            Entities.TicketSummaryItem DoneOf(string userId) => ticket.GetCachedSummary(new Entities.PatientThreadFolderIdentity(userId, ImmutableArray<string>.Empty, Entities.FolderViewType.UserDone),
+                Entities.PatientThreadPatient.CreateEmptyFromKey(null), me);
+
+            Assert.Same(note, DoneOf("u-1").DisplayItem);
+            Assert.Null(DoneOf("u-2"));
+        }
+
         // A message from a scribe consultation keeps that mark when its record write status
         // is updated after a save, so a later save still files it as from the scribe consultation.
         [Fact]

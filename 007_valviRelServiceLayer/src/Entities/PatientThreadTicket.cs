@@ -997,7 +997,7 @@ namespace valviRel.ServiceLayer.Entities
             return Items
                 .Where(x => x.Type == PatientThreadContentType.Note)
                 .OfType<PatientThreadNote>()
-                .Any(x => x.ServerId == Identity.Id && x.Message.IsFromCurrentUser);
+                .Any(x => x.ServerId == Identity.Id && x.Message?.Sender?.Id == userId);
         }
         
         private bool _UserHasBeenTagged(string userId)
