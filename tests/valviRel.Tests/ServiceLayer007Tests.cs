@@ -86,6 +86,26 @@ namespace valviRel.Tests
             Assert.False(parser.IsValvirelSubject("NHS No 12345"));
         }
 
+        // Ambient scribe save to record: ordinary observations in their own units (height in
+        // metres, blood pressure in mmHg, heart rate in bpm ...) pass the coded item check.
+        [Fact]
+        public void ConsultationItemValidatorAcceptsOrdinaryObservationsInTheirOwnUnits()
+        {
+            var items = new[]
+            {
+                ("72313002", 120, "mmHg"), ("1091811000000102", 80, "mmHg"), ("27113001", 70, "kg"), ("248333004", 1.75, "m"),
+                ("415974002", 36.8, "C"), ("18491006", 450, "L/min"), ("431314004", 97, "%"), ("86290005", 16, "breaths/min"),
+                ("15527001", 2, "seconds"), ("364075005", 72, "bpm"),
+            }.Select(x => new valviRel.Shared.DTO.AmbientScribe.ConsultationItemDto
+            {
+                CodedTerm = new System.Collections.Generic.List<valviRel.Shared.DTO.AmbientScribe.MedicalCodeDto>
+                    { new() { Code = x.Item1, CodeScheme = valviRel.Shared.DTO.AmbientScribe.SchemeEnum.SNOMED, Term = x.Item1 } },
+                NumericItem = System.Text.Json.JsonSerializer.Deserialize<valviRel.Shared.DTO.AmbientScribe.NumericItemDto>($"{{\"Value\":{x.Item2.ToString(System.Globalization.CultureInfo.InvariantCulture)},\"Unit\":\"{x.Item3}\"}}"),
+            }).ToList();
+
+            Assert.Empty(new valviRel.ServiceLayer.Services.AmbientScribe.Services.ConsultationItemsValidator().ValidateConsultationItems(items));
+        }
+
         // Offline mode answers each request with the handler registered for its URL,
         // computed from the request, and publishes what was posted.
         [Fact]

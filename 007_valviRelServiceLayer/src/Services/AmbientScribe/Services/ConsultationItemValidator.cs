@@ -35,16 +35,16 @@ public class ConsultationItemsValidator : IConsultationItemValidator
     /// </summary>
     static readonly ObservableEntity[] _allowedCodes =
     [
-        new("72313002", UnitEnum.Metres, 1, 350),
-        new("1091811000000102", UnitEnum.Metres, 1, 300),
+        new("72313002", UnitEnum.BloodPressure, 1, 350),
+        new("1091811000000102", UnitEnum.BloodPressure, 1, 300),
         new("27113001", UnitEnum.Kilograms, 0.1, 500),
-        new("248333004", UnitEnum.None, 0.1, 3),
-        new("415974002", UnitEnum.None, 1, 50),
-        new("18491006", UnitEnum.BeatsPerMinute, 1, 800),
-        new("431314004", UnitEnum.None, 1, 100),
-        new("86290005", UnitEnum.BloodPressure, 1, 150),
-        new("15527001", UnitEnum.None, 0, 60),
-        new("364075005", UnitEnum.Centimetres, 0, 350),
+        new("248333004", UnitEnum.Metres, 0.1, 3),
+        new("415974002", UnitEnum.Celsius, 1, 50),
+        new("18491006", UnitEnum.LitresPerMinute, 1, 800),
+        new("431314004", UnitEnum.Percent, 1, 100),
+        new("86290005", UnitEnum.BreathsPerMinute, 1, 150),
+        new("15527001", UnitEnum.Seconds, 0, 60),
+        new("364075005", UnitEnum.BeatsPerMinute, 0, 350),
     ];
 
     public string[] ValidateConsultationItems(List<ConsultationItemDto> consultationItems)
