@@ -261,8 +261,6 @@ namespace valviRel.ServiceLayer.HubClients
             // Every event also produces an update, whether or not its id was requested.
             foreach (var _event in conversation.Events)
             {
-                var ev = _Clone(_event);
-                
                 if (request.EventIds.Contains(_event.Id))
                 {
                     _event.EventNotifications.Where(x => x.UserId == _currentUser.ValviRelId && !x.HasRead)
@@ -273,6 +271,9 @@ namespace valviRel.ServiceLayer.HubClients
                                 x.ReadAt = now;
                             });
                 }
+                
+                // Cloned after marking, so the update carries the stored event's read state.
+                var ev = _Clone(_event);
 
                 conversationEvents.Add(
                     new ConversationUpdate
