@@ -692,5 +692,20 @@ namespace valviRel.Tests
             Assert.Contains("value=\"signature\"", requests[0]);
             Assert.DoesNotContain("AltatecTestHarness", requests[0]);
         }
+
+        // The new id of an appointment message is read back, as a status change, as the id it
+        // was built with.
+        [Fact]
+        public void AppointmentMessageNewIdIsReadBackAsTheStatusId()
+        {
+            var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var helper = typeof(AlnoLor.ChangeSlotStatusMessage).Assembly.GetType("AlnoLor.EMPaccFormattingHelper");
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml((string)helper.GetMethod("AppointmentMessage", flags).Invoke(null, new object[] { "12", "3", "7", "5" }));
+
+            var message = (AlnoLor.ChangeSlotStatusMessage)Activator.CreateInstance(typeof(AlnoLor.ChangeSlotStatusMessage), flags, null, new object[] { xml }, null);
+
+            Assert.Equal(5, message.NewStatusId);
+        }
 }
 }

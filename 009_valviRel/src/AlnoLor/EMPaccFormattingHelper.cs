@@ -62,7 +62,7 @@ namespace AlnoLor
         {
             string HOST = Dns.GetHostAddresses(Dns.GetHostName())[0].ToString();
             string messageToSendFormat = "<AptsMsg SessionId=\"" + sessionId + "\" Action=\"" + action + "\" ClientIP=\"" + HOST + "\">" + 
-                                            "<Slot Id=\"" + slotId + "\">" + "<NewId>\"" + newId + "\"</NewId></Slot></AptsMsg>";
+                                            "<Slot Id=\"" + slotId + "\">" + "<NewId>" + newId + "</NewId></Slot></AptsMsg>";
             return messageToSendFormat;
         }
     }
