@@ -707,5 +707,18 @@ namespace valviRel.Tests
 
             Assert.Equal(5, message.NewStatusId);
         }
+
+        // A message sent for a CDB reaches a receiver of that CDB that checks the sender.
+        [Fact]
+        public void AMessageSentForACdbReachesTheReceiverOfThatCdb()
+        {
+            var receiver = new AlnoLor.MessageReceiver(45123, "54321", null);
+            var received = new System.Collections.Generic.List<string>();
+            receiver.MessageReceived += (_, e) => received.Add(e.Message);
+
+            new AlnoLor.MessageSender(45123, "54321", receiver).SendMessage("<Hello />");
+
+            Assert.Equal("<Hello />", Assert.Single(received));
+        }
 }
 }

@@ -113,7 +113,7 @@ namespace AlnoLor
 		}
 		
 		string GetSenderInfo() {
-			return applicationServerAddress + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+			return "cdb:" + applicationServerAddress;
 		}
 		
 		void ProcessMessage(byte[] data, int bytesRead) {
