@@ -720,5 +720,50 @@ namespace valviRel.Tests
 
             Assert.Equal("<Hello />", Assert.Single(received));
         }
+
+        /// <summary>An interface whose calls are answered by name.</summary>
+        private class Answers : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            private readonly Func<string, object> _answer;
+            public Answers(Type type, Func<string, object> answer) : base(type) => _answer = answer;
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(_answer(call.MethodName), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        // With Vision's legacy demographics preferred, the partner search that fills in the
+        // patient's Vision id runs after the partner login.
+        [Fact]
+        public void VisionLegacyDemographicsWithConsentSearchesThePartnerApiLoggedIn()
+        {
+            var settings = new valviRel.ServiceLayer.Services.MutableAppSettings(valviRel.Domain.LocationType.EnglandAndNI, valviRel.Domain.VisionRegion.England,
+                true, 54321, false, false, ImmutableArray.Create(new valviRel.Shared.Classes.Feature(valviRel.Shared.Constants.FeatureName.VisionPreferLegacyApiForDemographics, true)),
+                false, null, false, false, false, false, false, null, null, valviRel.Domain.PrincipalSystemType.Vision, false, false);
+            var organisation = new GPSoCServices();
+            var user = (valviRel.Domain.IPrincipalSystemUser)new Answers(typeof(valviRel.Domain.IPrincipalSystemUser), _ => null).GetTransparentProxy();
+            var legacy = new Answers(typeof(valviRel.SystemProvider.INPS.ApiWrapper.IVisionApiPrincipalSystem), name => name switch
+            {
+                "GetOrganisation" => SystemProviderResult.Create<valviRel.Domain.IPrincipalSystemOrganisation>(organisation),
+                "GetUser" => SystemProviderResult.Create(user),
+                _ => null,
+            });
+            var calls = new System.Collections.Generic.List<string>();
+            var partner = new Answers(typeof(valviRel.SystemProvider.INPS.PartnerApi.IVisionPartnerApiWrapper), name =>
+            {
+                calls.Add(name);
+                return name == "Login"
+                    ? SystemProviderResult.Create(new valviRel.GpClinicalSystem.PublicDto.VisionPartnerApi.VisionLoginResponse())
+                    : SystemProviderResult.Create(ImmutableList<MatchedPatientDemographics>.Empty);
+            });
+            var vision = new valviRel.SystemProvider.INPS.PartnerApi.VisionPartnerApiPrincipalSystem(new SchedulerProvider(settings), valviRel.Host.VisionPollSettings.CreateDefault(), settings, null,
+                (valviRel.SystemProvider.INPS.PartnerApi.IVisionPartnerApiWrapper)partner.GetTransparentProxy(),
+                (valviRel.SystemProvider.INPS.ApiWrapper.IVisionApiPrincipalSystem)legacy.GetTransparentProxy());
+
+            vision.GetPatientDemographicsWithConsentRecord(valviRel.Domain.OrganisationData.Create(1, "A12345", null, null), new PatientIdentity(new NhsNumber("9434765919")));
+
+            Assert.Equal(new[] { "Login", "PatientSearch" }, calls);
+        }
 }
 }

@@ -236,13 +236,16 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
             OrganisationData orgData, PatientIdentity patientIdentifier)
         {
             // Unlike _PreferLegacyDemographics, this check does not exclude the mock principal
-            // system. It also goes straight to the older interface without taking _apiLock,
-            // although the identifier fix-up calls the partner wrapper.
+            // system. Only the identifier fix-up, which calls the partner wrapper, runs logged in
+            // and under _apiLock; when it cannot, the identifier passed in is used unchanged.
             if (_appSettings.IsFeatureEnabled(FeatureName.VisionPreferLegacyApiForDemographics))
             {
                 // This is a temporary hack to allow rolling out vision partner api whilst still support custom codes
-                var fixedIdentifier = _GetPatientIdentifierWithVisionId(orgData.NationalCode, patientIdentifier);
-                return _visionApiPrincipalSystem.GetPatientDemographicsWithConsentRecord(orgData, fixedIdentifier);
+                var fixedIdentifier = _PerformWithRegistration(
+                    (_, _) => SystemProviderResult.Create(_GetPatientIdentifierWithVisionId(orgData.NationalCode, patientIdentifier)),
+                    caller: nameof(GetPatientDemographicsWithConsentRecord));
+                return _visionApiPrincipalSystem.GetPatientDemographicsWithConsentRecord(orgData,
+                    fixedIdentifier.Success ? fixedIdentifier.Result : patientIdentifier);
             }
 
             // Vision demographics endpoints don't provide consent data, so need to combine with the consent call
@@ -286,9 +289,8 @@ namespace valviRel.SystemProvider.INPS.PartnerApi
                 return patientIdentifier;
             }
 
-            // This calls the wrapper directly, outside _PerformWithRegistration, so it does no
-            // login, takes no lock and makes no retry. A failed search gives a null Result and
-            // falls through to the unchanged identifier.
+            // Callers run this inside _PerformWithRegistration, which logs in and holds the lock.
+            // A failed search gives a null Result and falls through to the unchanged identifier.
             var searchResult = _visionPartnerApiWrapper.PatientSearch(
                 new SearchParamsStructured(nhsNumber, null, null));
 
