@@ -161,8 +161,7 @@ namespace valviRel.UI.PatientThread
                        .DistinctUntilChangedStruct(),
                    fnOnTagSelectedChanged: ti =>
                    {
-                       // This reassigns only the parameter captured by this call's closure.
-                       defaultAssigneeId = ti?.Id;
+                       fnApplyAssignee(_BuildAssigneeFromTagItem(ti)?.Map(x => Assignee.FromUser(x.Id), x => Assignee.FromUserGroup(x.Id)));
                    },
                    obsSelectedTag: obsAssignee
                        .Select(x => x.ToTagItem())
