@@ -124,6 +124,34 @@ namespace valviRel.Tests
             edit.Dispose();
         }
 
+        // Selected contact card: with contact activity turned on, a contact put in place of the
+        // first has its own activity figures loaded.
+        [Fact]
+        public async Task SelectedContactCardLoadsTheActivityOfTheContactPutInItsPlace()
+        {
+            var (card, settings) = _SelectedContactCard(new EmailContact("c-1", "smith@surgery.example", "Dr Smith"));
+
+            card.Contact = new EmailContact("c-2", "jones@surgery.example", "Dr Jones");
+
+            await _WaitFor(() => card.ContactMetadata?.MessagesSentToContact == "Dr Jones: 3 sent");
+            Assert.True(card.HasActivity);
+            card.Dispose();
+            settings.Dispose();
+        }
+
+        private static (valviRel.UI.ExternalEmail.SelectedContactViewModel, SettingsService) _SelectedContactCard(EmailContact contact)
+        {
+            var email = Fake<IExternalEmailService>.Create((method, args) => method.Name == nameof(IExternalEmailService.GetContactMetadata)
+                ? Task.FromResult(WrappedResult.Create(new EmailContactMetadata(((EmailContact)args[0]).DisplayName + ": 3 sent", "50%", "25%")))
+                : null);
+            var settings = new SettingsService(_ImmediateSchedulers(), Fake<IOrganisationWebChangeService>.Create(), _AppSettings(), Fake<ILocalPersistence>.Create(),
+                Fake<IMutableIdentityProvider>.Create(), null, new SystemCalls(), new ChainContext(), null, null);
+            settings.UpdateFeatureEnabled(FeatureName.ShowActivityForContactCards, true);
+            return (new valviRel.UI.ExternalEmail.SelectedContactViewModel(
+                Fake<IDesktopSchedulerProvider>.Create((method, args) => method.ReturnType == typeof(IScheduler) ? Scheduler.Immediate : null),
+                email, null, settings, contact, () => { }, _ => { }, _ => true), settings);
+        }
+
         // Conversation list: an open conversation has an unanswered incoming email and is
         // not archived, done is archived, sent has an outgoing email; a conversation sorts by the
         // later of its newest email and its last assignment.

@@ -85,7 +85,7 @@ namespace valviRel.UI.ExternalEmail
         public EmailContact Contact
         {
             get => _contact;
-            set => SetProperty(ref _contact, value);
+            set => SetPropertyWithAction(ref _contact, value, x => _latestContact.Update(x));
         }
 
         public EmailContactMetadata ContactMetadata
