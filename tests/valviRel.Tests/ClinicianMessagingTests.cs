@@ -139,6 +139,18 @@ namespace valviRel.Tests
             settings.Dispose();
         }
 
+        // The card's activity figures for the contact it opens with are loaded too.
+        [Fact]
+        public async Task SelectedContactCardLoadsTheActivityOfTheContactItOpensWith()
+        {
+            var (card, settings) = _SelectedContactCard(new EmailContact("c-1", "smith@surgery.example", "Dr Smith"));
+
+            await _WaitFor(() => card.ContactMetadata?.MessagesSentToContact == "Dr Smith: 3 sent");
+            Assert.True(card.HasActivity);
+            card.Dispose();
+            settings.Dispose();
+        }
+
         private static (valviRel.UI.ExternalEmail.SelectedContactViewModel, SettingsService) _SelectedContactCard(EmailContact contact)
         {
             var email = Fake<IExternalEmailService>.Create((method, args) => method.Name == nameof(IExternalEmailService.GetContactMetadata)

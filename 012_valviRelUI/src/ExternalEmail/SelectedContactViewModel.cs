@@ -68,7 +68,7 @@ namespace valviRel.UI.ExternalEmail
             HasActivity = false;
             // The activity load runs on the thread pool once the value has reached the dispatcher.
             _metadataSubscription = _latestContact
-                                    .GetObservable()
+                                    .GetObservable(true)
                                     .ObserveOn(schedulerProvider.Dispatcher)
                                     .SubscribeAsync(schedulerProvider.ThreadPool, _DisplayActivity);
         }
