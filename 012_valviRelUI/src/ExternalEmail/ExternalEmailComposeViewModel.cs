@@ -553,9 +553,9 @@ namespace valviRel.UI.ExternalEmail
             {
                 bool multipleAttachmentsFailed = AttachFile.AttachmentErrorCount > 1;
                 // The buttons are swapped on purpose. Affirmative is "Cancel" and Negative is
-                // "Send anyway", and focus starts on "Send anyway". Dismissing the dialog yields
-                // Affirmative, which means do not send.
-                var choice = await _dialogService.CreateMessageDialog("Check attachments", $"{(multipleAttachmentsFailed ? "Some" : "A")} document{(multipleAttachmentsFailed ? "s" : "")} failed to attach so this email will be sent without {(multipleAttachmentsFailed ? "them" : "it")}. Do you want to continue sending?", MessageDialogStyle.AffirmativeAndNegative, onExceptionDefaultResult: _ => MessageDialogResult.Negative, dialogSettings: new MetroDialogSettings
+                // "Send anyway", and focus starts on "Send anyway". Dismissing the dialog, or
+                // failing to show it, yields Affirmative, which means do not send.
+                var choice = await _dialogService.CreateMessageDialog("Check attachments", $"{(multipleAttachmentsFailed ? "Some" : "A")} document{(multipleAttachmentsFailed ? "s" : "")} failed to attach so this email will be sent without {(multipleAttachmentsFailed ? "them" : "it")}. Do you want to continue sending?", MessageDialogStyle.AffirmativeAndNegative, onExceptionDefaultResult: _ => MessageDialogResult.Affirmative, dialogSettings: new MetroDialogSettings
                 {
                     AffirmativeButtonText = "Cancel",
                     NegativeButtonText = "Send anyway",
