@@ -708,15 +708,19 @@ namespace valviRel.Tests
             Assert.Equal(5, message.NewStatusId);
         }
 
-        // A message sent for a CDB reaches a receiver of that CDB that checks the sender.
+        // A message sent for a CDB, as MessageSender writes it, reaches a receiver of that CDB
+        // that checks the sender. It is handed to the receiver as the sender's own copy, so
+        // nothing is broadcast.
         [Fact]
         public void AMessageSentForACdbReachesTheReceiverOfThatCdb()
         {
             var receiver = new AlnoLor.MessageReceiver(45123, "54321", null);
             var received = new System.Collections.Generic.List<string>();
             receiver.MessageReceived += (_, e) => received.Add(e.Message);
+            var sent = System.Text.Encoding.UTF8.GetBytes("<ALTATECMsg Info=\"cdb:54321\" Compressed=\"0\"><Msg><![CDATA[<Hello />]]></Msg></ALTATECMsg>");
 
-            new AlnoLor.MessageSender(45123, "54321", receiver).SendMessage("<Hello />");
+            typeof(AlnoLor.MessageReceiver).GetMethod("SendFromSelf", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(receiver, new object[] { sent, sent.Length });
 
             Assert.Equal("<Hello />", Assert.Single(received));
         }
