@@ -17,7 +17,7 @@ namespace valviRel.UI.MessagePatient
     public class LinkSelectorAutoCompleteTextBoxViewModel : AutoCompleteTextBoxViewModel<MessageLinkComposeItemViewModel>
     {
         private readonly Action<string> _preview;
-        private readonly ImmutableArray<MessageLinkComposeItemViewModel> _allPossibleItems;
+        private ImmutableArray<MessageLinkComposeItemViewModel> _allPossibleItems;
 
         public LinkSelectorAutoCompleteTextBoxViewModel(
             IDesktopSchedulerProvider schedulerProvider,
@@ -59,6 +59,11 @@ namespace valviRel.UI.MessagePatient
             // from the plain items instead of wrapping existing heading rows again.
             this._allPossibleItems = allPossibleItems;
         }
+
+        /// <summary>
+        /// Replaces the plain items that clearing the search shows, when a new link list arrives.
+        /// </summary>
+        public void SetAllPossibleItems(ImmutableArray<MessageLinkComposeItemViewModel> allPossibleItems) => this._allPossibleItems = allPossibleItems;
 
         protected override void _ProcessTextChangeSearch()
         {

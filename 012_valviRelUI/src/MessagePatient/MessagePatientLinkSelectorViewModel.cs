@@ -98,6 +98,7 @@ namespace valviRel.UI.MessagePatient
                 .Subscribe(models =>
                 {
                     _allLinkModels = models;
+                    autoComplete.SetAllPossibleItems(models);
                     autoComplete.RefreshSearch();
                 });
 
