@@ -264,10 +264,10 @@ namespace valviRel.UI.SyneNor
 
         private void ItemList_SelectionChanged(SelectionChangedEventArgs e, ListBox itemList)
         {
-            if (itemList.SelectedItem != null)
+            // Only a selection made by a mouse click commits, so the arrow keys can move through
+            // the list and Tab commits the item reached; clearing the selection does nothing.
+            if (itemList.SelectedItem != null && Mouse.LeftButton == MouseButtonState.Pressed)
             {
-                // Any change to a non-null selection commits, whatever caused it; clearing the
-                // selection does nothing.
                 _ViewModel?.EnterCommand.Execute(null);
             }
         }

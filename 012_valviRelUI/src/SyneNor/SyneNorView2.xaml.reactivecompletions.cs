@@ -24,9 +24,9 @@ namespace valviRel.UI.SyneNor
 
         private void ItemList_SelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e, System.Windows.Controls.ListBox itemList)
         {
-            // Any change to a non-null selection, whether by mouse or keyboard, commits it through
-            // EnterCommand.
-            if (itemList.SelectedItem != null) _ViewModel?.EnterCommand.Execute(null);
+            // A non-null selection made by a mouse click commits it through EnterCommand; arrow keys
+            // only move through the list, and Tab commits the item reached.
+            if (itemList.SelectedItem != null && System.Windows.Input.Mouse.LeftButton == System.Windows.Input.MouseButtonState.Pressed) _ViewModel?.EnterCommand.Execute(null);
         }
     }
 }
