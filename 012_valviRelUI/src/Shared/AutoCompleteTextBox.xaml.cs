@@ -152,8 +152,7 @@ namespace valviRel.UI.Shared
 						_GetViewModel()?.MoveUpCommand.Execute(null);
 						e.Handled = true;
 					}
-
-					if (originatedInListBoxItem && DynamicItemList.SelectedIndex >= 0)
+					else if (originatedInListBoxItem && DynamicItemList.SelectedIndex >= 0)
 					{
 						_ClosePopup();
 						_GetViewModel()?.EnterCommand.Execute(null);

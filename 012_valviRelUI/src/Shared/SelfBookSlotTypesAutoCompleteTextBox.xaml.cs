@@ -149,13 +149,14 @@ namespace valviRel.UI.Shared
                     break;
 
                 case Key.Tab:
-                    // Shift+Tab closes the popup and moves back. There is no break, so the checks
-                    // below still run for the same key.
+                    // Shift+Tab closes the popup and moves back, like Up from the text box, and
+                    // commits nothing.
                     if ((e.KeyboardDevice.IsKeyDown(Key.LeftShift) || e.KeyboardDevice.IsKeyDown(Key.RightShift)))
                     {
                         _ClosePopup();
                         _GetViewModel()?.MoveUpCommand.Execute(null);
                         e.Handled = true;
+                        break;
                     }
                     if (isItem && DynamicItemList.SelectedIndex >= 0)
                     {

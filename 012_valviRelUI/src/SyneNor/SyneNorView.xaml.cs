@@ -150,7 +150,7 @@ namespace valviRel.UI.SyneNor
                     }
                     // Tab from a selected list item commits it; Tab from the text box only closes
                     // the popup and leaves the event unhandled, so focus moves on normally.
-                    if (isListItem && DynamicItemList.SelectedIndex >= 0)
+                    else if (isListItem && DynamicItemList.SelectedIndex >= 0)
                     {
                         _ClosePopup();
                         _ViewModel?.EnterCommand.Execute(null);

@@ -115,8 +115,8 @@ namespace valviRel.UI.SyneNor
                     TextBox.Focus();
                     break;
                 case Key.Tab:
-                    // Shift+Tab does not break out of the case, so the list-item check below can
-                    // also run on the same key press.
+                    // Shift+Tab only closes the popup and moves up, like Up from the text box; it
+                    // commits nothing.
                     if (e.KeyboardDevice.IsKeyDown(Key.LeftShift) || e.KeyboardDevice.IsKeyDown(Key.RightShift))
                     {
                         _ClosePopup();
@@ -126,7 +126,7 @@ namespace valviRel.UI.SyneNor
 
                     // Tab on a selected list item commits it; the key is handled so focus stays
                     // put.
-                    if (inItemListView && DynamicItemList.SelectedIndex >= 0)
+                    else if (inItemListView && DynamicItemList.SelectedIndex >= 0)
                     {
                         _ClosePopup();
                         _ViewModel?.EnterCommand.Execute(null);

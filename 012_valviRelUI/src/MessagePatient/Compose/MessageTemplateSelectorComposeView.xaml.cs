@@ -146,15 +146,15 @@ namespace valviRel.UI.MessagePatient.Compose
                     break;
 
                 case Key.Tab:
-                    // This check does not break out, so the list-item and text-box checks below
-                    // still run after a Shift+Tab.
+                    // Shift+Tab only closes the popup and moves up; the list-item and text-box
+                    // checks below are for Tab alone.
                     if (e.KeyboardDevice.IsKeyDown(Key.LeftShift) || e.KeyboardDevice.IsKeyDown(Key.RightShift))
                     {
                         _ClosePopup();
                         _ViewModel?.MoveUpCommand.Execute(null);
                         e.Handled = true;
                     }
-                    if (focusedElIsListBoxItem && TemplatesList.SelectedIndex >= 0)
+                    else if (focusedElIsListBoxItem && TemplatesList.SelectedIndex >= 0)
                     {
                         _ClosePopup();
                         _ViewModel?.EnterCommand.Execute(null);
