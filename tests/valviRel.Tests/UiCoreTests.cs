@@ -139,6 +139,22 @@ namespace valviRel.Tests
                     x.inPracticeGroup ? ImmutableArray.Create(new ValvirelPracticeGroupLink { PracticeGroupId = 9 }) : ImmutableArray<ValvirelPracticeGroupLink>.Empty)),
                 ImmutableArray<UserOrganisationMembership.PracticeGroup>.Empty);
 
+        // Message a patient: with the search empty, the NHS.uk link selector shows the latest
+        // link list the service gave, not the list it was opened with.
+        [Fact]
+        public void LinkSelectorWithAnEmptySearchShowsTheLatestLinksFromTheService()
+        {
+            var links = new Subject<ImmutableArray<PatientInformationLink>>();
+            var service = Fake<IMessagePatientService>.Create((m, args) => m.Name == nameof(IMessagePatientService.GetObservableAllPatientInformationLinks) ? links : null);
+            using var selector = new valviRel.UI.MessagePatient.MessagePatientLinkSelectorViewModel(new ImmediateSchedulers(), service,
+                Observable.Never<PatientInformationLink>(), _ => { }, (_, _) => { },
+                ImmutableArray<valviRel.UI.MessagePatient.Compose.MessageLinkComposeItemViewModel>.Empty, _ => { });
+
+            links.OnNext(ImmutableArray.Create(new PatientInformationLink("Back pain", "https://www.nhs.uk/conditions/back-pain/")));
+
+            Assert.Contains(selector.AutoComplete.PossibleItems, x => x.IsItem && x.Entity.Name == "Back pain");
+        }
+
         /// <summary>
         /// An interface whose calls go to a function; otherwise the return type's default (an
         /// observable that never emits for IObservable).
